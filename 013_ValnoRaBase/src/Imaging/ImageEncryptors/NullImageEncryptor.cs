@@ -1,0 +1,6 @@
+namespace ValnoRa.Base.Imaging.ImageEncryptors
+{
+    public class NullImageEncryptor : IImageEncryptor
+    {
+    }
+}

@@ -1,0 +1,159 @@
+namespace ValnoRa.Base.Utils {
+	using Components;
+	using Logging;
+	using System;
+	using System.Collections.Generic;
+	using System.IO;
+	using System.Linq;
+	using System.Net;
+	using System.Net.NetworkInformation;
+	using System.Net.Sockets;
+
+	public static class NetUtils {
+		#region Public Methods and Operators
+
+		public static bool CheckForInternetConnection() {
+			bool result = GetCanConnectToTheInternet();
+			return result;
+		}
+
+		/// <summary>
+		/// Prefers 192.168.0.x, then 192.168.1.x, then any 192.168.x.x address; otherwise the first
+		/// address, or null for an empty list.
+		/// </summary>
+		public static string ChooseBestIPAddress(ICollection<string> ipAddresses) {
+			string[] baseAddresses = {
+				// Elijo la red mas espec√≠fica primero
+				"192.168.0.", "192.168.1.", "192.168."
+			};
+			foreach (string baseAddress in baseAddresses) {
+				foreach (string ipAddress in ipAddresses) {
+					if (ipAddress.StartsWith(baseAddress, StringComparison.OrdinalIgnoreCase)) {
+						return ipAddress;
+					}
+				}
+			}
+
+			return ipAddresses.FirstOrDefault();
+		}
+
+		/// <summary>
+		/// Creates the target folder first, then copies the response in 8 KB chunks, calling
+		/// onProgress(bytesSoFar, totalBytes, percent) after each chunk.
+		/// </summary>
+		public static void DownloadFile(string url, string outputFile, Action<long, long, int> onProgress) {
+			string directory = Path.GetDirectoryName(outputFile);
+			if (!Directory.Exists(directory)) {
+				Directory.CreateDirectory(directory);
+			}
+
+			using (var client = new WebClient()) {
+				using (Stream source = client.OpenRead(url)) {
+					using (FileStream target = File.Create(outputFile)) {
+						var array = new byte[8192]; // 8KB
+						int num = 0;
+						long num2 = 0L;
+						// A missing Content-Length converts to 0, so percent stays 0. With 4096 of
+						// 16384 bytes read, percent is 25.
+						long num3 = Convert.ToInt64(client.ResponseHeaders["Content-Length"]);
+						while ((num = source.Read(array, 0, array.Length)) > 0) {
+							num2 += num;
+							target.Write(array, 0, num);
+							// Calculamos el porcentaje
+							var percent = num3 > 0 ? Convert.ToInt32(num2 * 100 / num3) : 0;
+							// informamos del progreso
+							onProgress(num2, num3, percent);
+						}
+					}
+				}
+			}
+		}
+
+		public static List<string> GetInterNetworkIPAddresses() {
+			// An empty host name makes Dns resolve the local machine.
+			string hostName = string.Empty;
+			var hostEntry = Dns.GetHostEntry(hostName);
+			var addressList = hostEntry.AddressList;
+			var list = new List<string>();
+			foreach (var address in addressList) {
+				// Only IPv4 addresses are kept.
+				if (address.AddressFamily == AddressFamily.InterNetwork) {
+					list.Add(address.ToString());
+				}
+			}
+
+			return list;
+		}
+
+		public static string GetLocalIpAddress() {
+			var ipAddresses = GetInterNetworkIPAddresses();
+			string localIpAddress = ChooseBestIPAddress(ipAddresses);
+
+			return localIpAddress;
+		}
+
+		public static bool IsConnectionAvailable(string host, int port, TimeSpan timeout) {
+			using (var client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp)) {
+				IAsyncResult result = client.BeginConnect(host, port, null, null);
+
+				// Waits at most timeout. True needs both a signalled wait and a connected socket.
+				bool success = result.AsyncWaitHandle.WaitOne(timeout, true);
+				return success && client.Connected;
+			}
+		}
+
+		/// <summary>
+		/// Pings every entry in parallel first. If none answers, it opens each entry over HTTP,
+		/// which can still succeed where ping gets no reply. Any single success returns true.
+		/// </summary>
+		private static bool GetCanConnectToTheInternet() {
+			try {
+				string[] urls = { "8.8.8.8", "8.8.4.4", "https://www.google.com", "https://www.microsoft.com", "https://www.facebook.com" };
+
+				// This limit applies to each ping and to each web request separately.
+				const int timeOut = 3000; // 3 seconds
+				const int pingTries = 1;
+				if (urls.AsParallel().Any(url => {
+						for (int i = 0; i < pingTries; i++) {
+							try {
+								var ping = new Ping();
+								var buffer = new byte[32];
+								var packetOptions = new PingOptions();
+								var reply = ping.Send(url, timeOut, buffer, packetOptions);
+								if (reply.Status == IPStatus.Success) {
+									return true;
+								}
+							} catch {
+							}
+						}
+
+						return false;
+					})) {
+					return true;
+				}
+
+				if (urls.AsParallel().Any(url => {
+						try {
+							using (var client = new WebClientWithTimeout(timeOut)) {
+								using (client.OpenRead(url)) {
+									return true;
+								}
+							}
+						} catch {
+						}
+
+						return false;
+					})) {
+					return true;
+				}
+			} catch (Exception exc) {
+				// Unexpected errors are logged and reported as no connection.
+				LogManager.GenericLogger.Error(exc);
+			}
+
+			return false;
+		}
+
+		#endregion
+	}
+}

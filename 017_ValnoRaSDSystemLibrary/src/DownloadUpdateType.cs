@@ -1,0 +1,9 @@
+namespace ValnoRa.SDSystem.Library
+{
+    public enum DownloadUpdateType
+    {
+        Installation = 0,
+        ManualUpdate = 1,
+        AutoUpdate = 2
+    }
+}

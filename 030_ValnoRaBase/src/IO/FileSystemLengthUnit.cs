@@ -1,0 +1,12 @@
+namespace ValnoRa.Base.IO
+{
+    /// <summary>
+    /// Units used to express file system lengths.
+    /// </summary>
+    public enum FileSystemLengthUnit
+    {
+        Bytes,
+        KiloBytes,
+        MegaBytes
+    }
+}

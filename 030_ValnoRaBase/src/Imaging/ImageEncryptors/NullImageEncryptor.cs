@@ -1,0 +1,9 @@
+namespace ValnoRa.Base.Imaging.ImageEncryptors
+{
+    /// <summary>
+    /// Adds no members of its own.
+    /// </summary>
+    public class NullImageEncryptor : IImageEncryptor
+    {
+    }
+}

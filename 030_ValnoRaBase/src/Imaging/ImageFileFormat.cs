@@ -1,0 +1,12 @@
+namespace ValnoRa.Base.Imaging
+{
+    /// <summary>
+    /// Save formats; Original keeps the source format.
+    /// </summary>
+    public enum ImageFileFormat
+    {
+        Original,
+        Jpeg,
+        Png
+    }
+}

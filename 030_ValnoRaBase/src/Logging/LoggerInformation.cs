@@ -1,0 +1,11 @@
+namespace ValnoRa.Base.Logging
+{
+    /// <summary>
+    /// Levels of information a logger records.
+    /// </summary>
+    public enum LoggerInformation
+    {
+        InformationsAndErrors,
+        ErrorsOnly
+    }
+}

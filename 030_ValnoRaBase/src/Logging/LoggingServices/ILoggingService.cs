@@ -1,0 +1,10 @@
+namespace ValnoRa.Base.Logging.LoggingServices
+{
+    /// <summary>
+    /// Returns loggers by name.
+    /// </summary>
+    public interface ILoggingService
+    {
+        Logger GetLogger(string name);
+    }
+}

@@ -1,0 +1,10 @@
+namespace ValnoRa.Base.Services.ResourceProvider
+{
+    /// <summary>
+    /// Returns the file for a resource key.
+    /// </summary>
+    public interface IResourceProviderService
+    {
+        string GetFile(string resourceKey);
+    }
+}

@@ -1,0 +1,12 @@
+namespace ValnoRa.DiLand
+{
+	/// <summary>
+	/// Where a composition for an output profile is produced.
+	/// </summary>
+	public enum OutputProfileCompositionType
+	{
+		Client,
+		Mixed,
+		Server
+	}
+}

@@ -1,0 +1,11 @@
+namespace ValnoRa.DiLand
+{
+	/// <summary>
+	/// Orientation of an image on a page.
+	/// </summary>
+	public enum PageImageOrientation
+	{
+		Horizontal,
+		Vertical
+	}
+}

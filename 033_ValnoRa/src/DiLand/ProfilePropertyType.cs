@@ -1,0 +1,20 @@
+using System;
+
+namespace ValnoRa.DiLand
+{
+	/// <summary>
+	/// The value kinds a profile property can hold.
+	/// </summary>
+	public enum ProfilePropertyType
+	{
+		Boolean,
+		Integer,
+		String,
+		Password,
+		PrinterName,
+		Folder,
+		ComboBox,
+		FileName,
+		FolderTemplate
+	}
+}

@@ -1,0 +1,12 @@
+namespace ValnoRa.DiLand
+{
+	/// <summary>
+	/// The size variants of a template image.
+	/// </summary>
+	public enum TemplateImageType
+	{
+		Full,
+		Tiny,
+		Thumb
+	}
+}

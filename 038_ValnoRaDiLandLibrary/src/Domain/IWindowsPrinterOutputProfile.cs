@@ -1,0 +1,10 @@
+namespace ValnoRa.DiLand.Library.Domain
+{
+    /// <summary>
+    /// PrinterName names the Windows printer that receives output.
+    /// </summary>
+    public interface IWindowsPrinterOutputProfile
+    {
+        string PrinterName { get; }
+    }
+}

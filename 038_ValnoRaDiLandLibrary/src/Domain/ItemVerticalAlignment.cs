@@ -1,0 +1,8 @@
+using DevExpress.Xpo;
+using ValnoRa.DiLand.Flexy;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.Base.ComponentModel;
+
+namespace ValnoRa.DiLand.Library.Domain
+{
+}

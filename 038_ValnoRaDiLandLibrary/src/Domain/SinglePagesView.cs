@@ -1,0 +1,13 @@
+using System.Xml.Serialization;
+
+namespace ValnoRa.DiLand.Library.Domain
+{
+	/// <summary>
+	/// View pages read from repeated ViewPage elements.
+	/// </summary>
+	public class SinglePagesView
+	{
+		[XmlElement("ViewPage")]
+		public ViewPage[] ViewPages;
+	}
+}

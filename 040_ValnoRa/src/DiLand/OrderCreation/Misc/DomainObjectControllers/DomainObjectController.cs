@@ -1,0 +1,27 @@
+using System.Windows;
+using DevExpress.Xpo;
+using ValnoRa.Base;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Utils;
+using ValnoRa.DiLand.OrderCreation.Navigation.Items;
+using ValnoRa.DiLand.OrderCreation.Navigation.Navigator;
+using ValnoRa.DiLand.OrderCreation.Navigation.Views;
+using ValnoRa.DiLand.WindowsApp.Services;
+using ValnoRa.DiLand.OrderCreation.ProcessView;
+using ValnoRa.DiLand.Library.Utils.WhiteLabel;
+using DevExpress.Xpo.DB;
+using ValnoRa.DiLand.OrderCreation.Navigation.Dialogs;
+
+namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers
+{
+	/// <summary>
+	/// Typed shortcut that passes typeof(T) to the base controller.
+	/// </summary>
+	public class DomainObjectController<T> : DomainObjectController where T : DomainObject
+	{
+		public DomainObjectController ()
+			: base (typeof(T))
+		{
+		}
+	}
+}

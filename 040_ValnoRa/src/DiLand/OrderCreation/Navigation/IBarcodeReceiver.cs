@@ -1,0 +1,7 @@
+namespace ValnoRa.DiLand.OrderCreation.Navigation
+{
+	public interface IBarcodeReceiver
+	{
+		bool ManageBarcode(string barcode);
+	}
+}

@@ -1,0 +1,7 @@
+namespace ValnoRa.DiLand.OrderCreation.Navigation
+{
+	internal interface IParameterizedCommandExecutor
+	{
+		void ExecuteParameterizedCommand(string command, object parameter);
+	}
+}

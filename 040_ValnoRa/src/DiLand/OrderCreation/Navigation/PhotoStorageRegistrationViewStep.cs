@@ -1,0 +1,31 @@
+using System.Windows;
+using ValnoRa.Base.WindowsApp.Navigation;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.WindowsApp;
+using ValnoRa.DiLand.WebReferences.PhotoStorageService;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
+using ValnoRa.DiLand.OrderCreation.Navigation.Views;
+using ValnoRa.Base.IO;
+
+namespace ValnoRa.DiLand.OrderCreation.Navigation
+{
+    class PhotoStorageRegistrationViewStep : OrderViewStep
+    {
+        #region ViewStep logic
+
+        public PhotoStorageRegistrationViewStep()
+        {
+            Title = "Registrazione";
+            
+            ForceHideGoingBack = true;
+        }
+
+        protected override FrameworkElement GetOrderContent()
+        {
+            return new PhotoStorageRegistrationView();
+        }
+
+        #endregion
+
+    }
+}

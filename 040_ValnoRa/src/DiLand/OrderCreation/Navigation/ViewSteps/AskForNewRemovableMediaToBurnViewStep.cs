@@ -1,0 +1,39 @@
+using System;
+using ValnoRa.DiLand.OrderCreation.Navigation.Views;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
+using DevExpress.Xpo;
+
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
+{
+    /// <summary>
+    /// Offers more removable media before burning. The true option restarts
+    /// BurnRemovableDevicesViewTask; false moves to the next view.
+    /// </summary>
+    class AskForNewRemovableMediaToBurnViewStep : SelectOptionViewStep
+    {
+        public AskForNewRemovableMediaToBurnViewStep()
+        {
+            this.Title = "S_Views_AskForNewRemovableMediaToBurn_Title";
+        }
+
+        protected override void AddOptions(Action<Option> add)
+        {
+            add(new Option("AddNewRemovableMediaToBurnButtonStyle", true ));
+            add(new Option("ContinueAndBurnButtonStyle", false));
+        }
+
+        protected override void SelectOption(object argument)
+        {
+            // The cast relies on every option carrying a bool, as added in AddOptions.
+            bool result = (bool)argument;
+            if (result)
+            {
+                this.ViewNavigator.StartTask(new BurnRemovableDevicesViewTask(), false, true);
+            }
+            else
+            {
+                this.ViewNavigator.ActivateNextView();
+            }
+        }
+    }
+}

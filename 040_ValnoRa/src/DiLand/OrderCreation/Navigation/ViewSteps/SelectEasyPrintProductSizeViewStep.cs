@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using Com.Calmelio;
+using ValnoRa.Base;
+using ValnoRa.Base.Lang;
+using ValnoRa.Base.Util;
+using ValnoRa.Base.WindowsApp;
+using ValnoRa.Base.WindowsApp.Navigation;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.OrderCreation.Wizard;
+using ValnoRa.DiLand.Utils;
+using ValnoRa.DiLand.WindowsApp;
+using ValnoRa.DiLand.WindowsApp.Navigation;
+using PaperMediaType = ValnoRa.DiLand.Library.Domain.PaperMediaType;
+using ValnoRa.DiLand.Library.Domain.Exceptions;
+using DevExpress.Xpo;
+using ValnoRa.DiLand.OrderCreation;
+
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
+{
+    /// <summary>
+    /// Wizard step listing the sizes of an easy-print gadget, taken from Taglie.
+    /// </summary>
+    class SelectEasyPrintProductSizeViewStep : SelectEasyPrintProductOptionViewStep
+    {
+        public SelectEasyPrintProductSizeViewStep()
+        {
+            Title = "S_Views_SelectProductSize_Title";
+        }
+
+        protected override IEnumerable<EasyPrintProductOption> GetOptions(Gadget gadget)
+        {
+            foreach (string valueToUse in gadget.Taglie)
+            {			
+                // Sizes carry no surcharge, so the additional unit price is always zero.
+                yield return new EasyPrintProductOption(valueToUse, 0, 
+					loadImages => new ButtonContentContext { Icon = GetDefaultIcon(gadget.Nome, valueToUse) });
+            }
+        }
+
+        protected override void SelectOption(object argument)
+        {
+            EasyPrintProductOption option = (EasyPrintProductOption)argument;
+
+            // Only the size name is stored; unlike the paper step, there is no price to record.
+            ViewNavigator.ViewState.EasyPrintSize = option.Name;
+            ViewNavigator.ActivateNextView();
+        }
+
+		private ImageSource GetDefaultIcon(string product, string size)
+		{
+            // The product-specific file name comes first, then the generic size icon.
+            return GetFirstExistingFileImage(product + "-" + size + "§icon.png", size + "§icon.png");
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using System;
+using ValnoRa.DiLand.Library.Domain;
+
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
+{
+    /// <summary>
+    /// Colours come from the selected material's colour category. A null choice is allowed and
+    /// stores no colour.
+    /// </summary>
+    class SelectProduct3dColorViewStep : SelectOptionViewStep
+    {
+        public SelectProduct3dColorViewStep()
+        {
+            this.Title = "Scegli il colore";
+        }
+
+        protected override bool SupportsNullArgument
+        {
+            get { return true; }
+        }
+
+        protected override void AddOptions(Action<Option> add)
+        {
+            // Product3dMaterial is read without a null check, so a material must be set before
+            // this view.
+            Product3dMaterial materialSelected = this.ViewNavigator.ViewState.Product3dMaterial;
+
+            this.AddOptionsFromPresentationCategory(add, materialSelected.ColorPresentationCategory, null);
+        }
+
+        protected override void SelectOption(object argument)
+        {
+            var material = (Product3dColor)argument;
+            this.ViewNavigator.ViewState.Product3dColor = material;
+
+            this.ViewNavigator.ActivateNextView();
+        }
+    }
+}

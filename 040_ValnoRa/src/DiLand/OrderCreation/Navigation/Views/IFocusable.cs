@@ -1,0 +1,7 @@
+namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
+{
+	public interface IFocusable
+	{
+		void OnFocused();
+	}
+}

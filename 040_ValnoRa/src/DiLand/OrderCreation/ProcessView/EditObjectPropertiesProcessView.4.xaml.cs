@@ -1,0 +1,405 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using Org.Mentalis.Files;
+using ValnoRa.Base.ComponentModel;
+using ValnoRa.DiLand.OrderCreation.Navigation;
+using ValnoRa.Base.Libraries;
+using ValnoRa.Base;
+using ValnoRa.Base.Lang;
+using System.Windows.Media;
+using System.Windows.Controls;
+using System.Windows.Shapes;
+using ValnoRa.Base.IO;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.WindowsApp;
+using LanleDor;
+
+namespace ValnoRa.DiLand.OrderCreation.ProcessView
+{
+    public partial class EditObjectPropertiesProcessView : UserControl, IConfirmable
+    {
+		
+					private sealed partial class abl {
+					/// <summary>
+					/// Each handler here opens a picker for one property and writes the chosen
+					/// value back into result.Value; field supplies the help text and gvh hosts the
+					/// dialog.
+					/// </summary>
+					public void gwe (System.Object sender, RoutedEventArgs e) {
+		                // Font families are sorted by Source so the picker lists them
+		                // alphabetically rather than in system enumeration order.
+		                SelectFontFamilyViewProcess content = new SelectFontFamilyViewProcess(Fonts.SystemFontFamilies.OrderBy(x => x.Source).ToList());
+		                // The stored value is a string, so the current font is preselected by
+		                // name; a null or unknown name just leaves nothing selected.
+		                content.TrySelectDefault(result.Value as string);
+		                // The callback runs when the dialog is confirmed, so result.Value changes
+		                // only then.
+		                ViewUtils.OpenDialog(gvh, header, field.HelpMessage, content, () =>
+		                {
+		                    // Clearing the selection stores null rather than keeping the old font;
+		                    // otherwise the font is stored as an invariant string, so it reads
+		                    // back the same under any culture.
+		                    if (content.SelectedFontFamily != null)
+		                        result.Value = new FontFamilyConverter().ConvertToInvariantString(content.SelectedFontFamily);
+		                    else
+		                        result.Value = null;
+		                });
+		            }
+					
+					public void gwf (System.Object sender, RoutedEventArgs e) {
+		                // Every enum handler casts result.Value to the property's enum type, so
+		                // result.Value must already hold a value of that type; null or another
+		                // type throws before the picker opens.
+		                gvh.ChooseEnumValues(field, result,
+		                 (ItemHorizontalAlignment)result.Value, ItemHorizontalAlignment.Left, ItemHorizontalAlignment.Centered, ItemHorizontalAlignment.Right);
+		            }
+					
+					public void gwg (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+		                 (ItemVerticalAlignment)result.Value, ItemVerticalAlignment.Top, ItemVerticalAlignment.Middle, ItemVerticalAlignment.Bottom);
+		            }
+					
+					public void gwh (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+		                 (GadgetProductPreviewMode)result.Value, GadgetProductPreviewMode.DoNotShow, GadgetProductPreviewMode.ShowOnPortrait, GadgetProductPreviewMode.ShowOnLandscape);
+		            }
+					
+					public void gwi (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+		                  (FoldedBookProductPageMode)result.Value, FoldedBookProductPageMode.NoPaper, FoldedBookProductPageMode.WhitePage, FoldedBookProductPageMode.TransparentPage);
+		            }
+					
+					public void gwj (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+						(QuickBookNumberOfPagesMode)result.Value, QuickBookNumberOfPagesMode.Variable, QuickBookNumberOfPagesMode.Fixed);
+		            }
+					
+					public void gwk (System.Object sender, RoutedEventArgs e) {
+		                // The options list is passed in this order, so No, Yes, Optional is the
+		                // order the picker shows them.
+		                gvh.ChooseEnumValues(field, result,
+						(YesNoOptional)result.Value, YesNoOptional.No, YesNoOptional.Yes, YesNoOptional.Optional);
+		            }
+					
+					public void gwl (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+						(ReceiptWindowsPrinterType)result.Value, ReceiptWindowsPrinterType.None, ReceiptWindowsPrinterType.Epson_Tm_T20, ReceiptWindowsPrinterType.Ixvono, ReceiptWindowsPrinterType.Karatsu);
+		            }
+					
+					public void gwm (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+						(PhotoSortingStrategy)result.Value, PhotoSortingStrategy.None, PhotoSortingStrategy.Alphabetical, PhotoSortingStrategy.CreationDateAscending, PhotoSortingStrategy.CreationDateDescending, PhotoSortingStrategy.CreationDateAscendingAvoidingSequence);
+		            }
+					
+					public void gwn (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+						(HarrierEndUserDetails)result.Value, HarrierEndUserDetails.Optional, HarrierEndUserDetails.Mandatory);
+		            }
+					
+					public void gwo (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+						(DisplaysVatAs)result.Value, DisplaysVatAs.Discriminated, DisplaysVatAs.Included);
+		            }
+					
+					public void gwp (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+						(QuickBookStyle)result.Value, QuickBookStyle.Clasic, QuickBookStyle.Alternative);
+		            }
+					
+					public void gwq (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+						(ENetworkConnectionType)result.Value, ENetworkConnectionType.CNC_LOCAL, ENetworkConnectionType.CNC_CURRENT, ENetworkConnectionType.CNC_USEWINNT, ENetworkConnectionType.CNC_USE9X);
+		            }
+					
+					public void gwr (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+		                  (Doc2PrintColor)result.Value, Doc2PrintColor.ColorNoFaxing, Doc2PrintColor.MonochromaticNoFaxing);
+		            }
+					
+					public void gws (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+		                  (Doc2PrintSimplexDuplex)result.Value, Doc2PrintSimplexDuplex.Simplex, Doc2PrintSimplexDuplex.DuplexLongitudinal, Doc2PrintSimplexDuplex.DuplexLongitudinalTransverse, Doc2PrintSimplexDuplex.DuplexTransverse);
+		            }
+					
+					public void gwt (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+						(SolnovexOrderReleaseMode)result.Value, SolnovexOrderReleaseMode.Print, SolnovexOrderReleaseMode.PayThenPrint);
+		            }
+					
+					public void gwu (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+						(DiLandWebOrderReleaseMode)result.Value, DiLandWebOrderReleaseMode.RemoteRelease, DiLandWebOrderReleaseMode.AutomaticRelease);
+		            }
+					
+					public void gwv (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+						(SLServerUnlockModeSupportsCreditCardMode)result.Value, SLServerUnlockModeSupportsCreditCardMode.UpTo20, SLServerUnlockModeSupportsCreditCardMode.UpTo50, SLServerUnlockModeSupportsCreditCardMode.Unlimited);
+		            }
+					
+					public void gww (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+						(FtpUploadProfileFileTransferMode)result.Value, FtpUploadProfileFileTransferMode.PassiveOnlyOriginal, FtpUploadProfileFileTransferMode.PassiveEncapsulationProtocol, FtpUploadProfileFileTransferMode.ExtendedPassive, FtpUploadProfileFileTransferMode.ExtendedActive);
+		            }
+					
+					public void gwx (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+						(GenericXmlDialect)result.Value, GenericXmlDialect.Builtin, GenericXmlDialect.Custom);
+		            }
+					
+					/// <summary>
+					/// Station codes come from the remote station service, so this picker needs
+					/// stored credentials and a network round trip.
+					/// </summary>
+					public void gwy (System.Object sender, RoutedEventArgs e) {
+		                try
+		                {
+		                    string username = DiLandApp.Core.Settings.ANTSFNPv2_UserName;
+		                    string password = DiLandApp.Core.Settings.ANTSFNPv2_Password;
+		
+		                    string[] credentials = new string[] { username, password };
+		                    // If either the user name or the password is missing, the handler
+		                    // returns without opening any picker and without a message.
+		                    if (credentials.All(x => !x.IsNullOrEmpty()))
+		                    {
+		                        ANTSFNPv2ApiClient client = new ANTSFNPv2ApiClient();
+		                        // Authentication has to come before GetStations, because the
+		                        // station list is requested on the same client.
+		                        client.PortailAuthentication(username, password);
+		                        List<NameValue<string, string>> values = new List<NameValue<string, string>>();
+		                        foreach (var station in client.GetStations())
+		                        {
+		                            // Each entry shows "code, shop, city" but stores only the
+		                            // station code, so result.Value stays a plain code string.
+		                            values.Add(new NameValue<string, string>(string.Join(", ", station.Code, station.Shop, station.City), station.Code));
+		                        }
+		                        // The current code is passed so the picker can preselect it; the
+		                        // list follows the order in which the service returned the
+		                        // stations.
+		                        gvh.ChooseKeyValueValues(field, result, (string)result.Value, false, values.ToArray());
+		                    }
+		                }
+		                catch (Exception exx)
+		                {
+		                    // Only ApplicationException is shown to the operator, with the message
+		                    // added after a blank line; any other exception is rethrown and leaves
+		                    // this handler.
+		                    if (exx is ApplicationException)
+		                        ViewUtils.ShowMessage(gvh, LocManager.GetString("S_Texts_GenericErrorInTheOperation") + Environment.NewLine + Environment.NewLine + exx.Message);
+		                    else
+		                        throw;
+		                }
+		            }
+					
+					/// <summary>
+					/// Which services are offered is read from ANTS.ini in the application folder;
+					/// a missing key or section counts as not visible.
+					/// </summary>
+					public void gwz (System.Object sender, RoutedEventArgs e) {
+		                List<Enum> options = new List<Enum>();
+		                // A new reader is created on every click, so edits to the file show up
+		                // without restarting.
+		                IniReader iniReader = new IniReader(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ANTS.ini"));
+		                if (iniReader.ReadBoolean("FNPv2", "Visible", false))
+		                    options.Add(ANTSService.FNPv2);
+		                if (iniReader.ReadBoolean("FNP", "Visible", false))
+		                    options.Add(ANTSService.FNP);
+		                if (iniReader.ReadBoolean("Datav2", "Visible", false))
+		                    options.Add(ANTSService.Datav2);
+		                if (iniReader.ReadBoolean("Data", "Visible", false))
+		                    options.Add(ANTSService.Data);
+		                // If no section is marked visible, the picker opens with an empty list.
+		                gvh.ChooseEnumValues(field, result,
+						(ANTSService)result.Value, options.ToArray());
+		            }
+					
+					public void gxa (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+						(BarcodeType)result.Value, BarcodeType.Code128, BarcodeType.Code39, BarcodeType.CodeITF, BarcodeType.CodeMSI, BarcodeType.EAN128, BarcodeType.EAN13, BarcodeType.EAN8, BarcodeType.QRCode, BarcodeType.TxtOutlineChar, BarcodeType.TxtOutlineLine, BarcodeType.TxtOutlineOval, BarcodeType.TxtOutlineRectangle);
+		            }
+					
+					public void gxb (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+						(ProductPriority)result.Value, ProductPriority.Optional, ProductPriority.Mandatory, ProductPriority.Alwayspresent);
+					}
+					
+					public void gxc (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+						(SpecialPresentationCategory)result.Value, SpecialPresentationCategory.None, SpecialPresentationCategory.New, SpecialPresentationCategory.Offer, SpecialPresentationCategory.Christmas, SpecialPresentationCategory.HalfPrice, SpecialPresentationCategory.OneEuroPrice, SpecialPresentationCategory.TwoForOne, SpecialPresentationCategory.FreePrints20, SpecialPresentationCategory.FreePrints30, SpecialPresentationCategory.FreePrints50, SpecialPresentationCategory.Final30, SpecialPresentationCategory.Final5050, SpecialPresentationCategory.LastMinuteDeal, SpecialPresentationCategory.FifthPrintedForFree, SpecialPresentationCategory.SixthPrintedForFree, SpecialPresentationCategory.Free500, SpecialPresentationCategory.Double, SpecialPresentationCategory.Halloween, SpecialPresentationCategory.BlackFriday, SpecialPresentationCategory.BlackFridayPlusBirthday, SpecialPresentationCategory.BirthdayToday, SpecialPresentationCategory.Seasonal, SpecialPresentationCategory.Custom);
+		            }
+					
+					public void gxd (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+						(YesNo)result.Value, YesNo.No, YesNo.Yes);
+		            }
+					
+					public void gxe (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+						(PhotoAlbumPaperType)result.Value, PhotoAlbumPaperType.Glossy, PhotoAlbumPaperType.MetalFilm);
+		            }
+					
+					public void gxf (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+						(PartialMattePaperType)result.Value, PartialMattePaperType.Glossy, PartialMattePaperType.Peg10, PartialMattePaperType.Peg20, PartialMattePaperType.Peg30);
+		            }
+					
+					/// <summary>
+					/// Automatic and SelectInFTP are always offered; Afi and QR appear only when
+					/// their features are enabled.
+					/// </summary>
+					public void gxg (System.Object sender, RoutedEventArgs e) {
+		                List<Enum> options = new List<Enum>
+		                {
+		                    SendAndPrintModePhotoSource.Automatic,
+		                    SendAndPrintModePhotoSource.SelectInFTP,
+		                };
+		                if (DiLandApp.Core.Features.OnlineFileTransfer)
+		                    options.Add(SendAndPrintModePhotoSource.Afi);
+		                if (DiLandApp.Core.Features.QRPhotoSource)
+		                    options.Add(SendAndPrintModePhotoSource.QR);
+		                gvh.ChooseEnumValues(field, result,
+		                (SendAndPrintModePhotoSource)result.Value, options.ToArray());
+		            }
+					
+					public void gxh (System.Object sender, RoutedEventArgs e) {
+		                List<Enum> options = new List<Enum>
+		                {
+		                    IssuesOnPrintingPrintersBehavior.DoNothing,
+		                    IssuesOnPrintingPrintersBehavior.CancelOrder,
+		                    IssuesOnPrintingPrintersBehavior.Auto
+		                };
+		                gvh.ChooseEnumValues(field, result,
+		                (IssuesOnPrintingPrintersBehavior)result.Value, options.ToArray());
+		            }
+					
+					public void gxi (System.Object sender, RoutedEventArgs e) {
+		                List<Enum> options = new List<Enum>
+		                {
+		                    ShippingMethodType.SendToStore,
+		                    ShippingMethodType.HomeDelivery
+		                };
+		                
+		                
+		                gvh.ChooseEnumValues(field, result,
+		                (ShippingMethodType)result.Value, options.ToArray());
+		            }
+					
+					public void gxj (System.Object sender, RoutedEventArgs e) {
+		                List<Enum> options = new List<Enum>
+		                {
+		                    AutoCorrectionLevel.Low,
+		                    AutoCorrectionLevel.Medium,
+		                    AutoCorrectionLevel.High
+		                };
+		                
+		                
+		                gvh.ChooseEnumValues(field, result,
+		                (AutoCorrectionLevel)result.Value, options.ToArray());
+		
+		            }
+					
+					public void gxk (System.Object sender, RoutedEventArgs e) {
+		                List<Enum> options = new List<Enum>
+		                {
+		                    KioskMode.SelfService,
+		                    KioskMode.Phone,
+		                };
+		                // Afi is gated by the "sp" program tag on IXVONO PrintTool family products,
+		                // and by the SendAndPrint feature everywhere else.
+		                bool exists = false;
+		                if (DiLandApp.Core.SystemSettings.IsIxvonoPrintToolFamilyProduct ? DiLandApp.Core.Settings.HasProgramTag("sp") : DiLandApp.Core.Features.SendAndPrint)
+		                    options.Add(KioskMode.Afi);
+		
+		                // Museum mode needs both a IXVONO QuickLab system and a MuseumMode.txt file
+		                // in the application folder; the file's contents are never read.
+		                if (DiLandApp.Core.SystemSettings.IsIxvonoQuickLab && new FileInfoEx(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MuseumMode.txt")).Exists)
+		                       exists = true;
+		
+		                if (exists)
+		                     options.Add(KioskMode.MuseumMode);
+		
+		                gvh.ChooseEnumValues(field, result,
+		                (KioskMode)result.Value, options.ToArray());
+		            }
+					
+					public void gxl (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+		                 (PassportPhotoProductFaceType)result.Value, PassportPhotoProductFaceType.None, PassportPhotoProductFaceType.Minimun, PassportPhotoProductFaceType.Portrait);
+		            }
+					
+					public void gxm (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+						(ProductPriceVisualizationMode)result.Value, ProductPriceVisualizationMode.NormalPrice, ProductPriceVisualizationMode.Original, ProductPriceVisualizationMode.Reversed, ProductPriceVisualizationMode.Strikethrough, ProductPriceVisualizationMode.Discount, ProductPriceVisualizationMode.PercentageDiscountOnly);
+		            }
+					
+					public void gxn (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+						(ProductOutputProfileChannelMode)result.Value, ProductOutputProfileChannelMode.RGB, ProductOutputProfileChannelMode.RGBK);
+		            }
+					
+					public void gxo (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+						(OutputProfileType)result.Value, OutputProfileType.RGB, OutputProfileType.CMYK, OutputProfileType.RGBK, OutputProfileType.OriginalRGB);
+		            }
+					
+					public void gxp (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+						(LowQualityFactor)result.Value, LowQualityFactor.None, LowQualityFactor.Minimun, LowQualityFactor.Medium, LowQualityFactor.High);
+		            }
+					
+					/// <summary>
+					/// The list is typed as OrderConfirmationMode so it can be replaced as a whole
+					/// below, then cast to Enum for the picker.
+					/// </summary>
+					public void gxq (System.Object sender, RoutedEventArgs e) {
+		                List<OrderConfirmationMode> options = new List<OrderConfirmationMode>
+		                {
+		                    OrderConfirmationMode.Disabled,
+		                    OrderConfirmationMode.Enabled,
+		                    OrderConfirmationMode.OnSinglePhoto,
+		                    OrderConfirmationMode.WithTimeout,
+		                    OrderConfirmationMode.WithForcedPreview
+		                };
+		
+		                // On QuickLab systems that are not SL Pro, the whole list is replaced, so
+		                // WithTimeout is swapped for WithForcedPreviewAfterTimeout.
+		                if (DiLandApp.Core.SystemSettings.IsIxvonoQuickLabButNotSLPro)
+		                {
+		                    options = new List<OrderConfirmationMode>
+		                    {
+		                        OrderConfirmationMode.Disabled,
+		                        OrderConfirmationMode.Enabled,
+		                        OrderConfirmationMode.OnSinglePhoto,
+		                        OrderConfirmationMode.WithForcedPreviewAfterTimeout,
+		                        OrderConfirmationMode.WithForcedPreview,
+		                    };
+		                }
+		
+		                // These additions come after the replacement so they apply to both lists;
+		                // the credit-card option, when enabled, always comes before Automatic.
+		                if (DiLandApp.Core.Features.SupportsOrderConfirmationModeByCreditCard)
+		                    options.Add(OrderConfirmationMode.OnPaymentByCreditCard);
+		                if (DiLandApp.Core.SystemSettings.IsSLPro)
+		                    options.Add(OrderConfirmationMode.Automatic);
+		                gvh.ChooseEnumValues(field, result,
+		                (OrderConfirmationMode)result.Value, options.Cast<Enum>().ToArray());
+		            }
+					
+					public void gxr (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+		                (ExportEventPhotoCropMode)result.Value, ExportEventPhotoCropMode.NoEventExportPhotosAreCroppedForFitting, ExportEventPhotoCropMode.DoNotCropEventExportPhotos, ExportEventPhotoCropMode.ProductHasTwoExportSizes, ExportEventPhotoCropMode.IfSmallerThanProductFormatCropToFit);
+		            }
+					
+					public void gxs (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result,
+		                (CalmelioColorCorrection)result.Value, CalmelioColorCorrection.None, CalmelioColorCorrection.Office, CalmelioColorCorrection.Neimei);
+		            }
+					
+					public void gxt (System.Object sender, RoutedEventArgs e) {
+		                gvh.ChooseEnumValues(field, result, 
+						(ProductOrientation)result.Value, ProductOrientation.Portrait, ProductOrientation.Landscape);
+					}}
+    }
+}

@@ -1,0 +1,540 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Media;
+using DevExpress.Data.Filtering;
+using DevExpress.Data.Filtering.Helpers;
+using DevExpress.Xpo;
+using ValnoRa.Base;
+using ValnoRa.Base.ComponentModel;
+using ValnoRa.Base.DigitalSignage;
+using ValnoRa.Base.WindowsApp;
+using ValnoRa.Base.Utils;
+using ValnoRa.Base.Utils.Strings;
+using ValnoRa.Base.WindowsApp.Dialogs;
+using ValnoRa.Base.WindowsApp.ProcessView;
+using ValnoRa.DiLand.Library;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Domain.Flexy;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.ApplicationRun;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.PrinterDriver;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.PrintManager;
+using ValnoRa.DiLand.Library.Jobs;
+using ValnoRa.DiLand.OrderCreation.Navigation;
+using ValnoRa.DiLand.OrderCreation.WPF.Components;
+using ValnoRa.DiLand.WindowsApp;
+using ValnoRa.DiLand.Interfaces;
+
+namespace ValnoRa.DiLand.OrderCreation.ProcessView
+{
+	/// <summary>
+	/// Edit Object Properties Process View
+	/// </summary>
+	public partial class EditObjectPropertiesProcessView : UserControl, IConfirmable
+	{
+		private sealed partial class PropertyButtonContext
+		{
+			#region Lambdas
+
+			/// <summary>
+			/// Each enum handler casts result.Value to its own enum type, so the button must
+			/// already hold a value of that type. The array sets which members are offered and in
+			/// what order. Members left out of the array cannot be chosen here.
+			/// </summary>
+			public void result_StringButtonClicked1(object sender, RoutedEventArgs e)
+			{
+				gvh.ChooseEnumValues(field, result, (FlexyImageStretchMode)result.Value, new System.Enum[]
+					{
+						FlexyImageStretchMode.None,
+						FlexyImageStretchMode.Uniform,
+					});
+			}
+
+			public void result_StringButtonClicked2(object sender, RoutedEventArgs e)
+			{
+				// Only these five strategies can be chosen, in this order.
+				gvh.ChooseEnumValues(field, result, (PMILabOutputProfileChannelMultiProductStrategy)result.Value, new System.Enum[]
+					{
+						PMILabOutputProfileChannelMultiProductStrategy.Default,
+						PMILabOutputProfileChannelMultiProductStrategy.Average,
+						PMILabOutputProfileChannelMultiProductStrategy.ColorBoostBase,
+						PMILabOutputProfileChannelMultiProductStrategy.ProductBoostBase,
+						PMILabOutputProfileChannelMultiProductStrategy.ProductSizeBalanceBase,
+					});
+			}
+
+			public void result_StringButtonClicked3(object sender, RoutedEventArgs e)
+			{
+				gvh.ChooseEnumValues(field, result, (GadgetProductOrientation)result.Value, new System.Enum[]
+					{
+						GadgetProductOrientation.Landscape,
+						GadgetProductOrientation.Portrait,
+						GadgetProductOrientation.Custom,
+					});
+			}
+
+			public void result_StringButtonClicked4(object sender, RoutedEventArgs e)
+			{
+				gvh.ChooseEnumValues(field, result, (BackgroundColor)result.Value, new System.Enum[]
+					{
+						BackgroundColor.White,
+						BackgroundColor.Ivory,
+						BackgroundColor.LightYellow,
+						BackgroundColor.Yellow,
+						BackgroundColor.LightOrange,
+						BackgroundColor.Orange,
+						BackgroundColor.OrangeRed,
+						BackgroundColor.Red,
+						BackgroundColor.Violet,
+						BackgroundColor.Purple,
+						BackgroundColor.LightBlue,
+						BackgroundColor.Blue,
+						BackgroundColor.LightGreen,
+						BackgroundColor.Green,
+					});
+			}
+
+			public void result_StringButtonClicked5(object sender, RoutedEventArgs e)
+			{
+				gvh.ChooseEnumValues(field, result, (QuickBookThemeBackgroundMode)result.Value, new System.Enum[]
+					{
+						QuickBookThemeBackgroundMode.Object,
+						QuickBookThemeBackgroundMode.Page,
+					});
+			}
+
+			public void result_StringButtonClicked6(object sender, RoutedEventArgs e)
+			{
+				gvh.ChooseEnumValues(field, result, (ImportEventPhotosStrategy)result.Value, new System.Enum[]
+					{
+						ImportEventPhotosStrategy.ImportAll,
+						ImportEventPhotosStrategy.ImportRandom,
+						ImportEventPhotosStrategy.ImportMostPopular,
+					});
+			}
+
+			public void result_StringButtonClicked7(object sender, RoutedEventArgs e)
+			{
+				gvh.ChooseEnumValues(field, result, (FlexibleProductsMode)result.Value, new System.Enum[]
+					{
+						FlexibleProductsMode.ShowClassicProducts,
+						FlexibleProductsMode.ShowFlexibleProducts,
+						FlexibleProductsMode.SelectFromCustomList,
+					});
+			}
+
+			public void result_StringButtonClicked8(object sender, RoutedEventArgs e)
+			{
+				gvh.ChooseEnumValues(field, result, (MitsubishiCPUSBXPMPrintFinish)result.Value, new System.Enum[]
+					{
+						MitsubishiCPUSBXPMPrintFinish.Gloss,
+						MitsubishiCPUSBXPMPrintFinish.Satin,
+						MitsubishiCPUSBXPMPrintFinish.Matt,
+					});
+			}
+
+			public void result_StringButtonClicked9(object sender, RoutedEventArgs e)
+			{
+				gvh.ChooseEnumValues(field, result, (OutputProfileChannelVerification)result.Value, new System.Enum[]
+					{
+						OutputProfileChannelVerification.None,
+						OutputProfileChannelVerification.VerifyBySize,
+					});
+			}
+
+			public void result_StringButtonClicked10(object sender, RoutedEventArgs e)
+			{
+				PrinterDriverOutputProfileChannel outputProfileChannel = gvh.currentObject as PrinterDriverOutputProfileChannel;
+				if (outputProfileChannel != null)
+				{
+					// Channels already saved can only change format while they are marked
+					// variable. For those that are not, the click does nothing and no dialog
+					// opens.
+					bool isNew = outputProfileChannel.Session.IsNewObject(outputProfileChannel);
+					if (!isNew && !outputProfileChannel.IsVariable)
+					{
+						return;
+					}
+					PrinterDriverOutputProfile outputProfile = outputProfileChannel.OutputProfile as PrinterDriverOutputProfile;
+					PrinterDriver driver = outputProfile.GetPrinterDriver();
+					var allFormats = driver.GetFormats().ToList();
+					// Only variable formats are offered. Several formats can share a name, so the
+					// names are made distinct before they are shown.
+					var availableFormats = driver.GetFormats().Where(x => x.IsVariable).ToList();
+					List<PrinterDriverFormat> formats = availableFormats;
+					// The current name is passed so the chooser can start on it.
+					ChooserProcessView choose = new ChooserProcessView(formats.Select(x => x.Name).Distinct(), null, result.Value, false);
+
+					ViewUtils.OpenDialog(
+						gvh,
+						header,
+						field.HelpMessage,
+						choose,
+						() =>
+						{
+							// The channel stores the format by its name, not by the format object.
+							result.Value = choose.SelectedItem.ToString();
+						});
+				}
+			}
+
+			public void result_StringButtonClicked11(object sender, RoutedEventArgs e)
+			{
+				// ReadyMade is listed after FullPreview, so FullPreview shows first in the
+				// chooser.
+				gvh.ChooseEnumValues(field, result, (ProductDesignMode)result.Value, new System.Enum[]
+				{
+					ProductDesignMode.FullPreview,
+					ProductDesignMode.ReadyMade,
+				});
+			}
+
+			public void result_StringButtonClicked12(object sender, RoutedEventArgs e)
+			{
+				gvh.ChooseEnumValues(field, result, (OrderableObjectVisibility)result.Value, new System.Enum[]
+				{
+					OrderableObjectVisibility.Show,
+					OrderableObjectVisibility.Hide,
+				});
+			}
+			public void result_StringButtonClicked13(object sender, RoutedEventArgs e)
+			{
+				gvh.ChooseEnumValues(field, result, (DuplexPrintingFlipMode)result.Value, new System.Enum[]
+				{
+					DuplexPrintingFlipMode.FlipBackRight,
+					DuplexPrintingFlipMode.FlipBackLeft,
+				});
+			}
+			public void result_StringButtonClicked14(object sender, RoutedEventArgs e)
+			{
+				gvh.ChooseEnumValues(field, result, (FitImageBehaviour)result.Value, new System.Enum[]
+				{
+					FitImageBehaviour.Strict,
+					FitImageBehaviour.WhiteSpace,
+				});
+			}
+			public void result_StringButtonClicked15(object sender, RoutedEventArgs e)
+			{
+				gvh.ChooseEnumValues(field, result, (FillImageBehaviour)result.Value, new System.Enum[]
+				{
+					FillImageBehaviour.Strict,
+					FillImageBehaviour.Cropped,
+				});
+			}
+			public void result_StringButtonClicked16(object sender, RoutedEventArgs e)
+			{
+				gvh.ChooseEnumValues(field, result, (WiFiMode)result.Value, new System.Enum[]
+				{
+					WiFiMode.Client,
+					WiFiMode.AdHoc,
+				});
+			}
+			public void result_StringButtonClicked17(object sender, RoutedEventArgs e)
+			{
+				// Generic is listed last, after the specific reader models.
+				gvh.ChooseEnumValues(field, result, (DiscReaderModel)result.Value, new System.Enum[]
+				{
+					DiscReaderModel.OxfordSP3501,
+					DiscReaderModel.OxfordSP3804,
+					DiscReaderModel.OxfordSP3601,
+					DiscReaderModel.Generic,
+				});
+			}
+			public void result_StringButtonClicked18(object sender, RoutedEventArgs e)
+			{
+				// The order here is the order the user sees. The member names are used as they are
+				// declared.
+				gvh.ChooseEnumValues(field, result, (CardReaderModel)result.Value, new System.Enum[]
+				{
+					CardReaderModel.None,
+					CardReaderModel.OxfordLibrary,
+					CardReaderModel.ValnoraScanner,
+					CardReaderModel.ETEC,
+					CardReaderModel.Bionmetric_finger,
+					CardReaderModel.Fujitsu,
+					CardReaderModel.Bionmetric,
+					CardReaderModel.Электронный_код,
+					CardReaderModel.FingerTec,
+					CardReaderModel.OlonGov,
+				});
+			}
+			public void result_StringButtonClicked19(object sender, RoutedEventArgs e)
+			{
+				gvh.ChooseEnumValues(field, result, (AutoRedEyeCorrectionMode)result.Value, new System.Enum[]
+				{
+					AutoRedEyeCorrectionMode.Strict,
+					AutoRedEyeCorrectionMode.MultipleAreaStrength,
+					AutoRedEyeCorrectionMode.SingleArea,
+				});
+			}
+			public void result_StringButtonClicked20(object sender, RoutedEventArgs e)
+			{
+				gvh.ChooseEnumValues(field, result, (ProductNameUnitOfMeasure)result.Value, new System.Enum[]
+				{
+					ProductNameUnitOfMeasure.Millimeter,
+					ProductNameUnitOfMeasure.Inch,
+				});
+			}
+
+			public void result_StringButtonClicked21(object sender, RoutedEventArgs e)
+			{
+				// None comes first, so turning the feature off is the top choice.
+				gvh.ChooseEnumValues(field, result, (PrintProductChangingMode)result.Value, new System.Enum[]
+				{
+					PrintProductChangingMode.None,
+					PrintProductChangingMode.List1,
+					PrintProductChangingMode.List2,
+				});
+			}
+
+			public void result_StringButtonClicked22(object sender, RoutedEventArgs e)
+			{
+				gvh.ChooseEnumValues(field, result, (PrintProductSelectionMode)result.Value, new System.Enum[]
+				{
+					PrintProductSelectionMode.Classic,
+					PrintProductSelectionMode.OnlyList1,
+					PrintProductSelectionMode.OnlyList2,
+				});
+			}
+
+			public void result_StringButtonClicked23(object sender, RoutedEventArgs e)
+			{
+				gvh.ChooseEnumValues(field, result, (IndexPrintImageLabel)result.Value, new System.Enum[]
+				{
+					IndexPrintImageLabel.ImageLink,
+					IndexPrintImageLabel.ImageNumber,
+					IndexPrintImageLabel.OriginalFileName,
+				});
+			}
+
+			public void result_StringButtonClicked24(object sender, RoutedEventArgs e)
+			{
+				gvh.ChooseEnumValues(field, result, (IndexPrintMode)result.Value, new System.Enum[]
+				{
+					IndexPrintMode.QualityPrint,
+					IndexPrintMode.DirectPrint,
+				});
+			}
+
+			public void result_StringButtonClicked25(object sender, RoutedEventArgs e)
+			{
+				// Paper types for the product's main setting come from its default output channel.
+				// This handler only works when the edited object is a Product with such a channel;
+				// otherwise it uses the fallback below.
+				Product product = gvh.currentObject as Product;
+				List<PaperType> paperTypes = new List<PaperType>();
+				if (product != null)
+				{
+					OutputProfileChannel channel = product.DefaultOutputProfileChannel;
+					if (channel != null)
+					{
+						paperTypes.AddRange(channel.GetPaperTypes());
+					}
+				}
+				// This fallback also covers a channel that reports no paper types. It offers every
+				// paper type from every configured output profile, with duplicates removed. The
+				// session lives only for this query, so the list is filled before the session is
+				// disposed.
+				if (paperTypes.Count == 0)
+				{
+					using (var session = new Session())
+					{
+						var profiles = DomainHelper.GetOutputProfiles(session);
+						paperTypes = profiles.SelectMany(x => x.Channels.SelectMany(y => y.GetPaperTypes()))
+							.Distinct()
+							.ToList();
+					}
+				}
+				List<System.Enum> supportedPaperTypes = new List<System.Enum>();
+				// Automatic is always the first choice, whatever the channels report.
+				supportedPaperTypes.Add(ValnoRa.DiLand.Library.Domain.ProductPaperType.Automatic);
+				foreach (PaperType paperType in paperTypes)
+				{
+					// If a channel also reports Automatic, it is skipped here so it is not listed
+					// twice. The other values are mapped from PaperType to ProductPaperType,
+					// because the edited value has that type.
+					if (paperType != PaperType.Automatic)
+					{
+						supportedPaperTypes.Add(DomainHelper.ConvertPaperTypeToProductPaperType(paperType));
+					}
+				}
+
+				gvh.ChooseEnumValues(field, result, (ProductPaperType)result.Value, supportedPaperTypes.ToArray());
+			}
+
+			public void result_StringButtonClicked26(object sender, RoutedEventArgs e)
+			{
+				// This handler reads from the same sources as the handler above, but works on raw
+				// PaperType values and uses a key/value chooser instead of an enum list.
+				Product product = gvh.currentObject as Product;
+				List<PaperType> paperTypes = new List<PaperType>();
+				if (product != null)
+				{
+					OutputProfileChannel channel = product.DefaultOutputProfileChannel;
+					if (channel != null)
+					{
+						paperTypes.AddRange(channel.GetPaperTypes());
+					}
+				}
+				if (paperTypes.Count == 0)
+				{
+					using (var session = new Session())
+					{
+						var profiles = DomainHelper.GetOutputProfiles(session);
+						paperTypes = profiles.SelectMany(x => x.Channels.SelectMany(y => y.GetPaperTypes()))
+							.Distinct()
+							.ToList();
+					}
+				}
+				// Automatic is taken out of the list because it is passed separately to
+				// ChooseKeyValueValues as the default value.
+				if (paperTypes.Contains(PaperType.Automatic))
+					paperTypes.Remove(PaperType.Automatic);
+				List<NameValue<string, PaperType>> supportedPaperTypes = new List<NameValue<string, PaperType>>();
+				foreach (PaperType paperType in paperTypes)
+				{
+					// Each entry shows the text from GetStringValue but stores the PaperType
+					// itself.
+					supportedPaperTypes.Add(new NameValue<string, PaperType>(paperType.GetStringValue(), paperType));
+				}
+				gvh.ChooseKeyValueValues<PaperType>(field, result, PaperType.Automatic, true, supportedPaperTypes.ToArray());
+			}
+
+			public void result_StringButtonClicked27(object sender, RoutedEventArgs e)
+			{
+				Product product = gvh.currentObject as Product;
+				List<PaperType> paperTypes = new List<PaperType>();
+				if (product != null)
+				{
+					// This handler is the same as the default-channel one, except that it reads
+					// the product's additional print channel. When that channel is missing or
+					// empty, it falls back to all profiles.
+					OutputProfileChannel channel = product.AdditionalPrintOutputProfileChannel;
+					if (channel != null)
+					{
+						paperTypes.AddRange(channel.GetPaperTypes());
+					}
+				}
+				if (paperTypes.Count == 0)
+				{
+					using (var session = new Session())
+					{
+						var profiles = DomainHelper.GetOutputProfiles(session);
+						paperTypes = profiles.SelectMany(x => x.Channels.SelectMany(y => y.GetPaperTypes()))
+							.Distinct()
+							.ToList();
+					}
+				}
+				List<System.Enum> supportedPaperTypes = new List<System.Enum>();
+				supportedPaperTypes.Add(ValnoRa.DiLand.Library.Domain.ProductPaperType.Automatic);
+				foreach (PaperType paperType in paperTypes)
+				{
+					if (paperType != PaperType.Automatic)
+					{
+						supportedPaperTypes.Add(DomainHelper.ConvertPaperTypeToProductPaperType(paperType));
+					}
+				}
+
+				gvh.ChooseEnumValues(field, result, (ProductPaperType)result.Value, supportedPaperTypes.ToArray());
+			}
+
+			public void result_StringButtonClicked28(object sender, RoutedEventArgs e)
+			{
+				// This handler does not look at the edited object. It asks every channel of every
+				// output profile for all the paper types it supports, not only the active ones.
+				List<PaperType> paperTypes = new List<PaperType>();
+				using (var session = new Session())
+				{
+					var profiles = DomainHelper.GetOutputProfiles(session);
+					paperTypes = profiles.SelectMany(x => x.Channels.SelectMany(y => y.GetAllSupportedPaperTypes()))
+						.Distinct()
+						.ToList();
+				}
+				// Here Automatic is never offered. The PaperType values are passed in as they are,
+				// not converted, while the current value is still read as ProductPaperType.
+				List<System.Enum> supportedPaperTypes = new List<System.Enum>();
+				foreach (PaperType paperType in paperTypes)
+				{
+					if (paperType != PaperType.Automatic)
+					{
+						supportedPaperTypes.Add(paperType);
+					}
+				}
+				gvh.ChooseEnumValues(field, result, (ProductPaperType)result.Value, supportedPaperTypes.ToArray());
+			}
+
+			public void result_StringButtonClicked29(object sender, RoutedEventArgs e)
+			{
+				gvh.ChooseEnumValues(field, result, (AppRunMode)result.Value, new System.Enum[]
+				{
+					AppRunMode.MediaType,
+					AppRunMode.Default,
+				});
+			}
+
+			public void result_StringButtonClicked30(object sender, RoutedEventArgs e)
+			{
+				List<string> availablePrinters = new List<string>();
+				// The empty first entry lets the user choose no printer.
+				availablePrinters.Add(string.Empty);
+				// The list shows the printers installed on this machine when the button is
+				// clicked, so a saved name may no longer be in it.
+				foreach (string printer in System.Drawing.Printing.PrinterSettings.InstalledPrinters)
+				{
+					availablePrinters.Add(printer);
+				}
+				ChooserProcessView choose = new ChooserProcessView(availablePrinters, null, result.Value, false);
+
+				ViewUtils.OpenDialog(
+					gvh,
+					header,
+					field.HelpMessage,
+					choose,
+					() =>
+					{
+						result.Value = choose.SelectedItem.ToString();
+					});
+			}
+
+			public void result_StringButtonClicked31(object sender, RoutedEventArgs e)
+			{
+				// Countries are listed, and stored, by their EnglishName attribute. Every country
+				// element needs that attribute.
+				var countries = DomainHelper.GetAllCountries().Select(x => x.Attribute("EnglishName").Value);
+				ChooserProcessView choose = new ChooserProcessView(countries, null, result.Value, false);
+
+				ViewUtils.OpenDialog(
+					gvh,
+					header,
+					field.HelpMessage,
+					choose,
+					() =>
+					{
+						result.Value = choose.SelectedItem.ToString();
+					});
+			}
+
+			public void result_StringButtonClicked32(object sender, RoutedEventArgs e)
+			{
+				// The list of receipt printers is supplied by the owning view.
+				ChooserProcessView choose = new ChooserProcessView(gvh.GetReceiptPrinters(), null, result.Value, false);
+
+				ViewUtils.OpenDialog(
+					gvh,
+					header,
+					field.HelpMessage,
+					choose,
+					() =>
+					{
+						result.Value = choose.SelectedItem.ToString();
+					});
+
+			}
+
+			#endregion
+		}
+	}
+}

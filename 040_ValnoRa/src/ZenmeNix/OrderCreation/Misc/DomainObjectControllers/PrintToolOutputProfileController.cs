@@ -1,0 +1,108 @@
+namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers
+{
+    using DevExpress.Xpo;
+    using ValnoRa.ZenmeNix.Library.Domain;
+    using ValnoRa.ZenmeNix.OrderCreation;
+    using ValnoRa.ZenmeNix.OrderCreation.Admin;
+    using ValnoRa.ZenmeNix.OrderCreation.Navigation;
+    using ValnoRa.ZenmeNix.OrderCreation.Navigation.Views;
+    using ValnoRa.ZenmeNix.OrderCreation.ProcessView;
+    using ValnoRa.ZenmeNix.WindowsApp;
+    using ValnoRa.ZenmeNix.WindowsApp.Workflow.Order.Administration;
+    using System.Collections;
+    using System.Collections.Generic;
+    using System.Windows;
+
+    /// <summary>
+    /// Output profile editing for the print-tool style products; profiles can only be edited, never
+    /// added or removed.
+    /// </summary>
+    public class PrintToolOutputProfileController : OutputProfileController
+    {
+        public PrintToolOutputProfileController()
+            : base(true)
+        { }
+
+
+
+        public override bool CanCreateNewObjects
+        {
+            get
+            {
+                return false;
+            }
+        }
+
+        public override bool CanDeleteObjects
+        {
+            get
+            {
+                return false;
+            }
+        }
+
+        public override ICollection<EditObjectPropertiesAction> GetObjectActions(DependencyObject owner, DomainObject obj)
+        {
+            var result = new List<EditObjectPropertiesAction>();
+            // DSTL, PrintTool and Brameren Lab systems get no extra actions.
+            if (ZenmeNixApp.Core.SystemSettings.IsDSTL) return result;
+            if (ZenmeNixApp.Core.SystemSettings.IsPrintToolOrBramerenLab) return result;
+
+            bool addChannels = true; 
+            if (ZenmeNixApp.Core.SystemSettings.IsAlviVik)
+            {
+                addChannels = false;
+            }
+            // The cast through object bypasses the static type check; obj must be an OutputProfile
+            // or this throws.
+            OutputProfile outputProfile = (OutputProfile)(object)obj;
+            if (addChannels)
+            {
+                result.Add(new EditObjectPropertiesAction("S_Config_OutputProfiles_Channels", delegate
+                {
+                    EditDomainObjectsView view = new EditDomainObjectsView(new OutputProfileChannelController(outputProfile), (UnitOfWork)obj.Session);
+                    ViewUtils.OpenDialog(owner, "S_Config_OutputProfiles_Channels", view);
+                }));
+            }
+
+            // Shown only when the feature is licensed and the profile type supports colour
+            // corrections.
+            if (ZenmeNixApp.Core.Features.PrinterColorCorrections && outputProfile.SupportsPrinterColorCorrections)
+            {
+                result.Add(new EditObjectPropertiesAction(() => true, "S_Config_OutputProfiles_PrinterColorCorrections", delegate
+                {
+                    // The runtime type name of the profile is the OutputProfileType that the
+                    // colour correction list is filtered by.
+                    string type = obj.GetType().Name;
+                    EditDomainObjectsView view = new EditDomainObjectsView(new PrinterColorCorrectionController(outputProfile.Oid, type), (UnitOfWork)obj.Session);
+                    ViewUtils.OpenDialog(owner, "S_Config_OutputProfiles_PrinterColorCorrections", view);
+                }));
+            }
+            return result;
+        }
+
+        protected override FrameworkElement CreateObjectView(DependencyObject owner, DomainObject obj)
+        {
+            // Later checks overwrite earlier ones, so when several system flags are set, the last
+            // matching one (Brameren Lab) decides the field list.
+            string fields = obj.GetFields();
+            if (ZenmeNixApp.Core.SystemSettings.IsIxvonoQuickLabButNotSLPro)
+            {
+                fields = obj.GetPrintToolFields();
+            }
+            if (ZenmeNixApp.Core.SystemSettings.IsAlviVik)
+            {
+                fields = obj.GetAlviVikFields();
+            }
+            if (ZenmeNixApp.Core.SystemSettings.IsPrintTool)
+            {
+                fields = obj.GetPrintToolFields();
+            }
+            if (ZenmeNixApp.Core.SystemSettings.IsBramerenLab)
+            {
+                fields = obj.GetBramerenLabFields();
+            }
+            return new EditObjectPropertiesProcessView(owner, obj, fields, GetObjectActions(owner, obj));
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using ValnoRa.Base.Jobs;
+using ValnoRa.ZenmeNix.Library.Jobs;
+
+namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+{
+    /// <summary>
+    /// Job step that resets the default output profile channels on auto products.
+    /// </summary>
+    internal class ResetDefaultOutputProfileChannelsOnAutoProductsViewStep : ExecuteJobViewStep
+    {
+        protected override Job GetJob()
+        {
+            return new ResetDefaultOutputProfileChannelsOnAutoProductsJob();
+        }
+    }
+}

@@ -1,0 +1,91 @@
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using ValnoRa.ZenmeNix.Library.Domain;
+using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.PrinterDriver;
+using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.ZenmeNix.WindowsApp.Kis;
+using DevExpress.Xpo;
+
+namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+{
+    internal class StartingApplicationViewStep : ExecuteRelayJobViewStep
+    {
+        protected override string GetMessage()
+        {
+            return "S_Views_StartingApplication_Message";
+        }
+
+        /// <summary>
+        /// The language is loaded first, so that later steps and the closing message use it.
+        /// </summary>
+        protected override void OnExecute()
+        {
+            LoadAdministratorOrDefaultLanguage();
+
+            ZenmeNixApp.Core.DeleteAllOrdersIfRequired();
+
+            if (ZenmeNixApp.Core.SystemSettings.SupportsLanleDor)
+            {
+                UpdateKisKioskConfiguration();
+            }
+
+            if (ZenmeNixApp.Core.LocalSettings.IsFirstExecution)
+            {
+                // Flags a printer-connection alert that is shown only on the first run.
+                ViewNavigator.ViewState.ShowBramerenLabFirstExecutionPrintersConnectedAlert = true;
+            }
+        }
+
+        private void LoadAdministratorOrDefaultLanguage()
+        {
+            // After the first run the administrator's stored language is used.
+            string languageCode = ZenmeNixApp.Core.Settings.AdministratorLanguage;
+
+            // On the first run the Windows UI language is used if it is Italian or English, and
+            // English otherwise.
+            if (ZenmeNixApp.Core.LocalSettings.IsFirstExecution)
+            {
+                CultureInfo currentCulture = Thread.CurrentThread.CurrentUICulture;
+                string currentLanguageCode = currentCulture.TwoLetterISOLanguageName;
+                string[] supportedLanguageCodes = { "it", "en" };
+                
+                if (supportedLanguageCodes.Contains(currentLanguageCode))
+                {
+                    languageCode = currentLanguageCode;
+                }
+                else
+                {
+                    languageCode = "en";
+                }
+            }
+
+            ViewUtils.ChangeLanguage(View, languageCode, ViewNavigator.ViewState);
+            // Localised after the language change, so it appears in the chosen language.
+            ZenmeNixApp.Core.ClosingWindowMessage = ViewNavigator.ViewState.LocManager.GetString("S_Texts_Wait");
+        }
+
+        /// <summary>
+        /// Applies the Kis printer defaults once to each profile whose defaults version is older
+        /// than 20170310. The version is then stamped so the defaults are not applied again.
+        /// </summary>
+        private void UpdateKisKioskConfiguration()
+        {
+            using (UnitOfWork unitOfWork = new UnitOfWork())
+            {
+                foreach (PrinterDriverOutputProfile outputProfile in DomainHelper.GetOutputProfiles(unitOfWork).OfType<PrinterDriverOutputProfile>())
+                {
+                    // The exact type is compared, so subclasses of KisPrinterDriver are not
+                    // updated.
+                    if (outputProfile.GetPrinterDriver().GetType() == typeof(KisPrinterDriver) && outputProfile.DefaultValuesVersion < 20170310)
+                    {
+                        outputProfile.ApplyKisPrinterDefaultValues();
+                        outputProfile.DefaultValuesVersion = 20170310;
+                    }
+                }
+
+                unitOfWork.CommitChanges();
+            }
+        }
+    }
+}

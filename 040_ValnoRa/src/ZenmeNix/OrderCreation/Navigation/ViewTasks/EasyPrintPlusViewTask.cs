@@ -1,0 +1,22 @@
+using ValnoRa.Base.WindowsApp.Navigation;
+using ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps;
+
+namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewTasks
+{
+    /// <summary>
+    /// Single-screen flow that always ends by cancelling the current order.
+    /// </summary>
+    internal class EasyPrintPlusViewTask : OrderViewTask
+    {
+        public override void AddViewSteps(System.Action<ViewStep<OrderViewState>> add)
+        {
+            add(new EasyPrintPlusViewStep());
+        }
+
+        public override ViewTask<OrderViewState> GetNextViewTask()
+        {
+            // Leaving this screen is treated as a cancellation, not a completed order.
+            return new CancelOrderViewTask(CancelOrderReason.Cancelled);
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.Base.Imaging;
+using ValnoRa.Base.WindowsApp.Navigation;
+
+namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
+{
+    public partial class TutorialView : UserControl
+    {
+        public TutorialView()
+        {
+            InitializeComponent();
+            this.MouseDown += WhenMouseDown;
+
+            TutorialImage.Source = ImagingUtils.GetBitmapImageOrNull(ZenmeNixApp.Core.FileSystemEntries.TutorialFile.FullName, enableReducing: true);
+        }
+        
+        /// <summary>
+        /// Any mouse press advances to the next view.
+        /// </summary>
+        private void WhenMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            // Null when this view is not hosted in a navigator; then the click does nothing.
+            ViewNavigator<OrderViewState> navigator = this.GetViewNavigator<OrderViewState>();
+
+            if (navigator != null)
+                navigator.ActivateNextView();
+        }
+    }
+}

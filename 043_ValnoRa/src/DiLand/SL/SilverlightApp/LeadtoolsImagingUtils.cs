@@ -1,0 +1,179 @@
+namespace ValnoRa.DiLand.SL.SilverlightApp
+{
+	public static class LeadtoolsImagingUtils
+	{
+		/// <summary>
+		/// Returns the factor that shrinks a pixelWidth x pixelHeight image, rotated by rotation
+		/// degrees, until it fits the unrotated frame. For example, 200x100 at 90 degrees gives
+		/// rotated half-extents of 50 and 100, so the result is 50/100 = 0.5. At 0 degrees the
+		/// result is 1.
+		/// </summary>
+		public static double CalculateConstraintScale(double rotation, double pixelWidth, double pixelHeight)
+		{
+			double num = System.Math.PI * rotation / 180.0;
+			double num2 = pixelWidth / 2.0;
+			double num3 = pixelHeight / 2.0;
+			double num4 = System.Math.Sqrt(num2 * num2 + num3 * num3);
+			// The two half-diagonals are rotated, and the larger projection of each gives the
+			// half-extents of the rotated bounding box.
+			double num5 = System.Math.Atan(num3 / num2);
+			double num6 = System.Math.Atan(num3 / -num2);
+			num5 += num;
+			num6 += num;
+			double num7 = System.Math.Abs(num4 * System.Math.Cos(num5));
+			double num8 = System.Math.Abs(num4 * System.Math.Sin(num5));
+			double num9 = System.Math.Abs(num4 * System.Math.Cos(num6));
+			double num10 = System.Math.Abs(num4 * System.Math.Sin(num6));
+			num7 = System.Math.Max(num7, num9);
+			num8 = System.Math.Max(num8, num10);
+			double num11 = num7 - num2;
+			double num12 = num8 - num3;
+			double num13;
+			// The axis that overflows more decides the scale.
+			if (num11 > num12)
+			{
+				num13 = num2 / num7;
+			}
+			else
+			{
+				num13 = num3 / num8;
+			}
+			return num13;
+		}
+
+		public static void ExtractEmbeddedThumbnail(string path, string destination)
+		{
+			// Any failure, including a missing thumbnail, is swallowed, and destination may be
+			// left unwritten.
+			try
+			{
+				using (ExifLib.ExifReader exifReader = new ExifLib.ExifReader(path))
+				{
+					byte[] jpegThumbnailBytes = exifReader.GetJpegThumbnailBytes();
+					System.IO.File.WriteAllBytes(destination, jpegThumbnailBytes);
+				}
+			}
+			catch
+			{
+			}
+		}
+
+		public static ImageInformation GetImageInformation(string path)
+		{
+			System.Windows.Size size = System.Windows.Size.Empty;
+			try
+			{
+				size = ValnoRa.Base.Imaging.ImageHeader.GetDimensions(path);
+			}
+			catch (System.Exception)
+			{
+				size = System.Windows.Size.Empty;
+			}
+			if (size.IsEmpty)
+			{
+				// Server calls share PrintSyncObject with PrepareImage, so they are serialized.
+				lock (DiLandApp.Core.PrintSyncObject)
+				{
+					size = DiLandApp.Core.Server.GetImageSize(path);
+				}
+			}
+			ImageInformation imageInformation = new ImageInformation
+			{
+				Width = (int)size.Width,
+				Height = (int)size.Height
+			};
+			// Missing EXIF data or a read failure leaves ExifRotation and DateTaken at their
+			// defaults, and the size is still returned.
+			try
+			{
+				using (ExifLib.ExifReader exifReader = new ExifLib.ExifReader(path))
+				{
+					ushort value;
+					exifReader.GetTagValue<ushort>(ExifLib.ExifTags.Orientation, out value);
+					System.DateTime dateTime;
+					exifReader.GetTagValue<System.DateTime>(ExifLib.ExifTags.DateTime, out dateTime);
+					imageInformation.ExifRotation = LeadtoolsImagingUtils.ConvertOrientationToAngle(value);
+					imageInformation.DateTaken = dateTime;
+				}
+			}
+			catch (System.Exception)
+			{
+			}
+			return imageInformation;
+		}
+
+		public static void PrepareImage(string input, string output, ImageCorrection correction)
+		{
+			// This adds AutoRedEye at 1.0, or forces it to 1.0, in the caller's own correction
+			// object.
+			if (DiLandApp.Core.Settings.AutoRedEyeCorrectionMode == ValnoRa.DiLand.SL.SilverlightApp.Domain.AutoRedEyeCorrectionMode.EnabledWithPreview)
+			{
+				ValnoRa.Base.Imaging.ImageCommand imageCommand = 
+					System.Linq.Enumerable.FirstOrDefault<ValnoRa.Base.Imaging.ImageCommand>(correction.Commands, (ValnoRa.Base.Imaging.ImageCommand c) => c.Effect == ValnoRa.Base.Imaging.ImageEffect.AutoRedEye);
+				if (imageCommand == null)
+				{
+					correction.Commands.Add(new ValnoRa.Base.Imaging.ImageCommand(ValnoRa.Base.Imaging.ImageEffect.AutoRedEye, 1.0));
+				}
+				else
+				{
+					imageCommand.Value = 1.0;
+				}
+			}
+			string text = output;
+			// The result is written to a .tmp sibling and replaces output only after
+			// ApplyImageCommands returns, so input and output can be the same path.
+			output = System.IO.Path.ChangeExtension(text, ".tmp");
+			string stringCommands = correction.GetStringCommands();
+			input.ToLower().EndsWith(".png");
+			lock (DiLandApp.Core.PrintSyncObject)
+			{
+				DiLandApp.Core.Server.ApplyImageCommands(stringCommands, input, output);
+			}
+			// File.Move fails when the target exists, so the old file is deleted first.
+			ValnoRa.Base.IO.FileUtils.SafeDeleteFile(text);
+			System.IO.File.Move(output, text);
+		}
+
+		public static System.Windows.Media.Imaging.WriteableBitmap sepia(this System.Windows.Media.Imaging.WriteableBitmap wp)
+		{
+			int[] array = new int[wp.Pixels.Length];
+			for (int i = 0; i < wp.Pixels.Length; i++)
+			{
+				uint num = (uint)wp.Pixels[i];
+				uint num2 = (num >> 24) & 255U;
+				uint num3 = (num >> 16) & 255U;
+				uint num4 = (num >> 8) & 255U;
+				uint num5 = num & 255U;
+				// The luma weights sum to 1024, so >>10 divides by 1024. White gives gray 255,
+				// which the 240/200/145 over 256 tint turns into 239,199,144. Alpha is kept.
+				uint num6 = (306U * num3 + 601U * num4 + 117U * num5) >> 10;
+				num3 = (num6 * 240U) >> 8;
+				num4 = (num6 * 200U) >> 8;
+				num5 = (num6 * 145U) >> 8;
+				array[i] = (int)num2 << 24 | (int)num3 << 16 | (int)num4 << 8 | (int)num5;
+			}
+			// This overwrites the bitmap's own pixels. The count is in bytes, four per int.
+			System.Buffer.BlockCopy(array, 0, wp.Pixels, 0, array.Length * 4);
+			return wp;
+		}
+
+		/// <summary>
+		/// Only orientations 3, 6 and 8 map to angles. Mirrored and unknown values give 0.
+		/// </summary>
+		private static int ConvertOrientationToAngle(ushort orientation)
+		{
+			ushort num = orientation;
+			switch (num)
+			{
+				case 3:
+					return 180;
+				case 6:
+					return 90;
+				case 8:
+					return 270;
+				default:
+					return 0;
+			}
+		}
+	}
+}

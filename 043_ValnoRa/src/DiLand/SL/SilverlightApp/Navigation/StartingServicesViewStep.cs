@@ -1,0 +1,19 @@
+using ValnoRa.DiLand.SL.SilverlightApp;
+using ValnoRa.DiLand.SL.SilverlightApp.Navigation;
+using ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views;
+using ValnoRa.DiLand.SL.ServerInterface.Common;
+using ValnoRa.DiLand.SL.ServerInterface.Common.Jobs;
+
+namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation
+{
+	// *************************************************************************
+	internal class StartingServicesViewStep : ExecuteRelayJobViewStep
+	{
+        // --------------------------------------------------------------------
+		protected override void OnExecute()
+		{
+            // No catch here, unlike Initialize in StartingApplicationViewStep.
+            DiLandApp.Core.StartServices();
+		}
+	}
+}

@@ -1,0 +1,12 @@
+namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
+{
+    /// <summary>
+    /// NotSupported is zero, so an unset strategy means cancelling is unsupported.
+    /// </summary>
+    public enum ExecuteJobViewCancelJobStrategy
+    {
+        NotSupported,
+        Continue,
+        CancelOperation,
+    }
+}

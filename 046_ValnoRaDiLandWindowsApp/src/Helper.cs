@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using System.Printing;
+using System.Windows;
+using System.Security.Cryptography;
+using System.Windows.Controls;
+using ValnoRa.Base.ComponentModel;
+using ValnoRa.Base.Extensions;
+using ValnoRa.Base.Lang;
+using ValnoRa.Base.Logging;
+using ValnoRa.Base.Plugins;
+using ValnoRa.Base.Utils;
+using ValnoRa.Base;
+using ValnoRa.DiLand.Library;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Printing;
+using ValnoRa.SDSystem.Library;
+using ThoughtWorks.QRCode.Codec;
+using ValnoRa.Base.Printing;
+
+namespace ValnoRa.DiLand.WindowsApp
+{
+	public static class Helper
+	{
+		/// <summary>
+		/// dep must lie inside a TabItem that is itself inside a TabControl. That tab is removed
+		/// from its control.
+		/// </summary>
+		public static void CloseTabItem(DependencyObject dep)
+		{
+			TabItem tabItem = WindowsUtils.FindAncestor<TabItem>(dep);
+			TabControl tabControl = WindowsUtils.FindAncestor<TabControl>(tabItem);
+
+			tabControl.Items.Remove(tabItem);
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace ValnoRa.DiLand.WindowsApp.Receipts.TextFormatters
+{
+    internal interface ITextFormatter
+    {
+        /// <summary>
+        /// Returns the text prepared for receipt output.
+        /// </summary>
+        string GetFormattedText(string text);
+    }
+}

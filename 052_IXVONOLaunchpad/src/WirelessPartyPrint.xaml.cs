@@ -1,0 +1,40 @@
+using System.Diagnostics;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace IXVONO.Launchpad
+{
+    /// <summary>
+    /// Interaction logic for WirelessPartyPrint.xaml
+    /// </summary>
+    public partial class WirelessPartyPrint : Window
+    {
+        public WirelessPartyPrint()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Starts the on-screen keyboard, found by name on the system path. Each click starts one
+        /// more process, and no handle is kept.
+        /// </summary>
+        private void btnKeybaord_Click(object sender, RoutedEventArgs e)
+        {
+            string strPath = "osk.exe";
+            Process myProcess = System.Diagnostics.Process.Start(strPath);
+        }
+
+        private void btnClose_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
+
+        /// <summary>
+        /// Loads the router's setup page once the window has been laid out.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            MainBrowser.Navigate(@"http://www.routerlogin.net");
+        }
+    }
+}
