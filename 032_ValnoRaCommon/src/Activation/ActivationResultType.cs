@@ -1,0 +1,9 @@
+namespace ValnoRa.Common.Activation
+{
+	public enum ActivationResultType
+	{
+		NonActivated,
+		Activated,
+		Demo
+	}
+}

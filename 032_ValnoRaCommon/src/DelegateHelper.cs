@@ -1,0 +1,43 @@
+using System;
+using System.ComponentModel;
+using System.Threading;
+
+namespace ValnoRa.Common
+{
+	public sealed class DelegateHelper
+	{
+		private DelegateHelper()
+		{
+		}
+
+		/// <summary>
+		/// Raises every handler without waiting for it: a handler whose target is a control is
+		/// posted to the control's thread, any other runs on a pool thread. A handler's exception
+		/// is swallowed so it cannot end the process.
+		/// </summary>
+		public static void AsyncProcessDelegate(Delegate del, object[] args)
+		{
+			foreach (Delegate handler in del.GetInvocationList())
+			{
+				ISynchronizeInvoke synch = handler.Target as ISynchronizeInvoke;
+				if (synch != null)
+				{
+					synch.BeginInvoke(handler, args);
+				}
+				else
+				{
+					ThreadPool.QueueUserWorkItem(delegate(object state)
+					{
+						try
+						{
+							handler.DynamicInvoke(args);
+						}
+						catch
+						{
+						}
+					});
+				}
+			}
+		}
+	}
+}
