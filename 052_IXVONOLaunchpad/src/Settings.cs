@@ -67,11 +67,9 @@ namespace IXVONO.Launchpad
             xmlDocument.XmlResolver = null;
             try
             {
-                // The path is built from the executable's directory, not from the current working
-                // directory.
-                file = new FileInfo(
-                       Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName)
-                       + FILENAME);
+                // The path is built from the application's folder (under Mono the main module is
+                // the runtime), not from the current working directory.
+                file = new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FILENAME));
 
                 xmlDocument.Load(file.FullName);
             }
@@ -115,9 +113,7 @@ namespace IXVONO.Launchpad
             xmlDocument.XmlResolver = null;
             try
             {
-                file = new FileInfo(
-                       Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName)
-                       + FILENAME);
+                file = new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FILENAME));
 
                 xmlDocument.Load(file.FullName);
             }

@@ -1,0 +1,54 @@
+using System;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
+using IXVONO.Launchpad;
+using Xunit;
+
+namespace Launchpad.Tests
+{
+	public class LaunchpadTests
+	{
+		[Fact]
+		public void AppSettingsGiveTheAdministratorPasswordThatTheDialogChecks()
+		{
+			string res = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Res");
+			Directory.CreateDirectory(res);
+			File.WriteAllText(Path.Combine(res, "AppSettings.xml"),
+				"<settings><AdministratorPassword>4321</AdministratorPassword><LoginTimeout>30</LoginTimeout><EnableDailyReboot>TRUE</EnableDailyReboot></settings>");
+			Settings.Instance.Reload();
+			Assert.Equal(30, Settings.Instance.GetInt(Settings.LoginTimeout));
+			Assert.True(Settings.Instance.GetBool(Settings.EnableDailyReboot));
+			Assert.Equal(-1, Settings.Instance.GetInt(Settings.SessionTimeout));
+			// dPassword accepts the input only when it equals this value (OKButton_Click).
+			Assert.True(Settings.Instance.ContainsKey(Settings.AdministratorPassword));
+			string systemPassword = Settings.Instance[Settings.AdministratorPassword].ToString();
+			Assert.True("4321" == systemPassword);
+			Assert.False("1234" == systemPassword);
+		}
+
+		[Fact]
+		public void SupportedLangsKeepIncludedLanguagesAndTakeTheDefault()
+		{
+			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xml");
+			File.WriteAllText(file, "<supported_langs>"
+				+ "<lang><default>False</default><langincluded>True</langincluded><iso_name>en-US</iso_name></lang>"
+				+ "<lang><default>True</default><langincluded>True</langincluded><iso_name>fr-FR</iso_name></lang>"
+				+ "<lang><default>False</default><langincluded>False</langincluded><iso_name>de-DE</iso_name></lang>"
+				+ "</supported_langs>");
+			// The constructor asks WPF whether it runs in the designer (no WPF under Mono), so the
+			// collection is made without it and Load reads the file as the constructor would.
+			Type t = typeof(Settings).Assembly.GetType("IXVONO.Launchpad.SupportedLangs");
+			object langs = FormatterServices.GetUninitializedObject(t);
+			typeof(ObservableCollection<SupportedLang>).GetConstructor(Type.EmptyTypes).Invoke(langs, null);
+			t.GetField("file", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(langs, new FileInfo(file));
+			t.GetMethod("Load", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(langs, null);
+			var list = (Collection<SupportedLang>)langs;
+			Assert.Equal(new[] { "en-US", "fr-FR" }, new[] { list[0].CultureInfo.Name, list[1].CultureInfo.Name });
+			Assert.Equal(2, list.Count);
+			Assert.Equal("fr-FR", ((SupportedLang)t.GetProperty("DefaultLang").GetValue(langs)).CultureInfo.Name);
+			Assert.Same(list[1], t.GetProperty("SelectedLang").GetValue(langs));
+		}
+	}
+}
