@@ -11,6 +11,7 @@ using ValnoRa.ZenmeNix.BioTools;
 
 namespace ValnoRa.ZenmeNix.NeurotecTools
 {
+    using Bio = ValnoRa.ZenmeNix.BioTools.Bio; // ValnoRa.Bio, built beside it, would hide the name
     public static class Program
     {
         static ManualResetEvent taskDoneEvent = new ManualResetEvent(false);

@@ -10,7 +10,6 @@ namespace ValnoRa.Bio
 	using Neurotec.Biometrics;
 	using Neurotec.Biometrics.Client;
 	using Neurotec.Licensing;		
-	using Neurotec.Media;
 
 	#region Enums
 

@@ -2,7 +2,6 @@ using Neurotec.Biometrics;
 using Neurotec.Biometrics.Client;
 using Neurotec.Images;
 using Neurotec.Licensing;
-using Neurotec.Media;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -404,7 +403,7 @@ namespace ValnoRa.ZenmeNix.BioTools
 							}
 							var image1 = face.Image.Crop((uint)Math.Floor(BackgroundAverageSampleArea1.X), (uint)Math.Floor(BackgroundAverageSampleArea1.Y), (uint)Math.Floor(BackgroundAverageSampleArea1.Width), (uint)Math.Floor(BackgroundAverageSampleArea1.Height));
 							var image2 = face.Image.Crop((uint)Math.Floor(BackgroundAverageSampleArea2.X), (uint)Math.Floor(BackgroundAverageSampleArea2.Y), (uint)Math.Floor(BackgroundAverageSampleArea2.Width), (uint)Math.Floor(BackgroundAverageSampleArea2.Height));
-							using (var bmp = Utils.MergeImages(image1.ToBitmap(), image2.ToBitmap()))
+							using (var bmp = Utils.MergeImages(new[] { image1.ToBitmap(), image2.ToBitmap() }))
 							{
 								res.BackgroundAverageColor = Utils.GetAverageColor(bmp);
 							}

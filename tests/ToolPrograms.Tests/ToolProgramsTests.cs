@@ -1,0 +1,80 @@
+using System;
+using System.Drawing;
+using System.IO;
+using Xunit;
+
+namespace ToolPrograms.Tests
+{
+	public class ToolProgramsTests
+	{
+		// Runs a program's Main with the given lines as its standard input and returns what it writes.
+		static string[] Run(Action main, params string[] input)
+		{
+			var stdin = Console.In;
+			var stdout = Console.Out;
+			var output = new StringWriter();
+			try
+			{
+				Console.SetIn(new StringReader(string.Join("\n", input) + "\n"));
+				Console.SetOut(output);
+				main();
+			}
+			finally
+			{
+				Console.SetIn(stdin);
+				Console.SetOut(stdout);
+			}
+			return output.ToString().Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
+		}
+
+		[Fact]
+		public void NeurotecToolsAnswersTheLicenceRefusalUntilExit()
+		{
+			string photo = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
+			using (var bmp = new Bitmap(40, 50))
+				bmp.Save(photo);
+			var replies = Run(() => ValnoRa.ZenmeNix.NeurotecTools.Program.Main(new string[0]),
+				"<Cmd Command=\"VerifyLicense\" />",
+				"<Cmd Command=\"Detect\" PathIn=\"" + photo + "\" FaceHeightMin=\"30\" FaceHeightMax=\"34\" />",
+				"<Cmd Command=\"Exit\" />",
+				"<Cmd Command=\"VerifyLicense\" />");
+			Assert.Equal(2, replies.Length);
+			Assert.Equal("<Data Licensed=\"false\" />", replies[0]);
+			// The engine ends the task as not activated; under Mono, which has no WPF, TaskResult
+			// (it holds a WPF Color) cannot load, and Detect answers with that exception instead.
+			Assert.Matches("TaskStatus=\"OperationNotActivated\"|PresentationCore", replies[1]);
+		}
+
+		[Fact]
+		public void FargoToolsAnswersEachCommandWithNoPrinter()
+		{
+			foreach (var command in new[] { "GetData", "Print\" FrontImagePath=\"front.png\" RearImagePath=\"", "WakeUp" })
+			{
+				var replies = Run(() => ValnoRa.Base.FargoNetAPITools.Program.Main(new string[0]),
+					"<Cmd Command=\"" + command + "\" PrinterName=\"Card\" />");
+				Assert.Single(replies);
+				Assert.StartsWith("<Data Exception=\"System.InvalidOperationException: No Fargo printer named 'Card' was found.", replies[0]);
+			}
+		}
+
+		[Fact]
+		public void HeadTopAndBackgroundUniformityAreFoundByColourDelta()
+		{
+			// A light grey background with a dark head from row 20, and a slightly bluer right half.
+			using (var bmp = new Bitmap(60, 60, System.Drawing.Imaging.PixelFormat.Format24bppRgb))
+			{
+				using (var g = Graphics.FromImage(bmp))
+				{
+					g.Clear(Color.FromArgb(240, 240, 240));
+					g.FillRectangle(new SolidBrush(Color.FromArgb(240, 240, 255)), 30, 0, 30, 60);
+					g.FillRectangle(Brushes.SaddleBrown, 25, 20, 10, 40);
+				}
+				var area = new Rectangle(0, 0, 60, 60);
+				Assert.Equal(20, ValnoRa.ZenmeNix.BioTools.FacePositionCalculator.GetDistanceFromTopToHead(bmp, area, 24, 5, new Rectangle(0, 0, 20, 20)));
+				Assert.Equal(int.MinValue, ValnoRa.ZenmeNix.BioTools.FacePositionCalculator.GetDistanceFromTopToHead(bmp, new Rectangle(0, 0, 20, 60), 24, 5));
+				Assert.InRange(ValnoRa.ZenmeNix.BioTools.BackgroundUniformityCalculator.GetBackgroundUniformity(bmp, new Rectangle(0, 0, 60, 18), Color.FromArgb(240, 240, 240), 20), 5, 15);
+				Assert.Equal(0, ValnoRa.ZenmeNix.BioTools.BackgroundUniformityCalculator.GetBackgroundUniformity(bmp, new Rectangle(0, 0, 60, 18), Color.Red, 5));
+			}
+		}
+	}
+}
