@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+namespace ServicePrinterSpooler.Contracts {
 /// <summary>
 ///    Classe de proxy permettant d'effectuer des appels pour le service WCF 'IPrinterSpoolerContract'. Ceci est le fichier de code généré.
 /// </summary>
@@ -172,7 +173,9 @@ public interface IPrinterSpoolerContractCallback {
     [System.ServiceModel.OperationContract(IsOneWay=true, Action="http://tempuri.org/IPrinterSpoolerContract/OnPrinterStatusChangedEventHandler")]
     void OnPrinterStatusChangedEventHandler(System.Guid printerGUID, CommonPrinter.EPrinterStatus eNewState);
 }
+}
 
+namespace ServiceConnectionManagement.Contracts {
 /// <summary>
 ///    Classe de proxy permettant d'effectuer des appels pour le service WCF 'IServiceConnectionManagementContract'. Ceci est le fichier de code généré.
 /// </summary>
@@ -221,7 +224,9 @@ public interface IServiceConnectionManagementContractCallback {
     [System.ServiceModel.OperationContract(IsOneWay=true, Action="http://tempuri.org/IServiceConnectionManagementContract/OnNetworkConnected")]
     void OnNetworkConnected(int context, bool bResult);
 }
+}
 
+namespace ServiceIOBoard.Contracts {
 /// <summary>
 ///    Classe de proxy permettant d'effectuer des appels pour le service WCF 'IServiceIOBoardContract'. Ceci est le fichier de code généré.
 /// </summary>
@@ -284,6 +289,7 @@ public interface IServiceIOBoardContractCallback {
     
     [System.ServiceModel.OperationContract(IsOneWay=true, Action="http://tempuri.org/IServiceIOBoardContract/OnIoBoardSwitchChanged")]
     void OnIoBoardSwitchChanged(int switchId, bool bSuccess);
+}
 }
 
 /// <summary>

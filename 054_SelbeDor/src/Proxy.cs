@@ -3,6 +3,7 @@ using System.ServiceModel;
 using System.Threading.Tasks;
 
 
+namespace ServiceMoneygram.Contracts {
 [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
 [ServiceContractAttribute(ConfigurationName="IMoneygramUIContract", CallbackContract=typeof(IMoneygramUIContractCallback), SessionMode=SessionMode.Required)]
 public interface IMoneygramUIContract
@@ -50,4 +51,5 @@ public interface IMoneygramUIContractCallback
     
     [OperationContractAttribute(IsOneWay=true, Action="http://tempuri.org/IMoneygramUIContract/Exit")]
     void Exit(System.Tuple<System.DateTime, double>[] Statistics);
+}
 }

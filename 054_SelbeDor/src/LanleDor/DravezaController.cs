@@ -58,11 +58,11 @@ namespace LanleDor
 
         #region events
 
-        public event EventHandler<DravezaMoneyInsertedEventArgs> MoneyInserted;
+        public event EventHandler<KisMoneyInsertedEventArgs> MoneyInserted;
 
-        public event EventHandler<DravezaMoneyInsertedEventArgs> MoneyCashbacked;
+        public event EventHandler<KisMoneyInsertedEventArgs> MoneyCashbacked;
 
-        public event EventHandler<DravezaStatusChangedEventArgs> StatusChanged;
+        public event EventHandler<KisStatusChangedEventArgs> StatusChanged;
 
         public event EventHandler PaymentFinished;
 
@@ -590,7 +590,7 @@ namespace LanleDor
 
             switch(tool)
             {
-                case EDravezaTool.TicketZTool:
+                case EDravezaTool.TicketZ:
                     exePath = Path.Combine(PathFacilities.Instance.GetBinariesPath(), "Base", "Internals", "IhmTech", "TicketZ", "TicketZ.exe");
                     this.RunWindowsProcess(exePath, "", "", Path.GetDirectoryName(exePath), waitExit);
                     break;
@@ -762,7 +762,7 @@ namespace LanleDor
 
             if (this.StatusChanged != null)
             {
-                this.StatusChanged(this, new DravezaStatusChangedEventArgs(newStatus));
+                this.StatusChanged(this, new KisStatusChangedEventArgs(newStatus));
             }
         }
 
@@ -774,7 +774,7 @@ namespace LanleDor
             {
                 // The double amount is converted to decimal for the event args. The original
                 // session number is only logged.
-                this.MoneyInserted(this, new DravezaMoneyInsertedEventArgs((decimal)amount, deviceType));
+                this.MoneyInserted(this, new KisMoneyInsertedEventArgs((decimal)amount, deviceType));
             }
         }
 
@@ -784,7 +784,7 @@ namespace LanleDor
 
             if (this.MoneyCashbacked != null)
             {
-                this.MoneyCashbacked(this, new DravezaMoneyInsertedEventArgs((decimal)amount, deviceType));
+                this.MoneyCashbacked(this, new KisMoneyInsertedEventArgs((decimal)amount, deviceType));
             }
         }
 

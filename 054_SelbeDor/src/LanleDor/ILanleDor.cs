@@ -51,14 +51,14 @@ namespace LanleDor
         bool DisableAllIODevices();
         void StartDecurlingSystem();
         void StopDecurlingSystem();
-        event EventHandler<DravezaJobPrintedEventArgs> JobPrinted;
+        event EventHandler<KisJobPrintedEventArgs> JobPrinted;
         bool CanPrintFormat(string format);
         List<Printer> GetPrinters();
         void Print(List<PrintJob> jobs);
-        event EventHandler<DravezaMoneyInsertedEventArgs> MoneyInserted;
-        event EventHandler<DravezaMoneyInsertedEventArgs> MoneyCashedback;
+        event EventHandler<KisMoneyInsertedEventArgs> MoneyInserted;
+        event EventHandler<KisMoneyInsertedEventArgs> MoneyCashedback;
         event EventHandler PaymentFinished;
-        event EventHandler<DravezaStatusChangedEventArgs> StatusChanged;
+        event EventHandler<KisStatusChangedEventArgs> StatusChanged;
 
 
         /// <summary>

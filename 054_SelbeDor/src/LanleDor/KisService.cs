@@ -9,7 +9,7 @@ namespace LanleDor
     /// </summary>
     public class LanleDor : ILanleDor
     {
-        private readonly KisController _kisController;
+        private readonly DravezaController _kisController;
         private readonly SelbeDor.Model.PaymentConfiguratorModel _paymentConfigurator;
         private SelbeDor.Model.ModelLogger Logger { get; set; }
 
@@ -36,7 +36,7 @@ namespace LanleDor
             // logged while the controller and its event hookups are being set up can be written.
             Logger = SelbeDor.Model.ModelLogger.Instance;
             Logger.Initialize();
-            _kisController = new KisController();
+            _kisController = new DravezaController();
             _kisController.StatusChanged += WhenStatusChanged;
             _kisController.MoneyInserted += WhenMoneyInserted;
             _kisController.MoneyCashbacked += WhenMoneyCashedback;
@@ -266,7 +266,7 @@ namespace LanleDor
         /// Execute a executable of the following list.
         /// </summary>
         /// <param name="tool">A list of executables able to start</param>
-        public void RunTool(EKisTool tool, bool waitExit = false) { _kisController.RunTool(tool, waitExit); }
+        public void RunTool(EDravezaTool tool, bool waitExit = false) { _kisController.RunTool(tool, waitExit); }
         #endregion
 
         #region Configurator
@@ -321,7 +321,7 @@ namespace LanleDor
         #region Events calls
 
         /// <summary>
-        /// Redirection of the statusChanged event from KisController
+        /// Redirection of the statusChanged event from DravezaController
         /// </summary>
         /// <param name="sender"> The object of the sender</param>
         /// <param name="e">The status event type</param>
@@ -338,7 +338,7 @@ namespace LanleDor
         }
 
         /// <summary>
-        /// Redirection of the MoneyInserted event from KisController
+        /// Redirection of the MoneyInserted event from DravezaController
         /// </summary>
         /// <param name="sender"> The object of the sender</param>
         /// <param name="e">The MoneyInserted variables</param>
@@ -353,7 +353,7 @@ namespace LanleDor
         }
 
         /// <summary>
-        /// Redirection of the MoneyCashedback event from KisController
+        /// Redirection of the MoneyCashedback event from DravezaController
         /// </summary>
         /// <param name="sender"> The object of the sender</param>
         /// <param name="e">The MoneyCashedback variables</param>
@@ -368,7 +368,7 @@ namespace LanleDor
         }
 
         /// <summary>
-        /// Redirection of the PaymentFinished event from KisController
+        /// Redirection of the PaymentFinished event from DravezaController
         /// </summary>
         /// <param name="sender"> The object of the sender</param>
         /// <param name="eUnused">The PaymentFinished variables</param>

@@ -1,3 +1,4 @@
+namespace ServicePaymentManagement.Contracts {
 [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
 [System.ServiceModel.ServiceContractAttribute(ConfigurationName="IServicePaymentManagementContract", CallbackContract=typeof(IServicePaymentManagementContractCallback), SessionMode=System.ServiceModel.SessionMode.Required)]
 public interface IServicePaymentManagementContract {
@@ -81,6 +82,7 @@ public interface IServicePaymentManagementContractCallback {
     
     [System.ServiceModel.OperationContractAttribute(IsOneWay=true, Action="http://tempuri.org/IServicePaymentManagementContract/PaymentOnMoneyRefunded")]
     void PaymentOnMoneyRefunded(ulong Session, string deviceType, ulong Amount);
+}
 }
 
 namespace LanleDor

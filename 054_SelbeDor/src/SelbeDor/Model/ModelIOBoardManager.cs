@@ -4,6 +4,7 @@ namespace SelbeDor.Model
     using System.ServiceModel;
     using System.Threading;
     using IOBoard;
+    using ServiceIOBoard.Contracts;
 
     //----------------------------------------------------------------------------
     // Model which manage the io board with io board services

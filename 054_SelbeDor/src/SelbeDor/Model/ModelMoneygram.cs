@@ -5,6 +5,7 @@ namespace SelbeDor.Model
     using System.Linq;
     using LanleDor;
     using LanleDor.Models.Moneygram;
+    using ServiceMoneygram.Contracts;
 
     //----------------------------------------------------------------------------
     // Model which manage the moneygram exchange rate with moneygram services

@@ -5,8 +5,9 @@ using Toolkit;
 using ServicePaymentManagement;
 using System.ServiceModel;
 using ServicePaymentManagement.Contract;
+using ServicePaymentManagement.Contracts;
+using EPaymentType = ServicePaymentManagement.Contract.EPaymentType;
 using LanleDor;
-using DravezaXMLPatcher;
 using System.Threading;
 using Toolbox;
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Drawing;
 using System.ServiceModel;
 using PrinterSpoolerWCFServer;
+using ServicePrinterSpooler.Contracts;
 using System.Drawing.Printing;
 using System.IO;
 using Toolbox;
@@ -23,7 +24,7 @@ namespace SelbeDor.Model
     public class ModelPrinter : IModelBase, IModelPrinter, IPrinterSpoolerContractCallback
     {
         #region Events
-        public event EventHandler<DravezaJobPrintedEventArgs> JobPrinted;
+        public event EventHandler<KisJobPrintedEventArgs> JobPrinted;
         public event PrintingFinishedHandler OnPrintingFinishedEvent;
         #endregion
 
@@ -343,7 +344,7 @@ namespace SelbeDor.Model
                 }
                 if (printJobId != null)
                 {
-                    JobPrinted(this, new DravezaJobPrintedEventArgs(printJobId));
+                    JobPrinted(this, new KisJobPrintedEventArgs(printJobId));
                 }
             }
         }
@@ -555,7 +556,7 @@ namespace SelbeDor.Model
                 Toolkit.DravezaImage image2 = new Toolkit.DravezaImage(image);
                 // The job is recorded and sent only when the 24-bit BMP was written; otherwise the
                 // run is reported failed, with the job left added to the spooler.
-                if (image2.Save(printFilePath, Toolkit.EImageFormat.BMP, 24))
+                if (image2.Save(printFilePath, Toolkit.DravezaImage.EImageFormat.Bmp, 24))
                 {
 
                     ProductPrintInfos info = new ProductPrintInfos()
@@ -673,7 +674,7 @@ namespace SelbeDor.Model
                     Toolkit.DravezaImage image2 = new Toolkit.DravezaImage(image);
                     // An image that fails to save is skipped silently; its job stays added to the
                     // spooler but is not in m_jobsList.
-                    if (image2.Save(printFilePath, Toolkit.EImageFormat.BMP, 24))
+                    if (image2.Save(printFilePath, Toolkit.DravezaImage.EImageFormat.Bmp, 24))
                     {
                         ProductPrintInfos info = new ProductPrintInfos()
                         {
@@ -759,7 +760,7 @@ namespace SelbeDor.Model
                         (int)newWidth,
                         (int)newHeight)
                     );
-                image.Save(outputBMPImagePath, Toolkit.EImageFormat.BMP, 24);
+                image.Save(outputBMPImagePath, Toolkit.DravezaImage.EImageFormat.Bmp, 24);
             }
         }
 
