@@ -21,7 +21,7 @@ namespace AxDravaZa {
         /// <summary>
         /// This stays null until AttachInterfaces succeeds. Every guard in this class tests it.
         /// </summary>
-        private _FolderTreeview ocx;
+        private FolderTreeview___v0 ocx;
         
         private AxFolderTreeviewEventMulticaster eventMulticaster;
         
@@ -680,7 +680,7 @@ namespace AxDravaZa {
             if ((this.ocx == null)) {
                 throw new AxHost.InvalidActiveXStateException("get_CheckBoxes", AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            return this.ocx.CheckBoxes;
+            return this.ocx.get_CheckBoxes();
         }
         
         /// <summary>
@@ -705,8 +705,8 @@ namespace AxDravaZa {
             temp0[1] = System.Reflection.Missing.Value;
             temp0[2] = System.Reflection.Missing.Value;
             object[] paramsArray = temp0;
-            System.Type types = typeof(_FolderTreeview);
-            // GetMethod("HitTest") must find exactly one method on _FolderTreeview. If the
+            System.Type types = typeof(FolderTreeview___v0);
+            // GetMethod("HitTest") must find exactly one method on FolderTreeview___v0. If the
             // interface ever had two HitTest overloads, this lookup would throw an
             // AmbiguousMatchException.
             System.Reflection.MethodInfo mi = types.GetMethod("HitTest");
@@ -791,10 +791,10 @@ namespace AxDravaZa {
         
         protected override void AttachInterfaces() {
             try {
-                // If GetOcx fails or returns something that is not a _FolderTreeview, the
+                // If GetOcx fails or returns something that is not a FolderTreeview___v0, the
                 // exception is swallowed and ocx stays null. From then on every guarded member
                 // throws InvalidActiveXStateException instead of reaching the control.
-                this.ocx = ((_FolderTreeview)(this.GetOcx()));
+                this.ocx = ((FolderTreeview___v0)(this.GetOcx()));
             }
             catch (System.Exception ) {
             }

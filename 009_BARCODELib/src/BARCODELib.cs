@@ -383,6 +383,12 @@ namespace BARCODELib {
         [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
         [DispId(-552)]
         public virtual extern void AboutBox();
+        public virtual extern event _DBarcodeEvents_TypeChangeEventHandler TypeChange;
+        public virtual extern event _DBarcodeEvents_TextChangeEventHandler TextChange;
+        public virtual extern event _DBarcodeEvents_ClickInEventHandler ClickIn;
+        public virtual extern event _DBarcodeEvents_AutoTypeChangeEventHandler AutoTypeChange;
+        public virtual extern event _DBarcodeEvents_ShowTextChangeEventHandler ShowTextChange;
+        public virtual extern event _DBarcodeEvents_PrintFixChangeEventHandler PrintFixChange;
     }
     /// <summary>
     /// Values are not in declaration order and have gaps. A new member needs a value not used here,

@@ -99,6 +99,8 @@ namespace DravaZa
 	[ComImport]
 	public class FolderTreeviewClass : _FolderTreeview, FolderTreeview, __FolderTreeview_Event
 	{
+		[SpecialName]
+		public virtual extern void _VtblGap7_482();
 		/// <summary>
 		/// The negative ids here and on Appearance, Enabled and BorderStyle are the standard OLE
 		/// dispatch ids. Containers find these members by id, so the ids must not change.

@@ -5,11 +5,10 @@ namespace DravaZa
 	#pragma warning disable CS1591
 	
     /// <summary>
-    /// TypeLibType 16 marks each handler delegate hidden. ComVisible(false) keeps it out of any
-    /// type library exported from this assembly.
+    /// ComVisible(false) keeps each handler delegate out of any type library exported from this
+    /// assembly.
     /// </summary>
     [ComVisible(false)]
-    [TypeLibType(((short)(16)))]
     public delegate void __FolderTreeview_ClickEventHandler();
     
     /// <summary>
@@ -18,11 +17,9 @@ namespace DravaZa
     /// from the one sent after it.
     /// </summary>
     [ComVisible(false)]
-    [TypeLibType(((short)(16)))]
     public delegate void __FolderTreeview_CollapseEventHandler([In, Out, MarshalAs(UnmanagedType.Interface)] ref Folder Folder, [In, Out] ref bool PreCollapse, [In, Out] ref bool Cancel);
     
     [ComVisible(false)]
-    [TypeLibType(((short)(16)))]
     public delegate void __FolderTreeview_DblClickEventHandler();
     
     /// <summary>
@@ -30,15 +27,12 @@ namespace DravaZa
     /// cannot treat them as pointers without truncating them.
     /// </summary>
     [ComVisible(false)]
-    [TypeLibType(((short)(16)))]
     public delegate void __FolderTreeview_EnumContentsProcEventHandler([In, Out] ref int pidlAbsolute, [In, Out] ref int pidlRelative, [In, Out] ref bool DontFreePidls, [In, Out] ref bool Continue);
     
     [ComVisible(false)]
-    [TypeLibType(((short)(16)))]
     public delegate void __FolderTreeview_ExpandEventHandler([In, Out, MarshalAs(UnmanagedType.Interface)] ref Folder Folder, [In, Out] ref bool PreExpand, [In, Out] ref bool Cancel);
     
     [ComVisible(false)]
-    [TypeLibType(((short)(16)))]
     public delegate void __FolderTreeview_FolderClickEventHandler([In, Out, MarshalAs(UnmanagedType.Interface)] ref Folder Folder, [In, Out] ref ftvHitTestConstants Location);
     
     /// <summary>
@@ -46,11 +40,9 @@ namespace DravaZa
     /// ftvFolderUpdateConstants flag values.
     /// </summary>
     [ComVisible(false)]
-    [TypeLibType(((short)(16)))]
     public delegate void __FolderTreeview_FolderUpdateEventHandler([In, Out, MarshalAs(UnmanagedType.BStr)] ref string FolderName, [In, Out] ref ftvFolderUpdateConstants EventID);
     
     [ComVisible(false)]
-    [TypeLibType(((short)(16)))]
     public delegate void __FolderTreeview_HScrollEventHandler();
     
     /// <summary>
@@ -58,15 +50,12 @@ namespace DravaZa
     /// mouse events.
     /// </summary>
     [ComVisible(false)]
-    [TypeLibType(((short)(16)))]
     public delegate void __FolderTreeview_KeyDownEventHandler([In, Out] ref short KeyCode, [In, Out] ref short Shift);
     
     [ComVisible(false)]
-    [TypeLibType(((short)(16)))]
     public delegate void __FolderTreeview_KeyPressEventHandler([In, Out] ref short KeyAscii);
     
     [ComVisible(false)]
-    [TypeLibType(((short)(16)))]
     public delegate void __FolderTreeview_KeyUpEventHandler([In, Out] ref short KeyCode, [In, Out] ref short Shift);
     
     /// <summary>
@@ -74,15 +63,12 @@ namespace DravaZa
     /// whole pixels.
     /// </summary>
     [ComVisible(false)]
-    [TypeLibType(((short)(16)))]
     public delegate void __FolderTreeview_MouseDownEventHandler([In, Out] ref short Button, [In, Out] ref short Shift, [In, Out] ref float x, [In, Out] ref float y);
     
     [ComVisible(false)]
-    [TypeLibType(((short)(16)))]
     public delegate void __FolderTreeview_MouseMoveEventHandler([In, Out] ref short Button, [In, Out] ref short Shift, [In, Out] ref float x, [In, Out] ref float y);
     
     [ComVisible(false)]
-    [TypeLibType(((short)(16)))]
     public delegate void __FolderTreeview_MouseUpEventHandler([In, Out] ref short Button, [In, Out] ref short Shift, [In, Out] ref float x, [In, Out] ref float y);
     
     /// <summary>
@@ -90,11 +76,9 @@ namespace DravaZa
     /// PreChange marks the notice sent before the selection moves.
     /// </summary>
     [ComVisible(false)]
-    [TypeLibType(((short)(16)))]
     public delegate void __FolderTreeview_SelectionChangeEventHandler([In, Out, MarshalAs(UnmanagedType.Interface)] ref Folder Folder, [In, Out] ref bool PreChange, [In, Out] ref bool Cancel);
     
     [ComVisible(false)]
-    [TypeLibType(((short)(16)))]
     public delegate void __FolderTreeview_VScrollEventHandler();
     
     /// <summary>
