@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Security.Cryptography;
-using JeffWilcox.Utilities.Silverlight;
 using ValnoRa.Base.SL.Compatibility;
 using ValnoRa.Base.Utils;
 
@@ -160,7 +159,7 @@ namespace ValnoRa.Base {
 			const double base10 = 10.0;
 			foreach (byte number in utf8hash) {
 				double div = Convert.ToDouble(number) * base10 / 255.0;
-				div = MathUtils.Truncate(div);
+				div = Math.Truncate(div);
 				if (div == base10) {
 					div = 0;
 				}

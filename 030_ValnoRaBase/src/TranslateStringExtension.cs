@@ -2,7 +2,7 @@
 
 using System;
 using System.Windows.Markup;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 
 #endregion
 

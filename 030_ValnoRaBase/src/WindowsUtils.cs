@@ -3,16 +3,13 @@ using System.ComponentModel;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Controls;
-using ImageTools;
-using ImageTools.IO;
-using ImageTools.IO.Png;
-using ImageTools.IO.Jpeg;
 using ValnoRa.Base.IO;
 
 using ValnoRa.Base.Utils;
@@ -62,11 +59,10 @@ namespace ValnoRa.Base
             double bitmapHeight = (double.IsNaN(element.Height) ? element.ActualHeight : element.Height) / 96 * dpiY;
             
             // The casts truncate fractions, so 100.9 becomes 100 pixels.
-            WriteableBitmap image = new WriteableBitmap((int)bitmapWidth, (int)bitmapHeight);
-            // The identity scale draws the element at its layout size; it does not stretch the
-            // content to the dpi-derived bitmap size.
-            image.Render(element, new ScaleTransform { ScaleX = 1, ScaleY = 1 }); 
-            image.Invalidate();
+            // At 96 dpi the element is drawn at its layout size; it does not stretch the content
+            // to the dpi-derived bitmap size.
+            RenderTargetBitmap image = new RenderTargetBitmap((int)bitmapWidth, (int)bitmapHeight, 96, 96, PixelFormats.Pbgra32);
+            image.Render(element);
 
             return image;
         }
@@ -107,7 +103,7 @@ namespace ValnoRa.Base
         /// </summary>
         public static void SaveToFileWithWatermark(this FrameworkElement element, int dpiX, int dpiY, string path, string watermark, int quality = 100)
         {
-            JpegEncoder encoder = new JpegEncoder { Quality = quality };
+            JpegBitmapEncoder encoder = new JpegBitmapEncoder { QualityLevel = quality };
             SaveToFileWithEncoder(element, dpiX, dpiY, path, watermark, encoder);
         }
 
@@ -119,9 +115,49 @@ namespace ValnoRa.Base
 
         public static void SaveToFileAsPng(this FrameworkElement element, int dpiX, int dpiY, string path)
         {
-            PngEncoder encoder = new PngEncoder();
+            PngBitmapEncoder encoder = new PngBitmapEncoder();
             SaveToFileWithEncoder(element, dpiX, dpiY, path, null, encoder);
         }
+
+        public static void SaveToFileAsBmp(this FrameworkElement element, int dpiX, int dpiY, string path)
+        {
+            SaveToFileWithEncoder(element, dpiX, dpiY, path, null, new BmpBitmapEncoder());
+        }
+
+        /// <summary>
+        /// Shows or hides the Windows taskbar.
+        /// </summary>
+        public static void ShowOrHideTaskbar(bool show)
+        {
+            ShowWindow(FindWindow("Shell_TrayWnd", null), show ? 5 : 0);
+        }
+
+        /// <summary>
+        /// Removes every tablet device from WPF's stylus input, so touch screens send plain mouse
+        /// and touch input.
+        /// </summary>
+        public static void DisableWPFTabletSupport()
+        {
+            var devices = System.Windows.Input.Tablet.TabletDevices;
+            if (devices.Count > 0)
+            {
+                var stylusLogic = typeof(System.Windows.Input.InputManager).InvokeMember("StylusLogic", System.Reflection.BindingFlags.GetProperty | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, System.Windows.Input.InputManager.Current, null);
+                if (stylusLogic != null)
+                {
+                    var stylusLogicType = stylusLogic.GetType();
+                    while (devices.Count > 0)
+                    {
+                        stylusLogicType.InvokeMember("OnTabletRemoved", System.Reflection.BindingFlags.InvokeMethod | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, stylusLogic, new object[] { (uint)0 });
+                    }
+                }
+            }
+        }
+
+        [DllImport("user32.dll")]
+        private static extern IntPtr FindWindow(string className, string windowName);
+
+        [DllImport("user32.dll")]
+        private static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
 
         /// <summary>
         /// The walk follows content properties, not VisualTreeHelper. Only Border, ContentControl,
@@ -157,7 +193,7 @@ namespace ValnoRa.Base
             if (dependencyObject is UserControl)
             {
                 UserControl userControl = (UserControl)dependencyObject;
-                DependencyObject ctrl = userControl.Content;
+                DependencyObject ctrl = userControl.Content as DependencyObject;
                 if (ctrl != null)
                 {
                     GetVisualChildrenInternal(ctrl, result);
@@ -196,7 +232,7 @@ namespace ValnoRa.Base
         /// path is replaced only after encoding has finished. The size comes from Width and Height,
         /// not ActualWidth or ActualHeight.
         /// </summary>
-        private static void SaveToFileWithEncoder(this FrameworkElement element0, int dpiX, int dpiY, string path, string watermark, IImageEncoder encoder)
+        private static void SaveToFileWithEncoder(this FrameworkElement element0, int dpiX, int dpiY, string path, string watermark, BitmapEncoder encoder)
         {
             double bitmapWidth = element0.Width / 96 * dpiX;
             double bitmapHeight = element0.Height / 96 * dpiY;
@@ -243,14 +279,10 @@ namespace ValnoRa.Base
                 element = element0;
             }
 
-            // When running out of browser, the element is hosted as window content while it is
-            // laid out and rendered. It is detached again after rendering.
-            Window parent = null;
-            if (Application.Current.IsRunningOutOfBrowser)
-            {
-                parent = new Window();
-                parent.Content = element;
-            }
+            // The element is hosted as window content while it is laid out and rendered. It is
+            // detached again after rendering.
+            Window parent = new Window();
+            parent.Content = element;
 
             // Top-left alignment makes the arranged element start at the origin of the destination
             // rectangle.
@@ -260,57 +292,34 @@ namespace ValnoRa.Base
             element.Arrange(destrect);
             element.UpdateLayout();
             
-            WriteableBitmap image = new WriteableBitmap((int)bitmapWidth, (int)bitmapHeight);
-            image.Render(element, new ScaleTransform()); 
-            image.Invalidate();
+            RenderTargetBitmap image = new RenderTargetBitmap((int)bitmapWidth, (int)bitmapHeight, 96, 96, PixelFormats.Pbgra32);
+            image.Render(element);
 
             // The image is converted on the calling thread, before the element is detached from
             // its host window.
-            ExtendedImage extendedImage = image.ToImage();
+            encoder.Frames.Add(BitmapFrame.Create(image));
 
             if (parent != null)
             {
                 parent.Content = null;
             }
 
-            // With elevated permissions, the file is written to disk on a background task, so this
-            // method returns before the file exists.
-            if (Application.Current.HasElevatedPermissions)
+            // The encoder belongs to the calling thread, so the file is written before this method
+            // returns. ChangeExtension turns "photo.jpg" into "photo.tmp".
+            string tempPath = Path.ChangeExtension(path, ".tmp");
+            using (var stream = File.OpenWrite(tempPath))
             {
-                Task.Factory.StartNew(() =>
-                {
-                    // ChangeExtension turns "photo.jpg" into "photo.tmp".
-                    string tempPath = Path.ChangeExtension(path, ".tmp");
-                    using (var stream = File.OpenWrite(tempPath))
-                    {
-                        encoder.Encode(extendedImage, stream);
-                        stream.Close();
-                    }
-
-                    // File.Move fails when the destination exists, so any existing file is deleted
-                    // first.
-                    if (File.Exists(path))
-                    {
-                        File.Delete(path);
-                    }
-
-                    File.Move(tempPath, path);
-                });
+                encoder.Save(stream);
+                stream.Close();
             }
-            else
+
+            // File.Move fails when the destination exists, so any existing file is deleted first.
+            if (File.Exists(path))
             {
-                // Without elevated permissions, the path refers to isolated storage and the write
-                // completes before the method returns.
-                string tempPath = Path.ChangeExtension(path, ".tmp");
-                SafeIsolatedStorage.Current.Write(tempPath, s => encoder.Encode(extendedImage, s));
-
-                if (SafeIsolatedStorage.Current.FileExists(path))
-                {
-                    SafeIsolatedStorage.Current.DeleteFile(path);
-                }
-
-                SafeIsolatedStorage.Current.MoveFile(tempPath, path);
+                File.Delete(path);
             }
+
+            File.Move(tempPath, path);
         }
     }
 }

@@ -1,4 +1,3 @@
-using ValnoRa.Base.Extensions;
 using ValnoRa.Base.Utils;
 using System.Collections.Generic;
 using System.Reflection;

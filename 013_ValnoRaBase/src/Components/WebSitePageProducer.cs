@@ -5,8 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Xml.Xsl;
-using ValnoRa.Base.Extensions;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 
 namespace ValnoRa.Base.Components
 {

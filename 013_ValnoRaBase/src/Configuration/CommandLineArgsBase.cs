@@ -1,5 +1,4 @@
 using ValnoRa.Base.ComponentModel;
-using ValnoRa.Base.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -104,7 +104,7 @@ namespace ValnoRa.Base.Controls
 
         protected virtual void OnPropertyChanged(string propertyName)
         {
-            propertyChanged.InvokeAsync(this, new PropertyChangedEventArgs(propertyName));
+            DelegateUtils.InvokeAsync(propertyChanged, this, new PropertyChangedEventArgs(propertyName));
         }
 
         protected virtual void OnUnloaded()

@@ -1,9 +1,7 @@
 using System.Windows;
-using ValnoRa.Base.Input;
 using System.Resources;
 using System.IO;
 using Microsoft.Win32;
-using ValnoRa.Base.Printing;
 using System.Printing;
 using ValnoRa.Base.Utils;
 

@@ -5,7 +5,6 @@ using System.Drawing.Imaging;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows;
-using ExtensionMethods;
 using ValnoRa.Base.Logging;
 
 namespace ValnoRa.Base.Imaging

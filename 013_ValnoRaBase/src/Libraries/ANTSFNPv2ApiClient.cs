@@ -266,14 +266,14 @@ namespace ValnoRa.Base.Libraries
             var content = new MimePart("application/octet-stream")
             {
                 ContentTransferEncoding = ContentEncoding.Binary,
-                ContentObject = new ContentObject(zipFileStream, ContentEncoding.Default),
+                Content = new MimeContent(zipFileStream, ContentEncoding.Default),
             };
             message.Body = content;
             var certificate = new System.Security.Cryptography.X509Certificates.X509Certificate2(certificateData);
             // Only AES-128 is offered, so the content is encrypted with that algorithm for this
             // single recipient.
             var recipient = new CmsRecipient(certificate, SubjectIdentifierType.IssuerAndSerialNumber) {
-                EncryptionAlgorithms = new EncryptionAlgorithm[] { EncryptionAlgorithm.Aes128 }
+                EncryptionAlgorithms = new MimeKit.Cryptography.EncryptionAlgorithm[] { MimeKit.Cryptography.EncryptionAlgorithm.Aes128 }
             };
             var recipients = new CmsRecipientCollection();
             recipients.Add(recipient);

@@ -128,14 +128,14 @@ namespace ValnoRa.Base.Libraries
       var payloadBody = new MimePart("application/octet-stream")
       {
         ContentTransferEncoding = ContentEncoding.Binary,
-        ContentObject = new ContentObject(zipStream, ContentEncoding.Default)
+        Content = new MimeContent(zipStream, ContentEncoding.Default)
       };
       message.Body = payloadBody;
 
       var certificate = new X509Certificate2(certificateData);
       var recipient = new CmsRecipient(certificate)
       {
-        EncryptionAlgorithms = new EncryptionAlgorithm[] { EncryptionAlgorithm.Aes256 }
+        EncryptionAlgorithms = new MimeKit.Cryptography.EncryptionAlgorithm[] { MimeKit.Cryptography.EncryptionAlgorithm.Aes256 }
       };
       var recipients = new CmsRecipientCollection();
       recipients.Add(recipient);

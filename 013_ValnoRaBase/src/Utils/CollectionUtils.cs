@@ -61,7 +61,7 @@ namespace ValnoRa.Base.Utils
 			return list;
 		}
 
-		public static void ForEach<T>(this ICollection<T> collection, Action<T> action)
+		public static void ForEach<T>(this IEnumerable<T> collection, Action<T> action)
 		{
 			foreach (var item in collection)
 				action(item);

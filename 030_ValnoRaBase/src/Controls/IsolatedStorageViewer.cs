@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Input;
+using System.Windows.Media;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.SL.Compatibility;
 using ValnoRa.Base.Utils;

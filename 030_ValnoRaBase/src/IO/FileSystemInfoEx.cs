@@ -1,5 +1,7 @@
-using ValnoRa.Base.Observable;
+#if SILVERLIGHT
 using JeffWilcox.Utilities.Silverlight;
+using System.Windows.Browser;
+#endif
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -7,10 +9,10 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows;
-using System.Windows.Browser;
 
 namespace ValnoRa.Base.IO
 {
+#if SILVERLIGHT
     #region Abstract Classes
 
     public abstract class FileSystemInfoEx
@@ -57,6 +59,7 @@ namespace ValnoRa.Base.IO
 
 
     #endregion Abstract Classes
+#endif
 
     #region DirectoryInfoEx
 
@@ -177,6 +180,11 @@ namespace ValnoRa.Base.IO
             }
         }
 
+        public FileInfoEx GetNewTemporaryChildFile()
+        {
+            return GetChildFile(Path.ChangeExtension(Path.GetRandomFileName(), ".tmp"));
+        }
+
         public ICollection<FileInfoEx> GetFiles(String searchPattern = "*")
         {
             return
@@ -275,6 +283,7 @@ namespace ValnoRa.Base.IO
 
     #endregion DirectoryInfoEx
 
+#if SILVERLIGHT
     #region FileInfoEx
 
     [System.Diagnostics.DebuggerDisplay("File: {FullName}")]
@@ -494,6 +503,7 @@ namespace ValnoRa.Base.IO
 
 
     #endregion FileUtils class
+#endif
 
     #region IOUtils Class
 
@@ -543,6 +553,35 @@ namespace ValnoRa.Base.IO
             {
                 return 0;
             }
+        }
+
+        /// <summary>
+        /// The total size of the disk holding root, or 0 when the native call fails.
+        /// </summary>
+        public static Double GetDiskSpace(String root, FileSystemLengthUnit unit)
+        {
+            ulong FreeBytesAvailable;
+            ulong TotalNumberOfBytes;
+            ulong TotalNumberOfFreeBytes;
+
+            if (NativeMethods.GetDiskFreeSpaceEx(root, out FreeBytesAvailable, out TotalNumberOfBytes, out TotalNumberOfFreeBytes))
+            {
+                return ConvertBytesTo(TotalNumberOfBytes, unit);
+            }
+            else
+            {
+                return 0;
+            }
+        }
+
+        /// <summary>
+        /// The drives that are ready, of the given types, or of any type when none is given.
+        /// </summary>
+        public static ICollection<DriveInfo> GetReadyDrives(params DriveType[] driveTypes)
+        {
+            return DriveInfo.GetDrives()
+                .Where(drive => drive.IsReady && (driveTypes.Length == 0 || driveTypes.Contains(drive.DriveType)))
+                .ToList();
         }
     }
 

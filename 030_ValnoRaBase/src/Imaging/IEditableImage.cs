@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Media;
+using ValnoRa.Base.Controls;
 
 namespace ValnoRa.Base.Imaging
 {
@@ -28,9 +29,12 @@ namespace ValnoRa.Base.Imaging
         ImageSource Image { get; }
         ImageSource InsideCropImage { get; }
         bool IsDefaultCropChanged { get; }
+        bool IsFreeCrop { get; }
         double PixelHeight { get; }
         double PixelWidth { get; }
+        PhotoPreviewMode PreviewMode { get; set; }
         bool ShowCrop { get; }
+        bool SupportsPreviewUIElement { get; }
         string Texts { get; set; }
 
         /// <summary>
@@ -46,5 +50,6 @@ namespace ValnoRa.Base.Imaging
         void SetChanged();
         void SwitchProductAndFrame();
         void UndoLastRedEye();
+        void UpdateOrderLineImage();
     }
 }

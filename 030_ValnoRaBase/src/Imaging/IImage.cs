@@ -21,7 +21,7 @@ namespace ValnoRa.Base.Imaging
         IImage GetEmbeddedThumbnail();
         void Resize(System.Windows.Size maxSize);
         void Rotate(double angle);
-        void SaveWithMetadata(string sourceFileNameWithMetadata, string fileName, int dpiX, int dpiY, int quality);
+        void SaveWithMetadata(string sourceFileNameWithMetadata, string fileName, int dpiX, int dpiY, int quality, bool colorSpace);
         /// <summary>
         /// Defaults to JPEG at quality 90.
         /// </summary>

@@ -33,5 +33,6 @@ namespace ValnoRa.Base.Imaging
         LanrenexMaticFillLight,
         LanrenexMaticFillLightIntensity,
         LanrenexMaticColorCorrection,
+        FaceCorrectionOnOff,
     }
 }

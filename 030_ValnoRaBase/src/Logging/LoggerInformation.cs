@@ -6,6 +6,12 @@ namespace ValnoRa.Base.Logging
     public enum LoggerInformation
     {
         InformationsAndErrors,
-        ErrorsOnly
+        ErrorsOnly,
+        NonAdvance,
+        Debug,
+        Info,
+        Standard,
+        TechnicalUser,
+        Private
     }
 }

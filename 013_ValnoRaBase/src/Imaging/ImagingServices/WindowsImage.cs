@@ -1,4 +1,3 @@
-using ValnoRa.Base.SystemHelper;
 using System;
 using System.Drawing;
 using System.IO;

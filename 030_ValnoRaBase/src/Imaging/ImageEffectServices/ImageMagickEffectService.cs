@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ImageTools;
 using System.Net;
 
 namespace ValnoRa.Base.Imaging.ImageEffectServices

@@ -1,0 +1,7 @@
+namespace ValnoRa.Base.Licensing.ComputerCodeGenerators
+{
+    public abstract class ComputerCodeGenerator
+    {
+        public abstract string GenerateComputerCode(string machineId);
+    }
+}
