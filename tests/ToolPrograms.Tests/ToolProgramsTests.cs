@@ -76,5 +76,29 @@ namespace ToolPrograms.Tests
 				Assert.Equal(0, ValnoRa.ZenmeNix.BioTools.BackgroundUniformityCalculator.GetBackgroundUniformity(bmp, new Rectangle(0, 0, 60, 18), Color.Red, 5));
 			}
 		}
+
+		[Fact]
+		public void AdminToolsCopiesToExpandedFoldersAndIgnoresAnUnknownCommand()
+		{
+			// Switch values arrive lowercased, so the paths are kept lowercase. Mono expands {win}
+			// and {sys} to nothing, so here they lead absolute temp paths.
+			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			File.WriteAllText(Path.Combine(dir, "src.txt"), "new");
+			File.WriteAllText(Path.Combine(dir, "dst.txt"), "old");
+			string result = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ValnoRa.DiLand.AdminTools.txt");
+			var main = System.Reflection.Assembly.Load("ValnoRa.DiLand.AdminTools").GetType("ValnoRa.DiLand.AdminTools.Program")
+				.GetMethod("Main", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+
+			File.WriteAllText(result, "stale");
+			main.Invoke(null, new object[] { new[] { "/Command", "CopyTo", "/Source", "{win}" + Path.Combine(dir, "src.txt"), "/Destination", "{sys}" + Path.Combine(dir, "dst.txt") } });
+			Assert.Equal("new", File.ReadAllText(Path.Combine(dir, "dst.txt")));
+			Assert.Equal("", File.ReadAllText(result));
+
+			File.WriteAllText(result, "stale");
+			main.Invoke(null, new object[] { new[] { "/Command", "NoSuchCommand" } });
+			Assert.Equal("", File.ReadAllText(result));
+			Directory.Delete(dir, true);
+		}
 	}
 }
