@@ -1,4 +1,4 @@
-namespace ValnoRa.ZenmeNix.Interfaces
+namespace ValnoRa.DiLand.Interfaces
 {
     /// <summary>
     /// Base for a card reader board; each media slot can be enabled or disabled one at a time, and

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using ValnoRa.Base.Logging;
 
-namespace ValnoRa.ZenmeNix.Interfaces
+namespace ValnoRa.DiLand.Interfaces
 {
     /// <summary>
     /// Base for coin and card payment. Status starts Closed and is moved by Open, Close, Suspend

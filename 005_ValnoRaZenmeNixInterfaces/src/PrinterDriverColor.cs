@@ -1,6 +1,6 @@
 using System.Drawing;
 
-namespace ValnoRa.ZenmeNix.Interfaces
+namespace ValnoRa.DiLand.Interfaces
 {
     /// <summary>
     /// One ink or ribbon color of a printer together with its level.

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace ValnoRa.ZenmeNix.Interfaces
+namespace ValnoRa.DiLand.Interfaces
 {
     /// <summary>
     /// A paper size on a printer. It is variable when MinWidthInMm and MaxWidthInMm differ, and

@@ -1,5 +1,5 @@
 using System;
-namespace ValnoRa.ZenmeNix.Interfaces
+namespace ValnoRa.DiLand.Interfaces
 {
     public class PrinterDriverJob
     {

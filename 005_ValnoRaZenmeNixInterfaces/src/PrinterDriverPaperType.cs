@@ -1,4 +1,4 @@
-namespace ValnoRa.ZenmeNix.Interfaces
+namespace ValnoRa.DiLand.Interfaces
 { 
     /// <summary>
     /// Undefined is the first value and therefore the default of an unset field.

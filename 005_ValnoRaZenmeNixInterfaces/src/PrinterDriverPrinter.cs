@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace ValnoRa.ZenmeNix.Interfaces
+namespace ValnoRa.DiLand.Interfaces
 {
     /// <summary>
     /// A physical printer with its formats; a lower Priority value is preferred.

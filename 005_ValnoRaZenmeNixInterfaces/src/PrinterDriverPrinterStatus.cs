@@ -1,3 +1,3 @@
-namespace ValnoRa.ZenmeNix.Interfaces
+namespace ValnoRa.DiLand.Interfaces
 { 
 }

@@ -1,5 +1,5 @@
 using System;
-namespace ValnoRa.ZenmeNix.Interfaces
+namespace ValnoRa.DiLand.Interfaces
 { 
     /// <summary>
     /// One order line with a format and paper type; drivers lower AvailablePrintsForThisLine in

@@ -1,4 +1,4 @@
-namespace ValnoRa.ZenmeNix.Interfaces
+namespace ValnoRa.DiLand.Interfaces
 {
     /// <summary>
     /// Paper type entry of a format; the parameterless constructor gives available Glossy.

@@ -264,6 +264,33 @@ namespace ValnoRa.Base.StarBurnTools
 			this.filesOrDirs.Add(fullPath);
 		}
 
+		protected override void OnExecute()
+		{
+			DataBurnerClass dataBurner = new DataBurnerClass(this.drive, this.VolumeName);
+			dataBurner.OnBufferUnderrun += this.OnBufferUnderrun;
+			dataBurner.OnCloseSessionBegin += this.OnCloseSessionBegin;
+			dataBurner.OnCloseSessionEnd += this.OnCloseSessionEnd;
+			dataBurner.OnNameCollision += this.OnNameCollision;
+			dataBurner.OnProgress += this.OnProgress;
+			dataBurner.OnVerify += this.OnVerify;
+
+			// (2) add each file or directory at the root of the disc, under a name not yet taken
+			System.Collections.Generic.List<string> names = new System.Collections.Generic.List<string>();
+			foreach (string fileOrDir in this.filesOrDirs)
+			{
+				string name = this.GetUniqueFileSystemName(fileOrDir, names);
+				names.Add(name.ToLower());
+				dataBurner.AddFileOrDirectory(fileOrDir, name);
+			}
+
+			// (3) burn, then verify
+			dataBurner.Burn();
+			if (this.verifyAtEnd)
+			{
+				dataBurner.Verify();
+			}
+		}
+
 		private string GetUniqueFileSystemName(string pathToAdd, System.Collections.Generic.ICollection<string> existingNames)
 		{
 			// remove path

@@ -1,6 +1,6 @@
 using ValnoRa.Base.Logging;
 
-namespace ValnoRa.ZenmeNix.Interfaces.Simulators
+namespace ValnoRa.DiLand.Interfaces.Simulators
 {
     /// <summary>
     /// Opens with no hardware action; it never raises MoneyInserted or PaymentCompleted by itself.

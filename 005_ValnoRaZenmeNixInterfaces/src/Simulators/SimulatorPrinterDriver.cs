@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.IO;
 
-namespace ValnoRa.ZenmeNix.Interfaces.Simulators
+namespace ValnoRa.DiLand.Interfaces.Simulators
 {
     /// <summary>
     /// Reports one fixed printer and copies composed images to a desktop folder instead of
@@ -67,7 +67,7 @@ namespace ValnoRa.ZenmeNix.Interfaces.Simulators
         /// <summary>
         /// Each call moves each job one status step: ToBePrinted to SentToThePrinter, which copies
         /// the image, then SentToThePrinter to Printed. Jobs need a second call to reach Printed,
-        /// and JobPrinted is never raised.
+        /// which raises JobPrinted.
         /// </summary>
         public override void Print(IList<PrinterDriverJob> jobs)
         {
@@ -100,6 +100,7 @@ namespace ValnoRa.ZenmeNix.Interfaces.Simulators
                     else if (job.Status == PrinterDriverJobStatus.SentToThePrinter)
                     {
                         job.Status = PrinterDriverJobStatus.Printed;
+                        this.OnJobPrinted(job.JobId);
                     }
                 }
 

@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using ValnoRa.Base;
+using ValnoRa.Base.Services.Burning;
+using ValnoRa.Base.StarBurnTools;
+using ValnoRa.DiLand.Interfaces;
+using ValnoRa.DiLand.Interfaces.Simulators;
+using Xunit;
+
+namespace Interfaces.Tests
+{
+	public class InterfacesTests
+	{
+		// The program's payment systems add what the device reports to Paid and raise MoneyInserted;
+		// here the test's own call is the device.
+		class CoinPaymentSystem : SimulatorPaymentSystem
+		{
+			public decimal Refunded = -1;
+
+			public void Insert(decimal amount, string device)
+			{
+				lock (SyncObject)
+				{
+					Paid += amount;
+				}
+				OnMoneyInserted(amount, device);
+			}
+
+			protected override void DoClose(decimal amountToRefund)
+			{
+				Refunded = amountToRefund;
+			}
+		}
+
+		[Fact]
+		public void SimulatorPrinterDriverWritesTheJobAndRaisesJobPrinted()
+		{
+			string desktop = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(desktop);
+			Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", desktop);
+			string image = Path.Combine(desktop, "page1.png");
+			using (var bitmap = new Bitmap(40, 60))
+			{
+				bitmap.Save(image);
+			}
+
+			var driver = new SimulatorPrinterDriver();
+			PrinterDriverPrinter printer = driver.GetPrinterById("printer_0");
+			var job = new PrinterDriverJob { JobId = "J1", OrderId = "O1", PrinterId = printer.Id, FormatId = "F_1015", PaperType = PrinterDriverPaperType.Glossy, ComposeImage = () => image };
+			var printed = new List<string>();
+			driver.JobPrinted += (s, e) => printed.Add(e.JobId);
+
+			driver.Print(new[] { job });
+			string folder = Path.Combine(desktop, "Printer Driver Simulator");
+			Assert.Equal(PrinterDriverJobStatus.SentToThePrinter, job.Status);
+			Assert.True(File.Exists(Path.Combine(folder, "page1.jpg")));
+			Assert.Empty(printed);
+
+			driver.Print(new[] { job });
+			Assert.Equal(PrinterDriverJobStatus.Printed, job.Status);
+			Assert.Equal(new[] { "J1" }, printed);
+			string log = File.ReadAllText(Path.Combine(folder, "Simulator.txt"));
+			Assert.Contains("JobID=J1, FormatID=F_1015, PrinterID=PRINTER_0, PaperType=Glossy, OrderId=O1, Status=ToBePrinted", log);
+			Assert.Contains("Status=SentToThePrinter", log);
+			Directory.Delete(desktop, true);
+		}
+
+		[Fact]
+		public void PrinterChoiceFollowsPriorityPrintsPerSheetAndPaperType()
+		{
+			Func<string, int, int, PrinterDriverPrinter> make = (id, priority, perSheet) =>
+				new PrinterDriverPrinter(id) { Priority = priority }.WithFormat(new PrinterDriverFormat("F", PrinterDriverPaperType.Glossy) { PrintsPerSheet = perSheet });
+			var printers = new[] { make("A", 1, 2), make("B", 1, 1), make("C", 2, 1) };
+			Assert.Equal(new[] { "B" }, PrinterDriver.FilterPrintersPerSupportedFormat(printers, "f", PrinterDriverPaperType.Glossy).ConvertAll(x => x.Id));
+			Assert.Empty(PrinterDriver.FilterPrintersPerSupportedFormat(printers, "F", PrinterDriverPaperType.Matte));
+
+			// A larger variable format stands in for a missing one only when fit is accepted.
+			var fit = new PrinterDriverPrinter("D")
+				.WithFormat(new PrinterDriverFormat("S", PrinterDriverPaperType.Glossy) { IsAvailable = false, HeightInMm = 100, MinWidthInMm = 150, MaxWidthInMm = 150 })
+				.WithFormat(new PrinterDriverFormat("V", PrinterDriverPaperType.Glossy) { HeightInMm = 150, MinWidthInMm = 100, MaxWidthInMm = 300 });
+			Assert.Null(fit.FindAvailableFormat("S", PrinterDriverPaperType.Glossy, false));
+			Assert.Equal("V", fit.FindAvailableFormat("S", PrinterDriverPaperType.Glossy, true).Id);
+		}
+
+		[Fact]
+		public void SimulatedPaymentReportsTheMoneyInsertedAndRefundsOnReset()
+		{
+			var payment = new CoinPaymentSystem();
+			var inserted = new List<PaymentSystemMoneyInsertedEventArgs>();
+			payment.MoneyInserted += (s, e) => inserted.Add(e);
+
+			payment.Suspend();
+			Assert.Equal(PaymentSystemStatus.Closed, payment.Status);
+			payment.Open(10m);
+			Assert.Equal(PaymentSystemStatus.Opened, payment.Status);
+			payment.Insert(2m, "Coin");
+			payment.Insert(5m, "Bill");
+			Assert.Equal(7m, payment.Paid);
+			Assert.Equal(new[] { "2 Coin", "5 Bill" }, inserted.ConvertAll(x => x.Amount + " " + x.Device));
+
+			payment.Suspend();
+			Assert.Equal(PaymentSystemStatus.Suspended, payment.Status);
+			payment.Reset();
+			Assert.Equal(7m, payment.Refunded);
+			Assert.Equal(0m, payment.Paid);
+			Assert.Equal(PaymentSystemStatus.Closed, payment.Status);
+
+			// A closed system refunds nothing again.
+			payment.Refunded = -1;
+			payment.Close(3m);
+			Assert.Equal(-1m, payment.Refunded);
+		}
+
+		[Fact]
+		public void StarBurnServiceFindsNoDrive()
+		{
+			ServiceManager.AddService(new StarBurnBurningService());
+			IBurningService service = ServiceManager.GetService<IBurningService>();
+
+			Assert.Empty(service.GetBurnerNames());
+			Assert.Null(service.GetBurnerByName(null));
+			Assert.Null(service.GetBurnerByName("E:"));
+		}
+	}
+}
