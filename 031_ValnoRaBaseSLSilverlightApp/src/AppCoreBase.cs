@@ -16,7 +16,8 @@ namespace ValnoRa.Base.SL.SilverlightApp {
         public AppCoreBase(Application application) {
             this.application = application;
             this.application.Exit += WhenApplicationExit;
-            this.application.UnhandledException += WhenApplicationUnhandledException;
+            this.application.DispatcherUnhandledException += WhenApplicationUnhandledException;
+            this.application.MainWindow = new Window();
 
             // The scheduler starts at once and is stopped only when the application exits.
             DefaultJobScheduler = new Jobs.JobScheduler();
@@ -31,10 +32,11 @@ namespace ValnoRa.Base.SL.SilverlightApp {
         /// </summary>
         public void Start(IDictionary<string, string> initParams) {
             try {
-                if (application.IsRunningOutOfBrowser) {
+                if (!System.Windows.Interop.BrowserInteropHelper.IsBrowserHosted) {
                     application.MainWindow.WindowState = WindowState.Maximized;
                 }
-                application.RootVisual = GetMainView();
+                application.MainWindow.Content = GetMainView();
+                application.MainWindow.Show();
             }
             catch (Exception e) {
                 MessageBox.Show(e.ToString());
@@ -61,8 +63,8 @@ namespace ValnoRa.Base.SL.SilverlightApp {
             DefaultJobScheduler.Stop();
         }
 
-        private void WhenApplicationUnhandledException(object sender, ApplicationUnhandledExceptionEventArgs e) {
-            e.Handled = ManageException(e.ExceptionObject);
+        private void WhenApplicationUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e) {
+            e.Handled = ManageException(e.Exception);
         }
 
         /// <summary>

@@ -1,6 +1,3 @@
-using Google.GData.Photos;
-using Google.GData.Client;
-
 namespace ValnoRa.DiLand.SocialNetworks
 {
     public class GooglePhotosSocialNetworkAlbum : SocialNetworkAlbum

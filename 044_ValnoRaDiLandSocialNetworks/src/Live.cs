@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using ValnoRa.Base.Web;
 
 namespace ValnoRa.DiLand.SocialNetworks
 {

@@ -5,6 +5,7 @@ using System.Web;
 using System.Windows.Media.Imaging;
 using System.Windows;
 using System.Windows.Controls;
+using ValnoRa.Base.Web;
 
 namespace ValnoRa.DiLand.SocialNetworks
 {

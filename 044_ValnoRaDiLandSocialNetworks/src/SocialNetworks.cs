@@ -2,13 +2,11 @@ using System;
 using System.Net;
 using System.Windows.Media;
 using System.Collections.Generic;
-using Google.GData.Client;
-using Google.GData.Photos;
+using ValnoRa.Base.Web;
 using System.IO;
 using System.Web;
 using System.Text;
 using System.Linq;
-using Google.GData.Extensions;
 using System.Windows;
 
 namespace ValnoRa.DiLand.SocialNetworks {

@@ -272,6 +272,27 @@ namespace ValnoRa.Base.Utils
             }                
         }
 
+        /// <summary>
+        /// Handles the browser's NewWindow event (DWebBrowserEvents, DISPID 107) so links that ask
+        /// for a new window open none.
+        /// </summary>
+        public static void SuppressNewWindows(WebBrowser myBrowser)
+        {
+            if (myBrowser != null && myBrowser.Document is IOleServiceProvider)
+            {
+                Guid guidIWebBrowserApp = new Guid("0002DF05-0000-0000-C000-000000000046");
+                Guid guidIWebBrowser2 = new Guid("D30C1661-CDAF-11d0-8A3E-00C04FC9E26E");
+                object oWebBrowser;
+                ((WebBrowserUtils.IOleServiceProvider)myBrowser.Document).QueryService(ref guidIWebBrowserApp, ref guidIWebBrowser2, out oWebBrowser);
+                if (oWebBrowser != null)
+                {
+                    ComEventsHelper.Combine(oWebBrowser, new Guid("EAB22AC2-30C1-11CF-A7EB-0000C05BAE0B"), 107, new NewWindowEventHandler(OnWebBrowserNewWindow));
+                }
+            }
+        }
+
+        private delegate void NewWindowEventHandler(string URL, int Flags, string TargetFrameName, ref object PostData, string Headers, ref Boolean Processed);
+
         private static void OnWebBrowserNewWindow(string URL, int Flags, string TargetFrameName, ref object PostData, string Headers, ref Boolean Processed)
         {            
             // Marks the new-window request as handled.

@@ -68,9 +68,9 @@ namespace ValnoRa.Base.DigitalSignage.Controls
 
 		#endregion Properties
 
-		#region Methods (5)
+		#region Methods (7)
 
-		// Private Methods (5) 
+		// Private Methods (7) 
 
 		private string ExecuteCommand(string command)
 		{
@@ -114,6 +114,31 @@ namespace ValnoRa.Base.DigitalSignage.Controls
 			this.wb.Navigated += this.WhenWebBrowserNavigated;
 			var correctedUrl = WebBrowserUtils.ToWebBrowserUrl(new Uri(this.url));
 			this.wb.Navigate(correctedUrl);
+		}
+
+		private void WhenUnloaded(object sender, RoutedEventArgs e)
+		{
+			if (this.documentEvent != null)
+			{
+				this.documentEvent.onclick -= this.WhenDocumentClick;
+				this.documentEvent = null;
+			}
+
+			this.wb.Dispose();
+		}
+
+		private void WhenWebBrowserLoadCompleted(object sender, NavigationEventArgs e)
+		{
+			// A click on the page is passed on to the WPF ancestors only when it closes the
+			// animation.
+			if (this.closeAnimationOnClick)
+			{
+				this.documentEvent = this.wb.Document as HTMLDocumentEvents2_Event;
+				if (this.documentEvent != null)
+				{
+					this.documentEvent.onclick += this.WhenDocumentClick;
+				}
+			}
 		}
 
 		private void WhenWebBrowserNavigated(object sender, NavigationEventArgs e)

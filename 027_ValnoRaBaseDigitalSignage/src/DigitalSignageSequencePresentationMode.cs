@@ -1,0 +1,8 @@
+namespace ValnoRa.Base.DigitalSignage
+{
+	public enum DigitalSignageSequencePresentationMode
+	{
+		Sequential,
+		Random
+	}
+}

@@ -1,0 +1,9 @@
+namespace ValnoRa.Base.DigitalSignage
+{
+	public enum DigitalSignageSequenceRepetitionMode
+	{
+		EachSequence,
+		EachImage,
+		Forever
+	}
+}
