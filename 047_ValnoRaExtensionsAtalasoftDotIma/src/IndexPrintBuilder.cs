@@ -62,6 +62,33 @@ namespace ValnoRa.Extensions.Atalasoft.DotImage
         private Size maxSingleImageSize;
         #endregion
 
+        #region " Create "
+        /// <summary>
+        /// Starts with empty lists, a 4x5 grid and black on white, which the caller may change before BuildIndexPrints.
+        /// </summary>
+        public IndexPrintBuilder()
+        {
+            files = new ArrayList();
+            fileNames = new ArrayList();
+            indexPrints = new ArrayList();
+            thumbs = new ArrayList();
+            pageMargin = 40;
+            imageDistance = 20;
+            headerBoxMargin = 10;
+            colsAndRows = new Size(4, 5);
+            headerBoxFont = new Font("Arial", 24);
+            imageCaptionFont = new Font("Arial", 12);
+            backColor = Color.White;
+            headerBoxTextColor = Color.Black;
+            headerBoxFillColor = Color.White;
+            headerBoxRectColor = Color.Black;
+            imageRectColor = Color.Black;
+            imageCaptionTextColor = Color.Black;
+            imageCaptionFillColor = Color.White;
+            imageCaptionRectColor = Color.Black;
+        }
+        #endregion
+
         #region " Public Props "
         public string Caption 
         {
@@ -690,6 +717,43 @@ namespace ValnoRa.Extensions.Atalasoft.DotImage
         #endregion
 
         #region " Public Methods "
+
+        /// <summary>
+        /// Lays out the header box and the grid, makes the thumbnails and draws the pages into IndexPrints
+        /// </summary>
+        public void BuildIndexPrints()
+        {
+            pageCount = GetPageCount();
+            logoImage = System.IO.File.Exists(logoPath) ? new AtalaImage(logoPath) : null;
+            try
+            {
+                // The header holds two text lines, or the logo when that is taller.
+                int headerHeight = Math.Max(headerBoxFont.Height * 2, logoImage != null ? logoImage.Height : 0) + headerBoxMargin * 2;
+                headerBoxRect = new Rectangle(pageMargin, pageMargin, pageSize.Width - pageMargin * 2, headerHeight);
+                workingRect = Rectangle.FromLTRB(pageMargin, headerBoxRect.Bottom + imageDistance, pageSize.Width - pageMargin, pageSize.Height - pageMargin);
+
+                // Each cell is an equal share of the working area less the gaps between cells.
+                singleImageSize = new Size((workingRect.Width - imageDistance * (colsAndRows.Width - 1)) / colsAndRows.Width,
+                    (workingRect.Height - imageDistance * (colsAndRows.Height - 1)) / colsAndRows.Height);
+                maxSingleImageSize = LoadThumbsAndGetSingleImageSize(singleImageSize);
+
+                int imageNo = 0;
+                for (int pageNo = 0; pageNo < pageCount; pageNo++)
+                {
+                    DrawPage(ref imageNo, pageNo);
+                }
+            }
+            finally
+            {
+                DeleteFiles();
+                thumbs.Clear();
+                if (logoImage != null)
+                {
+                    logoImage.Dispose();
+                    logoImage = null;
+                }
+            }
+        }
 
         /// <summary>
         /// Remove index print files from physical disk, this method MUST be called after print manually

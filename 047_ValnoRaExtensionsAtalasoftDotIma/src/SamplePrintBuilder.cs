@@ -102,6 +102,21 @@ namespace ValnoRa.Extensions.Atalasoft.DotImage
         private AtalaImage samplePrintOverlayImage;
         #endregion
 
+        #region " Create "
+        /// <summary>
+        /// Starts with empty lists and default fonts, which the builder owns and disposes.
+        /// </summary>
+        public SamplePrintBuilder()
+        {
+            files = new ArrayList();
+            prints = new ArrayList();
+            thumbs = new ArrayList();
+            headerBoxMargin = 10;
+            headerBoxFont = new Font("Arial", 20);
+            captionFont = new Font("Arial", 10);
+        }
+        #endregion
+
         #region " Public Props "
 
         /// <summary>
@@ -568,6 +583,39 @@ namespace ValnoRa.Extensions.Atalasoft.DotImage
                 return string.Empty;
             }
         }        
+
+        /// <summary>
+        /// Sorts the files by original name, lays out the header box and the grid, and draws the pages into Prints
+        /// </summary>
+        public void BuildPrints()
+        {
+            files.Sort();
+            logoImage = System.IO.File.Exists(logoPath) ? new AtalaImage(logoPath) : null;
+            samplePrintOverlayImage = GetSamplePrintOverlayImage(samplePrintOverlayPath);
+            LoadThumbsAndCalcImageSize();
+
+            // The header box is defaultBoxHeight high, or as high as the logo with its margins.
+            int headerHeight = Math.Max(defaultBoxHeight, logoImage != null ? logoImage.Height + headerBoxMargin * 2 : 0);
+            headerBoxRect = new Rectangle(pageLeftMargin, pageTopMargin, pageSize.Width - pageLeftMargin - pageRightMargin, headerHeight);
+            workingRect = Rectangle.FromLTRB(pageLeftMargin, headerBoxRect.Bottom + verticalDistance, pageSize.Width - pageRightMargin, pageSize.Height - pageBottomMargin);
+
+            // As many cells as fit across and down, at least one each way.
+            columnCount = Math.Max(1, (workingRect.Width + horizontalDistance) / (singleImageSize.Width + horizontalDistance));
+            rowCount = Math.Max(1, (workingRect.Height + verticalDistance) / (singleImageSize.Height + verticalDistance));
+            pageCount = (files.Count + columnCount * rowCount - 1) / (columnCount * rowCount);
+
+            int imageNo = 0;
+            for (int pageNo = 0; pageNo < pageCount; pageNo++)
+            {
+                DrawPage(ref imageNo, pageNo, workingRect.Top);
+            }
+
+            foreach (string thumb in thumbs)
+            {
+                ValnoRa.Common.CommonHelper.ForceDeleteFile(thumb);
+            }
+            thumbs.Clear();
+        }
 
         /// <summary>
         /// Delete sample print WORKING files 

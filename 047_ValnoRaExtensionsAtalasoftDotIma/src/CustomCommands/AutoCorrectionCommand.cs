@@ -1,7 +1,6 @@
 using System;
 using Atalasoft.Imaging;
 using Atalasoft.Imaging.ImageProcessing.Effects;
-using Atalasoft.Imaging.ImageProcessing.Analytics;
 
 namespace ValnoRa.Extensions.Atalasoft.DotImage.CustomCommands
 {
