@@ -11,7 +11,7 @@ namespace ValnoRa.Base.WindowsApp.Navigation
 		/// Returns the nearest ancestor host whose navigator has this state type and passes func,
 		/// or null if none does.
 		/// </summary>
-		public static ViewNavigator<TViewState> GetViewNavigator<TViewState>(DependencyObject dependencyObject, Func<TViewState, bool> func = null)
+		public static ViewNavigator<TViewState> GetViewNavigator<TViewState>(this DependencyObject dependencyObject, Func<TViewState, bool> func = null)
 		{
 			DependencyObject currentDependencyObject = dependencyObject;
 			while (currentDependencyObject != null)
