@@ -51,6 +51,9 @@ namespace ValnoRa.DiLand.Interfaces
     {
         ToBePrinted,
         SentToThePrinter,
-        Printed
+        Printed,
+        Unknown,
+        Printing,
+        Completed
     }
 }

@@ -187,7 +187,7 @@ namespace Epson_A
                 status == PSM_STATUS.PSM_STATUS_FIRMUPDATE ||
                 status == PSM_STATUS.PSM_STATUS_OPERATING ||
                 status == PSM_STATUS.PSM_STATUS_SLEEP ||
-                status == PSM_STATUS.PSM_STATUS_NORMAL)
+                status == PSM_STATUS.PSM_STATUS_STANDBY)
                 return PrinterDriverPrinterStatus.Ready;
 
             return null;

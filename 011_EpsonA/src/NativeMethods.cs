@@ -121,5 +121,19 @@ namespace Epson_A
             int in_PrinterHandle,
             int in_PrinterInfoID,
             [Out]PSM_INFO_PACK1 out_Parameter);
+
+        /// <summary>
+        /// Buffer-size variant that only the newer SDK libraries export; the others keep this
+        /// default, which reports that no information was read.
+        /// </summary>
+        public virtual int GetPrinterInformationEx(
+            int in_PrinterHandle,
+            int in_PrinterInfoID,
+            IntPtr out_Parameter,
+            UInt32 in_cbBuf,
+            ref UInt32 out_pcbNeeded)
+        {
+            return (int)PSMERROR.PSMERROR_NOTGETINFORMATION;
+        }
     }
 }

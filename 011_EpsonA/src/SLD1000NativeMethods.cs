@@ -1,4 +1,3 @@
-using ValnoRa.DiLand.Interop.Native.API;
 using System;
 using System.Runtime.InteropServices;
 using System.Text;

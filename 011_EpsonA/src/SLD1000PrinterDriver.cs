@@ -1,7 +1,3 @@
-using ValnoRa.DiLand.Interfaces.Drivers.LowLevel;
-using ValnoRa.DiLand.Interfaces.Enums;
-using ValnoRa.DiLand.Interfaces.Miscellaneous;
-using ValnoRa.DiLand.Interop.Native.API;
 using System;
 
 namespace Epson_A
