@@ -50,9 +50,9 @@ namespace ValnoRa.ZenmeNix.Flexy {
         public FlexyComposition(XElement node) : this() {
 
             DefaultFontFamily = FontHelper.GetFontFamily(node.GetAttributeValueOrDefault<string>("DefaultFontFamily", "Swis721 Lt BT")); 
-            DefaultTextForeground = node.GetAttributeValueOrDefault<Brush>("DefaultTextForeground", Brushes.White);
-            DefaultImageBorderBrush = node.GetAttributeValueOrDefault<Brush>("DefaultImageBorderBrush", Brushes.Transparent);
-            DefaultImageBorderThickness = node.GetAttributeValueOrDefault<Thickness>("DefaultImageBorderThickness", new Thickness(0));
+            DefaultTextForeground = node.GetAttributeBrushOrDefault("DefaultTextForeground", Brushes.White);
+            DefaultImageBorderBrush = node.GetAttributeBrushOrDefault("DefaultImageBorderBrush", Brushes.Transparent);
+            DefaultImageBorderThickness = node.GetAttributeThicknessOrDefault("DefaultImageBorderThickness", new Thickness(0));
             DefaultShadowDepth = node.GetAttributeValueOrDefault<int>("DefaultShadowDepth", 1);
             MinNoOfPages = node.GetAttributeValueOrDefault<int>("MinNoOfPages", 1);
             MaxNoOfPages = node.GetAttributeValueOrDefault<int>("MaxNoOfPages", int.MaxValue);
@@ -92,6 +92,8 @@ namespace ValnoRa.ZenmeNix.Flexy {
         public FlexyImageAsyncPreparer FlexyImageAsyncPreparer { get; set; }
 
         public FlexyImageProvider ImageProvider { get; set; }
+
+        public FlexyFontProvider FontProvider { get; set; }
 
 
         public FlexyRect LeftPageLayoutArea { get; set; }

@@ -194,15 +194,15 @@ namespace ValnoRa.ZenmeNix.Flexy {
 			this.YOffsetInPerc = node.GetAttributeValueOrDefault("YOffsetInPerc", Int32.MinValue);
 			// A missing id loads as empty, which makes HasContent false.
 			this.ImageRefId = node.GetAttributeValueOrDefault("ImageRefId", string.Empty);
-			this.ImageSource = node.GetAttributeValueOrDefault("ImageSource", FlexyImageSource.Image);
+			this.ImageSource = node.GetAttributeEnumValueOrDefault("ImageSource", FlexyImageSource.Image);
 			this.DecoratorRefId = node.GetAttributeValueOrDefault("DecoratorRefId", string.Empty);
 			// A node without BorderBrush loads as white, while a new item starts transparent.
-			this.BorderBrush = node.GetAttributeValueOrDefault("BorderBrush", (Brush) Brushes.White);
-			this.BorderThickness = node.GetAttributeValueOrDefault("BorderThickness", new Thickness(0));
+			this.BorderBrush = node.GetAttributeBrushOrDefault("BorderBrush", Brushes.White);
+			this.BorderThickness = node.GetAttributeThicknessOrDefault("BorderThickness", new Thickness(0));
 			this.Rotation = node.GetAttributeValueOrDefault("Rotation", 0);
 			// Absent stretch mode loads as UniformToFill. Relative factors load as 0 until
 			// ApplyUniform sets them.
-			this.StretchMode = node.GetAttributeValueOrDefault("StretchMode", FlexyImageStretchMode.UniformToFill);
+			this.StretchMode = node.GetAttributeEnumValueOrDefault("StretchMode", FlexyImageStretchMode.UniformToFill);
 			this.FullLayoutRelativeWidth = node.GetAttributeValueOrDefault("FullLayoutRelativeWidth", 0.0);
 			this.FullLayoutRelativeHeight = node.GetAttributeValueOrDefault("FullLayoutRelativeHeight", 0.0);
 			string value = node.GetAttributeValueOrDefault("Commands", string.Empty);

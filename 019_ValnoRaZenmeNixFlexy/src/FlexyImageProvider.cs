@@ -1,18 +1,13 @@
 using ValnoRa.Base;
-using ValnoRa.Base.Caching;
-using ValnoRa.Base.Diagnostics;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
-using ValnoRa.Base.Media;
 using System.Windows;
 using ValnoRa.Base.Utils;
 using System.Collections.Generic;
 using ValnoRa.Base.IO;
 using System.Windows.Resources;
 using System.Windows.Media;
-using ValnoRa.Base.Scheduler;
 using ValnoRa.Base.Imaging;
-using ValnoRa.ZenmeNix.Flexy.Clipart;
 
 
 namespace ValnoRa.ZenmeNix.Flexy {

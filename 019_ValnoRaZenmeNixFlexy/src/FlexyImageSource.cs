@@ -14,5 +14,6 @@ namespace ValnoRa.ZenmeNix.Flexy
         DalvoVikFlexyBackground,
         LanrenexGraphicPage,
         RawImage,
+        Cached,
     }
 }

@@ -153,7 +153,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Calendars
         {
             // Sunday first; reversed so the header order matches the reversed day rows.
             var string1 = "ראשון\tשני\tשלישי\tרביעי\tחמישי\tשישי\tשבת";
-            DayOfWeeks = string1.Split('\t').Reverse().ToList();
+            DayOfWeeks = string1.Split('\t').AsEnumerable().Reverse().ToList();
         }
         private void UpdateMonths()
         {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using System.Windows.Browser;
 using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Input;
@@ -113,11 +112,11 @@ namespace ValnoRa.ZenmeNix.Flexy
                 {
                     bool accepted = false;
 
-                    Point position = e.GetSafePosition(data.ContainerElement);
+                    Point position = e.GetPosition(data.ContainerElement);
 
                     // Hit testing returns elements topmost first, so the first droppable that
                     // accepts is the one under the pointer on top, and the loop stops there.
-                    IEnumerable<UIElement> elements = VisualTreeHelper.FindElementsInHostCoordinates(position, data.ContainerElement);
+                    IEnumerable<UIElement> elements = FindElementsInHostCoordinates(position, data.ContainerElement);
 
                     IEnumerable<IDroppable> droppables = elements.OfType<IDroppable>();
 
@@ -212,7 +211,7 @@ namespace ValnoRa.ZenmeNix.Flexy
             if (data != null)
             {
                 Point position = e.GetPosition(data.ContainerElement);
-                IEnumerable<UIElement> elements = VisualTreeHelper.FindElementsInHostCoordinates(position, data.ContainerElement);
+                IEnumerable<UIElement> elements = FindElementsInHostCoordinates(position, data.ContainerElement);
                 IEnumerable<IDroppable> droppables = elements.OfType<IDroppable>();
                 // Pressing over any droppable makes it the source, but a drag starts only once
                 // DoDragDrop also supplies data; until then WhenMouseMove does nothing.
@@ -231,7 +230,7 @@ namespace ValnoRa.ZenmeNix.Flexy
                     data.PositionFunc = (relativeTo) => e.GetPosition(relativeTo);
 
                     Point position = e.GetPosition(data.ContainerElement);
-                    IEnumerable<UIElement> elements = VisualTreeHelper.FindElementsInHostCoordinates(position, data.ContainerElement);
+                    IEnumerable<UIElement> elements = FindElementsInHostCoordinates(position, data.ContainerElement);
                     IEnumerable<IDroppable> droppables = elements.OfType<IDroppable>();
                     foreach (IDroppable d in droppables)
                     {
@@ -250,6 +249,18 @@ namespace ValnoRa.ZenmeNix.Flexy
         private static void WhenMouseLeave(object sender, MouseEventArgs e)
         {
             Clean();
+        }
+
+        /// <summary>
+        /// Desktop form of Silverlight's VisualTreeHelper.FindElementsInHostCoordinates: the element
+        /// under the point and its ancestors, topmost first.
+        /// </summary>
+        private static IEnumerable<UIElement> FindElementsInHostCoordinates(Point position, UIElement host)
+        {
+            for (var element = host.InputHitTest(position) as DependencyObject; element != null; element = VisualTreeHelper.GetParent(element))
+            {
+                if (element is UIElement) yield return (UIElement)element;
+            }
         }
 
         private static FrameworkElement GetDraggingOverControl()

@@ -80,7 +80,7 @@ namespace ValnoRa.ZenmeNix.Flexy
             var info = obj as FlexyRectangleDataObjectInfo;
             if (info == null)
                 return false;
-            var conv = new Base.SL.Compatibility.ColorToBrushConverter();
+            var conv = new Base.SL.Compatibility.BrushConverter();
 
             return string.Equals(
                 (string)conv.Convert(Background, null, null, CultureInfo.InvariantCulture),

@@ -10,6 +10,7 @@ namespace ValnoRa.ZenmeNix.Flexy
         /// </summary>
         Easy,
         Creative,
-        Frame
+        Frame,
+        EasyModeDragOut
     }
 }

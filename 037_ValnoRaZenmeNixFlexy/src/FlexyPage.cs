@@ -369,7 +369,7 @@ namespace ValnoRa.ZenmeNix.Flexy
          var size = SizeUtils.GetInnerSize(new Size(Width, Height), maxSizeInPx);
          var preview = new Canvas() { Background = Brushes.White, Width = size.Width, Height = size.Height, HorizontalAlignment = System.Windows.HorizontalAlignment.Center, VerticalAlignment = System.Windows.VerticalAlignment.Center };
          // Clipping keeps items that stick out of the page from drawing beyond the preview.
-         ClipUtils.SetToBounds(preview, true);
+         preview.ClipToBounds = true;
          var itemsToRender = GetItemsToRender();
          foreach (var item in itemsToRender)
          {
@@ -438,7 +438,7 @@ namespace ValnoRa.ZenmeNix.Flexy
          {
             var oldRect = oldLayoutArea.ToWindowsRect();
             var newRect = newLayoutArea.ToWindowsRect();
-            var newItemRect = SizeUtils.GetOuterRect(newRect, oldRect.GetSize());
+            var newItemRect = SizeUtils.GetOuterRect(newRect, oldRect.Size);
             var itemRect = new Rect(item.X, item.Y, item.Width, item.Height);
             var newerItemRect = SizeUtils.TraslateRect(itemRect, oldRect, newItemRect);
             item.X = (int)newerItemRect.X;
@@ -473,7 +473,7 @@ namespace ValnoRa.ZenmeNix.Flexy
       public bool MemberOfVariablePages { get; set; }
       public BitmapSource SmallIconImage { get; set; }
 
-      private void ApplyDefaultParametersOnPageItems()
+      internal void ApplyDefaultParametersOnPageItems()
       {
          var original = Composition;
          foreach (var item in Items.OfType<FlexyImage>())

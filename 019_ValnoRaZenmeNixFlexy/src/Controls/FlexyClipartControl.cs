@@ -47,7 +47,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
             return false;
         }
 
-        public override FlexyPageItemAdornerControl GetAdornerControl(FlexyEditPageMode editPageMode)
+        protected override FlexyPageItemAdornerControl GetAdornerControlInternal(FlexyEditPageMode editPageMode)
         {
             // In every other mode null is returned, so no adorner is shown.
             if (editPageMode == FlexyEditPageMode.Creative)

@@ -13,7 +13,6 @@ using ValnoRa.Base.Commanding;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.Logging;
 using ValnoRa.Base.Utils;
-using ValnoRa.Base.WindowsApp;
 
 namespace ValnoRa.ZenmeNix.Flexy.Controls
 {
@@ -566,8 +565,8 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
                             // keeps its resolution.
                             if (!isPreview)
                                 renderSize = new Size {
-                                    Width = this.Width.ConvertPxToPixel(dpiX) * Scale,
-                                    Height = this.Height.ConvertPxToPixel(dpiY) * Scale
+                                    Width = MeasureUtils.ConvertPxToPixel(this.Width, dpiX) * Scale,
+                                    Height = MeasureUtils.ConvertPxToPixel(this.Height, dpiY) * Scale
                                 };
 
                             cachedBitmapSource = fImage.Parent.Composition.ImageProvider.GetBitmapImage(isPreview, ImageRef,
@@ -589,10 +588,10 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
         /// then fixed or easy-mode frames, each get their own adorner style before the default one.
         /// A background whose source is not a plain image gets no adorner.
         /// </summary>
-        public override FlexyPageItemAdornerControl GetAdornerControl(FlexyEditPageMode editPageMode)
+        protected override FlexyPageItemAdornerControl GetAdornerControlInternal(FlexyEditPageMode editPageMode)
         {
             if (!HasContent()) {
-                if (editPageMode == FlexyEditPageMode.EasyMode)
+                if (editPageMode == FlexyEditPageMode.Easy)
                     return new FlexyGenericAdornerControl(editPageMode)
                     {
                         Style = FindResource("FlexyGenericAdornerControlEasyMode") as Style
@@ -621,7 +620,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
                     Style = FindResource("FlexyImageAdornerControlCreativeLimitedMode") as Style
                 };
 
-            if (!fImage.CanMoveAndResize || editPageMode == FlexyEditPageMode.EasyMode)
+            if (!fImage.CanMoveAndResize || editPageMode == FlexyEditPageMode.Easy)
                 return new FlexyImageAdornerControl(editPageMode)
                 {
                     Style = FindResource("FlexyImageAdornerControlEasyMode") as Style
@@ -800,7 +799,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
                     var renderSize = new Size(700, 700);
                     if (!isPreview)
                         renderSize = new Size {
-                            Width = Width.ConvertPxToPixel(dpiX) * Scale, Height = Height.ConvertPxToPixel(dpiY) * Scale
+                            Width = MeasureUtils.ConvertPxToPixel(Width, dpiX) * Scale, Height = MeasureUtils.ConvertPxToPixel(Height, dpiY) * Scale
                         };
 
                     try {

@@ -38,7 +38,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
             return false;
         }
 
-        public override FlexyPageItemAdornerControl GetAdornerControl(FlexyEditPageMode editPageMode)
+        protected override FlexyPageItemAdornerControl GetAdornerControlInternal(FlexyEditPageMode editPageMode)
         {
             return new FlexyGenericAdornerControl(editPageMode);
         }
@@ -97,7 +97,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
                 Year = fMonth.Year,
                 Region = fMonth.Region,
                 Culture = fMonth.Culture,
-                Orientation = CalendarOrientation.Portrait,
+                Orientation = CalendarOrientation.Horizontal,
                 FirstDayOfWeek = firstDayOfWeek,
                 Width = Width,
                 Height = Height

@@ -668,7 +668,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
                             }
                             catch (Exception ex)
                             {
-                                this.GetLogger().Error(ex);
+                                LogManager.GetLogger(this).Error(ex);
                             }
                         }
                     }
@@ -832,7 +832,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
 
         protected override FrameworkElement GetThumbnailInternal(Size maxSize)
         {
-            Size size = new Size(canvas.ActualWidth, canvas.ActualHeight).GetInnerSize(maxSize);
+            Size size = SizeUtils.GetInnerSize(new Size(canvas.ActualWidth, canvas.ActualHeight), maxSize);
 
             VisualBrush vb = new VisualBrush(canvas)
             {
@@ -855,7 +855,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
         protected override Size MeasureOverride(Size availableSize)
         {
             Size size = new Size(fPage.Width, fPage.Height);
-            return size.GetInnerSize(availableSize);
+            return SizeUtils.GetInnerSize(size, availableSize);
         }
 
         protected override void OnDrop(DragEventArgs e)
@@ -1437,8 +1437,8 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
 
             fPage.Changed += WhenPageChanged;
 
-            var size = new Rect(0, 0, this.ActualWidth, this.ActualHeight)
-                .GetInnerRect(new Size(fPage.Width, fPage.Height));
+            var size = SizeUtils.GetInnerRect(new Rect(0, 0, this.ActualWidth, this.ActualHeight),
+                new Size(fPage.Width, fPage.Height));
 
             grid.Width = size.Width;
             grid.Height = size.Height;

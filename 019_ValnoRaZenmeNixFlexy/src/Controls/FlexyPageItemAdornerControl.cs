@@ -328,7 +328,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
 
                     if (attachPoint.Y.Value >= 0)
                     {
-                        page.ShowSmartLines(0, attachPoint.Y.Value, setCoordinates: true);
+                        page.ShowSmartLines(0, attachPoint.Y.Value);
                         // The height is recomputed so the bottom edge lands on the snap line: with
                         // top 100 and a snap at 250, the height becomes 150.
                         item.Height = ValidateAndGetMeasure(attachPoint.Y.Value - topPoint);
@@ -416,7 +416,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
 
                     if (attachPoint.X.Value >= 0)
                     {
-                        page.ShowSmartLines(attachPoint.X.Value, 0, setCoordinates: true);
+                        page.ShowSmartLines(attachPoint.X.Value, 0);
                         // Snapping keeps the right edge: with right at 150 and a snap at 45, the
                         // width becomes 105 and left becomes 45.
                         item.Width = ValidateAndGetMeasure(rightPoint - attachPoint.X.Value);
@@ -667,7 +667,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
 
                     if (attachPoint.X.Value >= 0)
                     {
-                        page.ShowSmartLines(attachPoint.X.Value, 0, setCoordinates: true);
+                        page.ShowSmartLines(attachPoint.X.Value, 0);
                         // With left at 100 and a snap at 260, the width becomes 160.
                         item.Width = ValidateAndGetMeasure(attachPoint.X.Value - leftPoint);
 
@@ -738,7 +738,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
 
                     if (attachPoint.Y.Value >= 0)
                     {
-                        page.ShowSmartLines(attachPoint.X.Value, attachPoint.Y.Value, setCoordinates: true);
+                        page.ShowSmartLines(attachPoint.X.Value, attachPoint.Y.Value);
                         // With bottom at 300 and a snap at 120, the height becomes 180 and top
                         // becomes 120.
                         item.Height = ValidateAndGetMeasure(bottomPoint - attachPoint.Y.Value);

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using ValnoRa.Base;
-using ValnoRa.ZenmeNix.Flexy.Designer;
 
 namespace ValnoRa.ZenmeNix.Flexy.Controls
 {

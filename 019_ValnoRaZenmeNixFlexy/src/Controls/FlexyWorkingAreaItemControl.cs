@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using ValnoRa.Base;
-using ValnoRa.Base.Debugging;
 
 namespace ValnoRa.ZenmeNix.Flexy.Controls
 {

@@ -7,7 +7,7 @@ using System.Windows.Media;
 using ValnoRa.Base;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.Utils;
-using ValnoRa.Base.Extensions;
+using System.Windows.Documents;
 using ValnoRa.Base.SL.Compatibility;
 
 namespace ValnoRa.ZenmeNix.Flexy.Controls {
@@ -45,6 +45,21 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls {
 
         public virtual bool DoDrop(DragEventArgs e) {
             return false;
+        }
+
+        public virtual bool AcceptDrag(DragEventArgs e) {
+            return false;
+        }
+
+        /// <summary>
+        /// A drag that AcceptDrag refuses shows no drop effect, so WPF raises no Drop for it.
+        /// </summary>
+        protected override void OnDragOver(DragEventArgs e) {
+            base.OnDragOver(e);
+            if (!AcceptDrag(e)) {
+                e.Effects = DragDropEffects.None;
+                e.Handled = true;
+            }
         }
 
         /// <summary>

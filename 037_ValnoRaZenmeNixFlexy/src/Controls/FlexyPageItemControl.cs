@@ -6,8 +6,6 @@ using System.Windows.Media;
 using ValnoRa.Base;
 using ValnoRa.Base.Commanding;
 using ValnoRa.Base.Utils;
-using ValnoRa.Base.Extensions;
-using ValnoRa.Base.Threading;
 using ValnoRa.Base.SL.Compatibility;
 
 namespace ValnoRa.ZenmeNix.Flexy.Controls {
@@ -47,7 +45,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls {
             CanMoveAndResize = true;
             // RegisterCommands is virtual and called here, so a subclass override runs before that
             // subclass's constructor body. It must not depend on fields that body sets.
-            registry = new CommandRegistry();
+            registry = new CommandRegistry(this);
             RegisterCommands(registry);
         }
 
@@ -221,13 +219,13 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls {
             }
         }
 
-        public void ShowSameHeight(Visibility vis) {
+        public void ShowSameHeight(Visibility vis = Visibility.Visible) {
             if (measureIndicator != null) {
                 measureIndicator.SameHeightVisibility = vis;
             }
         }
 
-        public void ShowSameWidth(Visibility vis) {
+        public void ShowSameWidth(Visibility vis = Visibility.Visible) {
             if (measureIndicator != null) {
                 measureIndicator.SameWidthVisibility = vis;
             }

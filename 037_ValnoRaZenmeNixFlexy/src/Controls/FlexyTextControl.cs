@@ -86,7 +86,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
 
                 if (tb != null)
                 {
-                    tb.FontSource = value;
+                    tb.FontFamily = value.FontFamily;
                 }
             }
         }
@@ -100,7 +100,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
 
             if (fontSource != null)
             {
-                tb.FontSource = fontSource;
+                tb.FontFamily = fontSource.FontFamily;
             }
         }
 
@@ -117,18 +117,18 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
         {
             if (editPageMode == FlexyEditPageMode.Creative)
             {
-                return new FlexyGenericAdornerControl(editPageMode, this);
+                return new FlexyGenericAdornerControl(editPageMode);
             }
 
             if (editPageMode == FlexyEditPageMode.Frame)
             {
-                return new FlexyGenericAdornerControl(editPageMode, this)
-                    { Style = FrameworkElementExtensions.FindResource(this, "FlexyGenericAdornerControlFrameMode") as Style };
+                return new FlexyGenericAdornerControl(editPageMode)
+                    { Style = TryFindResource("FlexyGenericAdornerControlFrameMode") as Style };
             }
             else
             {
-                return new FlexyGenericAdornerControl(editPageMode, this)
-                    { Style = FrameworkElementExtensions.FindResource(this, "FlexyGenericAdornerControlEasyMode") as Style };
+                return new FlexyGenericAdornerControl(editPageMode)
+                    { Style = TryFindResource("FlexyGenericAdornerControlEasyMode") as Style };
             }
         }
 
@@ -250,7 +250,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
 
             if (FontSource != null)
             {
-                textBlock.FontSource = FontSource;
+                textBlock.FontFamily = FontSource.FontFamily;
             }
 
             return new Size(textBlock.ActualWidth, textBlock.ActualHeight);

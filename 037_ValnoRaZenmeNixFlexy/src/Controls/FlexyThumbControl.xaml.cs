@@ -55,7 +55,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
                 }
                 // Resolves IconName as a file under Images in the component assembly. A null name
                 // gives no image.
-                Uri uri = new Uri(string.Format("/ValnoRa.ZenmeNix.Flexy.SL;component/Images/{0}", IconName), UriKind.RelativeOrAbsolute);
+                Uri uri = new Uri(string.Format("/ValnoRa.ZenmeNix.Flexy;component/Images/{0}", IconName), UriKind.RelativeOrAbsolute);
                 return new BitmapImage(uri);
             }
         }
