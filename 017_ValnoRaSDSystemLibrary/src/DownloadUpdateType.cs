@@ -4,6 +4,7 @@ namespace ValnoRa.SDSystem.Library
     {
         Installation = 0,
         ManualUpdate = 1,
-        AutoUpdate = 2
+        AutoUpdate = 2,
+        All = 3
     }
 }

@@ -29,7 +29,7 @@ namespace ValnoRa.SDSystem.Worker
             job.ProgressChanged += WhenJobProgressChanged;
 
             progressBar.Value = 0;
-            job.ExecuteAsync(JobAsyncExecutionStrategy.Default);
+            job.ExecuteAsync(JobAsyncExecutionStrategy.NewThread);
         }
 
         private void btnCancel_Click(object sender, EventArgs e)

@@ -10,6 +10,9 @@ namespace ValnoRa.Base.Utils {
 	using System.Net.Sockets;
 
 	public static class NetUtils {
+		// The appSettings key InternetCheckUrls (comma-separated) replaces the addresses probed.
+		private static readonly string[] InternetCheckUrls = System.Configuration.ConfigurationManager.AppSettings["InternetCheckUrls"]?.Split(',') ?? new[] { "8.8.8.8", "8.8.4.4", "https://www.google.com", "https://www.microsoft.com", "https://www.facebook.com" };
+
 		#region Public Methods and Operators
 
 		public static bool CheckForInternetConnection() {
@@ -108,7 +111,7 @@ namespace ValnoRa.Base.Utils {
 		/// </summary>
 		private static bool GetCanConnectToTheInternet() {
 			try {
-				string[] urls = { "8.8.8.8", "8.8.4.4", "https://www.google.com", "https://www.microsoft.com", "https://www.facebook.com" };
+				string[] urls = InternetCheckUrls;
 
 				// This limit applies to each ping and to each web request separately.
 				const int timeOut = 3000; // 3 seconds
