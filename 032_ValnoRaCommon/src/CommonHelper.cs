@@ -9,13 +9,9 @@ namespace ValnoRa.Common
 	/// <summary>
 	/// Static helpers shared by the libraries: strings, files, sizes and garbage collection.
 	/// </summary>
-	public sealed class CommonHelper
+	public static partial class CommonHelper
 	{
-		private CommonHelper()
-		{
-		}
-
-		public static bool IsValidString(string str)
+		public static bool IsValidString(this string str)
 		{
 			return str != null && str.Trim().Length > 0;
 		}

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml.Serialization;
 
 namespace ValnoRa.Common
@@ -15,6 +16,28 @@ namespace ValnoRa.Common
 			using (StreamReader reader = new StreamReader(path))
 			{
 				return new XmlSerializer(type).Deserialize(reader);
+			}
+		}
+
+		public static void SerializeToXmlFile(object obj, string path)
+		{
+			CommonHelper.SerializeToXmlFile(obj, path);
+		}
+
+		public static byte[] SerializeToByteArray(object obj)
+		{
+			using (MemoryStream stream = new MemoryStream())
+			{
+				new BinaryFormatter().Serialize(stream, obj);
+				return stream.ToArray();
+			}
+		}
+
+		public static object DeserializeFromByteArray(byte[] bytes)
+		{
+			using (MemoryStream stream = new MemoryStream(bytes))
+			{
+				return new BinaryFormatter().Deserialize(stream);
 			}
 		}
 	}

@@ -3,7 +3,6 @@ using System.Resources;
 using DevExpress.Xpo;
 
 using ValnoRa.Common;
-using ValnoRa.DiLand.Domain.Resources;
 
 namespace ValnoRa.DiLand.Domain
 {

@@ -1790,7 +1790,7 @@ namespace ValnoRa.DiLand.Domain
 			if(IsAcquisitionOrder())
 			{
 				ProcessAcquisitionOrder(OrderStatus.Queued);
-				if(processType == OrderProcessType.EmbeddedThreads)
+				if(processType == OrderProcessType.Sync)
 				{
 					WorkingOrders.Reload();
 					foreach(Order order in WorkingOrders)

@@ -9,7 +9,6 @@ using System.Text;
 using System.Xml;
 using DevExpress.Xpo;
 using DevExpress.Data.Filtering;
-using ValnoRa.Exceptions;
 using ValnoRa.Extensions.Atalasoft.DotImage;
 using ValnoRa.Common;
 

@@ -330,7 +330,7 @@ namespace ValnoRa.DiLand.Domain
                                 File.Copy(thumbFileName, tmpFileName, true);
                                 DotImageHelper.CreateCroppedThumb(tmpFileName, fileName, 140,
                                     210, prd.CropHeight, prd.CropWidth, System.Drawing.Color.Yellow,
-                                    DotImageHelper.ImageThumbType.FillCenter, 5);
+                                    DotImageHelper.ImageThumbType.FitToWidth, 5);
                             }
                         }
                         finally
@@ -613,7 +613,7 @@ namespace ValnoRa.DiLand.Domain
         {
             lock (this.LocalFileName)
             {
-                OutputProfileAdapter opAdp = this.ProductOutputProfile.OutputProfile.GetOutputProfileAdapter();
+                ValnoRa.DiLand.OutputProfiles.OutputProfile opAdp = this.ProductOutputProfile.OutputProfile.GetOutputProfileAdapter();
                 PrintType pType = GetPrintType();
 
                 // A Default print type is replaced by the one the output profile's adapter
@@ -769,8 +769,8 @@ namespace ValnoRa.DiLand.Domain
 		private bool NeedOverlayImage() 
 		{ 
 			return
-				(WorkingOrder.OrderType == OrderType.Production) &&
-				(WorkingOrder.ProductType == ProductType.Standard || WorkingOrder.ProductType == ProductType.Event) &&
+				(WorkingOrder.OrderType == OrderType.Prints) &&
+				(WorkingOrder.ProductType == ProductType.Normal || WorkingOrder.ProductType == ProductType.Event) &&
 				File.Exists(Settings.Current.OverlayTopImagePath);
 		}
 		
@@ -1232,7 +1232,7 @@ namespace ValnoRa.DiLand.Domain
 			Rectangle wholeRect = new Rectangle(
                 marginLeft, marginTop, productPixelSize.Width - marginX, productPixelSize.Height - marginY);
 
-            if (prd.CompositionPrintType == PrintType.Default)
+            if (prd.CompositionPrintType == CompositionPrintType.Fit)
             {
                 return CommonHelper.GetInnerRect(wholeRect, templateMaxSize);
             }

@@ -5,7 +5,7 @@ namespace ValnoRa.DiLand.Domain
     /// Non-generic comparer: orders by order line position, then page Y, then page X; smaller
     /// values sort first.
     /// </summary>
-    internal class OrderPageImagePositionComparer : IComparer
+    public class OrderPageImagePositionComparer : IComparer
     {
         public int Compare(object x, object y)
         {

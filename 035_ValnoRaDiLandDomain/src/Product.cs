@@ -12,7 +12,6 @@ using DevExpress.Xpo.DB;
 using ValnoRa.Common;
 using ValnoRa.Common.Threading;
 using ValnoRa.DiLand.OutputProfiles;
-using ValnoRa.DiLand.Extensions;
 
 namespace ValnoRa.DiLand.Domain {
 	#region Product

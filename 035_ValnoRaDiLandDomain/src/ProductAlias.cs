@@ -6,10 +6,8 @@ namespace ValnoRa.DiLand.Domain {
 	using DevExpress.Xpo;
 	using DevExpress.Xpo.Metadata.Helpers;
 
-	using ValnoRa.Atalasoft.Library;
 	using ValnoRa.Common;
 	using ValnoRa.DiLand;
-	using ValnoRa.Framework;
 
 	#endregion
 	

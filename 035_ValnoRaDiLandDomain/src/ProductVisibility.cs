@@ -7,10 +7,8 @@ namespace ValnoRa.DiLand.Domain {
 	using DevExpress.Xpo.Metadata.Helpers;
 	using DevExpress.Data.Filtering;
 
-	using ValnoRa.Atalasoft.Library;
 	using ValnoRa.Common;
 	using ValnoRa.DiLand;
-	using ValnoRa.Framework;
 	
 
 	#endregion

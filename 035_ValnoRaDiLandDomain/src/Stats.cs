@@ -10,9 +10,7 @@ using DevExpress.Xpo.Metadata;
 
 using Atalasoft.Imaging;
 
-using ValnoRa.Atalasoft.DotImage;
 using ValnoRa.Common;
-using ValnoRa.DiLand.Domain.Quantity;
 
 namespace ValnoRa.DiLand.Domain
 {

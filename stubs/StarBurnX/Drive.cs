@@ -20,6 +20,11 @@ namespace RocketDivision.StarBurnX
         {
         }
 
+        public void Erase(bool quick)
+        {
+            throw new System.InvalidOperationException("No disc burner");
+        }
+
         public void Load()
         {
         }

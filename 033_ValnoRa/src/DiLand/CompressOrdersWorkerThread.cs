@@ -99,7 +99,7 @@ namespace ValnoRa.DiLand
 			}
 
 			IniReader iniReader = new IniReader(xmlFilePath);
-			ArrayList sectionNames = iniReader.GetSectionNames();
+			ArrayList sectionNames = new ArrayList(iniReader.GetSectionNames());
 
 			string fileName = Path.GetFileName(filePath);
 			if (sectionNames.Contains(fileName))

@@ -10,6 +10,8 @@ using Microsoft.Win32;
 using ValnoRa.Common;
 using ValnoRa.Common.Threading;
 using ValnoRa.Extensions.StarBurn;
+using ErrorEventArgs = ValnoRa.Extensions.StarBurn.ErrorEventArgs;
+using ErrorEventHandler = ValnoRa.Extensions.StarBurn.ErrorEventHandler;
 
 #endregion
 

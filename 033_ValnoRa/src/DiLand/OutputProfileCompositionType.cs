@@ -7,6 +7,11 @@ namespace ValnoRa.DiLand
 	{
 		Client,
 		Mixed,
-		Server
+		Server,
+		All,
+		ClassicCalendar,
+		ComplexCalendar,
+		Postcard,
+		SeparateTextAndImage
 	}
 }

@@ -7,6 +7,7 @@ namespace ValnoRa.DiLand
 	{
 		None,
 		Fit,
-		Fill
+		Fill,
+		Default
 	}
 }

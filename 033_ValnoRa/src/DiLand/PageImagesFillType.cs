@@ -6,6 +6,8 @@ namespace ValnoRa.DiLand
 	public enum PageImagesFillType
 	{
 		Auto,
-		Empty
+		Empty,
+		Fill,
+		NoImages
 	}
 }

@@ -40,6 +40,11 @@ namespace ValnoRa.DiLand {
 
         #endregion
 
+        public PrepareProductWorkerThread(string path, bool forceCacheGeneration) {
+            this.path = path;
+            this.forceCacheGeneration = forceCacheGeneration;
+        }
+
         #region Metodi Protected
         /// <summary>
         /// The full cache is built before the custom one. Only the full cache run ends with

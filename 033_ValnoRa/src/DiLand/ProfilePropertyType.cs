@@ -15,6 +15,17 @@ namespace ValnoRa.DiLand
 		Folder,
 		ComboBox,
 		FileName,
-		FolderTemplate
+		FolderTemplate,
+		BoolType,
+		Int,
+		IntType,
+		Directory,
+		Combo,
+		ChoiceCombo,
+		Text,
+		StringList,
+		PaperSize,
+		PathPattern,
+		RotationType
 	}
 }

@@ -7,6 +7,8 @@ namespace ValnoRa.DiLand
 	{
 		Full,
 		Tiny,
-		Thumb
+		Thumb,
+		Reduced,
+		Standard
 	}
 }

@@ -19,6 +19,7 @@ namespace ValnoRa.DiLand.OutputProfiles.Durst
 		}
 	}
 
+	[OutputProfile(typeof(DurstOutputProfileDescriptor))]
 	public class DurstOutputProfile : OutputProfile
 	{
 		private string folder = string.Empty;

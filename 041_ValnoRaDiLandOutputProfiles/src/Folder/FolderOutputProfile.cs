@@ -30,6 +30,7 @@ namespace ValnoRa.DiLand.OutputProfiles.Folder
 		}
 	}
 
+	[OutputProfile(typeof(FolderOutputProfileDescriptor))]
 	public class FolderOutputProfile : OutputProfile
 	{
 		private string folder;

@@ -22,6 +22,7 @@ namespace ValnoRa.DiLand.OutputProfiles.Fuji
         }
     }
 
+    [OutputProfile(typeof(FujiOutputProfileDescriptor))]
     public class FujiOutputProfile : OutputProfile
     {
         private bool useFujiAutoCorrection;
@@ -76,7 +77,7 @@ namespace ValnoRa.DiLand.OutputProfiles.Fuji
         private string GetResize(OrderLine line)
         {
             PrintType printType = line.GetPrintType();
-            if (printType == PrintType.FillWholePaper)
+            if (printType == PrintType.FillImage)
             {
                 return "FILLIN";
             }

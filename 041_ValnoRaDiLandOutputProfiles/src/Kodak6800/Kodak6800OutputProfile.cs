@@ -12,6 +12,7 @@ namespace ValnoRa.DiLand.OutputProfiles.Kodak6800
 	/// <summary>
 	/// Summary description for Kodak6800OutputProfile.
 	/// </summary>
+	[OutputProfile(typeof(Kodak6800OutputProfileDescriptor))]
 	public class Kodak6800OutputProfile : OutputProfile
 	{
 		const int EvenMode_Normal = 0;
@@ -185,7 +186,7 @@ namespace ValnoRa.DiLand.OutputProfiles.Kodak6800
 
 		public override int DefaultPrintType()
 		{
-			return (int)PrintType.FillWholePaper;
+			return (int)PrintType.FillImage;
 		}
 
 

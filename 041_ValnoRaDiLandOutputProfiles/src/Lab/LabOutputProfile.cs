@@ -12,6 +12,7 @@ namespace ValnoRa.DiLand.OutputProfiles.Lab
     /// <summary>
     /// Gestisce l'elaborazione del lavoro.
     /// </summary>
+    [OutputProfile(typeof(LabOutputProfileDescriptor))]
     public class LabOutputProfile : OutputProfile
     {
         private bool defaultDisplayFill;

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.Xml;
 using Atalasoft.Imaging;
 using Atalasoft.Imaging.Codec;
-using Atalasoft.Imaging.DitherMethods;
 using Atalasoft.Imaging.ImageProcessing;
 using Atalasoft.Imaging.ImageProcessing.Transforms;
 using DevExpress.Xpo;
@@ -20,6 +19,7 @@ namespace ValnoRa.DiLand.OutputProfiles.Lafot
     /// <summary>
     /// Gestisce l'elaborazione del lavoro.
     /// </summary>
+    [OutputProfile(typeof(LafotOutputProfileDescriptor))]
     public class LafotOutputProfile : OutputProfile
     {
         private string hotFolder;

@@ -15,6 +15,7 @@ namespace ValnoRa.DiLand.OutputProfiles.LuminSys
     /// Output profile that writes a LuminSys order folder holding the images and an INI-style .job
     /// file, then records the folder in the shared orders file.
     /// </summary>
+    [OutputProfile(typeof(LuminSysOutputProfileDescriptor))]
     public class LuminSysOutputProfile : OutputProfile
     {
         private string labCode;

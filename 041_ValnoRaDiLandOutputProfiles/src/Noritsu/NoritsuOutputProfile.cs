@@ -10,6 +10,7 @@ namespace ValnoRa.DiLand.OutputProfiles.Noritsu
     /// <summary>
     /// Writes Noritsu order folders containing IMAGE and MISC\AUTPRINT.MRK.
     /// </summary>
+    [OutputProfile(typeof(NoritsuOutputProfileDescriptor))]
     public class NoritsuOutputProfile : OutputProfile
     {
         private readonly string folder = string.Empty;

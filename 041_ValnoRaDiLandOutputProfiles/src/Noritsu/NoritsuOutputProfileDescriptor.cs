@@ -1,7 +1,6 @@
 using System.Collections;
 using ValnoRa.DiLand;
 using ValnoRa.DiLand.Domain;
-using ValnoRa.DiLand.ImageProcessing;
 
 namespace ValnoRa.DiLand.OutputProfiles.Noritsu
 {

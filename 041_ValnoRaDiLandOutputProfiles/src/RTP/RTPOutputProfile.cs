@@ -10,6 +10,7 @@ using Atalasoft.Imaging;
 using Atalasoft.Imaging.Codec;
 
 using ValnoRa.Common;
+using Org.Mentalis.Files;
 using ValnoRa.DiLand;
 using ValnoRa.DiLand.Domain;
 
@@ -20,6 +21,7 @@ using System.Drawing;
 
 namespace ValnoRa.DiLand.OutputProfiles.RTP
 {
+	[OutputProfile(typeof(RTPOutputProfileDescriptor))]
 	public class RTPOutputProfile : OutputProfile
 	{
 		private class RTPProductInfo
@@ -491,7 +493,7 @@ namespace ValnoRa.DiLand.OutputProfiles.RTP
 
 					if (orderPageImages.Count > 1) 
 					{
-						orderPageImages.Sort(new OrderPageImageLocationComparer());
+						orderPageImages.Sort(new OrderPageImagePositionComparer());
 					}
 
 					foreach (OrderPageImage opi in orderPageImages)
@@ -599,7 +601,7 @@ namespace ValnoRa.DiLand.OutputProfiles.RTP
 
                 if (orderPageImages.Count > 1)
                 {
-                    orderPageImages.Sort(new OrderPageImageLocationComparer());
+                    orderPageImages.Sort(new OrderPageImagePositionComparer());
                 }
 
                 foreach (OrderPageImage opi in orderPageImages)

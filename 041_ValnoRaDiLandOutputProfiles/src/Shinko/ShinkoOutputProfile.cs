@@ -14,6 +14,7 @@ using System.Windows.Forms;
 using System.IO;
 
 namespace ValnoRa.DiLand.OutputProfiles.Shinko {
+	[OutputProfile(typeof(ShinkoOutputProfileDescriptor))]
 	public class ShinkoOutputProfile : OutputProfile {
 		private ShinkoPrintLibrary printer = null;
 		private int printerId = 0;

@@ -1,4 +1,5 @@
 using System;
+using static ValnoRa.DiLand.OutputProfiles.SonyUpDr150.SonyUpDr150;
 
 namespace ValnoRa.DiLand.OutputProfiles.SonyUpDr150 {
     /// <summary>

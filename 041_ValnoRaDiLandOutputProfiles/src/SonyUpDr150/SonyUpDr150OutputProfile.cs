@@ -1,4 +1,5 @@
 using System;
+using static ValnoRa.DiLand.OutputProfiles.SonyUpDr150.SonyUpDr150;
 using System.Drawing;
 using System.IO;
 using System.Collections;
@@ -17,6 +18,7 @@ namespace ValnoRa.DiLand.OutputProfiles.SonyUpDr150
 	/// <summary>
 	/// Summary description for SonyUpDr150OutputProfile.
 	/// </summary>
+	[OutputProfile(typeof(SonyUpDr150OutputProfileDescriptor))]
 	public sealed partial class SonyUpDr150OutputProfile:OutputProfile
 	{
 		const string PAPERSIZE_3_5x5="3.5x5";
@@ -224,7 +226,7 @@ namespace ValnoRa.DiLand.OutputProfiles.SonyUpDr150
 				string rawPath=Path.GetTempFileName();
 				CommonHelper.ForceDeleteFile(rawPath);
 
-				bool framed=(printType==PrintType.OneImageFittingAndFilling);
+				bool framed=(printType==PrintType.FitImage);
 				bool filled=!framed;
 				bool bestFit=true;
 				
@@ -421,7 +423,7 @@ namespace ValnoRa.DiLand.OutputProfiles.SonyUpDr150
 
 		public override int DefaultPrintType()
 		{
-			return (int)PrintType.OneImageFittingAndFilling;
+			return (int)PrintType.FitImage;
 		}
 
 		private ProfileProductInfo GetProduct(string description,int height,int width,int pixelHeight,int pixelWidth,string format)

@@ -26,6 +26,7 @@ namespace ValnoRa.DiLand.OutputProfiles.WindowsPrinter
     /// through a print document or two images at a time through a native library or a helper
     /// program.
     /// </summary>
+    [OutputProfile(typeof(WindowsPrinterOutputProfileDescriptor))]
     public class WindowsPrinterOutputProfile : OutputProfile
     {
         /// <summary>

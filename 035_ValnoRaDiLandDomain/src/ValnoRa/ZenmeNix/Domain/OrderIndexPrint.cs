@@ -6,7 +6,7 @@ using System.Collections;
 using ValnoRa.Common;
 using ValnoRa.Extensions.Atalasoft.DotImage;
 
-namespace ValnoRa.ZenmeNix.Domain
+namespace ValnoRa.DiLand.Domain
 {
 	public sealed class OrderIndexPrint
 	{
@@ -16,22 +16,6 @@ namespace ValnoRa.ZenmeNix.Domain
 		/// </summary>
 		private OrderIndexPrint()
 		{
-		}
-
-		/// <summary>
-		/// Orders lines by original file name, ignoring case, so pages follow the customer's file
-		/// naming.
-		/// </summary>
-		internal class OrderLineOrigFileNameComparer : IComparer 
-		{ 
-			public int Compare(object x, object y) 
-			{ 
-				string origFileName1 = ((OrderLine)x).OrigFileName; 
-				string origFileName2 = ((OrderLine)y).OrigFileName;
-
-				// Null names are allowed: string.Compare sorts null before any string.
-				return string.Compare(origFileName1, origFileName2, true); 
-			} 
 		}
 
 		public static void AddIndexPrints(Order order, Product indexPrintProd)
@@ -62,13 +46,13 @@ namespace ValnoRa.ZenmeNix.Domain
 				switch (indexPrintCaptionType)
 				{
 					case 1:
-						indButilder.CaptionType = ValnoRa.Extensions.Atalasoft.DotImage.IndexPrintBuilder.IndexPrintCaptionType.TypeShort;
+						indButilder.CaptionType = ValnoRa.Extensions.Atalasoft.DotImage.IndexPrintBuilder.IndexPrintCaptionType.Progressive;
 						break;
 					case 2:
-						indButilder.CaptionType = ValnoRa.Extensions.Atalasoft.DotImage.IndexPrintBuilder.IndexPrintCaptionType.TypeFull;
+						indButilder.CaptionType = ValnoRa.Extensions.Atalasoft.DotImage.IndexPrintBuilder.IndexPrintCaptionType.FileName;
 						break;
 					default:
-						indButilder.CaptionType = ValnoRa.Extensions.Atalasoft.DotImage.IndexPrintBuilder.IndexPrintCaptionType.TypeNone;
+						indButilder.CaptionType = ValnoRa.Extensions.Atalasoft.DotImage.IndexPrintBuilder.IndexPrintCaptionType.None;
 
 						break;
 				}

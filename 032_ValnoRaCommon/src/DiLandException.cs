@@ -1,0 +1,11 @@
+using System;
+
+namespace ValnoRa.Common
+{
+	public class DiLandException : Exception
+	{
+		public DiLandException(string message) : base(message)
+		{
+		}
+	}
+}

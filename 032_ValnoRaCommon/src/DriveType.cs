@@ -1,0 +1,11 @@
+namespace ValnoRa.Common
+{
+	public enum DriveType
+	{
+		Unknown,
+		Removable,
+		Fixed,
+		Network,
+		CompactDisc
+	}
+}

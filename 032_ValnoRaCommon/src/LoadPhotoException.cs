@@ -1,0 +1,11 @@
+using System;
+
+namespace ValnoRa.Common
+{
+	/// <summary>
+	/// The search of the photos of a folder failed.
+	/// </summary>
+	public class LoadPhotoException : Exception
+	{
+	}
+}
