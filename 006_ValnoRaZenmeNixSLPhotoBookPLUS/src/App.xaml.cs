@@ -1,6 +1,7 @@
 using System;
+using System.Linq;
 using ValnoRa.Base.SL.SilverlightApp;
-using ValnoRa.ZenmeNix.SL.SilverlightApp;
+using ValnoRa.DiLand.SL.SilverlightApp;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
@@ -10,6 +11,14 @@ namespace ValnoRa.ZenmeNix.SL.PhotoBookPLUS
 {
 	public partial class App : Application
 	{
+		private bool _contentLoaded;
+
+		[STAThread]
+		public static void Main()
+		{
+			new App().Run();
+		}
+
 		public App()
 		{
 			this.Startup += this.Application_Startup;
@@ -31,8 +40,8 @@ namespace ValnoRa.ZenmeNix.SL.PhotoBookPLUS
 
 		private void Application_Startup(object sender, StartupEventArgs e)
 		{
-			// InitParams passes the hosting page's initialization parameters to the core.
-			new ZenmeNixAppCore(this).Start(e.InitParams);
+			// The command line's key=value arguments are the initialization parameters passed to the core.
+			new ZenmeNixAppCore(this).Start(e.Args.Select(x => x.Split(new[] { '=' }, 2)).ToDictionary(x => x[0], x => x.Length > 1 ? x[1] : string.Empty));
 		}
 	}
 

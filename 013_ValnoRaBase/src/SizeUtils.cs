@@ -2,14 +2,14 @@ namespace ValnoRa.Base {
 	using System;
 	using System.Windows;
 
-	public sealed class SizeUtils {
+	public static class SizeUtils {
 		#region Public Methods and Operators
 
 		/// <summary>
 		/// Swaps width and height when size and proportion have opposite orientations. Squares are
 		/// never swapped. For example, 100x200 against 3x2 becomes 200x100.
 		/// </summary>
-		public static Size GetAdjustedSize(Size size, Size proportion) {
+		public static Size GetAdjustedSize(this Size size, Size proportion) {
 			if ((size.Height > size.Width && proportion.Height < proportion.Width) || (size.Height < size.Width && proportion.Height > proportion.Width)) {
 				size = GetInvertedSize(size);
 			}
@@ -42,7 +42,7 @@ namespace ValnoRa.Base {
 		/// Size(2, 1) in 100x100 gives 100x50, and Size(1, 2) gives 50x100. An empty or zero-width
 		/// proportion gives Size.Empty.
 		/// </summary>
-		public static Size GetInnerSize(Size proportion, Size maxSize) {
+		public static Size GetInnerSize(this Size proportion, Size maxSize) {
 			if (proportion.IsEmpty || proportion.Width == 0) {
 				return Size.Empty;
 			}
@@ -61,14 +61,14 @@ namespace ValnoRa.Base {
 			return new Size(width, height);
 		}
 
-		public static Size GetInvertedSize(Size size) {
+		public static Size GetInvertedSize(this Size size) {
 			return new Size(size.Height, size.Width);
 		}
 
 		/// <summary>
 		/// Centers the covering size on rect's center, so the result can extend past rect.
 		/// </summary>
-		public static Rect GetOuterRect(Rect rect, Size proportion) {
+		public static Rect GetOuterRect(this Rect rect, Size proportion) {
 			var size = GetOuterSize(proportion, rect.Size);
 
 			return new Rect(rect.X + rect.Width / 2 - size.Width / 2, rect.Y + rect.Height / 2 - size.Height / 2, size.Width, size.Height);
@@ -78,7 +78,7 @@ namespace ValnoRa.Base {
 		/// Gives the smallest size with size's ratio that covers proportion. Size(1, 2) over
 		/// 100x100 has ratio 2, so the result is 100x200.
 		/// </summary>
-		public static Size GetOuterSize(Size size, Size proportion) {
+		public static Size GetOuterSize(this Size size, Size proportion) {
 			var origSizeRatio = size.Height / size.Width;
 			var destSizeRatio = proportion.Height / proportion.Width;
 

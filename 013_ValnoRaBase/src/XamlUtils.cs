@@ -18,7 +18,7 @@ namespace ValnoRa.Base
         /// </summary>
         /// <param name="obj">The obj.</param>
         /// <returns>System.String.</returns>
-        public static string ConvertObjectToString(object obj)
+        public static string ConvertObjectToString(this object obj)
         {
             if (obj != null)
             {

@@ -17,7 +17,7 @@ namespace ValnoRa.ZenmeNix.Flexy {
 	/// Image or clip art item with crop offsets, scale, rotation, border and effect commands.
 	/// </summary>
 	public class FlexyImage : FlexyPageItem {
-		public FlexyImage(FlexyPage parent, XElement node = null)
+		public FlexyImage(FlexyPage parent = null, XElement node = null)
 			: base(parent) {
 			this.Scale = 1;
 			// Int32.MinValue marks an offset as not set yet. Loading keeps the same marker when
@@ -49,6 +49,18 @@ namespace ValnoRa.ZenmeNix.Flexy {
 		public double FullLayoutRelativeWidth { get; set; }
 
 		public string ImageRefId { get; set; }
+
+		/// <summary>
+		/// Drawn over the other items (038).
+		/// </summary>
+		public bool IsForeground { get; set; }
+
+		/// <summary>
+		/// Holds the customer's own photo, not a graphic of the layout (038).
+		/// </summary>
+		public bool IsUserImage {
+			get { return ImageSource == FlexyImageSource.Image || ImageSource == FlexyImageSource.Photo || ImageSource == FlexyImageSource.UserImage; }
+		}
 
 		public FlexyImageSource ImageSource { get; set; }
 

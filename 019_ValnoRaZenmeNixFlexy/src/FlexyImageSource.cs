@@ -15,5 +15,19 @@ namespace ValnoRa.ZenmeNix.Flexy
         LanrenexGraphicPage,
         RawImage,
         Cached,
+        // The sources and roles the Silverlight kiosk (043) gives its images.
+        App,
+        Both,
+        Decorator,
+        FlexyBackground,
+        ImageRef,
+        None,
+        Photo,
+        UserImage,
+        // The sources the library (038) gives its images.
+        Replication,
+        File,
+        Overlay,
+        FlexyBook,
     }
 }

@@ -7,5 +7,6 @@ namespace ValnoRa.ZenmeNix.Flexy
     {
         UniformToFill,
         Uniform,
+        Fill,
     }
 }

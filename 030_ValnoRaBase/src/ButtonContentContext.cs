@@ -107,7 +107,14 @@ namespace ValnoRa.Base {
         /// Gets or sets the image.
         /// </summary>
         /// <value>The image.</value>
-        public string Image { get; set; }
+        public ImageSource Image { get; set; }
+
+        public ImageSource Icon { get; set; }
+
+        public bool HasPreviewImage
+        {
+            get { return Image != null; }
+        }
 
         /// <summary>
         /// Gets or sets the image horizontal alignment.

@@ -239,6 +239,16 @@ namespace ValnoRa.Base {
             return (str.Length > maxNoOfChars) ? str.Substring(0, maxNoOfChars) : str;
         }
 
+        public static string Right(this string str, int maxNoOfChars)
+        {
+            if (string.IsNullOrEmpty(str))
+            {
+                return str;
+            }
+
+            return (str.Length > maxNoOfChars) ? str.Substring(str.Length - maxNoOfChars) : str;
+        }
+
         public static string Purge(this string str, char safeChar, params char[] validChars)
         {
             if (str == null)

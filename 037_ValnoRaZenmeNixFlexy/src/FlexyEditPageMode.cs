@@ -11,6 +11,11 @@ namespace ValnoRa.ZenmeNix.Flexy
         Easy,
         Creative,
         Frame,
-        EasyModeDragOut
+        EasyModeDragOut,
+        // The Silverlight kiosk's (043) editor modes.
+        EditCrop,
+        Locked,
+        UnlockedFrame,
+        UnlockedItems
     }
 }

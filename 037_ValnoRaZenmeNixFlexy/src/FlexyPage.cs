@@ -335,7 +335,7 @@ namespace ValnoRa.ZenmeNix.Flexy
          Composition.RemovePage(i);
       }
 
-      public void RenderToFile(string path, Size maxSizeInPx, int dpiX, int dpiY, int quality, string watermark)
+      public void RenderToFile(string path, Size maxSizeInPx, int dpiX, int dpiY, int quality, string watermark = null)
       {
          var size = SizeUtils.GetInnerSize(new Size(Width, Height), maxSizeInPx);
          // Sizes are truncated to whole pixels so the canvas and saved bitmap match exactly.

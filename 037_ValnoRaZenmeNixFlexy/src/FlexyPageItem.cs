@@ -34,6 +34,16 @@ namespace ValnoRa.ZenmeNix.Flexy
 
         public int Angle { get; set; }
 
+        /// <summary>
+        /// The name of the ID photo card graphic frame the item was made from (038).
+        /// </summary>
+        public string IDPhotoCardGraphicFrameName { get; set; }
+
+        /// <summary>
+        /// The item's order among the items of its layout (038).
+        /// </summary>
+        public int Position { get; set; }
+
         public bool CanDelete { get; set; }
 
         public bool CanMoveAndResize { get; set; }

@@ -14,6 +14,13 @@ namespace ValnoRa.ZenmeNix.Flexy {
         public abstract int HorizontalImages { get; }
         public abstract int VerticalImages { get; }
 
+        /// <summary>
+        /// The page the layout is made for (0: any).
+        /// </summary>
+        public virtual int Page {
+            get { return 0; }
+        }
+
         #endregion
 
         #region Virtual members

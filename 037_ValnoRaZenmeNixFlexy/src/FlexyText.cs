@@ -18,7 +18,7 @@ namespace ValnoRa.ZenmeNix.Flexy
         #endregion
 
         #region c'tor
-        public FlexyText(FlexyPage parent, XElement node = null) : base(parent)
+        public FlexyText(FlexyPage parent = null, XElement node = null) : base(parent)
         {
             // Defaults are set before loading so that a text made without a node still has a
             // usable font and colour.
@@ -39,6 +39,13 @@ namespace ValnoRa.ZenmeNix.Flexy
         public Brush Foreground { get; set; }
 
         public string Value { get; set; }
+
+        public TextAlignment TextAlignment { get; set; }
+
+        /// <summary>
+        /// FontFamily was chosen for this text rather than left to the layout (038).
+        /// </summary>
+        public bool UseCustomFontFamily { get; set; }
 
         public override FlexyPageItemControl ToDesignerElement()
         { 

@@ -8,12 +8,22 @@ namespace ValnoRa.ZenmeNix.Flexy
 {
     public class FlexyXaml : FlexyPageItem
     {
-        public FlexyXaml(FlexyPage parent, XElement node = null) : base(parent)
+        public FlexyXaml(FlexyPage parent = null, XElement node = null) : base(parent)
         {
             if (node != null) LoadFromNode(node);
         }
 
         public string Xaml { get; set; }
+
+        /// <summary>
+        /// The settings of the element the markup stands for, as JSON (038).
+        /// </summary>
+        public string Json { get; set; }
+
+        /// <summary>
+        /// What the markup stands for, such as "FlexyMonth" (038).
+        /// </summary>
+        public string Tag { get; set; }
 
         /// <summary>
         /// Always true, so a markup item counts as having content even when Xaml is empty.

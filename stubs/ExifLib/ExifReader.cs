@@ -68,6 +68,16 @@ namespace ExifLib
             return true;
         }
 
+        /// <summary>
+        /// The JPEG thumbnail kept in the EXIF data (GDI+'s thumbnail data tag 0x501B), or null
+        /// when the image has none.
+        /// </summary>
+        public byte[] GetJpegThumbnailBytes()
+        {
+            PropertyItem item;
+            return items.TryGetValue(0x501B, out item) ? item.Value : null;
+        }
+
         public void Dispose()
         {
         }

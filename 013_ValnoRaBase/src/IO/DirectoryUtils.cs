@@ -19,7 +19,7 @@ namespace ValnoRa.Base.IO
             return (existenceCheckTask.Wait(timeout) && existenceCheckTask.Result);
         }
 
-        public static void ProtectOrUnprotect(string directoryFullPath, bool apply)
+        public static void ProtectOrUnprotect(this string directoryFullPath, bool apply)
         {
             try
             {

@@ -341,6 +341,16 @@ namespace ValnoRa.Base.Imaging
         private static Dictionary<string, BitmapImage> getBitmapImageCache = new Dictionary<string, BitmapImage>();
 
         /// <summary>
+        /// The image turned clockwise by angle degrees, a multiple of 90.
+        /// </summary>
+        public static BitmapSource GetBitmapImage(string path, int angle)
+        {
+            BitmapSource result = GetBitmapImage(path);
+            angle = angle % 360;
+            return angle == 0 ? result : new TransformedBitmap(result, new System.Windows.Media.RotateTransform(angle));
+        }
+
+        /// <summary>
         /// Versione di GetBitmapImage ma si ricorda delle immagini precedentemente caricate. Usare se non si caricano immagini nella directory ma sempre in resource
         /// </summary>
         /// <param name="path"></param>

@@ -26,6 +26,17 @@ namespace ValnoRa.Base.Licensing
         }
 
         /// <summary>
+        /// For a machine id given from outside (the Silverlight client asks its local server for
+        /// it) instead of read from this machine.
+        /// </summary>
+        public LicenseManager(string applicationLicenseId, string machineId)
+            : this(applicationLicenseId)
+        {
+            this.machineIdGenerators.Clear();
+            this.machineIdGenerators.Add(new GivenMachineIdGenerator(machineId));
+        }
+
+        /// <summary>
         /// Gets the computer code generators.
         /// </summary>
         public ICollection<ComputerCodeGenerator> ComputerCodeGenerators

@@ -1,7 +1,11 @@
 namespace ValnoRa.Base.Utils
 {
 	using System;
+	using System.Collections.Generic;
+	using System.IO;
+	using System.Linq;
 	using System.Windows;
+	using ValnoRa.Base.IO;
 
 	/// <summary>
 	/// Message boxes owned by the window that holds the given element.
@@ -36,6 +40,24 @@ namespace ValnoRa.Base.Utils
 				: MessageBox.Show(window, message, window.Title, button, image);
 		}
 
+		/// <summary>
+		/// Null when the user cancels. The folder of the chosen file is remembered under
+		/// usedDirectoryId and offered next time.
+		/// </summary>
+		public static FileInfoEx SelectFileToOpen(string usedDirectoryId, string filter, string initialDirectory = null)
+		{
+			var files = SelectFiles(usedDirectoryId, filter, initialDirectory, false);
+			return files.Count == 0 ? null : new FileInfoEx(files.First());
+		}
+
+		/// <summary>
+		/// Empty when the user cancels.
+		/// </summary>
+		public static ICollection<string> SelectFilesToOpen(string usedDirectoryId, string filter, string initialDirectory = null)
+		{
+			return SelectFiles(usedDirectoryId, filter, initialDirectory, true);
+		}
+
 		public static bool ShowQuestion(DependencyObject owner, string message)
 		{
 			return ShowMessage(owner, message, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes;
@@ -44,6 +66,25 @@ namespace ValnoRa.Base.Utils
 		public static void ShowWarning(DependencyObject owner, string message)
 		{
 			ShowMessage(owner, message, MessageBoxButton.OK, MessageBoxImage.Warning);
+		}
+
+		private static ICollection<string> SelectFiles(string usedDirectoryId, string filter, string initialDirectory, bool multiselect)
+		{
+			var dialog = new Microsoft.Win32.OpenFileDialog
+			{
+				Filter = filter,
+				Multiselect = multiselect,
+				InitialDirectory = UsedDirectoryUtils.GetUsedDirectory(usedDirectoryId, initialDirectory)
+			};
+			if (dialog.ShowDialog() != true)
+			{
+				return new List<string>();
+			}
+			if (!string.IsNullOrEmpty(usedDirectoryId))
+			{
+				UsedDirectoryUtils.SetUsedDirectory(usedDirectoryId, Path.GetDirectoryName(dialog.FileName));
+			}
+			return dialog.FileNames.ToList();
 		}
 	}
 }

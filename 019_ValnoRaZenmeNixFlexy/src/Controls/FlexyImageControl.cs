@@ -1064,7 +1064,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
         /// Calls pass 90 or 270 (left), and the sum is kept below 360. The cached id is cleared
         /// because the id stays the same while the rotated bitmap must be loaded again.
         /// </summary>
-        private void Rotate(int angle)
+        public void Rotate(int angle)
         {
             ImageRef.Angle += angle;
             ImageRef.Angle = ImageRef.Angle % 360;

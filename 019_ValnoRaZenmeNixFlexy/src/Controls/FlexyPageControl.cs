@@ -101,6 +101,11 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
 
         public FlexyPageControl AssociatedPageControl { get; set; }
 
+        /// <summary>
+        /// Asked by the Silverlight kiosk's editor (043); this page control draws no selection border.
+        /// </summary>
+        public bool DisableSelectionPageBorder { get; set; }
+
         public double CanvasHeight { get { return canvas.Height; } }
 
         public double CanvasWidth { get { return canvas.Width; } }
@@ -1139,7 +1144,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
             return fPage.CanMove;
         }
 
-        private List<FlexyPageItemControl> GetChildren()
+        public List<FlexyPageItemControl> GetChildren()
         {
             List<FlexyPageItemControl> result = new List<FlexyPageItemControl>();
 
@@ -1204,7 +1209,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
             DelegateUtils.Invoke(SelectionChanged, new object[] { this, EventArgs.Empty });
         }
 
-        private void RenderPage()
+        public void RenderPage()
         {
             canvas.Children.Clear();
 

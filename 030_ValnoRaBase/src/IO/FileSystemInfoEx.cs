@@ -87,6 +87,13 @@ namespace ValnoRa.Base.IO
             set { new DirectoryInfo(FullName).Attributes = value; }
         }
         public override Boolean Exists { get { return Directory.Exists(FullName); } }
+        /// <summary>
+        /// A working folder (named *.tmp) that may be deleted once it is no longer in use.
+        /// </summary>
+        public Boolean IsTemporaryDirectory
+        {
+            get { return Name.EndsWith(".tmp", StringComparison.OrdinalIgnoreCase); }
+        }
         public Boolean IsNetworkDirectory
         {
             get

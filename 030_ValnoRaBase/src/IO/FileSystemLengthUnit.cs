@@ -7,6 +7,8 @@ namespace ValnoRa.Base.IO
     {
         Bytes,
         KiloBytes,
-        MegaBytes
+        MegaBytes,
+        Kilobytes = KiloBytes,
+        MB = MegaBytes
     }
 }

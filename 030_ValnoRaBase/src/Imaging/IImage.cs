@@ -14,6 +14,7 @@ namespace ValnoRa.Base.Imaging
         int PixelHeight { get; }
         int PixelWidth { get; }
 
+        void ApplyBorders(int top, int left, int bottom, int right, bool extends);
         void ApplyWhiteBorders(System.Windows.Size size);
         IImage Clone();
         void Crop(int x, int y, int width, int height);
@@ -21,7 +22,7 @@ namespace ValnoRa.Base.Imaging
         IImage GetEmbeddedThumbnail();
         void Resize(System.Windows.Size maxSize);
         void Rotate(double angle);
-        void SaveWithMetadata(string sourceFileNameWithMetadata, string fileName, int dpiX, int dpiY, int quality, bool colorSpace);
+        void SaveWithMetadata(string sourceFileNameWithMetadata, string fileName, int dpiX, int dpiY, int quality, bool colorSpace = false);
         /// <summary>
         /// Defaults to JPEG at quality 90.
         /// </summary>

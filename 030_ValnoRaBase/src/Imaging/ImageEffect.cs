@@ -34,5 +34,23 @@ namespace ValnoRa.Base.Imaging
         LanrenexMaticFillLightIntensity,
         LanrenexMaticColorCorrection,
         FaceCorrectionOnOff,
+        // The Silverlight kiosk's effects (043): the image commands its local server reads by name.
+        AutoEnhance,
+        AutoLevel,
+        AutoRedEye,
+        Blackwhite,
+        ContrastChangeBlue,
+        ContrastChangeGreen,
+        ContrastChangeRed,
+        DiLandFilter,
+        Highlight,
+        Mirror,
+        RedEyeCorrect,
+        Redeye,
+        RemoveRedEye,
+        Retro,
+        Shadow,
+        Sharpness,
+        UnsharpMask,
     }
 }

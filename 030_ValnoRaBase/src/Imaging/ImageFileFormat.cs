@@ -7,6 +7,7 @@ namespace ValnoRa.Base.Imaging
     {
         Original,
         Jpeg,
+        Jpg = Jpeg,
         Png,
         Any
     }

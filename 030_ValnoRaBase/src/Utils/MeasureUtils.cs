@@ -59,7 +59,7 @@ namespace ValnoRa.Base.Utils
     /// <summary>
     /// Transforms Millimeters (Double) to Px (Double)
     /// </summary>
-    public static double ConvertMmToPx(double mm)
+    public static double ConvertMmToPx(this double mm)
     {
       return (System.Convert.ToDouble(mm) / 25.4) * 96;
     }
@@ -103,7 +103,7 @@ namespace ValnoRa.Base.Utils
     /// Converte Pixel Px (Double) in Millimetri (Double)
     /// </summary>
     /// <param name="px">Valore di Pixel da convertire</param>
-    public static double ConvertPxToMm(double px)
+    public static double ConvertPxToMm(this double px)
     {
       // 96 px is one inch, so 96 px gives 25.4 mm.
       return (px / 96) * 25.4;

@@ -33,24 +33,6 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
 
 namespace ValnoRa.DiLand.SL.SilverlightApp.Domain
 {
-    #region enum PaperType
-
-    /// <summary>
-    /// Tipi di carta.
-    /// </summary>
-    public enum PaperType
-    {
-        /// <summary>
-        /// Glossy is 0 here but 1 in ProductPaperType, which starts with Manual, so the two enums
-        /// must not be converted by a numeric cast.
-        /// </summary>
-        Glossy,
-
-        Matte
-    }
-
-    #endregion
-
     #region enum DalvoVikLayoutType
 
     public enum DalvoVikLayoutType
@@ -156,7 +138,9 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Domain
         [StringValue("S_Config_FlexyImageStretchMode_UniformToFill")]
         UniformToFill,
         [StringValue("S_Config_FlexyImageStretchMode_Uniform")]
-        Uniform
+        Uniform,
+        [StringValue("S_Config_FlexyImageStretchMode_Original")]
+        Original
     }
 
     #endregion

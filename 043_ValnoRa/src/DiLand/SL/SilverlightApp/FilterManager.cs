@@ -4,6 +4,7 @@ using System.Linq;
 using System.Xml.Linq;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.IO;
+using ValnoRa.Base.Imaging;
 using ValnoRa.DiLand.SL.SilverlightApp.Domain;
 
 namespace ValnoRa.DiLand.SL.SilverlightApp

@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Markup;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 
 namespace ValnoRa.DiLand.SL.SilverlightApp
 {

@@ -136,10 +136,12 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
 
 		public static System.Windows.Media.Imaging.WriteableBitmap sepia(this System.Windows.Media.Imaging.WriteableBitmap wp)
 		{
-			int[] array = new int[wp.Pixels.Length];
-			for (int i = 0; i < wp.Pixels.Length; i++)
+			int[] pixels = new int[wp.PixelWidth * wp.PixelHeight];
+			wp.CopyPixels(pixels, wp.PixelWidth * 4, 0);
+			int[] array = new int[pixels.Length];
+			for (int i = 0; i < pixels.Length; i++)
 			{
-				uint num = (uint)wp.Pixels[i];
+				uint num = (uint)pixels[i];
 				uint num2 = (num >> 24) & 255U;
 				uint num3 = (num >> 16) & 255U;
 				uint num4 = (num >> 8) & 255U;
@@ -152,8 +154,8 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
 				num5 = (num6 * 145U) >> 8;
 				array[i] = (int)num2 << 24 | (int)num3 << 16 | (int)num4 << 8 | (int)num5;
 			}
-			// This overwrites the bitmap's own pixels. The count is in bytes, four per int.
-			System.Buffer.BlockCopy(array, 0, wp.Pixels, 0, array.Length * 4);
+			// This overwrites the bitmap's own pixels, four bytes per int.
+			wp.WritePixels(new System.Windows.Int32Rect(0, 0, wp.PixelWidth, wp.PixelHeight), array, wp.PixelWidth * 4, 0);
 			return wp;
 		}
 

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using ValnoRa.Base;
 
-namespace ValnoRa.DiLand.SL.SilverlightApp
+namespace ValnoRa.DiLand.SL.SilverlightApp.Localization
 {
     #region class LocManager
 

@@ -10,7 +10,7 @@ using ValnoRa.Base.SL;
 using ValnoRa.Base.SL.Compatibility;
 using ValnoRa.Base.SL.SilverlightApp.Navigation;
 using ValnoRa.Base.Utils;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 using ValnoRa.DiLand.SL.SilverlightApp.Controls;
 using ValnoRa.DiLand.SL.SilverlightApp.Navigation;
 using ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views;
@@ -69,7 +69,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
 
 			// Handling the right button out of browser suppresses the default Silverlight context
 			// menu.
-			if (Application.Current.IsRunningOutOfBrowser)
+			if (!System.Windows.Interop.BrowserInteropHelper.IsBrowserHosted)
 			{
 				this.MouseRightButtonDown += delegate(Object ss, MouseButtonEventArgs ee){ee.Handled = true;};
 			}
@@ -83,7 +83,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
 			: this()
 		{
 			// When no state is passed in, a new OrderViewState is used.
-			this.ViewContainer.Child = new DefaultViewHost(viewHost => new ViewNavigator<OrderViewState>(viewHost, viewState: orderViewState ?? new OrderViewState(), viewTask: viewTask));
+			this.ViewContainer.Child = new DefaultViewHost(viewHost => new ViewNavigator<OrderViewState>(viewHost, viewState: orderViewState ?? new OrderViewState(), mainTask: viewTask));
 		}
 
 		/// <summary>
@@ -166,7 +166,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
 			this.WaitBorder.Visibility = Visibility.Visible;
 			this.Progress.Visibility = Visibility.Collapsed;
 
-			Dispatcher.BeginInvoke(delegate{});
+			Dispatcher.InvokeAsync(delegate{});
 		}
 
 		/// <summary>
@@ -185,7 +185,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
 			this.WaitBorder.Visibility = Visibility.Collapsed;
 			this.acceptClicks = true;
 
-			Dispatcher.BeginInvoke(delegate{});
+			Dispatcher.InvokeAsync(delegate{});
 		}
 
 		/// <summary>
@@ -356,7 +356,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
 		{
 			// The update is marshalled to the UI thread so that the background action can report
 			// progress.
-			this.Dispatcher.BeginInvoke(() => {
+			this.Dispatcher.InvokeAsync(() => {
 				this.Progress.Value = value;
 				this.Progress.Maximum = max;
 				this.Progress.Visibility = Visibility.Visible;
@@ -373,7 +373,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
 		{
 			// This replaces the current adorners instead of adding to them.
 			this.RemoveAdorners();
-			this.AdornerLayer.Children.AddRange(adorners);
+			foreach (var adorner in adorners) this.AdornerLayer.Children.Add(adorner);
 		}
 
 		private void HidePopup(Int32 delayInMilliseconds = 200)

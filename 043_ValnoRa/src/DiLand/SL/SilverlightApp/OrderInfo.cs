@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.Serialization;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 
 namespace ValnoRa.DiLand.SL.SilverlightApp
 {
@@ -20,7 +20,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
         public string Product { get; set; }
 
         [DataMember]
-        public Domain.PaperType PaperType { get; set; }
+        public ServerInterface.PaperType PaperType { get; set; }
 
         [DataMember]
         public string DirectoryName { get; set; }

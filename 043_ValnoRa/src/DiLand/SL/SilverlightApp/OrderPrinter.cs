@@ -4,8 +4,6 @@ using System.Linq;
 using ValnoRa.Base.Workers;
 using ValnoRa.DiLand.SL.SilverlightApp.Domain;
 using ValnoRa.DiLand.SL.ServerInterface;
-using ValnoRa.DiLand.SL.SilverlightApp.PrintHandlers;
-using ValnoRa.Base.WindowsClient;
 using ValnoRa.Base;
 using ValnoRa.Base.IO;
 #if SILVERLIGHT
@@ -66,7 +64,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
                             ImagePath = job.FileName,
                             IccPath = colorProfilePath,
                             Media = new PrinterMedia { Id = mediaSize, Name = mediaSize },
-                            Paper = (job.Glossy) ? PaperType.Glossy : PaperType.Mat,
+                            Paper = (job.Glossy) ? PaperType.Glossy : PaperType.Matte,
                             Printer = printer,
                             IsFront = job.IsFront,
                             IsDemo = job.IsDemo,

@@ -9,16 +9,12 @@ using System.Windows.Media.Imaging;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.Utils;
-using ValnoRa.Base.WindowsClient;
 using ValnoRa.DiLand.SL.SilverlightApp.Domain;
 using System.IO;
 using System.Windows.Threading;
 using ValnoRa.Base.SL;
 using ValnoRa.Base;
-using ValnoRa.DiLand.SL.SilverlightApp.Reports;
-using ValnoRa.DiLand.Flexy;
-using ValnoRa.DiLand.Flexy.Domain.Composition;
-using ValnoRa.Base.Imaging.ImageCommands;
+using ValnoRa.ZenmeNix.Flexy;
 
 namespace ValnoRa.DiLand.SL.SilverlightApp
 {
@@ -75,7 +71,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
         {
             try
             {
-                DiLandAppCoreBase settings = DiLandApp.Core;
+                var settings = DiLandApp.Core;
 
                 // With nothing queued the method ends here, and no task or polling loop is
                 // started.
@@ -109,8 +105,8 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
                                     // The watermark is built from UI elements, so it is queued to
                                     // the dispatcher. It runs asynchronously, after the lock is
                                     // released, and overwrites the file that was just rendered.
-                                    System.Windows.Threading.Dispatcher dispatcher = Deployment.Current.Dispatcher;
-                                    dispatcher.BeginInvoke(() =>
+                                    System.Windows.Threading.Dispatcher dispatcher = Application.Current.Dispatcher;
+                                    dispatcher.InvokeAsync(() =>
                                     {
                                         try
                                         {
@@ -142,7 +138,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
                 // The calling thread blocks on the event while this runs on the dispatcher. If
                 // OnInvoke itself ran on the UI thread, this delegate could not start until the
                 // one-minute wait expired.
-                Deployment.Current.Dispatcher.BeginInvoke(() =>
+                Application.Current.Dispatcher.InvokeAsync(() =>
                 {
                     try
                     {
@@ -219,7 +215,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
                     }
                     catch (Exception ex)
                     {
-                        Deployment.Current.Dispatcher.BeginInvoke(() =>
+                        Application.Current.Dispatcher.InvokeAsync(() =>
                         {
                             MessageBox.Show(ex.ToString());
                         });
@@ -235,7 +231,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
                     // Reset to true at the start of each pass and cleared by the dispatcher
                     // delegate. It is read only after the pass signals or its wait times out.
                     var allDone = true;
-                    Deployment.Current.Dispatcher.BeginInvoke(() =>
+                    Application.Current.Dispatcher.InvokeAsync(() =>
                     {
                         try
                         {
@@ -294,7 +290,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
                                                         var canvas = new Canvas();
                                                         canvas.Width = item.Product.OutputWidth;
                                                         canvas.Height = item.Product.OutputHeight;
-                                                        canvas.Background = Compatibility.Brushes.White;
+                                                        canvas.Background = System.Windows.Media.Brushes.White;
                                                         canvas.VerticalAlignment = VerticalAlignment.Center;
                                                         canvas.HorizontalAlignment = HorizontalAlignment.Center;
                                                         var finalCanvas = canvas;
@@ -338,7 +334,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
                                                     var canvas = new Canvas();
                                                     canvas.Width = item.Product.OutputWidth;
                                                     canvas.Height = item.Product.OutputHeight;
-                                                    canvas.Background = Compatibility.Brushes.White;
+                                                    canvas.Background = System.Windows.Media.Brushes.White;
                                                     WindowsUtils.SaveToFileWithWatermark(canvas, 96, 96, thisFile.FullName, (orderDomain.IsDemo) ? Watermark : null, 90);
                                                 }
                                             }
@@ -387,7 +383,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
                                                     var canvas = new Canvas();
                                                     canvas.Width = item.Product.Width;
                                                     canvas.Height = item.Product.Height;
-                                                    canvas.Background = Compatibility.Brushes.White;
+                                                    canvas.Background = System.Windows.Media.Brushes.White;
                                                     WindowsUtils.SaveToFileWithWatermark(canvas, 96, 96, thisFile.FullName, (orderDomain.IsDemo) ? Watermark : null, 90);
                                                 }
                                             }
@@ -440,7 +436,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
             {
                 // MessageBox needs the UI thread, so errors from the polling thread are shown
                 // through the dispatcher.
-                Deployment.Current.Dispatcher.BeginInvoke(() =>
+                Application.Current.Dispatcher.InvokeAsync(() =>
                 {
                     MessageBox.Show(ex.ToString());
                 });

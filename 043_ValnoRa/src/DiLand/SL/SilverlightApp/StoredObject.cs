@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 
 namespace ValnoRa.DiLand.SL.SilverlightApp
 {

@@ -6,10 +6,10 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Domain;
+using ValnoRa.DiLand.SL.SilverlightApp.Domain;
 using ValnoRa.Base.Workers;
 
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp
+namespace ValnoRa.DiLand.SL.SilverlightApp
 {
     /// <summary>
     /// Runs per-photo stages in list order: ReadExif, then GenerateTiny.

@@ -1,8 +1,8 @@
 using System;
 
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp
+namespace ValnoRa.DiLand.SL.SilverlightApp
 {
-    public static class ZenmeNixApp
+    public static class DiLandApp
     {
         private static ZenmeNixAppCoreBase core;
         /// <summary>

@@ -11,10 +11,12 @@ using ValnoRa.Base.SL.SilverlightApp;
 using ValnoRa.Base.Services.UsedDirectory;
 using ValnoRa.Base.Utils;
 using ValnoRa.ZenmeNix.Flexy;
-using ValnoRa.ZenmeNix.SL.ServerInterface;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Domain;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Domain.Products;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Licensing;
+using ValnoRa.DiLand.SL.ServerInterface;
+using ValnoRa.DiLand.SL.SilverlightApp.Domain;
+using ValnoRa.DiLand.SL.SilverlightApp.Domain.Products;
+using ValnoRa.DiLand.SL.SilverlightApp.Licensing;
+using ValnoRa.DiLand.SL.SilverlightApp.Localization;
+using ValnoRa.DiLand.SL.SilverlightApp.Navigation;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -29,8 +31,9 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Shapes;
 using System.Windows.Threading;
+using FlexyImageStretchMode = ValnoRa.DiLand.SL.SilverlightApp.Domain.FlexyImageStretchMode;
 
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp
+namespace ValnoRa.DiLand.SL.SilverlightApp
 {
     public abstract class  ZenmeNixAppCoreBase : AppCoreBase
     {
@@ -57,7 +60,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp
 
                 this.AddSkin(application, "BaseStyles");
 
-                ZenmeNixApp.Core = this;
+                DiLandApp.Core = this;
                 this.Server = new Server();
 
                 var locManager = new LocManager();
@@ -65,7 +68,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp
                 locManager.SelectLanguage("en");
 
                 // The close prompt is hooked only when running out of browser with a main window.
-                if (application.IsRunningOutOfBrowser && application.MainWindow != null)
+                if (!System.Windows.Interop.BrowserInteropHelper.IsBrowserHosted && application.MainWindow != null)
                 {
 
                     application.MainWindow.Closing += WhenMainWindowClosing;
@@ -75,14 +78,22 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp
             catch (Exception ex)
             {
                 // Errors here are shown later on the UI thread, and construction still completes.
-                Deployment.Current.Dispatcher.BeginInvoke(() =>
+                Application.Current.Dispatcher.InvokeAsync(() =>
                 {
                     MessageBox.Show(ex.ToString());
                 });
             }
         }
 
-        private void WhenMainWindowClosing(object sender, System.ComponentModel.ClosingEventArgs e)
+        /// <summary>
+        /// The shell starts on the start-up steps: installation, activation and services.
+        /// </summary>
+        protected override FrameworkElement GetMainView()
+        {
+            return new MainView(new StartingApplicationViewTask());
+        }
+
+        private void WhenMainWindowClosing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             // The first Close is always cancelled. The quit runs off the UI thread, then sets
             // ExitRequest and closes again, and that second pass skips the prompt.
@@ -92,7 +103,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp
 
                 //Chiedo se si vuole uscire
                 var message = Lang.LocManager.GetString("S_Messages_QuitApplication");
-                var yes = DialogUtils.ShowConfirmation(Application.Current.RootVisual, message);
+                var yes = DialogUtils.ShowConfirmation(Application.Current.MainWindow, message);
 
 
                 if (yes)
@@ -105,13 +116,13 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp
                         // Server calls are serialized through PrintSyncObject with printing,
                         // printer refresh and licensing, so Quit waits for a running server call
                         // to end.
-                        lock (ZenmeNixApp.Core.PrintSyncObject)
+                        lock (DiLandApp.Core.PrintSyncObject)
                         {
                             this.Server.Quit();
                         }
                         ExitRequest = true;
                         // The window can only be closed from the UI thread.
-                        Deployment.Current.Dispatcher.BeginInvoke(() =>
+                        Application.Current.Dispatcher.InvokeAsync(() =>
                         {
                             Application.Current.MainWindow.Close();
 
@@ -169,7 +180,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp
 
         public StoredList<OrderInfo> GetOrders()
         {
-            var file = ZenmeNixRepository.Current.OrdersFile;
+            var file = DiLandRepository.Current.OrdersFile;
             if (file.Exists)
             {
                 return new StoredList<OrderInfo>(file.FullName);
@@ -302,8 +313,8 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp
                             // fold x = p.Width, running from each edge to 30 px past the vertical
                             // margin.
                             double offset = marginY + 30;
-                            outPage.AdditionalElements.Add(new Line { StrokeThickness = 1, Stroke = Compatibility.Brushes.Black, X1 = p.Width, X2 = p.Width, Y1 = 0, Y2 = offset });
-                            outPage.AdditionalElements.Add(new Line { StrokeThickness = 1, Stroke = Compatibility.Brushes.Black, X1 = p.Width, X2 = p.Width, Y1 = p.Height - offset, Y2 = p.Height });
+                            outPage.AdditionalElements.Add(new Line { StrokeThickness = 1, Stroke = System.Windows.Media.Brushes.Black, X1 = p.Width, X2 = p.Width, Y1 = 0, Y2 = offset });
+                            outPage.AdditionalElements.Add(new Line { StrokeThickness = 1, Stroke = System.Windows.Media.Brushes.Black, X1 = p.Width, X2 = p.Width, Y1 = p.Height - offset, Y2 = p.Height });
                         }
                     }
 
@@ -350,8 +361,8 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp
                         {
                             double offset = marginY + 30;
                             int x = isFront ? p.Width : p.OutputWidth - p.Width;
-                            outPage.AdditionalElements.Add(new Line { StrokeThickness = 1, Stroke = Compatibility.Brushes.Black, X1 = x, X2 = x, Y1 = 0, Y2 = offset });
-                            outPage.AdditionalElements.Add(new Line { StrokeThickness = 1, Stroke = Compatibility.Brushes.Black, X1 = x, X2 = x, Y1 = p.Height - offset, Y2 = p.Height });
+                            outPage.AdditionalElements.Add(new Line { StrokeThickness = 1, Stroke = System.Windows.Media.Brushes.Black, X1 = x, X2 = x, Y1 = 0, Y2 = offset });
+                            outPage.AdditionalElements.Add(new Line { StrokeThickness = 1, Stroke = System.Windows.Media.Brushes.Black, X1 = x, X2 = x, Y1 = p.Height - offset, Y2 = p.Height });
                         }
                     }
 
@@ -473,7 +484,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp
             list.Add(category);
 
             var allProducts = list.SelectMany(x => x.Products).ToList();
-            var file = ZenmeNixRepository.Current.ProductsFile;
+            var file = DiLandRepository.Current.ProductsFile;
             var filePath = file.FullName;
             // Stored params are applied only to ids that are also in the built-in list. Entries
             // for other ids in the file are ignored.
@@ -501,8 +512,8 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp
         /// </summary>
         public List<ProductTheme> GetThemes()
         {
-            var customThemesFile = ZenmeNixRepository.Current.CustomThemesFile;
-            var defaultThemesFile = ZenmeNixRepository.Current.DefaultThemesFile;
+            var customThemesFile = DiLandRepository.Current.CustomThemesFile;
+            var defaultThemesFile = DiLandRepository.Current.DefaultThemesFile;
 
             var theFile = customThemesFile;
             if (!theFile.Exists)
@@ -522,7 +533,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp
         public StoredList<ProductFrame> GetFrames()
         {
 
-            var presFile = ZenmeNixRepository.Current.FramesFile;
+            var presFile = DiLandRepository.Current.FramesFile;
             if (presFile.Exists)
                 return new StoredList<ProductFrame>(presFile.FullName);
             else
@@ -539,13 +550,13 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp
             var settings = this.Server.GetSettings();
             this.Environment = settings;
 
-            ZenmeNixRepository.Current = new ZenmeNixRepository(settings.AppBasePath);
+            DiLandRepository.Current = new DiLandRepository(settings.AppBasePath);
             // Customer mode is switched on only by the presence of d.txt in the repository
             // directory.
-            this.IsInCustomerMode = ZenmeNixRepository.Current.Directory.GetChildFile("d.txt").Exists;
+            this.IsInCustomerMode = DiLandRepository.Current.Directory.GetChildFile("d.txt").Exists;
 
-            ServiceManager.AddService(new FileBasedUsedDirectoryService(ZenmeNixRepository.Current.UsedDirsFile.FullName));
-            ServiceManager.AddService(new FileLoggingService(ZenmeNixRepository.Current.LogsDirectory.FullName));
+            ServiceManager.AddService(new FileBasedUsedDirectoryService(DiLandRepository.Current.UsedDirsFile.FullName));
+            ServiceManager.AddService(new FileLoggingService(DiLandRepository.Current.LogsDirectory.FullName));
             // The logging service must be registered before a real logger replaces the null one.
             // Until then, log calls go to the null logger.
             this.Logger = LogManager.GetLogger(this);
@@ -566,9 +577,9 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp
 
 
             this.products = this.GetProducts().SelectMany(x => x.Products).ToList();
-            this.OrderNumberGenerator = new OrderNumberGenerator(1, ZenmeNixRepository.Current.OrderNumberFile);
-            this.ProcessingOrderManager = new ProcessingOrderManager(ZenmeNixRepository.Current.PendingOrdersFile.FullName);
-            this.JobsManager = new JobsManager(ZenmeNixRepository.Current.JobsFile.FullName);
+            this.OrderNumberGenerator = new OrderNumberGenerator(1, DiLandRepository.Current.OrderNumberFile);
+            this.ProcessingOrderManager = new ProcessingOrderManager(DiLandRepository.Current.PendingOrdersFile.FullName);
+            this.JobsManager = new JobsManager(DiLandRepository.Current.JobsFile.FullName);
 
             RunSyncUI(() =>
             {
@@ -587,7 +598,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp
                 {
                     foreach (var folder in orderFolders)
                     {
-                        var pathFile = ZenmeNixRepository.Current.OrdersDirectory.GetChildDirectory(folder).GetChildFile("Order.xml");
+                        var pathFile = DiLandRepository.Current.OrdersDirectory.GetChildDirectory(folder).GetChildFile("Order.xml");
                         if (pathFile.Exists)
                         {
                             var storedOrder = new StoredObject<Order>(pathFile.FullName);
@@ -617,7 +628,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp
         /// </summary>
         public void StartServices()
         {
-            if (!ZenmeNixApp.Core.IsInCustomerMode)
+            if (!DiLandApp.Core.IsInCustomerMode)
             {
                 RefreshPrinters();
                 this.OrderPrinter.Start();
@@ -635,13 +646,13 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp
         /// </summary>
         public bool VerifyActivation(bool enterInDemoMode)
         {
-            if (ZenmeNixApp.Core.IsInCustomerMode)
+            if (DiLandApp.Core.IsInCustomerMode)
                 return true;
 
             LicensingInfo licInfo;
-            lock (ZenmeNixApp.Core.PrintSyncObject)
+            lock (DiLandApp.Core.PrintSyncObject)
             {
-                licInfo = ZenmeNixApp.Core.Server.GetLicensingInfo();
+                licInfo = DiLandApp.Core.Server.GetLicensingInfo();
             }
 
             if (licInfo == null)
@@ -649,12 +660,12 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp
 
 
             var licMan = new LicenseManager("PrintTool.2", this.Environment.UniqueMachineId);
-            licMan.LicenseProviders.AddRange(ZenmeNixActivationHelper.GetLicenseProviders(licInfo.ConnectedDevicesRootPath));
-            licMan.ComputerCodeGenerators.AddRange(ZenmeNixActivationHelper.GetComputerCodeGenerators(licInfo.ConnectedUsbDevicesId));
+            licMan.LicenseProviders.AddRange(DiLandActivationHelper.GetLicenseProviders(licInfo.ConnectedDevicesRootPath));
+            licMan.ComputerCodeGenerators.AddRange(DiLandActivationHelper.GetComputerCodeGenerators(licInfo.ConnectedUsbDevicesId));
 
             if (enterInDemoMode)
             {
-                var demoLicenseProvider = new ZenmeNixDemoLicenseProvider(true);
+                var demoLicenseProvider = new DiLandDemoLicenseProvider(true);
                 // The demo provider is added only if the license manager accepts it.
                 if (licMan.VerifyLicenseProvider(demoLicenseProvider))
                 {
@@ -666,7 +677,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp
             // counts on a later check.
             var result = licMan.VerifyActivation();
 
-            var localLicensePath = ZenmeNixRepository.Current.HardwareKeysDirectory.GetChildFile(ZenmeNixActivationHelper.LicenseFileName);
+            var localLicensePath = DiLandRepository.Current.HardwareKeysDirectory.GetChildFile(DiLandActivationHelper.LicenseFileName);
             // The local copy is made only once. If several devices carry a license file, each one
             // overwrites the previous, so the last one found is kept. A failing device is logged
             // and the loop goes on to the next one.
@@ -701,7 +712,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp
         {
             using (var mre = new ManualResetEvent(false))
             {
-                Dispatcher dispatcher = Deployment.Current.Dispatcher;
+                Dispatcher dispatcher = Application.Current.Dispatcher;
                 Action runAction = () =>
                                     {
                                         try
@@ -726,7 +737,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp
 
         public void LoadSettings()
         {
-            var file = ZenmeNixRepository.Current.ConfigurationFile;
+            var file = DiLandRepository.Current.ConfigurationFile;
             if (file.Exists)
             {
                 var storedSettings = new StoredObject<AppSettings>(file.FullName);
@@ -749,7 +760,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp
         /// </summary>
         public void SaveProducts(IEnumerable<Product> products)
         {
-            var filePath = ZenmeNixRepository.Current.ProductsFile.FullName;
+            var filePath = DiLandRepository.Current.ProductsFile.FullName;
 
             var storedParams = new StoredProductInfo();
 
@@ -767,7 +778,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp
         /// </summary>
         public void SaveThemes(IEnumerable<ProductTheme> themes)
         {
-            var file = ZenmeNixRepository.Current.CustomThemesFile;
+            var file = DiLandRepository.Current.CustomThemesFile;
 
             var storedList = new StoredList<ProductTheme>();
             storedList.Object.AddRange(themes);
@@ -796,7 +807,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp
             // folder inside this assembly.
             if (!string.IsNullOrEmpty(name))
             {
-                var uri = new Uri("/ValnoRa.ZenmeNix.SL.SilverlightApp;component/Skins/" + name + ".xaml", UriKind.Relative);
+                var uri = new Uri("/ValnoRa.DiLand.SL.SilverlightApp;component/Skins/" + name + ".xaml", UriKind.Relative);
                 ResourceDictionary dict = new ResourceDictionary();
                 dict.Source = uri;
 
@@ -824,12 +835,12 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp
             }
 
 
-            // One offline duplex printer is enough to trigger EnsureResendFrontJobs, and it is
+            // One duplex printer in error is enough to trigger EnsureResendFrontJobs, and it is
             // called at most once per refresh. JobsManager must already exist, so Initialize has
             // to run before StartServices.
             foreach (var p in printers2)
             {
-                if (p.IsDuplex && p.Status == PrinterStatus.Offline)
+                if (p.IsDuplex && p.Status == PrinterStatus.Error)
                 {
                     this.JobsManager.EnsureResendFrontJobs();
                     break;

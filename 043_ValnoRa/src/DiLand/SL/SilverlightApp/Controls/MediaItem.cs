@@ -1,4 +1,4 @@
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 
 namespace ValnoRa.DiLand.SL.SilverlightApp.Controls
 {

@@ -9,7 +9,7 @@ using System.Windows.Shapes;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.SL;
 using ValnoRa.Base.SL.Compatibility;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 using ValnoRa.Base.Utils;
 
 namespace ValnoRa.DiLand.SL.SilverlightApp.Controls
@@ -101,7 +101,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Controls
             {
                 // Queued on the dispatcher so it runs after this method returns and the new tiles
                 // can be laid out first.
-                Dispatcher.BeginInvoke(() => S.ScrollIntoView(firstCandidate, 0, 0, new Duration(TimeSpan.Zero)));
+                Dispatcher.InvokeAsync(() => firstCandidate.BringIntoView());
             }
         }
 
@@ -117,7 +117,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Controls
 
             foreach (var imageRef in imageRefs)
             {
-                var image = new Image { VerticalAlignment = VerticalAlignment.Center, HorizontalAlignment = HorizontalAlignment.Center, MaxWidth = maxSize.Width, MaxHeight = maxSize.Height, Source = provider.GetBitmapImage(true, imageRef, source, maxSize) };
+                var image = new Image { VerticalAlignment = VerticalAlignment.Center, HorizontalAlignment = HorizontalAlignment.Center, MaxWidth = maxSize.Width, MaxHeight = maxSize.Height, Source = provider.GetBitmapImage(true, imageRef, source, maxSize, null, 0) };
                 var item = new MediaItem { FlexyImageRefId = imageRef, FlexyImageSource = source };
                 var mc = new MediaItemControl(item) { Width = maxSize.Width, Height = maxSize.Height };
                 mc.ContentBorder.Child = image;
@@ -167,7 +167,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Controls
                 var oldItems = new List<MediaItem>();
                 var newItems = new List<MediaItem>();
                 newItems.Add(SelectedItem);
-                SelectionChanged(this, new SelectionChangedEventArgs(oldItems, newItems));
+                SelectionChanged(this, new SelectionChangedEventArgs(System.Windows.Controls.Primitives.Selector.SelectionChangedEvent, oldItems, newItems));
             }
         }
 

@@ -10,9 +10,9 @@ using System.IO;
 using System.Windows.Media;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Imaging;
-using ValnoRa.DiLand.Flexy;
-using DiLandApp;
+using ValnoRa.ZenmeNix.Flexy;
 using ValnoRa.Base;
+using ValnoRa.DiLand.SL.ServerInterface;
 
 namespace ValnoRa.DiLand.SL.SilverlightApp.Domain
 {
@@ -275,7 +275,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Domain
                 // placeholder is shown.
                 if (ThumbFile.Exists)
                     using (var fs = File.OpenRead(ThumbFile.FullName))
-                        bitmap.SetSource(fs);
+                        { bitmap.BeginInit(); bitmap.CacheOption = BitmapCacheOption.OnLoad; bitmap.StreamSource = fs; bitmap.EndInit(); }
 				else
 					return new BitmapImage(new Uri("/ValnoRa.DiLand.SL.SilverlightApp;component/NotYetLoadedImage.png", UriKind.Relative));
 
@@ -430,7 +430,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Domain
         {
             // Raised through the UI dispatcher so FullLoad and the generators can run off the UI
             // thread. Handlers run later, and the null check is made at that time.
-            Deployment.Current.Dispatcher.BeginInvoke(() =>
+            Application.Current.Dispatcher.InvokeAsync(() =>
             {
                 if (PropertyChanged != null)
                     PropertyChanged(this, 
@@ -516,7 +516,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Domain
                          };
 
             if (ApplyCrop)
-				ic.CropRect = new Int32Rect((int)cropRect.X, (int)cropRect.Y, (int)cropRect.Width, (int)cropRect.Height);
+				ic.CropRect = new ValnoRa.Base.Imaging.Int32Rect((int)cropRect.X, (int)cropRect.Y, (int)cropRect.Width, (int)cropRect.Height);
 
 			// Renders from the order-folder copy, so Copy must have run.
 			LeadtoolsImagingUtils.PrepareImage(FullFile.FullName, filename, ic);

@@ -1,8 +1,8 @@
 using ValnoRa.Base;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 using ValnoRa.DiLand.SL.SilverlightApp.Domain.Products;
 using System;
 using System.Collections.Generic;

@@ -1,8 +1,7 @@
 using ValnoRa.Base;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Lang;
-using ValnoRa.Base.Xaml;
-using ValnoRa.DiLand.Flexy;
+using static ValnoRa.Base.Lang;
+using ValnoRa.ZenmeNix.Flexy;
 using System.Windows;
 
 namespace ValnoRa.DiLand.SL.SilverlightApp.Domain

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using ValnoRa.Base.SL.SilverlightApp.Domain;
 
 namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation
 {
@@ -21,7 +20,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation
         protected override bool Display()
         {
             // Shown only while running inside the browser; an out-of-browser run skips it.
-            return !Application.Current.IsRunningOutOfBrowser;
+            return System.Windows.Interop.BrowserInteropHelper.IsBrowserHosted;
         }
 	}
 }

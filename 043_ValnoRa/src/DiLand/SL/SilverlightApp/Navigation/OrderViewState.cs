@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
-using ValnoRa.Base.SL.SilverlightApp.Domain;
-using ValnoRa.DiLand.SL.ServerInterface.Common.Domain;
 using ValnoRa.DiLand.SL.SilverlightApp.Domain;
-using ValnoRa.DiLand.SL.ServerInterface.Common;
+using ValnoRa.DiLand.SL.ServerInterface;
 
 namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation
 {

@@ -4,7 +4,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation
 	using System.Collections.Generic;
 	using System.Linq;
 	using System.Windows;
-	using ValnoRa.Base.Lang;
+	using static ValnoRa.Base.Lang;
 	using ValnoRa.Base.Jobs;
 	using ValnoRa.Base.SL.SilverlightApp.Navigation;
 	using ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views;

@@ -2,14 +2,11 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media.Animation;
-using ValnoRa.Base.Conversion;
 using ValnoRa.Base.SL.SilverlightApp;
 using ValnoRa.Base.SL.SilverlightApp.Navigation;
 using ValnoRa.DiLand.SL.SilverlightApp.Domain;
 using ValnoRa.DiLand.SL.SilverlightApp.Navigation;
 using ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views;
-using ValnoRa.DiLand.SL.ServerInterface.Common;
-using ValnoRa.DiLand.SL.ServerInterface.Common.Jobs;
 using ValnoRa.Base.IO;
 
 namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation
@@ -35,7 +32,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation
             }
             catch (Exception ex)
             {
-                Deployment.Current.Dispatcher.BeginInvoke(() =>
+                Application.Current.Dispatcher.InvokeAsync(() =>
                     {
                         MessageBox.Show(ex.ToString());
                     });

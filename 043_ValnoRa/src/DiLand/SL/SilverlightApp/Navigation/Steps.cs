@@ -2,12 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using ValnoRa.Base.Core.Threading;
-using ValnoRa.Base.Core.Utils;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.SL.Core.Data;
 using ValnoRa.Base.SL.SilverlightApp.Navigation;
-using ValnoRa.DiLand.Flexy.SL.DynamicCalendar;
 using ValnoRa.DiLand.SL.SilverlightApp.Domain;
 using ValnoRa.DiLand.SL.SilverlightApp.Domain.Products;
 using ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views;
@@ -628,9 +624,9 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation
         {
             if (!DiLandApp.Core.IsInCustomerMode)
             {
-                // The step shows when no printer has a status other than Disconnected, including
+                // The step shows when no printer has a status other than Error, including
                 // when the cache is empty. It is never shown in customer mode.
-                return DiLandApp.Core.GetCachedPrinters().Count(x => x.Status != PrinterStatus.Disconnected) == 0;
+                return DiLandApp.Core.GetCachedPrinters().Count(x => x.Status != PrinterStatus.Error) == 0;
             }
             else
                 return false;

@@ -1,8 +1,6 @@
 using System.Threading;
 using ValnoRa.DiLand.SL.SilverlightApp.Navigation;
 using ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views;
-using ValnoRa.DiLand.SL.ServerInterface.Common;
-using ValnoRa.DiLand.SL.ServerInterface.Common.Jobs;
 
 namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation
 {

@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.SL.SilverlightApp.Navigation;
 
 namespace ValnoRa.DiLand.SL.SilverlightApp.Popups

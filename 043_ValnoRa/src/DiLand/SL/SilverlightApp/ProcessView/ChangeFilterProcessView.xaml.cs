@@ -8,7 +8,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using ValnoRa.Base;
 using ValnoRa.Base.ComponentModel;
-using ValnoRa.Base.Drawing;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.SL;
@@ -158,9 +157,9 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView
                 {
                     if (System.IO.File.Exists(destination))
                     {
-                        return destination.GetBitmapImage();
+                        return ImagingUtils.GetBitmapImage(destination);
                     }
-                    return source.GetBitmapImage();
+                    return ImagingUtils.GetBitmapImage(source);
                 }
             }
 
@@ -174,7 +173,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView
                 LeadtoolsImagingUtils.PrepareImage(source, destination,
                                                    new ImageCorrection
                                                        { Commands = new List<ImageCommand>{ new ImageCommand(ImageEffect.Filter, filter.Id) } });
-                Deployment.Current.Dispatcher.BeginInvoke(() => 
+                Application.Current.Dispatcher.InvokeAsync(() => 
                 {
                     image.Source = Thumbnail;
                 });

@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.SL.SilverlightApp.Domain;
 using ValnoRa.DiLand.SL.SilverlightApp.Navigation;
@@ -50,7 +50,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView {
 						var import = new FileInfoEx(fileName);
 						string name = import.Name;
 						if (!name.StartsWith(".")) {
-							var id = name.GetStrongPurgedFileName();
+							var id = PathUtils.GetStrongPurgedFileName(name);
 							// No registry is kept, so a repeated purged name overwrites the
 							// earlier files.
 							var clipart = new ProductClipart() { Id = id};
@@ -62,7 +62,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView {
 						}
 					}
 				} catch (Exception ex) {
-					Deployment.Current.Dispatcher.BeginInvoke(delegate {
+					Application.Current.Dispatcher.InvokeAsync(delegate {
 						MessageBox.Show(ex.ToString());
 					});
 				}

@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using ValnoRa.Base;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.SL.Compatibility;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.SL.SilverlightApp.Domain;
@@ -67,7 +67,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView {
 						var import = new FileInfoEx(fileName);
 						string name = import.Name;
 						if (!name.StartsWith(".")) {
-							string id = name.GetStrongPurgedFileName();
+							string id = PathUtils.GetStrongPurgedFileName(name);
 							// A file whose purged name matches an existing Id reuses that entry,
 							// and its files are overwritten rather than duplicated.
 							ProductFrame frame = list.FirstOrDefault(x => x.Id == id);
@@ -88,9 +88,9 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView {
 								frame.Prepare();
 							});
 
-							Int32Rect? r = null;
+							ValnoRa.Base.Imaging.Int32Rect? r = null;
 							if (!frame.IsOverlay) {  // dilandoverlay frames are not resized, keep them with full size 
-								r = new Int32Rect(frame.ImageX, frame.ImageY, frame.ImageWidth, frame.ImageHeight);
+								r = new ValnoRa.Base.Imaging.Int32Rect(frame.ImageX, frame.ImageY, frame.ImageWidth, frame.ImageHeight);
 							}
 							// Overlay frames get a null crop rect, so the whole image is only
 							// scaled down to at most 500.
@@ -105,7 +105,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView {
 				} catch (Exception ex) {
 					// This runs off the UI thread, so the message box is dispatched. The first
 					// failure ends the loop.
-					Deployment.Current.Dispatcher.BeginInvoke(delegate {
+					Application.Current.Dispatcher.InvokeAsync(delegate {
 						MessageBox.Show(ex.ToString());
 					});
 				}
@@ -130,7 +130,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView {
 				grid.Children.Add(
 					new Border {
 						Child = img,
-						Background = Brushes.White,
+						Background = System.Windows.Media.Brushes.White,
 						HorizontalAlignment = HorizontalAlignment.Center,
 						VerticalAlignment = VerticalAlignment.Center,
 					}

@@ -9,7 +9,7 @@ using ValnoRa.DiLand.SL.SilverlightApp.Domain;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using System.Linq;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.SL.Compatibility;

@@ -5,14 +5,14 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Collections.ObjectModel;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 using System.IO;
 using System.Windows.Data;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.SL.SilverlightApp.Controls;
 using ValnoRa.DiLand.SL.SilverlightApp.Domain;
 using ValnoRa.DiLand.SL.SilverlightApp.Navigation;
-using ValnoRa.DiLand.ServerInterface;
+using ValnoRa.DiLand.SL.ServerInterface;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.SL.SilverlightApp.Navigation;
@@ -143,7 +143,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView {
 					}
 				}
 				catch (Exception ex) {
-					Deployment.Current.Dispatcher.BeginInvoke(() => {
+					Application.Current.Dispatcher.InvokeAsync(() => {
 						MessageBox.Show(ex.ToString());
 					});
 				}
@@ -308,7 +308,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView {
 				count = Import(e.SelectedDirectory);
 				Dispatcher.BeginInvoke(new Action(() => {
 					Refresh();
-					DialogUtils.ShowMessage(this, LocManager.GetString("S_Views_Orders_ImportOrders_Result", count), MessageBoxButtonEx.Ok);
+					DialogUtils.ShowInformation(this, LocManager.GetString("S_Views_Orders_ImportOrders_Result", count));
 				}));
 			}
 			else {
@@ -414,7 +414,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView {
 				// The clear is posted to the same dispatcher queue that AppendOrderPreviewItem
 				// adds to, so it runs before the new previews arrive and leaves no stale items
 				// behind.
-				Deployment.Current.Dispatcher.BeginInvoke(() => lb.Items.Clear());
+				Application.Current.Dispatcher.InvokeAsync(() => lb.Items.Clear());
 				// Imported orders that are not yet processed have no detail panel.
 				panelDetail.Visibility = order.IsImported && !order.IsProcessed ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
 				if (isPreparing) {
@@ -443,9 +443,9 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView {
 					}
 				}
 
-				var scrollview = ItemsControlExtensions.GetScrollHost(lb);
+				var scrollview = ValnoRa.Base.WindowsUtils.GetVisualChildren<ScrollViewer>(lb).FirstOrDefault();
 				if (scrollview != null) {
-					ScrollViewerExtensions.ScrollToTop(scrollview);
+					scrollview.ScrollToTop();
 				}
 			}
 		}
@@ -512,7 +512,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView {
 			});
 
 			// Posted to the dispatcher so this can be called from the background preview work.
-			Deployment.Current.Dispatcher.BeginInvoke(() => lb.Items.Add(d));
+			Application.Current.Dispatcher.InvokeAsync(() => lb.Items.Add(d));
 		}
 
 		private void ImportOrder(object sender, RoutedEventArgs e) {
@@ -937,7 +937,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView {
 			}
 			// The grid is bound to the same collection every time; later changes reach it through
 			// ObservableCollection notifications.
-			Deployment.Current.Dispatcher.BeginInvoke(() => g.ItemsSource = source);
+			Application.Current.Dispatcher.InvokeAsync(() => g.ItemsSource = source);
 		}
 	}
 }

@@ -8,6 +8,7 @@ using ValnoRa.Base.ComponentModel;
 using System.Windows;
 using ValnoRa.Base.IO;
 using ValnoRa.DiLand.SL.SilverlightApp.Domain;
+using ValnoRa.ZenmeNix.Flexy;
 
 namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView
 {
@@ -68,7 +69,9 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView
                 {
                     using (Stream stream = File.OpenRead(fontFile.FullName))
                     {
-                        textBlock.FontSource = new FontSource(stream);
+                        var fontSource = new FontSource(stream);
+                        textBlock.Tag = fontSource;
+                        textBlock.FontFamily = fontSource.FontFamily;
                     }
                 }
                 FontsListBox.Items.Add(textBlock);
@@ -103,7 +106,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView
 
                 var data = (TextBlock)this.FontsListBox.SelectedItem;
                 // This is null when no embedded font file was found for the entry.
-                return data.FontSource;
+                return data.Tag as FontSource;
             }
         }
 

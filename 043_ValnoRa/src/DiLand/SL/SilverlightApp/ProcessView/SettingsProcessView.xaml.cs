@@ -6,7 +6,7 @@ using System.Windows.Threading;
 using ValnoRa.Base;
 using ValnoRa.DiLand.SL.SilverlightApp.Domain;
 using ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.SL.SilverlightApp.Navigation;
 
 namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView
@@ -134,7 +134,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView
 
         private void selectDirManager_Discarded(object sender, EventArgs e)
         {
-            Dispatcher.BeginInvoke(() => ViewUtils.HideWait(this));
+            Dispatcher.InvokeAsync(() => ViewUtils.HideWait(this));
         }
 
         private void selectDirManager_Selected(object sender, SelectedDirEventArgs e)
@@ -143,7 +143,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView
             // UI. Only the message box and hiding the wait go through the dispatcher.
             bool success = DiLandApp.Core.Server.CompressFolder(DiLandRepository.Current.LogsDirectory.FullName, e.SelectedDirectory);
 
-            Deployment.Current.Dispatcher.BeginInvoke(() =>
+            Application.Current.Dispatcher.InvokeAsync(() =>
             {
                 if (success)
                 {

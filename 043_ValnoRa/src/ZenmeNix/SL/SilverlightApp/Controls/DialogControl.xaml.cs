@@ -3,9 +3,9 @@ using System.Windows;
 using System.Windows.Controls;
 using ValnoRa.Base;
 using ValnoRa.Base.ComponentModel;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation;
+using ValnoRa.DiLand.SL.SilverlightApp.Navigation;
 
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Controls
+namespace ValnoRa.DiLand.SL.SilverlightApp.Controls
 {
 	public partial class DialogControl : UserControl
 	{

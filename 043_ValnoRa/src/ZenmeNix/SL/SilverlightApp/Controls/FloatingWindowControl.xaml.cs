@@ -1,8 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation;
+using ValnoRa.DiLand.SL.SilverlightApp.Navigation;
 
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Controls
+namespace ValnoRa.DiLand.SL.SilverlightApp.Controls
 {
 	public partial class FloatingWindowControl : UserControl
 	{

@@ -2,9 +2,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Domain;
+using ValnoRa.DiLand.SL.SilverlightApp.Domain;
 
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Controls
+namespace ValnoRa.DiLand.SL.SilverlightApp.Controls
 {
     public partial class PhotoItemControl : UserControl
     {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Windows;
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Domain
+namespace ValnoRa.DiLand.SL.SilverlightApp.Domain
 {
     public class OutPage
     {

@@ -7,9 +7,9 @@ using ValnoRa.Base.Utils;
 using ValnoRa.ZenmeNix.Flexy;
 using System.Windows.Media;
 using System.Windows;
-using ValnoRa.ZenmeNix.SL.ServerInterface;
+using ValnoRa.DiLand.SL.ServerInterface;
 
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Domain
+namespace ValnoRa.DiLand.SL.SilverlightApp.Domain
 {
     /// <summary>
     /// Builds a first-draft photo book: a cover with picture and title, then layout-filled pages,
@@ -38,8 +38,8 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Domain
             bool imageCanDelete = true;
             bool imageCanMoveAndResize = true;
 
-            // Square_SimpleGroup locks images in place and puts one photo on every non-cover page.
-            if (style == QuickBookStyle.Square_SimpleGroup)
+            // Simple locks images in place and puts one photo on every non-cover page.
+            if (style == QuickBookStyle.Simple)
                 imageCanDelete = imageCanMoveAndResize = false;
 
             for (int i = 0; i < noOfPages; i++)
@@ -50,7 +50,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Domain
                 {
                     Width = template.Width,
                     Height = template.Height,
-                    MemberOfVariablePages = style != QuickBookStyle.Square_SimpleGroup && template.IsVariable,
+                    MemberOfVariablePages = style != QuickBookStyle.Simple && template.IsVariable,
                     LayoutGroup = template.GetLayoutGroupId(),
 
                     IsAutoLayoutApplied = true,
@@ -92,7 +92,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Domain
                 }
                 else
                 {
-                    if (style == QuickBookStyle.Square_SimpleGroup)
+                    if (style == QuickBookStyle.Simple)
                     {
                         col = 1;
                     }
@@ -156,7 +156,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Domain
                 composition.Pages.Add(page);
             }
 
-            if (style == QuickBookStyle.Square_SimpleGroup)
+            if (style == QuickBookStyle.Simple)
             {
                 if (product.FlexyImageStretchMode == FlexyImageStretchMode.Original)
                 {
@@ -164,10 +164,10 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Domain
                     foreach (var page in composition.Pages.Skip(1))
                         foreach (var image in page.Items.OfType<FlexyImage>())
                         {
-                            int bottom = ValnoRa.Base.Utils.MeasureUtils.ConvertMmToPixel(product.MarginBottomInMm);
-                            int left = ValnoRa.Base.Utils.MeasureUtils.ConvertMmToPixel(product.MarginLeftInMm);
-                            int top = ValnoRa.Base.Utils.MeasureUtils.ConvertMmToPixel(product.MarginTopInMm);
-                            int right = ValnoRa.Base.Utils.MeasureUtils.ConvertMmToPixel(product.MarginRightInMm);
+                            int bottom = ValnoRa.Base.Utils.MeasureUtils.ConvertMmToPixel(product.MarginBottomInMm, 300);
+                            int left = ValnoRa.Base.Utils.MeasureUtils.ConvertMmToPixel(product.MarginLeftInMm, 300);
+                            int top = ValnoRa.Base.Utils.MeasureUtils.ConvertMmToPixel(product.MarginTopInMm, 300);
+                            int right = ValnoRa.Base.Utils.MeasureUtils.ConvertMmToPixel(product.MarginRightInMm, 300);
                             // Each image fills the product area inside the margins, converted from
                             // millimetres to pixels.
                             image.Width = product.Width - right - left;

@@ -1,4 +1,4 @@
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Domain
+namespace ValnoRa.DiLand.SL.SilverlightApp.Domain
 {
     public class RenderPageRef
     {

@@ -1,23 +1,23 @@
 using ValnoRa.Base.IO;
 
 
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Domain
+namespace ValnoRa.DiLand.SL.SilverlightApp.Domain
 {
     /// <summary>
     /// Captures the standard locations of the ZenmeNix resources and data.
     /// </summary>
-    public class ZenmeNixRepository
+    public class DiLandRepository
     {
         /// <summary>
         /// Nothing in this class assigns this, so it stays null until a caller sets it.
         /// </summary>
-        public static ZenmeNixRepository Current { get; set; }
+        public static DiLandRepository Current { get; set; }
 
         /// <summary>
         /// Every location below is a fixed child name under the given root folder, so moving the
         /// data means passing a different root.
         /// </summary>
-        public ZenmeNixRepository(string directoryFullName)
+        public DiLandRepository(string directoryFullName)
         {
             // The root must be set first because every other path here is derived from it.
             Directory = new DirectoryInfoEx(directoryFullName, true);

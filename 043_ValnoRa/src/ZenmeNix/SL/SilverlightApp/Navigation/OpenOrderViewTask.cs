@@ -1,12 +1,10 @@
 using System;
 using System.Windows;
-using ValnoRa.Base.SL.AppMessaging;
-using ValnoRa.Base.SL.Environment;
 using ValnoRa.Base.SL.SilverlightApp.Navigation;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.BL;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views;
+using ValnoRa.DiLand.SL.SilverlightApp.Navigation;
+using ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views;
 
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation
+namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation
 {
     /// <summary>
     /// Opens an existing order by its directory name and then continues with the order-completion

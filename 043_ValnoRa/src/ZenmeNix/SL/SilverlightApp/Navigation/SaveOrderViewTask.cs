@@ -1,8 +1,8 @@
 using System;
 using ValnoRa.Base.SL.SilverlightApp.Navigation;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views;
+using ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views;
 
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation
+namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation
 {
     /// <summary>
     /// Saves the current order and then starts a new one.

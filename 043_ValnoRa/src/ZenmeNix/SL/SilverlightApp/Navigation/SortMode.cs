@@ -1,4 +1,4 @@
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation
+namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation
 {
     /// <summary>
     /// The default value is ByNameAsc, because it comes first and is zero.

@@ -1,9 +1,9 @@
 using System;
 using ValnoRa.Base.SL.SilverlightApp.Navigation;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.BL;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views;
+using ValnoRa.DiLand.SL.SilverlightApp.Navigation;
+using ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views;
 
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation
+namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation
 {
     public class StartingApplicationViewTask : OrderViewTask
     {

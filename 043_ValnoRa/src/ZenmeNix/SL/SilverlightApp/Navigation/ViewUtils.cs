@@ -6,22 +6,15 @@ using ValnoRa.Base;
 using ValnoRa.Base.Collections;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.SL.SilverlightApp.Navigation;
-using ValnoRa.Base.SL.SilverlightApp.Views;
-using ValnoRa.Base.SL.UI;
-using ValnoRa.ZenmeNix.Flexy.SL.DataModel;
-using ValnoRa.ZenmeNix.Flexy.SL.DataModel.Catalog;
-using ValnoRa.ZenmeNix.SL.ServerInterface.WebInterface;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Controls;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Domain;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Popups;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Types;
+using ValnoRa.DiLand.SL.SilverlightApp.Controls;
+using ValnoRa.DiLand.SL.SilverlightApp.Domain;
+using ValnoRa.DiLand.SL.SilverlightApp.Popups;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Controls;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views.UpSellingSelection;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views;
+using ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views;
 
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation
+namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation
 {
     /// <summary>
     /// Each helper finds its target by walking up from owner. Where the result is used without a
@@ -93,7 +86,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation
             }
         }
 
-        public static ViewNavigator<OrderViewState> GetNavigator(DependencyObject owner)
+        public static ViewNavigator<OrderViewState> GetNavigator(this DependencyObject owner)
         {
             return Base.SL.SilverlightApp.Navigation.Navigation.NavigationUtils.GetViewNavigator<OrderViewState>(owner, null);
         }
@@ -137,9 +130,9 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation
             var popupOwner = owner.FindAncestor<IAdornerOwner>();
             if (popupOwner != null)
                 popupOwner.RemoveAdorners();
-            else if (Application.Current.RootVisual != null)
+            else if (Application.Current.MainWindow != null)
             {
-                foreach (IAdornerOwner element in Application.Current.RootVisual.GetVisualChildren<IAdornerOwner>())
+                foreach (IAdornerOwner element in Application.Current.MainWindow.GetVisualChildren<IAdornerOwner>())
                 {
                     element.RemoveAdorners();
                 }
@@ -150,7 +143,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation
         {
             // Marshalled onto the UI dispatcher so background work can report progress. The
             // ancestor lookup also runs there.
-            Deployment.Current.Dispatcher.BeginInvoke(
+            Application.Current.Dispatcher.InvokeAsync(
                 () =>
                 {
                     MainView view = owner.FindAncestor<MainView>();

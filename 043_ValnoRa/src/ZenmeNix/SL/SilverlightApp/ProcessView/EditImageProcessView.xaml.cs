@@ -19,7 +19,7 @@ using System.Linq;
 using ValnoRa.Base.Jobs;
 
 
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.ProcessView
+namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView
 {
 	public partial class EditImageProcessView: IConfirmable, INotifyPropertyChanged
 	{
@@ -71,7 +71,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.ProcessView
 			InitializeComponent();
 			this.file = file;
 			DataContext = this;
-			registry = new CommandRegistry();
+			registry = new CommandRegistry(this);
 			AddCommands(registry);
 
 			// Stored commands are replayed through the same toggle logic, so a toggle effect
@@ -97,7 +97,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.ProcessView
 			this.Unloaded += EditImageProcessView_Unloaded;
 
 			//Quando la finestra di visualizzazione (tipo schermo) cambia le dimensioni, mando il messaggio
-			this.SizeChanged += (ss, ee) => Dispatcher.BeginInvoke(() => WhenLoaded(this, null));
+			this.SizeChanged += (ss, ee) => Dispatcher.InvokeAsync(() => WhenLoaded(this, null));
 		}
 
 		public EditImageProcessView(string file, bool applyCrop, bool enableCropModes, Rect cropRect,
@@ -248,7 +248,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.ProcessView
 					return Rect.Empty;
 
 				var area = new Rect(Canvas.GetLeft(grid), Canvas.GetTop(grid), grid.Width, grid.Height);
-				return new Rect(0, 0, MyImage.ActualWidth, MyImage.ActualHeight).GetReducedRect(
+				return SizeUtils.GetReducedRect(new Rect(0, 0, MyImage.ActualWidth, MyImage.ActualHeight),
 										   new Rect(0, 0, refCropSize.Width, refCropSize.Height), area, false);
 			}
 		}
@@ -261,9 +261,9 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.ProcessView
 		{
 			get
 			{
-				Rect maxRect = new Rect(0, 0, MyImage.ActualWidth, MyImage.ActualHeight).GetInnerRect(cropSize);
+				Rect maxRect = SizeUtils.GetInnerRect(new Rect(0, 0, MyImage.ActualWidth, MyImage.ActualHeight), cropSize);
 				var area = new Rect(Canvas.GetLeft(grid), Canvas.GetTop(grid), grid.Width, grid.Height);
-				var newRect = maxRect.GetInnerRect(cropSize);
+				var newRect = SizeUtils.GetInnerRect(maxRect, cropSize);
 
 				if (grid.Visibility == Visibility.Visible)
 					return Math.Max(newRect.Width / area.Width, 1.0);
@@ -520,7 +520,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.ProcessView
 
 				// The job can run off the UI thread, so the image and bindings are updated through
 				// the dispatcher.
-				Deployment.Current.Dispatcher.BeginInvoke(() =>
+				Application.Current.Dispatcher.InvokeAsync(() =>
 				{
 					var bitmapSource = ImagingUtils.GetBitmapImage(destFile, rotation);
 
@@ -548,7 +548,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.ProcessView
 
 			if(innerRect.Height > maxRect.Height && innerRect.Width > maxRect.Width)
 			{
-				return maxRect.GetInnerRect(innerRect.GetSize(), false);
+				return SizeUtils.GetInnerRect(maxRect, innerRect.Size, false);
 			}
 			else if(innerRect.Height > maxRect.Height)
 			{
@@ -637,7 +637,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.ProcessView
 		{
 			var adaptedCropSize = SizeUtils.GetAdjustedSize(cropSize, new Size(MyImage.ActualWidth, MyImage.ActualHeight));
 			Rect region = new Rect(0, 0, MyImage.ActualWidth, MyImage.ActualHeight);
-			Rect innerRect = region.GetInnerRect(adaptedCropSize);
+			Rect innerRect = SizeUtils.GetInnerRect(region, adaptedCropSize);
 			ApplyNewCropRect(innerRect, true);
 		}
 
@@ -647,7 +647,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.ProcessView
 			// one and then kept within the image.
 			cropSize = new Size(cropSize.Height, cropSize.Width);
 			Rect areaRect = new Rect(Canvas.GetLeft(grid), Canvas.GetTop(grid), grid.Width, grid.Height);
-			Rect innerRect = areaRect.GetInnerRect(cropSize);
+			Rect innerRect = SizeUtils.GetInnerRect(areaRect, cropSize);
 
 			ApplyNewCropRect(innerRect, true);
 		}
@@ -745,7 +745,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.ProcessView
 				// collapse the frame.
 				propWidth = propWidth>minSize ? propWidth : minSize;
 				propHeight = propHeight>minSize ? propHeight : minSize;
-				var newSize = cropSize.GetInnerSize(new Size(propWidth, propHeight));
+				var newSize = SizeUtils.GetInnerSize(cropSize, new Size(propWidth, propHeight));
 
 				newWidth = newSize.Width;
 				newHeight = newSize.Height;
@@ -848,7 +848,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.ProcessView
 			if (!hasFixedCropRect)
 			{
 				//Copia dell'immagine corrente
-				area = new Rect(0, 0, MyImage.ActualWidth, MyImage.ActualHeight).GetInnerRect(cropSize);
+				area = SizeUtils.GetInnerRect(new Rect(0, 0, MyImage.ActualWidth, MyImage.ActualHeight), cropSize);
 				// The frame is the largest crop-ratio rect divided by scale. A 600x400 fit with
 				// scale 2 gives 300x200.
 				area.Width /= scale;
@@ -859,8 +859,8 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.ProcessView
 				area.Y = -1 * yOffsetInPerc/100*cropTarget.ActualHeight;
 			}
 			else
-				area = new Rect(0, 0, refCropSize.Width, refCropSize.Height)
-						.GetReducedRect(new Rect(0, 0, MyImage.ActualWidth, MyImage.ActualHeight), fixedCropRect, false);
+				area = SizeUtils.GetReducedRect(new Rect(0, 0, refCropSize.Width, refCropSize.Height),
+						new Rect(0, 0, MyImage.ActualWidth, MyImage.ActualHeight), fixedCropRect, false);
 
 			grid.Width = area.Width;
 			grid.Height = area.Height;

@@ -7,11 +7,11 @@ using System.Windows.Documents;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using ValnoRa.Base.SL.SilverlightApp;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Domain;
+using ValnoRa.DiLand.SL.SilverlightApp.Navigation;
+using ValnoRa.DiLand.SL.SilverlightApp.Domain;
 
 
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.ProcessView
+namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView
 {
     public partial class EditProductsProcessView : UserControl
     {
@@ -25,7 +25,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.ProcessView
         {
             InitializeComponent();
 
-            categories = ZenmeNixApp.Core.GetProducts();
+            categories = DiLandApp.Core.GetProducts();
             CategoriesListBox.ItemsSource = categories;
             CategoriesListBox.DisplayMemberPath = "Name";
             ProductsListBox.DisplayMemberPath = "Name";
@@ -74,14 +74,14 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.ProcessView
 
                  var process = new EditObjectPropertiesProcessView(item, item.GetFields());
 
-                 this.OpenDialog("", process, () =>
+                 ViewUtils.OpenDialog(this, "", process, () =>
                      {
                          // Saves every product of every category, not only the edited one.
-                         ZenmeNixApp.Core.SaveProducts(categories.SelectMany(x => x.Products));
+                         DiLandApp.Core.SaveProducts(categories.SelectMany(x => x.Products));
                      },
                      () =>
                      {
-                         categories = ZenmeNixApp.Core.GetProducts();
+                         categories = DiLandApp.Core.GetProducts();
                          CategoriesListBox.ItemsSource = categories;
                          foreach (var c in categories)
                          {

@@ -1,10 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using ValnoRa.Base.ComponentModel;
-using ValnoRa.Base.SL.ComponentModel;
-using DomainPage = ValnoRa.ZenmeNix.SL.SilverlightApp.Domain.Page;
 
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.ProcessView
+namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView
 {
     public partial class InputTextProcessView : UserControl, IConfirmable
     {

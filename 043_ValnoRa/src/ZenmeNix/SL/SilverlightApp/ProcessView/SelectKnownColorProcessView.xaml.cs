@@ -12,7 +12,7 @@ using ValnoRa.Base.Utils;
 using ValnoRa.Base.Libraries;
 using ValnoRa.Base.SL.Compatibility;
 
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.ProcessView
+namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView
 {
     public partial class SelectKnownColorProcessView : UserControl, IConfirmable
     {
@@ -228,7 +228,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.ProcessView
             ItemsListBox.SelectionChanged += new SelectionChangedEventHandler(WhenItemsListBoxSelectionChanged);
             // The box is filled from the default directly, so it shows the starting color even
             // when no list entry matched.
-            HexTextBox.Text = defaultColor.ToHexString();
+            HexTextBox.Text = ColorUtils.ToHexString(defaultColor);
 
             // Hiding the button removes the only control shown here that empties the box. A user
             // who deletes the text by hand still gets null.
@@ -286,7 +286,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.ProcessView
             if (ItemsListBox.SelectedItem != null)
             {
                 Color selectedColor = (Color)ItemsListBox.SelectedItem;
-                HexTextBox.Text = selectedColor.ToHexString();
+                HexTextBox.Text = ColorUtils.ToHexString(selectedColor);
             }
         }
     }

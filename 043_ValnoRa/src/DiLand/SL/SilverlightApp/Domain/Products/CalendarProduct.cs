@@ -2,7 +2,7 @@ using ValnoRa.Base;
 using ValnoRa.Base.Collections;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.Utils;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 using ValnoRa.DiLand.SL.SilverlightApp.Domain;
 using System;
 using System.Collections.Generic;
@@ -91,7 +91,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Domain.Products
                 {
                     // The year text sits in the bottom eighth, lifted by innerMargin. For a page
                     // 800 high and 1000 wide, Y = 700 - 50 = 650.
-                    FlexyText textYear = new FlexyText(page) { Value = year.ToString(), Foreground = ValnoRa.Base.SL.Compatibility.Brushes.Gray, Width = page.Width - innerMargin * 2, Height = page.Height / 8, X = innerMargin, Y = (page.Height / 8) * 7 - innerMargin };
+                    FlexyText textYear = new FlexyText(page) { Value = year.ToString(), Foreground = System.Windows.Media.Brushes.Gray, Width = page.Width - innerMargin * 2, Height = page.Height / 8, X = innerMargin, Y = (page.Height / 8) * 7 - innerMargin };
                     page.Items.Add(textYear);
                 }
 

@@ -1,7 +1,6 @@
 using ValnoRa.Base;
 using ValnoRa.Base.IO;
-using ValnoRa.DiLand.Flexy;
-using ValnoRa.DiLand.SL.SilverlightApp.UserControls;
+using ValnoRa.ZenmeNix.Flexy;
 using System.Windows;
 
 namespace ValnoRa.DiLand.SL.SilverlightApp.Domain.Products

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using ValnoRa.Base;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 
 namespace ValnoRa.DiLand.SL.SilverlightApp.Domain.Products
 {

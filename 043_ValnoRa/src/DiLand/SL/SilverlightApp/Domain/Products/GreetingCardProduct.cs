@@ -1,7 +1,7 @@
 using System.Windows;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
-using ValnoRa.DiLand.Flexy;
+using static ValnoRa.Base.Lang;
+using ValnoRa.ZenmeNix.Flexy;
 
 namespace ValnoRa.DiLand.SL.SilverlightApp.Domain.Products
 {

@@ -4,8 +4,8 @@ using System.Linq;
 
 using ValnoRa.Base;
 using ValnoRa.Base.Imaging;
-using ValnoRa.Base.Lang;
-using ValnoRa.DiLand.Flexy;
+using static ValnoRa.Base.Lang;
+using ValnoRa.ZenmeNix.Flexy;
 
 namespace ValnoRa.DiLand.SL.SilverlightApp.Domain.Products
 {

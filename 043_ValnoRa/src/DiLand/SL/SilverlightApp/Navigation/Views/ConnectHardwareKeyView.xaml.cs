@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using ValnoRa.Base.Jobs;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.SL.SilverlightApp.Navigation;
 
 namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
@@ -40,7 +40,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
             if (DiLandApp.Core.VerifyActivation(false))
             {
                 scheduler.Stop();
-                Dispatcher.BeginInvoke(() =>
+                Dispatcher.InvokeAsync(() =>
                 {
                     var navigator = ViewUtils.GetNavigator(this);
                     navigator.ViewState.IsSoftwareActivated = true;

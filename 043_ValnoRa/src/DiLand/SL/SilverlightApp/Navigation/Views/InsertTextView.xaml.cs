@@ -1,4 +1,3 @@
-using ValnoRa.Base.SL.NavigationToolkit;
 using System.Windows.Controls;
 using System;
 

@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using ValnoRa.Base.Collections;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.SL.SilverlightApp.Navigation;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.SL.SilverlightApp.Domain;
@@ -203,7 +203,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 				catch (Exception ex)
 				{
 					// The message box is shown after the click handler returns.
-					Deployment.Current.Dispatcher.BeginInvoke(() =>
+					Application.Current.Dispatcher.InvokeAsync(() =>
 					{
 						MessageBox.Show(ex.ToString());
 					});
@@ -225,7 +225,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 				}
 				catch (Exception ex)
 				{
-					Deployment.Current.Dispatcher.BeginInvoke(() =>
+					Application.Current.Dispatcher.InvokeAsync(() =>
 					{
 						MessageBox.Show(ex.ToString());
 					});
@@ -261,7 +261,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 				}
 				catch (Exception ex)
 				{
-					Deployment.Current.Dispatcher.BeginInvoke(() =>
+					Application.Current.Dispatcher.InvokeAsync(() =>
 					{
 						MessageBox.Show(ex.ToString());
 					});

@@ -6,7 +6,7 @@ using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.SL.ServerInterface;
 
 namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views

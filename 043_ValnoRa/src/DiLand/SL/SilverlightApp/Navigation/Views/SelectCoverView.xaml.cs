@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using ValnoRa.Base.Collections;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.SL.SilverlightApp.Navigation;
 using ValnoRa.DiLand.SL.SilverlightApp.Domain;
 using ValnoRa.DiLand.SL.SilverlightApp.Domain.Products;

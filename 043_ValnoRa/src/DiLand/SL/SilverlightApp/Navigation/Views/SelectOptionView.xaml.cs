@@ -4,8 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
-using ValnoRa.Base.Lang;
-using OkForDiLand.Lookup;
+using static ValnoRa.Base.Lang;
 using System.Windows.Controls.Primitives;
 using ValnoRa.Base.SL.Compatibility;
 

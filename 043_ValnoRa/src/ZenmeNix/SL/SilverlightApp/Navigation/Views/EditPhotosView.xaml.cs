@@ -11,17 +11,16 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.SL.Compatibility;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Domain;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.GeneratedServiceReference;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Popups.ProcessView;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.ProcessView;
+using ValnoRa.DiLand.SL.SilverlightApp.Domain;
+using ValnoRa.DiLand.SL.SilverlightApp.Popups.ProcessView;
+using ValnoRa.DiLand.SL.SilverlightApp.ProcessView;
 using ValnoRa.Base.SL.SilverlightApp.Navigation;
 using System.Xml.Linq;
 using ValnoRa.ZenmeNix.Flexy;
 
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
+namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 {
     public partial class EditPhotosView : UserControl
     {

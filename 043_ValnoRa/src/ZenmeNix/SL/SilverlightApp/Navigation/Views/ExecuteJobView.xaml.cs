@@ -8,7 +8,7 @@ using System.Windows.Media.Animation;
 using ValnoRa.Base.Jobs;
 using ValnoRa.Base.SL.SilverlightApp.Navigation;
 
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
+namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 {
     public partial class ExecuteJobView : UserControl
     {
@@ -68,7 +68,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
             {
                 cancelJobStrategy = value;
                 // DoNotCancel hides the Cancel button; Stop and Continue show it.
-                this.CancelButton.Visibility = cancelJobStrategy == ExecuteJobViewCancelJobStrategy.DoNotCancel
+                this.CancelButton.Visibility = cancelJobStrategy == ExecuteJobViewCancelJobStrategy.NotSupported
                                                    ? Visibility.Collapsed
                                                    : Visibility.Visible;
             }
@@ -111,10 +111,10 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
 
                     switch (this.CancelJobStrategy)
                     {
-                        case ExecuteJobViewCancelJobStrategy.DoNotCancel:
+                        case ExecuteJobViewCancelJobStrategy.NotSupported:
                             break;
 
-                        case ExecuteJobViewCancelJobStrategy.Stop:
+                        case ExecuteJobViewCancelJobStrategy.CancelOperation:
                             break;
 
                         case ExecuteJobViewCancelJobStrategy.Continue:
@@ -139,7 +139,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
         private void WhenJobExecuted(object sender, JobExecutedEventArgs e)
         {
             // OnDone touches controls and navigation, so it is marshalled onto the UI thread.
-            base.Dispatcher.BeginInvoke(() => this.OnDone(e.JobExecution));
+            base.Dispatcher.InvokeAsync(() => this.OnDone(e.JobExecution));
         }
 
         private void WhenJobProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
@@ -157,7 +157,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
             if (this.runAsync)
             {
                 this.job.Executed += WhenJobExecuted;
-                this.job.ExecuteAsync(JobAsyncExecutionStrategy.InParallel);
+                this.job.ExecuteAsync(JobAsyncExecutionStrategy.NewThread);
             }
             else
             {
@@ -167,7 +167,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
                     () =>
                     {
                         Thread.Sleep(200);
-                        base.Dispatcher.BeginInvoke(() =>
+                        base.Dispatcher.InvokeAsync(() =>
                         {
                             var je = this.job.Execute();
                             OnDone(je);

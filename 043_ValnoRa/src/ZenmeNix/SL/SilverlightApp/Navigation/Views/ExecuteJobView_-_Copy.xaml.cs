@@ -1,4 +1,4 @@
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
+namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 {
     /// <summary>
     /// NotSupported is zero, so an unset strategy means cancelling is unsupported.

@@ -12,14 +12,14 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Utils;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Domain;
+using ValnoRa.DiLand.SL.SilverlightApp.Domain;
 using ValnoRa.ZenmeNix.Flexy;
 using System.Xml.Linq;
 using ValnoRa.Base.Imaging;
 using System.Windows.Threading;
 using ValnoRa.Base.SL.SilverlightApp.Navigation;
 
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
+namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 {
     public partial class ExportOrderView : UserControl
     {
@@ -45,17 +45,17 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
                                       {
                                           // Server USB queries are serialized with other code that
                                           // locks PrintSyncObject.
-                                          lock (ZenmeNixApp.Core.PrintSyncObject)
+                                          lock (DiLandApp.Core.PrintSyncObject)
                                           {
                                               escludedRoots =
-                                                  new List<string>(ZenmeNixApp.Core.Server.GetUsbRootPaths()); 
+                                                  new List<string>(DiLandApp.Core.Server.GetUsbRootPaths()); 
                                           }
 
                                           // The timer starts only after the load-time snapshot
                                           // exists, so drives already plugged in never trigger an
                                           // export. BeginInvoke queues the start behind this
                                           // handler, so the interval and Tick below are set first.
-                                          Dispatcher.BeginInvoke(delegate
+                                          Dispatcher.InvokeAsync(delegate
                                                                      {
                                                                          timer.Start();
                                                                      });
@@ -78,9 +78,9 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
                     {
 
                         IEnumerable<string> roots;
-                        lock (ZenmeNixApp.Core.PrintSyncObject)
+                        lock (DiLandApp.Core.PrintSyncObject)
                         {
-                             roots = ZenmeNixApp.Core.Server.GetUsbRootPaths();
+                             roots = DiLandApp.Core.Server.GetUsbRootPaths();
                         }
                         foreach (var r in roots)
                         {
@@ -91,7 +91,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
                             {
                                 // The wait display is shown synchronously from the background
                                 // thread before the root is returned.
-                                ZenmeNixApp.Core.RunSyncUI( ()=> ViewUtils.DisplayWait(this));
+                                DiLandApp.Core.RunSyncUI( ()=> ViewUtils.DisplayWait(this));
                                 System.Threading.Thread.Sleep(400);
                                 return r;
                             } 
@@ -146,14 +146,14 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
         {
             // Hides the wait display shown by ChooseDir when the dialog is dismissed without a
             // choice.
-            this.Dispatcher.BeginInvoke(() => ViewUtils.HideWait(this));
+            this.Dispatcher.InvokeAsync(() => ViewUtils.HideWait(this));
         }
 
         void selectDirManager_Selected(object sender, SelectedDirEventArgs e)
         {
             // Marshals the export to the UI thread, since the Selected event is raised by the
             // directory manager.
-            this.Dispatcher.BeginInvoke(delegate
+            this.Dispatcher.InvokeAsync(delegate
             {
                 try
                 {
@@ -178,7 +178,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
 
         private void Export(string dir)
         {
-            var navigator = ViewUtils.GetNavigator<OrderViewState>(this);
+            var navigator = ViewUtils.GetNavigator(this);
             var order = navigator.ViewState.Order;
             order.PrepareAfterLoad();
 
@@ -220,7 +220,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
                     {
                         var fontName = text.FontFamily.Source;
                         var srcPath =
-                            ZenmeNixRepository.Current.EmbeddedFontsDirectory.GetChildFile(fontName + ".ttf");
+                            DiLandRepository.Current.EmbeddedFontsDirectory.GetChildFile(fontName + ".ttf");
                         // Fonts without an embedded .ttf are skipped silently; only known embedded
                         // fonts travel with the order.
                         if (srcPath.Exists)
@@ -259,7 +259,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
                         {
                             var imageFileName = Path.GetFileNameWithoutExtension(image.ImageRefId);
 
-                            var srcPath = Path.Combine(ZenmeNixRepository.Current.ClipartsDirectory.FullName, imageFileName + ".png");
+                            var srcPath = Path.Combine(DiLandRepository.Current.ClipartsDirectory.FullName, imageFileName + ".png");
                             var dstPath = Path.Combine(newClipartsFolder.FullName, imageFileName + ".png");
                             if (!File.Exists(dstPath))
                                 File.Copy(srcPath, dstPath, true);
@@ -275,7 +275,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
                         if (bg.ImageSource == FlexyImageSource.Background)
                         {
                             var srcPath =
-                                Path.Combine(ZenmeNixRepository.Current.BackgroundsDirectory.FullName, imageFileName + ".jpg");
+                                Path.Combine(DiLandRepository.Current.BackgroundsDirectory.FullName, imageFileName + ".jpg");
                             // Unlike photos and cliparts, a missing background file is skipped
                             // rather than throwing.
                             if (File.Exists(srcPath))
@@ -338,7 +338,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
                 order1.SetAttributeConvertedValue("SpecialType", "Normal");
                 
                 var sProduct = ord.Product.InternalName;
-                var iProduct = ord.Product.ZenmeNixType;
+                var iProduct = ord.Product.DiLandType;
 
 
                 order1.SetAttributeConvertedValue("Sys_Product_Name", sProduct);
@@ -406,7 +406,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
 
 
             orderOut.SetAttributeConvertedValue("Sys_SoftwareType", "MAC");
-            orderOut.SetAttributeConvertedValue("Sys_SoftwareVersion", ZenmeNixApp.Core.Version);
+            orderOut.SetAttributeConvertedValue("Sys_SoftwareVersion", DiLandApp.Core.Version);
 
             orderOut.SetAttributeConvertedValue("Notes", string.Empty);
 

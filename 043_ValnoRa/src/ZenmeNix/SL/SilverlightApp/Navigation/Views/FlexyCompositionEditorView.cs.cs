@@ -17,23 +17,20 @@ using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.Commanding;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.SL;
 using ValnoRa.Base.SL.Compatibility;
-using ValnoRa.Base.SL.Commanding;
 using ValnoRa.Base.SL.SilverlightApp.Navigation;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.Workers;
-using ValnoRa.Base.WS;
 using ValnoRa.ZenmeNix.Flexy;
 using ValnoRa.ZenmeNix.Flexy.Controls;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Controls;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Domain;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Domain.Products;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.ProcessView;
-using ValnoRa.ZenmeNix.SL.ServerInterface.Data;
+using ValnoRa.DiLand.SL.SilverlightApp.Controls;
+using ValnoRa.DiLand.SL.SilverlightApp.Domain;
+using ValnoRa.DiLand.SL.SilverlightApp.Domain.Products;
+using ValnoRa.DiLand.SL.SilverlightApp.ProcessView;
 
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
+namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 {
     /// <summary>
     /// Editor for one composition order item. It shows one spread at a time as page controls,
@@ -86,7 +83,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
         private Button openPhotosButton;
         private FlexyPageControl prevSelectedPageControl;
         private FlexyPageItemControl prevSelectedPageItemControl;
-        private readonly CommandRegistry registry = new CommandRegistry();
+        private readonly CommandRegistry registry;
         private FlexyPageControl selectedPageControl;
         private FlexyPageItemControl selectedPageItemControl;
         private List<PhotoItem> selectedPhotos;
@@ -104,6 +101,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
             this.AllowDrop = true;
 
             //setup command registry
+            registry = new CommandRegistry(this);
             this.RegisterCommands(registry);
         }
 
@@ -338,7 +336,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
                 if (firstBg != null)
                 {
                     //ricavo il prodotto dal riferimento
-                    var themes = ZenmeNixApp.Core.GetThemes();
+                    var themes = DiLandApp.Core.GetThemes();
                     var theme = themes.FirstOrDefault(x => x.Backgrounds.Select(b => b.Id).Contains(firstBg.ImageRefId));
                     if (theme != null)
                     {
@@ -564,7 +562,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
 
             bool masksEnabled = false;
             // The clipart button appears only when the cliparts folder holds at least one .png.
-            bool hasCliparts = ZenmeNixRepository.Current.ClipartsDirectory.GetFiles("*.png").Count > 0;
+            bool hasCliparts = DiLandRepository.Current.ClipartsDirectory.GetFiles("*.png").Count > 0;
 
             bool hasLayouts = cachedTemplates != null && cachedTemplates.Count > 0;
             bool showLayouts = HideLayoutButton ? false : hasLayouts;
@@ -1024,7 +1022,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
         /// </summary>
         private Popup CreatePopup(UIElement placementTarget, double width, double height)
         {
-            GeneralTransform trans = placementTarget.TransformToVisual(Application.Current.RootVisual);
+            GeneralTransform trans = placementTarget.TransformToVisual(Application.Current.MainWindow);
             Point at = trans.Transform(new Point(0, 0));
 
             Popup p = new Popup();
@@ -1080,7 +1078,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
             if (image != null)
             {
                 currentPageControl.Select(null);
-                string file = Path.Combine(ZenmeNixRepository.Current.OrdersDirectory.FullName, image.ImageRef.ImageRefId);
+                string file = Path.Combine(DiLandRepository.Current.OrdersDirectory.FullName, image.ImageRef.ImageRefId);
                 string file1 = file + "-R.jpg";
                 string updateReducedFile = file + "-UR.jpg";
                 Size s = image.GetCropSize();
@@ -1286,7 +1284,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
                 // composition is capped when three quarters of the height exceed the maximum, and
                 // the working area gets a third of the height. For example, at a height of 1200
                 // that is 900 and 400.
-                lastSelectedPage.InvokeOnLayoutUpdated(() =>
+                lastSelectedPage.Dispatcher.InvokeAsync(() =>
                     {
                         Size maxS = this.GetCompositionContainerMaxSize();
                         if (this.ActualWidth > this.ActualHeight)
@@ -1312,7 +1310,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
 
                             container.VerticalAlignment = System.Windows.VerticalAlignment.Bottom;
                         }
-                    });
+                    }, System.Windows.Threading.DispatcherPriority.Loaded);
                 // Select(null) selects the chosen page control without selecting any item on it.
                 lastSelectedPage.Select(null);
             }
@@ -1414,7 +1412,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
 
             ThreadPool.QueueUserWorkItem(state =>
             {
-                Dispatcher.BeginInvoke(() =>
+                Dispatcher.InvokeAsync(() =>
                 {
                     SaveToPages();
                     var navigator = ViewUtils.GetNavigator(this);
@@ -1854,18 +1852,18 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
                 }
                 else if (info.ImageSource == FlexyImageSource.Clipart)
                 {
-                    imageRefs = ZenmeNixRepository.Current.ClipartsDirectory.GetFiles("*.png")
+                    imageRefs = DiLandRepository.Current.ClipartsDirectory.GetFiles("*.png")
                         .Select(t => t.Name).Where(t => !t.EndsWith("-TINY.png") && !t.EndsWith("-ICON.png") && !t.StartsWith("."));
                 }
                 else if (info.ImageSource == FlexyImageSource.Decorator)
                 {
-                    imageRefs = ZenmeNixRepository.Current.FramesDirectory.GetFiles("*.png")
+                    imageRefs = DiLandRepository.Current.FramesDirectory.GetFiles("*.png")
                         .Select(t => t.Name);
                 }
 
                 // The list is filled in a later dispatcher cycle, so the popup appears before its
                 // items load. Usage counts are refreshed only for user photos.
-                Deployment.Current.Dispatcher.BeginInvoke(() =>
+                Application.Current.Dispatcher.InvokeAsync(() =>
                 {
                     mic.LoadPhotos(composition.ImageProvider, imageRefs, info.ImageSource);
                     if (info.ImageSource == FlexyImageSource.UserImage)
@@ -2153,7 +2151,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
         private void UpdateImageTextControl(FlexyPageControl pageControl, FlexyTextControl txt)
         {
             List<FontFamily> fonts = new List<FontFamily>();
-            IEnumerable<string> fontIdentifiers = ZenmeNixRepository.Current.EmbeddedFontsDirectory.GetFiles("*.ttf").Select(x => Path.GetFileNameWithoutExtension(x.Name));
+            IEnumerable<string> fontIdentifiers = DiLandRepository.Current.EmbeddedFontsDirectory.GetFiles("*.ttf").Select(x => Path.GetFileNameWithoutExtension(x.Name));
             foreach (string fontIdentifier in fontIdentifiers)
             {
                 fonts.Add(new FontFamily(fontIdentifier));

@@ -6,15 +6,15 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.SL;
 using ValnoRa.Base.SL.SilverlightApp;
 using ValnoRa.Base.SL.SilverlightApp.Navigation;
 using ValnoRa.Base.Utils;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Domain;
+using ValnoRa.DiLand.SL.SilverlightApp.Domain;
 using ValnoRa.Base.IO;
 
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
+namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 {
 	/// <summary>
 	/// Lets the customer collect photo paths from a file picker, a folder picker or drag and drop,
@@ -168,7 +168,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
 		{
 			// Queued on the dispatcher because Add is also reached from the folder-selection
 			// event, not only from UI handlers.
-			this.Dispatcher.BeginInvoke(() =>
+			this.Dispatcher.InvokeAsync(() =>
 				{
 					string optionMessage = string.Empty;
 					// A minimum of 1 shows only the count, with no extra hint text.
@@ -250,7 +250,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
 				return;
 			}
 			this._contentLoaded = true;
-			Application.LoadComponent(this, new System.Uri("/ValnoRa.ZenmeNix.SL.SilverlightApp;component/Navigation/Views/ImportPhotosView.xaml", System.UriKind.Relative));
+			Application.LoadComponent(this, new System.Uri("/ValnoRa.DiLand.SL.SilverlightApp;component/Navigation/Views/ImportPhotosView.xaml", System.UriKind.Relative));
 			this.messageTextBlock = (System.Windows.Controls.TextBlock)this.FindName("messageTextBlock");
 		}
 	}

@@ -6,9 +6,9 @@ using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using ValnoRa.Base.SL.SilverlightApp.Navigation.Navigation;
 using System.Windows.Threading;
-using ValnoRa.ZenmeNix.SL.SilverlightApp;
+using ValnoRa.DiLand.SL.SilverlightApp;
 
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
+namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 {
 	/// <summary>
 	/// Shows a message and, after the timeout, starts nextViewTask or moves to the next view.
@@ -89,7 +89,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
 				return;
 			}
 			_contentLoaded = true;
-			System.Windows.Application.LoadComponent(this, new System.Uri("/ValnoRa.ZenmeNix.SL.SilverlightApp;component/Navigation/Views/MessageView.xaml", System.UriKind.Relative));
+			System.Windows.Application.LoadComponent(this, new System.Uri("/ValnoRa.DiLand.SL.SilverlightApp;component/Navigation/Views/MessageView.xaml", System.UriKind.Relative));
 			this.MessageTextBlock = (System.Windows.Controls.TextBlock)this.FindName("MessageTextBlock");
 		}
 	}

@@ -8,7 +8,7 @@ using ValnoRa.Base.SL.SilverlightApp.Navigation;
 
 #endregion
 
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
+namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 {
 	public partial class NoConnectedPrintersView : UserControl
 	{

@@ -6,14 +6,14 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.SL.Compatibility;
-using ValnoRa.Base.SL.DataEntry.MessageBox;
 using ValnoRa.Base.SL.SilverlightApp.Navigation;
 using ValnoRa.Base.SL.SilverlightApp.Navigation.Navigation;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Domain;
+using ValnoRa.DiLand.SL.SilverlightApp.Domain;
+using ValnoRa.DiLand.SL.ServerInterface;
 
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
+namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 {
 	/// <summary>
 	/// Lists the order: one row per composition, then one row per product and paper pair of
@@ -107,7 +107,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
 		private void AddToGrid(Key k)
 		{
 			// HalfMargin must resolve to a Thickness; the .Value reads below throw if it does not.
-			var halfMargin = FrameworkElementExtensions.FindResource(this,
+			var halfMargin = this.TryFindResource(
 				"HalfMargin") as Thickness?;
 
 			var grid = this.ProductsGrid;
@@ -279,7 +279,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
 			// In customer mode the process button saves for later printing instead of printing
 			// now.
 			this.btProcess.Content =
-				ZenmeNixApp.Core.IsInCustomerMode ? LocManager.GetString("S_Views_OrderSummary_PBD_SaveForPrinting") : LocManager.GetString("S_Views_OrderSummary_PrintNow");
+				DiLandApp.Core.IsInCustomerMode ? LocManager.GetString("S_Views_OrderSummary_PBD_SaveForPrinting") : LocManager.GetString("S_Views_OrderSummary_PrintNow");
 
 			this.UpdateData();
 		}
@@ -299,7 +299,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
 				return;
 			}
 			this._contentLoaded = true;
-			System.Windows.Application.LoadComponent(this, new System.Uri("/ValnoRa.ZenmeNix.SL.SilverlightApp;component/Navigation/Views/OrderSummaryView.xaml", System.UriKind.Relative));
+			System.Windows.Application.LoadComponent(this, new System.Uri("/ValnoRa.DiLand.SL.SilverlightApp;component/Navigation/Views/OrderSummaryView.xaml", System.UriKind.Relative));
 			this.btSave = (System.Windows.Controls.Button)this.FindName("btSave");
 			this.btProcess = (System.Windows.Controls.Button)this.FindName("btProcess");
 			this.ProductsGrid = (System.Windows.Controls.Grid)this.FindName("ProductsGrid");

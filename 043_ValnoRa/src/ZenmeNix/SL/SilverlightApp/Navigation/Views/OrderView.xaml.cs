@@ -1,4 +1,4 @@
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
+namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 {
 	using System;
 	using System.Collections.Generic;
@@ -9,13 +9,13 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
 	using System.Windows.Controls;
 	using System.Windows.Threading;
 
-	using ValnoRa.Base.Lang;
+	using static ValnoRa.Base.Lang;
 	using ValnoRa.Base.SL.Compatibility;
 	using ValnoRa.Base.SL.SilverlightApp.Navigation;
 	using WindowsUtils = global::ValnoRa.Base.WindowsUtils;
-	using ValnoRa.ZenmeNix.SL.ServerInterface;
-	using ValnoRa.ZenmeNix.SL.SilverlightApp.Domain;
-	using ValnoRa.ZenmeNix.SL.SilverlightApp.ProcessView;
+	using ValnoRa.DiLand.SL.ServerInterface;
+	using ValnoRa.DiLand.SL.SilverlightApp.Domain;
+	using ValnoRa.DiLand.SL.SilverlightApp.ProcessView;
 
 	public partial class OrderView : UserControl
 	{
@@ -102,7 +102,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
 			var orderViewState = navigator.ViewState;
 			// A new order starts only when the app is launched and activated. Otherwise cancelling
 			// quits the application.
-			if (ZenmeNixApp.Core.IsLauched && orderViewState.IsSoftwareActivated)
+			if (DiLandApp.Core.IsLauched && orderViewState.IsSoftwareActivated)
 			{
 				var msg = LocManager.GetString("S_Messages_CancelOrder");
 				// An order with no photos is dropped without asking.
@@ -113,7 +113,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
 			}
 			else
 			{
-				ZenmeNixApp.Core.QuitApplication();
+				DiLandApp.Core.QuitApplication();
 			}
 		}
 
@@ -166,7 +166,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
 			// The printer fetch runs off the UI thread. The continuation is scheduled on the
 			// context captured here, because ItemsSource must be set on the UI thread. If the
 			// fetch throws, reading Result rethrows it.
-			Task.Factory.StartNew<List<Printer>>(() => ZenmeNixApp.Core.GetCachedPrinters())
+			Task.Factory.StartNew<List<Printer>>(() => DiLandApp.Core.GetCachedPrinters())
 				.ContinueWith(parent =>
 					{
 						this.PrintersControl.ItemsSource = parent.Result;

@@ -1,4 +1,4 @@
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
+namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 {
     using System;
     using System.Collections.Generic;
@@ -6,9 +6,9 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
     using System.Linq;
     using System.Windows.Controls;
 
-    using ValnoRa.Base.Lang;
+    using static ValnoRa.Base.Lang;
     using ValnoRa.Base.SL.SilverlightApp.Navigation;
-    using ValnoRa.ZenmeNix.SL.SilverlightApp.Domain;
+    using ValnoRa.DiLand.SL.SilverlightApp.Domain;
 
     public partial class SelectCalendarParamsView
     {

@@ -3,8 +3,9 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Collections.Generic;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.SL.Compatibility;
 using System.IO;
 using System.Linq;
@@ -15,7 +16,7 @@ using ValnoRa.Base.SL.SilverlightApp.Navigation;
 
 #endregion
 
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
+namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 {
 	public partial class SelectOptionView2 : UserControl
 	{
@@ -72,9 +73,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
 						// looked up by name under "Icons".
 						if (File.Exists(icon))
 						{
-							bmp = new BitmapImage();
-							using (var icon_stream = File.OpenRead(icon))
-								bmp.SetSource(icon_stream);
+							bmp = new BitmapImage(new Uri(Path.GetFullPath(icon)));
 						}
 						else
 							bmp = GetImageHelper.GetImage("Icons", icon, false);

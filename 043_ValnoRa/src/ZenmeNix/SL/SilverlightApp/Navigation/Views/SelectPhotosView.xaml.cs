@@ -9,12 +9,11 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using ValnoRa.Base.SL.SilverlightApp.Navigation;
 using ValnoRa.Base.Workers;
-using ValnoRa.ZenmeNix.SL.ServerInterface.WebInterface;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Domain;
+using ValnoRa.DiLand.SL.SilverlightApp.Domain;
 using System.ComponentModel;
 using ValnoRa.Base.ComponentModel;
 
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
+namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 {
     public partial class SelectPhotosView : UserControl
     {

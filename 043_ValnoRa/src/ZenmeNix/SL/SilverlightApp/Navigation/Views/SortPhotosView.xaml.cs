@@ -4,22 +4,14 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using ValnoRa.Base.SL;
-using ValnoRa.Base.SL.Common.Validation;
-using ValnoRa.Base.SL.Messaging;
-using ValnoRa.Base.SL.Validation;
-using ValnoRa.Base.SL.Validation.Rules;
-using ValnoRa.Base.SL.ViewModel.Dialog;
-using ValnoRa.Base.SL.ViewModel.Grid;
 using ValnoRa.Base.SL.SilverlightApp;
 using ValnoRa.Base.SL.SilverlightApp.Navigation;
-using ValnoRa.Base.SL.SVCUtils;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Domain;
-using ValnoRa.ZenmeNix.SL.ServerInterface;
-using ValnoRa.ZenmeNix.SL.ServerInterface.DSApplication;
+using ValnoRa.DiLand.SL.SilverlightApp.Domain;
+using ValnoRa.DiLand.SL.ServerInterface;
 
 #endregion
 
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
+namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 {
     public partial class SortPhotosView
     {
@@ -64,7 +56,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
 
         public bool ConfirmView()
         {
-            var navigator = this.GetNavigator<OrderViewState>();
+            var navigator = this.GetNavigator();
             navigator.ViewState.SortPhotos(SortMode.ByPosition);
             navigator.ViewState.Sorted = true;
             return true;
@@ -105,7 +97,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views
 
         private void WhenLoaded(object sender, RoutedEventArgs e)
         {
-            var navigator = this.GetNavigator<OrderViewState>();
+            var navigator = this.GetNavigator();
             var photos = navigator.ViewState.SelectedPhotos.Where(x => !x.Error).ToList();
             var pos = 1;
             foreach (var photo in photos)

@@ -5,16 +5,13 @@ using System.Windows.Media;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.SL;
 using ValnoRa.Base.SL.Compatibility;
-using ValnoRa.Base.SL.ComponentModel;
 using ValnoRa.ZenmeNix.Flexy;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Domain;
-using ValnoRa.ZenmeNix.SL.SilverlightApp.Navigation.Views;
-using DomainPage = ValnoRa.ZenmeNix.SL.SilverlightApp.Domain.Page;
+using ValnoRa.DiLand.SL.SilverlightApp.Domain;
+using ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views;
 using ValnoRa.Base.Imaging;
-using ValnoRa.Base.Utilities;
-using ValnoRa.ZenmeNix.SL;
+using FlexyImageStretchMode = ValnoRa.DiLand.SL.SilverlightApp.Domain.FlexyImageStretchMode;
 
-namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Popups.ProcessView
+namespace ValnoRa.DiLand.SL.SilverlightApp.Popups.ProcessView
 {
     public partial class FullEditImageProcessView : UserControl, IConfirmable
     {
@@ -99,10 +96,10 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Popups.ProcessView
             this.editorControl = PrepareComposition();
 
             this.MaxWidth = 1000;
-            this.MaxHeight = App.Current.MainWindow.Height;
+            this.MaxHeight = Application.Current.MainWindow.Height;
             G.Children.Add(editorControl);
 
-            var frames = ZenmeNixApp.Core.GetFrames().Object;
+            var frames = DiLandApp.Core.GetFrames().Object;
             foreach (var frame in frames)
             {
                 if (DomainHelper.IsValidProductFrame(photoItem.Product, frame))
@@ -189,7 +186,7 @@ namespace ValnoRa.ZenmeNix.SL.SilverlightApp.Popups.ProcessView
             }
 
             // Leaves room for the frame list (0 px when hidden) plus a 70 px margin.
-            G.MaxHeight = App.Current.MainWindow.Height - lb.Height - 70;
+            G.MaxHeight = Application.Current.MainWindow.Height - lb.Height - 70;
         }
 
 

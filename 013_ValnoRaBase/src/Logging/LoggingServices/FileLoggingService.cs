@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+
+namespace ValnoRa.Base.Logging.LoggingServices
+{
+    /// <summary>
+    /// Writes every line to one file a day (yyyy-MM-dd.log) in the given folder, with the time and
+    /// the logger name.
+    /// </summary>
+    public class FileLoggingService : ILoggingService
+    {
+        private readonly string directory;
+
+        public FileLoggingService(string directory)
+        {
+            this.directory = directory;
+            Directory.CreateDirectory(directory);
+        }
+
+        public Logger GetLogger(string name)
+        {
+            return new FileLogger(directory, name);
+        }
+    }
+
+    class FileLogger : Logger
+    {
+        private static readonly object fileLock = new object();
+        private readonly string directory;
+        private readonly string name;
+
+        public FileLogger(string directory, string name)
+        {
+            this.directory = directory;
+            this.name = name;
+        }
+
+        protected override void LogInternal(string message, bool isError)
+        {
+            var line = string.Format("{0:u} {1} [{2}] {3}{4}", DateTime.Now, isError ? "ERROR" : "INFO", name, message, Environment.NewLine);
+            lock (fileLock)
+            {
+                File.AppendAllText(Path.Combine(directory, DateTime.Now.ToString("yyyy-MM-dd") + ".log"), line);
+            }
+        }
+    }
+}
