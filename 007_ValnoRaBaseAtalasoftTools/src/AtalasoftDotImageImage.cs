@@ -76,6 +76,32 @@ namespace ValnoRa.Base.AtalasoftTools
         }
 
         /// <summary>
+        /// White borders of the given widths: added around the image when extends, else painted
+        /// over its edges.
+        /// </summary>
+        public void ApplyBorders(int top, int left, int bottom, int right, bool extends)
+        {
+            var bordered = new AtalaImage(PixelWidth + (extends ? left + right : 0), PixelHeight + (extends ? top + bottom : 0), Image.PixelFormat, Color.White);
+
+            bordered.Resolution = Image.Resolution;
+
+            using (var g = bordered.GetGraphics())
+            {
+                Image.Draw(g, new Rectangle(extends ? left : 0, extends ? top : 0, PixelWidth, PixelHeight));
+                if (!extends)
+                {
+                    g.FillRectangle(Brushes.White, 0, 0, PixelWidth, top);
+                    g.FillRectangle(Brushes.White, 0, PixelHeight - bottom, PixelWidth, bottom);
+                    g.FillRectangle(Brushes.White, 0, 0, left, PixelHeight);
+                    g.FillRectangle(Brushes.White, PixelWidth - right, 0, right, PixelHeight);
+                }
+            }
+
+            Image.Dispose();
+            Image = bordered;
+        }
+
+        /// <summary>
         /// Widens the image with white to the proportions of size, the image centred. For example,
         /// 300x200 with 1x1 becomes 300x300 with white bands of 50 above and below.
         /// </summary>
