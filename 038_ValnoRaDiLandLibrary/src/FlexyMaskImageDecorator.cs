@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 
 namespace ValnoRa.DiLand.Library
 {

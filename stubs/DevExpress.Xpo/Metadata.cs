@@ -42,9 +42,17 @@ namespace DevExpress.Xpo.Metadata
 				return AppDomain.CurrentDomain.GetAssemblies()
 					.Where(a => !a.IsDynamic && a.GetReferencedAssemblies().Any(r => r.Name == me))
 					.SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
-					.Where(t => t.IsClass && typeof(PersistentBase).IsAssignableFrom(t) && !t.ContainsGenericParameters)
+					.Where(t => t.IsClass && IsPersistentClass(t) && !t.ContainsGenericParameters)
 					.Select(GetClassInfo).Where(c => c.IsPersistent).ToList();
 			}
+		}
+
+		/// <summary>A class whose fields name types the runtime cannot load (WPF under Mono) is
+		/// skipped rather than failing the whole scan.</summary>
+		private static bool IsPersistentClass(Type type)
+		{
+			try { return typeof(PersistentBase).IsAssignableFrom(type); }
+			catch (TypeLoadException) { return false; }
 		}
 	}
 

@@ -3,7 +3,6 @@ using ValnoRa.Base;
 using System.Windows;
 using ValnoRa.Base.Configuration;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.ServiceMonitoring;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Utils;
 using ValnoRa.DiLand.Library.Components;

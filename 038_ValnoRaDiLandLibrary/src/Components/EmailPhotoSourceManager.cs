@@ -12,7 +12,6 @@ using ValnoRa.Base.IO;
 using ValnoRa.Base.Logging;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.Services.SymmetricEncryption;
-using ValnoRa.Base.Services.Service.DataObjects;
 
 using ValnoRa.DiLand.Library.Domain;
 

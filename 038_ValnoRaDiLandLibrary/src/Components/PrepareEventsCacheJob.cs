@@ -6,7 +6,7 @@ using ValnoRa.Base.Imaging;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Jobs;
 using ValnoRa.Base.Logging;
-using ValnoRa.DiLand.Flexy.Calendars;
+using ValnoRa.ZenmeNix.Flexy.Calendars;
 
 namespace ValnoRa.DiLand.Library.Components
 {

@@ -1,14 +1,10 @@
 using System;
 using DevExpress.Xpo;
 using ValnoRa.Base.Configuration;
-using ValnoRa.Base.Extenders;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Jobs;
 using ValnoRa.Base.Logging;
-using ValnoRa.Base.Printing;
-using ValnoRa.Base.Security;
-using ValnoRa.DiLand.Flexy;
-using ValnoRa.DiLand.Flexy.Aws;
+using ValnoRa.ZenmeNix.Flexy;
 using ValnoRa.DiLand.Library.Domain;
 using Rebex.Net;
 using Rebex.TemporaryFiles;

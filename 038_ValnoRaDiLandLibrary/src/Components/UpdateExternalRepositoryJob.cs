@@ -5,8 +5,7 @@ using DevExpress.Xpo;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Jobs;
 using ValnoRa.Base.Logging;
-using ValnoRa.DiLand.Flexy;
-using ValnoRa.DiLand.Flexy.Aws;
+using ValnoRa.ZenmeNix.Flexy;
 using ValnoRa.DiLand.Library.Domain;
 using Newtonsoft.Json;
 

@@ -1,4 +1,3 @@
-using System.Data.SQLite;
 using DevExpress.Xpo.DB;
 using DevExpress.Xpo.DB.Exceptions;
 using DevExpress.Xpo;

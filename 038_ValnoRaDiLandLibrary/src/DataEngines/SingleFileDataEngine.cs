@@ -4,11 +4,6 @@ using System.Data.SqlClient;
 using DevExpress.Xpo;
 using DevExpress.Xpo.DB;
 using DevExpress.Xpo.Metadata;
-using ValnoRa.DiLand.Interfaces.Services;
-using ValnoRa.DiLand.Interfaces.Data;
-using ValnoRa.DiLand.Library.Utilities;
-using ValnoRa.DiLand.Interfaces.Common;
-using ValnoRa.DiLand.Library.Common;
 using System.Windows;
 
 namespace ValnoRa.DiLand.Library.DataEngines

@@ -8,7 +8,6 @@ namespace ValnoRa.DiLand.Library.Domain {
     using System.Windows;
     using System.Windows.Controls;
     using ValnoRa.Base;
-    using ValnoRa.Base.Extensions;
     using ValnoRa.Base.Utils;
     using NewCalendars;
     using System.Windows.Media;

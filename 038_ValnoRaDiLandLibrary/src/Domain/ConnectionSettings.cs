@@ -34,12 +34,12 @@ namespace ValnoRa.DiLand.Library.Domain {
         /// Shares host and port with GetDataStoreUri; only the service name differs.
         /// </summary>
         public string GetAppServerUri() {
-            return ValnoRa.Base.Connection.TcpChannelUriHelper.GetUri(
+            return TcpChannelUriHelper.GetUri(
                 this.GetServerHostToUse(), this.Port, "AppServer");
         }
 
         public string GetDataStoreUri() {
-            return ValnoRa.Base.Connection.TcpChannelUriHelper.GetUri(
+            return TcpChannelUriHelper.GetUri(
                 this.GetServerHostToUse(), this.Port, "DataStore");
         }
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 
 namespace ValnoRa.DiLand.Library.Domain
 {

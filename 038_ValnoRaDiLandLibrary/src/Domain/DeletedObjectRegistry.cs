@@ -4,17 +4,12 @@ using System.Drawing.Printing;
 using DevExpress.Data;
 using DevExpress.Xpo;
 using DevExpress.Data.Filtering;
-using DevExpress.Utils;
-using DevExpress.Xpo.DB.Helpers;
 using DevExpress.Xpo.Metadata;
 using DevExpress.Xpo.Metadata.Helpers;
 
 using ValnoRa.Base;
 using ValnoRa.Base.Utils;
-using Elvozo.Controls;
-using ValnoRa.DiLand.Library.Properties;
 using ValnoRa.DiLand.Library.Utils;
-using ValnoRa.DiLand.Library.Services;
 
 namespace ValnoRa.DiLand.Library.Domain
 {

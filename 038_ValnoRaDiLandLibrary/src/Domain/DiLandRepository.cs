@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Windows;
@@ -11,11 +10,7 @@ using ValnoRa.Base.IO;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base;
-using ValnoRa.Base.Time;
-using ValnoRa.DiLand.Flexy.Surfaces;
-using ValnoRa.DiLand.Interfaces.Services;
 using ValnoRa.DiLand.Library.DataEngines;
-using ValnoRa.Base.ServiceModel;
 using System.Windows.Media;
 
 namespace ValnoRa.DiLand.Library.Domain {

@@ -1,6 +1,6 @@
 using DevExpress.Xpo;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using DigitalSignageSdk = ValnoRa.Base.DigitalSignage;
 
 namespace ValnoRa.DiLand.Library.Domain

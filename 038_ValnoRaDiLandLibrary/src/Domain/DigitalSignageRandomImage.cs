@@ -1,9 +1,9 @@
 using System;
 using System.IO;
 using ValnoRa.Base.DigitalSignage;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using DevExpress.Xpo;
-using LocalizationManager = ValnoRa.Base.Lang.LocManager;
+using static ValnoRa.Base.Lang;
 
 namespace ValnoRa.DiLand.Library.Domain
 {
@@ -28,7 +28,7 @@ namespace ValnoRa.DiLand.Library.Domain
 
 		public override string Header
 		{
-			get { return LocalizationManager.GetString("S_Config_DigitalSignageRandomImage_Header", Directory); }
+			get { return LocManager.GetString("S_Config_DigitalSignageRandomImage_Header", Directory); }
 		}
 
 		public DigitalSignageRandomImage(Session session) : base(session)

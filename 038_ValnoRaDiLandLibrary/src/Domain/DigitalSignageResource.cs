@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DevExpress.Xpo;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using DigitalSignageSdk = ValnoRa.Base.DigitalSignage;
 
 namespace ValnoRa.DiLand.Library.Domain

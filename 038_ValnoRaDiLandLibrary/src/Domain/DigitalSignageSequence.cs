@@ -1,5 +1,5 @@
 using ValnoRa.Base.DigitalSignage;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using DevExpress.Xpo;
 
 namespace ValnoRa.DiLand.Library.Domain

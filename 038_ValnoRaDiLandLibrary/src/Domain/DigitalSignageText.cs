@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using DevExpress.Xpo;
 
 namespace ValnoRa.DiLand.Library.Domain

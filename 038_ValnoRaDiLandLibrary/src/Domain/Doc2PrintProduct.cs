@@ -1,10 +1,7 @@
 using DevExpress.Xpo;
 using ValnoRa.DiLand.Interfaces;
-using ValnoRa.DiLand.Flexy;
-using ValnoRa.DiLand.Library.Constant;
+using ValnoRa.ZenmeNix.Flexy;
 using ValnoRa.Base;
-using ValnoRa.DiLand.Library.Domain.Services.ProductService;
-using ValnoRa.DiLand.WebReferences.PrintSRV2Service;
 using ValnoRa.DiLand.WebReferences;
 
 namespace ValnoRa.DiLand.Library.Domain

@@ -1,13 +1,9 @@
 using System;
 using DevExpress.Xpo;
-using ValnoRa.DiLand.Flexy.WpfStrokeHelpers;
 using System.Windows;
 using System.Windows.Media.Effects;
 using System.Windows.Markup;
 using System.IO;
-using ValnoRa.DiLand.Flexy.Geometry;
-using ValnoRa.Base.Extensions;
-using ValnoRa.Base.IO.Extensions;
 using System.Xml.Serialization;
 using ValnoRa.Base.ComponentModel;
 

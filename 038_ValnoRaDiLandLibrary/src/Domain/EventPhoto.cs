@@ -10,8 +10,6 @@ using ValnoRa.Base;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Utils;
-using ValnoRa.Base.Xml;
-using ValnoRa.DiLand.FlexyUserControls;
 using ValnoRa.DiLand.Library.Serialization;
 
 namespace ValnoRa.DiLand.Library.Domain

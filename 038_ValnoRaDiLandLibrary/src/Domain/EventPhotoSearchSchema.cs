@@ -5,16 +5,11 @@ using System.Drawing.Printing;
 using System.Linq;
 using DevExpress.Data;
 using DevExpress.Data.Filtering;
-using DevExpress.Utils;
 using DevExpress.Xpo;
-using DevExpress.Xpo.DB.Helpers;
 using DevExpress.Xpo.Metadata;
 using DevExpress.Xpo.Metadata.Helpers;
 using ValnoRa.Base;
 using ValnoRa.Base.Utils;
-using ValnoRa.DiLand.Library.Imports;
-using ValnoRa.DiLand.Library.Properties;
-using ValnoRa.DiLand.Library.Services;
 using ValnoRa.DiLand.Library.Utils;
 
 namespace ValnoRa.DiLand.Library.Domain

@@ -6,7 +6,6 @@ namespace ValnoRa.DiLand.Library.Domain {
 
     using ValnoRa.Base.Imaging;
     using ValnoRa.Base.IO;
-    using ValnoRa.Base.Xaml;
 
     /// <summary>
     /// Base for every stored graphic asset; its files live in the directory picked by the

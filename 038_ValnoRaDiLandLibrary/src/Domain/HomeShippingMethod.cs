@@ -1,13 +1,9 @@
 using System;
 using System.Linq;
-using ValnoRa.Base.Type.Validation;
 using DevExpress.Xpo;
 using ValnoRa.Base;
-using ValnoRa.DiLand.Library.FlexySettings;
 using ValnoRa.Base.Utils;
-using ValnoRa.DiLand.Interfaces.DataObjects;
 using System.Drawing;
-using ValnoRa.DiLand.Library.Dao;
 
 namespace ValnoRa.DiLand.Library.Domain {
     /// <summary>

@@ -1,4 +1,3 @@
-using ValnoRa.Base.Type.Validation;
 using ValnoRa.Base;
 
 namespace ValnoRa.DiLand.Library.Domain {

@@ -2,7 +2,7 @@ namespace ValnoRa.DiLand.Library.Domain {
     using System.Collections.Generic;
     using System.Windows;
     using ValnoRa.Base;
-    using ValnoRa.DiLand.Flexy;
+    using ValnoRa.ZenmeNix.Flexy;
 
     /// <summary>
     /// Turns each ID photo card graphic into a page layout, all sharing the same target width and

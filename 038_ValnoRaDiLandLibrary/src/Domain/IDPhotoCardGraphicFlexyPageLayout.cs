@@ -6,7 +6,7 @@ namespace ValnoRa.DiLand.Library.Domain {
     using System.Windows.Controls;
     using System.Windows.Markup;
     using System.Windows.Media;
-    using ValnoRa.DiLand.Flexy;
+    using ValnoRa.ZenmeNix.Flexy;
     using Newtonsoft.Json;
     using ValnoRa.Base;
 
@@ -117,11 +117,11 @@ namespace ValnoRa.DiLand.Library.Domain {
                 if (frame.IsMonth) {
                     FlexyXaml month = new FlexyXaml {
                         IDPhotoCardGraphicFrameName = frame.Name,
-                        X                           = rect.X,
-                        Y                           = rect.Y,
-                        Width                       = rect.Width,
-                        Height                      = rect.Height,
-                        Angle                       = frame.Angle,
+                        X                           = (int)(rect.X),
+                        Y                           = (int)(rect.Y),
+                        Width                       = (int)(rect.Width),
+                        Height                      = (int)(rect.Height),
+                        Angle                       = (int)(frame.Angle),
                         IsHitTestVisible            = false,
                         Position                    = position++,
                         CanMoveAndResize            = false,
@@ -136,11 +136,11 @@ namespace ValnoRa.DiLand.Library.Domain {
                     FlexyText text = new FlexyText {
                         IDPhotoCardGraphicFrameName = frame.Name,
                         Value                       = properties.Text,
-                        X                           = rect.X,
-                        Y                           = rect.Y,
-                        Width                       = rect.Width,
-                        Height                      = rect.Height,
-                        Angle                       = properties.Angle ?? frame.Angle,
+                        X                           = (int)(rect.X),
+                        Y                           = (int)(rect.Y),
+                        Width                       = (int)(rect.Width),
+                        Height                      = (int)(rect.Height),
+                        Angle                       = (int)(properties.Angle ?? frame.Angle),
                         IsHitTestVisible            = true,
                         Position                    = position++,
                         CanMoveAndResize            = true,
@@ -153,7 +153,7 @@ namespace ValnoRa.DiLand.Library.Domain {
                     }
 
                     if (properties.Angle.HasValue) {
-                        text.Angle = properties.Angle.Value;
+                        text.Angle = (int)(properties.Angle.Value);
                     }
 
                     if (properties.Font.HasContent()) {
@@ -179,11 +179,11 @@ namespace ValnoRa.DiLand.Library.Domain {
                     int replica = frame.IsUserPhoto ? 3 : 0;
                     FlexyImage item = new FlexyImage {
                         IDPhotoCardGraphicFrameName = frame.Name,
-                        X                           = rect.X - replica,
-                        Y                           = rect.Y - replica,
-                        Width                       = rect.Width + replica * 2,
-                        Height                      = rect.Height + replica * 2,
-                        Angle                       = frame.Angle,
+                        X                           = (int)(rect.X - replica),
+                        Y                           = (int)(rect.Y - replica),
+                        Width                       = (int)(rect.Width + replica * 2),
+                        Height                      = (int)(rect.Height + replica * 2),
+                        Angle                       = (int)(frame.Angle),
                         Position                    = position++
                     };
 

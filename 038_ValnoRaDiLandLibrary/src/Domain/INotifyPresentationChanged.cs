@@ -1,5 +1,4 @@
 using System;
-using ValnoRa.DiLand.Library.Flexy;
 
 namespace ValnoRa.DiLand.Library.Domain
 {

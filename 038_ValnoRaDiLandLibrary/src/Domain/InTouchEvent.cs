@@ -5,7 +5,6 @@ using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.Base.Configuration;
 using ValnoRa.Base.Logging;
-using ValnoRa.Base.Xpo;
 
 namespace ValnoRa.DiLand.Library.Domain
 {
@@ -73,7 +72,7 @@ namespace ValnoRa.DiLand.Library.Domain
                 if (line.Product != null)
                 {
                     lineNameComponents = line.Product.Name; 
-                    if (line.PaperType != PaperType.NotApplicable) 
+                    if (line.PaperType != PaperType.Undefined) 
                         lineNameComponents = lineNameComponents + " " + line.PaperType;
                 }
 

@@ -2,7 +2,6 @@ using System;
 using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.Base.Utils;
-using ValnoRa.Base.Xpo;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles;
 
 

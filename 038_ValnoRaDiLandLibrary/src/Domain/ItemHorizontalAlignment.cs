@@ -1,5 +1,5 @@
 using DevExpress.Xpo;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 using ValnoRa.Base.ComponentModel;
 
 namespace ValnoRa.DiLand.Library.Domain

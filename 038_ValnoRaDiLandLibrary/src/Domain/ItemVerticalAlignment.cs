@@ -1,5 +1,5 @@
 using DevExpress.Xpo;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.Base.ComponentModel;
 

@@ -3,7 +3,6 @@ using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.Base.Utils;
-using ValnoRa.DiLand.Library.Resources;
 
 namespace ValnoRa.DiLand.Library.Domain
 {

@@ -11,7 +11,7 @@ using ValnoRa.Base.Imaging;
 using ValnoRa.Base.Collections;
 using System.Xml.Linq;
 using ValnoRa.DiLand.Interfaces;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 
 namespace ValnoRa.DiLand.Library.Domain
 {

@@ -17,9 +17,9 @@ namespace ValnoRa.DiLand.Library.Domain
     using ValnoRa.Base.Configuration;
     using ValnoRa.Base.Imaging;
     using ValnoRa.Base.IO;
-    using ValnoRa.Base.Lang;
+    using static ValnoRa.Base.Lang;
     using ValnoRa.Base.Utils;
-    using ValnoRa.DiLand.Flexy;
+    using ValnoRa.ZenmeNix.Flexy;
     using ValnoRa.DiLand.Library.Controls;
     using ValnoRa.DiLand.Library.Domain.OutputProfiles.Alvovex;
     using ValnoRa.DiLand.Library.Domain.OutputProfiles.QualanexWholesaleLab;
@@ -680,7 +680,7 @@ namespace ValnoRa.DiLand.Library.Domain
 
                     // The paper type is left out of the name for SuperMatte media and when no
                     // paper type is set.
-                    if (this.Product.PaperMediaType != PaperMediaType.SuperMatte && this.PaperType != PaperType.None)
+                    if (this.Product.PaperMediaType != PaperMediaType.SuperMatte && this.PaperType != PaperType.Undefined)
                     {
                         productFullName += " " + LocManager.GetString(EnumUtils.GetStringValue(this.PaperType));
                     }
@@ -915,7 +915,7 @@ namespace ValnoRa.DiLand.Library.Domain
                 noOfImages = 0;
             }
 
-            if (paperType != PaperType.None && p.PaperMediaType != PaperMediaType.SuperMatte)
+            if (paperType != PaperType.Undefined && p.PaperMediaType != PaperMediaType.SuperMatte)
             {
                 description += " " + LocManager.GetString(EnumUtils.GetStringValue(paperType));
             }
@@ -1189,6 +1189,14 @@ namespace ValnoRa.DiLand.Library.Domain
         /// <param name="numberOfPages">The number of pages.</param>
         /// <param name="fixedLayout">Fixed layout.</param>
         /// <param name="preparationMode">Mode.</param>
+        /// <summary>
+        /// Makes the pages as the product makes them by itself: its fewest pages, no fixed layout.
+        /// </summary>
+        public void CreatePages()
+        {
+            this.CreatePages(this.Product.GetRangeOfAvailablePagesPerOrderLine().Minimum, null, CompositionPreparationMode.Auto);
+        }
+
         public void CreatePages(int numberOfPages, IProductPageLayout fixedLayout, CompositionPreparationMode preparationMode)
         {
             // The pagesCreated flag is in-memory and not persisted, so pages are built at most
@@ -2096,7 +2104,7 @@ namespace ValnoRa.DiLand.Library.Domain
                                     doc.SetPageSize(imgRect);
                                     doc.NewPage();
 
-                                    var pdfImage = iTextSharp.text.Image.GetInstance(imageFile, true);
+                                    var pdfImage = iTextSharp.text.Image.GetInstance(imageFile);
                                     pdfImage.SetAbsolutePosition(0, 0);
                                     pdfImage.SetDpi(dpi, dpi);
                                     pdfImage.ScaleAbsoluteWidth(imgWidthInPoints);

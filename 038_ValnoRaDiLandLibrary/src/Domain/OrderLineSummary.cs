@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ValnoRa.DiLand.Interfaces.Domain;
 using ValnoRa.Base.Jobs;
 
 namespace ValnoRa.DiLand.Library.Domain

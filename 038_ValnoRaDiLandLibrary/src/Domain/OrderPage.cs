@@ -11,7 +11,6 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Media;
 using System.Xml.Linq;
-using Elvozo.Cameras;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
 using ValnoRa.Base;
@@ -21,17 +20,10 @@ using ValnoRa.Base.Logging;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.Configuration;
 using System.Xml;
-using ValnoRa.DiLand.Flexy.WebClient;
 using ValnoRa.DiLand.Library.Controls;
-using ValnoRa.DiLand.Library.Domain.Base;
-using ValnoRa.DiLand.Library.Domain.Interfaces;
 using ValnoRa.DiLand.Library.Domain.Products;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono;
-using ValnoRa.Base.WindowsExtensions;
-using DevExpress.Utils;
-using ValnoRa.DiLand.Flexy;
-using ValnoRa.Base.WpfToolkit.Core;
-using ValnoRa.Base.FileTransfer;
+using ValnoRa.ZenmeNix.Flexy;
 using Brush = System.Windows.Media.Brush;
 using Brushes = System.Windows.Media.Brushes;
 using Color = System.Drawing.Color;
@@ -762,6 +754,16 @@ namespace ValnoRa.DiLand.Library.Domain
                 return img.GetOriginalImageFile();
             }
             return null;
+        }
+
+        /// <summary>
+        /// The photo of an order line with the flexy reference, among the session's objects.
+        /// </summary>
+        private static OrderLineImage GetOrderLineImageByImageRefId(Session session, string imageRefId)
+        {
+            if (string.IsNullOrEmpty(imageRefId))
+                return null;
+            return session.FindObject<OrderLineImage>(PersistentCriteriaEvaluationBehavior.InTransaction, new BinaryOperator("FlexyImageRefId", imageRefId));
         }
 
         public OrderLineImage GetSingleOrderLineImageInThisPage()
@@ -1599,7 +1601,7 @@ namespace ValnoRa.DiLand.Library.Domain
                 var fillImageDefault = profile.GetFillImageBehaviour();
                 // Crop is honoured if the profile always crops, or if it crops only when changed
                 // and the user changed the default crop.
-                var useCrop = fillImageDefault == FillImageBehaviour.CropOnly || (fillImageDefault == FillImageBehaviour.CropOnlyIfChanged && image.IsDefaultCropChanged);
+                var useCrop = fillImageDefault == FillImageBehaviour.Crop || (fillImageDefault == FillImageBehaviour.CropOnlyIfChanged && image.IsDefaultCropChanged);
                 var applyCrop = image.ApplyCrop && useCrop;
                 var hasLimits = channel.CanReduce() || channel.CanEnlarge();
                 // Any rotation, command string, reduce or enlarge limit, or channel-specific

@@ -12,8 +12,6 @@ using ValnoRa.Base.Imaging;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library.Controls;
 using ValnoRa.DiLand.Library.Domain.Products;
-using ValnoRa.DiLand.Library.Gifts;
-using ValnoRa.DiLand.Library.LayoutDesigners;
 using DevExpress.Xpo;
 
 namespace ValnoRa.DiLand.Library.Domain {
@@ -62,7 +60,7 @@ namespace ValnoRa.DiLand.Library.Domain {
 			}
 
 			switch (c.PageImageSource) {
-				case PageImageSource.AttachedFile:
+				case PageImageSource.Default:
 					if (!isSample) {
 						string attachedFileId = c.ImageRefId;
 						if (string.IsNullOrEmpty(attachedFileId)) {
@@ -114,7 +112,7 @@ namespace ValnoRa.DiLand.Library.Domain {
 					}
 				case PageImageSource.Frame:
 					FileInfoEx frameFile = DiLandRepository.Current.FramesDirectory.GetChildFile(c.ImageRefId);
-					return ImagingUtils.OpenResizedImage(frameFile.FullName, size, ImageDecodeResizeMode.Downscale, 0);
+					return ImagingUtils.OpenResizedImage(frameFile.FullName, size, ImageDecodeResizeMode.Inner, 0);
 				case PageImageSource.Foreground:
 					return ImagingUtils.OpenImage(DiLandRepository.Current.ForegroundsDirectory.GetChildFile(c.ImageRefId).FullName);
 				case PageImageSource.SpecialGraphic:
@@ -134,7 +132,7 @@ namespace ValnoRa.DiLand.Library.Domain {
 				case PageImageSource.RepositoryImage:
 					FileInfoEx repositoryImage = DiLandRepository.Current.ImagesDirectory.GetChildFile(c.ImageRefId);
 					if (repositoryImage.Exists) {
-						return ImagingUtils.OpenResizedImage(repositoryImage.FullName, size, ImageDecodeResizeMode.Downscale, 0);
+						return ImagingUtils.OpenResizedImage(repositoryImage.FullName, size, ImageDecodeResizeMode.Inner, 0);
 					}
 					break;
 			}

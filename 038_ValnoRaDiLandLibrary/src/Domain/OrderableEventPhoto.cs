@@ -2,7 +2,6 @@ using System.IO;
 using ValnoRa.Base.IO;
 using System.Windows.Media.Imaging;
 using ValnoRa.Base.Imaging;
-using LocalizationManager = ValnoRa.Base.Lang.LocManager;
 
 namespace ValnoRa.DiLand.Library.Domain
 {

@@ -5,9 +5,8 @@ using System.Windows.Media;
 using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.Base.IO;
-using ValnoRa.DiLand.Library.Categories;
 using ValnoRa.DiLand.Library.Domain.Products;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Library;
 
 namespace ValnoRa.DiLand.Library.Domain
@@ -25,7 +24,7 @@ namespace ValnoRa.DiLand.Library.Domain
         /// <summary>
         /// To be refactored better, this static var is for passing the current PaperMediaType into GetDefaultIcon
         /// </summary>
-        public static PaperMediaType CurrentPaperMediaType = PaperMediaType.Unknown;
+        public static PaperMediaType CurrentPaperMediaType = PaperMediaType.Normal;
 
         public OrderableObject(Session session)
             : base(session)
@@ -390,7 +389,7 @@ namespace ValnoRa.DiLand.Library.Domain
                     string folder = string.Empty;
                     // CurrentPaperMediaType is static and shared by all instances, so whatever
                     // value was set last decides the folder for every object.
-                    if (CurrentPaperMediaType != PaperMediaType.Unknown)
+                    if (CurrentPaperMediaType != PaperMediaType.Normal)
                     {
                         folder = CurrentPaperMediaType.ToString() + "/";
                     }

@@ -5,14 +5,9 @@ using System.Windows;
 using System.Xml.Serialization;
 using DevExpress.Xpo;
 using ValnoRa.Base;
-using ValnoRa.Base.CommandsAndActions;
-using ValnoRa.Base.Lang;
-using ValnoRa.Base.Localize;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
-using ValnoRa.DiLand.Flexy.Presentation;
 using ValnoRa.DiLand.Interfaces;
-using ValnoRa.DiLand.Library.Popups;
-using ValnoRa.DiLand.Library.Print.Publishing;
 using Newtonsoft.Json;
 
 namespace ValnoRa.DiLand.Library.Domain

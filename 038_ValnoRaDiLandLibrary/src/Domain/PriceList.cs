@@ -5,8 +5,6 @@ using System.Linq;
 using DevExpress.Xpo;
 using DevExpress.Xpo.DB;
 using ValnoRa.Base.DigitalSignage;
-using ValnoRa.DiLand.Interfaces.Common;
-using ValnoRa.DiLand.Library.Dao;
 
 namespace ValnoRa.DiLand.Library.Domain
 {

@@ -4,13 +4,9 @@ using System.Linq;
 using System.Text;
 using DevExpress.Xpo;
 using DevExpress.Data.Filtering;
-using ValnoRa.DiLand.Interfaces.DataObjects;
-using ValnoRa.DiLand.Library.Dao;
-using ValnoRa.DiLand.Library.FlexySettings;
 using ValnoRa.Base;
 using ValnoRa.Base.Utils;
-using ValnoRa.Base.Type;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using System.Collections;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.IO;
@@ -343,13 +339,13 @@ namespace ValnoRa.DiLand.Library.Domain {
                 cmds.Add(new ImageCommand(ImageEffect.Saturation, DefaultSaturation));
             }
             if (DefaultRed != 0) {
-                cmds.Add(new ImageCommand(ImageEffect.ChannelAdjustR, DefaultRed));
+                cmds.Add(new ImageCommand(ImageEffect.Red, DefaultRed));
             }
             if (DefaultGreen != 0) {
-                cmds.Add(new ImageCommand(ImageEffect.ChannelAdjustG, DefaultGreen));
+                cmds.Add(new ImageCommand(ImageEffect.Green, DefaultGreen));
             }
             if (DefaultBlue != 0) {
-                cmds.Add(new ImageCommand(ImageEffect.ChannelAdjustB, DefaultBlue));
+                cmds.Add(new ImageCommand(ImageEffect.Blue, DefaultBlue));
             }
             if(DefaultGamma != 0) {
                 cmds.Add(new ImageCommand(ImageEffect.Gamma, DefaultGamma));

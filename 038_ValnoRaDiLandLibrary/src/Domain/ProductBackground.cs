@@ -3,7 +3,6 @@ using System.Windows.Media;
 
 using DevExpress.Xpo;
 using ValnoRa.Base;
-using ValnoRa.DiLand.Domain;
 using RotateTransform = System.Windows.Media.RotateTransform;
 using SkewTransform = System.Windows.Media.SkewTransform;
 

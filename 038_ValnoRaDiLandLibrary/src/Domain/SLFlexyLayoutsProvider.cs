@@ -6,7 +6,7 @@ using System.IO;
 
 namespace ValnoRa.DiLand.Library.Domain
 {
-    public class SLFlexyLayoutsProvider : ValnoRa.DiLand.Flexy.FlexyLayoutsProvider
+    public class SLFlexyLayoutsProvider : ValnoRa.ZenmeNix.Flexy.FlexyLayoutsProvider
     {
         private readonly string slThemeSizePath;
         private readonly double width, height;
@@ -40,12 +40,12 @@ namespace ValnoRa.DiLand.Library.Domain
             this.height = height;
         }
 
-        public override ICollection<ValnoRa.DiLand.Flexy.FlexyPageLayout> GetPageLayouts()
+        public override ICollection<ValnoRa.ZenmeNix.Flexy.FlexyPageLayout> GetPageLayouts()
         {
             string xmlThemeFile = Path.Combine(slThemeSizePath, "Theme.xml");
 
             XElement xeTheme = XElement.Load(xmlThemeFile);
-            List<ValnoRa.DiLand.Flexy.FlexyPageLayout> layouts = new List<ValnoRa.DiLand.Flexy.FlexyPageLayout>();
+            List<ValnoRa.ZenmeNix.Flexy.FlexyPageLayout> layouts = new List<ValnoRa.ZenmeNix.Flexy.FlexyPageLayout>();
             // Descendants finds Layout elements at any depth, in document order, and each becomes
             // one page layout.
             foreach (XElement xeLayout in xeTheme.Descendants("Layout"))

@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
-using ValnoRa.Base.Extensions;
 using ValnoRa.Base.IO;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 
 namespace ValnoRa.DiLand.Library.Domain
 {
@@ -90,11 +89,11 @@ namespace ValnoRa.DiLand.Library.Domain
                 // ZIndex follows document order, so later image frames stack above earlier ones
                 // and the overlay and texts always land above every image frame.
                 image.ZIndex = zIndex++;
-                image.X = (double) frame.Attribute("X");
-                image.Y = (double) frame.Attribute("Y");
-                image.Width = (double) frame.Attribute("Width");
-                image.Height = (double) frame.Attribute("Height");
-                image.Angle = (double) frame.Attribute("Angle");
+                image.X = (int)((double) frame.Attribute("X"));
+                image.Y = (int)((double) frame.Attribute("Y"));
+                image.Width = (int)((double) frame.Attribute("Width"));
+                image.Height = (int)((double) frame.Attribute("Height"));
+                image.Angle = (int)((double) frame.Attribute("Angle"));
                 items.Add(image);
             }
             {
@@ -118,12 +117,12 @@ namespace ValnoRa.DiLand.Library.Domain
                             // other items below, so it always covers the full requested page.
                             var overlayImage = new FlexyImage(null, null)
                                                    {
-                                                       StretchMode = FlexyImageStretchMode.Fill,
+                                                       StretchMode = ValnoRa.ZenmeNix.Flexy.FlexyImageStretchMode.Fill,
                                                        ZIndex = zIndex++,
                                                        X = 0,
                                                        Y = 0,
-                                                       Width = originalLayoutWidth,
-                                                       Height = originalLayoutHeight,
+                                                       Width = (int)(originalLayoutWidth),
+                                                       Height = (int)(originalLayoutHeight),
                                                        ImageRefId = probablyOverlayImagePath,
                                                        ImageSource = FlexyImageSource.Overlay,
                                                        IsForeground = true,
@@ -147,11 +146,11 @@ namespace ValnoRa.DiLand.Library.Domain
 
                                 var text = new FlexyText(null, null);
                                 text.ZIndex = zIndex++;
-                                text.X = (double) frame.Attribute("X");
-                                text.Y = (double) frame.Attribute("Y");
-                                text.Width = (double) frame.Attribute("Width");
-                                text.Height = (double) frame.Attribute("Height");
-                                text.Angle = (double) frame.Attribute("Angle");
+                                text.X = (int)((double) frame.Attribute("X"));
+                                text.Y = (int)((double) frame.Attribute("Y"));
+                                text.Width = (int)((double) frame.Attribute("Width"));
+                                text.Height = (int)((double) frame.Attribute("Height"));
+                                text.Angle = (int)((double) frame.Attribute("Angle"));
                                 text.Foreground = new System.Windows.Media.SolidColorBrush(color);
                                 items.Add(text);
                             }
@@ -173,10 +172,10 @@ namespace ValnoRa.DiLand.Library.Domain
                                                Height = item.Height*requestedHeight/originalLayoutHeight,
                                            };
 
-                            item.X = rect.X - margin;
-                            item.Y = rect.Y - margin;
-                            item.Width = rect.Width + margin*2;
-                            item.Height = rect.Height + margin*2;
+                            item.X = (int)(rect.X - margin);
+                            item.Y = (int)(rect.Y - margin);
+                            item.Width = (int)(rect.Width + margin*2);
+                            item.Height = (int)(rect.Height + margin*2);
                         }
 
                         // Theme frames stay fixed in place and cannot be deleted; this covers the

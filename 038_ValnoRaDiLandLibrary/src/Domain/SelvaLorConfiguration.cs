@@ -5,7 +5,6 @@ namespace ValnoRa.DiLand.Library.Domain {
     using System.Linq;
     using DevExpress.Xpo;
     using ValnoRa.Base;
-    using ValnoRa.Base.Extensions;
     using ValnoRa.Base.IO;
     using ValnoRa.Base.Jobs;
     using ValnoRa.Base.Utils;

@@ -7,7 +7,6 @@ using System.Xml.Linq;
 using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.Base.Utils;
-using ValnoRa.DiLand.Library.Domain.Bridges.Clover;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.Auto; 
 using ValnoRa.DiLand.Library.Domain.Products;
 using ValnoRa.DiLand.Library.Jobs;
@@ -1434,7 +1433,7 @@ namespace ValnoRa.DiLand.Library.Domain
 				return string.Empty;
 			}
 
-			return StringUtils.Decrypt( str, "0" );
+			return StringUtils.Decrypt( str );
 		}
 
 		/// <summary>
@@ -1448,7 +1447,7 @@ namespace ValnoRa.DiLand.Library.Domain
 				return string.Empty;
 			}
 
-			return StringUtils.Encrypt( str, "0" );
+			return StringUtils.Encrypt( str );
 		}
 
 		/// <summary>

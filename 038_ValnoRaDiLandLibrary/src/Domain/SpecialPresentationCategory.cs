@@ -1,6 +1,5 @@
 using ValnoRa.Base.ComponentModel;
-using ValnoRa.DiLand.Flexy;
-using ValnoRa.DiLand.Flexy.DiLand;
+using ValnoRa.ZenmeNix.Flexy;
 
 namespace ValnoRa.DiLand.Library.Domain
 {

@@ -7,7 +7,7 @@ namespace ValnoRa.DiLand.Library.Domain
     /// Layout serialized as XML attributes; DefaultValue lets the serializer leave out fields
     /// holding their default.
     /// </summary>
-    public class TemplateLayout
+    public class TemplateLayout : IProductPageLayout
     {
         [XmlAttribute]
         [DefaultValue(false)]
@@ -61,6 +61,12 @@ namespace ValnoRa.DiLand.Library.Domain
         /// <summary>
         /// Total image slots, e.g. 2 horizontal plus 3 vertical gives 5.
         /// </summary>
+        [XmlIgnore]
+        public string ServerSideCode
+        {
+            get { return null; }
+        }
+
         public int NumberOfImages
         {
             get

@@ -1,4 +1,4 @@
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 using System.Runtime.CompilerServices;
 
 namespace ValnoRa.DiLand.Library.Domain

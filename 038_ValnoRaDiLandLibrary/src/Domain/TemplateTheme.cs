@@ -135,7 +135,7 @@ namespace ValnoRa.DiLand.Library.Domain
 		{
 			FileInfoEx file = null;
 
-			if (source == PageImageSource.Layout)
+			if (source == PageImageSource.Default)
 			{
 				file = GetRandomLayoutImage();
 			}
@@ -180,7 +180,7 @@ namespace ValnoRa.DiLand.Library.Domain
 		private FileInfoEx GetRandomLayoutImage()
 		{
 			List<FileInfoEx> sampleImages = new List<FileInfoEx>();
-			FileInfoEx[] sampleimages = this.SampleImagesDirectory.GetFiles("*");
+			FileInfoEx[] sampleimages = this.SampleImagesDirectory.GetFiles("*").ToArray();
 			foreach (FileInfoEx sampleimage in sampleimages)
 			{
 				sampleImages.Add(sampleimage);

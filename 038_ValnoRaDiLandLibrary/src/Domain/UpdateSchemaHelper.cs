@@ -3,15 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using DevExpress.Xpo;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
-using ValnoRa.DiLand.Flexy.Calendars;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.DKS;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.LuminSys;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.Calmelio;
 using ValnoRa.DiLand.Library.Domain.Products;
-using ValnoRa.DiLand.Library.Properties;
 
 namespace ValnoRa.DiLand.Library.Domain
 {
@@ -110,8 +108,8 @@ namespace ValnoRa.DiLand.Library.Domain
                   {
                       minilabOutputProfile.FillImageBehaviour = FillImageBehaviour.Crop;
                       // Derived from the older flag: ApplyWhiteBordersOnImages true gives
-                      // CreateWhiteBorders, false gives None; fill is always Crop.
-                      minilabOutputProfile.FitImageBehaviour = minilabOutputProfile.ApplyWhiteBordersOnImages ? FitImageBehaviour.CreateWhiteBorders : FitImageBehaviour.None;
+                      // ApplyWhiteBorders, false gives LeaveOriginal; fill is always Crop.
+                      minilabOutputProfile.FitImageBehaviour = minilabOutputProfile.ApplyWhiteBordersOnImages ? FitImageBehaviour.ApplyWhiteBorders : FitImageBehaviour.LeaveOriginal;
                   }
               });
           }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DevExpress.Xpo;
-using ValnoRa.DiLand.Library.Jobs.CrossCutting;
 using ValnoRa.Base.Jobs;
 
 namespace ValnoRa.DiLand.Library.Domain

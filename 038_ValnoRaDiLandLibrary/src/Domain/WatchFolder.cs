@@ -4,8 +4,6 @@ using System.Drawing.Printing;
 using DevExpress.Data;
 using DevExpress.Xpo;
 using DevExpress.Data.Filtering;
-using DevExpress.Utils;
-using DevExpress.Xpo.DB.Helpers;
 using DevExpress.Xpo.Metadata;
 using DevExpress.Xpo.Metadata.Helpers;
 

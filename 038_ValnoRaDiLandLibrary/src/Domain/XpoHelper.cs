@@ -1,7 +1,6 @@
 namespace ValnoRa.DiLand.Library.Domain
 {
     using DevExpress.Xpo;
-    using DevExpress.Xpo.Helpers;
     using DevExpress.Xpo.Metadata;
     using DevExpress.Xpo.Metadata.Helpers;
     using System.Collections;

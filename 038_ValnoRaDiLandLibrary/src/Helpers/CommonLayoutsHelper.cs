@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.Library.Domain.BF;
 
 namespace ValnoRa.DiLand.Library.Helpers {
     internal static class CommonLayoutsHelper {

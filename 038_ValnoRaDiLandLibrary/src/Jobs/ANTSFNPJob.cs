@@ -9,7 +9,7 @@ using ValnoRa.Base.IO;
 using ValnoRa.Base.Imaging;
 using System.Windows;
 using ValnoRa.Base.Utils;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Libraries;
 
 namespace ValnoRa.DiLand.Library.Jobs

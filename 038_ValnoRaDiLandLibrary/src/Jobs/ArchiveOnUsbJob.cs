@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ValnoRa.Base;
-using ValnoRa.Base.Cryptography;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Jobs;
 using ValnoRa.DiLand.Library.Domain;

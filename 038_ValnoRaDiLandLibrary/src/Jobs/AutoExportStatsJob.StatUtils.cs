@@ -6,7 +6,7 @@ using OfficeOpenXml.Table;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
 using OfficeOpenXml;
 

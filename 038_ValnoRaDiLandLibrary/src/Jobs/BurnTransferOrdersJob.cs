@@ -6,7 +6,7 @@ namespace ValnoRa.DiLand.Library.Jobs
 	using System.Linq;
 	using ValnoRa.Base;
 	using ValnoRa.Base.IO;
-	using ValnoRa.Base.Lang;
+	using static ValnoRa.Base.Lang;
 	using ValnoRa.Base.Services.Burning;
 	using ValnoRa.DiLand.Library.Domain;
 

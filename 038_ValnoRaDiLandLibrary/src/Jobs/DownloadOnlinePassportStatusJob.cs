@@ -1,7 +1,7 @@
 using DevExpress.Xpo;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Jobs;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Libraries;
 using ValnoRa.DiLand.Library.Components;
 using ValnoRa.DiLand.Library.Domain;

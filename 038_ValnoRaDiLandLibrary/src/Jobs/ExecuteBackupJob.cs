@@ -5,11 +5,9 @@ using ValnoRa.Base.Logging;
 using System;
 using System.Windows;
 using Rebex.Net;
-using ValnoRa.Base.Prism;
 using DevExpress.Xpo;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.Base;
-using ValnoRa.DiLand.Library.Exceptions;
 using ValnoRa.DiLand.Library.Helpers;
 using ValnoRa.Base.IO;
 

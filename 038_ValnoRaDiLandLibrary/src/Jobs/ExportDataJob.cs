@@ -6,7 +6,6 @@ using System.Threading;
 using System.Xml.Linq;
 using ValnoRa.Base.IO;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.Library.Domain.Collections;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles;
 using ValnoRa.Base.Jobs;
 using DevExpress.Xpo;

@@ -8,7 +8,7 @@ using ValnoRa.Base.Imaging;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Jobs;
 using ValnoRa.Base.Utils;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 using ValnoRa.DiLand.Library.Domain;
 
 namespace ValnoRa.DiLand.Library.Jobs

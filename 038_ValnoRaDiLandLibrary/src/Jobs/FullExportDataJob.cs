@@ -5,7 +5,6 @@ using ValnoRa.Base.Configuration;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.Library.Properties;
 
 namespace ValnoRa.DiLand.Library.Jobs
 {

@@ -1,10 +1,8 @@
 using System;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Jobs;
-using ValnoRa.Base.Resources;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.Library.Domain.Generation;
 using System.IO;
 
 namespace ValnoRa.DiLand.Library.Jobs

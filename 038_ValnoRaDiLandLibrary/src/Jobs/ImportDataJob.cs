@@ -14,7 +14,6 @@ using ValnoRa.Base;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Jobs;
 using ValnoRa.Base.Utils;
-using ValnoRa.DiLand.Interfaces.Domain;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.SelvaLor;

@@ -6,15 +6,12 @@ using ValnoRa.Base.Logging;
 using System;
 using System.Windows;
 using Rebex.Net;
-using ValnoRa.Base.Prism;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.Base;
-using ValnoRa.DiLand.Library.Exceptions;
 using ValnoRa.DiLand.Library.Helpers;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Prism.Managers;
 
 namespace ValnoRa.DiLand.Library.Jobs
 {

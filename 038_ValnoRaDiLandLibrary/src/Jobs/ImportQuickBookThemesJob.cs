@@ -8,10 +8,8 @@ using ValnoRa.Base;
 using ValnoRa.Base.Configuration;
 using ValnoRa.Base.DigitalSignage;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Logs;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.Library.Properties;
 using Org.Mentalis.Files;
 
 namespace ValnoRa.DiLand.Library.Jobs

@@ -4,8 +4,7 @@ using System.Windows;
 using ValnoRa.Base;
 using ValnoRa.Base.Jobs;
 using ValnoRa.Base.Logging;
-using ValnoRa.DiLand.Flexy;
-using ValnoRa.DiLand.Flexy.Collage;
+using ValnoRa.ZenmeNix.Flexy;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.Products;
 

@@ -5,8 +5,8 @@ using System.Windows;
 using ValnoRa.Base;
 using ValnoRa.Base.Jobs;
 using ValnoRa.Base.Logging;
-using ValnoRa.DiLand.Flexy;
-using ValnoRa.DiLand.Flexy.Calendars;
+using ValnoRa.ZenmeNix.Flexy;
+using ValnoRa.ZenmeNix.Flexy.Calendars;
 using ValnoRa.DiLand.Library.Domain;
 
 namespace ValnoRa.DiLand.Library.Jobs

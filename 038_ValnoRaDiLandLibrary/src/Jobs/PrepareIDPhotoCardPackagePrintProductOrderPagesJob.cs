@@ -6,7 +6,7 @@ using ValnoRa.Base.Logging;
 using ValnoRa.Base.IO;
 using ValnoRa.DiLand.Library.Domain;
 using DevExpress.Xpo;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 using ValnoRa.DiLand.Library.Components;
 
 namespace ValnoRa.DiLand.Library.Jobs

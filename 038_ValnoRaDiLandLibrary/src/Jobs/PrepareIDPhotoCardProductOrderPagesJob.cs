@@ -7,7 +7,7 @@ using ValnoRa.Base.IO;
 using ValnoRa.Base.Jobs;
 using ValnoRa.Base.Logging;
 
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 
 using ValnoRa.DiLand.Library.Domain;
 

@@ -1,7 +1,6 @@
 using ValnoRa.Base;
 using ValnoRa.Base.Jobs;
 using ValnoRa.Base.Logging;
-using ValnoRa.Base.Resources;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library.Controls;
 using ValnoRa.DiLand.Library.Domain;

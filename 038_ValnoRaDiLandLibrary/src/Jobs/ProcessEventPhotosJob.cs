@@ -4,11 +4,9 @@ using ValnoRa.Base.Logging;
 using System.Linq;
 using System.Windows;
 using Rebex.Net;
-using ValnoRa.Base.Prism;
 using DevExpress.Xpo;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.Base;
-using ValnoRa.DiLand.Library.Exceptions;
 using ValnoRa.DiLand.Library.Helpers;
 
 namespace ValnoRa.DiLand.Library.Jobs

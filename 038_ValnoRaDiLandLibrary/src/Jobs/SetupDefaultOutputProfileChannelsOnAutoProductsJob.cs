@@ -1,7 +1,4 @@
 using DevExpress.Xpo;
-using ValnoRa.Base.RebexAgent;
-using ValnoRa.DiLand.Library.Data;
-using ValnoRa.DiLand.Library.Diagnostics;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles;
 using MimeKit;

@@ -4,7 +4,6 @@ using System.Linq;
 using ValnoRa.Base;
 using ValnoRa.Base.IO;
 using System.Linq.Expressions;
-using ValnoRa.Base.Network;
 using ValnoRa.Base.Collections;
 using DevExpress.Xpo;
 using ValnoRa.DiLand.Library.Domain;

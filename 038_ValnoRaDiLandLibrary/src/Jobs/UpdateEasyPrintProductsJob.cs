@@ -5,7 +5,6 @@ using System.Xml.Linq;
 using Com.Calmelio;
 using DevExpress.Xpo;
 using ValnoRa.Base.Logging;
-using ValnoRa.Base.Mappings;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.Products;

@@ -3,8 +3,7 @@ using System.Windows;
 using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Lang;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 
 namespace ValnoRa.DiLand.Library.Domain.Products
 {

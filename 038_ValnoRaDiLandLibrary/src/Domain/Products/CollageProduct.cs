@@ -2,19 +2,10 @@ using System;
 using DevExpress.Xpo;
 
 using ValnoRa.Base;
-using ValnoRa.Base.Metadata;
 using System.Windows;
-using ValnoRa.Base.ErrorMessages;
 using DevExpress.Data.Filtering;
-using ValnoRa.Base.Constants;
 using ValnoRa.Base.Utils;
-using ValnoRa.DiLand.Library.Processors;
-using ValnoRa.DiLand.Library.ExportDefinitions;
 using ValnoRa.DiLand.Library.Jobs;
-using ValnoRa.DiLand.Library.Common;
-using ValnoRa.DiLand.Library.Metadata;
-using ValnoRa.DiLand.Library.Rendering;
-using ValnoRa.DiLand.Library.Rendering.PageSections;
 
 namespace ValnoRa.DiLand.Library.Domain.Products
 {

@@ -1,6 +1,6 @@
 using DevExpress.Xpo;
 using ValnoRa.Base;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 using System;
 using System.Windows;
 using System.Windows.Media;

@@ -5,8 +5,8 @@ using System.Linq;
 
 using DevExpress.Xpo;
 
-using ValnoRa.DiLand.Flexy;
-using ValnoRa.DiLand.Flexy.Controls;
+using ValnoRa.ZenmeNix.Flexy;
+using ValnoRa.ZenmeNix.Flexy.Controls;
 using ValnoRa.DiLand.Library.Jobs;
 
 using ValnoRa.Base.IO;

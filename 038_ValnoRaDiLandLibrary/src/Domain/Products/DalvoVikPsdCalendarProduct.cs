@@ -6,9 +6,9 @@ namespace ValnoRa.DiLand.Library.Domain.Products
     using System.Windows.Markup;
     using DevExpress.Xpo;
     using ValnoRa.Base;
-    using ValnoRa.DiLand.Flexy;
+    using ValnoRa.ZenmeNix.Flexy;
     using Newtonsoft.Json;
-    using ValnoRa.DiLand.Flexy.Calendars;
+    using ValnoRa.ZenmeNix.Flexy.Calendars;
 
     #region Calendars
 

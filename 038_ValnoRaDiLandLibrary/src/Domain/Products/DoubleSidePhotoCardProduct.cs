@@ -4,8 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using DevExpress.Xpo;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 using ValnoRa.DiLand.Library.Controls;
 using System;
 

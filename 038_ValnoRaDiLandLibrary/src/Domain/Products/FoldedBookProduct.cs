@@ -7,8 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Xml.Linq;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 using DevExpress.Xpo;
 
 namespace ValnoRa.DiLand.Library.Domain.Products

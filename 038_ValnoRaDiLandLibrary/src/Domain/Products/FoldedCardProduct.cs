@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Xml.Linq;
 using DevExpress.Xpo;
 using ValnoRa.Base;
-using ValnoRa.Base.DigitalSignage.Flexy;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 using System.Security.Policy;
 using System.Windows;
 using System.Windows.Controls;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using System.Windows.Media;
-using ValnoRa.Base.Xpo;
 using ValnoRa.Base.DigitalSignage;
 
 namespace ValnoRa.DiLand.Library.Domain.Products

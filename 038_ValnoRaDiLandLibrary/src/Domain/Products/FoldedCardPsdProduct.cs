@@ -2,10 +2,9 @@ using System;
 using System.Xml.Linq;
 using DevExpress.Xpo;
 using System.Windows;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 using ValnoRa.Base;
 using ValnoRa.DiLand.Library.Jobs;
-using ValnoRa.DiLand.Library.Domain.Drivers;
 using ValnoRa.Base.Jobs;
 using System.Windows.Media;
 

@@ -3,19 +3,11 @@ using System.Collections.Generic;
 using System.Windows;
 using ValnoRa.Base;
 using DevExpress.Xpo;
-using ValnoRa.Base.Metadata;
 using DevExpress.Data.Filtering;
-using ValnoRa.Base.ErrorMessages;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library.Jobs;
-using ValnoRa.DiLand.Library.Common;
-using ValnoRa.DiLand.Library.Processors;
-using ValnoRa.DiLand.Library.Metadata;
 using System.IO;
-using ValnoRa.DiLand.Library.ExportDefinitions;
 using ValnoRa.DiLand.Library.Controls;
-using ValnoRa.DiLand.Library.Rendering;
-using ValnoRa.DiLand.Library.Rendering.PageSections;
 
 namespace ValnoRa.DiLand.Library.Domain.Products
 {

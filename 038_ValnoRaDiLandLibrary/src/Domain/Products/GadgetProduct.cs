@@ -5,7 +5,6 @@ namespace ValnoRa.DiLand.Library.Domain.Products {
     using ValnoRa.Base.IO;
     using ValnoRa.Base.Utils;
     using ValnoRa.DiLand.Library.Controls;
-    using ValnoRa.DiLand.Library.Services;
     using System;
     using System.CodeDom;
     using System.Collections.Generic;

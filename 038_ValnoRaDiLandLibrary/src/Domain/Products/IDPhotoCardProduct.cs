@@ -3,8 +3,7 @@ namespace ValnoRa.DiLand.Library.Domain.Products
 	using System.Linq;
 	using ValnoRa.Base;
 	using ValnoRa.Base.Jobs;
-	using ValnoRa.Base.Lang;
-	using ValnoRa.DiLand.Flexy;
+	using ValnoRa.ZenmeNix.Flexy;
 	using ValnoRa.DiLand.Library.Domain;
 	using ValnoRa.DiLand.Library.Jobs;
 	using System.Windows;

@@ -8,9 +8,7 @@ using ValnoRa.Base.IO;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library.Controls;
 using ValnoRa.DiLand.Library.Jobs;
-using ValnoRa.DiLand.Library.Translations;
 using ValnoRa.DiLand.Library.Utils;
-using ValnoRa.DiLand.Library.Resources;
 using System.Windows.Xps;
 
 namespace ValnoRa.DiLand.Library.Domain.Products {

@@ -13,17 +13,9 @@ using ValnoRa.Base;
 using ValnoRa.Base.Configuration;
 using ValnoRa.Base.DigitalSignage;
 using ValnoRa.Base.Utils;
-using ValnoRa.DiLand.Library.Business;
 using ValnoRa.DiLand.Library.Controls;
-using ValnoRa.DiLand.Library.Domain.Fixes;
-using ValnoRa.DiLand.Library.Domain.Listviews;
-using ValnoRa.DiLand.Library.Domain.OutputProfileChannels;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles;
 using ValnoRa.DiLand.Library.Jobs;
-using ValnoRa.DiLand.Library.Platform;
-using ValnoRa.DiLand.Library.Reporting;
-using ValnoRa.DiLand.Library.Xpo;
-using ValnoRa.DiLand.WebReferences.Payment;
 #endregion
 
 namespace ValnoRa.DiLand.Library.Domain.Products

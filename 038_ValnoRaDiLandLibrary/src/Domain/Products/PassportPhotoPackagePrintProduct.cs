@@ -4,8 +4,6 @@ using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono;
 using System.Xml.Serialization;
 using System.Windows;
 using ValnoRa.Base.Utils;
-using ValnoRa.Base.Printing;
-using ValnoRa.Base.Media.Defaults;
 
 namespace ValnoRa.DiLand.Library.Domain.Products {
     [MapInheritance(MapInheritanceType.Parent)]

@@ -3,7 +3,7 @@ namespace ValnoRa.DiLand.Library.Domain.Products
 	using ValnoRa.Base;
 	using ValnoRa.Base.Imaging;
 	using ValnoRa.Base.Utils;
-	using ValnoRa.DiLand.Flexy;
+	using ValnoRa.ZenmeNix.Flexy;
 	using ValnoRa.DiLand.Library.Controls;
 	using ValnoRa.DiLand.Library.Domain;
 	using ValnoRa.DiLand.Library.Jobs;

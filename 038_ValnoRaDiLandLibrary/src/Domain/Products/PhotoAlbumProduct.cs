@@ -2,15 +2,11 @@ using System.Collections.Generic;
 using System.Windows;
 using DevExpress.Xpo;
 using ValnoRa.Base;
-using ValnoRa.Base.Geometry;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library.Controls;
-using ValnoRa.DiLand.Library.Ftp;
 using ValnoRa.DiLand.Library.Jobs;
-using ValnoRa.DiLand.Library.Resources;
 using System.Windows.Controls;
-using ValnoRa.DiLand.Library.Translations;
 
 namespace ValnoRa.DiLand.Library.Domain.Products {
 	/// <summary>

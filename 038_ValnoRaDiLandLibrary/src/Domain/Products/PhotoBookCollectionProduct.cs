@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using DevExpress.Xpo;
 using ValnoRa.Base;
-using ValnoRa.Base.Print;
 using ValnoRa.Base.Utils;
 using System.Collections.Generic;
 using System.Linq;

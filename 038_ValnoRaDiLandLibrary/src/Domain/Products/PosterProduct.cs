@@ -4,8 +4,7 @@ using System.Linq;
 using System.Windows;
 using DevExpress.Xpo;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 using ValnoRa.DiLand.Library.Jobs;
 
 namespace ValnoRa.DiLand.Library.Domain.Products

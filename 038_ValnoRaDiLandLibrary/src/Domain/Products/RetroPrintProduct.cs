@@ -11,12 +11,9 @@ namespace ValnoRa.DiLand.Library.Domain.Products
     using ValnoRa.Base;
     using ValnoRa.Base.Jobs;
     using ValnoRa.Base.Logging;
-    using ValnoRa.Base.Portals;
-    using ValnoRa.Base.Portals.Messages;
     using ValnoRa.Base.Utils;
-    using ValnoRa.DiLand.Flexy;
+    using ValnoRa.ZenmeNix.Flexy;
     using ValnoRa.DiLand.Library.Domain;
-    using ValnoRa.DiLand.Library.Domain.Products.RetroPrint;
     using ValnoRa.DiLand.Library.Jobs;
 
     [MapInheritance(MapInheritanceType.ParentTable)]
@@ -622,7 +619,7 @@ namespace ValnoRa.DiLand.Library.Domain.Products
                 // A queue hands out photos in order, row by row and column by column across pages.
                 Queue<OrderLineImage> queue = new Queue<OrderLineImage>(images);
 
-                ValnoRa.DiLand.Flexy.FlexyComposition composition = new ValnoRa.DiLand.Flexy.FlexyComposition
+                ValnoRa.ZenmeNix.Flexy.FlexyComposition composition = new ValnoRa.ZenmeNix.Flexy.FlexyComposition
                                                                        {
                                                                            SafeSize = this.product.SafeMargin
                                                                        };

@@ -7,7 +7,6 @@ using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Libraries;
 using ValnoRa.Base.Collections;
-using ValnoRa.DiLand.Library.Configurations;
 using System.Windows;
 
 namespace ValnoRa.DiLand.Library.Jobs.ImportOrdersJobActivities

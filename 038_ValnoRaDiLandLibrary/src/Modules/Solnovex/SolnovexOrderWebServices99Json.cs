@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ValnoRa.Base.Json;
 using Newtonsoft.Json;
 
 namespace ValnoRa.DiLand.Library.Modules.Solnovex

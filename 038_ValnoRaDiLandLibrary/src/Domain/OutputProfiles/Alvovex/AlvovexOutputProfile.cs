@@ -1,14 +1,8 @@
 using System;
 using System.Collections.Generic;
 using DevExpress.Xpo;
-using ValnoRa.DiLand.Interfaces.OrderProcessing;
-using ValnoRa.DiLand.Library.Attributes;
-using ValnoRa.DiLand.Library.Domain.Orders;
 using ValnoRa.DiLand.Library.Helpers;
-using ValnoRa.DiLand.Library.Model;
 using ValnoRa.Base.IO;
-using ValnoRa.DiLand.Library.JobProcessing.Jobs;
-using ValnoRa.Base.Utility;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Alvovex
 {

@@ -4,7 +4,6 @@ using ValnoRa.Base;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Logging;
-using ValnoRa.Base.SessionState;
 using System.Threading;
 using DevExpress.Xpo;
 using ValnoRa.Base.Utils;

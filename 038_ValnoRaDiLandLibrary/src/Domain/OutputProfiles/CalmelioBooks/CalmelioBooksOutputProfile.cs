@@ -1,12 +1,10 @@
 using System;
-using ValnoRa.Base.Data;
-using ValnoRa.Base.Data.XpoExtensions;
 using DevExpress.Xpo;
 using ValnoRa.Base.IO;
 using ValnoRa.DiLand.Library.Jobs;
 using ValnoRa.DiLand.Library.Domain.UploadProfiles;
 using ValnoRa.Base;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 using ValnoRa.DiLand.Library.Domain.Products;
 using ValnoRa.Base.Utils;
 

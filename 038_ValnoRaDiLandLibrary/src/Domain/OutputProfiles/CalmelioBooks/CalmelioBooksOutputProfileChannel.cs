@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DevExpress.Xpo;
-using ValnoRa.Base.Data;
-using ValnoRa.Base.Data.XpoExtensions;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.CalmelioBooks {
     [MapInheritance(MapInheritanceType.ParentTable)]

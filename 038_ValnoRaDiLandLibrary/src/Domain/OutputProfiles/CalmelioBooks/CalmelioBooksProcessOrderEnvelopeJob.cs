@@ -12,9 +12,7 @@ using System.Drawing;
 using ValnoRa.Base;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Imaging;
-using ValnoRa.Base.ServiceModel;
 using ValnoRa.DiLand.Library.Domain.Products;
-using ValnoRa.DiLand.Library.Transfer.Poi;
 
 using ValnoRa.DiLand.WebReferences;
 using ValnoRa.DiLand.Library.Jobs;

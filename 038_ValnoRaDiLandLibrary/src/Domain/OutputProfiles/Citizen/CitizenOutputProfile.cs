@@ -1,7 +1,7 @@
 using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Logging;
 using System;
 using System.Collections.Generic;

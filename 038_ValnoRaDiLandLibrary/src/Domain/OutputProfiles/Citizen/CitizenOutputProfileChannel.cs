@@ -1,10 +1,6 @@
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 using ValnoRa.DiLand.Interfaces;
-using ValnoRa.DiLand.Library.Domain.FTP;
-using ValnoRa.DiLand.Library.Printing.Citizen;
-using ValnoRa.DiLand.Library.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,10 +7,8 @@ using ValnoRa.Base;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.Logging;
-using ValnoRa.Base.PrintSolution.Citizen;
 using ValnoRa.Base.Utils;
-using ValnoRa.Base.Xml;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen
 {

@@ -5,7 +5,6 @@ using ValnoRa.DiLand.Library.Jobs;
 using ValnoRa.Base;
 using System.IO;
 using ValnoRa.Base.IO;
-using ValnoRa.DiLand.Library.Adapters;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.DLogicPrintrlab
 {

@@ -3,9 +3,7 @@ using System.IO;
 using System.Windows.Controls;
 using DevExpress.Xpo;
 using ValnoRa.Base.IO;
-using ValnoRa.DiLand.Library.Utility;
 using System.Windows;
-using ValnoRa.DiLand.Library.Utility.Localization;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.DalvoVik
 {

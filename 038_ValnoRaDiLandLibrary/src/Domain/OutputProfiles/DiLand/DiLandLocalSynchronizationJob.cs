@@ -16,7 +16,6 @@ using ValnoRa.Base.Utils;
 
 using ValnoRa.DiLand.Library.Jobs;
 using ValnoRa.DiLand.Library.Components;
-using ValnoRa.DiLand.Library.Data;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.DiLand
 {

@@ -2,7 +2,7 @@ using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Jobs;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Logging;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library.Components;

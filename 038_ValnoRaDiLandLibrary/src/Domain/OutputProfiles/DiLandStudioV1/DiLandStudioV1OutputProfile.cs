@@ -4,7 +4,7 @@ using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Utils;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 using System.IO;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.DiLandStudioV1

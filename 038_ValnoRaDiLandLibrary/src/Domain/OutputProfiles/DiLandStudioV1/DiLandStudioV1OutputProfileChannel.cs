@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using DevExpress.Xpo;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.DiLandStudioV1
 {

@@ -1,9 +1,6 @@
 using System;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
-using ValnoRa.DiLand.Interfaces.Constants.Core;
-using ValnoRa.DiLand.Library.SolutionsEngine;
-using ValnoRa.DiLand.WebReferences.PixartSRService;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab
 {

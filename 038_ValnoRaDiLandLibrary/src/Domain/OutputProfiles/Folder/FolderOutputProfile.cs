@@ -8,8 +8,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Folder
     using global::DevExpress.Xpo.DB;
     using global::ValnoRa.Base;
     using global::ValnoRa.Base.IO;
-    using global::ValnoRa.DiLand.Flexy.Calendars;
-    using ValnoRa.Base.Xpo;
+    using global::ValnoRa.ZenmeNix.Flexy.Calendars;
 
 
     /// <summary>

@@ -4,8 +4,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Folder
     using System.Collections.Generic;
     using global::DevExpress.Xpo;
     using global::ValnoRa.Base;
-    using global::ValnoRa.DiLand.Flexy.Calendars;
-    using ValnoRa.Base.Xpo;
+    using global::ValnoRa.ZenmeNix.Flexy.Calendars;
 
 
     /// <summary>

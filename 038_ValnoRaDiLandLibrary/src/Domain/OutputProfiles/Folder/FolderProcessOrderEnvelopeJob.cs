@@ -7,9 +7,7 @@ using System.Threading;
 using ValnoRa.Base;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.WPF.Composing;
 using ValnoRa.DiLand.Library.Jobs;
-using Metadata;
 using Org.Mentalis.Files;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Folder

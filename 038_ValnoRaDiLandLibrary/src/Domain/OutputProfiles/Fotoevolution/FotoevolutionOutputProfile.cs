@@ -8,9 +8,7 @@ using DevExpress.Xpo;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Interfaces;
-using ValnoRa.DiLand.Library.Domain.OutputProfiles.Groups;
 using ValnoRa.DiLand.Library.Domain.UploadProfiles;
-using ValnoRa.DiLand.Library.Domain.Utils;
 using ValnoRa.DiLand.Library.Jobs;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Fotoevolution

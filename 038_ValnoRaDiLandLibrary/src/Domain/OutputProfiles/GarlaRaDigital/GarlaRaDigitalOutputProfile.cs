@@ -4,7 +4,6 @@ using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Utils;
-using ValnoRa.Base.Utils.XpoPersistence;
 using ValnoRa.DiLand.Library.Utils;
 using ValnoRa.DiLand.Library.Domain.UploadProfiles;
 

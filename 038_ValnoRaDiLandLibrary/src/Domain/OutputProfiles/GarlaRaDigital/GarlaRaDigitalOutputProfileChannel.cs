@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DevExpress.Xpo;
-using ValnoRa.Base.Utils.XpoPersistence;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.GarlaRaDigital
 {

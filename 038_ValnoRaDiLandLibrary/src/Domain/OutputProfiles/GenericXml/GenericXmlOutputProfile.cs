@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using DevExpress.Xpo;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.Library.Domain.OutputProfiles.Europhoto;
-using ValnoRa.DiLand.Library.Domain.OutputProfiles.Fedex;
 using System.Xml.Linq;
 using ValnoRa.Base;
 using ValnoRa.Base.Utils;

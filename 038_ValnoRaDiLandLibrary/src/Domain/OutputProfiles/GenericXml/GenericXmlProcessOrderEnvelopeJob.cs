@@ -7,7 +7,6 @@ using System.Xml.Linq;
 using ValnoRa.Base;
 using ValnoRa.Base.Utils;
 using System.Xml;
-using ValnoRa.DiLand.Library.Drawing;
 using ValnoRa.DiLand.Library.Jobs;
 using System.Net.Mime;
 

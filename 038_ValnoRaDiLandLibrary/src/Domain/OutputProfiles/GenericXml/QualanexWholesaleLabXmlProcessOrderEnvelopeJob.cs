@@ -6,7 +6,6 @@ using ValnoRa.Base.Utils;
 using System.Xml.Linq;
 using ValnoRa.Base.IO;
 using System.Globalization;
-using ValnoRa.Base.Utils.CollectionUtils;
 using System.Threading;
 using System.IO;
 

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DevExpress.Xpo;
-using ValnoRa.Base.Xpo;
-using ValnoRa.DiLand.Library.Properties;
 using System.Windows;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using DevExpress.Xpo;
-using ValnoRa.Base.Xpo;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.HPDesignJet
 {

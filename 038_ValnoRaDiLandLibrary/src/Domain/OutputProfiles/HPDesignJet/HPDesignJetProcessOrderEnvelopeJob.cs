@@ -9,7 +9,6 @@ using ValnoRa.Base.Utils;
 using System.Windows;
 using ValnoRa.Base.Logging;
 using SDK_HP;
-using ValnoRa.Base.Net;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.HPDesignJet
 {

@@ -10,7 +10,6 @@ using ValnoRa.Base.IO;
 using ValnoRa.Base.Imaging;
 using ValnoRa.DiLand.Library;
 using ValnoRa.DiLand.Library.Jobs;
-using ValnoRa.DiLand.Library.Providers.OutputProfiles;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Harrier
 {

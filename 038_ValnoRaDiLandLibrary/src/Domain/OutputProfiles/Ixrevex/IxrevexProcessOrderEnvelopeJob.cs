@@ -7,7 +7,6 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixrevex
 {
 	using System;
 	using ValnoRa.Base.Utils;
-	using ValnoRa.Base.Domain;
 
 	class IxrevexProcessOrderEnvelopeJob : TransferOrderCreationProcessOrderEnvelopeJob
 	{

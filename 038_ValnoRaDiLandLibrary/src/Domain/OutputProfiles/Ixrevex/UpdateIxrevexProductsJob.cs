@@ -6,14 +6,10 @@ using System.Windows;
 using System.Xml;
 using DevExpress.Xpo;
 using ValnoRa.Base;
-using ValnoRa.Base.Dal.DevExpress;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Jobs;
 using ValnoRa.Base.Logging;
 using ValnoRa.Base.Utils;
-using ValnoRa.DiLand.Library.Dal;
-using ValnoRa.DiLand.Library.Domain.OutputProfiles.StandardOutputProfileChannels;
-using ValnoRa.DiLand.Library.Domain.Presentations;
 using ValnoRa.DiLand.Library.Domain.Products;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixrevex

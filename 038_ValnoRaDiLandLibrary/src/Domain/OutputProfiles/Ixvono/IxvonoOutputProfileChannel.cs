@@ -1,12 +1,8 @@
 using DevExpress.Xpo;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Logging;
 using ValnoRa.Base.Utils;
-using ValnoRa.DiLand.Interfaces.Enums;
-using ValnoRa.DiLand.Interfaces.Enums.Ixvono;
-using ValnoRa.DiLand.Library.DomainDM;
-using ValnoRa.DiLand.Library.Services.ProductionManagement;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -12,7 +12,7 @@ using ValnoRa.Base.IO;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.Logging;
 using ValnoRa.Base.Utils;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono;
 using ValnoRa.DiLand.Library.Domain.Products;
 

@@ -6,7 +6,6 @@ using ValnoRa.Base.Jobs;
 using ValnoRa.Base.IO;
 using System.Windows;
 using System.Xml;
-using ValnoRa.DiLand.Library.Properties;
 using System.IO;
 using System.Xml.Linq;
 using ValnoRa.Base.Utils;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DevExpress.Xpo;
-using ValnoRa.Base.Xpo;
 using ValnoRa.DiLand.Library.Domain.Products;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Lannelix

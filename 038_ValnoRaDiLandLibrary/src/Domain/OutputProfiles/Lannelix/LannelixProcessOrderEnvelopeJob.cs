@@ -7,10 +7,8 @@ using System.Reflection;
 using System.Xml.Linq;
 using DevExpress.Xpo;
 using ValnoRa.Base;
-using ValnoRa.Base.Drawing;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Xpo;
 using ValnoRa.DiLand.Library.Jobs;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Lannelix

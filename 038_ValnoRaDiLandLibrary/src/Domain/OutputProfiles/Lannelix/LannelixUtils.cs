@@ -7,7 +7,6 @@ using System.ServiceModel;
 using System.Xml;
 using System.Xml.Linq;
 using ValnoRa.Base;
-using ValnoRa.Base.ServiceModel;
 using ValnoRa.DiLand.Library.SmartPhoto;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Lannelix

@@ -4,7 +4,6 @@ using System.Linq;
 using DevExpress.Xpo;
 
 using ValnoRa.Base;
-using ValnoRa.DiLand.Library.Data;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Noritsu
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DevExpress.Xpo;
 using ValnoRa.DiLand.Library.Jobs;
-using ValnoRa.DiLand.Library.DataModel;
 using ValnoRa.Base;
 using ValnoRa.Base.IO;
 using System.IO;

@@ -8,7 +8,6 @@ using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library.Jobs;
 using System.Xml.Linq;
 using System.Xml;
-using ValnoRa.DiLand.Interfaces.Orders;
 using System;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PCSServer

@@ -10,7 +10,6 @@ using ValnoRa.Base.IO;
 using ValnoRa.Base.Logging;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Interfaces;
-using ValnoRa.DiLand.Library.Domain.Catalog;
 using ValnoRa.DiLand.Library.Domain.UploadProfiles;
 using Rebex.Net;
 

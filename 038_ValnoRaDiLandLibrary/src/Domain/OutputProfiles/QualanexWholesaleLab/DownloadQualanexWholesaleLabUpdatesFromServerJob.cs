@@ -14,7 +14,6 @@ using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles;
-using ValnoRa.DiLand.Library.Providers.OutputProfiles;
 using ValnoRa.DiLand.WebReferences;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.QualanexWholesaleLab

@@ -6,7 +6,6 @@ using System.Xml.Linq;
 
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.Imaging;
-using ValnoRa.Base.Exceptions;
 using ValnoRa.Base.IO;
 using ValnoRa.Base;
 using System.Xml;

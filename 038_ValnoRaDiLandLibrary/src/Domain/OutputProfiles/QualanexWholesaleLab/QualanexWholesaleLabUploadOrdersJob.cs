@@ -12,7 +12,6 @@ using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.WebReferences.QualanexWholesaleLabProxy;
 using DevExpress.Xpo;
 using ValnoRa.Base.IO;
-using ValnoRa.DiLand.Library.Domain.Authentications;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.QualanexWholesaleLab {
     public class QualanexWholesaleLabUploadOrdersJob : MultiStepTransferOrdersJob {

@@ -6,7 +6,6 @@ using System.Linq;
 
 using DevExpress.Xpo;
 
-using ValnoRa.Base.Diagnostics;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Logging;

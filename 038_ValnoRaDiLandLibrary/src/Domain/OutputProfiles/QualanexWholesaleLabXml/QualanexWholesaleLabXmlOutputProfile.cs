@@ -4,11 +4,7 @@ using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Imaging;
-using ValnoRa.Base.Json;
-using ValnoRa.Base.ServiceModel;
 using ValnoRa.DiLand.Library.Domain.Products;
-using ValnoRa.DiLand.Library.Domain.Shipments;
-using ValnoRa.DiLand.Library.Jobs.Poi;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.QualanexWholesaleLabXml
 {

@@ -4,11 +4,8 @@ using System.Linq;
 using ValnoRa.Base;
 using ValnoRa.Base.Jobs;
 using ValnoRa.Base.Logging;
-using ValnoRa.DiLand.Library.Domain.OrderLineSpecializers;
 using ValnoRa.DiLand.Library.Domain.Products;
-using ValnoRa.DiLand.Library.Domain.Products.Specializers;
 using ValnoRa.DiLand.Library.Jobs;
-using ValnoRa.DiLand.WebReferences.SynchroServerWebside;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.SelvaLor
 {

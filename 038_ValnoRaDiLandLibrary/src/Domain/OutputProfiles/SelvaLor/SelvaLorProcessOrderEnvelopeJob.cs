@@ -6,7 +6,6 @@ using System.Linq;
 using System.Xml.Linq;
 using DevExpress.Xpo;
 using ValnoRa.Base;
-using ValnoRa.Base.EnhancedCryptography;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Logging;
 using ValnoRa.DiLand.Library.Domain;
@@ -229,7 +228,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.SelvaLor
         private void ExportUsedResources(OrderLine orderLine, DirectoryInfoEx directory)
         {
 
-            Dictionary<ValnoRa.DiLand.Flexy.FlexyImage, FileInfoEx> resourcesToExport = orderLine.GetFilesToExportUsedInFlexyComposition();
+            Dictionary<ValnoRa.ZenmeNix.Flexy.FlexyImage, FileInfoEx> resourcesToExport = orderLine.GetFilesToExportUsedInFlexyComposition();
 
             foreach (var item in resourcesToExport)
             {

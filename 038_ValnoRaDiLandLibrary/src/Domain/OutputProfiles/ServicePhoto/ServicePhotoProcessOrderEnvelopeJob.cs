@@ -4,7 +4,7 @@ using System.Windows;
 using ValnoRa.Base;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Imaging;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 using ValnoRa.DiLand.Library.Domain.Products;
 using ValnoRa.DiLand.Library.Jobs;
 

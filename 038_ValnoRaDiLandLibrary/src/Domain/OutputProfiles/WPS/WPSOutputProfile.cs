@@ -5,9 +5,7 @@ using System.Xml.Linq;
 using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Libraries.Printers;
 using ValnoRa.Base.Utils;
-using ValnoRa.DiLand.Library.Domain.Authentications;
 using Newtonsoft.Json;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.WPS {

@@ -8,7 +8,6 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Welsalio {
   using ValnoRa.Base.Collections;
   using System.Drawing;
   using System.IO;
-  using ValnoRa.Base.Extensions;
   using ValnoRa.Base.Imaging;
   using ValnoRa.Base;
   using pdf = iTextSharp.text.pdf;

@@ -1,6 +1,5 @@
 using DevExpress.Xpo;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Printing;
 using ValnoRa.Base.Utils;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Printing;
 using System.Windows.Controls;
-using ValnoRa.Base.Exceptions;
 using ValnoRa.Base.Logging;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library.Domain;

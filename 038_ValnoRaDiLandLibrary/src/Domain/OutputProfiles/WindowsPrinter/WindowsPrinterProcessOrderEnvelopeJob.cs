@@ -1,5 +1,4 @@
 using ValnoRa.Base;
-using ValnoRa.Base.Extensions;
 using ValnoRa.Base.Logging;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EpsonLayoult;
 using System;
 using System.Printing;
 using System.Windows;

@@ -7,9 +7,6 @@ using ValnoRa.Base;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Logging;
 using ValnoRa.Base.Utils;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Workshop;
-using ValnoRa.ZenmeNix.Library.Domain.Products;
-using ValnoRa.ZenmeNix.Library.Domain.UploadProfiles;
 
 using DevExpress.Xpo;
 

@@ -3,8 +3,6 @@ using System.Windows;
 using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.Base.Utils;
-using ValnoRa.ZenmeNix.Library.Domain.Calendars;
-using ValnoRa.ZenmeNix.Library.Domain.Products;
 
 namespace ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Harrier
 {

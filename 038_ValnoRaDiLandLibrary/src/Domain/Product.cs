@@ -1,0 +1,930 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Windows;
+using DevExpress.Data.Filtering;
+using DevExpress.Xpo;
+using ValnoRa.Base;
+using ValnoRa.Base.Configuration;
+using ValnoRa.Base.IO;
+using ValnoRa.Base.Jobs;
+using ValnoRa.Base.Utils;
+using ValnoRa.DiLand.Library.Jobs;
+using ValnoRa.ZenmeNix.Flexy;
+
+namespace ValnoRa.DiLand.Library.Domain
+{
+    /// <summary>
+    /// A product of the catalogue: how its pages are made from the customer's photos, what sizes,
+    /// papers and options it offers, which output profile channel produces it and how it is priced.
+    /// The kinds of product derive from it; most of their settings are custom properties.
+    /// </summary>
+    public abstract class Product : GenericProduct
+    {
+        protected Product(Session session)
+            : base(session)
+        { }
+
+        #region Persistent properties
+
+        [Association("AdditionalPrintOutputProfileChannel")]
+        public OutputProfileChannel AdditionalPrintOutputProfileChannel
+        {
+            get { return GetPropertyValue<OutputProfileChannel>("AdditionalPrintOutputProfileChannel"); }
+            set { SetPropertyValue("AdditionalPrintOutputProfileChannel", value); }
+        }
+
+        [Association, Aggregated]
+        public XPCollection<ProductAlias> Aliases
+        {
+            get { return GetCollection<ProductAlias>("Aliases"); }
+        }
+
+        [Association("AutoOutputProfileChannel")]
+        public OutputProfileChannel AutoOutputProfileChannel
+        {
+            get { return GetPropertyValue<OutputProfileChannel>("AutoOutputProfileChannel"); }
+            set { SetPropertyValue("AutoOutputProfileChannel", value); }
+        }
+
+        [Exportable]
+        public PresentationCategory ColorPresentationCategory
+        {
+            get { return GetPropertyValue<PresentationCategory>("ColorPresentationCategory"); }
+            set { SetPropertyValue("ColorPresentationCategory", value); }
+        }
+
+        [Exportable]
+        [Association("DefaultOutputProfileChannel")]
+        public OutputProfileChannel DefaultOutputProfileChannel
+        {
+            get { return GetPropertyValue<OutputProfileChannel>("DefaultOutputProfileChannel"); }
+            set { SetPropertyValue("DefaultOutputProfileChannel", value); }
+        }
+
+        [Exportable]
+        public PresentationCategory FramePresentationCategory
+        {
+            get { return GetPropertyValue<PresentationCategory>("FramePresentationCategory"); }
+            set { SetPropertyValue("FramePresentationCategory", value); }
+        }
+
+        [Exportable]
+        public bool IsComposition
+        {
+            get { return GetPropertyValue<bool>("IsComposition"); }
+            set { SetPropertyValue("IsComposition", value); }
+        }
+
+        public bool IsSystem
+        {
+            get { return GetPropertyValue<bool>("IsSystem"); }
+            set { SetPropertyValue("IsSystem", value); }
+        }
+
+        [Association, Aggregated]
+        public XPCollection<ProductPresentationLink> PresentationLinks
+        {
+            get { return GetCollection<ProductPresentationLink>("PresentationLinks"); }
+        }
+
+        [Association, Aggregated]
+        public XPCollection<ProductProperty> Properties
+        {
+            get { return GetCollection<ProductProperty>("Properties"); }
+        }
+
+        [Exportable]
+        public PresentationCategory QuickBookThemePresentationCategory
+        {
+            get { return GetPropertyValue<PresentationCategory>("QuickBookThemePresentationCategory"); }
+            set { SetPropertyValue("QuickBookThemePresentationCategory", value); }
+        }
+
+        [Association]
+        public RetailerConfiguration RetailerConfiguration
+        {
+            get { return GetPropertyValue<RetailerConfiguration>("RetailerConfiguration"); }
+            set { SetPropertyValue("RetailerConfiguration", value); }
+        }
+
+        [Association, Aggregated]
+        public XPCollection<ShippingMethodPrice> ShippingMethodPrices
+        {
+            get { return GetCollection<ShippingMethodPrice>("ShippingMethodPrices"); }
+        }
+
+        [Exportable]
+        public PresentationCategory SizePresentationCategory
+        {
+            get { return GetPropertyValue<PresentationCategory>("SizePresentationCategory"); }
+            set { SetPropertyValue("SizePresentationCategory", value); }
+        }
+
+        [Exportable]
+        public SpecialPresentationCategory SpecialPresentationCategory
+        {
+            get { return GetPropertyValue<SpecialPresentationCategory>("SpecialPresentationCategory"); }
+            set { SetPropertyValue("SpecialPresentationCategory", value); }
+        }
+
+        [Association, Aggregated]
+        public XPCollection<ProductVisibility> Visibilities
+        {
+            get { return GetCollection<ProductVisibility>("Visibilities"); }
+        }
+
+        #endregion
+
+        #region Custom properties
+
+        [Exportable, NonPersistent]
+        public bool AlvovexCutExtention
+        {
+            get { return GetCustomPropertyValue<bool>("AlvovexCutExtention", false); }
+            set { SetCustomPropertyValue("AlvovexCutExtention", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public bool AlvovexCutHole
+        {
+            get { return GetCustomPropertyValue<bool>("AlvovexCutHole", false); }
+            set { SetCustomPropertyValue("AlvovexCutHole", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public bool AlvovexCutInverse
+        {
+            get { return GetCustomPropertyValue<bool>("AlvovexCutInverse", false); }
+            set { SetCustomPropertyValue("AlvovexCutInverse", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public double AlvovexCutMinSize
+        {
+            get { return GetCustomPropertyValue<double>("AlvovexCutMinSize", 0d); }
+            set { SetCustomPropertyValue("AlvovexCutMinSize", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public bool AlvovexCutOptimization
+        {
+            get { return GetCustomPropertyValue<bool>("AlvovexCutOptimization", false); }
+            set { SetCustomPropertyValue("AlvovexCutOptimization", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public double AlvovexCutSpace
+        {
+            get { return GetCustomPropertyValue<double>("AlvovexCutSpace", 0d); }
+            set { SetCustomPropertyValue("AlvovexCutSpace", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public double AlvovexCutThreshold
+        {
+            get { return GetCustomPropertyValue<double>("AlvovexCutThreshold", 0d); }
+            set { SetCustomPropertyValue("AlvovexCutThreshold", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public bool ApplyCropByDefault
+        {
+            get { return GetCustomPropertyValue<bool>("ApplyCropByDefault", false); }
+            set { SetCustomPropertyValue("ApplyCropByDefault", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public double BarcodeAreaHeightInMm
+        {
+            get { return GetCustomPropertyValue<double>("BarcodeAreaHeightInMm", 0d); }
+            set { SetCustomPropertyValue("BarcodeAreaHeightInMm", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public double BarcodeAreaLeftInMm
+        {
+            get { return GetCustomPropertyValue<double>("BarcodeAreaLeftInMm", 0d); }
+            set { SetCustomPropertyValue("BarcodeAreaLeftInMm", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public double BarcodeAreaTopInMm
+        {
+            get { return GetCustomPropertyValue<double>("BarcodeAreaTopInMm", 0d); }
+            set { SetCustomPropertyValue("BarcodeAreaTopInMm", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public double BarcodeAreaWidthInMm
+        {
+            get { return GetCustomPropertyValue<double>("BarcodeAreaWidthInMm", 0d); }
+            set { SetCustomPropertyValue("BarcodeAreaWidthInMm", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public string BarcodeType
+        {
+            get { return GetCustomPropertyValue<string>("BarcodeType", null); }
+            set { SetCustomPropertyValue("BarcodeType", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public double BindingAreaHeightInMm
+        {
+            get { return GetCustomPropertyValue<double>("BindingAreaHeightInMm", 0d); }
+            set { SetCustomPropertyValue("BindingAreaHeightInMm", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public double BindingAreaLeftInMm
+        {
+            get { return GetCustomPropertyValue<double>("BindingAreaLeftInMm", 0d); }
+            set { SetCustomPropertyValue("BindingAreaLeftInMm", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public double BindingAreaTopInMm
+        {
+            get { return GetCustomPropertyValue<double>("BindingAreaTopInMm", 0d); }
+            set { SetCustomPropertyValue("BindingAreaTopInMm", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public double BindingAreaWidthInMm
+        {
+            get { return GetCustomPropertyValue<double>("BindingAreaWidthInMm", 0d); }
+            set { SetCustomPropertyValue("BindingAreaWidthInMm", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public int DalvoVikWorkflowID
+        {
+            get { return GetCustomPropertyValue<int>("DalvoVikWorkflowID", 0); }
+            set { SetCustomPropertyValue("DalvoVikWorkflowID", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public string DefaultOutputProfileChannelName
+        {
+            get { return GetCustomPropertyValue<string>("DefaultOutputProfileChannelName", null); }
+            set { SetCustomPropertyValue("DefaultOutputProfileChannelName", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public string DefaultOutputProfileName
+        {
+            get { return GetCustomPropertyValue<string>("DefaultOutputProfileName", null); }
+            set { SetCustomPropertyValue("DefaultOutputProfileName", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public ProductDesignMode DesignMode
+        {
+            get { return GetCustomPropertyValue<ProductDesignMode>("DesignMode", ProductDesignMode.Creative); }
+            set { SetCustomPropertyValue("DesignMode", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public string Ean
+        {
+            get { return GetCustomPropertyValue<string>("Ean", null); }
+            set { SetCustomPropertyValue("Ean", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public FlexyImageStretchMode FlexyImageStretchMode
+        {
+            get { return GetCustomPropertyValue<FlexyImageStretchMode>("FlexyImageStretchMode", FlexyImageStretchMode.UniformToFill); }
+            set { SetCustomPropertyValue("FlexyImageStretchMode", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public string GS1DataMatrix240
+        {
+            get { return GetCustomPropertyValue<string>("GS1DataMatrix240", null); }
+            set { SetCustomPropertyValue("GS1DataMatrix240", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public bool IsAvailableInChangeProductList
+        {
+            get { return GetCustomPropertyValue<bool>("IsAvailableInChangeProductList", true); }
+            set { SetCustomPropertyValue("IsAvailableInChangeProductList", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public bool IsDefaultPrintProduct
+        {
+            get { return GetCustomPropertyValue<bool>("IsDefaultPrintProduct", false); }
+            set { SetCustomPropertyValue("IsDefaultPrintProduct", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public bool IsRightToLeftCulture
+        {
+            get { return GetCustomPropertyValue<bool>("IsRightToLeftCulture", false); }
+            set { SetCustomPropertyValue("IsRightToLeftCulture", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public bool ManageFreeNumberOfImages
+        {
+            get { return GetCustomPropertyValue<bool>("ManageFreeNumberOfImages", false); }
+            set { SetCustomPropertyValue("ManageFreeNumberOfImages", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public double MarginBottomInMm
+        {
+            get { return GetCustomPropertyValue<double>("MarginBottomInMm", 0d); }
+            set { SetCustomPropertyValue("MarginBottomInMm", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public double MarginLeftInMm
+        {
+            get { return GetCustomPropertyValue<double>("MarginLeftInMm", 0d); }
+            set { SetCustomPropertyValue("MarginLeftInMm", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public double MarginRightInMm
+        {
+            get { return GetCustomPropertyValue<double>("MarginRightInMm", 0d); }
+            set { SetCustomPropertyValue("MarginRightInMm", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public double MarginTopInMm
+        {
+            get { return GetCustomPropertyValue<double>("MarginTopInMm", 0d); }
+            set { SetCustomPropertyValue("MarginTopInMm", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public bool MergeAllPages
+        {
+            get { return GetCustomPropertyValue<bool>("MergeAllPages", false); }
+            set { SetCustomPropertyValue("MergeAllPages", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public int MinNoOfProductionPages
+        {
+            get { return GetCustomPropertyValue<int>("MinNoOfProductionPages", 0); }
+            set { SetCustomPropertyValue("MinNoOfProductionPages", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public ProductOutputProfileChannelMode OutputProfileChannelMode
+        {
+            get { return GetCustomPropertyValue<ProductOutputProfileChannelMode>("OutputProfileChannelMode", ProductOutputProfileChannelMode.Fixed); }
+            set { SetCustomPropertyValue("OutputProfileChannelMode", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public OutputProfileType OutputProfileType
+        {
+            get { return GetCustomPropertyValue<OutputProfileType>("OutputProfileType", default(OutputProfileType)); }
+            set { SetCustomPropertyValue("OutputProfileType", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public PaperMediaType PaperMediaType
+        {
+            get { return GetCustomPropertyValue<PaperMediaType>("PaperMediaType", PaperMediaType.Normal); }
+            set { SetCustomPropertyValue("PaperMediaType", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public PartialMattePaperType PartialMattePaperType
+        {
+            get { return GetCustomPropertyValue<PartialMattePaperType>("PartialMattePaperType", PartialMattePaperType.Disabled); }
+            set { SetCustomPropertyValue("PartialMattePaperType", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public decimal PercentageDiscount
+        {
+            get { return GetCustomPropertyValue<decimal>("PercentageDiscount", 0m); }
+            set { SetCustomPropertyValue("PercentageDiscount", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public bool PrintInReverseOrder
+        {
+            get { return GetCustomPropertyValue<bool>("PrintInReverseOrder", false); }
+            set { SetCustomPropertyValue("PrintInReverseOrder", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public bool PrintsUsingPartialMatte
+        {
+            get { return GetCustomPropertyValue<bool>("PrintsUsingPartialMatte", false); }
+            set { SetCustomPropertyValue("PrintsUsingPartialMatte", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public ProductPriority Priority
+        {
+            get { return GetCustomPropertyValue<ProductPriority>("Priority", ProductPriority.Normal); }
+            set { SetCustomPropertyValue("Priority", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public ProductPaperType ProductPaperType
+        {
+            get { return GetCustomPropertyValue<ProductPaperType>("ProductPaperType", ProductPaperType.Manual); }
+            set { SetCustomPropertyValue("ProductPaperType", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public string ProductPaperTypes
+        {
+            get { return GetCustomPropertyValue<string>("ProductPaperTypes", null); }
+            set { SetCustomPropertyValue("ProductPaperTypes", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public double SafeMarginInMm
+        {
+            get { return GetCustomPropertyValue<double>("SafeMarginInMm", 0d); }
+            set { SetCustomPropertyValue("SafeMarginInMm", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public bool UsePrintImageOnlyForPositioning
+        {
+            get { return GetCustomPropertyValue<bool>("UsePrintImageOnlyForPositioning", false); }
+            set { SetCustomPropertyValue("UsePrintImageOnlyForPositioning", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public decimal VatRate
+        {
+            get { return GetCustomPropertyValue<decimal>("VatRate", -1m); }
+            set { SetCustomPropertyValue("VatRate", value); }
+        }
+
+        #endregion
+
+        #region Computed properties
+
+        public double BindingAreaHeight { get { return MeasureUtils.ConvertMmToPx(BindingAreaHeightInMm); } }
+        public double BindingAreaLeft { get { return MeasureUtils.ConvertMmToPx(BindingAreaLeftInMm); } }
+        public double BindingAreaTop { get { return MeasureUtils.ConvertMmToPx(BindingAreaTopInMm); } }
+        public double BindingAreaWidth { get { return MeasureUtils.ConvertMmToPx(BindingAreaWidthInMm); } }
+
+        public abstract ProductCreationMode CreationMode { get; }
+
+        public virtual bool DefaultCreativeLayoutForOnePhotoIsBorderless { get { return false; } }
+
+        public string FullName
+        {
+            get { return GetFullName(PaperType.Undefined); }
+        }
+
+        public bool HasColors { get { return HasChildren(ColorPresentationCategory); } }
+        public bool HasFrames { get { return HasChildren(FramePresentationCategory); } }
+        public bool HasSizes { get { return HasChildren(SizePresentationCategory); } }
+
+        public virtual string IxvonoCategory { get { return GetCustomPropertyValue<string>("IxvonoCategory", null); } }
+
+        public bool IsPassportPhoto { get { return this is Products.IPassportPhotoProduct; } }
+
+        public double MarginBottom { get { return MeasureUtils.ConvertMmToPx(MarginBottomInMm); } }
+        public double MarginLeft { get { return MeasureUtils.ConvertMmToPx(MarginLeftInMm); } }
+        public double MarginRight { get { return MeasureUtils.ConvertMmToPx(MarginRightInMm); } }
+        public double MarginTop { get { return MeasureUtils.ConvertMmToPx(MarginTopInMm); } }
+
+        public virtual bool PrintWithBlankRearOnDuplexChannels { get { return false; } }
+
+        public double SafeMargin { get { return MeasureUtils.ConvertMmToPx(SafeMarginInMm); } }
+
+        #endregion
+
+        #region Capabilities
+
+        public virtual bool AlwaysCanChangeQuantity { get { return false; } }
+        public virtual bool DisplayPreviewComposition { get { return true; } }
+        public virtual bool IsDynamicCalendar { get { return false; } }
+        public virtual bool RequiresSingleText { get { return false; } }
+        public virtual bool ShowCopies { get { return false; } }
+        public virtual bool Supports3DViews { get { return false; } }
+        public virtual bool SupportsAutoMinQuantityAndIncrement { get { return false; } }
+        public virtual bool SupportsBio { get { return false; } }
+        public virtual bool SupportsColors { get { return false; } }
+        public virtual bool SupportsDalvoVikDefaultLayouts { get { return true; } }
+        public virtual bool SupportsDalvoVikFlexyGraphics { get { return false; } }
+        public virtual bool SupportsDalvoVikFlexyLayoutMode { get { return false; } }
+        public virtual bool SupportsFrames { get { return false; } }
+        public virtual bool SupportsGadgetProductPage { get { return true; } }
+        public virtual bool SupportsGraphics { get { return true; } }
+        public virtual bool SupportsHotFolder { get { return true; } }
+        public virtual bool SupportsIDPhotoCardGraphic { get { return false; } }
+        public virtual bool SupportsIDPhotoCardGraphicThemes { get { return false; } }
+        public virtual bool SupportsIDPhotoCardGraphics { get { return false; } }
+        public virtual bool SupportsMargins { get { return true; } }
+        public virtual bool SupportsMultiPageGadgetThemes { get { return false; } }
+        public virtual bool SupportsPartialMatte { get { return true; } }
+        public virtual bool SupportsPassportPhotosBiometricData { get { return false; } }
+        public virtual bool SupportsPreviewUIElement { get { return false; } }
+        public virtual bool SupportsPricesPerImage { get { return false; } }
+        public virtual bool SupportsPricesPerOrderLine { get { return false; } }
+        public virtual bool SupportsPricesPerPage { get { return false; } }
+        public virtual bool SupportsQuickBookThemes { get { return true; } }
+        public virtual bool SupportsSingleText { get { return false; } }
+        public virtual bool SupportsSizes { get { return false; } }
+        public virtual bool SupportsSortPages { get { return true; } }
+        public virtual bool SupportsTexts { get { return false; } }
+        public virtual bool UsePageSize { get { return false; } }
+
+        #endregion
+
+        #region Methods
+
+        public override void AfterConstruction()
+        {
+            base.AfterConstruction();
+            this.Priority = ProductPriority.Normal;
+            this.IsAvailableInChangeProductList = true;
+        }
+
+        public virtual bool AlwaysApplyWhiteBorders() { return false; }
+
+        /// <summary>
+        /// Gives the product a replication id when it has none (products made before ids existed).
+        /// </summary>
+        public void ApplyReplicationId()
+        {
+            if (ReplicationId == Guid.Empty)
+            {
+                ReplicationId = Guid.NewGuid();
+            }
+        }
+
+        public virtual bool CanChangeCropOrientation() { return true; }
+
+        public virtual bool CanChangeFitOrFill() { return false; }
+
+        public virtual int ConvertCurrentFlexyPageToSpread(int currentFlexyPage) { return currentFlexyPage; }
+
+        /// <summary>
+        /// Makes the line's pages through the product's page preparation job.
+        /// </summary>
+        public virtual void CreatePages(OrderLine orderLine, int numberOfPages, IProductPageLayout fixedLayout, CompositionPreparationMode compositionMode)
+        {
+            GetCreatePagesJob(orderLine, numberOfPages, fixedLayout, compositionMode).Execute();
+        }
+
+        public virtual List<OrderPage> CreatePagesFromFlexy(FlexyComposition composition) { return new List<OrderPage>(); }
+
+        /// <summary>
+        /// Links the product into the category, after its last item.
+        /// </summary>
+        public ProductPresentationLink CreatePresentationLink(PresentationCategory category)
+        {
+            var link = new ProductPresentationLink(Session) { Product = this, Position = category.GetNextChildPosition() };
+            category.AddChild(link);
+            return link;
+        }
+
+        public virtual bool DuplexOnLongEdge(Size size) { return true; }
+
+        public virtual int GetArchiveOnUsbMaxSize(OrderLine orderLine) { return 0; }
+
+        public virtual Size GetBookControlSize() { return Size.Empty; }
+
+        public virtual ICollection<int> GetBookPagesByOrderLinePagePosition(OrderLine orderLine, int position) { return new[] { position }; }
+
+        public virtual Job GetCreatePagesJob(OrderLine orderLine, int numberOfPages, IProductPageLayout fixedLayout, CompositionPreparationMode compositionMode)
+        {
+            return new PrepareOrderPagesJob(this, orderLine.GetLayoutsProvider(), orderLine, compositionMode, fixedLayout, numberOfPages);
+        }
+
+        public virtual string GetCropHelpMessage() { return null; }
+
+        public virtual string GetCustomFields() { return String.Empty; }
+
+        /// <summary>
+        /// The category the product goes into in the catalogue: its automatic one under root, else
+        /// root.
+        /// </summary>
+        public PresentationCategory GetDefaultCategory(PresentationCategory root)
+        {
+            return GetDefaultAutoCategory(root) ?? root;
+        }
+
+        public virtual Size GetDefaultCropSize(Size originalSize) { return Size.Empty; }
+
+        public virtual FlexyEditPageMode GetDefaultFlexyEditPageMode() { return FlexyEditPageMode.Easy; }
+
+        /// <summary>
+        /// The frame of the product's frames category that fits a photo of the given orientation.
+        /// </summary>
+        public StandardProductFrame GetDefaultFrameByOrientation(int width, int height)
+        {
+            var frames = GetFramePresentationCategory().GetAllChildrenByType<StandardProductFrame>(false);
+            return frames.FirstOrDefault(x => (x.FrameWidth >= x.FrameHeight) == (width >= height)) ?? frames.FirstOrDefault();
+        }
+
+        public virtual Size GetDiLandWebDefaultCropSize() { return Size.Empty; }
+
+        public virtual DuplexPrintingFlipMode GetDuplexPrintingFlipMode(OrderLine orderLine) { return DuplexPrintingFlipMode.OnLongEdge; }
+
+        public virtual Size GetElementSize() { return Size.Empty; }
+
+        public virtual string GetExportPassportPhotosProductNameByOrderLine(OrderLine orderLine) { return NameInCentimetersOrInches; }
+
+        public virtual Rect GetFaceRectToApply(double pixelWidth, double pixelHeight, Rect faceRect, Props passportPhotoParams) { return faceRect; }
+
+        public virtual string GetFilterGroupName() { return null; }
+
+        public virtual FrameworkElement GetFixedElementByBookPosition(OrderLine orderLine, int position) { return null; }
+
+        /// <summary>
+        /// The layouts of the product's library that fit a page of the given size.
+        /// </summary>
+        public FlexyLayoutsProvider GetFlexyLayoutsProviderBySize(double width, double height)
+        {
+            return new DalvoVikFlexyLayoutsProvider(DiLandRepository.Current.DalvoVik.GetFlexyLayouts(), (int)width, (int)height);
+        }
+
+        /// <summary>
+        /// The layouts that fit the product's first page.
+        /// </summary>
+        public FlexyLayoutsProvider GetFlexyLayoutsProvider()
+        {
+            Size size = GetDalvoVikPageSize(0);
+            return GetFlexyLayoutsProviderBySize(size.Width, size.Height);
+        }
+
+        /// <summary>
+        /// The product's frames category, made when missing.
+        /// </summary>
+        public PresentationCategory GetFramePresentationCategory()
+        {
+            if (FramePresentationCategory == null)
+            {
+                FramePresentationCategory = new PresentationCategory(Session);
+            }
+            return FramePresentationCategory;
+        }
+
+        /// <summary>
+        /// The product's name with the paper type, as receipts and printer queues show it.
+        /// </summary>
+        public string GetFullName(PaperType paperType)
+        {
+            string result = NameInCentimetersOrInches.OrDefault(Name.OrDefault(""));
+            if (paperType != PaperType.Undefined)
+            {
+                result += " " + ValnoRa.Base.Lang.LocManager.GetString(EnumUtils.GetStringValue(paperType));
+            }
+            return result;
+        }
+
+        public virtual FrameworkElement GetGadgetPreviewElement(OrderLine orderLine, FrameworkElement pageElement, double width, double height) { return pageElement; }
+
+        public virtual PresentationCategory GetIDPhotoCardPresentationCategory() { return null; }
+
+        public virtual FrameworkElement GetInsideCropElement(Size parentElementSize, OutputProfileChannel channel) { return null; }
+
+        public virtual int GetLannelixVariableAmountValue() { return 0; }
+
+        /// <summary>
+        /// The layouts of the product's pages in the theme (the first theme of the templates
+        /// without one).
+        /// </summary>
+        public LayoutsProvider GetLayoutsProvider(ProductTheme theme)
+        {
+            var themes = TemplateHelper.GetTemplates().SelectMany(x => x.Themes).ToList();
+            TemplateTheme templateTheme = themes.FirstOrDefault(x => theme != null && String.Equals(x.Name, theme.Name, StringComparison.OrdinalIgnoreCase)) ?? themes.FirstOrDefault();
+            return new LayoutsProvider(templateTheme == null ? new IProductPageLayout[0] : templateTheme.Layouts.Cast<IProductPageLayout>());
+        }
+
+        public virtual Size GetLowQualitySize() { return Size.Empty; }
+
+        public virtual int GetMaxNumberOfImagesByAvailablePages(int pages) { return pages; }
+
+        /// <summary>
+        /// The product's name followed by its aliases, as imports look products up by.
+        /// </summary>
+        public string[] GetNameAndAliases()
+        {
+            return new[] { Name }.Concat(Aliases.Select(x => x.Alias)).Where(x => x.HasContent()).ToArray();
+        }
+
+        /// <summary>
+        /// How many index prints a line of the product gets for the given number of photos, as
+        /// the settings decide.
+        /// </summary>
+        public int GetNoOfIndexPrints(int noOfImages)
+        {
+            var settings = Settings.GetSettings(Session);
+            if (!settings.IndexPrintEnabled || noOfImages == 0 || noOfImages < settings.IndexPrintMinNoOfPhotos || !FitsInMaxSize(settings.IndexPrintMaxSizeInMm))
+            {
+                return 0;
+            }
+            int perPrint = Math.Max(1, settings.IndexPrintRows * settings.IndexPrintColumns);
+            return (noOfImages + perPrint - 1) / perPrint;
+        }
+
+        public virtual int GetNumberOfIDPhotoCardGraphics() { return 0; }
+
+        /// <summary>
+        /// The pages a line is priced on: its pages plus its index prints, or, for products whose
+        /// pages come from the photos, the pages the photos make.
+        /// </summary>
+        public int GetNumberOfPagesToPrice(OrderLine orderLine)
+        {
+            return orderLine.CountTotalPagesQuantityIncluded();
+        }
+
+        public virtual FrameworkElement GetOverlayElementByPagePosition(OrderLine orderLine, int position) { return null; }
+
+        public virtual Thickness GetPagePadding(int pagePosition) { return new Thickness(0); }
+
+        public virtual Rect GetPageRectByBookPagePosition(OrderLine orderLine, int position) { return Rect.Empty; }
+
+        public virtual int GetPagesByNumberOfImages(int noOfImages) { return noOfImages; }
+
+        /// <summary>
+        /// The size of a page of the line, in device-independent pixels: the channel's size by
+        /// default.
+        /// </summary>
+        public virtual Size GetPageSize(OrderLine orderLine, int pagePosition)
+        {
+            OutputProfileChannel channel = orderLine != null && orderLine.OutputProfileChannel != null ? orderLine.OutputProfileChannel : DefaultOutputProfileChannel;
+            return channel == null ? Size.Empty : new Size(channel.MinWidth, channel.MinHeight);
+        }
+
+        /// <summary>
+        /// The paper types the product is offered on: those set on it, else its channel's.
+        /// </summary>
+        public ICollection<PaperType> GetPaperTypes()
+        {
+            var result = new List<PaperType>();
+            foreach (string name in (ProductPaperTypes ?? String.Empty).Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                PaperType paperType;
+                if (Enum.TryParse(name.Trim(), true, out paperType) && !result.Contains(paperType))
+                {
+                    result.Add(paperType);
+                }
+            }
+            if (result.Count == 0 && DefaultOutputProfileChannel != null)
+            {
+                result.AddRange(DefaultOutputProfileChannel.GetPaperTypes());
+            }
+            if (result.Count == 0)
+            {
+                result.Add(PaperType.Undefined);
+            }
+            return result;
+        }
+
+        public decimal GetPercentageDiscount() { return PercentageDiscount; }
+
+        public virtual IEnumerable<ProductCompositionAction> GetProductCompositionActions() { return new ProductCompositionAction[0]; }
+
+        public virtual ProductFlexyLayoutMode GetProductFlexyLayoutMode() { return default(ProductFlexyLayoutMode); }
+
+        public virtual string GetProductNameByOrderLine(OrderLine orderLine) { return null; }
+
+        public virtual Range<int> GetRangeOfAcceptedPages(OrderLineContext context, int noOfImages) { return GetRangeOfAvailablePagesPerOrderLine(); }
+
+        public virtual Range<int> GetRangeOfAcceptedPhotos(OrderLineContext context) { return new Range<int>(1, Int32.MaxValue); }
+
+        public virtual Range<int> GetRangeOfAvailablePagesPerOrderLine() { return new Range<int>(1, 1); }
+
+        public virtual string GetSelectCalmeLionitialMessage() { return null; }
+
+        public virtual List<SpreadInfo> GetSpreads(OrderLine orderLine, FlexyComposition composition) { return new List<SpreadInfo>(); }
+
+        /// <summary>
+        /// The template page for a page of a line with noOfPages pages: the first for the first
+        /// page, the last for the last, one of the middle ones otherwise.
+        /// </summary>
+        public TemplatePage GetTemplatePageByPosition(int position, int noOfPages)
+        {
+            TemplatePage[] pages = GetTemplatePages();
+            if (pages.Length == 0)
+            {
+                return null;
+            }
+            if (position == 0 || pages.Length == 1)
+            {
+                return pages[0];
+            }
+            if (position == noOfPages - 1 && pages.Length > 2)
+            {
+                return pages[pages.Length - 1];
+            }
+            return pages[Math.Min(1, pages.Length - 1)];
+        }
+
+        public virtual TemplatePage[] GetTemplatePages() { return new TemplatePage[0]; }
+
+        public virtual PresentationCategory GetThemePresentationCategoryByProductType() { return null; }
+
+        public virtual int GetTotalBookPages(OrderLine orderLine) { return orderLine.Pages.Count; }
+
+        public virtual string GetTranslatedFieldHeader(string fieldName) { return null; }
+
+        public virtual FrameworkElement GetUpsellPreviewElement(FrameworkElement pageElement) { return pageElement; }
+
+        /// <summary>
+        /// The VAT rate of the product, or the settings' rate when the product sets none.
+        /// </summary>
+        public decimal GetVatRate()
+        {
+            return VatRate >= 0 ? VatRate : Settings.GetSettings(Session).VatRate;
+        }
+
+        /// <summary>
+        /// The product's visibility in the price list for the photo source, made when missing.
+        /// </summary>
+        public ProductVisibility GetVisibility(PriceList priceList, PhotoSource photoSource)
+        {
+            var result = Visibilities.FirstOrDefault(x => x.PriceList == priceList && x.PhotoSource == photoSource);
+            if (result == null)
+            {
+                result = new ProductVisibility(Session) { PriceList = priceList, PhotoSource = photoSource };
+                Visibilities.Add(result);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Whether a line with the given number of photos gets the advertising print.
+        /// </summary>
+        public bool HasToIncludeAdvertisingPrint(int noOfImages)
+        {
+            var settings = Settings.GetSettings(Session);
+            return noOfImages > 0 && noOfImages >= settings.AdvertisingMinNoOfPhotos && FitsInMaxSize(settings.AdvertisingMaxSizeInMm);
+        }
+
+        public virtual void PostCompose(OrderLine orderLine, FileInfoEx file) { }
+
+        public virtual void PostComposePage(OrderPage orderPage, FileInfoEx file) { }
+
+        public virtual bool ShowGadgetPreviewBackground(OrderLine orderLine) { return true; }
+
+        protected virtual void ApplyDefaultItemsOnComposition(OrderLine orderLine, FlexyComposition composition) { }
+
+        protected virtual FlexyRect GetBackgroundArea(int page, double width, double height) { return new FlexyRect(0, 0, (int)width, (int)height); }
+
+        protected virtual PresentationCategory GetDefaultAutoCategory(PresentationCategory root) { return null; }
+
+        protected virtual DalvoVikLayoutType GetDalvoVikLayoutType(int page) { return default(DalvoVikLayoutType); }
+
+        protected virtual Size GetDalvoVikPageSize(int pagePosition, OrderLine orderLine = null) { return GetPageSize(orderLine, pagePosition); }
+
+        public Size GetDalvoVikPageSizePublic(int pagePosition, OrderLine orderLine) { return GetDalvoVikPageSize(pagePosition, orderLine); }
+
+        protected virtual string GetDalvoVikWizardName() { return null; }
+
+        /// <summary>
+        /// The DalvoVik workflow of the product: the one set on it, else the best one for its wizard
+        /// and size.
+        /// </summary>
+        public LanrenexWorkflow GetDalvoVikWorkflow()
+        {
+            var reader = DiLandRepository.Current.DalvoVik;
+            if (DalvoVikWorkflowID != 0)
+            {
+                return reader.GetWorkflowByID(DalvoVikWorkflowID);
+            }
+            Size size = GetDalvoVikPageSize(0);
+            return reader.FindBestWorkflow(GetDalvoVikWizardName(), (int)size.Width, (int)size.Height);
+        }
+
+        protected virtual FlexyRect GetLayoutArea(int page, double width, double height) { return new FlexyRect(0, 0, (int)width, (int)height); }
+
+        protected virtual object GetTemplateCompositionModeInternal(TemplateCompositionModeStep step) { return null; }
+
+        protected virtual void SetTemplatePageProperties(TemplatePage tPage, int page) { }
+
+        /// <summary>
+        /// Whether the product's largest side, from its channel, stays within maxSizeInMm (0: any).
+        /// </summary>
+        private bool FitsInMaxSize(int maxSizeInMm)
+        {
+            if (maxSizeInMm <= 0 || DefaultOutputProfileChannel == null)
+            {
+                return true;
+            }
+            return Math.Max(DefaultOutputProfileChannel.MaxWidthInMm, DefaultOutputProfileChannel.MaxHeightInMm) <= maxSizeInMm;
+        }
+
+        private static bool HasChildren(PresentationCategory category)
+        {
+            return category != null && category.Children.Count > 0;
+        }
+
+        #endregion
+    }
+}

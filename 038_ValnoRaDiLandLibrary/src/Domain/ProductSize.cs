@@ -1,0 +1,27 @@
+using DevExpress.Xpo;
+using ValnoRa.Base;
+
+namespace ValnoRa.DiLand.Library.Domain
+{
+    /// <summary>
+    /// A size a product is offered in. The lab knows it by its code, the customer by its name.
+    /// </summary>
+    public class ProductSize : PresentationItem
+    {
+        public ProductSize(Session session)
+            : base(session)
+        { }
+
+        [Exportable]
+        public string Code
+        {
+            get { return GetPropertyValue<string>("Code"); }
+            set { SetPropertyValue("Code", value); }
+        }
+
+        public string GetCodeOrName()
+        {
+            return Code.HasContent() ? Code : Name;
+        }
+    }
+}
