@@ -64,6 +64,8 @@ namespace ValnoRa.DiLand.Interfaces
             }
         }
 
+        public event EventHandler PaymentFailed;
+
         public event EventHandler PaymentCompleted
         {
             add
@@ -233,6 +235,14 @@ namespace ValnoRa.DiLand.Interfaces
             if (this.paymentCompleted != null)
             {
                 this.paymentCompleted(this, EventArgs.Empty);
+            }
+        }
+
+        protected void OnPaymentFailed()
+        {
+            if (this.PaymentFailed != null)
+            {
+                this.PaymentFailed(this, EventArgs.Empty);
             }
         }
         #endregion

@@ -70,6 +70,49 @@ namespace ValnoRa.DiLand.Interfaces
             }
         }
 
+        /// <summary>
+        /// File name patterns of the print files, per file type; null where the driver names none.
+        /// </summary>
+        public virtual string FileNamePattern
+        {
+            get
+            {
+                return null;
+            }
+        }
+
+        public virtual string FileNamePattern_JPEG
+        {
+            get
+            {
+                return null;
+            }
+        }
+
+        public virtual string FileNamePattern_TIFFLZW
+        {
+            get
+            {
+                return null;
+            }
+        }
+
+        public virtual string FileNamePattern_TIFFUncompressed
+        {
+            get
+            {
+                return null;
+            }
+        }
+
+        public virtual bool IgnoreQuantityUnitsSize
+        {
+            get
+            {
+                return false;
+            }
+        }
+
         public virtual Nullable<bool> SplitBetweenPrinters
         {
             get
@@ -88,7 +131,7 @@ namespace ValnoRa.DiLand.Interfaces
         /// and the exact pass found nothing. Example: priorities 1, 1 and 2 with 2, 1 and 1 prints
         /// per sheet return only the second printer.
         /// </summary>
-        public static List<PrinterDriverPrinter> FilterPrintersPerSupportedFormat(ICollection<PrinterDriverPrinter> printers, string formatId, PrinterDriverPaperType paperType, bool acceptFit = false)
+        public static List<PrinterDriverPrinter> FilterPrintersPerSupportedFormat(ICollection<PrinterDriverPrinter> printers, string formatId, int minWidthInMm, int maxWidthInMm, PrinterDriverPaperType paperType, bool acceptFit = false)
         {
             List<PrinterDriverPrinter> result = new List<PrinterDriverPrinter>();
             int minimumPrintsPerSheet = Int32.MaxValue;
@@ -99,7 +142,7 @@ namespace ValnoRa.DiLand.Interfaces
                 foreach (PrinterDriverPrinter printer in printers)
                 {
                     // Check for requested format..
-                    PrinterDriverFormat format = printer.FindAvailableFormat(formatId, paperType, checkFitFormat);
+                    PrinterDriverFormat format = printer.FindAvailableFormat(formatId, minWidthInMm, maxWidthInMm, paperType, checkFitFormat);
                     if (format != null)
                     {
                         // Check for priority..
@@ -149,6 +192,19 @@ namespace ValnoRa.DiLand.Interfaces
         }
 
         public virtual string GetDefaultColorProfileName()
+        {
+            return null;
+        }
+
+        public virtual IEnumerable<string> GetErrorMessages()
+        {
+            return new List<string>();
+        }
+
+        /// <summary>
+        /// The driver's icon as image file bytes; null when the driver has none.
+        /// </summary>
+        public virtual Lazy<byte[]> GetIcon()
         {
             return null;
         }

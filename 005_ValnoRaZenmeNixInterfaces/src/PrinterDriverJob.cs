@@ -34,6 +34,25 @@ namespace ValnoRa.DiLand.Interfaces
 
         public PrinterDriverPaperType PaperType { get; set; }
 
+        public PrinterDriverPaperType PartialMattePaperType { get; set; }
+
+        /// <summary>
+        /// Path of the partial matte mask image; null when the job has none.
+        /// </summary>
+        public string PartialMatteImage { get; set; }
+
+        public bool IsPartialMatte
+        {
+            get
+            {
+                return this.PartialMatteImage != null;
+            }
+        }
+
+        public bool UseHighQuality { get; set; }
+
+        public string MitsubishiCPUSBXPMPrintFinish { get; set; }
+
         public string PrinterId { get; set; }
 
         public int Priority { get; set; }
@@ -54,6 +73,14 @@ namespace ValnoRa.DiLand.Interfaces
         Printed,
         Unknown,
         Printing,
-        Completed
+        Completed,
+        /// <summary>
+        /// The drivers name a new job (Unknown, as the queue hands it over) and a sent one in
+        /// their own words: these are those names.
+        /// </summary>
+        None = Unknown,
+        Received = Unknown,
+        Waiting = Unknown,
+        Sent = SentToThePrinter
     }
 }

@@ -12,6 +12,13 @@ namespace ValnoRa.DiLand.Interfaces
         Silk,
         FineArtMatte,
         Adhesive,
-        Metallic
+        Metallic,
+        Vivid,
+        FineMatte,
+        ProSGlossy,
+        ProSLuster,
+        ArtMatte,
+        Pearl,
+        CardStock
     }
 }

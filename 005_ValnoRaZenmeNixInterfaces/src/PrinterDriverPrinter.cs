@@ -41,15 +41,41 @@ namespace ValnoRa.DiLand.Interfaces
 
         public int DpiY { get; set; }
 
+        public string Firmware { get; set; }
+
         public ICollection<PrinterDriverFormat> Formats { get; private set; }
 
         public string Id { get; set; }
 
         public string InstalledMedia { get; set; }
 
+        /// <summary>
+        /// The vendor SDK's own object for this printer, kept by the driver that made it.
+        /// </summary>
+        public object SdkPrinterObject { get; set; }
+
         public int LifeCount { get; set; }
 
+        /// <summary>
+        /// The printer as it is listed: its model and serial number.
+        /// </summary>
+        public string Label
+        {
+            get
+            {
+                return String.Join(" ", this.Model, this.SerialNumber).Trim();
+            }
+        }
+
         public string Model { get; set; }
+
+        public string Name
+        {
+            get
+            {
+                return this.Model;
+            }
+        }
 
         public string PaperRemaining { get; set; }
 
@@ -71,9 +97,9 @@ namespace ValnoRa.DiLand.Interfaces
         /// acceptFit, the first larger variable format that takes the paper type is returned. A
         /// format id the printer does not have returns null even with acceptFit.
         /// </summary>
-        public PrinterDriverFormat FindAvailableFormat(string formatId, PrinterDriverPaperType paperType, bool acceptFit)
+        public PrinterDriverFormat FindAvailableFormat(string formatId, int minWidthInMm, int maxWidthInMm, PrinterDriverPaperType paperType, bool acceptFit)
         {
-            PrinterDriverFormat format = this.FindFormatById(formatId);
+            PrinterDriverFormat format = this.FindFormatById(formatId, minWidthInMm, maxWidthInMm);
             if (format != null)
             {
                 if (format.IsAvailable && format.SupportsPaperType(paperType))
@@ -95,18 +121,32 @@ namespace ValnoRa.DiLand.Interfaces
             return null;
         }
 
-        public PrinterDriverFormat FindFormatById(string formatId)
+        /// <summary>
+        /// Among the formats with the id, the one whose width range is closest to the requested one.
+        /// </summary>
+        public PrinterDriverFormat FindFormatById(string formatId, int minWidthInMm, int maxWidthInMm)
         {
-            return this.Formats.FirstOrDefault(x => String.Equals(x.Id, formatId, StringComparison.OrdinalIgnoreCase));
+            return this.Formats.Where(x => String.Equals(x.Id, formatId, StringComparison.OrdinalIgnoreCase))
+                .OrderBy(x => Math.Abs(x.MinWidthInMm - minWidthInMm) + Math.Abs(x.MaxWidthInMm - maxWidthInMm)).FirstOrDefault();
+        }
+
+        public ICollection<PrinterDriverFormat> GetFormats()
+        {
+            return this.Formats;
+        }
+
+        public IEnumerable<string> GetFormatNames()
+        {
+            return this.Formats.Select(x => x.Name);
         }
 
         /// <summary>
         /// Unlike FindAvailableFormat this ignores paper type, and it can return the unavailable
         /// requested format itself when no fit is found.
         /// </summary>
-        public PrinterDriverFormat FindSupportedFormat(string formatId, bool acceptFit)
+        public PrinterDriverFormat FindSupportedFormat(string formatId, int minWidthInMm, int maxWidthInMm, bool acceptFit)
         {
-            PrinterDriverFormat format = this.FindFormatById(formatId);
+            PrinterDriverFormat format = this.FindFormatById(formatId, minWidthInMm, maxWidthInMm);
             if (format != null)
             {
                 if (format.IsAvailable)
@@ -126,8 +166,8 @@ namespace ValnoRa.DiLand.Interfaces
             return format;
         }
 
-        public bool Supports(string formatId, PrinterDriverPaperType paperType, bool acceptFit) {
-            return this.FindAvailableFormat(formatId, paperType, acceptFit) != null;
+        public bool Supports(string formatId, int minWidthInMm, int maxWidthInMm, PrinterDriverPaperType paperType, bool acceptFit) {
+            return this.FindAvailableFormat(formatId, minWidthInMm, maxWidthInMm, paperType, acceptFit) != null;
         }
 
         /// <summary>
@@ -164,6 +204,11 @@ namespace ValnoRa.DiLand.Interfaces
     {
         Ready,
         Printing,
-        Error
+        Error,
+        Idle,
+        Busy,
+        Disconnected,
+        StatusError,
+        Processing
     }
 }

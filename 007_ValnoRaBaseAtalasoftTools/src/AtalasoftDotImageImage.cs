@@ -121,6 +121,30 @@ namespace ValnoRa.Base.AtalasoftTools
             Image = bordered;
         }
 
+        public void AutoCrop()
+        {
+            int left = PixelWidth, top = PixelHeight, right = -1, bottom = -1;
+            for (int y = 0; y < PixelHeight; y++)
+            {
+                for (int x = 0; x < PixelWidth; x++)
+                {
+                    var color = Image.GetPixelColor(x, y);
+                    if (color.R < 250 || color.G < 250 || color.B < 250)
+                    {
+                        left = Math.Min(left, x);
+                        right = Math.Max(right, x);
+                        top = Math.Min(top, y);
+                        bottom = Math.Max(bottom, y);
+                    }
+                }
+            }
+            // An all-white image is left as it is.
+            if (right >= 0)
+            {
+                Crop(left, top, right - left + 1, bottom - top + 1);
+            }
+        }
+
         public IImage Clone()
         {
             return new AtalasoftDotImageImage(Image.GetChangedPixelFormat(Image.PixelFormat), path);

@@ -262,7 +262,7 @@ namespace ValnoRa.Base {
 		/// <summary>
 		/// A square matches either orientation, so it agrees with any size.
 		/// </summary>
-		public static bool HaveSameOrientations(Size size1, Size size2) {
+		public static bool HaveSameOrientations(this Size size1, Size size2) {
 			return size1.Height >= size1.Width && size2.Height >= size2.Width ||
 			       size1.Height <= size1.Width && size2.Height <= size2.Width;
 		}

@@ -97,6 +97,20 @@ namespace ValnoRa.ZenmeNix.Flexy {
 
 
         public FlexyRect LeftPageLayoutArea { get; set; }
+
+        public Rect BarcodeAreaRect { get; set; }
+
+        public Rect BindingAreaRect { get; set; }
+
+        public FlexyRect CoverPageLayoutArea { get; set; }
+
+        public bool IsPageNumberingEnabled { get; set; }
+
+        public string MultiPartPhotoStandImagesSizes { get; set; }
+
+        public double SafeSize { get; set; }
+
+        public bool SupportsShuffle { get; set; } = true;
         
         public int MaxNoOfPages {get;set;}
 
@@ -109,6 +123,18 @@ namespace ValnoRa.ZenmeNix.Flexy {
         public int VariablePagesRemainder { get; set; }
         
         
+        /// <summary>
+        /// Readies the composition to take other photos in its image slots: each slot's photo placement
+        /// (offsets, zoom) goes back to its default, as when a shuffle puts another photo in it.
+        /// </summary>
+        public void PrepareForModelUsage() {
+            foreach (var image in Pages.SelectMany(x => x.Items).OfType<FlexyImage>().Where(x => x.ImageSource == FlexyImageSource.Image || x.ImageSource == FlexyImageSource.FilePath)) {
+                image.XOffsetInPerc = int.MinValue;
+                image.YOffsetInPerc = int.MinValue;
+                image.Scale = 1.0;
+            }
+        }
+
         public void BeginInit() {
             beginInitCount++;
         }

@@ -29,5 +29,14 @@ namespace ValnoRa.ZenmeNix.Flexy
         File,
         Overlay,
         FlexyBook,
+        OpenFromId,
+        OriginalImageAlways,
+        OrderLine,
+        FilePath,
+        LocalFile,
+        IDPhotoCardGraphic,
+        LanrenexCalendar,
+        MailMergeImage,
+        FlexyImageRef,
     }
 }

@@ -8,5 +8,6 @@ namespace ValnoRa.ZenmeNix.Flexy
         UniformToFill,
         Uniform,
         Fill,
+        None,
     }
 }

@@ -21,6 +21,14 @@ namespace ValnoRa.ZenmeNix.Flexy
 		}
 
 		/// <summary>
+		/// Like the Rect form, the fractions are dropped toward zero.
+		/// </summary>
+		public FlexyRect(double x, double y, double width, double height)
+			: this((int) x, (int) y, (int) width, (int) height)
+		{
+		}
+
+		/// <summary>
 		/// Casting to int drops the fraction toward zero, so a Rect at 10.7 gives X 10 and width
 		/// 3.9 gives 3.
 		/// </summary>

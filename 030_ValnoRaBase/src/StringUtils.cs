@@ -136,6 +136,13 @@ namespace ValnoRa.Base {
 			return !string.IsNullOrEmpty(source);
 		}
 
+		/// <summary>
+		/// string.Format with the invariant culture.
+		/// </summary>
+		public static string FormatInvariant(this string format, params object[] args) {
+			return string.Format(System.Globalization.CultureInfo.InvariantCulture, format, args);
+		}
+
 		public static string Hash(this string str) {
 			var dataHashed = str.HashInBytes();
 			var sb = new StringBuilder(str.Length * 2);
@@ -224,6 +231,25 @@ namespace ValnoRa.Base {
         }
 
         /// <summary>
+        /// string.Equals that also takes null on either side.
+        /// </summary>
+        public static bool SafeEquals(this string str, string other, StringComparison comparisonType)
+        {
+            return string.Equals(str, other, comparisonType);
+        }
+
+        /// <summary>
+        /// Drops a leading number and one separator after it: "01 Gifts" and "01_Gifts" give "Gifts".
+        /// </summary>
+        public static string RemoveFirstInt32Token(this string str)
+        {
+            int i = 0;
+            while (i < str.Length && char.IsDigit(str[i])) i++;
+            if (i > 0 && i < str.Length && " _-.".IndexOf(str[i]) >= 0) i++;
+            return str.Substring(i);
+        }
+
+        /// <summary>
         /// Gets left side substring.
         /// </summary>
         /// <param name="str">The string.</param>
@@ -258,6 +284,24 @@ namespace ValnoRa.Base {
             return string.Concat(str.Select(c => char.IsLetterOrDigit(c) || validChars.Contains( c) ? c : safeChar));
         }
 
+
+        /// <summary>
+        /// Keeps letters, digits and spaces; any other character becomes '_'.
+        /// </summary>
+        public static string Purge(this string str)
+        {
+            return Purge(str, '_', ' ');
+        }
+
+        public static string PurgeFileName(string fileName, char safeChar)
+        {
+            if (fileName == null)
+            {
+                return null;
+            }
+            var invalidChars = Path.GetInvalidFileNameChars();
+            return string.Concat(fileName.Select(c => invalidChars.Contains(c) ? safeChar : c));
+        }
 
         public static string Repeat(this string str, int count)
         {

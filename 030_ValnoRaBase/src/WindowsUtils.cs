@@ -23,7 +23,7 @@ namespace ValnoRa.Base
     /// </summary>
     public static class WindowsUtils
     {
-        public static Color ConvertStringToColor(string color)
+        public static Color ConvertStringToColor(this string color)
         {
             return ColorUtils.ToColor(color);
         }

@@ -54,6 +54,17 @@ namespace ValnoRa.ZenmeNix.Flexy {
         /// to any layout with the same total, so 2 horizontal plus 1 vertical can match a 3-image
         /// layout with another mix.
         /// </summary>
+        /// <summary>
+        /// The layouts made for the given page or for any page.
+        /// </summary>
+        public static ICollection<FlexyPageLayout> FilterLayoutsByPage(ICollection<FlexyPageLayout> layouts, int page) {
+            return layouts.Where(x => x.Page == 0 || x.Page == page).ToList();
+        }
+
+        public ICollection<FlexyPageLayout> GetPageLayoutsByNoOfImagesExact(string layoutGroup, int noOfHorizontalPhotos, int noOfVerticalPhotos) {
+            return GetPageLayoutsByGroup(layoutGroup).Where(x => x.HorizontalImages == noOfHorizontalPhotos && x.VerticalImages == noOfVerticalPhotos).ToList();
+        }
+
         public ICollection<FlexyPageLayout> GetPageLayoutsByNoOfImages(string layoutGroup, int noOfHorizontalPhotos, int noOfVerticalPhotos) {
             var layouts = (from x in GetPageLayoutsByGroup(layoutGroup) where x.HorizontalImages == noOfHorizontalPhotos && x.VerticalImages == noOfVerticalPhotos select x).ToList();
             if (layouts.Count == 0) {

@@ -454,6 +454,14 @@ namespace ValnoRa.ZenmeNix.Flexy
 
       public bool CanChangeBackground { get; set; }
       public bool CanChangeLayout { get; set; }
+      public bool CanChangeLayoutOnShuffle { get; set; }
+      public List<double> CreaseLines { get; private set; } = new List<double>();
+      public bool IgnoreBordersAndShadows { get; set; }
+      public bool IsDummy { get; set; }
+      public int PageNumberingPageNumber { get; set; }
+      public double PageNumberingPositionX { get; set; }
+      public double PageNumberingPositionY { get; set; }
+      public List<double> VerticalLines { get; private set; } = new List<double>();
       /// <summary>
       /// Only pages in the variable part of the composition may be moved.
       /// </summary>

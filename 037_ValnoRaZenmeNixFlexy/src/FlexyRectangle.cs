@@ -20,6 +20,10 @@ namespace ValnoRa.ZenmeNix.Flexy
 
         public Brush Background { get; set; }
 
+        public Brush Stroke { get; set; }
+
+        public double StrokeThickness { get; set; }
+
         public FlexyDataObject GetFlexyDataObject()
         {
             var targetSize = new Size(200, 200);
@@ -61,6 +65,8 @@ namespace ValnoRa.ZenmeNix.Flexy
             r.SetAttributeConvertedValue("Type", "Rectangle");
             // The "Type" attribute tells the loader which item class to build from this node.
             r.SetAttributeConvertedValue("Background", Background);
+            r.SetAttributeConvertedValue("Stroke", Stroke);
+            r.SetAttributeConvertedValue("StrokeThickness", StrokeThickness);
         }
 
         protected override void LoadAttributes(XElement node)
@@ -68,6 +74,8 @@ namespace ValnoRa.ZenmeNix.Flexy
             base.LoadAttributes(node);
             // A node with no Background loads as white, not as no fill.
             Background = node.GetAttributeBrushOrDefault("Background", Brushes.White);
+            Stroke = node.GetAttributeBrushOrDefault("Stroke", null);
+            StrokeThickness = node.GetAttributeValueOrDefault("StrokeThickness", 0d);
         }
     }
 }

@@ -43,9 +43,9 @@ namespace ValnoRa.DiLand.Library
 
         public override FrameworkElement GetForeground()
         {
-            // The frame is decoded at a fixed 700x700 to bound memory, then stretched to fill the
+            // The frame is decoded within 700x700 to bound memory, then stretched to fill the
             // control, so very large frames lose detail.
-            BitmapSource source = ImagingUtils.OpenResizedBitmapSource(frameFile, new Size(700, 700), ImageDecodeResizeMode.DecodeToGivenSize);
+            BitmapSource source = ImagingUtils.OpenResizedBitmapSource(frameFile, new Size(700, 700), ImageDecodeResizeMode.Inner);
             return new Image() { Source = source, Stretch = Stretch.Fill };
         }
 

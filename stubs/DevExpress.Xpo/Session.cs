@@ -219,15 +219,16 @@ namespace DevExpress.Xpo
 			DataTable rows = Layer.DataStore.Select(string.Format("SELECT t0.[{0}], t0.[ObjectType] FROM {1} WHERE {2}({3})",
 				key, From(info), selectDeleted ? "" : "t0.[GCRecord] IS NULL AND ", where), args.ToArray());
 			var keys = rows.Rows.Cast<DataRow>().Select(r => ToMember(info.KeyProperty, r[0])).ToList();
-			foreach (var group in rows.Rows.Cast<DataRow>().GroupBy(r => ResolveType(r[1] as string) ?? info.ClassType))
+			// A table a class shares with other classes holds their rows too: only its own are loaded.
+			foreach (var group in rows.Rows.Cast<DataRow>().GroupBy(r => ResolveType(r[1] as string) ?? info.ClassType).Where(g => info.ClassType.IsAssignableFrom(g.Key)))
 			{
-				XPClassInfo concrete = Dictionary.GetClassInfo(info.ClassType.IsAssignableFrom(group.Key) ? group.Key : info.ClassType);
+				XPClassInfo concrete = Dictionary.GetClassInfo(group.Key);
 				var missing = group.Select(r => ToMember(info.KeyProperty, r[0])).Where(k => !identityMap.ContainsKey(Tuple.Create(info.RootTable, k))).ToList();
 				for (int i = 0; i < missing.Count; i += 500)
 					LoadRows(concrete, missing.Skip(i).Take(500).ToList());
 			}
 			return keys.Select(k => { PersistentBase o; identityMap.TryGetValue(Tuple.Create(info.RootTable, k), out o); return o; })
-				.Where(o => o != null && (selectDeleted || !o.IsDeleted)).ToList();
+				.Where(o => info.ClassType.IsInstanceOfType(o) && (selectDeleted || !o.IsDeleted)).ToList();
 		}
 
 		/// <summary>A new instance that the session takes as being loaded (no AfterConstruction, not new).</summary>

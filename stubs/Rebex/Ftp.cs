@@ -24,6 +24,8 @@ namespace Rebex.Net
 		public int KeepAliveDuringTransferInterval { get; set; }
 		public FtpProxy Proxy { get; set; }
 		public FtpTransferType TransferType { get; set; } = FtpTransferType.Binary;
+		/// <summary>FTP over TLS, as FileTransferClient connects.</summary>
+		internal FtpEncryptionMode Encryption { get; set; }
 
 		public event FtpTransferProgressEventHandler TransferProgress;
 
@@ -51,6 +53,7 @@ namespace Rebex.Net
 					default: throw new NotSupportedException("Proxy type " + Proxy.ProxyType);
 				}
 			}
+			client.Config.EncryptionMode = Encryption;
 			client.Config.DataConnectionType = Passive ? FtpDataConnectionType.AutoPassive : FtpDataConnectionType.AutoActive;
 			client.Config.ConnectTimeout = client.Config.ReadTimeout = client.Config.DataConnectionConnectTimeout = client.Config.DataConnectionReadTimeout = Timeout;
 			client.Config.SocketKeepAlive = KeepAliveDuringTransferInterval > 0;
@@ -89,6 +92,11 @@ namespace Rebex.Net
 		{
 			Check(client.UploadFile(localPath, remotePath, FtpRemoteExists.Overwrite, false, FtpVerify.None, Progress()), remotePath);
 			return new FileInfo(localPath).Length;
+		}
+
+		public long PutFile(Stream sourceStream, string remotePath)
+		{
+			return PutFile(sourceStream, remotePath, 0, -1);
 		}
 
 		/// <summary>Sends the stream; with restartPos above 0 the remote file is continued from that

@@ -33,8 +33,15 @@ namespace DiLandLibrary.Tests
 		}
 	}
 
+	[Collection("DiLand domain")]
 	public class DataEngineTests
 	{
+		/// <summary>Purging goes over every persistent class, the domain's too, which name WPF types.</summary>
+		static DataEngineTests()
+		{
+			WpfStandIns.Register();
+		}
+
 		private static string NewFolder()
 		{
 			return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;

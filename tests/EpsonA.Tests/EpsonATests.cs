@@ -72,8 +72,8 @@ namespace EpsonA.Tests
 			var printer = driver.GetPrinters().Single();
 			Assert.Equal("SN1", printer.Id);
 			Assert.Equal("152 - Luster", printer.InstalledMedia);
-			Assert.True(printer.Supports("15x20", PrinterDriverPaperType.Luster, false));
-			Assert.False(printer.Supports("15x20", PrinterDriverPaperType.Glossy, false));
+			Assert.True(printer.Supports("15x20", 0, 0, PrinterDriverPaperType.Luster, false));
+			Assert.False(printer.Supports("15x20", 0, 0, PrinterDriverPaperType.Glossy, false));
 
 			var image = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
 			using (var bitmap = new Bitmap(960, 480))

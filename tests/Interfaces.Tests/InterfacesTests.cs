@@ -73,15 +73,15 @@ namespace Interfaces.Tests
 			Func<string, int, int, PrinterDriverPrinter> make = (id, priority, perSheet) =>
 				new PrinterDriverPrinter(id) { Priority = priority }.WithFormat(new PrinterDriverFormat("F", PrinterDriverPaperType.Glossy) { PrintsPerSheet = perSheet });
 			var printers = new[] { make("A", 1, 2), make("B", 1, 1), make("C", 2, 1) };
-			Assert.Equal(new[] { "B" }, PrinterDriver.FilterPrintersPerSupportedFormat(printers, "f", PrinterDriverPaperType.Glossy).ConvertAll(x => x.Id));
-			Assert.Empty(PrinterDriver.FilterPrintersPerSupportedFormat(printers, "F", PrinterDriverPaperType.Matte));
+			Assert.Equal(new[] { "B" }, PrinterDriver.FilterPrintersPerSupportedFormat(printers, "f", 0, 0, PrinterDriverPaperType.Glossy).ConvertAll(x => x.Id));
+			Assert.Empty(PrinterDriver.FilterPrintersPerSupportedFormat(printers, "F", 0, 0, PrinterDriverPaperType.Matte));
 
 			// A larger variable format stands in for a missing one only when fit is accepted.
 			var fit = new PrinterDriverPrinter("D")
 				.WithFormat(new PrinterDriverFormat("S", PrinterDriverPaperType.Glossy) { IsAvailable = false, HeightInMm = 100, MinWidthInMm = 150, MaxWidthInMm = 150 })
 				.WithFormat(new PrinterDriverFormat("V", PrinterDriverPaperType.Glossy) { HeightInMm = 150, MinWidthInMm = 100, MaxWidthInMm = 300 });
-			Assert.Null(fit.FindAvailableFormat("S", PrinterDriverPaperType.Glossy, false));
-			Assert.Equal("V", fit.FindAvailableFormat("S", PrinterDriverPaperType.Glossy, true).Id);
+			Assert.Null(fit.FindAvailableFormat("S", 150, 150, PrinterDriverPaperType.Glossy, false));
+			Assert.Equal("V", fit.FindAvailableFormat("S", 150, 150, PrinterDriverPaperType.Glossy, true).Id);
 		}
 
 		[Fact]

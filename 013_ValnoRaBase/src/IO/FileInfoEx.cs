@@ -110,7 +110,7 @@ namespace ValnoRa.Base.IO
             return this.Parent.GetNewTemporaryChildFile();
         }
 
-        public string GetRelativePathUntilDirectoryName(string directoryName, bool includeFileName)
+        public string GetRelativePathUntilDirectoryName(string directoryName, bool includeFileName = false)
         {
             var path = string.Empty;
 

@@ -9,7 +9,16 @@ namespace ValnoRa.Base.IO
 {
     public static class PathUtils
     {
-        public static string AppendSuffixToFileName(string path, string suffix)
+        /// <summary>
+        /// The root of the drive that holds the system folder; "/" where the system names no such
+        /// folder (Mono on Linux answers an empty path).
+        /// </summary>
+        public static string SystemDriveRoot
+        {
+            get { return Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System).OrDefault("/")); }
+        }
+
+        public static string AppendSuffixToFileName(this string path, string suffix)
         {
             var directoryPath = Path.GetDirectoryName(path);
             var fileName = Path.GetFileNameWithoutExtension(path);
@@ -68,7 +77,7 @@ namespace ValnoRa.Base.IO
             }
         }
 
-        public static string GetPurgedFileName(string fileName)
+        public static string GetPurgedFileName(this string fileName)
         {
             var result = string.Empty;
             var invalidChars = Path.GetInvalidFileNameChars();

@@ -19,6 +19,23 @@ namespace ValnoRa.Base.Imaging
             }
         }
 
+        /// <summary>
+        /// Draws the image onto a GDI+ surface, stretched to the rectangle; it goes through a
+        /// temporary PNG file, so any image service's images can be drawn.
+        /// </summary>
+        public static void Draw(this IImage image, System.Drawing.Graphics graphics, System.Drawing.Rectangle rectangle)
+        {
+            using (var context = new ValnoRa.Base.IO.TemporaryContext())
+            {
+                var file = context.GetFile();
+                image.Save(file.FullName, ImageFileFormat.Png);
+                using (var bitmap = System.Drawing.Image.FromFile(file.FullName))
+                {
+                    graphics.DrawImage(bitmap, rectangle);
+                }
+            }
+        }
+
         public static void ApplyCommands(this IImage image, IEnumerable<ImageCommand> commands)
         {
             // Count() walks the whole sequence before the commands are applied.

@@ -338,7 +338,11 @@ namespace ValnoRa.Base.Imaging
         /// The cache is static, has no eviction and no locking, and entries live for the process
         /// lifetime. Access from one thread only is assumed.
         /// </summary>
-        private static Dictionary<string, BitmapImage> getBitmapImageCache = new Dictionary<string, BitmapImage>();
+        private static class BitmapImageCache
+        {
+            // Kept out of ImagingUtils' own fields, so the class loads where WPF is missing.
+            public static readonly Dictionary<string, BitmapImage> Items = new Dictionary<string, BitmapImage>();
+        }
 
         /// <summary>
         /// The image turned clockwise by angle degrees, a multiple of 90.
@@ -360,10 +364,10 @@ namespace ValnoRa.Base.Imaging
             BitmapImage image;
             // Keys are the literal path strings, so different spellings of the same file cache
             // separately.
-            if (!getBitmapImageCache.TryGetValue(path, out image))
+            if (!BitmapImageCache.Items.TryGetValue(path, out image))
             {
                 image = GetBitmapImage(path);
-                getBitmapImageCache[path] = image;
+                BitmapImageCache.Items[path] = image;
             }
             return image;
         }
@@ -698,7 +702,47 @@ namespace ValnoRa.Base.Imaging
             }
         }
 
-        public static System.Windows.Size GetImageSizeInPixel(string path)
+        /// <summary>
+        /// A copy of the bitmap where each pixel of a colour among the keys (compared by ARGB value)
+        /// takes that key's value and every other pixel takes otherColor.
+        /// </summary>
+        public static Bitmap ReplaceColors(Bitmap bitmap, Dictionary<Color, Color> colors, Color otherColor)
+        {
+            var byArgb = colors.ToDictionary(x => x.Key.ToArgb(), x => x.Value);
+            return ReplacePixels(bitmap, pixel =>
+            {
+                Color value;
+                return byArgb.TryGetValue(pixel.ToArgb(), out value) ? value : otherColor;
+            });
+        }
+
+        /// <summary>
+        /// A copy of the bitmap where each pixel takes the first key colour whose test it passes,
+        /// and otherColor when it passes none.
+        /// </summary>
+        public static Bitmap ReplaceColorsByFunctions(Bitmap bitmap, Dictionary<Color, Func<Color, bool>> tests, Color otherColor)
+        {
+            return ReplacePixels(bitmap, pixel =>
+            {
+                var match = tests.FirstOrDefault(x => x.Value(pixel));
+                return match.Value != null ? match.Key : otherColor;
+            });
+        }
+
+        private static Bitmap ReplacePixels(Bitmap bitmap, Func<Color, Color> replace)
+        {
+            var result = new Bitmap(bitmap.Width, bitmap.Height, PixelFormat.Format32bppArgb);
+            for (var x = 0; x < bitmap.Width; x++)
+            {
+                for (var y = 0; y < bitmap.Height; y++)
+                {
+                    result.SetPixel(x, y, replace(bitmap.GetPixel(x, y)));
+                }
+            }
+            return result;
+        }
+
+        public static System.Windows.Size GetImageSizeInPixel(this string path)
         {
             var service = ServiceManager.GetService<IImagingService>();
             return service.GetImagePixelSize(path);

@@ -29,7 +29,7 @@ namespace ValnoRa.Base.Utils
         /// </summary>
         /// <param name="del">The del.</param>
         /// <param name="e">The <see cref="System.EventArgs"/> instance containing the event data.</param>
-        public static void RaiseSync<TEventArgs>(EventHandler<TEventArgs> del, Object sender, TEventArgs e)
+        public static void RaiseSync<TEventArgs>(this EventHandler<TEventArgs> del, Object sender, TEventArgs e)
             where TEventArgs : System.EventArgs
         {
             if (del != null)

@@ -31,7 +31,7 @@ namespace ValnoRa.Base.Utils
         /// </summary>
         /// <param name="compressedString">Compressed and base64 encoded string to decompress.</param>
         /// <returns>Result of decompression and conversion.</returns>
-        public static string DecompressString(string compressedString)
+        public static string DecompressString(this string compressedString)
         {
             if (!String.IsNullOrEmpty(compressedString))
             {
@@ -72,7 +72,7 @@ namespace ValnoRa.Base.Utils
         /// </summary>
         /// <param name="str">Stringa da hashare.</param>
         /// <returns>Hash della stringa.</returns>
-        public static string HashString(string str)
+        public static string HashString(this string str)
         {
             using (var md5Provider = new MD5CryptoServiceProvider())
             {

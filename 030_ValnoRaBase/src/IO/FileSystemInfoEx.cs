@@ -87,6 +87,14 @@ namespace ValnoRa.Base.IO
             set { new DirectoryInfo(FullName).Attributes = value; }
         }
         public override Boolean Exists { get { return Directory.Exists(FullName); } }
+
+        /// <summary>
+        /// True when the directory exists and holds at least one file or subdirectory.
+        /// </summary>
+        public Boolean HasContent()
+        {
+            return Exists && Directory.EnumerateFileSystemEntries(FullName).Any();
+        }
         /// <summary>
         /// A working folder (named *.tmp) that may be deleted once it is no longer in use.
         /// </summary>
@@ -121,6 +129,11 @@ namespace ValnoRa.Base.IO
                 // Existing files at the destination are overwritten.
                 file.CopyTo(destination.GetChildFile(file.Name).FullName, true);
             }
+        }
+
+        public void MoveTo(String destinationFullName)
+        {
+            Directory.Move(FullName, destinationFullName);
         }
 
         #endregion Copy

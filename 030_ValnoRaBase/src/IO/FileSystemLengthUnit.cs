@@ -9,6 +9,8 @@ namespace ValnoRa.Base.IO
         KiloBytes,
         MegaBytes,
         Kilobytes = KiloBytes,
-        MB = MegaBytes
+        Kilobyte = KiloBytes,
+        MB = MegaBytes,
+        Megabytes = MegaBytes
     }
 }

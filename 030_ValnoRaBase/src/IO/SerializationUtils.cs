@@ -57,6 +57,19 @@ namespace ValnoRa.Base.IO
             return stringBuilder.ToString();
         }
 
+        public static string SerializeToStringUsingDataContract(object obj)
+        {
+            var stringBuilder = new StringBuilder();
+            var serializer = new System.Runtime.Serialization.DataContractSerializer(obj.GetType());
+
+            using (var writer = System.Xml.XmlWriter.Create(stringBuilder))
+            {
+                serializer.WriteObject(writer, obj);
+            }
+
+            return stringBuilder.ToString();
+        }
+
         public static void SerializeToXmlFile(object obj, string path)
         {
             var serializer = new XmlSerializer(obj.GetType());

@@ -16,6 +16,10 @@ namespace ValnoRa.Base.Imaging
 
         void ApplyBorders(int top, int left, int bottom, int right, bool extends);
         void ApplyWhiteBorders(System.Windows.Size size);
+        /// <summary>
+        /// Cuts away the white margins around the content.
+        /// </summary>
+        void AutoCrop();
         IImage Clone();
         void Crop(int x, int y, int width, int height);
         void FineRotate(double angle);

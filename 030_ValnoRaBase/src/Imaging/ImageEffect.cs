@@ -52,5 +52,12 @@ namespace ValnoRa.Base.Imaging
         Shadow,
         Sharpness,
         UnsharpMask,
+        // The kiosk application's (046) default corrections.
+        AutoCorrection,
+        Curve_Shadow,
+        Curve_Midtones,
+        Curve_Highlight,
+        Levels_Shadow,
+        Levels_Highlight,
     }
 }

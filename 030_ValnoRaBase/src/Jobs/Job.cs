@@ -190,6 +190,7 @@ namespace ValnoRa.Base.Jobs
                 // thread that RequestCancel may abort.
                 this.thread = new Thread(() => this.ExecuteInternal());
                 this.thread.IsBackground = true;
+                this.thread.SetApartmentState(this.GetThreadApartmentState());
                 this.thread.Start();
             }
             else
@@ -289,7 +290,15 @@ namespace ValnoRa.Base.Jobs
             return 100;
         }
 
-        protected void IncrementProgressValue(int progressIncrement)
+        /// <summary>
+        /// Apartment of the thread that ExecuteAsync starts
+        /// </summary>
+        protected virtual ApartmentState GetThreadApartmentState()
+        {
+            return ApartmentState.STA;
+        }
+
+        protected void IncrementProgressValue(int progressIncrement = 1)
         {
             this.progressValue = this.progressValue + progressIncrement;
             this.ReportProgress(this.progressValue, this.progressMaximum);

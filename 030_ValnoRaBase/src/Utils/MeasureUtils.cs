@@ -71,7 +71,7 @@ namespace ValnoRa.Base.Utils
     /// <summary>
     /// Transforms Pixel value (Double) in Device Independ Pixel (Double)
     /// </summary>
-    public static double ConvertPixelToPx(double pixel, int dpi)
+    public static double ConvertPixelToPx(this double pixel, int dpi)
     {
       // Converts device pixels to 96-dpi units: 300 pixels at 300 dpi are 96 px.
       return (pixel * 96 / dpi);
@@ -80,7 +80,7 @@ namespace ValnoRa.Base.Utils
     /// <summary>
     /// Transform Px value (Double) in Pixel (Double)
     /// </summary>
-    public static double ConvertPxToPixel(double px, int dpi)
+    public static double ConvertPxToPixel(this double px, int dpi)
     {
       // Converts 96-dpi units to device pixels: 96 px at 300 dpi are 300 pixels.
       return (px * dpi / 96);

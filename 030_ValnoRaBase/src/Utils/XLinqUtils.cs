@@ -15,6 +15,14 @@ namespace ValnoRa.Base.Utils
   {
     #region Lettura
 
+    public static System.IO.Stream ToStream(this XElement element)
+    {
+      var stream = new System.IO.MemoryStream();
+      element.Save(stream);
+      stream.Position = 0;
+      return stream;
+    }
+
     public static string GetAttributeValueOrDefault(this XElement element, string name, string defaultValue)
     {
       // An attribute that is present but empty returns "", not defaultValue.
@@ -68,6 +76,11 @@ namespace ValnoRa.Base.Utils
         }
       }
       return defaultValue;
+    }
+
+    public static decimal GetAttributeDecimalValueOrDefault(this XElement element, string name, decimal defaultValue)
+    {
+      return GetAttributeValueOrDefault<decimal>(element, name, defaultValue);
     }
 
     public static DateTime GetAttributeExactDateTimeOrDefault(this XElement element, string name, string format, DateTime defaultValue)

@@ -167,7 +167,7 @@ namespace ValnoRa.DiLand.Library.Components
                             }
 
                             //Carico l'immagine in locale effettuandone il resize
-                            using (IImage resizedImage = ImagingUtils.OpenResizedImage(remoteFile.FullName, new System.Windows.Size(maxWidth, maxHeight), ImageDecodeResizeMode.Fit, 0))
+                            using (IImage resizedImage = ImagingUtils.OpenResizedImage(remoteFile.FullName, new System.Windows.Size(maxWidth, maxHeight), ImageDecodeResizeMode.Inner, 0))
                             {
                                 resizedImage.Save(imagesFile.FullName, ImageFileFormat.Jpeg, 90);
                                 // The rotation comes after the full-size save, so it affects the

@@ -7,7 +7,6 @@ using ValnoRa.Base.Logging;
 using ValnoRa.ZenmeNix.Flexy;
 using ValnoRa.DiLand.Library.Domain;
 using Rebex.Net;
-using Rebex.TemporaryFiles;
 
 namespace ValnoRa.DiLand.Library.Components
 {

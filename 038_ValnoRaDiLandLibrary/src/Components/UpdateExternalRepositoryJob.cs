@@ -27,7 +27,7 @@ namespace ValnoRa.DiLand.Library.Components
             {
                 // Only orders already completed for at least a day are read; the wait comes from
                 // the TimeSpan passed to the query.
-                foreach (Order item in session.GetOrdersOlderThan(OrderStatus.Completed, TimeSpan.FromDays(1)))
+                foreach (Order item in DomainHelper.GetOrdersOlderThan(session, OrderStatus.Completed, TimeSpan.FromDays(1)))
                 {
                     // Called before each order so the job can stop between orders rather than
                     // partway through a copy.

@@ -20,6 +20,12 @@ namespace ValnoRa.DiLand.Library.Controls
         [DefaultValue(false)]
         public bool AdjustOrientation { get; set; }
 
+        /// <summary>
+        /// The rotation of the image in its layout, in degrees.
+        /// </summary>
+        [DefaultValue(0d)]
+        public double Angle { get; set; }
+
         [DefaultValue(0d)]
         public double CropHeight { get; set; }
 

@@ -9,7 +9,6 @@ namespace ValnoRa.DiLand.Library.Domain {
     using System.Windows.Controls;
     using ValnoRa.Base;
     using ValnoRa.Base.Utils;
-    using NewCalendars;
     using System.Windows.Media;
     using System.Windows.Markup;
     using ValnoRa.Base.IO;

@@ -185,6 +185,27 @@ namespace ValnoRa.DiLand.Library.Domain
         AlvovexCutterType,
         SLTheme,
         SaveAsPdfWatermark,
-        ReadOnlyBoolean
+        ReadOnlyBoolean,
+        // Other names 046's settings use for the members above.
+        Bool = Boolean, LogicValue = Boolean,
+        Int = Integer, Int32 = Integer, IntegerNumber = Integer, NumericValue = Integer, Seconds = Integer, Real = Integer,
+        Decimal = Money, Price = Money, Percentage = VatRate,
+        Text = String, TextualValue = String, Code20 = String, MultiLine = LongString, TextualValueMultiLines = LongString,
+        Directories = Directory, DirectoryValue = Directory, FolderPath = Directory, FileValue = Program,
+        FileName = RepositoryImage, Image = RepositoryImage, ImageFile = RepositoryImage, ImagePath = CustomLogo, LogoFileValue = EmailLogo,
+        ImageFileValue = BackgroundImage, BackgroundForSinglePhoto = IDPhotoCardDefaultLogo, DocumentValue = EndOrderImage, FileSelect = SaveAsPdfWatermark,
+        ANTSFNPStationCode = ANTSFNPv2_StationCode, AndroidAppValue = LanleDorAndroidApp, AppleAppValue = LanleDorAppleApp, CameraSelection = KISKioskDevices,
+        AutoRedEyeCorrectionModeComboBox = AutoRedEyeCorrectionMode, ComboBoxEnum = CardReader, DiscReaderModel = DiscReader,
+        ComboBoxString = ReceiptPrinter, ComboEditableWithAutoComplete = ReceiptPrinter, Printer = ReceiptPrinter, ReceiptPrinterAvailablePrinters = ReceiptPrinter,
+        ComboEditable = Language, LanguageSelection = Language, Option_Language = Language, LanguageList = Languages, UiLanguageSelection = ReceiptLanguage, Culture = CultureInfo,
+        DefaultPrintProduct = SinglePrintProduct, Product = SinglePrintProduct, TextualProductSelection = SinglePrintProduct,
+        ImportEventPhotosStrategyComboBox = ImportEventPhotosStrategy, IssuesOnPrintingPrintersBehaviorComboBox = IssuesOnPrintingPrintersBehavior, KioskModeComboBox = KioskMode,
+        MultipleCheckBoxList = SimplifiedPhotoSources, MultipleChoice = SimplifiedPhotoSources, PhotoGridCheckBox = SimplifiedPhotoSources, PhotoSources = SimplifiedPhotoSources,
+        NetworkConnectionTypeComboBox = KisNetworkConnectionType, Option_AppRunMode = AppRunMode,
+        Option_PartialMattePaperType = PartialMattePaperType, PartialMattePaperTypeComboBox = PartialMattePaperType, Option_ProductPaperType = ProductPaperType, ProductPaperTypeComboBox = ProductPaperType,
+        Option_ReceiptWindowsPrinterType = ReceiptWindowsPrinterType, Option_SLServerUnlockModeSupportsCreditCardMode = SLServerUnlockModeSupportsCreditCardMode,
+        Option_SendAndPrintModePhotoSource = SendAndPrintModePhotoSource, Option_String = Skin, Option_StripeCurrency = StripeCurrency,
+        OutputProfileFormat = OutputProfileChannel, PasswordValue = Password, PrintTreeList = PassportPhotosDefault,
+        StripePaymentMethods = StripeAdditionalPaymentMethods, StripeTerminalReader = StripeTerminalReaderId, TextArray = SocialNetworks
     }
 }

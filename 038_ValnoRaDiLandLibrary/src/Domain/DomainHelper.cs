@@ -14,7 +14,7 @@ namespace ValnoRa.DiLand.Library.Domain
     /// photos (kept in the settings, each drawn in its own unit of work), the lookups of products,
     /// profiles, orders and events, and the names of sizes in centimetres or inches.
     /// </summary>
-    public static class DomainHelper
+    public static partial class DomainHelper
     {
         private static readonly object numbersLock = new object();
 
@@ -44,7 +44,7 @@ namespace ValnoRa.DiLand.Library.Domain
         /// </summary>
         public static bool ShowNameInInches { get; set; }
 
-        public static PaperType ConvertPartialMattePaperTypeToPaperType(PartialMattePaperType partialMattePaperType)
+        public static PaperType ConvertPartialMattePaperTypeToPaperType(this PartialMattePaperType partialMattePaperType)
         {
             switch (partialMattePaperType)
             {
@@ -129,6 +129,44 @@ namespace ValnoRa.DiLand.Library.Domain
             return Settings.GetSettings(session).CurrentEvent;
         }
 
+        /// <summary>
+        /// Where the photo of the given page (from 1) sits in an EasyPrint design: the box round the
+        /// transparent pixels of the design's foreground (product_graphics§mg page.png), in the 780x340
+        /// units of the design surface. Rect.Empty when there is no such image or it has no transparent
+        /// pixel.
+        /// </summary>
+        public static System.Windows.Rect GetEasyPrintImagePosition(string product, string graphics, int page)
+        {
+            var file = DiLandRepository.Current.EasyPrintDirectory.GetChildFile(product + "_" + graphics + "§mg" + page + ".png");
+            if (!file.Exists)
+            {
+                return System.Windows.Rect.Empty;
+            }
+            using (var bitmap = new System.Drawing.Bitmap(file.FullName))
+            {
+                int left = bitmap.Width, top = bitmap.Height, right = -1, bottom = -1;
+                for (int y = 0; y < bitmap.Height; y++)
+                {
+                    for (int x = 0; x < bitmap.Width; x++)
+                    {
+                        if (bitmap.GetPixel(x, y).A == 0)
+                        {
+                            left = Math.Min(left, x);
+                            top = Math.Min(top, y);
+                            right = Math.Max(right, x);
+                            bottom = Math.Max(bottom, y);
+                        }
+                    }
+                }
+                if (right < 0)
+                {
+                    return System.Windows.Rect.Empty;
+                }
+                double scaleX = 780.0 / bitmap.Width, scaleY = 340.0 / bitmap.Height;
+                return new System.Windows.Rect(left * scaleX, top * scaleY, (right - left + 1) * scaleX, (bottom - top + 1) * scaleY);
+            }
+        }
+
         public static ICollection<EventPhotoAcquisition> GetEventPhotoAcquisitionsToPurge(Session session, TimeSpan interval)
         {
             DateTime limit = DateTime.Now - interval;
@@ -165,6 +203,20 @@ namespace ValnoRa.DiLand.Library.Domain
             return GenerateNumbers(count, x => x.LastPrinterQueueDocumentPriority, (x, value) => x.LastPrinterQueueDocumentPriority = value);
         }
 
+        /// <summary>
+        /// The folder output profile named "Generic" that products without a lab of their own use;
+        /// created if there is none.
+        /// </summary>
+        public static OutputProfiles.Folder.FolderOutputProfile GetOrCreateGenericOutputProfile(Session session)
+        {
+            var profile = new XPCollection<OutputProfiles.Folder.FolderOutputProfile>(session).FirstOrDefault(x => x.Name == "Generic");
+            if (profile == null)
+            {
+                profile = new OutputProfiles.Folder.FolderOutputProfile(session) { Name = "Generic" };
+            }
+            return profile;
+        }
+
         public static ICollection<Order> GetOrders(Session session)
         {
             return new XPCollection<Order>(session).ToList();
@@ -186,6 +238,16 @@ namespace ValnoRa.DiLand.Library.Domain
         {
             DateTime limit = DateTime.Now - interval;
             return new XPCollection<Order>(session, new GroupOperator(new BinaryOperator("Status", status), new BinaryOperator("Date", limit, BinaryOperatorType.Less))).ToList();
+        }
+
+        /// <summary>
+        /// The statistics rows, with the columns the statistics sheets show and the date they are
+        /// filtered by (RecordDate).
+        /// </summary>
+        public static string GetStatsQuery()
+        {
+            return "SELECT 1 AS ID, '' AS Date, '' AS Time, Year, Month, Day, Hour, DayOfWeek, Product, PaperType, OutputProfile, OutputProfileChannel, MediaInput, "
+                + "Quantity, Price, OperatorCode, OperatorName, RegisteredOn AS RecordDate FROM [Stats]";
         }
 
         public static ICollection<OutputProfile> GetOutputProfiles(Session session)
@@ -267,6 +329,33 @@ namespace ValnoRa.DiLand.Library.Domain
         /// The name with its sizes in inches turned into centimetres, for example "Print 4x6"
         /// gives "Print 10x15".
         /// </summary>
+        /// <summary>
+        /// Removes from the database the objects that were deleted (XPO keeps them marked until purged).
+        /// </summary>
+        public static void Purge()
+        {
+            using (var session = new Session())
+            {
+                session.PurgeDeletedObjects();
+            }
+        }
+
+        /// <summary>
+        /// Clears the product library of every product, so that an import of a library marks only the
+        /// products it brings.
+        /// </summary>
+        public static void ResetProductProductLibraries()
+        {
+            using (var unitOfWork = new UnitOfWork())
+            {
+                foreach (var product in GetAllProducts(unitOfWork))
+                {
+                    product.ProductLibrary = null;
+                }
+                unitOfWork.CommitChanges();
+            }
+        }
+
         public static string RenameToCentimeters(string name)
         {
             return ReplaceSizes(name, 1, 0);

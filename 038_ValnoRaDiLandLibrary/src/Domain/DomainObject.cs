@@ -164,6 +164,12 @@ namespace ValnoRa.DiLand.Library.Domain
         }
 
         /// <summary>
+        /// Adds what the object's own type exports beyond its exportable values (a name, the
+        /// files to copy) to its node of the exported DiLand data.
+        /// </summary>
+        public virtual void AddToDiLandNode(XElement node, ICollection<ExportDataJobFileInfo> filesToCopy, bool useTinies) { }
+
+        /// <summary>
         /// The object as exported data: its type and ids, its exportable values as attributes (a
         /// referenced object by its code or id, or whole when so marked), its exportable
         /// collections as child elements. Files its values name in a folder are added to
@@ -243,6 +249,51 @@ namespace ValnoRa.DiLand.Library.Domain
             Translation translation = FindTranslation(fieldName);
             string result = translation == null ? null : translation.GetTranslatedString(language);
             return String.IsNullOrEmpty(result) ? defaultValue : result;
+        }
+
+        /// <summary>
+        /// Writes the object's plain values (text, numbers, dates, flags, enums, ids) as attributes
+        /// of the element, for the API's answers.
+        /// </summary>
+        public void CopyPropertiesForApi(XElement element)
+        {
+            foreach (PropertyInfo property in GetType().GetProperties().Where(x => x.CanRead && x.GetIndexParameters().Length == 0))
+            {
+                Type type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
+                if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime) || type == typeof(Guid))
+                {
+                    element.SetAttributeValue(property.Name, TypeDescriptor.GetConverter(type).ConvertToInvariantString(property.GetValue(this, null)));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The translations of the object's fields.
+        /// </summary>
+        public ICollection<Translation> GetTranslations()
+        {
+            return new XPCollection<Translation>(Session, new BinaryOperator("ReferencedObjectGlobalUniqueId", GlobalUniqueId)).ToList();
+        }
+
+        /// <summary>
+        /// Sets the object's plain values (not references, not the key) from the attributes of
+        /// the element that are named after them, as GetExpNode writes them.
+        /// </summary>
+        public void SetPropertiesFromXElement(XElement node)
+        {
+            foreach (XAttribute attribute in node.Attributes())
+            {
+                PropertyInfo property = GetType().GetProperty(attribute.Name.LocalName);
+                if (property == null || property.Name == "Oid" || property.GetSetMethod() == null || typeof(DomainObject).IsAssignableFrom(property.PropertyType))
+                {
+                    continue;
+                }
+                TypeConverter converter = TypeDescriptor.GetConverter(property.PropertyType);
+                if (converter.CanConvertFrom(typeof(string)))
+                {
+                    property.SetValue(this, converter.ConvertFromInvariantString(attribute.Value), null);
+                }
+            }
         }
 
         /// <summary>
@@ -376,6 +427,14 @@ namespace ValnoRa.DiLand.Library.Domain
         public virtual string GetSLProFields()
         {
             return GetFields();
+        }
+
+        /// <summary>
+        /// The header the editor shows for a field, or null to use the field's own label.
+        /// </summary>
+        public virtual string GetTranslatedFieldHeader(string fieldName)
+        {
+            return null;
         }
 
         /// <summary>

@@ -9,6 +9,7 @@ namespace ValnoRa.DiLand.Library.Domain {
     using ValnoRa.ZenmeNix.Flexy;
     using Newtonsoft.Json;
     using ValnoRa.Base;
+    using ValnoRa.Base.Utils;
 
     /// <summary>
     /// Exposes an ID photo card graphic as a page layout, building its items from the graphic's

@@ -1,3 +1,4 @@
+using System.Linq;
 using DevExpress.Xpo;
 
 namespace ValnoRa.DiLand.Library.Domain
@@ -10,5 +11,31 @@ namespace ValnoRa.DiLand.Library.Domain
         public MultiPageGadgetTheme(Session session)
             : base(session)
         { }
+
+        [Association, Aggregated, Exportable]
+        public XPCollection<MultiPageGadgetThemePage> MultiPageGadgetThemePages
+        {
+            get { return GetCollection<MultiPageGadgetThemePage>("MultiPageGadgetThemePages"); }
+        }
+
+        /// <summary>
+        /// The frame of the page (0 is the first), made with its page when missing.
+        /// </summary>
+        public StandardProductFrame GetProductFrameByPage(int page)
+        {
+            var themePage = MultiPageGadgetThemePages.FirstOrDefault(x => x.Page == page);
+            if (themePage == null)
+            {
+                themePage = new MultiPageGadgetThemePage(Session) { Page = page };
+                MultiPageGadgetThemePages.Add(themePage);
+            }
+            var frame = themePage.ProductFrame as StandardProductFrame;
+            if (frame == null)
+            {
+                frame = new StandardProductFrame(Session);
+                themePage.ProductFrame = frame;
+            }
+            return frame;
+        }
     }
 }

@@ -158,6 +158,14 @@ namespace ValnoRa.DiLand.Library.Domain
             set { SetPropertyValue("FromSolnovex", value); }
         }
 
+        /// <summary>
+        /// The photos copied from the customer's device for a backup on disc.
+        /// </summary>
+        public DirectoryInfoEx DeviceBackupDirectory
+        {
+            get { return Directory.GetChildDirectory("DeviceBackup"); }
+        }
+
         public DirectoryInfoEx FullImagesDirectory
         {
             get { return Directory.GetChildDirectory("F"); }
@@ -386,9 +394,359 @@ namespace ValnoRa.DiLand.Library.Domain
             set { SetPropertyValue("VatAmount", value); }
         }
 
+
+        // Kept among the custom properties (one column for all of them).
+
+        public string AlviVikOneImageFlexyImageRefId
+        {
+            get { return GetCustomPropertyValue<string>("AlviVikOneImageFlexyImageRefId"); }
+            set { SetCustomPropertyValue("AlviVikOneImageFlexyImageRefId", value); }
+        }
+
+        public int ArchiveType
+        {
+            get { return GetCustomPropertyValue<int>("ArchiveType"); }
+            set { SetCustomPropertyValue("ArchiveType", value); }
+        }
+
+        public string Barcode
+        {
+            get { return GetCustomPropertyValue<string>("Barcode"); }
+            set { SetCustomPropertyValue("Barcode", value); }
+        }
+
+        public string BarcodeForSearch
+        {
+            get { return GetCustomPropertyValue<string>("BarcodeForSearch"); }
+            set { SetCustomPropertyValue("BarcodeForSearch", value); }
+        }
+
+        /// <summary>
+        /// Null until the end user or the output profile decided it.
+        /// </summary>
+        public bool? CanSplitBetweenPrinters
+        {
+            get { return GetCustomPropertyValue<bool?>("CanSplitBetweenPrinters"); }
+            set { SetCustomPropertyValue("CanSplitBetweenPrinters", value); }
+        }
+
+        public string CustomerReplicationId
+        {
+            get { return GetCustomPropertyValue<string>("CustomerReplicationId"); }
+            set { SetCustomPropertyValue("CustomerReplicationId", value); }
+        }
+
+        /// <summary>
+        /// Completed once every line has been printed.
+        /// </summary>
+        public OrderDryLabStatus DryLabStatus
+        {
+            get { return Lines.All(x => x.DryLabStatus == ValnoRa.DiLand.Library.Domain.DryLabStatus.Processed) ? OrderDryLabStatus.Completed : OrderDryLabStatus.Processing; }
+        }
+
+        public string EndUserAddressLine3
+        {
+            get { return GetCustomPropertyValue<string>("EndUserAddressLine3"); }
+            set { SetCustomPropertyValue("EndUserAddressLine3", value); }
+        }
+
+        public string EndUserFirstName
+        {
+            get { return GetCustomPropertyValue<string>("EndUserFirstName"); }
+            set { SetCustomPropertyValue("EndUserFirstName", value); }
+        }
+
+        public string EndUserLastName
+        {
+            get { return GetCustomPropertyValue<string>("EndUserLastName"); }
+            set { SetCustomPropertyValue("EndUserLastName", value); }
+        }
+
+        /// <summary>
+        /// The end user's signature, as the kiosk saves it in the order's folder.
+        /// </summary>
+        public FileInfoEx EndUserSignatureFile
+        {
+            get { return Directory.GetChildFile("Signature.png"); }
+        }
+
+        public string EndUserTitle
+        {
+            get { return GetCustomPropertyValue<string>("EndUserTitle"); }
+            set { SetCustomPropertyValue("EndUserTitle", value); }
+        }
+
+        public string EventId
+        {
+            get { return GetCustomPropertyValue<string>("EventId"); }
+            set { SetCustomPropertyValue("EventId", value); }
+        }
+
+        public string EventNumberingManualFolder
+        {
+            get { return GetCustomPropertyValue<string>("EventNumberingManualFolder"); }
+            set { SetCustomPropertyValue("EventNumberingManualFolder", value); }
+        }
+
+        public bool ExpressShippingMethod
+        {
+            get { return GetCustomPropertyValue<bool>("ExpressShippingMethod"); }
+            set { SetCustomPropertyValue("ExpressShippingMethod", value); }
+        }
+
+        [NonPersistent]
+        public bool HasErrorInUpdateOrderProductPrices { get; set; }
+
+        public string IndexPrintTitle
+        {
+            get { return GetCustomPropertyValue<string>("IndexPrintTitle"); }
+            set { SetCustomPropertyValue("IndexPrintTitle", value); }
+        }
+
+        public bool IsProcessed
+        {
+            get { return Status == OrderStatus.Completed; }
+        }
+
+        public bool IsSolnovexStatusUpdatedOnTheServer
+        {
+            get { return GetCustomPropertyValue<bool>("IsSolnovexStatusUpdatedOnTheServer"); }
+            set { SetCustomPropertyValue("IsSolnovexStatusUpdatedOnTheServer", value); }
+        }
+
+        public string LannelixOrderPricingElement
+        {
+            get { return GetCustomPropertyValue<string>("LannelixOrderPricingElement"); }
+            set { SetCustomPropertyValue("LannelixOrderPricingElement", value); }
+        }
+
+        public string LannelixOrderPromotionElement
+        {
+            get { return GetCustomPropertyValue<string>("LannelixOrderPromotionElement"); }
+            set { SetCustomPropertyValue("LannelixOrderPromotionElement", value); }
+        }
+
+        public string LannelixPromotionCodeErrorMessage
+        {
+            get { return GetCustomPropertyValue<string>("LannelixPromotionCodeErrorMessage"); }
+            set { SetCustomPropertyValue("LannelixPromotionCodeErrorMessage", value); }
+        }
+
+        public decimal OriginalOrderPrice
+        {
+            get { return GetCustomPropertyValue<decimal>("OriginalOrderPrice"); }
+            set { SetCustomPropertyValue("OriginalOrderPrice", value); }
+        }
+
+        public decimal OriginalPrice
+        {
+            get { return GetCustomPropertyValue<decimal>("OriginalPrice"); }
+            set { SetCustomPropertyValue("OriginalPrice", value); }
+        }
+
+        public PaperType PartialMattePaperType
+        {
+            get { return GetCustomPropertyValue<PaperType>("PartialMattePaperType"); }
+            set { SetCustomPropertyValue("PartialMattePaperType", value); }
+        }
+
+        public decimal PartialPaymentAmount
+        {
+            get { return GetCustomPropertyValue<decimal>("PartialPaymentAmount"); }
+            set { SetCustomPropertyValue("PartialPaymentAmount", value); }
+        }
+
+        public OrderPaymentStatus PaymentStatus
+        {
+            get { return GetCustomPropertyValue<OrderPaymentStatus>("PaymentStatus"); }
+            set { SetCustomPropertyValue("PaymentStatus", value); }
+        }
+
+        public bool PayWithCreditCardOnSLServer
+        {
+            get { return GetCustomPropertyValue<bool>("PayWithCreditCardOnSLServer"); }
+            set { SetCustomPropertyValue("PayWithCreditCardOnSLServer", value); }
+        }
+
+        public bool PrintOrderSeparatorPages
+        {
+            get { return GetCustomPropertyValue<bool>("PrintOrderSeparatorPages"); }
+            set { SetCustomPropertyValue("PrintOrderSeparatorPages", value); }
+        }
+
+        public string PromotionalCode
+        {
+            get { return GetCustomPropertyValue<string>("PromotionalCode"); }
+            set { SetCustomPropertyValue("PromotionalCode", value); }
+        }
+
+        public string SendPassportPhotosViaEmailPassword
+        {
+            get { return GetCustomPropertyValue<string>("SendPassportPhotosViaEmailPassword"); }
+            set { SetCustomPropertyValue("SendPassportPhotosViaEmailPassword", value); }
+        }
+
+        public string SolnovexBarcode
+        {
+            get { return GetCustomPropertyValue<string>("SolnovexBarcode"); }
+            set { SetCustomPropertyValue("SolnovexBarcode", value); }
+        }
+
+        public string SolnovexOrderID
+        {
+            get { return GetCustomPropertyValue<string>("SolnovexOrderID"); }
+            set { SetCustomPropertyValue("SolnovexOrderID", value); }
+        }
+
+        public bool SolnovexPaid
+        {
+            get { return GetCustomPropertyValue<bool>("SolnovexPaid"); }
+            set { SetCustomPropertyValue("SolnovexPaid", value); }
+        }
+
+        public string SolnovexPassword
+        {
+            get { return GetCustomPropertyValue<string>("SolnovexPassword"); }
+            set { SetCustomPropertyValue("SolnovexPassword", value); }
+        }
+
+        public string SolnovexProducts
+        {
+            get { return GetCustomPropertyValue<string>("SolnovexProducts"); }
+            set { SetCustomPropertyValue("SolnovexProducts", value); }
+        }
+
+        public decimal SolnovexSubTotal
+        {
+            get { return GetCustomPropertyValue<decimal>("SolnovexSubTotal"); }
+            set { SetCustomPropertyValue("SolnovexSubTotal", value); }
+        }
+
+        public decimal SolnovexTotal
+        {
+            get { return GetCustomPropertyValue<decimal>("SolnovexTotal"); }
+            set { SetCustomPropertyValue("SolnovexTotal", value); }
+        }
+
+        public string SuggestedEnvelopeNumber
+        {
+            get { return GetCustomPropertyValue<string>("SuggestedEnvelopeNumber"); }
+            set { SetCustomPropertyValue("SuggestedEnvelopeNumber", value); }
+        }
+
+        /// <summary>
+        /// The operator's tags, joined by ", ".
+        /// </summary>
+        public string Tags
+        {
+            get { return GetCustomPropertyValue<string>("Tags"); }
+            set { SetCustomPropertyValue("Tags", value); }
+        }
+
+        public bool UKePassport
+        {
+            get { return GetCustomPropertyValue<bool>("UKePassport"); }
+            set { SetCustomPropertyValue("UKePassport", value); }
+        }
+
+        public string UnlockCode
+        {
+            get { return GetCustomPropertyValue<string>("UnlockCode"); }
+            set { SetCustomPropertyValue("UnlockCode", value); }
+        }
+
+        public string UserLanguage
+        {
+            get { return GetCustomPropertyValue<string>("UserLanguage"); }
+            set { SetCustomPropertyValue("UserLanguage", value); }
+        }
+
         #endregion
 
         #region Methods
+
+        /// <summary>
+        /// A completed order may be archived (and purged) once none of its envelopes is still
+        /// waiting to be processed.
+        /// </summary>
+        public bool CanArchive()
+        {
+            return Status != OrderStatus.Completed || Envelopes.All(x => x.Status != OrderEnvelopeStatus.Created);
+        }
+
+        public void EnsureBarcode()
+        {
+            if (!Barcode.HasContent())
+            {
+                Barcode = GeneratedBarcode.GenerateRandomBarcode(null);
+                BarcodeForSearch = Barcode;
+            }
+        }
+
+        /// <summary>
+        /// Gives the order its number (once) and the date it got it.
+        /// </summary>
+        public void GenerateOrderNumberAndInfo()
+        {
+            if (Number == 0)
+            {
+                Number = DomainHelper.GenerateNewOrderNumber();
+                Date = DateTime.Now;
+            }
+        }
+
+        public OrderLine GetExistingOrderLineBy(Product product, PaperType paperType)
+        {
+            return Lines.FirstOrDefault(x => x.Product == product && x.PaperType == paperType);
+        }
+
+        /// <summary>
+        /// The fixed fees the output profiles add to the envelopes.
+        /// </summary>
+        public decimal GetOutputProfilesFee()
+        {
+            return Envelopes.Sum(x => x.FixFee);
+        }
+
+        /// <summary>
+        /// The order's values that templates show.
+        /// </summary>
+        public IDictionary<string, object> GetTemplateTags()
+        {
+            return new Dictionary<string, object>
+            {
+                { "OrderNumber", DisplayedNumber },
+                { "DailyNumber", DailyNumber },
+                { "Date", Date },
+                { "EndUserName", EndUserName },
+                { "EndUserEmail", EndUserEmail },
+                { "EndUserPhone", EndUserPhone },
+                { "ShopCode", ShopCode },
+                { "Price", Price }
+            };
+        }
+
+        /// <summary>
+        /// The end user's photos of the order, each once, for a line that has none of its own.
+        /// </summary>
+        public IEnumerable<OrderLineImage> GetUpsellImages()
+        {
+            return Lines.OrderBy(x => x.Position).SelectMany(x => x.Images.OrderBy(y => y.Position))
+                .GroupBy(x => x.OriginalName, StringComparer.OrdinalIgnoreCase).Select(x => x.First());
+        }
+
+        public void SetOnlinePassportData(string name, object value)
+        {
+            SetCustomPropertyValue("OnlinePassport" + name, value);
+        }
+
+        /// <summary>
+        /// The code the online passport service gave the order's photo.
+        /// </summary>
+        public void SetOnlinePassportPhotoResult(string code)
+        {
+            SetCustomPropertyValue("OnlinePassportPhotoResult", code);
+        }
 
         public override void AfterConstruction()
         {

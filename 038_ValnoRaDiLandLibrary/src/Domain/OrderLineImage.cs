@@ -237,7 +237,6 @@ namespace ValnoRa.DiLand.Library.Domain
         }
 
         [Size(SizeAttribute.Unlimited)]
-        [Size(SizeAttribute.Unlimited)]
         public string RawLayers
         {
             get { return GetPropertyValue<string>("RawLayers"); }
@@ -255,6 +254,35 @@ namespace ValnoRa.DiLand.Library.Domain
         {
             get { return GetPropertyValue<string>("Texts"); }
             set { SetPropertyValue("Texts", value); }
+        }
+
+        // Kept among the custom properties (one column for all of them).
+
+        public string EventPhotoId
+        {
+            get { return GetCustomPropertyValue<string>("EventPhotoId"); }
+            set { SetCustomPropertyValue("EventPhotoId", value); }
+        }
+
+        /// <summary>
+        /// The frame of an ID card graphic the photo fills ("Rear", "Background", ...).
+        /// </summary>
+        public string IDPhotoCardGraphicFrameName
+        {
+            get { return GetCustomPropertyValue<string>("IDPhotoCardGraphicFrameName"); }
+            set { SetCustomPropertyValue("IDPhotoCardGraphicFrameName", value); }
+        }
+
+        public bool IsNoImage
+        {
+            get { return GetCustomPropertyValue<bool>("IsNoImage"); }
+            set { SetCustomPropertyValue("IsNoImage", value); }
+        }
+
+        public bool IsWelsalioWhiteDecoration
+        {
+            get { return GetCustomPropertyValue<bool>("IsWelsalioWhiteDecoration"); }
+            set { SetCustomPropertyValue("IsWelsalioWhiteDecoration", value); }
         }
 
         public int Width
@@ -324,6 +352,30 @@ namespace ValnoRa.DiLand.Library.Domain
                 image.Resize(adjustAspectRatio ? SizeUtils.GetInnerSize(new Size(image.PixelWidth, image.PixelHeight), size) : size);
             }
             return image;
+        }
+
+        /// <summary>
+        /// The photo as the end user edited it (crop, rotation), saved as a JPEG.
+        /// </summary>
+        public void ExportTo(string fileName)
+        {
+            using (IImage image = GetImageSourceAsImage(false, Size.Empty))
+            {
+                image.Save(fileName);
+            }
+        }
+
+        /// <summary>
+        /// The image corrections applied to the photo, as short labels.
+        /// </summary>
+        public string GetAppliedCommandsAsDesc()
+        {
+            return String.Join(" ", ImageCommandUtils.ConvertStringToCommands(Commands));
+        }
+
+        public IImage GetFlexyImageSourceAsImage(bool isPreview, Size size)
+        {
+            return GetImageSourceAsImage(isPreview, size);
         }
 
         public abstract FileInfoEx GetOriginalImageFile();

@@ -455,6 +455,12 @@ namespace ValnoRa.DiLand.Library.Domain
             var lockString = "OrderPage." + this.Oid;
             lock (lockString)
             {
+                // A page composed before is handed out here: DoCompose names WPF types, which
+                // Mono cannot load even where the method would return at once.
+                if (this.ComposedFile.Exists)
+                {
+                    return this.ComposedFile;
+                }
                 return DoCompose();
             }
         }
@@ -1719,18 +1725,14 @@ namespace ValnoRa.DiLand.Library.Domain
         }
 
         /// <summary>
-        /// Produces the printable file for this page, or returns the one already cached. Once the
-        /// composed file exists it is returned as is, so changing a page's settings has no effect
-        /// until that file is removed. Steps run in a fixed order: base image, margin, texts, raw
+        /// Produces the printable file for this page; Compose returns the one already cached. Once
+        /// the composed file exists it is returned as is, so changing a page's settings has no
+        /// effect until that file is removed. Steps run in a fixed order: base image, margin, texts, raw
         /// layers, product post-processing, demo watermark, rotation, colour profile, default
         /// commands, date stamp, caption, safe padding, then bleed.
         /// </summary>
         private FileInfoEx DoCompose()
         {
-            if (this.ComposedFile.Exists)
-            {
-                return this.ComposedFile;
-            }
             // Holds the byte length of the source the page is based on. Near the end it is
             // compared with the final file length to decide whether the result must be re-encoded
             // as JPEG.

@@ -13,6 +13,13 @@ namespace ValnoRa.DiLand.Library.Domain
             : base(session)
         { }
 
+        /// <summary>
+        /// What is left of the discounted price while the lines are priced one by one; negative
+        /// until the pricing starts.
+        /// </summary>
+        [NonPersistent]
+        public decimal RemainingPriceToUse { get; set; } = -1;
+
         public Guid CurrentOrderLineGuid
         {
             get { return GetPropertyValue<Guid>("CurrentOrderLineGuid"); }

@@ -204,6 +204,8 @@ namespace ValnoRa.DiLand.Library.Domain
 		[DomainField("S_Config_OutputProfiles_Name", DomainFieldType.String, Mandatory = true)]
 		public string Name { get { return GetPropertyValue<string>("Name"); } set { SetPropertyValue("Name", value); } }
 
+		public bool IsSystem { get { return GetPropertyValue<bool>("IsSystem"); } set { SetPropertyValue("IsSystem", value); } }
+
 		[Exportable]
 		[DomainField("S_Config_Settings_NumberOfDaysBeforeOrdersElimination", DomainFieldType.Integer, ImplementationDate = "2020-03")]
 		public int NumberOfDaysBeforeOrdersElimination { get { return GetPropertyValue<int>("NumberOfDaysBeforeOrdersElimination"); } set { SetPropertyValue("NumberOfDaysBeforeOrdersElimination", value); } }
@@ -223,6 +225,9 @@ namespace ValnoRa.DiLand.Library.Domain
 		[Exportable]
 		[DomainField("S_Config_OutputProfiles_PrintOrderSeparatorPagesMinQuantity", DomainFieldType.Integer)]
 		public int PrintOrderSeparatorPagesMinQuantity { get { return GetPropertyValue<int>("PrintOrderSeparatorPagesMinQuantity"); } set { SetPropertyValue("PrintOrderSeparatorPagesMinQuantity", value); } }
+
+		[Exportable]
+		public int Priority { get { return GetPropertyValue<int>("Priority"); } set { SetPropertyValue("Priority", value); } }
 
 		public virtual bool ProcessAsPending { get { return false; } }
 

@@ -17,6 +17,11 @@ namespace ValnoRa.DiLand.Library.Domain
     {
         public OutputProfileChannel(Session session) : base(session) { }
 
+        /// <summary>
+        /// Guards the values a channel caches for itself (the paper types of the printer channels).
+        /// </summary>
+        protected readonly object Locker = new object();
+
         [Exportable]
         public double BleedBottom
         {

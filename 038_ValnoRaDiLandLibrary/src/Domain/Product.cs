@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Windows;
+using System.Xml.Linq;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.Base.Configuration;
+using ValnoRa.Base.Imaging;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Jobs;
 using ValnoRa.Base.Utils;
@@ -83,10 +85,32 @@ namespace ValnoRa.DiLand.Library.Domain
             set { SetPropertyValue("IsSystem", value); }
         }
 
+        [Exportable]
+        public PresentationCategory MultiPageGadgetThemePresentationCategory
+        {
+            get { return GetPropertyValue<PresentationCategory>("MultiPageGadgetThemePresentationCategory"); }
+            set { SetPropertyValue("MultiPageGadgetThemePresentationCategory", value); }
+        }
+
+        /// <summary>
+        /// The pages of multi-page gifts (their own products and the retailers').
+        /// </summary>
+        [Association, Aggregated]
+        public XPCollection<MultiPageGiftProductPage> MultiPageGiftProductPages
+        {
+            get { return GetCollection<MultiPageGiftProductPage>("MultiPageGiftProductPages"); }
+        }
+
         [Association, Aggregated]
         public XPCollection<ProductPresentationLink> PresentationLinks
         {
             get { return GetCollection<ProductPresentationLink>("PresentationLinks"); }
+        }
+
+        [Association, Aggregated]
+        public XPCollection<Product3DView> Product3DViews
+        {
+            get { return GetCollection<Product3DView>("Product3DViews"); }
         }
 
         [Association, Aggregated]
@@ -263,6 +287,16 @@ namespace ValnoRa.DiLand.Library.Domain
         {
             get { return GetCustomPropertyValue<int>("DalvoVikWorkflowID", 0); }
             set { SetCustomPropertyValue("DalvoVikWorkflowID", value); }
+        }
+
+        /// <summary>
+        /// How the product's price is shown in the catalogue; Default takes the setting's mode.
+        /// </summary>
+        [Exportable, NonPersistent]
+        public ProductPriceVisualizationMode PriceVisualizationMode
+        {
+            get { return GetCustomPropertyValue<ProductPriceVisualizationMode>("PriceVisualizationMode", ProductPriceVisualizationMode.Default); }
+            set { SetCustomPropertyValue("PriceVisualizationMode", value); }
         }
 
         [Exportable, NonPersistent]
@@ -472,6 +506,10 @@ namespace ValnoRa.DiLand.Library.Domain
 
         #region Computed properties
 
+        public double BarcodeAreaHeight { get { return MeasureUtils.ConvertMmToPx(BarcodeAreaHeightInMm); } }
+        public double BarcodeAreaLeft { get { return MeasureUtils.ConvertMmToPx(BarcodeAreaLeftInMm); } }
+        public double BarcodeAreaTop { get { return MeasureUtils.ConvertMmToPx(BarcodeAreaTopInMm); } }
+        public double BarcodeAreaWidth { get { return MeasureUtils.ConvertMmToPx(BarcodeAreaWidthInMm); } }
         public double BindingAreaHeight { get { return MeasureUtils.ConvertMmToPx(BindingAreaHeightInMm); } }
         public double BindingAreaLeft { get { return MeasureUtils.ConvertMmToPx(BindingAreaLeftInMm); } }
         public double BindingAreaTop { get { return MeasureUtils.ConvertMmToPx(BindingAreaTopInMm); } }
@@ -479,7 +517,15 @@ namespace ValnoRa.DiLand.Library.Domain
 
         public abstract ProductCreationMode CreationMode { get; }
 
+        public virtual bool CopyAllFilesBeforePreview { get { return false; } }
+
+        public virtual CoverPhotoStrategy CoverPhotoStrategy { get { return CoverPhotoStrategy.MoveToFirstPosition; } }
+
         public virtual bool DefaultCreativeLayoutForOnePhotoIsBorderless { get { return false; } }
+
+        public virtual bool RequiresEditOfCoverPhoto { get { return false; } }
+
+        public virtual bool RequiresSelectionOfCoverPhoto { get { return false; } }
 
         public string FullName
         {
@@ -487,6 +533,7 @@ namespace ValnoRa.DiLand.Library.Domain
         }
 
         public bool HasColors { get { return HasChildren(ColorPresentationCategory); } }
+        public bool HasMultiPageGadgetThemes { get { return HasChildren(MultiPageGadgetThemePresentationCategory); } }
         public bool HasFrames { get { return HasChildren(FramePresentationCategory); } }
         public bool HasSizes { get { return HasChildren(SizePresentationCategory); } }
 
@@ -541,9 +588,146 @@ namespace ValnoRa.DiLand.Library.Domain
         public virtual bool SupportsTexts { get { return false; } }
         public virtual bool UsePageSize { get { return false; } }
 
+        /// <summary>
+        /// The passport photo's face is found and cropped automatically.
+        /// </summary>
+        [Exportable, NonPersistent]
+        public bool ApplyFaceMatic
+        {
+            get { return GetCustomPropertyValue("ApplyFaceMatic", false); }
+            set { SetCustomPropertyValue("ApplyFaceMatic", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public string PartialMatteHorizontalImage
+        {
+            get { return GetCustomPropertyValue<string>("PartialMatteHorizontalImage", null); }
+            set { SetCustomPropertyValue("PartialMatteHorizontalImage", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public string PartialMatteVerticalImage
+        {
+            get { return GetCustomPropertyValue<string>("PartialMatteVerticalImage", null); }
+            set { SetCustomPropertyValue("PartialMatteVerticalImage", value); }
+        }
+
         #endregion
 
         #region Methods
+
+        /// <summary>
+        /// Whether an ID card graphic fits the product's pages.
+        /// </summary>
+        public virtual bool AcceptIDPhotoCardGraphic(IDPhotoCardGraphic graphic) { return false; }
+
+        /// <summary>
+        /// Where the photo of the page lies on the gift's preview; null when the product has none.
+        /// </summary>
+        public virtual GiftPositionData GetGiftPositionData(OrderLine orderLine, int page) { return null; }
+
+        /// <summary>
+        /// The layout area of a page when the order line decides it; null leaves the template's.
+        /// </summary>
+        public virtual FlexyRect? GetLayoutAreaByOrderLine(OrderLine orderLine, int page, double width, double height) { return null; }
+
+        /// <summary>
+        /// The partial matte image of the photo's orientation.
+        /// </summary>
+        public string GetPartialMatteFileByOrientation(double width, double height)
+        {
+            return width > height ? PartialMatteHorizontalImage : PartialMatteVerticalImage;
+        }
+
+        /// <summary>
+        /// Where, in pixels of the composed file, the print lies after PostCompose: the whole page
+        /// unless a product places it.
+        /// </summary>
+        public virtual Rect GetPostComposePrintRect()
+        {
+            var channel = DefaultOutputProfileChannel;
+            return channel == null ? Rect.Empty : new Rect(0, 0, channel.MaxWidthInPixels, channel.MaxHeightInPixels);
+        }
+
+        /// <summary>
+        /// The product's prices in every price list, as exported data.
+        /// </summary>
+        public XElement GetPricesExpNode()
+        {
+            var files = new List<ExportDataJobFileInfo>();
+            return new XElement("Product",
+                new XAttribute("Sys_Oid", GlobalUniqueId),
+                new XAttribute("Name", Name.OrDefault("")),
+                new XAttribute("ProductCode", ProductCode.OrDefault("")),
+                Visibilities.Select(x => x.GetExpNode(files, false)));
+        }
+
+        /// <summary>
+        /// Makes price the single price of the product in the price list for the photo source.
+        /// </summary>
+        public void SetPrice(PriceList priceList, decimal price, decimal fixFee, PhotoSource photoSource, bool overrideServerProductPrices)
+        {
+            var visibility = GetVisibility(priceList, photoSource);
+            visibility.DeleteAllPrices();
+            visibility.Prices.Add(new ProductPrice(Session) { FromQuantity = 1, Price = price, FixFee = fixFee });
+            visibility.OverrideServerProductPrices = overrideServerProductPrices;
+        }
+
+        /// <summary>
+        /// The background of the pages the product composes by itself: plain white.
+        /// </summary>
+        protected string GetOrderPageBackground()
+        {
+            return XamlUtils.ConvertObjectToString(new System.Windows.Controls.Border { Background = System.Windows.Media.Brushes.White });
+        }
+
+        /// <summary>
+        /// The photo's frame on the gift's preview: the frame image, with the photo in its hole.
+        /// </summary>
+        protected GiftPositionData GetProductFrameGiftPositionData(OrderLine orderLine, int page)
+        {
+            var frame = orderLine.GetImageByPagePosition(page).ProductFrame as StandardProductFrame;
+            if (frame == null || !frame.FrameFile.Exists)
+            {
+                return null;
+            }
+            var frameImage = ImagingUtils.GetBitmapImageOrNull(frame.FrameFile.FullName, true);
+            return new GiftPositionData
+            {
+                BackgroundImage = frameImage,
+                OverlayImage = frameImage,
+                HolePositionBasedOnBackgroundImage = new Rect(frame.ImageX, frame.ImageY, frame.ImageWidth, frame.ImageHeight)
+            };
+        }
+
+        /// <summary>
+        /// A dashed line over the crop where the channel's production tolerance ends.
+        /// </summary>
+        protected FrameworkElement GetProductionToleranceInsideCropElement(Size parentElementSize, OutputProfileChannel channel)
+        {
+            if (channel == null || channel.MaxWidth <= 0 || channel.MaxHeight <= 0)
+            {
+                return null;
+            }
+            double scaleX = parentElementSize.Width / channel.MaxWidth, scaleY = parentElementSize.Height / channel.MaxHeight;
+            var rectangle = new System.Windows.Shapes.Rectangle
+            {
+                Width = Math.Max(0, parentElementSize.Width - (channel.ToleranceLeft + channel.ToleranceRight) * scaleX),
+                Height = Math.Max(0, parentElementSize.Height - (channel.ToleranceTop + channel.ToleranceBottom) * scaleY),
+                Stroke = System.Windows.Media.Brushes.Red,
+                StrokeDashArray = new System.Windows.Media.DoubleCollection { 4, 4 }
+            };
+            System.Windows.Controls.Canvas.SetLeft(rectangle, channel.ToleranceLeft * scaleX);
+            System.Windows.Controls.Canvas.SetTop(rectangle, channel.ToleranceTop * scaleY);
+            var canvas = new System.Windows.Controls.Canvas { Width = parentElementSize.Width, Height = parentElementSize.Height };
+            canvas.Children.Add(rectangle);
+            return canvas;
+        }
+
+        protected bool HasValidPresentationCategory(PresentationCategory category)
+        {
+            return category != null && !category.IsDeleted;
+        }
 
         public override void AfterConstruction()
         {
@@ -616,6 +800,8 @@ namespace ValnoRa.DiLand.Library.Domain
         {
             return GetDefaultAutoCategory(root) ?? root;
         }
+
+        public virtual Size GetCoverPhotoCropSize() { return Size.Empty; }
 
         public virtual Size GetDefaultCropSize(Size originalSize) { return Size.Empty; }
 
@@ -752,6 +938,12 @@ namespace ValnoRa.DiLand.Library.Domain
         public virtual int GetPagesByNumberOfImages(int noOfImages) { return noOfImages; }
 
         /// <summary>
+        /// The photo as the product shows it while the end user chooses it; null when the product
+        /// has no preview of its own.
+        /// </summary>
+        public virtual FrameworkElement GetPreviewUIElement(System.Windows.Media.Imaging.BitmapSource source, Size requestedSize, PhotoItemData data) { return null; }
+
+        /// <summary>
         /// The size of a page of the line, in device-independent pixels: the channel's size by
         /// default.
         /// </summary>
@@ -832,7 +1024,7 @@ namespace ValnoRa.DiLand.Library.Domain
 
         public virtual int GetTotalBookPages(OrderLine orderLine) { return orderLine.Pages.Count; }
 
-        public virtual string GetTranslatedFieldHeader(string fieldName) { return null; }
+        public override string GetTranslatedFieldHeader(string fieldName) { return null; }
 
         public virtual FrameworkElement GetUpsellPreviewElement(FrameworkElement pageElement) { return pageElement; }
 

@@ -15,6 +15,11 @@ namespace ValnoRa.DiLand.Library.Domain
 
         public string Command { get; private set; }
 
+        /// <summary>
+        /// Shown more prominently than the other actions.
+        /// </summary>
+        public bool Highlight { get; set; }
+
         public string LanrenexImage { get; private set; }
 
         public string Text { get; private set; }

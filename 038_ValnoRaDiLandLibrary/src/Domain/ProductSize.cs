@@ -6,22 +6,10 @@ namespace ValnoRa.DiLand.Library.Domain
     /// <summary>
     /// A size a product is offered in. The lab knows it by its code, the customer by its name.
     /// </summary>
-    public class ProductSize : PresentationItem
+    public class ProductSize : ProductOption
     {
         public ProductSize(Session session)
             : base(session)
         { }
-
-        [Exportable]
-        public string Code
-        {
-            get { return GetPropertyValue<string>("Code"); }
-            set { SetPropertyValue("Code", value); }
-        }
-
-        public string GetCodeOrName()
-        {
-            return Code.HasContent() ? Code : Name;
-        }
     }
 }

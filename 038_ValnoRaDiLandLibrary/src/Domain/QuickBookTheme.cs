@@ -86,5 +86,20 @@ namespace ValnoRa.DiLand.Library.Domain
                 .Where(x => x.Width > 0 && x.Height > 0 && SizeUtils.HasSameRatio(size, new System.Windows.Size(x.Width, x.Height), 0.05))
                 .OrderBy(x => x.Page).ToList();
         }
+
+        /// <summary>
+        /// Drops the broken links and empty subcategories of the theme's background and graphic categories.
+        /// </summary>
+        public void Purge()
+        {
+            if (BackgroundPresentationCategory != null)
+            {
+                BackgroundPresentationCategory.Purge();
+            }
+            if (IDPhotoCardGraphicPresentationCategory != null)
+            {
+                IDPhotoCardGraphicPresentationCategory.Purge();
+            }
+        }
     }
 }

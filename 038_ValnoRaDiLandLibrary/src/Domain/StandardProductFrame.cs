@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -134,6 +135,31 @@ namespace ValnoRa.DiLand.Library.Domain
         {
             BitmapSource photo = ImagingUtils.GetBitmapImage(image.GetOriginalImageFile().FullName, false);
             return CreateElement(photo, new Size(FrameWidth, FrameHeight), image.ApplyCrop);
+        }
+
+        /// <summary>
+        /// Copies the image into the frames folder (a name not yet there) and makes it the frame's.
+        /// </summary>
+        public void SetFrameImageByFile(FileInfoEx file)
+        {
+            var target = DiLandRepository.Current.FramesDirectory.GetExistingOrUniqueChildFile(file);
+            file.CopyThroughtTo(target.FullName);
+            DirectoryName = null;
+            FrameImage = target.Name;
+            HasToPrepare = true;
+        }
+
+        /// <summary>
+        /// The languages a file name ends with, as "frame_it_en": the two-letter tokens after the
+        /// first one become the supported languages.
+        /// </summary>
+        public void SetSupportedLanguagesByName(string name)
+        {
+            var languages = name.Split('_').Skip(1).Where(x => x.Length == 2).Select(x => x.ToLowerInvariant()).ToList();
+            if (languages.Count > 0)
+            {
+                SupportedLanguages = String.Join(",", languages);
+            }
         }
 
         public void Prepare()

@@ -30,6 +30,10 @@ namespace ValnoRa.DiLand.Library.Domain
         [DefaultValue(false)]
         public bool IsRotated;
 
+        int IProductPageLayout.HorizontalImages { get { return HorizontalImages; } }
+
+        int IProductPageLayout.VerticalImages { get { return VerticalImages; } }
+
         private string background = string.Empty;
 
         private string content = string.Empty;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using ValnoRa.Base;
 using ValnoRa.Base.Jobs;
 using ValnoRa.DiLand.Library.Domain;
 using DevExpress.Xpo;

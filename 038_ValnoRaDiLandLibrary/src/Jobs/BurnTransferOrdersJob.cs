@@ -78,11 +78,11 @@ namespace ValnoRa.DiLand.Library.Jobs
 				burnJob.Execute();
 				// The disc is ejected both after burning and on a validation error, so the user
 				// can swap discs either way.
-				Disc.Eject();
+				burner.TrayEject();
 			}
 			else
 			{
-				Disc.Eject();
+				burner.TrayEject();
 				// The error key is resolved to a localized message only when thrown.
 				throw new ApplicationException(LocManager.GetString(err));
 			}

@@ -331,8 +331,8 @@ namespace ValnoRa.DiLand.Library.Jobs
 
             LanrenexWorkflowDetails details = workflow.ParseDetails();
             // A square format counts as vertical, because the test is strictly greater than.
-            ProductOrientation orientation = workflow.DimW > workflow.DimH ? ProductOrientation.Horizontal : ProductOrientation.Vertical;
-            GadgetProductOrientation gadgetOrientation = workflow.DimW > workflow.DimH ? GadgetProductOrientation.Horizontal : GadgetProductOrientation.Vertical;
+            ProductOrientation orientation = workflow.DimW > workflow.DimH ? ProductOrientation.Horizontally : ProductOrientation.Vertically;
+            GadgetProductOrientation gadgetOrientation = workflow.DimW > workflow.DimH ? GadgetProductOrientation.Horizontally : GadgetProductOrientation.Vertically;
 
             switch (workflow.WizardName.ToUpper())
             {
@@ -472,7 +472,7 @@ namespace ValnoRa.DiLand.Library.Jobs
 
                     return new FoldedCardProduct(session)
                            {
-                               OpeningOrientation = gcOpening ? ProductOrientation.Vertical : ProductOrientation.Horizontal
+                               OpeningOrientation = gcOpening ? ProductOrientation.Vertically : ProductOrientation.Horizontally
                            };
 
                 default:
@@ -627,7 +627,7 @@ namespace ValnoRa.DiLand.Library.Jobs
 
             foreach (LanrenexShopFormat shopFormat in w.ShopFormats)
             {
-                ProductPriceType priceType = p.SupportsPricesPerOrderLine == true ? ProductPriceType.PerOrderLineOrTab : ProductPriceType.PerDocument;
+                ProductPriceType priceType = p.SupportsPricesPerOrderLine == true ? ProductPriceType.PerOrderLineQuantity : ProductPriceType.PerPageQuantity;
                 
                 prices.Add(new ProductPrice(p.UnitOfWork)
                            {

@@ -11,7 +11,6 @@ using ValnoRa.DiLand.WebReferences;
 using System.Net;
 using ValnoRa.Base.Utils;
 using Rebex.Net;
-using Rebex.IO.FileTransfer;
 using ValnoRa.Base;
 
 namespace ValnoRa.DiLand.Library.Jobs

@@ -344,7 +344,7 @@ namespace ValnoRa.DiLand.Library.Jobs
 
             // Only the first family name of each font is written. First() throws for a font that
             // has no family names.
-            var fontFamilies = DiLandRepository.Current.GetFontsByProductLibrary().Select(x => x.FamilyNames.First().Value).ToArray();
+            var fontFamilies = DiLandRepository.Current.GetFontsByProductLibrary(this.ProductLibrary).Select(x => x.FamilyNames.First().Value).ToArray();
             System.IO.File.WriteAllLines(file.FullName, fontFamilies);
         }
 
@@ -441,7 +441,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                         file.Extension.Equals(".jpg", StringComparison.OrdinalIgnoreCase))
                     {
                         using (var image = ImagingUtils.OpenResizedImage(file.FullName, new System.Windows.Size(1000, 1000),
-                                                                  ImageDecodeResizeMode.Fit))
+                                                                  ImageDecodeResizeMode.Inner))
                         {
                             image.Save(file.FullName, ImageFileFormat.Jpeg, 90);
                         }

@@ -6,6 +6,7 @@ using System.Windows;
 using System.Xml.Linq;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.IO;
+using ValnoRa.Base;
 using ValnoRa.Base.Jobs;
 using ValnoRa.Base.Utils;
 using ValnoRa.ZenmeNix.Flexy;

@@ -5,6 +5,7 @@ using System.Xml;
 using DevExpress.Xpo;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.Lannelix;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.OrderManagerLanrenex;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Jobs;
 

@@ -707,12 +707,12 @@ namespace ValnoRa.DiLand.Library.Jobs
         {
             DirectoryInfoEx defaultDirInTmp = tmpDir.GetChildDirectory("Default");
 
-            DirectoryInfoEx[] dirs = defaultDirInTmp.GetDirectories("*");
+            var dirs = defaultDirInTmp.GetDirectories("*");
             foreach (DirectoryInfoEx dir in dirs)
             {
                 dir.CopyTo(DiLandRepository.Current.Directory.GetChildDirectory(dir.Name).FullName);
             }
-            FileInfoEx[] files = defaultDirInTmp.GetFiles("*");
+            var files = defaultDirInTmp.GetFiles("*");
             foreach (FileInfoEx file in files)
             {
                 file.CopyTo(DiLandRepository.Current.Directory.GetChildFile(file.Name).FullName, true);
@@ -1165,8 +1165,8 @@ namespace ValnoRa.DiLand.Library.Jobs
                             g.SpecialPresentationCategory = parentCategory.SpecialPresentationCategory;
                             g.Description = iniReader.ReadString("Data", "Description", string.Empty);
                             g.Orientation = outputProfileChannel.WidthInMm > outputProfileChannel.HeightInMm
-                                                ? GadgetProductOrientation.Landscape
-                                                : GadgetProductOrientation.Portrait;
+                                                ? GadgetProductOrientation.Horizontally
+                                                : GadgetProductOrientation.Vertically;
                             g.Icon = DiLandRepository.Current.CopyToResourcesAndGetFileNameOrNull(dir.GetChildFile("Icon.png"));
 
                             g.DefaultOutputProfileChannel = outputProfileChannel;
@@ -1261,7 +1261,7 @@ namespace ValnoRa.DiLand.Library.Jobs
 
                             g.Description = iniReader.ReadString("Data", "Description", string.Empty);
 
-                            g.Orientation = outputProfileChannel.WidthInMm > outputProfileChannel.HeightInMm ? GadgetProductOrientation.Landscape : GadgetProductOrientation.Portrait;
+                            g.Orientation = outputProfileChannel.WidthInMm > outputProfileChannel.HeightInMm ? GadgetProductOrientation.Horizontally : GadgetProductOrientation.Vertically;
                             g.Icon = DiLandRepository.Current.CopyToResourcesAndGetFileNameOrNull(dir.GetChildFile("Icon.png"));
 
                             g.DefaultOutputProfileChannel = outputProfileChannel;
@@ -1601,7 +1601,7 @@ namespace ValnoRa.DiLand.Library.Jobs
 
                 if (endUserVisibility.Prices.Count == 0)
                 {
-                    ProductPriceType priceType = product.SupportsPricesPerOrderLine ? ProductPriceType.ByOrder : ProductPriceType.ByProduct;
+                    ProductPriceType priceType = product.SupportsPricesPerOrderLine ? ProductPriceType.PerOrderLineQuantity : ProductPriceType.PerPageQuantity;
 
                     endUserVisibility.Prices.Add(new ProductPrice(product.Session)
                     {

@@ -22,8 +22,8 @@ namespace ValnoRa.DiLand.Library.Jobs
 		/// </summary>
 		protected override void CheckOrderTransferability(TransferOrder order)
 		{
-			double size = order.Directory.GetLength(FileSystemLengthUnit.MegaByte);
-			double available = IOUtils.GetDiskFreeSpace(this.destinationDirectory.Root, FileSystemLengthUnit.MegaByte);
+			double size = order.Directory.GetLength(FileSystemLengthUnit.MegaBytes);
+			double available = IOUtils.GetDiskFreeSpace(this.destinationDirectory.Root, FileSystemLengthUnit.MegaBytes);
 			if (size > available)
 			{
 				throw new ApplicationException("Spazio sul disco insufficiente");
@@ -73,7 +73,7 @@ namespace ValnoRa.DiLand.Library.Jobs
 					file.CopyTo(dest.FullName, true);
 				}
 				// Progress is in kilobytes; e.g. a 2.6 MB file adds about 2662.
-				int fileSize = Convert.ToInt32(file.GetLength(FileSystemLengthUnit.KiloByte));
+				int fileSize = Convert.ToInt32(file.GetLength(FileSystemLengthUnit.KiloBytes));
 				this.IncrementProgressValue(fileSize);
 			}
 

@@ -30,7 +30,7 @@ namespace ValnoRa.DiLand.Library.Jobs
 			{
 				foreach (var transferOrder in GetTransferibleOrders(uow))
 				{
-					CheckStatus(canPause: true);
+					CheckStatus(true);
 					try
 					{
 						CheckOrderTransferability(transferOrder);

@@ -74,13 +74,13 @@ namespace ValnoRa.DiLand.Library.Jobs
                     // as 102 by 82 at one unit left of and above the cursor.
                     var flexyImage = new FlexyImage(page, null)
                     {
-                        X = currentLeft - 1,
-                        Y = currentTop - 1,
-                        Width = width + 2,
-                        Height = height + 2,
+                        X = (int)(currentLeft - 1),
+                        Y = (int)(currentTop - 1),
+                        Width = (int)(width + 2),
+                        Height = (int)(height + 2),
                         ImageRefId = image.FlexyImageRefId,
                         ImageSource = FlexyImageSource.OrderLine,
-                        StretchMode = image.ApplyCrop ? FlexyImageStretchMode.None : FlexyImageStretchMode.Uniform,
+                        StretchMode = image.ApplyCrop ? ZenmeNix.Flexy.FlexyImageStretchMode.None : ZenmeNix.Flexy.FlexyImageStretchMode.Uniform,
                     };
                     page.Items.Add(flexyImage);
                     // The cursor advances by the unenlarged crop width plus spacing, so

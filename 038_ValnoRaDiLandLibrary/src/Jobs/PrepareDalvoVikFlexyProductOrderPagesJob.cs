@@ -48,7 +48,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                                   {
                                       DefaultLayoutProvider = orderLine.Product.GetFlexyLayoutsProvider(),
                                       DefaultUniformToFill =
-                                          orderLine.Product.FlexyImageStretchMode == FlexyImageStretchMode.UniformToFill,
+                                          orderLine.Product.FlexyImageStretchMode == Domain.FlexyImageStretchMode.UniformToFill,
                                       SafeSize = product.SafeMargin,
                                       BindingAreaRect = new Rect(product.BindingAreaLeft, product.BindingAreaTop, product.BindingAreaWidth, product.BindingAreaHeight),
                                       ImageProvider = new FlexyDiLandImageProvider()
@@ -73,8 +73,8 @@ namespace ValnoRa.DiLand.Library.Jobs
                 pageNo++;
                 var page = new FlexyPage(composition)
                                {
-                                   Width = width,
-                                   Height = height,
+                                   Width = (int)width,
+                                   Height = (int)height,
                                    MemberOfVariablePages = templatePage.IsVariable,
                                    LayoutGroup = templatePage.GetLayoutGroupId(),
                                    IsAutoLayoutApplied = true,
@@ -88,8 +88,8 @@ namespace ValnoRa.DiLand.Library.Jobs
                 // others keep the job's width and height.
                 if (product is MultiPageGiftProduct || product is MultiPartPhotoStandProduct)
                 {
-                    page.Width = pageSize.Width;
-                    page.Height = pageSize.Height;
+                    page.Width = (int)pageSize.Width;
+                    page.Height = (int)pageSize.Height;
                 }
 
                 var flexyLayoutsProvider = templatePage.LayoutsProvider;
@@ -309,7 +309,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                         // under the invariant culture. The 0.5 shift centers the 1-unit-wide line
                         // on the position.
                         var d = double.Parse(images2[i].Replace(",", "."), CultureInfo.InvariantCulture) - 0.5;
-                        var r = new FlexyRectangle(page) { X = d, Y = 0, Width = 1, Height = page.Height, Background = Brushes.Transparent, Stroke = Brushes.DarkGray, StrokeThickness = 0.5, CanMoveAndResize = false, IsHitTestVisible = false };
+                        var r = new FlexyRectangle(page) { X = (int)d, Y = 0, Width = 1, Height = page.Height, Background = Brushes.Transparent, Stroke = Brushes.DarkGray, StrokeThickness = 0.5, CanMoveAndResize = false, IsHitTestVisible = false };
                         page.Items.Add(r);
                     }
                 }
@@ -328,8 +328,8 @@ namespace ValnoRa.DiLand.Library.Jobs
                                    {
                                        CanChangeBackground = false,
                                        CanChangeLayout = false,
-                                       Width = width,
-                                       Height = height,
+                                       Width = (int)width,
+                                       Height = (int)height,
                                        MemberOfVariablePages = false,
                                        IsAutoLayoutApplied = true,
                                        IsDummy = true
@@ -344,8 +344,8 @@ namespace ValnoRa.DiLand.Library.Jobs
             {
                 var page = new FlexyPage(composition)
                                {
-                                   Width = width,
-                                   Height = height,
+                                   Width = (int)width,
+                                   Height = (int)height,
                                    MemberOfVariablePages = false,
                                    IsAutoLayoutApplied = true,
                                    IsDummy = true
@@ -375,10 +375,10 @@ namespace ValnoRa.DiLand.Library.Jobs
                 {
                     ImageRefId = image.FlexyImageRefId,
                     ImageSource = FlexyImageSource.OriginalImageAlways,
-                    X = rect.X,
-                    Y = rect.Y,
-                    Width = rect.Width,
-                    Height = rect.Height
+                    X = (int)rect.X,
+                    Y = (int)rect.Y,
+                    Width = (int)rect.Width,
+                    Height = (int)rect.Height
                 };
                 page.Items.Add(flexyImage);
             }
@@ -421,15 +421,15 @@ namespace ValnoRa.DiLand.Library.Jobs
                     {
                         ImageRefId = image.FlexyImageRefId,
                         ImageSource = FlexyImageSource.OriginalImageAlways,
-                        X = fittedRect.X,
-                        Y = fittedRect.Y,
-                        Width = fittedRect.Width,
-                        Height = fittedRect.Height
+                        X = (int)fittedRect.X,
+                        Y = (int)fittedRect.Y,
+                        Width = (int)fittedRect.Width,
+                        Height = (int)fittedRect.Height
                     };
                     queue.Remove(image);
                     page.Items.Add(flexyImage);
 
-                    if (product.FlexyImageStretchMode == FlexyImageStretchMode.Uniform)
+                    if (product.FlexyImageStretchMode == Domain.FlexyImageStretchMode.Uniform)
                         flexyImage.ApplyUniform();
                     return;
                 }
@@ -467,7 +467,7 @@ namespace ValnoRa.DiLand.Library.Jobs
 
                         layoutImage.Parent = page;
 
-                        if (product.FlexyImageStretchMode == FlexyImageStretchMode.Uniform)
+                        if (product.FlexyImageStretchMode == Domain.FlexyImageStretchMode.Uniform)
                         {
                             layoutImage.ApplyUniform();
                         }
@@ -548,7 +548,7 @@ namespace ValnoRa.DiLand.Library.Jobs
         /// </summary>
         private bool AddImagesToPageUsingLayoutCalculator(FlexyPage page, List<OrderLineImage> images)
         {
-            var layoutPhotos = new List<Flexy.LayoutPhoto>();
+            var layoutPhotos = new List<LayoutPhoto>();
             foreach (var image1 in images)
             {
                 layoutPhotos.Add(new LayoutPhoto
@@ -586,10 +586,10 @@ namespace ValnoRa.DiLand.Library.Jobs
                         {
                             ImageRefId = image.FlexyImageRefId,
                             ImageSource = FlexyImageSource.OriginalImageAlways,
-                            X = rect.X,
-                            Y = rect.Y,
-                            Width = rect.Width,
-                            Height = rect.Height
+                            X = (int)rect.X,
+                            Y = (int)rect.Y,
+                            Width = (int)rect.Width,
+                            Height = (int)rect.Height
                         };
                         page.Items.Add(flexyImage);
                     }
@@ -636,15 +636,15 @@ namespace ValnoRa.DiLand.Library.Jobs
         /// Null images are skipped. maxNoOfGroups limits how many date groups the images are split
         /// into, and the min and max bound the items per group.
         /// </summary>
-        private List<List<GroupableByDateTime<OrderLineImage>>> CreateGroups(List<OrderLineImage> images, int maxNoOfGroups,
+        private List<List<CreateGroupsByDateTime.GroupableByDateTime<OrderLineImage>>> CreateGroups(List<OrderLineImage> images, int maxNoOfGroups,
                                                                              int minNoOfItemsPerPage,
                                                                              int maxNoOfItemsPerPage)
         {
-            var groupable = new List<GroupableByDateTime<OrderLineImage>>();
+            var groupable = new List<CreateGroupsByDateTime.GroupableByDateTime<OrderLineImage>>();
             foreach (var image in images)
             {
                 if (image != null)
-                    groupable.Add(new GroupableByDateTime<OrderLineImage>(image, image.DateTaken));
+                    groupable.Add(new CreateGroupsByDateTime.GroupableByDateTime<OrderLineImage>(image, image.DateTaken));
             }
             return CreateGroupsByDateTime.Execute(groupable, maxNoOfGroups, minNoOfItemsPerPage,
                                                   maxNoOfItemsPerPage);

@@ -45,7 +45,7 @@ namespace ValnoRa.DiLand.Library.Jobs
             int numberOfDaysInImage = numberOfImages / numberOfPages;
             DalvoVikReader reader = DiLandRepository.Current.DalvoVik;
             LanrenexGraphic graphic = reader.GetGraphicByID(this.orderLine.LanrenexGraphicID);
-            List<FlexyPageLayout> templatePages = this.product.GetTemplatePages();
+            TemplatePage[] templatePages = this.product.GetTemplatePages();
             // The page is the page size fitted inside a 500 by 500 box.
             Size safeSize = SizeUtils.GetInnerSize(
                 new Size(this.width, this.height),
@@ -74,10 +74,10 @@ namespace ValnoRa.DiLand.Library.Jobs
                 // wide becomes an image at 90 that is 220 wide.
                 double offset = 10;
 
-                flexyImage.X = left - offset;
-                flexyImage.Y = top - offset;
-                flexyImage.Width = right - left + offset * 2;
-                flexyImage.Height = bottom - top + offset * 2;
+                flexyImage.X = (int)(left - offset);
+                flexyImage.Y = (int)(top - offset);
+                flexyImage.Width = (int)(right - left + offset * 2);
+                flexyImage.Height = (int)(bottom - top + offset * 2);
                 flexyImage.ImageSource = FlexyImageSource.OrderLine;
                 flexyImage.ImageRefId = image.FlexyImageRefId;
                 page.Items.Add(flexyImage);

@@ -72,7 +72,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                 // Photos are matched to boxes by order, so the photo count must be at least the
                 // box count or this indexing throws.
                 OrderLineImage image = images[imageNumber];
-                Rect rect = box.AntRect;
+                var rect = box.AntRect;
                 var windowsRect = new System.Windows.Rect(rect.Left, rect.Top, rect.Width, rect.Height);
                 var pageImageControl = new PageImageControl
                 {

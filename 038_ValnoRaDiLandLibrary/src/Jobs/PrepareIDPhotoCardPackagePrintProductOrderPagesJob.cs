@@ -36,7 +36,7 @@ namespace ValnoRa.DiLand.Library.Jobs
             var flexyComposition = new FlexyComposition
             {
                 DefaultLayoutProvider = orderLine.Product.GetFlexyLayoutsProvider(),
-                DefaultUniformToFill = orderLine.Product.FlexyImageStretchMode == FlexyImageStretchMode.UniformToFill,
+                DefaultUniformToFill = orderLine.Product.FlexyImageStretchMode == Domain.FlexyImageStretchMode.UniformToFill,
                 ImageProvider = new FlexyDiLandImageProvider(null),
                 SupportsShuffle = false
             };
@@ -53,9 +53,9 @@ namespace ValnoRa.DiLand.Library.Jobs
             // composition is saved with no pages.
             while (images.Count > 0)
             {
-                var page = new FlexyPage(flexyComposition) { Width = width, Height = height, MemberOfVariablePages = false, IsAutoLayoutApplied = false, CanChangeBackground = false, CanChangeLayout = false };
+                var page = new FlexyPage(flexyComposition) { Width = (int)width, Height = (int)height, MemberOfVariablePages = false, IsAutoLayoutApplied = false, CanChangeBackground = false, CanChangeLayout = false };
                 flexyComposition.Pages.Add(page);
-                var pageItems = pageLayout.GetContent(new FlexyRect(0, 0, width, height));
+                var pageItems = pageLayout.GetContent(new FlexyRect(0, 0, (int)width, (int)height));
 
                 var nextOrderLineImage = images.First();
                 images.RemoveAt(0);
@@ -71,7 +71,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                         flexyImage.ImageSource = FlexyImageSource.LocalFile;
                         flexyImage.Parent = page;
 
-                        if (product.FlexyImageStretchMode == FlexyImageStretchMode.Uniform)
+                        if (product.FlexyImageStretchMode == Domain.FlexyImageStretchMode.Uniform)
                             flexyImage.ApplyUniform();
                         
                         // A user slot left without an image reference is dropped from the page and

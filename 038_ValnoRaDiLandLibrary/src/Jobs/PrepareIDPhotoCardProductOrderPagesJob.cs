@@ -51,8 +51,8 @@ namespace ValnoRa.DiLand.Library.Jobs {
             var isFirstPage = true;
             foreach (TemplatePage page in templatePages) {
                 var flexyPage = new FlexyPage(composition) {
-                    Width = width,
-                    Height = height,
+                    Width = (int)width,
+                    Height = (int)height,
                     MemberOfVariablePages = page.IsVariable,
                     LayoutGroup = page.GetLayoutGroupId(),
                     IsAutoLayoutApplied = true,
@@ -75,7 +75,7 @@ namespace ValnoRa.DiLand.Library.Jobs {
                         Width = flexyPage.Width,
                         Height = flexyPage.Height,
                         IsHitTestVisible = false,
-                        StretchMode = Flexy.FlexyImageStretchMode.Fill,
+                        StretchMode = ZenmeNix.Flexy.FlexyImageStretchMode.Fill,
                         CanDelete = false,
                         CanMoveAndResize = false
                     };
@@ -93,7 +93,7 @@ namespace ValnoRa.DiLand.Library.Jobs {
                             Y = 0,
                             Width = flexyPage.Width,
                             Height = flexyPage.Height,
-                            StretchMode = Flexy.FlexyImageStretchMode.Fill,
+                            StretchMode = ZenmeNix.Flexy.FlexyImageStretchMode.Fill,
                             CanDelete = false,
                             CanMoveAndResize = false
                         };

@@ -129,7 +129,7 @@ namespace ValnoRa.DiLand.Library.Jobs
 
                             // Images are bound to slots only in this mode; otherwise the layout is
                             // kept without image references.
-                            if (preparationMode == CompositionPreparationMode.AcceptLowResolution)
+                            if (preparationMode == CompositionPreparationMode.Auto)
                             {
                                 image.NumberOfUsages = image.NumberOfUsages + 1;
                                 current.ImageRefId = image.GlobalUniqueId.ToString();
@@ -138,9 +138,9 @@ namespace ValnoRa.DiLand.Library.Jobs
                     }
                 }
                 page.Layout = XamlUtils.ConvertObjectToString(pageLayoutObj);
-                // Only Full pages advance the image index; other fill types consume nothing,
+                // Only Auto pages advance the image index; other fill types consume nothing,
                 // matching GetPlacedImages.
-                if (fillType == PageImagesFillType.Full)
+                if (fillType == PageImagesFillType.Auto)
                     return noOfImages;
             }
             return 0;
@@ -199,7 +199,7 @@ namespace ValnoRa.DiLand.Library.Jobs
             IEnumerable<OrderLineImage> pageImages,
             bool useErrors)
         {
-            ArrayList pageTemplates = new ArrayList(theme.GetLayoutsByNoOfImages(tp.LayoutGroupId, noOfImages));
+            ArrayList pageTemplates = new ArrayList(theme.GetLayoutsByNoOfImages(tp.LayoutGroupId, noOfImages).ToList());
             ArrayList matchingPageTemplates = new ArrayList();
             int orientationHorizontalImages = 0;
             int orientationVerticalImages = 0;
@@ -356,7 +356,7 @@ namespace ValnoRa.DiLand.Library.Jobs
             // layouts.
             for (int i = 0; i < pageIdx; i++)
             {
-                if (pages[i].Page.Images == PageImagesFillType.Full)
+                if (pages[i].Page.Images == PageImagesFillType.Auto)
                 {
                     IProductPageLayout pageTemplateId = pages[i].PageTemplateId;
                     if (pageTemplateId != null)
@@ -406,7 +406,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                         if (!pageInfo.Passed)
                         {
                             pageInfo.Passed = true;
-                            if (pageInfo.Page.Images == PageImagesFillType.Full)
+                            if (pageInfo.Page.Images == PageImagesFillType.Auto)
                             {
                                 int fixedNoOfImages = fixedLayout.NumberOfImages;
                                 isPageTemplateSet = CanInsertNoOfImages(fixedNoOfImages, this.images.Count - placedImages,

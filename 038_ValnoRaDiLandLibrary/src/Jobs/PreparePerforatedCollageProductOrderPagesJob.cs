@@ -46,7 +46,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                                       DefaultLayoutProvider = orderLine.Product.GetFlexyLayoutsProvider(),
                                       DefaultUniformToFill =
                                           orderLine.Product.FlexyImageStretchMode ==
-                                          FlexyImageStretchMode.UniformToFill,
+                                          Domain.FlexyImageStretchMode.UniformToFill,
                                       ImageProvider = new FlexyDiLandImageProvider(null),
                                       SupportsShuffle = false
                                   };
@@ -55,8 +55,8 @@ namespace ValnoRa.DiLand.Library.Jobs
             var pageLayout = layoutsProvider.GetPageLayouts().First();
             var page = new FlexyPage(composition, null)
             {
-                Width = this.width,
-                Height = this.height,
+                Width = (int)this.width,
+                Height = (int)this.height,
                 MemberOfVariablePages = false,
                 IsAutoLayoutApplied = true,
                 CanChangeBackground = false,
@@ -67,7 +67,7 @@ namespace ValnoRa.DiLand.Library.Jobs
 
             // Slots are filled in frame-name order, so the image order follows the frame names,
             // not the layout's own order.
-            var content = pageLayout.GetContent(new FlexyRect(0, 0, this.width, this.height)).OrderBy(x => x.IDPhotoCardGraphicFrameName).ToList();
+            var content = pageLayout.GetContent(new FlexyRect(0, 0, (int)this.width, (int)this.height)).OrderBy(x => x.IDPhotoCardGraphicFrameName).ToList();
             
             foreach (var item in content)
             {
@@ -81,7 +81,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                     image.ImageRefId = userImage.FlexyImageRefId;
                     image.ImageSource = FlexyImageSource.OpenFromId;
                     image.Parent = page;
-                    if(product.FlexyImageStretchMode == FlexyImageStretchMode.Uniform)
+                    if(product.FlexyImageStretchMode == Domain.FlexyImageStretchMode.Uniform)
                     {
                         image.ApplyUniform();
                     }

@@ -87,7 +87,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                 MaxNoOfPages = Math.Max(this.product.MaxNumberOfPages, pages.Count),
                 DefaultLayoutProvider = this.product.GetFlexyLayoutsProvider(),
                 VariablePagesRemainder = this.product.IsCoverPageDouble ? 0 : 1,
-                DefaultUniformToFill = this.product.FlexyImageStretchMode == FlexyImageStretchMode.UniformToFill,
+                DefaultUniformToFill = this.product.FlexyImageStretchMode == Domain.FlexyImageStretchMode.UniformToFill,
                 ImageProvider = new FlexyDiLandImageProvider(null),
                 IsPageNumberingEnabled = this.product.IsPageNumberingEnabled
             };
@@ -249,7 +249,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                             ImageRefId = i1.ImageRefId,
                             CanMoveAndResize = true,
                             CanDelete = true,
-                            Angle = i1.Angle
+                            Angle = (int)i1.Angle
                         };
 
                         if (this.product.QuickBookStyle == QuickBookStyle.Simple)
@@ -258,7 +258,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                             centerImage.CanDelete = false;
                         }
 
-                        if (this.product.FlexyImageStretchMode == FlexyImageStretchMode.Uniform)
+                        if (this.product.FlexyImageStretchMode == Domain.FlexyImageStretchMode.Uniform)
                         {
                             centerImage.ApplyUniform();
                         }
@@ -437,7 +437,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                     if (this.product.QuickBookStyle == QuickBookStyle.Simple)
                     {
                         Rect rectForImage;
-                        if (this.product.FlexyImageStretchMode == FlexyImageStretchMode.Uniform)
+                        if (this.product.FlexyImageStretchMode == Domain.FlexyImageStretchMode.Uniform)
                         {
                             rectForImage = SizeUtils.GetInnerRect(tPage.LayoutArea.ToWindowsRect(), queueImage.FinalSize);
                             this.AddImage(queue.Dequeue(), canvas, rectForImage);
@@ -903,7 +903,7 @@ namespace ValnoRa.DiLand.Library.Jobs
             composition.MaxNoOfPages = this.product.MaxNumberOfPages;
             composition.DefaultLayoutProvider = this.product.GetFlexyLayoutsProvider();
             composition.VariablePagesRemainder = this.product.IsCoverPageDouble ? 0 : 1;
-            composition.DefaultUniformToFill = this.product.FlexyImageStretchMode == FlexyImageStretchMode.UniformToFill;
+            composition.DefaultUniformToFill = this.product.FlexyImageStretchMode == Domain.FlexyImageStretchMode.UniformToFill;
             composition.ImageProvider = new FlexyDiLandImageProvider(null);
 
             var sortedImages = this.images.OrderBy(x => x.Position).ToList();

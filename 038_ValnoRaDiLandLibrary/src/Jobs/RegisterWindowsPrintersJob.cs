@@ -51,7 +51,7 @@ namespace ValnoRa.DiLand.Library.Jobs
 
 
                     var driver = new WindowsPrinterOutputProfile(uow) {Name = printerName, PrinterName = printerName, DpiX = dpiX, DpiY = dpiY};
-                    driver.GenerateChannels();
+                    driver.GenerateChannels(null);
 
                     registeredPrinters++;
 

@@ -46,7 +46,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                             var group = watchFolder.Group ?? string.Empty;
                             var importJob = new ImportEventPhotosJob(unitOfWork, currentEvent, string.Empty, null, watchFolder.Directory, group, currentEvent.DefaultProductForHorizontalPhotos, currentEvent.DefaultFrameForHorizontalPhotos, currentEvent.DefaultProductForVerticalPhotos, currentEvent.DefaultFrameForVerticalPhotos, string.Empty, new List<EventTag>())
                                                {
-                                                   Strategy = watchFolder.DeletePhotosAfterAcquisition ? ImportEventPhotosStrategy.SelfManagedAndMove : ImportEventPhotosStrategy.SelfManaged,
+                                                   Strategy = watchFolder.DeletePhotosAfterAcquisition ? ImportEventPhotosStrategy.ImportAndDelete : ImportEventPhotosStrategy.ImportOnlyNewPhotos,
                                                    Logger = Logger
                                                };
                             var jobExecution = importJob.Execute();

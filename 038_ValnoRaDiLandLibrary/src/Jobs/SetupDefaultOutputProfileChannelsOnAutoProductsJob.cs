@@ -52,7 +52,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                 {
                     // Products set to Manual mode keep their chosen default channel and are never
                     // overwritten by this job.
-                    if (product.OutputProfileChannelMode == ProductOutputProfileChannelMode.Manual) continue; // Task #8492: ho chiesto a un cliente e non e' una feature valida 
+                    if (product.OutputProfileChannelMode == ProductOutputProfileChannelMode.Fixed) continue; // Task #8492: ho chiesto a un cliente e non e' una feature valida 
                     // Without a precomputed automatic channel there is nothing to copy or match,
                     // so the current default is left as it is.
                     if (product.AutoOutputProfileChannel == null) continue;

@@ -40,8 +40,8 @@ namespace ValnoRa.DiLand.Library.Jobs
                     CreateOrderDirectory(orderEnvelope, transferOrder.Directory);
 
                     transferOrder.Status = (settings.RequiresManualConfirmationBeforeOrderTransfer ?
-                                                TransferOrderStatus.WaitingUserConfirmationBeforeTransfer :
-                                                TransferOrderStatus.Created);
+                                                TransferOrderStatus.Suspended :
+                                                TransferOrderStatus.Transferible);
                     transferOrder.UpdateSizeInMB();
                     uow.CommitChanges();
                 }

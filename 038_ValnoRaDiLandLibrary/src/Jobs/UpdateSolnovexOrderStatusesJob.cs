@@ -24,7 +24,7 @@ namespace ValnoRa.DiLand.Library.Jobs
 			{
 				try
 				{
-					SolnovexHelper.UpdateOrderStatus(this.storeId.StoreId, this.storeId.StoreDownloaderKey, this.storeId.Token, this.storeId.Mac, this.storeId.SoftwareLicense, order.SolnovexOrderID, MobileOrderStatus.Processed, null);
+					SolnovexHelper.UpdateOrderStatus(this.storeId.StoreId, this.storeId.StoreDownloaderKey, this.storeId.Token, this.storeId.Mac, this.storeId.SoftwareLicense, int.Parse(order.SolnovexOrderID), MobileOrderStatus.Processed, null);
 					order.IsSolnovexStatusUpdatedOnTheServer = true;
 					// Committing per order keeps each success recorded even if a later order
 					// fails; failures stay unflagged and are retried next run.

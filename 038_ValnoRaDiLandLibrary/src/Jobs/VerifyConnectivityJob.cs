@@ -5,7 +5,7 @@ namespace ValnoRa.DiLand.Library.Jobs
     using System.Linq;
     using Base.Jobs;
     using Domain;
-    using Base.Lang;
+    using static Base.Lang;
 
     public class VerifyConnectivityJob : Job
     {

@@ -117,7 +117,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles
         {
             get
             {
-                return GetCustomPropertyValue<FillImageBehaviour>("FillImageBehaviour", DiLand.Library.Domain.FillImageBehaviour.Crop);
+                return GetCustomPropertyValue<FillImageBehaviour>("FillImageBehaviour", Domain.FillImageBehaviour.Crop);
             }
             set
             {
@@ -132,7 +132,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles
         {
             get
             {
-                return GetCustomPropertyValue<FitImageBehaviour>("FitImageBehaviour", DiLand.Library.Domain.FitImageBehaviour.LeaveOriginal);
+                return GetCustomPropertyValue<FitImageBehaviour>("FitImageBehaviour", Domain.FitImageBehaviour.LeaveOriginal);
             }
             set
             {
@@ -178,15 +178,15 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles
 
             CanReduceImages = true;
             CanEnlargeImages = false;
-            FillImageBehaviour = DiLand.Library.Domain.FillImageBehaviour.Crop;
-            FitImageBehaviour = DiLand.Library.Domain.FitImageBehaviour.LeaveOriginal;
+            FillImageBehaviour = Domain.FillImageBehaviour.Crop;
+            FitImageBehaviour = Domain.FitImageBehaviour.LeaveOriginal;
         }
 
         public override Boolean ApplyWhiteBorders()
         {
             // Only the FitImageBehaviour enum decides this; the ApplyWhiteBordersOnImages flag is
             // not consulted.
-            return FitImageBehaviour == DiLand.Library.Domain.FitImageBehaviour.ApplyWhiteBorders;
+            return FitImageBehaviour == Domain.FitImageBehaviour.ApplyWhiteBorders;
         }
 
         public override Boolean CanEnlarge()

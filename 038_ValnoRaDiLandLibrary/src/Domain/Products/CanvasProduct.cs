@@ -7,6 +7,7 @@ using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library.Controls;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Utils;
+using ValnoRa.ZenmeNix.Flexy;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
@@ -369,7 +370,7 @@ namespace ValnoRa.DiLand.Library.Domain.Products
             }
         }
 
-        protected override Flexy.FlexyRect GetBackgroundArea(int page, double width, double height)
+        protected override FlexyRect GetBackgroundArea(int page, double width, double height)
         {
             // Sizes are truncated to whole units here. The layout area instead rounds with
             // Convert.ToInt32, so the two can differ by one unit for fractional sizes.
@@ -379,7 +380,7 @@ namespace ValnoRa.DiLand.Library.Domain.Products
                 background += (int)BorderSize;
             }
 
-            return new Flexy.FlexyRect(background, background, width - (background * 2), height - (background * 2));
+            return new FlexyRect(background, background, width - (background * 2), height - (background * 2));
         }
 
         protected override PresentationCategory GetDefaultAutoCategory(PresentationCategory root)
@@ -392,12 +393,12 @@ namespace ValnoRa.DiLand.Library.Domain.Products
             return "Canvas.png";
         }
 
-        protected override Flexy.FlexyRect GetLayoutArea(int page, double width, double height)
+        protected override FlexyRect GetLayoutArea(int page, double width, double height)
         {
             // The layout inset adds the rear wrap to both borders. The rear wrap is forced to zero
             // on save when the border is excluded.
             var layoutArea = System.Convert.ToInt32(BorderSize + WhiteBorderSize + RearWrapSize);
-            return new Flexy.FlexyRect(layoutArea, layoutArea, width - (layoutArea * 2), height - (layoutArea * 2));
+            return new FlexyRect(layoutArea, layoutArea, width - (layoutArea * 2), height - (layoutArea * 2));
         }
 
         protected override Size GetDalvoVikPageSize(int pagePosition, OrderLine orderLine = null)

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using DevExpress.Xpo;
 using ValnoRa.Base;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.IO;
 using ValnoRa.ZenmeNix.Flexy;
 

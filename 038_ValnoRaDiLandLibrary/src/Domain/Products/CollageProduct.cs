@@ -33,6 +33,16 @@ namespace ValnoRa.DiLand.Library.Domain.Products
         }
 
         /// <summary>
+        /// The colour the page takes behind the photos (empty: none).
+        /// </summary>
+        [NonPersistent, DomainField("S_Config_Products_Collage_ColorToFillPage", DomainFieldType.Color), Exportable]
+        public string ColorToFillPage
+        {
+            get { return GetCustomPropertyValue("ColorToFillPage", string.Empty); }
+            set { SetCustomPropertyValue("ColorToFillPage", value); }
+        }
+
+        /// <summary>
         /// Spacing is kept in px; the InMm properties convert to and from it and are the fields
         /// shown for editing.
         /// </summary>

@@ -1,4 +1,5 @@
 using DevExpress.Xpo;
+using ValnoRa.Base;
 
 namespace ValnoRa.DiLand.Library.Domain.Products
 {
@@ -32,6 +33,41 @@ namespace ValnoRa.DiLand.Library.Domain.Products
         {
             get { return GetCustomPropertyValue<ProductOrientation>("Orientation", ProductOrientation.Horizontally); }
             set { SetCustomPropertyValue("Orientation", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public double PagePaddingBottomInMm
+        {
+            get { return GetCustomPropertyValue<double>("PagePaddingBottomInMm", 0d); }
+            set { SetCustomPropertyValue("PagePaddingBottomInMm", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public double PagePaddingLeftInMm
+        {
+            get { return GetCustomPropertyValue<double>("PagePaddingLeftInMm", 0d); }
+            set { SetCustomPropertyValue("PagePaddingLeftInMm", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public double PagePaddingRightInMm
+        {
+            get { return GetCustomPropertyValue<double>("PagePaddingRightInMm", 0d); }
+            set { SetCustomPropertyValue("PagePaddingRightInMm", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public double PagePaddingTopInMm
+        {
+            get { return GetCustomPropertyValue<double>("PagePaddingTopInMm", 0d); }
+            set { SetCustomPropertyValue("PagePaddingTopInMm", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public double SpiralBindingSizeInMm
+        {
+            get { return GetCustomPropertyValue<double>("SpiralBindingSizeInMm", 0d); }
+            set { SetCustomPropertyValue("SpiralBindingSizeInMm", value); }
         }
 
         /// <summary>

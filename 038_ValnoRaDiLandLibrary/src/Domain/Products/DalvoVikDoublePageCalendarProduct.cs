@@ -1,5 +1,6 @@
 using DevExpress.Xpo;
 using ValnoRa.Base;
+using ValnoRa.Base.Utils;
 using ValnoRa.ZenmeNix.Flexy;
 using System;
 using System.Windows;
@@ -33,6 +34,56 @@ namespace ValnoRa.DiLand.Library.Domain.Products
 			get { return GetCustomPropertyValue<ProductOrientation>("Orientation", ProductOrientation.Horizontally); }
 			set { SetCustomPropertyValue<ProductOrientation>("Orientation", value); }
 		}
+
+		[NonPersistent]
+		[Exportable]
+		public double PagePaddingBottomInMm
+		{
+			get { return GetCustomPropertyValue<double>("PagePaddingBottomInMm", 0d); }
+			set { SetCustomPropertyValue("PagePaddingBottomInMm", value); }
+		}
+
+		public double PagePaddingBottom { get { return PagePaddingBottomInMm.ConvertMmToPx(); } }
+
+		[NonPersistent]
+		[Exportable]
+		public double PagePaddingLeftInMm
+		{
+			get { return GetCustomPropertyValue<double>("PagePaddingLeftInMm", 0d); }
+			set { SetCustomPropertyValue("PagePaddingLeftInMm", value); }
+		}
+
+		public double PagePaddingLeft { get { return PagePaddingLeftInMm.ConvertMmToPx(); } }
+
+		[NonPersistent]
+		[Exportable]
+		public double PagePaddingRightInMm
+		{
+			get { return GetCustomPropertyValue<double>("PagePaddingRightInMm", 0d); }
+			set { SetCustomPropertyValue("PagePaddingRightInMm", value); }
+		}
+
+		public double PagePaddingRight { get { return PagePaddingRightInMm.ConvertMmToPx(); } }
+
+		[NonPersistent]
+		[Exportable]
+		public double PagePaddingTopInMm
+		{
+			get { return GetCustomPropertyValue<double>("PagePaddingTopInMm", 0d); }
+			set { SetCustomPropertyValue("PagePaddingTopInMm", value); }
+		}
+
+		public double PagePaddingTop { get { return PagePaddingTopInMm.ConvertMmToPx(); } }
+
+		[NonPersistent]
+		[Exportable]
+		public double SpiralBindingSizeInMm
+		{
+			get { return GetCustomPropertyValue<double>("SpiralBindingSizeInMm", 0d); }
+			set { SetCustomPropertyValue("SpiralBindingSizeInMm", value); }
+		}
+
+		public double SpiralBindingSize { get { return SpiralBindingSizeInMm.ConvertMmToPx(); } }
 
 		public override bool SupportsHotFolder
 		{

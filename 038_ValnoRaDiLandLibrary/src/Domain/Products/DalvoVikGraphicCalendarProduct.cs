@@ -66,7 +66,7 @@ namespace ValnoRa.DiLand.Library.Domain.Products
 
         public override FlexyEditPageMode GetDefaultFlexyEditPageMode()
         {
-            return FlexyEditPageMode.Crop;
+            return FlexyEditPageMode.EditCrop;
         }
 
         public override FrameworkElement GetGadgetPreviewElement(OrderLine orderLine, FrameworkElement pageElement, double width, double height)

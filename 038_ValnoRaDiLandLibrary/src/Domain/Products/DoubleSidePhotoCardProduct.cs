@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using DevExpress.Xpo;
 using ValnoRa.Base;
+using static ValnoRa.Base.Lang;
 using ValnoRa.ZenmeNix.Flexy;
 using ValnoRa.DiLand.Library.Controls;
 using System;

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Xml.Linq;
 using ValnoRa.Base;
+using static ValnoRa.Base.Lang;
 using ValnoRa.ZenmeNix.Flexy;
 using DevExpress.Xpo;
 

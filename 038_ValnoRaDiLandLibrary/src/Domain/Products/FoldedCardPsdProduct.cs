@@ -166,10 +166,10 @@ namespace ValnoRa.DiLand.Library.Domain.Products
             var textHeight = lines * page.Height / 14.0;
             var item = new FlexyText(page, (XElement)null)
             {
-                X = page.Width / 2.0,
-                Y = page.Height / 2.0 - textHeight / 2.0,
-                Width = page.Width / 2.0,
-                Height = textHeight,
+                X = (int)(page.Width / 2.0),
+                Y = (int)(page.Height / 2.0 - textHeight / 2.0),
+                Width = (int)(page.Width / 2.0),
+                Height = (int)(textHeight),
                 Value = text,
                 Foreground = Brushes.Black,
                 TextAlignment = TextAlignment.Center

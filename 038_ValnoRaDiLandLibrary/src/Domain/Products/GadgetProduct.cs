@@ -350,7 +350,7 @@ namespace ValnoRa.DiLand.Library.Domain.Products {
 
                 // A variable-size channel fits the original size within the channel's minimum and
                 // maximum, with a 0.05 tolerance.
-                retVal = originalSize.GetVariableSize(this.DefaultOutputProfileChannel.MinHeight, this.DefaultOutputProfileChannel.MaxHeight, this.DefaultOutputProfileChannel.MinWidth, this.DefaultOutputProfileChannel.MaxWidth, 0.05, true);
+                retVal = SizeUtils.GetVariableSize(originalSize, this.DefaultOutputProfileChannel.MinHeight, this.DefaultOutputProfileChannel.MaxHeight, this.DefaultOutputProfileChannel.MinWidth, this.DefaultOutputProfileChannel.MaxWidth, 0.05, true);
             }
             // The forced orientation swaps the sides when needed. For example, 10x15 becomes 15x10
             // for Horizontally, and 15x10 becomes 10x15 for Vertically. Free leaves the size as it
@@ -457,9 +457,9 @@ namespace ValnoRa.DiLand.Library.Domain.Products {
                 }
 
                 return new GiftPositionData {
-                    BackgroundImage = ImagingUtils.GetBitmapImageOrNull(file1.FullName, backgroundLoading: true),
-                    ImageMaskImage = ImagingUtils.GetBitmapImageOrNull(file2.FullName, backgroundLoading: true),
-                    OverlayImage = ImagingUtils.GetBitmapImageOrNull(DiLandRepository.Current.ImagesDirectory.GetChildFile(PreviewOverlay.OrDefault("")).FullName, backgroundLoading: true),
+                    BackgroundImage = ImagingUtils.GetBitmapImageOrNull(file1.FullName, true),
+                    ImageMaskImage = ImagingUtils.GetBitmapImageOrNull(file2.FullName, true),
+                    OverlayImage = ImagingUtils.GetBitmapImageOrNull(DiLandRepository.Current.ImagesDirectory.GetChildFile(PreviewOverlay.OrDefault("")).FullName, true),
                     HolePositionBasedOnBackgroundImage = holePositionBasedOnBackgroundImage
                 };
             } 
@@ -603,6 +603,23 @@ namespace ValnoRa.DiLand.Library.Domain.Products {
             }
 
             return grid;
+        }
+
+        /// <summary>
+        /// With a print template, the template's hole where PostCompose centres the template on
+        /// the channel's page.
+        /// </summary>
+        public override Rect GetPostComposePrintRect() {
+            var channel = DefaultOutputProfileChannel;
+            var file1 = DiLandRepository.Current.ImagesDirectory.GetChildFile(PrintImage.OrDefault(""));
+            if (channel == null || !PrintImage.HasContent() || !file1.Exists) {
+                return base.GetPostComposePrintRect();
+            }
+            var file1Size = ImagingUtils.GetImageSizeInPixel(file1.FullName);
+            Size maxImgSize = new Size(channel.MaxWidthInPixels, channel.MaxHeightInPixels).GetAdjustedSize(file1Size);
+            var hole = ImagingUtils.GetImagePositionInsideFrame(file1.FullName, 255).ToRect();
+            hole.Offset(Convert.ToInt32(maxImgSize.Width / 2 - (int)file1Size.Width / 2), Convert.ToInt32(maxImgSize.Height / 2 - (int)file1Size.Height / 2));
+            return hole;
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ namespace ValnoRa.DiLand.Library.Domain.Products
 {
 	using System.Linq;
 	using ValnoRa.Base;
+	using static ValnoRa.Base.Lang;
 	using ValnoRa.Base.Jobs;
 	using ValnoRa.ZenmeNix.Flexy;
 	using ValnoRa.DiLand.Library.Domain;
@@ -14,6 +15,11 @@ namespace ValnoRa.DiLand.Library.Domain.Products
 	public class IDPhotoCardProduct : CompositionProduct
 	{
 		public IDPhotoCardProduct(Session session) : base(session) { }
+
+		public bool IsDuplex
+		{
+			get { return DefaultOutputProfileChannel != null && DefaultOutputProfileChannel.IsDuplex; }
+		}
 
 		public override bool ComputedVisible
 		{

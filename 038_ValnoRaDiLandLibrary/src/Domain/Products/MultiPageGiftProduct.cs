@@ -1,4 +1,5 @@
 using DevExpress.Xpo;
+using ValnoRa.Base;
 
 namespace ValnoRa.DiLand.Library.Domain.Products
 {
@@ -12,12 +13,6 @@ namespace ValnoRa.DiLand.Library.Domain.Products
         {
         }
 
-        [Association, Aggregated]
-        public XPCollection<MultiPageGiftProductPage> MultiPageGiftProductPages
-        {
-            get { return GetCollection<MultiPageGiftProductPage>("MultiPageGiftProductPages"); }
-        }
-
         [Exportable, NonPersistent]
         public int NumberOfPages
         {
@@ -26,9 +21,9 @@ namespace ValnoRa.DiLand.Library.Domain.Products
         }
 
         [Exportable, NonPersistent]
-        public ProductOrientation Orientation
+        public GadgetProductOrientation Orientation
         {
-            get { return GetCustomPropertyValue<ProductOrientation>("Orientation", ProductOrientation.Horizontally); }
+            get { return GetCustomPropertyValue<GadgetProductOrientation>("Orientation", GadgetProductOrientation.Free); }
             set { SetCustomPropertyValue("Orientation", value); }
         }
 

@@ -878,25 +878,26 @@ namespace ValnoRa.DiLand.Library.Domain.Products
         {
             yield return new ProductCompositionAction("S_Views_EditViewPages_EditPhoto", "EditPhoto", "ModifyPage");
             yield return new ProductCompositionAction("S_Views_EditViewPages_ChangePhoto", "ChangePhoto", "ChangeVis");
-            if (SendPassportPhotosViaEmailEnabled)
+            Settings settings = Settings.GetSettings(Session);
+            if (settings.SendPassportPhotosViaEmailEnabled)
             {
                 ProductCompositionAction productCompositionAction2 = new ProductCompositionAction("E-mail", "SendPassportPhotosViaEmail", "ModifyPage");
                 productCompositionAction2.Highlight = true;
                 yield return productCompositionAction2;
             }
-            if (ArchivePassportPhotosOnUsbEnabled)
+            if (settings.ArchivePassportPhotosOnUsbEnabled)
             {
                 ProductCompositionAction productCompositionAction3 = new ProductCompositionAction("S_Views_EditViewPages_ArchivePassportPhotosOnUsb", "ArchivePassportPhotosOnUsb", "ModifyPage");
                 productCompositionAction3.Highlight = true;
                 yield return productCompositionAction3;
             }
-            if (ANTSEnabled && IsANTSSupported)
+            if (settings.ANTSEnabled && IsANTSSupported)
             {
                 ProductCompositionAction productCompositionAction4 = new ProductCompositionAction("ANTS", "ANTS", "ModifyPage");
                 productCompositionAction4.Highlight = true;
                 yield return productCompositionAction4;
             }
-            if (UKePassportEnabled && IsUKePassportSupported)
+            if (settings.UKePassportEnabled && IsUKePassportSupported)
             {
                 ProductCompositionAction productCompositionAction5 = new ProductCompositionAction("S_Texts_UKePassport", "UKePassport", "ModifyPage");
                 productCompositionAction5.Highlight = true;

@@ -21,6 +21,11 @@ namespace ValnoRa.DiLand.Library.Domain.Products
 	{
 		public PelrilorProduct(Session session) : base(session) { }
 
+		public override ProductCreationMode CreationMode
+		{
+			get { return ProductCreationMode.Photo; }
+		}
+
 		[NonPersistent]
 		[Exportable]
 		public double Diameter
@@ -227,7 +232,7 @@ namespace ValnoRa.DiLand.Library.Domain.Products
 					elpPanel.Children.Add(
 						new Image
 						{
-							Source = ImagingUtils.GetBitmapImageOrNull(file.FullName, keepAsTarget: true),
+							Source = ImagingUtils.GetBitmapImageOrNull(file.FullName, true),
 							Width = this.Diameter,
 							Height = this.Diameter
 						});

@@ -74,6 +74,22 @@ namespace ValnoRa.DiLand.Library.Domain.Products {
 	}
 
 	/// <summary>
+	/// The photo album of Calmelio's lab, made of the album pages laid out at PhotoAlbumConsts.Dpi.
+	/// </summary>
+	public class PhotoAlbumProduct : CompositionProduct {
+		public PhotoAlbumProduct(Session session)
+			: base(session) {
+		}
+
+		[Exportable]
+		[DomainField("S_Config_Products_PhotoAlbumPaperType", DomainFieldType.PhotoAlbumPaperType)]
+		public PhotoAlbumPaperType PhotoAlbumPaperType {
+			get { return GetPropertyValue<PhotoAlbumPaperType>("PhotoAlbumPaperType"); }
+			set { SetPropertyValue("PhotoAlbumPaperType", value); }
+		}
+	}
+
+	/// <summary>
 	/// Snap book layout in print pixels at 254 dpi, so the 2120-pixel square inner page measures
 	/// 212 mm.
 	/// </summary>

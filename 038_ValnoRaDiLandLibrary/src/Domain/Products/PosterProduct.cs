@@ -19,6 +19,14 @@ namespace ValnoRa.DiLand.Library.Domain.Products
 		}
 
 		/// <summary>
+		/// Printed on a perforated paper.
+		/// </summary>
+		public bool IsPerforated
+		{
+			get { return PaperMediaType == PaperMediaType.Perfo1 || PaperMediaType == PaperMediaType.Perfo2 || PaperMediaType == PaperMediaType.Perfo3; }
+		}
+
+		/// <summary>
 		/// A perforated poster is shown only if its paper's perforated theme category contains at
 		/// least one theme with ID photo card graphics.
 		/// </summary>

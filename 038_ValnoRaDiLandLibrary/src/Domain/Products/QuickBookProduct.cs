@@ -1,5 +1,8 @@
+using System.Windows;
 using DevExpress.Xpo;
+using ValnoRa.Base;
 using ValnoRa.Base.Utils;
+using ValnoRa.ZenmeNix.Flexy;
 
 namespace ValnoRa.DiLand.Library.Domain.Products
 {
@@ -20,6 +23,41 @@ namespace ValnoRa.DiLand.Library.Domain.Products
         {
             get { return GetCustomPropertyValue<double>("AdditionalCoverSizeInMm", 0d); }
             set { SetCustomPropertyValue("AdditionalCoverSizeInMm", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public double CoverFlipSizeInMm
+        {
+            get { return GetCustomPropertyValue<double>("CoverFlipSizeInMm", 0d); }
+            set { SetCustomPropertyValue("CoverFlipSizeInMm", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public double CoverImageHeightInMm
+        {
+            get { return GetCustomPropertyValue<double>("CoverImageHeightInMm", 0d); }
+            set { SetCustomPropertyValue("CoverImageHeightInMm", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public double CoverImageWidthInMm
+        {
+            get { return GetCustomPropertyValue<double>("CoverImageWidthInMm", 0d); }
+            set { SetCustomPropertyValue("CoverImageWidthInMm", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public double CoverImageXInMm
+        {
+            get { return GetCustomPropertyValue<double>("CoverImageXInMm", 0d); }
+            set { SetCustomPropertyValue("CoverImageXInMm", value); }
+        }
+
+        [Exportable, NonPersistent]
+        public double CoverImageYInMm
+        {
+            get { return GetCustomPropertyValue<double>("CoverImageYInMm", 0d); }
+            set { SetCustomPropertyValue("CoverImageYInMm", value); }
         }
 
         [Exportable, NonPersistent]
@@ -171,6 +209,23 @@ namespace ValnoRa.DiLand.Library.Domain.Products
 
         public double AdditionalCoverSize { get { return AdditionalCoverSizeInMm.ConvertMmToPx(); } }
 
+        /// <summary>
+        /// At most MaxNumberOfPhotosPerPage photos a page; one when it is not set.
+        /// </summary>
+        public int ComputedMaxNumberOfPhotosPerPage { get { return MaxNumberOfPhotosPerPage > 0 ? MaxNumberOfPhotosPerPage : 1; } }
+
+        public int ComputedMinNumberOfPhotosPerPage { get { return System.Math.Min(System.Math.Max(1, MinNumberOfPhotosPerPage), ComputedMaxNumberOfPhotosPerPage); } }
+
+        public double CoverFlipSize { get { return CoverFlipSizeInMm.ConvertMmToPx(); } }
+
+        public double CoverImageHeight { get { return CoverImageHeightInMm.ConvertMmToPx(); } }
+
+        public double CoverImageWidth { get { return CoverImageWidthInMm.ConvertMmToPx(); } }
+
+        public double CoverImageX { get { return CoverImageXInMm.ConvertMmToPx(); } }
+
+        public double CoverImageY { get { return CoverImageYInMm.ConvertMmToPx(); } }
+
         public double PagePaddingBottom { get { return PagePaddingBottomInMm.ConvertMmToPx(); } }
 
         public double PagePaddingLeft { get { return PagePaddingLeftInMm.ConvertMmToPx(); } }
@@ -182,6 +237,87 @@ namespace ValnoRa.DiLand.Library.Domain.Products
         public double TextOnSpineSize { get { return TextOnSpineSizeInMm.ConvertMmToPx(); } }
 
         public double TitleSize { get { return TitleSizeInMm.ConvertMmToPx(); } }
+
+        /// <summary>
+        /// The front of the cover, where its photos go: right of the spine, inside the flap and
+        /// the padding (the whole cover when it is single).
+        /// </summary>
+        public FlexyRect GetCoverLayoutArea(int numberOfPages)
+        {
+            Size size = GetPageSizeByPagePosition(0, numberOfPages);
+            var area = new Rect(0, 0, size.Width, size.Height);
+            if (IsCoverPageDouble)
+            {
+                double spine = GetSpineSizeByNumberOfPages(numberOfPages);
+                area = new Rect((size.Width + spine) / 2, CoverFlipSize, (size.Width - spine) / 2 - CoverFlipSize, size.Height - CoverFlipSize * 2);
+            }
+            area = new Rect(area.X + PagePaddingLeft, area.Y + PagePaddingTop,
+                System.Math.Max(0, area.Width - PagePaddingLeft - PagePaddingRight), System.Math.Max(0, area.Height - PagePaddingTop - PagePaddingBottom));
+            return new FlexyRect(area);
+        }
+
+        /// <summary>
+        /// The creasing lines of the cover, as the Ixvono channel that prints it sets them (none
+        /// on other channels).
+        /// </summary>
+        public QuickBookCreaseConfiguration GetCreaseConfiguration()
+        {
+            var channel = DefaultOutputProfileChannel as OutputProfiles.Ixvono.IxvonoOutputProfileChannel;
+            if (channel == null)
+            {
+                return new QuickBookCreaseConfiguration { CreasePosOfCreaseLine = new int[0] };
+            }
+            return new QuickBookCreaseConfiguration
+            {
+                CreaseNumOfCreaseLine = channel.CreaseNumOfCreaseLine,
+                CreasePosOfCreaseLine = channel.CreasePosOfCreaseLineArray,
+                CreaseNumOfPerPos = channel.CreaseNumOfPerPos,
+                CreasePitchOfPerPos = channel.CreasePitchOfPerPos
+            };
+        }
+
+        /// <summary>
+        /// The left page of a double page (the whole area of a single one).
+        /// </summary>
+        public FlexyRect GetLeftPageLayoutArea(FlexyRect area)
+        {
+            return IsInternalPageDouble ? new FlexyRect(area.X, area.Y, area.Width / 2, area.Height) : area;
+        }
+
+        /// <summary>
+        /// The cover (0, its spine as wide as numberOfPages ask) or an internal page: the internal
+        /// page size when set, else the channel's; double pages are twice as wide, the cover adds
+        /// the spine, the flaps and the additional size on every side.
+        /// </summary>
+        public Size GetPageSizeByPagePosition(int position, int numberOfPages = 0)
+        {
+            Size page = InternalPageWidthInMm > 0 && InternalPageHeightInMm > 0
+                ? new Size(InternalPageWidthInMm.ConvertMmToPx(), InternalPageHeightInMm.ConvertMmToPx())
+                : GetPageSize(null, 1);
+            if (position != 0 || !HasCoverPage)
+            {
+                return IsInternalPageDouble ? new Size(page.Width * 2, page.Height) : page;
+            }
+            if (!IsCoverPageDouble)
+            {
+                return new Size(page.Width + AdditionalCoverSize * 2, page.Height + AdditionalCoverSize * 2);
+            }
+            return new Size(page.Width * 2 + GetSpineSizeByNumberOfPages(numberOfPages) + (CoverFlipSize + AdditionalCoverSize) * 2,
+                page.Height + (CoverFlipSize + AdditionalCoverSize) * 2);
+        }
+
+        public FlexyRect GetRightPageLayoutArea(FlexyRect area)
+        {
+            return IsInternalPageDouble ? new FlexyRect(area.X + area.Width / 2, area.Y, area.Width - area.Width / 2, area.Height) : area;
+        }
+
+        /// <summary>
+        /// The spine: its fixed size and its size per page.
+        /// </summary>
+        public double GetSpineSizeByNumberOfPages(int numberOfPages)
+        {
+            return (SpineFixSizeInMm + SpineSizePerPageInMm * numberOfPages).ConvertMmToPx();
+        }
 
         public override Range<int> GetRangeOfAvailablePagesPerOrderLine()
         {

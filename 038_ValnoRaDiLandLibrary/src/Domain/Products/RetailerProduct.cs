@@ -18,6 +18,16 @@ namespace ValnoRa.DiLand.Library.Domain.Products
 		{
 		}
 
+		/// <summary>
+		/// The product's id on the retailer's server.
+		/// </summary>
+		[Indexed]
+		public string RetailerServerProductReplicationId
+		{
+			get { return GetPropertyValue<string>("RetailerServerProductReplicationId"); }
+			set { SetPropertyValue("RetailerServerProductReplicationId", value); }
+		}
+
 		[Exportable, NonPersistent]
 		public string StorageData
 		{

@@ -624,7 +624,7 @@ namespace ValnoRa.DiLand.Library.Domain.Products
                                                                            SafeSize = this.product.SafeMargin
                                                                        };
 
-                DiLand.Library.Domain.Settings settings = DiLandRepository.Current.DalvoVik;
+                var settings = DiLandRepository.Current.DalvoVik;
 
                 Int32 itemsPerPage = product.Rows * product.Columns;
                 // Pages needed, rounded up. For example 14 photos at 6 per page give 3 pages. No
@@ -739,10 +739,10 @@ namespace ValnoRa.DiLand.Library.Domain.Products
                             // mode.
                             FlexyRectangle cuttingLine = new FlexyRectangle(page, null)
                                                              {
-                                                                 X = x,
-                                                                 Y = y,
-                                                                 Width = itemWidth,
-                                                                 Height = itemHeight,
+                                                                 X = (int)(x),
+                                                                 Y = (int)(y),
+                                                                 Width = (int)(itemWidth),
+                                                                 Height = (int)(itemHeight),
                                                                  Background = Brushes.Transparent,
                                                                  Stroke = Brushes.Black,
                                                                  StrokeThickness = 0.5,
@@ -773,13 +773,13 @@ namespace ValnoRa.DiLand.Library.Domain.Products
 
                             FlexyImage img = new FlexyImage(page, null)
                                                  {
-                                                     X = cuttingLine.X + paddingLeft,
-                                                     Y = cuttingLine.Y + paddingTop,
-                                                     Width = product.ImageWidth,
-                                                     Height = product.ImageHeight,
+                                                     X = (int)(cuttingLine.X + paddingLeft),
+                                                     Y = (int)(cuttingLine.Y + paddingTop),
+                                                     Width = (int)(product.ImageWidth),
+                                                     Height = (int)(product.ImageHeight),
                                                      ImageRefId = image.FlexyImageRefId,
                                                      ImageSource = FlexyImageSource.FlexyImageRef,
-                                                     StretchMode = image.ApplyCrop ? FlexyImageStretchMode.Fill : FlexyImageStretchMode.Uniform
+                                                     StretchMode = image.ApplyCrop ? ValnoRa.ZenmeNix.Flexy.FlexyImageStretchMode.Fill : ValnoRa.ZenmeNix.Flexy.FlexyImageStretchMode.Uniform
                                                  };
 
                             page.Items.Add(img);
@@ -798,10 +798,10 @@ namespace ValnoRa.DiLand.Library.Domain.Products
                         {
                             FlexyRectangle cuttingLine = new FlexyRectangle(page, null)
                                                              {
-                                                                 X = compositionRange.X,
-                                                                 Y = compositionRange.Y + (i * stepHeight),
-                                                                 Width = compositionRange.Width,
-                                                                 Height = 0.5,
+                                                                 X = (int)(compositionRange.X),
+                                                                 Y = (int)(compositionRange.Y + (i * stepHeight)),
+                                                                 Width = (int)(compositionRange.Width),
+                                                                 Height = 1,
                                                                  Background = Brushes.Transparent,
                                                                  Stroke = Brushes.Black,
                                                                  StrokeThickness = 0.5,
@@ -818,10 +818,10 @@ namespace ValnoRa.DiLand.Library.Domain.Products
                         {
                             FlexyRectangle cuttingLine = new FlexyRectangle(page, null)
                                                              {
-                                                                 X = compositionRange.X + (i * stepWidth),
-                                                                 Y = compositionRange.Y,
-                                                                 Width = 0.5,
-                                                                 Height = compositionRange.Height,
+                                                                 X = (int)(compositionRange.X + (i * stepWidth)),
+                                                                 Y = (int)(compositionRange.Y),
+                                                                 Width = 1,
+                                                                 Height = (int)(compositionRange.Height),
                                                                  Background = Brushes.Transparent,
                                                                  Stroke = Brushes.Black,
                                                                  StrokeThickness = 0.5,

@@ -91,7 +91,7 @@ namespace ValnoRa.DiLand.Library.Jobs.ImportOrdersJobActivities
 								};
 							}
 
-							if (monitoringFolder != null && monitoringFolder.PartialMattePaperType != PartialMattePaperType.None)
+							if (monitoringFolder != null && monitoringFolder.PartialMattePaperType != PartialMattePaperType.Disabled)
 							{
 								order.PartialMattePaperType = DomainHelper.ConvertPartialMattePaperTypeToPaperType(monitoringFolder.PartialMattePaperType);
 							}
@@ -387,7 +387,7 @@ namespace ValnoRa.DiLand.Library.Jobs.ImportOrdersJobActivities
 			try
 			{
 				var productsSupportingHotFolder = DomainHelper.GetAllProducts(session).Where(x => x.SupportsHotFolder).ToList();
-				productsSupportingHotFolder = productsSupportingHotFolder.Where(x => x.OutputProfileChannelMode == OutputProfileChannelMode.Any && x.DefaultOutputProfileChannel != null && x.DefaultOutputProfileChannel.IsAvailable()).ToList();
+				productsSupportingHotFolder = productsSupportingHotFolder.Where(x => x.OutputProfileChannelMode == ProductOutputProfileChannelMode.Fixed && x.DefaultOutputProfileChannel != null && x.DefaultOutputProfileChannel.IsAvailable()).ToList();
 				// Longest names first, so a folder name containing both a long and a shorter
 				// product name resolves to the longer one.
 				return productsSupportingHotFolder.OrderByDescending(x => x.Name.Length).ToList();

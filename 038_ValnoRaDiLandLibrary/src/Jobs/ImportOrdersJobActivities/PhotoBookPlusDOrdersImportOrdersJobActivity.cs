@@ -44,7 +44,7 @@ namespace ValnoRa.DiLand.Library.Jobs.ImportOrdersJobActivities
                 }
                 catch (Exception exc)
                 {
-                    Library.Logger.Error(exc);
+                    Logger.Error(exc);
                 }
             }
         }

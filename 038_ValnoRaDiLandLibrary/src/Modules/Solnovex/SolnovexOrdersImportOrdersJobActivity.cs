@@ -57,7 +57,7 @@ namespace ValnoRa.DiLand.Library.Modules.Solnovex
 												Status = OrderStatus.Completed,
 												Number = model.OrderID,
 												SolnovexBarcode = model.Barcode,
-												SolnovexOrderID = model.OrderID,
+												SolnovexOrderID = model.OrderID.ToString(),
 												SolnovexTotal = model.Total/100,
 												SolnovexSubTotal = model.SubTotal/100,
 												SolnovexProducts = string.Join(", ", (model.OrderItems.Select(x=>x.ProductName)).Distinct())

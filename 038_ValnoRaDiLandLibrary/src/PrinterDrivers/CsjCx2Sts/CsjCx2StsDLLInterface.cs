@@ -16,6 +16,9 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.CsjCx2Sts
         [DllImport("CsjCx2Sts.dll")]
         internal static extern Int32 PortInitialize([MarshalAs(UnmanagedType.LPWStr)] string p);
 
+        [DllImport("CsjCx2Sts.dll", EntryPoint = "GetPrinterPortNum")]
+        internal static extern Int32 GetPrinterPortNum(Int32[] portNums, Int32 size);
+
         [DllImport("CsjCx2Sts.dll", EntryPoint = "GetResolutionV")]
         internal static extern Int32 GetResolutionV( Int32 lPortNum );
 

@@ -838,8 +838,8 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.FujiDE100
             var printResult = (E_PIF_RESULT)DE100NativeMethods.PIF_Print(orderHandle, ref imageData, pParams, (uint)pParams.Length);
             var endOrderResult = (E_PIF_RESULT)DE100NativeMethods.PIF_EndOrder(orderHandle);
 
-            if (startOrderResult == E_PIF_RESULT.ePR_SUCCESS && printResult == E_PIF_RESULT.ePR_SUCCESS
-                && endOrderResult == E_PIF_RESULT.ePR_SUCCESS)
+            if (startOrderResult == E_PIF_RESULT.ePIF_OK && printResult == E_PIF_RESULT.ePIF_OK
+                && endOrderResult == E_PIF_RESULT.ePIF_OK)
             {
                 // The handle is stored before the job is published, so that the order callback can
                 // find the job by its handle.

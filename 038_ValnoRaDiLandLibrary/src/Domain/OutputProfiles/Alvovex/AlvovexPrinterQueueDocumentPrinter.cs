@@ -111,9 +111,9 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Alvovex {
                             DomainHelper.FindByReplicationId<Order>(workingSession, newOrder.ReplicationId.ToString());
                             newOrder.RefreshDryLabStatus(true);
 
-                            Logger.Info("DryLabStatus", LogParams.Add("Order", newOrder.NumberOrEnvelope).And("Status", newOrder.DryLabStatus));
+                            Logger.Info("DryLabStatus", LogParams.Add("Order", newOrder.NumberOrEnvelope).And("Status", newOrder.Lines.All(l => l.DryLabStatus == DryLabStatus.Processed)));
 
-                            if (newOrder.DryLabStatus == OrderDryLabStatus.Completed) {
+                            if (newOrder.Lines.All(l => l.DryLabStatus == DryLabStatus.Processed)) {
                                 readyToPrint = true;
                                 break;
                             }
@@ -136,7 +136,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Alvovex {
                         ALVOVEX_PRINTER alvovexPrinter = AlvovexNativeMethods.GetPrinterFromFormat(linkedOutputChannel.Name);
 
                         bool isSizeHorizontal = SizeUtils.IsSizeHorizontal(imageSize);
-                        ALVOVEX_ORIENTATION orientation = isSizeHorizontal ? ALVOVEX_ORIENTATION.ALVOVEX_ORIENTATION_HORIZONTAL : ALVOVEX_ORIENTATION.ALVOVEX_ORIENTATION_VERTICAL;
+                        ALVOVEX_ORIENTATION orientation = isSizeHorizontal ? ALVOVEX_ORIENTATION.ALVOVEX_ORIENTATION_LANDSCAPE : ALVOVEX_ORIENTATION.ALVOVEX_ORIENTATION_PORTRAIT;
 
                         IntPtr alvovexHandle;
                         ALVOVEX_RESULT setCutterConfigResult;

@@ -157,7 +157,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Calmelio
                         {
                             // Only images placed from the order line are printed; any other
                             // sources on the canvas are skipped and left out of the mask.
-                            if (image.PageImageSource == Library.Controls.PageImageSource.OrderLine)
+                            if (image.PageImageSource == PageImageSource.Default)
                             {
                                 CheckStatus(true);
 

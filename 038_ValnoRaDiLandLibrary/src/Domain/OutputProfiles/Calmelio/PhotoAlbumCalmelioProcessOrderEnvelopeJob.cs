@@ -386,7 +386,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Calmelio
 	                    this.CheckStatus(true);
 	                    // Only controls showing an image are exported; other sources get no number
 	                    // and no file.
-	                    if (image.PageImageSource == PageImageSource.Image)
+	                    if (image.PageImageSource == PageImageSource.Default)
 	                    {
 	                        idx++;
 	                        // Number 13 is never given to a photo; it is kept for the label image
@@ -423,7 +423,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Calmelio
 	                        using (IImage imageToSave = orderLineImage.GetImageSourceAsImage(false, size, true, false,
 	                                                                                         cropRect, cropOriginalSize))
 	                        {
-	                            imageToSave.Save(imageFile.FullName, ImageFileFormat.JPEG, 90);
+	                            imageToSave.Save(imageFile.FullName, ImageFileFormat.Jpeg, 90);
 	                            list.Add(new PhotoAlbumPageImage
 	                                         {
 	                                             OnOverlay = false,

@@ -137,7 +137,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.CalmelioBooks
                         doc.SetPageSize(customRectangleSize);
                         doc.NewPage();
 
-                        var bmp = iTextSharp.text.Image.GetInstance(imageToConvert, true);
+                        var bmp = iTextSharp.text.Image.GetInstance(imageToConvert);
                         // The image is anchored at the origin and scaled to the full page, so it
                         // fills the page edge to edge.
                         bmp.SetAbsolutePosition(0, 0);

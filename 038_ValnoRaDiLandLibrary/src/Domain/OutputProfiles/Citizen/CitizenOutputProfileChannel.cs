@@ -1,4 +1,5 @@
 using ValnoRa.Base;
+using static ValnoRa.Base.Lang;
 using ValnoRa.ZenmeNix.Flexy;
 using ValnoRa.DiLand.Interfaces;
 using System;

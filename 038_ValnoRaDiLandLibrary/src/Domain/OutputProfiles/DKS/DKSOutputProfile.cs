@@ -35,10 +35,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.DKS
 			DpiY = 300;
 			// The default destination is a "DKS" folder on the root of the system drive, e.g.
 			// "C:\DKS".
-			Destination = System.IO.Path.Combine(
-				System.IO.Path.GetPathRoot(
-				System.Environment.GetFolderPath(System.Environment.SpecialFolder.System)),
-				"DKS");
+			Destination = System.IO.Path.Combine(ValnoRa.Base.IO.PathUtils.SystemDriveRoot, "DKS");
 			EnableEmbeddedProfile = true;
 		}
 

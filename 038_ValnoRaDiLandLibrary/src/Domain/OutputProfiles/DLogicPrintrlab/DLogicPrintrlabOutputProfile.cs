@@ -24,7 +24,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.DLogicPrintrlab
             Name = "Printrlab";
             CreateTransferOrder = false;
 			// The default folder is "Printrlab" at the root of the system drive.
-			Destination = Path.Combine(Path.GetPathRoot(System.Environment.GetFolderPath(System.Environment.SpecialFolder.System)),"Printrlab");
+			Destination = Path.Combine(PathUtils.SystemDriveRoot,"Printrlab");
             // Channels are built from the fixed size table, since there is no file.
             GenerateChannels(null);
         }

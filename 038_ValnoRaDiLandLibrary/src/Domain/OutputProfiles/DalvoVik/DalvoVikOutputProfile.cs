@@ -66,7 +66,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.DalvoVik
 
             Name = "DalvoVik";
             // The root of the drive that holds the system folder, e.g. "C:\" gives "C:\Minilab".
-            Destination = Path.Combine(Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System)), "Minilab");
+            Destination = Path.Combine(PathUtils.SystemDriveRoot, "Minilab");
             // Each folder level is built from tokens, e.g. date, then order and end user, then
             // product and finish.
             DirectoryTemplate = @"%date%\%order%-%enduser%\%product% %finish%";

@@ -468,7 +468,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.DiLand
         public override ICollection<PaperType> GetPaperTypes()
         {
             List<PaperType> list = new List<PaperType>();
-            List<PaperType> result;
+            ICollection<PaperType> result;
             if (StringUtils.HasContent(this.SupportedPaperTypesAsString))
             {
                 List<string> paperTypes = this.SupportedPaperTypesAsString.ToLowerInvariant().Split(new char[]

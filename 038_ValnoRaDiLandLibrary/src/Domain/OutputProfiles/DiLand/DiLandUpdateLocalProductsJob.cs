@@ -67,7 +67,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.DiLand
 				if (!localDiLandFileToReplace.Exists)
 				{
 					var exportedFileContents = diLandServer.GetExportedFile(serverFileHash);
-					var tempFile = localDiLandFileToReplace.GetTemporary(makeParent: true);
+					var tempFile = localDiLandFileToReplace.GetTemporary();
 					File.WriteAllBytes(tempFile.FullName, exportedFileContents);
 					tempFile.MoveTo(localDiLandFileToReplace.FullName, true);
 				}
@@ -94,7 +94,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.DiLand
 					EnsureInside(workingDir.FullName, destination.FullName);
 					localDiLandFileToReplace.CopyTo(destination.FullName, true);
 				}
-				ReportProgress(jobProgress: ++progressCount, jobProgressMaximum: nodes.Count);
+				ReportProgress(++progressCount, nodes.Count);
 			}
 			// The index hash is written last, so an interrupted run repeats on the next execution.
 			var localDataDir = outputProfile.LocalDirectory.GetChildDirectory("Data");

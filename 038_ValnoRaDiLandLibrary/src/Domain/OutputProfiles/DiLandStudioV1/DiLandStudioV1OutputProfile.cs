@@ -35,7 +35,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.DiLandStudioV1
             this.FitImageBehaviour = FitImageBehaviour.ApplyWhiteBorders;
             // The default orders folder sits at the root of the drive that holds the system
             // folder, e.g. C:\DiLandLocalOrders when the system folder is C:\Windows\system32.
-            this.Destination = System.IO.Path.Combine(System.IO.Path.GetPathRoot(System.Environment.GetFolderPath(System.Environment.SpecialFolder.System)), "DiLandLocalOrders");
+            this.Destination = System.IO.Path.Combine(PathUtils.SystemDriveRoot, "DiLandLocalOrders");
         }
 
         /// <summary>
@@ -109,7 +109,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.DiLandStudioV1
             // With order transfer the Destination field is hidden, because orders are not written
             // to the local folder.
             string writeLocallyFields = (this.SupportsOrderTransfer) ? string.Empty : "Destination,";
-            return base.MinilabTransferOrderFields + writeLocallyFields + "ShopCode,CanReduceImages+CanEnlargeImages,FillImageBehaviour+FitImageBehaviour,RequiresNotes";
+            return MinilabTransferOrderFields + writeLocallyFields + "ShopCode,CanReduceImages+CanEnlargeImages,FillImageBehaviour+FitImageBehaviour,RequiresNotes";
         }
 
         public override string GetFileFilterForChannelsGeneration()

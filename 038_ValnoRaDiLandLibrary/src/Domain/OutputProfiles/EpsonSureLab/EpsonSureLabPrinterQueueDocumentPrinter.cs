@@ -316,7 +316,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab
                         }
                     }
                     imageSizeInPixels = ImagingUtils.GetImageSizeInPixel(file);
-                    decimal totWidthInPixel = Units.MMToPix(magazineWidthInMm, channel.GetDpiX());
+                    decimal totWidthInPixel = Units.MMToPix((decimal)magazineWidthInMm, channel.GetDpiX());
                     // Example at 300 dpi on a 152 mm roll: total is about 1795 px. A 1500 px wide
                     // image gets a 295 px border. In DoubleWhiteBorder mode 295/2 gives 147 px per
                     // side, so 1 px is lost to integer division.

@@ -236,7 +236,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Folder
 
             // The result is a comma-separated field list; a plus appears to place two fields on
             // the same row.
-            return base.MinilabTransferOrderFields + destHideText + "DirectoryTemplate,FileNameTemplate+DuplicateForQuantity,CanReduceImages+CanEnlargeImages,FillImageBehaviour+FitImageBehaviour,UseOriginalFileFormat,RequiresNotes+IncludeTextFileWithOrderDetails,NumberOfDaysBeforeOrdersElimination";
+            return MinilabTransferOrderFields + destHideText + "DirectoryTemplate,FileNameTemplate+DuplicateForQuantity,CanReduceImages+CanEnlargeImages,FillImageBehaviour+FitImageBehaviour,UseOriginalFileFormat,RequiresNotes+IncludeTextFileWithOrderDetails,NumberOfDaysBeforeOrdersElimination";
         }
 
         public OutputProfileChannel GetOrCreateChannel(string name, int heightInMm, int widthInMm)
@@ -293,7 +293,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Folder
 
             // Directory.GetDirectories with AllDirectories scans the whole tree below Destination,
             // so any folder at any depth named like a date is a candidate, not only the top level.
-            var directories = from directory in Directory.GetDirectories(this.Destination, "*.*", SearchOption.AllDirectories)
+            var directories = from directory in System.IO.Directory.GetDirectories(this.Destination, "*.*", SearchOption.AllDirectories)
                               select new DirectoryInfo(directory);
 
 

@@ -39,7 +39,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.HPDesignJet
                 var queuePages = orderLine.GetQueueOfPagesToPrint(false);
                 foreach (OrderPage orderPage in queuePages)
                 {
-                    CheckStatus(ignoreIfDontHaveSmartProcessor: true);
+                    CheckStatus(true);
 
                     FileInfoEx file = orderPage.ComposedFile;
                     // The old composed file is deleted so that Compose writes a new one before the

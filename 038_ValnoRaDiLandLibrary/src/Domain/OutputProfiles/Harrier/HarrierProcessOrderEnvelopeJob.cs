@@ -57,10 +57,10 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Harrier
                 writer.WriteElementString("IsResubmit", "False");
 
                 writer.WriteStartElement("ShippingAddress");
-                // With Shop end-user details the parcel goes to the shop's address while the
+                // With name-only end-user details the parcel goes to the shop's address while the
                 // customer's name and country code are kept; the other branch uses the customer's
                 // own address.
-                if (harrierOutputProfile.EndUserDetails == HarrierOutputProfileEndUserDetails.Shop)
+                if (harrierOutputProfile.EndUserDetails == HarrierEndUserDetails.FirstNameAndLastName)
                 {
                     writer.WriteElementString("Title", string.Empty);
                     writer.WriteElementString("FirstName", order.EndUserFirstName.OrDefault());
@@ -212,7 +212,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Harrier
 
                         var orderPageFile = orderPage.Compose();
 
-                        var img = iTextSharp.text.Image.GetInstance(orderPageFile.FullName, true);
+                        var img = iTextSharp.text.Image.GetInstance(new Uri(orderPageFile.FullName));
                         // The image starts a bleed's width before the trim line at the margin and
                         // is made that much larger on each side, so it runs past the cut.
                         img.SetAbsolutePosition(margin - bleed, margin - bleed);

@@ -243,11 +243,11 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixrevex
         
         // Categories are matched by the "ixrevex-" tag plus the id, so renaming a category in the
         // file updates the existing one rather than duplicating it.
-        var newCategory = root.Children.OfType<PresentationCategory>().FirstOrDefault(x => x.Tag == tag);
+        var newCategory = root.Children.OfType<PresentationCategory>().FirstOrDefault(x => x.ObjectTag == tag);
         if (newCategory == null)
         {
           newCategory = new PresentationCategory(root.Session);
-          newCategory.Tag = tag;
+          newCategory.ObjectTag = tag;
         }
         
         newCategory.Name = title;

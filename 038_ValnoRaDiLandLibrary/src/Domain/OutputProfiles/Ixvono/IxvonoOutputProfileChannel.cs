@@ -307,7 +307,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono {
             get {
                 IxvonoPrinter firstPrinter = GetDefaultPrinters(1).FirstOrDefault();
                 if (firstPrinter != null) {
-                    var deviceIDsForChanging = new[] { Interfaces.Enums.Ixvono.IxvonoDeviceIDs.CXW, Interfaces.Enums.Ixvono.IxvonoDeviceIDs.DS80DUP_DEF, Interfaces.Enums.Ixvono.IxvonoDeviceIDs.DP_DS820DX };
+                    var deviceIDsForChanging = new[] { IxvonoDeviceIDs.CXW, IxvonoDeviceIDs.DS80DUP_DEF, IxvonoDeviceIDs.DP_DS820DX };
                     if (deviceIDsForChanging.Contains(firstPrinter.DeviceID)) {
                         // Only these duplex-capable models support automatic minimum quantity, and
                         // only when more than one image fits on a sheet.
@@ -712,10 +712,10 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono {
                     .Where(x => !x.IsFromTowerController)
                     .Where(x => x.DeviceID != IxvonoDeviceIDs.DP_QW410).ToList();
             }
-            printers = IxvonoHelper.GetAvailablePrintersByMediaSize(registeredPrinters, MediaSize, IsDuplex ? IxvonoPrinterType.Duplex : IxvonoPrinterType.Simplex, IsPanorama, limitOnFirstModel);
-            // Undefined and DS80DUP_DEF both mean no single model is enforced; any other profile
+            printers = IxvonoHelper.GetAvailablePrintersByMediaSize(registeredPrinters, MediaSize, IsDuplex ? IxvonoPrinterType.Duplex : IxvonoPrinterType.SingleSide, IsPanorama, limitOnFirstModel);
+            // DILAND (the unset default) and DS80DUP_DEF both mean no single model is enforced; any other profile
             // printer restricts the list to that device ID.
-            if (outputProfile.Printer != IxvonoDeviceIDs.Undefined && outputProfile.Printer != IxvonoDeviceIDs.DS80DUP_DEF) {
+            if (outputProfile.Printer != IxvonoDeviceIDs.DILAND && outputProfile.Printer != IxvonoDeviceIDs.DS80DUP_DEF) {
                 printers = printers.Where(x => x.DeviceID == outputProfile.Printer).ToList();
             }
             if (IsPanorama) {
@@ -740,7 +740,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono {
                 // Alternative sizes are tried in the helper's order and the first one yielding any
                 // printer wins.
                 foreach (var sizes in IxvonoHelper.GetAlternativeMediaSizesFor(this.MediaSize)) {
-                    printers = IxvonoHelper.GetAvailablePrintersByMediaSize(registeredPrinters, sizes, IsDuplex ? IxvonoPrinterType.Duplex : IxvonoPrinterType.Simplex, IsPanorama, limitOnFirstModel);
+                    printers = IxvonoHelper.GetAvailablePrintersByMediaSize(registeredPrinters, sizes, IsDuplex ? IxvonoPrinterType.Duplex : IxvonoPrinterType.SingleSide, IsPanorama, limitOnFirstModel);
                     if (printers.Count > 0) {
                         break;
                     }
@@ -759,8 +759,8 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono {
                 registeredPrinters.Clear();
                 registeredPrinters.AddRange(fixedPrinters);
             }
-            printers = IxvonoHelper.GetPrintersByMediaSize(registeredPrinters, MediaSize, IsDuplex ? IxvonoPrinterType.Duplex : IxvonoPrinterType.Simplex, IsPanorama, limitOnFirstModel);
-            if (outputProfile.Printer != IxvonoDeviceIDs.Undefined && outputProfile.Printer != IxvonoDeviceIDs.DS80DUP_DEF) {
+            printers = IxvonoHelper.GetPrintersByMediaSize(registeredPrinters, MediaSize, IsDuplex ? IxvonoPrinterType.Duplex : IxvonoPrinterType.SingleSide, IsPanorama, limitOnFirstModel);
+            if (outputProfile.Printer != IxvonoDeviceIDs.DILAND && outputProfile.Printer != IxvonoDeviceIDs.DS80DUP_DEF) {
                 printers = printers.Where(x => x.DeviceID == outputProfile.Printer).ToList();
             }
             if (IsPanorama) {
@@ -776,7 +776,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono {
             }
             if (printers.Count == 0) {
                 foreach (var sizes in IxvonoHelper.GetAlternativeMediaSizesFor(this.MediaSize)) {
-                    printers = IxvonoHelper.GetPrintersByMediaSize(registeredPrinters, sizes, IsDuplex ? IxvonoPrinterType.Duplex : IxvonoPrinterType.Simplex, IsPanorama, limitOnFirstModel);
+                    printers = IxvonoHelper.GetPrintersByMediaSize(registeredPrinters, sizes, IsDuplex ? IxvonoPrinterType.Duplex : IxvonoPrinterType.SingleSide, IsPanorama, limitOnFirstModel);
                     if (printers.Count > 0) {
                         break;
                     }

@@ -1431,12 +1431,12 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
                 }
             }
             // When several rules match, the one with the most images per page wins.
-            ICollection<IxvonoHelper.MediaSizePrintRule> mediaSizePrintRules = IxvonoHelper.GetMediaSizePrintRules(this, includeFineMatte: false);
-            IOrderedEnumerable<IxvonoHelper.MediaSizePrintRule> orderedEnumerable = from x in mediaSizePrintRules
+            ICollection<MediaSizePrintRule> mediaSizePrintRules = IxvonoHelper.GetMediaSizePrintRules(this, includeFineMatte: false);
+            IOrderedEnumerable<MediaSizePrintRule> orderedEnumerable = from x in mediaSizePrintRules
                                                                                  where x.InstalledMediaSize == this.InstalledMediaSize && x.RequiredMediaSize == mediaSize
                                                                                  orderby x.NumberOfImagesPerPage descending
                                                                                  select x;
-            IxvonoHelper.MediaSizePrintRule mediaSizePrintRule = orderedEnumerable.FirstOrDefault();
+            MediaSizePrintRule mediaSizePrintRule = orderedEnumerable.FirstOrDefault();
             if (mediaSizePrintRule == null)
             {
                 return 0;
@@ -1524,8 +1524,8 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
                 }
             }
             int remainingPrints = RemainingPrints;
-            ICollection<IxvonoHelper.MediaSizePrintRule> mediaSizePrintRules = IxvonoHelper.GetMediaSizePrintRules(this, includeFineMatte: false);
-            IxvonoHelper.MediaSizePrintRule mediaSizePrintRule = (from x in mediaSizePrintRules
+            ICollection<MediaSizePrintRule> mediaSizePrintRules = IxvonoHelper.GetMediaSizePrintRules(this, includeFineMatte: false);
+            MediaSizePrintRule mediaSizePrintRule = (from x in mediaSizePrintRules
                                                                where x.InstalledMediaSize == this.InstalledMediaSize && x.RequiredMediaSize == mediaSize
                                                                orderby x.NumberOfImagesPerPage descending
                                                                select x).FirstOrDefault();

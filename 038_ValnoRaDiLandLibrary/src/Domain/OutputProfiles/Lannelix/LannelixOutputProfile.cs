@@ -366,9 +366,9 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Lannelix
         public override bool ThereArePendingTrasferOrders()
         {
             var path = GetDestinationDirectory();
-            if (Directory.Exists(path))
+            if (System.IO.Directory.Exists(path))
             {
-                foreach (var dir in Directory.GetDirectories(path))
+                foreach (var dir in System.IO.Directory.GetDirectories(path))
                 {
                     var orderID = new DirectoryInfo(dir).Name;
                     var trasferredFileInfo = Path.Combine(dir, "Transferred");

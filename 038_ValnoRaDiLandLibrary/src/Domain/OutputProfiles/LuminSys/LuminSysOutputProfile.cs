@@ -481,7 +481,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.LuminSys
                 // does not mix old and new files.
                 destData.SafeDeleteContent();
 
-                foreach (var item in Directory.GetFiles(directory))
+                foreach (var item in System.IO.Directory.GetFiles(directory))
                 {
                     var file = destData.GetChildFile(Path.GetFileName(item));
                     File.Copy(item, file.FullName, true);
@@ -545,8 +545,8 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.LuminSys
 
                 // Sposto l'ordine da In Creazione a Pronto per il trasferimento
                 transferOrder.Status = settings.RequiresManualConfirmationBeforeOrderTransfer
-                                           ? TransferOrderStatus.ReadyForManualTransfer
-                                           : TransferOrderStatus.ReadyForTransfer;
+                                           ? TransferOrderStatus.Suspended
+                                           : TransferOrderStatus.Transferible;
                 transferOrder.UpdateSizeInMB();
                 uow.CommitChanges();
             }

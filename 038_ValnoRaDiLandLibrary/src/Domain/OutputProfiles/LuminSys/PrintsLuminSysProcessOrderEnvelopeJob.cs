@@ -197,7 +197,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.LuminSys
                     );
                 ini.Write("General", "prezzo" + indexFormatted + "reg", str);                
                 
-                ini.Write("TransfReg", orderEnvelope.FixFee.ToString("N", numberFormatInfo));
+                ini.Write("General", "TransfReg", orderEnvelope.FixFee.ToString("N", numberFormatInfo));
             }
 
             // The total is the envelope's own price, not a sum of the line rows.

@@ -148,8 +148,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.LuminSys
             iniReader.Write("General", "prezzo001reg", mainOrderLine);
             iniReader.Write("General", "PagineAggiuntiveReg", additionalPage);
 
-            // This two-argument Write has no section key given, unlike every other call here.
-            iniReader.Write("TransfReg", orderEnvelope.FixFee.ToString("N",numberFormat));
+            iniReader.Write("General", "TransfReg", orderEnvelope.FixFee.ToString("N",numberFormat));
             iniReader.Write("General", "totaleOrdineReg", orderEnvelope.Price.ToString("N", numberFormat));
 
         }

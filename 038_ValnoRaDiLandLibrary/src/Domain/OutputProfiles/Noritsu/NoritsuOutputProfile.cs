@@ -32,7 +32,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Noritsu
 		{
 			get
 			{
-				return GetCustomPropertyValue("Dialect", NoritsuOutputProfileDialect.Noritsu);
+				return GetCustomPropertyValue("Dialect", NoritsuOutputProfileDialect.NoritsuTenbyten);
 			}
 			set
 			{
@@ -45,7 +45,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Noritsu
 		/// </summary>
 		[NonPersistent]
 		[Exportable]
-		[ValnoRa.DiLand.Library.Data.DomainFieldAttribute("S_Config_OutputProfiles_Folder_DirectoryTemplate", ValnoRa.DiLand.Library.Data.DomainFieldType.String)]
+		[DomainField("S_Config_OutputProfiles_Folder_DirectoryTemplate", DomainFieldType.String)]
 		public string DirectoryTemplate
 		{
 			get
@@ -204,15 +204,15 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Noritsu
 		{
 			switch(Dialect)
 			{
-				case (NoritsuOutputProfileDialect.Noritsu):
+				case (NoritsuOutputProfileDialect.NoritsuTenbyten):
 					Name = "Noritsu";
 					// Default destination is a folder at the root of the system drive.
-					Destination = Path.Combine(Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System)), "Noritsu");
+					Destination = Path.Combine(PathUtils.SystemDriveRoot, "Noritsu");
 					break;
 
 				case(NoritsuOutputProfileDialect.SurelabOrderController):
 					Name = "SureLab OrderController";
-					Destination = Path.Combine(Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System)), "SureLab");
+					Destination = Path.Combine(PathUtils.SystemDriveRoot, "SureLab");
 					break;
 
 				default:

@@ -5,7 +5,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Noritsu
 		/// <summary>
 		/// Noritsu is 0 and so is the default dialect.
 		/// </summary>
-		Noritsu,
+		NoritsuTenbyten,
 		SurelabOrderController,
 	}
 }

@@ -1,6 +1,7 @@
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PCSServer {
     using DevExpress.Xpo;
     using ValnoRa.Base;
+    using ValnoRa.Base.IO;
     using ValnoRa.DiLand.Interfaces;
     using System;
     using System.IO;
@@ -70,7 +71,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PCSServer {
             Name = "PCSServer";
             // Defaults to a PCSServer folder at the root of the system drive, for example
             // C:\PCSServer.
-            Destination = Path.Combine(Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System)), "PCSServer");
+            Destination = Path.Combine(PathUtils.SystemDriveRoot, "PCSServer");
         }
         public override bool ApplyWhiteBorders()
         {

@@ -107,7 +107,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PMILab
 		{
 			GadgetProduct product = new GadgetProduct(session)
 			{
-				Orientation = WidthInMm > HeightInMm ? GadgetProductOrientation.Horizontal : GadgetProductOrientation.Vertical
+				Orientation = WidthInMm > HeightInMm ? GadgetProductOrientation.Horizontally : GadgetProductOrientation.Vertically
 			};
 			yield return product;
 		}

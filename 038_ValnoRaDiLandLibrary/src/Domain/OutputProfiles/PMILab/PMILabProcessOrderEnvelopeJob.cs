@@ -103,7 +103,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PMILab
                         {
                             document.NewPage();
                             var file = orderPage.Compose();
-                            var image = iTextSharp.text.Image.GetInstance(file.FullName, true);
+                            var image = iTextSharp.text.Image.GetInstance(file.FullName);
                             // The image starts bleed points outside the trim box and is enlarged
                             // by twice the bleed, so it overruns the trim line by the bleed on
                             // each side.

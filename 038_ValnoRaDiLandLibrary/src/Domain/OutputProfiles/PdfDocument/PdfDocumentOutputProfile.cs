@@ -56,7 +56,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PdfDocument
 			Name = "PDF";
 			// The default destination is a "Pdf" folder at the root of the drive that holds the
 			// system folder.
-			Destination = Path.Combine(Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System)), "Pdf");
+			Destination = Path.Combine(PathUtils.SystemDriveRoot, "Pdf");
 			GenerateChannels(null);
 		}
 
@@ -329,7 +329,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PdfDocument
 
 								documento.NewPage();
 
-								iTextSharp.text.Image image = iTextSharp.text.Image.GetInstance(filePath,true);
+								iTextSharp.text.Image image = iTextSharp.text.Image.GetInstance(filePath);
 
 								// The image is placed at the origin and scaled to exactly the page
 								// size, so it fills the page with no margin.

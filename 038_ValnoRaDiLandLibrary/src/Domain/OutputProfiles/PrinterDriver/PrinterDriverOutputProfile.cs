@@ -455,7 +455,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PrinterDriver
 						printerQueuePrinter.FileNamePattern_TIFFLZW = printerDriver.FileNamePattern_TIFFLZW;
 					}
 					printerQueuePrinter.ResetSizes(connectedPrinter.GetFormatNames());
-					printerQueuePrinter.PrinterDriverRemote = this.IsRemote;
+					printerQueuePrinter.PrinterDriverRemote = this.ProcessRemotely;
 					yield return printerQueuePrinter;
 				}
 			}
@@ -497,7 +497,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PrinterDriver
 
 		public override bool UploadReceipts ()
 		{
-			return UploadReceiptsToKis();
+			return UploadReceiptsToDraveza();
 		}
 
 		/// <summary>

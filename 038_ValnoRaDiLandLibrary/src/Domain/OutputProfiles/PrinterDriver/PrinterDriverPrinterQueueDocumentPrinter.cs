@@ -93,7 +93,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PrinterDriver
 
                 var singlePartialMattePaperType = orderLine.Order.PartialMattePaperType;
                 // A partial matte type set on the product overrides the one set on the order.
-                if (orderLine.Product.PartialMattePaperType != PartialMattePaperType.Unknown)
+                if (orderLine.Product.PartialMattePaperType != PartialMattePaperType.Disabled)
                 {
                     singlePartialMattePaperType = orderLine.Product.PartialMattePaperType.ConvertPartialMattePaperTypeToPaperType();
                 }
@@ -101,9 +101,9 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PrinterDriver
                 var singlePartialMatteImage = (string)null;
                 // A partial matte image is attached only when a paper type is known, the product
                 // uses partial matte and the channel supports it. Otherwise the job gets null.
-                if (singlePartialMattePaperType != PaperType.Unknown && orderLine.Product.PrintsUsingPartialMatte && channel.SupportsPartialMatte)
+                if (singlePartialMattePaperType != PaperType.Undefined && orderLine.Product.PrintsUsingPartialMatte && channel.SupportsPartialMatte)
                 {
-                    var partialMatteFilename = orderLine.Product.GetPartialMatteFileByOrientation(
+                    var partialMatteFilename = channel.GetPartialMatteFileByOrientation(
                         page.OrderPage.GetSingleOrderLineImageInThisPage().Width,
                         page.OrderPage.GetSingleOrderLineImageInThisPage().Height
                     );

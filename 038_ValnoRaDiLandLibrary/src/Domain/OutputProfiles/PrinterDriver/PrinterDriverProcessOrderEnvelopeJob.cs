@@ -23,7 +23,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PrinterDriver
         /// becomes 12, the shares come to 8 and 4, and after the reserved slot is removed they are
         /// 7 and 3.
         /// </summary>
-        public Dictionary<DiLand.Interfaces.PrinterDriverPrinter, int> GetQuantityPerPrinter(
+        public Dictionary<PrinterDriverPrinter, int> GetQuantityPerPrinter(
             int total, 
             string formatId, 
             int minWidthInMm,

@@ -4,6 +4,7 @@ using System.Xml;
 using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.Base.Imaging;
+using ValnoRa.Base.IO;
 using ValnoRa.DiLand.Library.Jobs;
 using System.Xml.Linq;
 using System.Linq;

@@ -190,7 +190,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.QualanexWholesaleLab
             foreach (OrderLine orderLine in orderEnvelope.OrderLinesInThisEnvelope)
             {
                 var orderLineSummary = orderLine.GetSingleOrderLineSummary("en");
-                Domain.Products.Product product = orderLine.Product;
+                Product product = orderLine.Product;
                 String name = product.GetTranslatedString(localeString, "Name", StringUtils.OrDefault(product.Name, ""));
 
                 QualanexWholesaleLabOutputProfileChannel outputProfileChannel = (QualanexWholesaleLabOutputProfileChannel)orderLine.OutputProfileChannel;
@@ -548,7 +548,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.QualanexWholesaleLab
 
                             document.NewPage();
 
-                            IText.Image fileImage = IText.Image.GetInstance(aFile.FullName, true);
+                            IText.Image fileImage = IText.Image.GetInstance(aFile.FullName);
                             // The image starts at the trim offset minus the bleed and is enlarged
                             // by twice the bleed, so the bleed runs past the trim line on every
                             // side.

@@ -6,6 +6,7 @@ using System.Linq;
 
 using DevExpress.Xpo;
 
+using ValnoRa.Base;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Logging;
@@ -147,7 +148,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.QualanexWholesaleLab
 
 						var root = settings.DefaultProductPresentationCategory.GetOrCreateChildrenSpecialPresentationCategory(SpecialPresentationCategory.SLWholesaleLab);
 
-						XPCollection<Product> allProducts = DomainHelper.GetAllProducts(uow);
+						ICollection<Product> allProducts = DomainHelper.GetAllProducts(uow);
 						List<Product> extensionProducts = allProducts.Where(x => x.DefaultOutputProfileChannel is QualanexWholesaleLabOutputProfileChannel).ToList();
 
 						// A null lab list gives a single empty entry, which no product's lab is
@@ -736,7 +737,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.QualanexWholesaleLab
 						using (var img = ImagingUtils.OpenImage(file.FullName))
 						{
 							img.Resize(new System.Windows.Size(500, 500));
-							img.Save(destFile.FullName, ImageFileFormat.Unknown, 90);
+							img.Save(destFile.FullName, ImageFileFormat.Any, 90);
 						}
 					}
 					else
@@ -795,7 +796,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.QualanexWholesaleLab
 							using (var img = ImagingUtils.OpenImage(file.FullName))
 							{
 								img.Resize(new System.Windows.Size(500, 500));
-								img.Save(fileResampled.FullName, ImageFileFormat.Unknown, 90);
+								img.Save(fileResampled.FullName, ImageFileFormat.Any, 90);
 							}
 						}
 						obj.SetIconByFile(fileResampled);

@@ -49,7 +49,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.QualanexWholesaleLabXml
          base.AfterConstruction();
 
          Name = "Qualanex Wholesale Lab Xml";
-         Destination = Path.Combine(Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System)), "WholesaleLab");
+         Destination = Path.Combine(PathUtils.SystemDriveRoot, "WholesaleLab");
       }
 
       public override Boolean ApplyWhiteBorders()

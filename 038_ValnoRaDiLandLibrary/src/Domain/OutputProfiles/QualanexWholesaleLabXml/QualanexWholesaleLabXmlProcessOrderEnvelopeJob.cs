@@ -6,6 +6,7 @@ using System.Xml.Linq;
 using System.Threading;
 using System.Globalization;
 
+using ValnoRa.Base;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Utils;
 

@@ -99,7 +99,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.SelvaLor
 				EnsureInside(decompressedDir.FullName, decompressedDir.GetChildFile(hashOfFile).FullName);
 				if (!localFile.Exists)
 				{
-					CheckStatus(canPause: true);
+					CheckStatus();
 					// Downloads go to a temporary file and are moved into place only after the
 					// hash check, so the cache never holds a partial or wrong file under a hash
 					// name.
@@ -107,7 +107,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.SelvaLor
 					var uri = String.Format(uriPattern, hashOfFile);
 					NetUtils.DownloadFile(uri, tempLocalFile.FullName, (long thisFileReadBytes, long thisFileTotalBytes, int thisFileProgressPercent) =>
 					{
-						this.CheckStatus(canPause: true);
+						this.CheckStatus();
 						if (progressByReadBytes)
 						{
 							var thisFileReadKB = thisFileReadBytes / 1024;

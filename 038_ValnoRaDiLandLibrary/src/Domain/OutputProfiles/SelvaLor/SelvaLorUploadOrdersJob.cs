@@ -38,7 +38,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.SelvaLor
 			UploadDirectory(order.Directory, outputProfile.AccountCode);
 			foreach (var orderDirectory in order.Directory.GetDirectories())
 			{
-				var parameters = new RemoteServiceProxy.RegisterOrderInput
+				var parameters = new ValnoRa.DiLand.WebReferences.RemoteServiceProxy.RegisterOrderInput
 				{
 					Account = outputProfile.AccountCode,
 					UserName = outputProfile.UserName,
@@ -64,7 +64,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.SelvaLor
 			string originalUploadUri = remoteService.GetUploadOrderFileUri();
 			foreach (var subdirectory in directory.GetDirectories())
 			{
-				CheckStatus(canPause: true);
+				CheckStatus();
 				foreach (var file in subdirectory.GetFiles())
 				{
 					// Progress restarts at zero for each file; the HTTP form events then report
@@ -72,7 +72,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.SelvaLor
 					ReportProgress(0, 100);
 					if (!file.IsSystem)
 					{
-						CheckStatus(canPause: true);
+						CheckStatus();
 						var hash = FileUtils.Hash(file.FullName);
 						var order = file.Parent.Name;
 						var filename = file.Name;
@@ -122,7 +122,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.SelvaLor
 			// Lets pause and cancellation be checked during the POST.
 			var action = new Action(() =>
 			{
-				CheckStatus(canPause: true);
+				CheckStatus();
 			});
 			var response = httpForm.Submit(action);
 			// The response is closed before its status code is read; StatusCode stays readable

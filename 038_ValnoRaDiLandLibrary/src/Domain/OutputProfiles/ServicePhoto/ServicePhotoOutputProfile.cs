@@ -1,5 +1,6 @@
 using System;
 using DevExpress.Xpo;
+using ValnoRa.Base.IO;
 using ValnoRa.Base.Jobs;
 using ValnoRa.DiLand.Library.Domain;
 
@@ -37,7 +38,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.ServicePhoto
             base.AfterConstruction();
             Name = "Service Photo Orange";
             // Default destination is a Minilab folder at the root of the system drive.
-            Destination = System.IO.Path.Combine(System.IO.Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System)), "Minilab");
+            Destination = System.IO.Path.Combine(PathUtils.SystemDriveRoot, "Minilab");
             //Minilab images are supposed not to be modified
             CanReduceImages = false;
             CanEnlargeImages = false;

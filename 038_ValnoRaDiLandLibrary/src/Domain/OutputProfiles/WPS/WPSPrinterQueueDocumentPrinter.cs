@@ -94,7 +94,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.WPS
                         var specificDirectory = new DirectoryInfoEx(pageCombine.Directory);
                         // The name is the time down to milliseconds, and GetUniqueChildFile guards
                         // against two drops in the same millisecond.
-                        file.CopyTo(specificDirectory.GetUniqueChildFile(String.Format("{0:HHmmssfff}", DateTime.Now) + ".jpg").FullName);
+                        file.CopyTo(specificDirectory.GetUniqueChildFile(String.Format("{0:HHmmssfff}", DateTime.Now) + ".jpg").FullName, true);
                         foreach (PrinterQueueDocumentPage item in page)
                         {
                             item.Printed = true;

@@ -77,9 +77,9 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Welsalio {
       Name = "Welsalio";
 
       // The defaults sit under a Welsalio folder on the system drive root, e.g. C:\Welsalio\Photo.
-      PhotoDestination = Path.Combine(Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System)), "Welsalio", "Photo");
-      WhiteDestination = Path.Combine(Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System)), "Welsalio", "White");
-      GlossDestination = Path.Combine(Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System)), "Welsalio", "Gloss");
+      PhotoDestination = Path.Combine(PathUtils.SystemDriveRoot, "Welsalio", "Photo");
+      WhiteDestination = Path.Combine(PathUtils.SystemDriveRoot, "Welsalio", "White");
+      GlossDestination = Path.Combine(PathUtils.SystemDriveRoot, "Welsalio", "Gloss");
 
       GenerateChannels(null);
     }

@@ -198,7 +198,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Welsalio {
           using (var document = new iTextSharp.text.Document(pageSize)) {
             using (var writer = pdf.PdfWriter.GetInstance(document, fs)) {
               document.Open();
-              var color = new pdf.PdfSpotColor(spotColorName, new iTextSharp.text.BaseColor(spotColor.R, spotColor.G, spotColor.B));
+              var color = new pdf.PdfSpotColor(spotColorName, 1f, new iTextSharp.text.BaseColor(spotColor.R, spotColor.G, spotColor.B));
               var backContent = writer.DirectContentUnder;
               using (var gloss = (Bitmap)Bitmap.FromFile(imagePath)) {
                 var dict = new Dictionary<System.Drawing.Color, System.Drawing.Color>();
@@ -211,8 +211,8 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Welsalio {
 
                 using (var result = ImagingUtils.ReplaceColors(gloss, dict, System.Drawing.Color.White)) {
 
-                  var factorW = (double)width / gloss.Width;
-                  var factorH = (double)height / gloss.Height;
+                  var factorW = width / gloss.Width;
+                  var factorH = height / gloss.Height;
 
                   // One rectangle per opaque pixel, all added to one path and filled once; the y
                   // term converts image rows (top down) to PDF coordinates (bottom up).
@@ -252,7 +252,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Welsalio {
           using (var writer = pdf.PdfWriter.GetInstance(document, fs)) {
             document.Open();
             document.NewPage();
-            var image = iTextSharp.text.Image.GetInstance(imagePath, true);
+            var image = iTextSharp.text.Image.GetInstance(imagePath);
             image.SetAbsolutePosition(0, 0);
             image.SetDpi((int)dpi, (int)dpi);
             image.ScaleAbsoluteWidth(width);
@@ -286,14 +286,14 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Welsalio {
           using (var document = new iTextSharp.text.Document(pageSize)) {
             using (var writer = pdf.PdfWriter.GetInstance(document, fs)) {
               document.Open();
-              var color = new pdf.PdfSpotColor(spotColorName, new iTextSharp.text.BaseColor(spotColor.R, spotColor.G, spotColor.B));
+              var color = new pdf.PdfSpotColor(spotColorName, 1f, new iTextSharp.text.BaseColor(spotColor.R, spotColor.G, spotColor.B));
               var backContent = writer.DirectContentUnder;
               using (var image = (Bitmap) Bitmap.FromFile(imagePath)) {
                 var dict = new Dictionary<System.Drawing.Color, Func<System.Drawing.Color, bool>>();
                 dict.Add(Color.White, delegate(System.Drawing.Color pixel) { return pixel.A == 255; });
                 using (var result = ImagingUtils.ReplaceColorsByFunctions(image, dict, Color.Transparent)) {
-                  var factorW = (double)width/image.Width;
-                  var factorH = (double)height/image.Height;
+                  var factorW = width / image.Width;
+                  var factorH = height / image.Height;
                   for (int i = 0; i < result.Width; i++) {
                     for (int j = 0; j < result.Height; j++) {
                       if (result.GetPixel(i, j).A == 255) {
@@ -331,7 +331,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Welsalio {
         using (var document = new iTextSharp.text.Document(size)) {
           using (var writer = pdf.PdfWriter.GetInstance(document, fs)) {
             document.Open();
-            var color = new pdf.PdfSpotColor(spotColorName, new iTextSharp.text.BaseColor(spotColor.R, spotColor.G, spotColor.B));
+            var color = new pdf.PdfSpotColor(spotColorName, 1f, new iTextSharp.text.BaseColor(spotColor.R, spotColor.G, spotColor.B));
             var backContent = writer.DirectContentUnder;
             backContent.Rectangle(x, height - y - h, w, h);
             backContent.SetColorFill(color, 1.0f);
@@ -366,7 +366,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Welsalio {
           using (var document = new iTextSharp.text.Document(pageSize)) {
             using (var writer = pdf.PdfWriter.GetInstance(document, fs)) {
               document.Open();
-              var color = new pdf.PdfSpotColor(spotColorName, new iTextSharp.text.BaseColor(spotColor.R, spotColor.G, spotColor.B));
+              var color = new pdf.PdfSpotColor(spotColorName, 1f, new iTextSharp.text.BaseColor(spotColor.R, spotColor.G, spotColor.B));
               var backContent = writer.DirectContentUnder;
               using (var image = (Bitmap)Bitmap.FromFile(imagePath)) {
                 var dict = new Dictionary<System.Drawing.Color, Func<System.Drawing.Color, bool>>();
@@ -378,8 +378,8 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Welsalio {
 
                 using (var result = ImagingUtils.ReplaceColorsByFunctions(image, dict, Color.Transparent)) {
 
-                  var factorW = (double)width / image.Width;
-                  var factorH = (double)height / image.Height;
+                  var factorW = width / image.Width;
+                  var factorH = height / image.Height;
 
                   for (int i = 0; i < result.Width; i++) {
                     for (int j = 0; j < result.Height; j++) {

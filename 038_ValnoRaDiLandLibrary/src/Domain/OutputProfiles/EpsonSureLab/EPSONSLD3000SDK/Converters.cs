@@ -1,5 +1,5 @@
 using System;
-using Header.Struct;
+using static ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EPSONSLD3000SDK.Header.Struct;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EPSONSLD3000SDK
 {

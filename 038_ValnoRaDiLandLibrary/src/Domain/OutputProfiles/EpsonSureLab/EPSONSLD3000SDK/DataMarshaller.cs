@@ -22,7 +22,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EPSONSLD3000
         /// <param name="in_Structure">The class containing the data to be converted.</param>
         public DataMarshaller(Size in_Structure)
         {
-            Header.Struct.SEMLSize SEMLibrarystruct = Converters.KayakConverters.SizeToSEMLSize(in_Structure);
+            Header.Struct.SEMLSize SEMLibrarystruct = KayakConverters.SizeToSEMLSize(in_Structure);
 
             // Marshal.SizeOf gives the unmanaged layout size of the struct, which is the size the
             // SDK reads.
@@ -35,7 +35,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EPSONSLD3000
         /// <param name="in_Structure">The class containing the data to be converted.</param>
         public DataMarshaller(Rect in_Structure)
         {
-            Header.Struct.SEMLRect SEMLibrarystruct = Converters.KayakConverters.RectToSEMLRect(in_Structure);
+            Header.Struct.SEMLRect SEMLibrarystruct = KayakConverters.RectToSEMLRect(in_Structure);
 
             MarshallingPtr = Marshal.AllocHGlobal(Marshal.SizeOf(SEMLibrarystruct));
             Marshal.StructureToPtr(SEMLibrarystruct, MarshallingPtr, true);

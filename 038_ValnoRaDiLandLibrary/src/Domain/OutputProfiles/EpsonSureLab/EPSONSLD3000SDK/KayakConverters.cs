@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using Header.EmlApi;
-using Header.Struct;
+using static ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EPSONSLD3000SDK.Header.Struct;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EPSONSLD3000SDK
 {
@@ -84,10 +84,10 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EPSONSLD3000
                    //プリント面のシステム値を読み取る
                    SysSurface = p2.ePaperKind,
                    //プリント品質の情報を SEMLMediaPropertyのセットをEnum型として単純に格納する
-                   Quality = (((p2.eSupprotInfo & (long)MediaPrintQuality.NORMAL) != 0) ? PrintQuality.STANDARD : PrintQuality.NONE) |
-                        (((p2.eSupprotInfo & (long)MediaPrintQuality.HIGH) != 0) ? PrintQuality.FINE : PrintQuality.NONE),
+                   Quality = (((p2.eSupprotInfo & (long)Header.Enum.EMLMediaSupport.EMLMediaSupport_NormalQuality) != 0) ? PrintQuality.Normal : PrintQuality.Undefined) |
+                        (((p2.eSupprotInfo & (long)Header.Enum.EMLMediaSupport.EMLMediaSupport_HighQuality) != 0) ? PrintQuality.High : PrintQuality.Undefined),
                     //対応裏面印刷情報を bool型として変換し格納する
-                   BackPrint = ((p2.eSupprotInfo & (long)MediaSurfaceFlag.BACK_PRINT1) != 0)
+                   BackPrint = ((p2.eSupprotInfo & (long)Header.Enum.EMLMediaSupport.EMLMediaSupport_BackPrint) != 0)
                 }
                 //このプリント面内でprintqualityが同じ物はSEMLMediaPropertyに存在してuBack_print_kindが異なるエントリが存在するので、どちらか一方を捨てる
                 )
@@ -143,10 +143,10 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EPSONSLD3000
 
             return new PrintingInfo()
             {
-                ReceivedCount = (long)In_sysInfo.nReceivedImageCount,
-                PrintedPage = (long)In_sysInfo.nPrintedPage,
-                ReceivedImageCount = (long)In_sysInfo.nReceivedImageCount,
-                SentImageCount = (long)In_sysInfo.nSentImageCount,
+                ReceivedCount = In_sysInfo.nReceivedImageCount,
+                PrintedPage = In_sysInfo.nPrintedPage,
+                ReceivedImageCount = In_sysInfo.nReceivedImageCount,
+                SentImageCount = In_sysInfo.nSentImageCount,
                 PrintedImageName = In_sysInfo.strPrintedImageName,
                 ProductID = In_sysInfo.strProductID
             };
@@ -184,31 +184,31 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EPSONSLD3000
             // The order sets the priority. Offline (or a status of 0) beats fail, which beats
             // maintenance, then busy, then ready, then printing, when several bits are set.
             if (in_status == (UInt32)0 ||
-                (in_status & (UInt32)YPS30PrinterStatusMask.BIT_OFFLINE) != (uint)0)
+                (in_status & (UInt32)Header.Enum.EMLPrinterState.EMLPrinterState_OffLine) != (uint)0)
             {
                 return PrinterStatus.OffLine;
             }
-            else if ((in_status & (UInt32)YPS30PrinterStatusMask.BIT_FAIL) != (uint)0)
+            else if ((in_status & (UInt32)Header.Enum.EMLPrinterState.EMLPrinterState_EventOccurs) != (uint)0)
             {
                 return PrinterStatus.EventOccurs;
             }
-            else if ((in_status & (UInt32)YPS30PrinterStatusMask.BIT_MAINTENANCE) != (uint)0)
+            else if ((in_status & (UInt32)Header.Enum.EMLPrinterState.EMLPrinterState_Maintaining) != (uint)0)
             {
                 return PrinterStatus.Maintaining;
             }
-            else if ((in_status & (UInt32)YPS30PrinterStatusMask.BIT_BUSY) != (uint)0 ||      //プリンタ動作中
-                     (in_status & (UInt32)YPS30PrinterStatusMask.BIT_WAIT) != (uint)0)        //応答待ち中
+            else if ((in_status & (UInt32)Header.Enum.EMLPrinterState.EMLPrinterState_StartingWork) != (uint)0 ||      //プリンタ動作中
+                     (in_status & (UInt32)Header.Enum.EMLPrinterState.EMLPrinterState_WaitingStartWork) != (uint)0)        //応答待ち中
             {
                 return PrinterStatus.Busy;
             }
-            else if ((in_status & (UInt32)YPS30PrinterStatusMask.BIT_READY) != (uint)0)
+            else if ((in_status & (UInt32)Header.Enum.EMLPrinterState.EMLPrinterState_Printable) != (uint)0)
             {
                 return PrinterStatus.Ready;
             }
-            else if ((in_status & (UInt32)YPS30PrinterStatusMask.BIT_SEND) != (uint)0 ||     //画像送信中
-                     (in_status & (UInt32)YPS30PrinterStatusMask.BIT_PRINT) != (uint)0 ||    //プリント開始済）
-                     (in_status & (UInt32)YPS30PrinterStatusMask.BIT_EXIT) != (uint)0 ||     // プリント終了処理中
-                     (in_status & (UInt32)YPS30PrinterStatusMask.BIT_CANCEL) != (uint)0)
+            else if ((in_status & (UInt32)Header.Enum.EMLPrinterState.EMLPrinterState_ReceivingData) != (uint)0 ||     //画像送信中
+                     (in_status & (UInt32)Header.Enum.EMLPrinterState.EMLPrinterState_Printing) != (uint)0 ||    //プリント開始済）
+                     (in_status & (UInt32)Header.Enum.EMLPrinterState.EMLPrinterState_ClosingWork) != (uint)0 ||     // プリント終了処理中
+                     (in_status & (UInt32)Header.Enum.EMLPrinterState.EMLPrinterState_ForcePrinting) != (uint)0)
             {
                 return PrinterStatus.Printing;
             }
@@ -231,7 +231,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EPSONSLD3000
 					Type = p1.stSetMagazine.nPaperType,
 					Surface = SL_D3000Def.GetSurfaceFromSysID(p1.stSetMagazine.ePaperKind), //プレミアムロールラスター、ジービックス裏打ち紙は（光沢やマット面と違う）値が来る事に注意
 					MmWidth = (int)((Decimal)p1.stSetMagazine.nPaperWidth / RATIO),
-					Source = (p1.ePaperSourceNo & 1) != 0 ? PaperSource.LEFT : PaperSource.RIGHT,
+					Source = (p1.ePaperSourceNo & 1) != 0 ? PaperSource.Front : PaperSource.Rear,
 					InitialPaperRemain = p1.stSetMagazine.nInitialPaperRemain,
 					PaperRemain = p1.stSetMagazine.nPaperRemain,
 					UsedPaperLength = p1.stSetMagazine.nUsedPaperLength,

@@ -350,8 +350,8 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EPSONSLD3000
 
             // The millimetre size is scaled by KayakConverters.RATIO before marshalling; the log
             // shows the scaled value.
-            in_stMmOutputPaper.Width *= KayakConverters.RATIO;
-            in_stMmOutputPaper.Height *= KayakConverters.RATIO;
+            in_stMmOutputPaper.Width *= (double)KayakConverters.RATIO;
+            in_stMmOutputPaper.Height *= (double)KayakConverters.RATIO;
 
             StringBuilder builder = new StringBuilder("Print Log: \n");
             builder.AppendFormat("in_printerID[{0}] \n", in_unPrinterId);

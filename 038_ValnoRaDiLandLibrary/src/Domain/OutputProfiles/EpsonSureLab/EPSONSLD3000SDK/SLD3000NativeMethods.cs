@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using Header.Struct;
+using static ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EPSONSLD3000SDK.Header.Struct;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EPSONSLD3000SDK
 {

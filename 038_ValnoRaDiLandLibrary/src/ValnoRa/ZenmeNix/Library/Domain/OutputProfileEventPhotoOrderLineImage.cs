@@ -3,7 +3,7 @@ using System;
 using System.Windows;
 using DevExpress.Xpo;
 
-namespace ValnoRa.ZenmeNix.Library.Domain {
+namespace ValnoRa.DiLand.Library.Domain {
     [MapInheritance(MapInheritanceType.ParentTable)]
     public class OutputProfileEventPhotoOrderLineImage : OrderLineImage {
 

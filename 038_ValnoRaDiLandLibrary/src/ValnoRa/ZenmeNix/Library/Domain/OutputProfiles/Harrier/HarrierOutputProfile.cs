@@ -7,6 +7,8 @@ using ValnoRa.Base;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Logging;
 using ValnoRa.Base.Utils;
+using ValnoRa.DiLand.Library.Domain.Products;
+using ValnoRa.DiLand.Library.Domain.UploadProfiles;
 
 using DevExpress.Xpo;
 
@@ -15,7 +17,7 @@ using System.Windows;
 using System.Xml;
 using System.Xml.Linq;
 
-namespace ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Harrier
+namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Harrier
 {
     [MapInheritance(MapInheritanceType.ParentTable)]
     [CreableType("KisLab")]
@@ -45,7 +47,7 @@ namespace ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Harrier
             }
         }
 
-        public override bool KisAlwaysPrintTicketOnChannel
+        public override bool DravezaAlwaysPrintTicketOnChannel
         {
             get { return true; }
         }
@@ -283,14 +285,14 @@ namespace ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Harrier
                                                                   {
                                                                       // Equal width and height count as vertical.
                                                                       x.Orientation = (channel.WidthInMm > channel.HeightInMm
-                                                                                           ? GadgetProductOrientation.Horizontal
-                                                                                           : GadgetProductOrientation.Vertical);
+                                                                                           ? GadgetProductOrientation.Horizontally
+                                                                                           : GadgetProductOrientation.Vertically);
                                                                   });
                         IfType<DalvoVikCalendarProduct>(defaultProduct, x =>
                                                                             {
                                                                                 x.Orientation = (channel.WidthInMm>channel.HeightInMm
-                                                                                                     ? ProductOrientation.Horizontal
-                                                                                                     : ProductOrientation.Vertical);
+                                                                                                     ? ProductOrientation.Horizontally
+                                                                                                     : ProductOrientation.Vertically);
                                                                                 x.SpiralBindingSizeInMm = spiralBinding;
                                                                                 // Calendar page padding reuses the channel tolerance
                                                                                 // values.
@@ -302,8 +304,8 @@ namespace ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Harrier
                         IfType<DalvoVikDoublePageCalendarProduct>(defaultProduct, x =>
                                                                                       {
                                                                                           x.Orientation = (channel.WidthInMm > channel.HeightInMm
-                                                                                                               ? ProductOrientation.Horizontal
-                                                                                                               : ProductOrientation.Vertical);
+                                                                                                               ? ProductOrientation.Horizontally
+                                                                                                               : ProductOrientation.Vertically);
                                                                                           x.SpiralBindingSizeInMm = spiralBinding;
                                                                                           x.PagePaddingLeftInMm = tolerance.Left;
                                                                                           x.PagePaddingTopInMm = tolerance.Top;
@@ -417,7 +419,7 @@ namespace ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Harrier
 
         public override bool UploadReceipts()
         {
-            return UploadReceiptsToKis();
+            return UploadReceiptsToDraveza();
         }
 
         protected override void AddSupportedUploadProfileType(Action<Type> add)

@@ -3,8 +3,9 @@ using System.Windows;
 using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.Base.Utils;
+using ValnoRa.DiLand.Library.Domain.Products;
 
-namespace ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Harrier
+namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Harrier
 {
     [MapInheritance(MapInheritanceType.ParentTable)]
     public class HarrierOutputProfileChannel : OutputProfileChannel
@@ -76,7 +77,7 @@ namespace ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Harrier
         protected override System.Collections.Generic.IEnumerable<Product> GenerateDefaultProducts(Session session)
         {
             // Orientation follows the channel size, with a square channel counting as vertical.
-            yield return new GadgetProduct(session) { Orientation = (WidthInMm > HeightInMm ? GadgetProductOrientation.Horizontal : GadgetProductOrientation.Vertical) };
+            yield return new GadgetProduct(session) { Orientation = (WidthInMm > HeightInMm ? GadgetProductOrientation.Horizontally : GadgetProductOrientation.Vertically) };
         }
     }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using DevExpress.Xpo;
 
-namespace ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Konica {
+namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Konica {
 
     [MapInheritance(MapInheritanceType.ParentTable)]
     public class KonicaOutputProfileChannel : OutputProfileChannel {

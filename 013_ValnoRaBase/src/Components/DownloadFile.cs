@@ -1,0 +1,28 @@
+namespace ValnoRa.Base.Components
+{
+	using System;
+
+	/// <summary>
+	/// A file for the <see cref="Downloader"/>: where it comes from, where it goes, and what runs once it is there.
+	/// </summary>
+	public class DownloadFile
+	{
+		public DownloadFile(Uri uri, string destinationFullPath, Action completed)
+		{
+			Uri = uri;
+			DestinationFullPath = destinationFullPath;
+			Completed = completed;
+		}
+
+		public Uri Uri { get; private set; }
+
+		public string DestinationFullPath { get; private set; }
+
+		public Action Completed { get; private set; }
+
+		public override string ToString()
+		{
+			return Uri + " => " + DestinationFullPath;
+		}
+	}
+}

@@ -1,0 +1,316 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using DevExpress.Data.Filtering;
+using DevExpress.Xpo;
+using OfficeOpenXml;
+using ValnoRa.Base;
+using ValnoRa.Base.AtalasoftTools;
+using ValnoRa.Base.IO;
+using ValnoRa.DiLand.Library.DataEngines;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.PdfDocument;
+using ValnoRa.DiLand.Library.Domain.Products;
+using ValnoRa.DiLand.Library.Jobs;
+using ValnoRa.DiLand.Library.Jobs.ImportOrdersJobActivities;
+using Xunit;
+
+namespace DiLandLibrary.Tests
+{
+	/// <summary>
+	/// The jobs (#20) run on a repository or database in a temp folder.
+	/// </summary>
+	[Collection("DiLand domain")]
+	public class JobsTests
+	{
+		static JobsTests()
+		{
+			WpfStandIns.Register();
+		}
+
+		private static string NewFolder()
+		{
+			return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+		}
+
+		private static void UseNewDatabase()
+		{
+			XpoDefault.DataLayer = new SimpleDataLayer(new SQLiteDataEngine(Path.Combine(NewFolder(), "Database.db")).GetDataStore());
+		}
+
+		/// <summary>A repository in a new temp folder, made the current one.</summary>
+		private static DiLandRepository Connect(string folder)
+		{
+			DiLandRepository.Current = new DiLandRepository(Path.Combine(folder, "Data"), Path.Combine(folder, "Cache"));
+			DiLandRepository.Current.Connect(true, true, false);
+			return DiLandRepository.Current;
+		}
+
+		private static void DrawPhoto(string path, int width, int height)
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			using (var bitmap = new Bitmap(width, height))
+				bitmap.Save(path, ImageFormat.Jpeg);
+		}
+
+		private static void Run(ValnoRa.Base.Jobs.Job job)
+		{
+			var execution = job.Execute();
+			Assert.Null(execution.ThrownException);
+		}
+
+		[Fact]
+		public void ExecuteBackupJobCopiesNewAndChangedFilesOnly()
+		{
+			string repository = NewFolder(), backup = Path.Combine(NewFolder(), "Backup");
+			Directory.CreateDirectory(Path.Combine(repository, "Orders", "1"));
+			File.WriteAllText(Path.Combine(repository, "Database.db"), "db1");
+			File.WriteAllText(Path.Combine(repository, "Orders", "1", "photo.jpg"), "photo");
+
+			Run(new ExecuteBackupJob(repository, backup));
+			Assert.Equal("db1", File.ReadAllText(Path.Combine(backup, "Database.db")));
+			Assert.Equal("photo", File.ReadAllText(Path.Combine(backup, "Orders", "1", "photo.jpg")));
+
+			// A file whose time matches is left alone, one whose time differs is copied again.
+			var noon = new DateTime(2020, 1, 1, 12, 0, 0);
+			File.WriteAllText(Path.Combine(backup, "Orders", "1", "photo.jpg"), "kept");
+			File.SetLastWriteTime(Path.Combine(backup, "Orders", "1", "photo.jpg"), noon);
+			File.SetLastWriteTime(Path.Combine(repository, "Orders", "1", "photo.jpg"), noon);
+			File.WriteAllText(Path.Combine(repository, "Database.db"), "db2");
+
+			Run(new ExecuteBackupJob(repository, backup));
+			Assert.Equal("db2", File.ReadAllText(Path.Combine(backup, "Database.db")));
+			Assert.Equal("kept", File.ReadAllText(Path.Combine(backup, "Orders", "1", "photo.jpg")));
+
+			// A repository that is gone is logged, not thrown.
+			Run(new ExecuteBackupJob(Path.Combine(repository, "missing"), backup));
+		}
+
+		[Fact]
+		public void PurgeOrdersJobDeletesTheOrdersPastTheirRetention()
+		{
+			UseNewDatabase();
+			using (var uow = new UnitOfWork())
+			{
+				Func<string, OrderStatus, TimeSpan, Order> add = (name, status, age) => new Order(uow) { EndUserName = name, Status = status, Date = DateTime.Now - age };
+				add("trashed", OrderStatus.Trashed, TimeSpan.FromMinutes(1));
+				add("draft", OrderStatus.Draft, TimeSpan.FromHours(1));
+				add("old draft", OrderStatus.Draft, TimeSpan.FromHours(13));
+				add("old completed", OrderStatus.Completed, TimeSpan.FromDays(10));
+				add("recent completed", OrderStatus.Completed, TimeSpan.FromDays(2));
+				// An envelope not yet sent keeps its order.
+				new OrderEnvelope(uow) { Order = add("unsent completed", OrderStatus.Completed, TimeSpan.FromDays(10)) };
+				add("solnovex completed", OrderStatus.Completed, TimeSpan.FromDays(10)).FromSolnovex = true;
+				uow.CommitChanges();
+			}
+
+			// TimeSpan.MaxValue keeps the completed Solnovex orders.
+			Run(new PurgeOrdersJob(TimeSpan.FromDays(5), TimeSpan.MaxValue));
+
+			using (var uow = new UnitOfWork())
+			{
+				Assert.Equal(new[] { "draft", "recent completed", "solnovex completed", "unsent completed" },
+					new XPCollection<Order>(uow).Select(x => x.EndUserName).OrderBy(x => x).ToArray());
+			}
+		}
+
+		[Fact]
+		public void AutoExportStatsJobWritesAWorkbookPerDayWithThatDaysRecords()
+		{
+			UseNewDatabase();
+			DateTime yesterday = DateTime.Today.AddDays(-1), threeDaysAgo = DateTime.Today.AddDays(-3);
+			using (var uow = new UnitOfWork())
+			{
+				new Stats(uow) { Product = "10x15", Quantity = 3, RegisteredOn = yesterday.AddHours(12) };
+				new Stats(uow) { Product = "13x18", Quantity = 1, RegisteredOn = threeDaysAgo.AddHours(9) };
+				uow.CommitChanges();
+			}
+			string folder = NewFolder();
+			// A workbook already there is not written again.
+			Directory.CreateDirectory(Path.Combine(folder, "Daily"));
+			string existing = Path.Combine(folder, "Daily", "Statistics_Shop_" + DateTime.Today.AddDays(-2).ToString("yyyyMMdd") + ".xlsx");
+			File.WriteAllText(existing, "kept");
+
+			Run(new AutoExportStatsJob("Shop", new DirectoryInfoEx(folder), true, false, false));
+
+			Assert.Equal(7, Directory.GetFiles(Path.Combine(folder, "Daily"), "*.xlsx").Length);
+			Assert.Equal("kept", File.ReadAllText(existing));
+			Func<DateTime, string[]> products = day =>
+			{
+				using (var package = new ExcelPackage(new FileInfo(Path.Combine(folder, "Daily", "Statistics_Shop_" + day.ToString("yyyyMMdd") + ".xlsx"))))
+				{
+					var sheet = package.Workbook.Worksheets["Stats"];
+					int column = Enumerable.Range(1, sheet.Dimension.End.Column).Single(c => (string)sheet.Cells[1, c].Value == "Product");
+					return Enumerable.Range(2, sheet.Dimension.End.Row - 1).Select(r => (string)sheet.Cells[r, column].Value).ToArray();
+				}
+			};
+			Assert.Equal(new[] { "10x15" }, products(yesterday));
+			Assert.Equal(new[] { "13x18" }, products(threeDaysAgo));
+			Assert.Empty(products(DateTime.Today.AddDays(-4)));
+		}
+
+		[Fact]
+		public void FullExportThenImportBringsBackTheDataAndTheFiles()
+		{
+			string folder = NewFolder(), zip = Path.Combine(NewFolder(), "Full.zip");
+			var repository = Connect(folder);
+			string allUsersData = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "AllUsersData");
+			Directory.CreateDirectory(allUsersData);
+			File.WriteAllText(Path.Combine(allUsersData, "Jobs.ini"), "exported");
+			File.WriteAllText(repository.ImagesDirectory.GetChildFile("logo.png").FullName, "logo");
+			using (var uow = new UnitOfWork())
+			{
+				new Order(uow) { EndUserName = "Kept" };
+				uow.CommitChanges();
+			}
+
+			Run(new FullExportDataJob(new FileInfoEx(zip)));
+
+			using (var uow = new UnitOfWork())
+			{
+				new Order(uow) { EndUserName = "Later" };
+				uow.CommitChanges();
+			}
+			File.Delete(repository.ImagesDirectory.GetChildFile("logo.png").FullName);
+			File.WriteAllText(Path.Combine(allUsersData, "Jobs.ini"), "changed");
+			repository.Disconnect();
+
+			Run(new FullImportDataJob(new FileInfoEx(zip)));
+			// The database comes back as Database.db.restore, which the next start puts in place.
+			Connect(folder);
+			using (var uow = new UnitOfWork())
+				Assert.Equal(new[] { "Kept" }, new XPCollection<Order>(uow).Select(x => x.EndUserName));
+			Assert.Equal("logo", File.ReadAllText(DiLandRepository.Current.ImagesDirectory.GetChildFile("logo.png").FullName));
+			Assert.Equal("exported", File.ReadAllText(Path.Combine(allUsersData, "Jobs.ini")));
+			DiLandRepository.Current.Disconnect();
+		}
+
+		[Fact]
+		public void ImportOrdersJobImportsADpofFolderAndAGenericXmlOrder()
+		{
+			string folder = NewFolder(), incoming = Path.Combine(folder, "Incoming");
+			Connect(folder);
+			ServiceManager.AddService(new AtalasoftDotImageImagingService());
+			using (var uow = new UnitOfWork())
+			{
+				new PrintProduct(uow) { Name = "10x15" };
+				uow.CommitChanges();
+			}
+			// A DPOF card: the order number is the folder's, the product and paper (G: glossy) the channel's.
+			DrawPhoto(Path.Combine(incoming, "o0001234", "IMAGE", "a.jpg"), 60, 40);
+			Directory.CreateDirectory(Path.Combine(incoming, "o0001234", "MISC"));
+			File.WriteAllLines(Path.Combine(incoming, "o0001234", "MISC", "AUTPRINT.MRK"), new[] {
+				"[HDR]", "GEN DTM = \"2024:05:16:10:20:30\"", "USR NAM = \"Mario Rossi\"",
+				"[JOB]", "PRT PCH = \"10x15G\"", "PRT QTY = 2", "<IMG SRC = \"../IMAGE/a.jpg\">" });
+			// A GenericXml order whose number is not a number, and one naming a file outside its folder.
+			DrawPhoto(Path.Combine(incoming, "Web42.COM", "b.png"), 30, 50);
+			new XElement("Order", new XAttribute("Number", "W-42"), new XAttribute("EndUserName", "Anna"),
+				new XElement("Line", new XAttribute("Product", "10x15"), new XAttribute("PaperType", "Matte"),
+					new XElement("Page", new XAttribute("FileName", "b.png"), new XAttribute("Quantity", 3)))).Save(Path.Combine(incoming, "Web42.COM", "Order.xml"));
+			DrawPhoto(Path.Combine(incoming, "outside.jpg"), 10, 10);
+			Directory.CreateDirectory(Path.Combine(incoming, "Evil.COM"));
+			new XElement("Order", new XElement("Line", new XAttribute("Product", "10x15"),
+				new XElement("Page", new XAttribute("FileName", "../outside.jpg")))).Save(Path.Combine(incoming, "Evil.COM", "Order.xml"));
+			// The two activities are internal: nothing in the program lists them yet.
+			var activities = new[] { "DPOFOrdersImportOrdersJobActivity", "GenericXmlOrdersImportOrdersJobActivity" }
+				.Select(x => (ImportOrdersJobActivity)Activator.CreateInstance(typeof(ImportOrdersJob).Assembly.GetType("ValnoRa.DiLand.Library.Jobs.ImportOrdersJobActivities." + x), true));
+
+			var execution = new ImportOrdersJob(new[] { new DirectoryInfoEx(incoming, false) }, false, ImportOrdersJobNextOperation.MarkAsImported, () => false, activities).Execute();
+
+			Assert.Null(execution.ThrownException);
+			Assert.Equal(2, execution.CastJobResult<ImportOrdersJobResult>().ImportedOrders.Count);
+			Assert.True(Directory.Exists(Path.Combine(incoming, "o0001234.OLD")));
+			Assert.True(File.Exists(Path.Combine(incoming, "Web42.OLD", "Imported.txt")));
+			Assert.False(File.Exists(Path.Combine(incoming, "Evil.COM", "Imported.txt")));
+			using (var uow = new UnitOfWork())
+			{
+				var dpof = uow.FindObject<Order>(CriteriaOperator.Parse("Number = ?", 1234));
+				Assert.Equal(new object[] { "Mario Rossi", "DPOF", OrderStatus.Completed }, new object[] { dpof.EndUserName, dpof.MediaInput, dpof.Status });
+				var dpofLine = dpof.Lines.Single();
+				var dpofImage = dpofLine.Images.Single();
+				Assert.Equal(new object[] { "10x15", PaperType.Glossy, 2, 60, 40 }, new object[] { dpofLine.Product.Name, dpofLine.PaperType, dpofImage.Quantity, dpofImage.Width, dpofImage.Height });
+				Assert.True(dpof.FullImagesDirectory.GetChildFile("a.jpg").Exists);
+
+				var web = uow.FindObject<Order>(CriteriaOperator.Parse("RawNumber = ?", "W-42"));
+				var webLine = web.Lines.Single();
+				var webImage = webLine.Images.Single();
+				Assert.Equal(new object[] { "Anna", PaperType.Matte, 3, 30, 50 }, new object[] { web.EndUserName, webLine.PaperType, webImage.Quantity, webImage.Width, webImage.Height });
+				Assert.True(web.FullImagesDirectory.GetChildFile("b.jpg").Exists);
+				Assert.Equal(2, new XPCollection<Order>(uow).Count);
+			}
+			DiLandRepository.Current.Disconnect();
+		}
+
+		[Fact]
+		public void ExportProductPricesJobWritesEachProductWithItsPrices()
+		{
+			Connect(NewFolder());
+			using (var uow = new UnitOfWork())
+			{
+				new ShippingMethod(uow) { Name = "Courier" };
+				new PrintProduct(uow) { Name = "10x15", ProductCode = "P10" }.SetPrice(Settings.GetSettings(uow).DefaultPriceList, 1.25m, 0, PhotoSource.EndUserPhotos, false);
+				uow.CommitChanges();
+			}
+			string file = Path.Combine(NewFolder(), "Prices.txt");
+
+			Run(new ExportProductPricesJob(new FileInfoEx(file)));
+
+			var root = XElement.Load(file);
+			Assert.Equal("Courier", (string)root.Element("ShippingMethodsReferences").Element("ShippingMethodReference").Attribute("Name"));
+			var product = root.Element("Products").Elements("Product").Single(x => (string)x.Attribute("ProductCode") == "P10");
+			Assert.Equal("10x15", (string)product.Attribute("Name"));
+			Assert.Contains(product.Descendants().Attributes(), x => x.Value == "1.25");
+			DiLandRepository.Current.Disconnect();
+		}
+
+		[Fact]
+		public void ScanWatchFoldersJobImportsTheWatchedPhotosIntoTheCurrentEvent()
+		{
+			string folder = NewFolder(), watched = Path.Combine(folder, "Watched"), copyOfA = Path.Combine(folder, "a.jpg");
+			Connect(folder);
+			ServiceManager.AddService(new AtalasoftDotImageImagingService());
+			DrawPhoto(Path.Combine(watched, "a.jpg"), 60, 40);
+			DrawPhoto(Path.Combine(watched, "Day2", "b.jpg"), 40, 60);
+			File.Copy(Path.Combine(watched, "a.jpg"), copyOfA);
+			using (var uow = new UnitOfWork())
+			{
+				// The photos are cropped to the proportions of the product's channel.
+				var channel = new PdfDocumentOutputProfileChannel(uow, 150.0, 100.0) { Name = "10x15" };
+				var product = new PrintProduct(uow) { Name = "10x15", DefaultOutputProfileChannel = channel };
+				Settings.GetSettings(uow).CurrentEvent = new Event(uow) { Name = "Wedding", DefaultProductForHorizontalPhotos = product, DefaultProductForVerticalPhotos = product };
+				new WatchFolder(uow) { Directory = watched, Group = "Cam1", DeletePhotosAfterAcquisition = true };
+				// A folder that is not there is passed over.
+				new WatchFolder(uow) { Directory = Path.Combine(folder, "Missing") };
+				uow.CommitChanges();
+			}
+			Func<string[]> photos = () =>
+			{
+				using (var uow = new UnitOfWork())
+					return new XPCollection<EventPhoto>(uow).Where(x => x.Event.Name == "Wedding" && x.Group == "Cam1").Select(x => x.OriginalFileName + " " + x.Width + "x" + x.Height).OrderBy(x => x).ToArray();
+			};
+
+			var execution = new ScanWatchFoldersJob().Execute();
+
+			Assert.Null(execution.ThrownException);
+			Assert.Single(execution.CastJobResult<MultiPhotoAcquisitionKeysJobResult>().PhotoAcquisitionKeys);
+			Assert.Equal(new[] { "a.jpg 60x40", "b.jpg 40x60" }, photos());
+			Assert.Empty(Directory.GetFiles(watched, "*.jpg", SearchOption.AllDirectories));
+
+			// Kept after acquisition, a folder imports only the photos it has not imported yet.
+			using (var uow = new UnitOfWork())
+			{
+				new XPCollection<WatchFolder>(uow).First(x => x.Directory == watched).DeletePhotosAfterAcquisition = false;
+				uow.CommitChanges();
+			}
+			File.Copy(copyOfA, Path.Combine(watched, "a.jpg"));
+			DrawPhoto(Path.Combine(watched, "c.jpg"), 20, 20);
+			Run(new ScanWatchFoldersJob());
+			Assert.Equal(new[] { "a.jpg 60x40", "b.jpg 40x60", "c.jpg 20x20" }, photos());
+			Assert.True(File.Exists(Path.Combine(watched, "c.jpg")));
+			DiLandRepository.Current.Disconnect();
+		}
+	}
+}
