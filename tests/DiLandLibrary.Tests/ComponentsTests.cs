@@ -43,7 +43,7 @@ namespace DiLandLibrary.Tests
 
 		public ComponentsTests()
 		{
-			WpfStandIns.Register();
+			WpfStandIn.Install();
 		}
 
 		/// <summary>The encryption the program takes from its service manager: here a reversible XOR.</summary>

@@ -39,7 +39,7 @@ namespace DiLandLibrary.Tests
 		/// <summary>Purging goes over every persistent class, the domain's too, which name WPF types.</summary>
 		static DataEngineTests()
 		{
-			WpfStandIns.Register();
+			WpfStandIn.Install();
 		}
 
 		private static string NewFolder()

@@ -28,7 +28,7 @@ namespace DiLandLibrary.Tests
 	{
 		static JobsTests()
 		{
-			WpfStandIns.Register();
+			WpfStandIn.Install();
 		}
 
 		private static string NewFolder()

@@ -32,7 +32,7 @@ namespace DiLandLibrary.Tests
 
 		static LabOutputProfilesTests()
 		{
-			WpfStandIns.Register();
+			WpfStandIn.Install();
 		}
 
 		public LabOutputProfilesTests()

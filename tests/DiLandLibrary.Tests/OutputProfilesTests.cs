@@ -35,7 +35,7 @@ namespace DiLandLibrary.Tests
 
 		static OutputProfilesTests()
 		{
-			WpfStandIns.Register();
+			WpfStandIn.Install();
 		}
 
 		public OutputProfilesTests()

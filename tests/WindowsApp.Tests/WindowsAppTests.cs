@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
-using System.Reflection.Emit;
 using System.Text;
 using System.Windows;
 using ValnoRa.Base.IO;
@@ -14,15 +12,10 @@ namespace WindowsApp.Tests
 {
 	public class WindowsAppTests
 	{
-		/// <summary>
-		/// Mono has no WPF, and a view step's GetContent names FrameworkElement, so no step type
-		/// loads there. When Mono asks for PresentationFramework, an empty FrameworkElement stands in.
-		/// </summary>
+		/// <summary>Mono has no WPF, and a view step's GetContent names FrameworkElement: stand-ins of the WPF types make the steps load.</summary>
 		static WindowsAppTests()
 		{
-			var standIn = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("PresentationFramework"), AssemblyBuilderAccess.Run);
-			standIn.DefineDynamicModule("PresentationFramework").DefineType("System.Windows.FrameworkElement", TypeAttributes.Public).CreateType();
-			AppDomain.CurrentDomain.AssemblyResolve += (sender, e) => e.Name.StartsWith("PresentationFramework,") ? standIn : null;
+			WpfStandIn.Install();
 		}
 
 		class Host : IViewHost
