@@ -106,5 +106,28 @@ namespace ValnoRa.DiLand.WindowsApp
 
         [Feature("2016-11")]
         public bool UseImagesAsBackgroundsInSelectQuickBookTheme { get; set; }
+
+        // Switches without a Feature attribute: off unless the enabled list or Props turns them on.
+        public bool ArchivePassportPhotosOnUsb { get; set; }
+
+        public bool IxvonoQW410 { get; set; }
+
+        public bool LayoutCalculator { get; set; }
+
+        public bool PartialMatte { get; set; }
+
+        public bool PassportPhotosWithDedicatedScreen { get; set; }
+
+        public bool Stripe { get; set; }
+
+        public bool SupportsAvifFormat { get; set; }
+
+        public bool SupportsCY_DISUP { get; set; }
+
+        public bool SupportsHeicFormat { get; set; }
+
+        public bool SupportsPaperMediaTypes { get; set; }
+
+        public bool SupportsPdfFormat { get; set; }
     }
 }

@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using ValnoRa.Base.Licensing;
+using LicenseManager = ValnoRa.Base.Licensing.LicenseManager;
 
 namespace ValnoRa.DiLand.WindowsApp
 {

@@ -7,7 +7,6 @@ using System.Windows;
 
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.Configuration;
-using ValnoRa.Base.Localization ;
 using ValnoRa.DiLand.Library.Domain;
 
 namespace ValnoRa.DiLand.WindowsApp

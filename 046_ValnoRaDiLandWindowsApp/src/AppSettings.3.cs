@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using DiLandApp.Core;
 using ValnoRa.Base.Configuration;
 using ValnoRa.Base.AtalasoftTools;
 using System.Windows.Forms;
@@ -171,7 +170,7 @@ namespace ValnoRa.DiLand.WindowsApp
         public int EventModeMinQuantityPerProduct { get; set; }
 
         [DomainField("S_Config_IxvonoOutputProfile_PartialMattePaperType", DomainFieldType.PartialMattePaperTypeComboBox)]
-        [DefaultValue(PartialMattePaperType.Undefined)]
+        [DefaultValue(PartialMattePaperType.Disabled)]
         public PartialMattePaperType EventModePartialMattePaperType { get; set; }
 
         [DomainField("S_Texts_CopiesToPrintForEachPhoto", DomainFieldType.NumericValue)]
@@ -182,7 +181,7 @@ namespace ValnoRa.DiLand.WindowsApp
         public string EventModeProduct { get; set; }
 
         [DomainField("S_Config_Products_ProductPaperType", DomainFieldType.ProductPaperTypeComboBox)]
-        [DefaultValue(ProductPaperType.Undefined)]
+        [DefaultValue(ProductPaperType.Manual)]
         public ProductPaperType EventModeProductPaperType { get; set; }
 
         /// <summary>
@@ -362,7 +361,7 @@ namespace ValnoRa.DiLand.WindowsApp
                 // This check is not tied to KioskMode. It is reached whenever the earlier checks
                 // did not return, including Event or Museum with several sources. An Event kiosk
                 // with "a;b" still returns true when the BramerenLab list holds one entry.
-                if (SystemSettings.IsBramerenLab)
+                if (DiLandApp.Core.SystemSettings.IsBramerenLab)
                 {
                     if (StringUtils.OrDefault(BramerenLabSimplifiedPhotoSources, "").Split(';').Length == 1) return true;
                 }
@@ -402,7 +401,7 @@ namespace ValnoRa.DiLand.WindowsApp
         public bool AlviVikWiFiEnabled { get; set; }
 
         [DomainField("S_Config_Settings_ImportEventPhotosStrategy", "S_Config_Settings_ImportEventPhotosStrategy_Help", DomainFieldType.ImportEventPhotosStrategyComboBox)]
-        [DefaultValue(ImportEventPhotosStrategy.Discard)]
+        [DefaultValue(ImportEventPhotosStrategy.ImportOnlyNewPhotos)]
         public ImportEventPhotosStrategy ImportEventPhotosStrategy { get; set; }
 
         [Ignore]

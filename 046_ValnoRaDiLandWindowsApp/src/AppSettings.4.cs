@@ -183,7 +183,7 @@ namespace ValnoRa.DiLand.WindowsApp
         [ValnoRa.DiLand.Library.Domain.DomainFieldAttribute("S_Config_Settings_PassportPhotosWithDedicatedScreen", ValnoRa.DiLand.Library.Domain.DomainFieldType.Boolean, FeatureName="PassportPhotosWithDedicatedScreen")]
         public bool PassportPhotosWithDedicatedScreen { get; set; }
 
-        [System.ComponentModel.DefaultValue(ValnoRa.DiLand.Library.Domain.PhotoSortingStrategy.AcquisitionTime)]
+        [System.ComponentModel.DefaultValue(ValnoRa.DiLand.Library.Domain.PhotoSortingStrategy.Default)]
         [ValnoRa.DiLand.Library.Domain.DomainFieldAttribute("S_Config_Settings_PhotoSortingStrategy", ValnoRa.DiLand.Library.Domain.DomainFieldType.PhotoSortingStrategy)]
         public ValnoRa.DiLand.Library.Domain.PhotoSortingStrategy PhotoSortingStrategy { get; set; }
 

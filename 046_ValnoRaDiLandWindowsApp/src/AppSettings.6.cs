@@ -10,11 +10,8 @@ using ValnoRa.Base.Configuration;
 using ValnoRa.Base.Imaging;
 using ValnoRa.DiLand.Interfaces;
 using ValnoRa.DiLand.Library;
-using ValnoRa.DiLand.Library.DataAccess;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Modules.Solnovex;
-using ValnoRa.DiLand.Library.WebServices;
-using ValnoRa.DiLand.WindowsApp.Thumbnails;
 
 namespace ValnoRa.DiLand.WindowsApp
 {

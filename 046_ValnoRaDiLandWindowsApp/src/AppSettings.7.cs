@@ -4,17 +4,12 @@ using System.Reflection;
 using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.Base.Configuration;
-using ValnoRa.Base.DataInheritanceTools;
-using ValnoRa.Base.FileSettingsTools;
-using ValnoRa.Base.LicensingTools;
 using ValnoRa.Base.Logging;
-using ValnoRa.Base.SystemTools;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono;
 using System.ComponentModel;
-using LanleDor.KisService;
 
 namespace ValnoRa.DiLand.WindowsApp{
 	public partial class AppSettings : FileSettingsBase, IValidable, IDomainFieldsController, ISessionProvider, INotifyPropertyChanged, IFieldsChanged{
@@ -35,17 +30,17 @@ namespace ValnoRa.DiLand.WindowsApp{
 					return true;
 				case "ANTSPassword":
 				case "ANTSUserName":
-					return ANTSService == ANTSService.Ants;
+					return ANTSService == ANTSService.Easyephoto;
 				case "ANTSv2Password":
 				case "ANTSv2UserName":
-					return ANTSService == ANTSService.AntsV2;
+					return ANTSService == ANTSService.Easyephotov2;
 				case "ANTSFNPStationCode":
 				case "ANTSFNPToken":
-					return ANTSService == ANTSService.Antsfnp;
+					return ANTSService == ANTSService.FNP;
 				case "ANTSFNPv2_UserName":
 				case "ANTSFNPv2_Password":
 				case "ANTSFNPv2_StationCode":
-					return ANTSService == ANTSService.AntsfnpV2;
+					return ANTSService == ANTSService.FNPv2;
 				case "HasToPingAndUploadStats":
 					return DiLandApp.Core.SystemSettings.IsIxvonoPrintToolFamilyProduct;
 				case "PrintOrderEnvelopeForSelvaLorOrders":
@@ -61,8 +56,8 @@ namespace ValnoRa.DiLand.WindowsApp{
 				case "ReceiptMarginInMm":
 				case "ReceiptMaxWidthInMm":
 				case "ReceiptAdditionalBottomMarginInMm":
-					// These apply only to a Windows receipt printer whose resolved type is Pdf.
-					return ReceiptPrinterType==ReceiptPrinterType.WindowsPrinter ? mode==ReceiptWindowsPrinterType.Pdf : false;
+					// These apply only to a Windows receipt printer whose resolved type is GdiPlus.
+					return ReceiptPrinterType==ReceiptPrinterType.WindowsPrinter ? mode==ReceiptWindowsPrinterType.GdiPlus : false;
 				case "ReceiptServerName":
 					return ReceiptPrinterType==ReceiptPrinterType.Server;
 				case "ReceiptSerialPortName":
@@ -328,7 +323,7 @@ namespace ValnoRa.DiLand.WindowsApp{
 		/// </summary>
 		public void ResetKioskMode(){
 			KioskMode=KioskMode.Standard;
-			EventModePartialMattePaperType=PartialMattePaperType.Glossy;
+			EventModePartialMattePaperType=PartialMattePaperType.Disabled;
 			EventModeDisplayEventPhotosOnSlideshow=false;
 			EventModePhotoQuantity=1;
 			EventModeAllowEditPhotos=false;
@@ -336,8 +331,8 @@ namespace ValnoRa.DiLand.WindowsApp{
 			EventModeUseDefaultFrames=true;
 			EventModeSimplifiedPhotoSources=string.Empty;
 			EventModeProduct=string.Empty;
-			StandardModePartialMattePaperType=PartialMattePaperType.Glossy;
-			SendAndPrintModePartialMattePaperType=PartialMattePaperType.Glossy;
+			StandardModePartialMattePaperType=PartialMattePaperType.Disabled;
+			SendAndPrintModePartialMattePaperType=PartialMattePaperType.Disabled;
 			SendAndPrintModePhotoSource=SendAndPrintModePhotoSource.WiFiWithoutApp;
 			SendAndPrintModeProduct=string.Empty;
 			SendAndPrintModeProductPaperType=ProductPaperType.Glossy;

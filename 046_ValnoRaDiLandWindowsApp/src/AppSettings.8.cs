@@ -264,7 +264,7 @@ namespace ValnoRa.DiLand.WindowsApp
 					{
 						// To avoid having to reconfigure all the machines, set the same that was
 						// hard coded in the code previously to this setting.
-						DiLandApp.Core.LanleDor.SetNetworkConnectionType( LanleDor.ENetworkConnectionType.SYSTEM );
+						DiLandApp.Core.LanleDor.SetNetworkConnectionType( LanleDor.ENetworkConnectionType.Lan );
 					}
 				}
 
@@ -456,7 +456,7 @@ namespace ValnoRa.DiLand.WindowsApp
 
 		private void OnPropertyChanged( string propertyName )
 		{
-			DelegateUtils.Invoke( this.bh, this, new PropertyChangedEventArgs( propertyName ) );
+			DelegateUtils.Invoke( this.PropertyChanged, this, new PropertyChangedEventArgs( propertyName ) );
 		}
 	}
 }

@@ -3,7 +3,7 @@ using ValnoRa.Base.IO;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.Imaging.ImageEffectServices;
 using ValnoRa.Base.Jobs;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Logging;
 using ValnoRa.Base.Services.Burning;
 using ValnoRa.Base.Utils;
@@ -451,9 +451,9 @@ namespace ValnoRa.DiLand.WindowsApp
                                                                 };
 
                 // LanrenexMatic takes the level as a position in this list: Low 0, Medium 1, High 2.
-                // For example, Medium gives LanrenexMaticAutoCorrection with value 1.
+                // For example, Medium gives LanrenexMaticEnhance with value 1.
                 int indexOfLevel = AutoCorrectionArray.IndexOf(Settings.AutoCorrectionDefaultLevel);
-                command = new ImageCommand(ImageEffect.LanrenexMaticAutoCorrection, indexOfLevel);
+                command = new ImageCommand(ImageEffect.LanrenexMaticEnhance, indexOfLevel);
             }
             return command;
         }
@@ -486,7 +486,7 @@ namespace ValnoRa.DiLand.WindowsApp
             var res = new List<ImageCommand>();
 
             if ((Settings.AutoRedEyeCorrectionMode == AutoRedEyeCorrectionMode.EnabledWithPreview) && SupportsLanrenexMaticEnhance)
-                res.Add(new ImageCommand(ImageEffect.RedEyedCorrectionByMachine, 1));
+                res.Add(new ImageCommand(ImageEffect.LanrenexMaticRedEye, 1));
 
             if (Settings.FaceCorrectionMode == AutoRedEyeCorrectionMode.EnabledWithPreview)
                 res.Add(GetFaceCorrectionCommand());
@@ -502,7 +502,7 @@ namespace ValnoRa.DiLand.WindowsApp
             var res = new List<ImageCommand>();
 
             if ((Settings.AutoRedEyeCorrectionMode == AutoRedEyeCorrectionMode.EnabledWithoutPreview) && SupportsLanrenexMaticEnhance)
-                res.Add(new ImageCommand(ImageEffect.RedEyedCorrectionByMachine, 1));
+                res.Add(new ImageCommand(ImageEffect.LanrenexMaticRedEye, 1));
 
             if (DiLandApp.Core.Settings.AutoCorrectionMode == AutoRedEyeCorrectionMode.EnabledWithoutPreview)
                 res.Add(GetAutoCorrectionCommand());

@@ -2,16 +2,13 @@ namespace ValnoRa.DiLand.WindowsApp
 {
     using DevExpress.Xpo;
     using ValnoRa.Base.IO;
-    using ValnoRa.Base.Lang;
+    using static ValnoRa.Base.Lang;
     using ValnoRa.Base.Licensing;
     using ValnoRa.Base.Utils;
-    using ValnoRa.DiLand.Library.Br;
     using ValnoRa.DiLand.Library.Components;
     using ValnoRa.DiLand.Library.Domain;
     using ValnoRa.DiLand.WindowsApp.Receipts.ReceiptPrinters;
-    using ValnoRa.DiLand.WindowsApp.Skin;
     using ValnoRa.DiLand.WindowsApp.Utils;
-    using ValnoRa.DiLand.WindowsApp.Visual;
     using ValnoRa.DiLand.WebReferences;
     using LanleDor;
     using Microsoft.Win32;
@@ -353,7 +350,7 @@ namespace ValnoRa.DiLand.WindowsApp
                 result.SSID = this.LanleDor.GetWifiNetworkName();
                 result.Password = string.Empty;
             }
-            else if (Settings.WiFiMode == WiFiMode.Infrastructure)
+            else if (Settings.WiFiMode == WiFiMode.Normal)
             {
                 result.SSID = Settings.WiFiName;
                 result.Password = Settings.WiFiPassword;
@@ -529,7 +526,7 @@ namespace ValnoRa.DiLand.WindowsApp
                 return true;
             }
 
-            if (Settings.WiFiMode == WiFiMode.Infrastructure && !string.IsNullOrEmpty(Settings.WiFiName))
+            if (Settings.WiFiMode == WiFiMode.Normal && !string.IsNullOrEmpty(Settings.WiFiName))
             {
                 return true;
             }

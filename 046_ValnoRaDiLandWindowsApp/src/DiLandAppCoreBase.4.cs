@@ -20,51 +20,21 @@ using System.Xml.Linq;
 
 using DevExpress.Xpo;
 using ValnoRa.Base;
-using ValnoRa.Base.AnalyzeConfiguration;
-using ValnoRa.Base.CodeContracts;
 using ValnoRa.Base.Collections;
 using ValnoRa.Base.Configuration;
-using ValnoRa.Base.Diagnostics;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Licensing;
 using ValnoRa.Base.Logging;
-using ValnoRa.Base.Logging.EventLog;
-using ValnoRa.Base.Logging.LogFiles;
-using ValnoRa.Base.Logging.TraceLog;
-using ValnoRa.Base.Logging.Win32TerminalServices;
-using ValnoRa.Base.Net;
-using ValnoRa.Base.Threading;
 using ValnoRa.Base.Utils;
-using ValnoRa.Base.Version;
-using ValnoRa.Base.WPF;
 using ValnoRa.Base.WindowsApp;
-using ValnoRa.Base.WindowsApp.ChannelShapes;
-using ValnoRa.Base.WindowsApp.Dialogs;
-using ValnoRa.Base.WindowsApp.ExternalBrowsers;
-using ValnoRa.Base.WindowsApp.Layout;
-using ValnoRa.Base.WindowsApp.Operations;
-using ValnoRa.Base.WindowsApp.Recovery;
-using ValnoRa.Base.WindowsApp.Security;
-using ValnoRa.Base.WindowsApp.Serial;
-using ValnoRa.Base.WindowsApp.Skins;
 using ValnoRa.DiLand.Library.Components;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.Library.Domain.OutputProfiles.Harrier.ProtocolMessages;
-using ValnoRa.DiLand.Library.Domain.OutputProfiles.Harrier.ProtocolMessages.Responses;
-using ValnoRa.DiLand.Library.Domain.OutputProfiles.Locomotive;
-using ValnoRa.DiLand.Library.Domain.OutputProfiles.Lutece;
-using ValnoRa.DiLand.Library.Exceptions;
-using ValnoRa.DiLand.WindowsApp.Autoruns;
-using ValnoRa.DiLand.WindowsApp.GraphicMatching;
-using ValnoRa.DiLand.WindowsApp.HotSynchronization;
 using ValnoRa.DiLand.WindowsApp.Licensing;
-using ValnoRa.DiLand.WindowsApp.PhotoNet;
 using ValnoRa.DiLand.WindowsApp.Receipts;
 using ValnoRa.DiLand.WindowsApp.Receipts.ReceiptPrinters;
 using ValnoRa.DiLand.WindowsApp.Receipts.TextFormatters;
 using ValnoRa.DiLand.WindowsApp.Receipts.TextPrinters;
-using ValnoRa.DiLand.WindowsApp.Serial.AlphaTec;
 using ValnoRa.DiLand.WindowsApp.Utils;
 
 using LanleDor;
@@ -73,20 +43,10 @@ using Org.Mentalis.Files;
 
 using ThoughtWorks.QRCode.Codec;
 
-using EventLog = ValnoRa.Base.Logging.EventLog.EventLog;
-using TraceLogWrapper = ValnoRa.Base.Logging.TraceLog.OutputDebugStringTraceListener;
 using FixedDocument = System.Windows.Documents.FixedDocument;
-using ITransaction = ValnoRa.DiLand.Library.Domain.ITransaction;
-using Operation = ValnoRa.DiLand.Library.Domain.Operation;
-using Task = ValnoRa.DiLand.Library.Domain.Task;
 using Thread = System.Threading.Thread;
 using Timer = System.Timers.Timer;
-using ValnoRa.DiLand.WindowsApp.GraphicMatching.GraphicMatchingServices;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles;
-using Receipt = ValnoRa.DiLand.WindowsApp.Receipts.Receipt;
-using ValnoRa.DiLand.Library.Domain.OutputProfiles.Serial.ProtocolMessages;
-using IServer = ValnoRa.DiLand.Library.Components.IServer;
-using ValidationException = ValnoRa.DiLand.Library.Exceptions.ValidationException;
 
 
 namespace ValnoRa.DiLand.WindowsApp
@@ -520,7 +480,7 @@ namespace ValnoRa.DiLand.WindowsApp
 				// Utilizzo di file di licenza alternativo (copiato dalla cartella condivisa dei dati dell'applicazione).
 				string bioLicFileAlt = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "neuro.lic");
 				string dataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Fit Engineering", "Shared");
-				DirectoryInfoEx dataDir = new DirectoryInfoEx(dataPath, autoCreate: true);
+				DirectoryInfoEx dataDir = new DirectoryInfoEx(dataPath, isRequired: true);
 				FileInfoEx commonLicFile = dataDir.GetChildFile("neuro.lic");
 				// The shared licence is copied only when no local neuro.lic exists, so a local
 				// file is never overwritten.
@@ -564,7 +524,7 @@ namespace ValnoRa.DiLand.WindowsApp
 			{
 				Order order = session.GetObjectByKey<Order>(orderKey);
 
-				DirectoryInfoEx appFolder = new DirectoryInfoEx(@"E:\KisStaticConfigurations\Telemetry", autoCreate:true);
+				DirectoryInfoEx appFolder = new DirectoryInfoEx(@"E:\KisStaticConfigurations\Telemetry", isRequired:true);
 				// There is one file per calendar day of the order's date, not of the current date.
 				string fileName = string.Format("Financial_{0:yyyyMMdd}.xml", order.Date);
 				FileInfoEx telemetryFile = appFolder.GetChildFile(fileName);
@@ -705,23 +665,23 @@ namespace ValnoRa.DiLand.WindowsApp
 			else
 			{
 				// Recupera le cartelle.
-				DirectoryInfoEx gdiPlusFolder = skinsFolder.GetChildDirectory("GdiPlus", autoCreate: false);
-				DirectoryInfoEx windowsPrinterFolder = skinsFolder.GetChildDirectory("WindowsPrinter", autoCreate: false);
-				DirectoryInfoEx windowsPrinter2Folder = skinsFolder.GetChildDirectory("WindowsPrinter2", autoCreate: false);
-				DirectoryInfoEx xamlFolder = skinsFolder.GetChildDirectory("Xaml", autoCreate: false);
-				DirectoryInfoEx xaml2Folder = skinsFolder.GetChildDirectory("Xaml2", autoCreate: false);
+				DirectoryInfoEx gdiPlusFolder = skinsFolder.GetChildDirectory("GdiPlus", isRequired: false);
+				DirectoryInfoEx windowsPrinterFolder = skinsFolder.GetChildDirectory("WindowsPrinter", isRequired: false);
+				DirectoryInfoEx windowsPrinter2Folder = skinsFolder.GetChildDirectory("WindowsPrinter2", isRequired: false);
+				DirectoryInfoEx xamlFolder = skinsFolder.GetChildDirectory("Xaml", isRequired: false);
+				DirectoryInfoEx xaml2Folder = skinsFolder.GetChildDirectory("Xaml2", isRequired: false);
 
 				// Only Automatic is ever replaced, and only for the printers named in
 				// GetReceiptWindowsPrinterTypeToUse. Any other Automatic value reaches the final
 				// else branch and takes its skin fallback order.
 				ReceiptWindowsPrinterType windowsPrintType = GetReceiptWindowsPrinterTypeToUse(printerToCheck, pp.ReceiptWindowsPrinterType);
 
-				if (windowsPrintType == ReceiptWindowsPrinterType.WindowsPrinter)
+				if (windowsPrintType == ReceiptWindowsPrinterType.Rtf)
 				{
 					// WindowsPrinter wins whenever it has content. Otherwise WindowsPrinter2 is
 					// used without checking it.
 					DirectoryInfoEx folder = windowsPrinterFolder.HasContent() ? windowsPrinterFolder : windowsPrinter2Folder;
-					return new TextPrinterReceiptPrinter(new RtfTextPrinter(printerToCheck), null, folder.FullName, pp.ReceiptRtfMargin, receiptLanguage);
+					return new TextPrinterReceiptPrinter(new RtfTextPrinter(printerToCheck, pp.ReceiptRtfMargin), null, folder.FullName, pp.ReceiptRtfMargin, receiptLanguage);
 				}
 				else if (windowsPrintType == ReceiptWindowsPrinterType.Xaml)
 				{
@@ -762,7 +722,7 @@ namespace ValnoRa.DiLand.WindowsApp
 					}
 					else if (windowsPrinterFolder.HasContent())
 					{
-						return new TextPrinterReceiptPrinter(new RtfTextPrinter(printerToCheck), null, windowsPrinterFolder.FullName, pp.ReceiptRtfMargin, receiptLanguage);
+						return new TextPrinterReceiptPrinter(new RtfTextPrinter(printerToCheck, pp.ReceiptRtfMargin), null, windowsPrinterFolder.FullName, pp.ReceiptRtfMargin, receiptLanguage);
 					}
 					else
 					{
@@ -788,7 +748,7 @@ namespace ValnoRa.DiLand.WindowsApp
 
 		internal ReceiptWindowsPrinterType GetReceiptWindowsPrinterTypeToUse(string printer, ReceiptWindowsPrinterType defaultType)
 		{
-			if (defaultType == ReceiptWindowsPrinterType.Automatic)
+			if (defaultType == ReceiptWindowsPrinterType.Auto)
 			{
 				// The prefix match and the name match both ignore case.
 				if (printer.StartsWith("NII ExD", StringComparison.OrdinalIgnoreCase) ||

@@ -2,35 +2,18 @@ using System;
 using System.Linq;
 using ValnoRa.DiLand.Library.AutomaticaSystems;
 using ValnoRa.DiLand.Library.Jobs;
-using ValnoRa.DiLand.Library.Individualisation;
 using wclBluetooth;
 using ValnoRa.DiLand.WindowsApp.Jobs;
-using ValnoRa.Base.JobProcessing;
 using System.Management;
-using ValnoRa.DiLand.Library.Epson;
 using ValnoRa.Base.Services.Burning;
 using wclWiFi;
-using ValnoRa.DiLand.Library.Purchases;
 using System.ServiceModel;
-using ValnoRa.DiLand.WebReferences.EasyPrintPlusService;
-using ValnoRa.Base.SendingStatistics;
-using ValnoRa.DiLand.WindowsApp.Services;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.PrinterDriver;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono;
-using ValnoRa.DiLand.Library.Orders.Photoline.Services;
-using ValnoRa.Base.Extensions;
-using DiLandApp.Core;
 using System.Printing;
 using BluetoothClient = wclBluetooth.wclBluetoothManager;
-using DiLandApp.Core.Webservices;
-using DiLandApp.Core.DownloadImport;
-using DiLandApp.Core.DataContracts;
-using ValnoRa.DiLand.Library.PseudoBackup;
-using ImportServerDigitalSignageJob = DiLandApp.Core.Jobs.ImportServerDigitalSignageJob;
 using ValnoRa.SDSystem.Library;
-using ValnoRa.Base.WindowsServices;
 using ValnoRa.Base.Helpers;
-using ValnoRa.Base.Semaphores;
 using ValnoRa.Base.Jobs;
 using ValnoRa.Base.IO;
 using ValnoRa.DiLand.Library.Domain;
@@ -272,7 +255,7 @@ namespace ValnoRa.DiLand.WindowsApp
                         new RelayJob(
                                 () =>
                                     {
-                                        var ixvonoPrinters = IxvonoHelper.GetPrinters(IxvonoPrinterType.Any);
+                                        var ixvonoPrinters = IxvonoHelper.GetPrinters(IxvonoPrinterType.All);
                                         // The array has one entry per IXVONO printer, in the order
                                         // GetPrinters returns them.
                                         int[] remainingPrints = ixvonoPrinters.Select(x => x.RemainingPrints).ToArray();
@@ -320,7 +303,7 @@ namespace ValnoRa.DiLand.WindowsApp
 				add(new ValnoRa.Base.Jobs.RelayJob(ValnoRa.DiLand.Library.Domain.DomainHelper.RefreshOutputProfiles));
 				add(new ValnoRa.Base.Jobs.RelayJob(EnqueueDownloadOrdersJob));
 				add(new ValnoRa.Base.Jobs.RelayJob(PurgeOutputProfileOrders));
-				add(new ValnoRa.Base.Jobs.RelayJob(jm));
+				add(new ValnoRa.Base.Jobs.RelayJob(EnqueueLowPriorityStartupTasks));
 
 				var dbSettings = GetDatabaseSettings();
 				if(dbSettings.BackupOnStartup)

@@ -6,22 +6,16 @@ using System.Linq;
 using System.Net.NetworkInformation;
 using System.Xml.Linq;
 using DevExpress.Data.Filtering;
-using DevExpress.Data.Filtering.Exceptions;
 using DevExpress.Xpo;
 using DevExpress.Xpo.DB.Exceptions;
 using ValnoRa.Base;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.Components;
-using ValnoRa.Base.ComponentServices.BackgroundTasks;
-using ValnoRa.Base.ComponentServices.BackgroundTasks.Silk;
-using ValnoRa.Base.ComponentServices.BackgroundTasks.Resources;
 using ValnoRa.Base.Configuration;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Jobs;
 using ValnoRa.Base.Licensing;
-using ValnoRa.Base.Linq;
 using ValnoRa.Base.Logging;
-using ValnoRa.Base.Net;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.Workers;
 using ValnoRa.Base.WindowsApp;
@@ -30,49 +24,20 @@ using ValnoRa.DiLand.Library.AutomaticaSystems;
 using ValnoRa.DiLand.Library.Components;
 using ValnoRa.DiLand.Library.Jobs;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.Library.Domain.DevExpress;
-using ValnoRa.DiLand.Library.Domain.Errors;
-using ValnoRa.DiLand.Library.Domain.Licensing;
-using ValnoRa.DiLand.Library.Domain.EventStats;
-using ValnoRa.DiLand.Library.Domain.OrderImporters;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono;
-using ValnoRa.DiLand.Library.Domain.OutputProfiles.Fotospeciali;
-using ValnoRa.DiLand.Library.Domain.PaperProducts;
-using ValnoRa.DiLand.Library.Domain.PhotoCodes;
-using ValnoRa.DiLand.Library.Domain.PhotoFiles;
-using ValnoRa.DiLand.Library.Domain.PrinterQueue;
-using ValnoRa.DiLand.Library.Domain.Repositories;
-using ValnoRa.DiLand.Library.Printing;
-using ValnoRa.DiLand.Library.ProtoModels;
-using ValnoRa.DiLand.Library.ServerMethodCall;
 using ValnoRa.DiLand.Library.Utils;
 using ValnoRa.DiLand.WebReferences;
 using ValnoRa.DiLand.WindowsApp.Components;
-using ValnoRa.DiLand.WindowsApp.Configuration;
-using ValnoRa.DiLand.WindowsApp.Domain;
-using ValnoRa.DiLand.WindowsApp.Features;
 using ValnoRa.DiLand.WindowsApp.Kis;
-using ValnoRa.DiLand.WindowsApp.UI;
 using ValnoRa.DiLand.WindowsApp.Utils;
-using ValnoRa.DiLand.WindowsApp.Views;
-using ValnoRa.DiLand.Interfaces.Domain;
-using ValnoRa.DiLand.Interfaces.Models;
 using System.Collections.Concurrent;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Remoting;
 using System.Threading;
 using System.Web.Services.Protocols;
 using System.Xml.Serialization;
-using ValnoRa.DiLand.Library.AppSupport;
-using ValnoRa.DiLand.Library.Domain.Json.V1;
-using ValnoRa.DiLand.Library.Domain.Json.V1.Conversions;
-using ValnoRa.DiLand.Library.Domain.Json.V1.Web;
-using ValnoRa.DiLand.Library.Domain.PrintedProducts;
-using ValnoRa.DiLand.Library.Printing.Requests;
 using ValnoRa.DiLand.Interfaces;
-using ValnoRa.DiLand.Library.Domain.CustomizedPhotoBooks;
-using ValnoRa.DiLand.Library.Domain.Thumbnails;
 using ValnoRa.SDSystem.Library;
 
 #pragma warning disable 618
@@ -368,6 +333,11 @@ namespace ValnoRa.DiLand.WindowsApp
 			return GetDefaultApplicationName();
 		}
 
+		public string PublicGetApplicationName()
+		{
+			return GetApplicationName();
+		}
+
 		protected override Stream GetFileSystemStream()
 		{
 			return System.Windows.Application.GetResourceStream(new Uri("/ValnoRa.DiLand.WindowsApp;component/FileSystem.xml", UriKind.Relative)).Stream;
@@ -412,9 +382,9 @@ namespace ValnoRa.DiLand.WindowsApp
 
 		protected virtual void OnSlideshowUpdateNotified()
 		{
-			if (this.gg != null)
+			if (this.SlideshowUpdateNotified != null)
 			{
-				DelegateUtils.InvokeAsync(this.gg, this, EventArgs.Empty);
+				DelegateUtils.InvokeAsync(this.SlideshowUpdateNotified, this, EventArgs.Empty);
 			}
 		}
 
@@ -465,7 +435,7 @@ namespace ValnoRa.DiLand.WindowsApp
 		{
 			if (HasToDisplayCheckActivation())
 			{
-				DelegateUtils.Invoke(gh, this, EventArgs.Empty);
+				DelegateUtils.Invoke(SystemNotActivated, this, EventArgs.Empty);
 			}
 		}
 

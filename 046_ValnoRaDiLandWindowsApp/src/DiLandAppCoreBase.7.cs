@@ -57,7 +57,7 @@ namespace ValnoRa.DiLand.WindowsApp
             if (ini.ReadBoolean("SDS", "NewDownload", false))
                 return;
                 
-            Job downloadUpdateJob = GetDownloadUpdateJob(DownloadUpdateType.Veloci);
+            Job downloadUpdateJob = GetDownloadUpdateJob(DownloadUpdateType.AutoUpdate);
             if (downloadUpdateJob != null)
                 MultiJobProcessor.Enqueue(null, downloadUpdateJob);
         }
@@ -101,8 +101,8 @@ namespace ValnoRa.DiLand.WindowsApp
         private void EnqueueScanWiaImportedFilesFolder()
         {
             ImportEventPhotosStrategy importMode = Settings.WiaAcquisitionDeleteFileAfterAcquisition ?
-                ValnoRa.DiLand.Library.Jobs.ImportEventPhotosStrategy.MoveFiles :
-                ValnoRa.DiLand.Library.Jobs.ImportEventPhotosStrategy.CopyFiles;
+                ValnoRa.DiLand.Library.Jobs.ImportEventPhotosStrategy.ImportAndDelete :
+                ValnoRa.DiLand.Library.Jobs.ImportEventPhotosStrategy.ImportOnlyNewPhotos;
 
             ImportEventPhotosFromFolder importEventPhotosFromFolder = new ImportEventPhotosFromFolder(
                 FileSystemEntries.WiaImportedFilesDirectory.FullName,
@@ -207,7 +207,7 @@ namespace ValnoRa.DiLand.WindowsApp
                 return;
 
             DirectoryInfoEx pendingReceiptsToUploadDirectory = DiLandRepository.Current.PendingReceiptsToUploadDirectory;
-            List<DirectoryInfoEx> pendingReceiptsToUploadSubDirectories = pendingReceiptsToUploadDirectory.GetDirectories("*");
+            ICollection<DirectoryInfoEx> pendingReceiptsToUploadSubDirectories = pendingReceiptsToUploadDirectory.GetDirectories("*");
             if (pendingReceiptsToUploadSubDirectories.Count == 0)
                 return;
 
@@ -239,7 +239,7 @@ namespace ValnoRa.DiLand.WindowsApp
             parameters.SetAttributeValue("SmoothingProcessFilter", settings.FaceCorrectionSmoothingProcessFilter);
             parameters.SetAttributeValue("SmoothingProcessColorGamut", settings.FaceCorrectionSmoothingProcessColorGamut);
 
-            ImageCommand command = new ImageCommand(ImageEffect.FaceCorrection, 1d);
+            ImageCommand command = new ImageCommand(ImageEffect.FaceCorrectionOnOff, 1d);
             command.Parameters = parameters.ToString();
             return command;
         }
@@ -587,8 +587,8 @@ namespace ValnoRa.DiLand.WindowsApp
 
         private void OnNewFilesImported()
         {
-            if (gf != null)
-                gf.InvokeAsync(this, EventArgs.Empty);
+            if (NewFilesImported != null)
+                DelegateUtils.InvokeAsync(NewFilesImported, this, EventArgs.Empty);
         }
     }
 }

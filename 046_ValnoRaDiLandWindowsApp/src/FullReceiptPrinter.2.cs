@@ -33,7 +33,7 @@ namespace ValnoRa.DiLand.WindowsApp
             ReceiptSerialPortBaudRate = parametersAsXElement.GetAttributeValueOrDefault<int>("ReceiptSerialPortBaudRate", 9600);
             ReceiptSerialPortName = parametersAsXElement.GetAttributeValueOrDefault<string>("ReceiptSerialPortName", "COM1");
             ReceiptServerName = parametersAsXElement.GetAttributeValueOrDefault<string>("ReceiptServerName", string.Empty);
-            ReceiptWindowsPrinterType = parametersAsXElement.GetAttributeValueOrDefault<ReceiptWindowsPrinterType>("ReceiptWindowsPrinterType", ReceiptWindowsPrinterType.DefaultPrinter);
+            ReceiptWindowsPrinterType = parametersAsXElement.GetAttributeValueOrDefault<ReceiptWindowsPrinterType>("ReceiptWindowsPrinterType", ReceiptWindowsPrinterType.Auto);
             ReceiptAdditionalBottomMarginInMm = parametersAsXElement.GetAttributeValueOrDefault<int>("ReceiptAdditionalBottomMarginInMm", 0);
             ReceiptMarginInMm = parametersAsXElement.GetAttributeValueOrDefault<int>("ReceiptMarginInMm", 0);
             ReceiptMaxWidthInMm = parametersAsXElement.GetAttributeValueOrDefault<int>("ReceiptMaxWidthInMm", 80);
@@ -114,8 +114,8 @@ namespace ValnoRa.DiLand.WindowsApp
         public string ReceiptSerialPortName { get; set; }
         [DomainField("S_Config_Settings_ReceiptServerName", DomainFieldType.String)]
         public string ReceiptServerName { get; set; }
-        [DomainField("S_Config_Settings_ReceiptWindowsPrinterType", DomainFieldType.Enum)]
-        [System.ComponentModel.DefaultValue(ReceiptWindowsPrinterType.DefaultPrinter)]
+        [DomainField("S_Config_Settings_ReceiptWindowsPrinterType", DomainFieldType.ReceiptWindowsPrinterType)]
+        [System.ComponentModel.DefaultValue(ReceiptWindowsPrinterType.Auto)]
         public ReceiptWindowsPrinterType ReceiptWindowsPrinterType
         {
             get { return _receiptWindowsPrinterType; }
@@ -144,7 +144,7 @@ namespace ValnoRa.DiLand.WindowsApp
                 case "ReceiptMarginInMm":
                 case "ReceiptMaxWidthInMm":
                 case "ReceiptAdditionalBottomMarginInMm":
-                    return ReceiptPrinterType == ReceiptPrinterType.WindowsPrinter && receiptWindowsPrinterType == ReceiptWindowsPrinterType.RtfStringPrinter;
+                    return ReceiptPrinterType == ReceiptPrinterType.WindowsPrinter && receiptWindowsPrinterType == ReceiptWindowsPrinterType.GdiPlus;
                 case "ReceiptNetworkPrinterHost":
                 case "ReceiptNetworkPrinterPort":
                     return ReceiptPrinterType == ReceiptPrinterType.NetworkPrinter;
@@ -154,7 +154,7 @@ namespace ValnoRa.DiLand.WindowsApp
                 case "ReceiptSerialPortBaudRate":
                     return ReceiptPrinterType == ReceiptPrinterType.SerialPort;
                 case "ReceiptRtfMargin":
-                    return ReceiptPrinterType == ReceiptPrinterType.WindowsPrinter && receiptWindowsPrinterType == ReceiptWindowsPrinterType.FlowDocument;
+                    return ReceiptPrinterType == ReceiptPrinterType.WindowsPrinter && receiptWindowsPrinterType == ReceiptWindowsPrinterType.Rtf;
                 default:
                     return true;
             }

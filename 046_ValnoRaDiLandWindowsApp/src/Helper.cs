@@ -4,18 +4,14 @@ using System.Windows;
 using System.Security.Cryptography;
 using System.Windows.Controls;
 using ValnoRa.Base.ComponentModel;
-using ValnoRa.Base.Extensions;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Logging;
-using ValnoRa.Base.Plugins;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base;
 using ValnoRa.DiLand.Library;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.Library.Printing;
 using ValnoRa.SDSystem.Library;
 using ThoughtWorks.QRCode.Codec;
-using ValnoRa.Base.Printing;
 
 namespace ValnoRa.DiLand.WindowsApp
 {

@@ -3,10 +3,7 @@ using System.Windows.Media;
 using ValnoRa.DiLand.Library;
 using ValnoRa.DiLand.Library.Components;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.Library.Managers;
-using ValnoRa.DiLand.Library.Plugins;
-using ValnoRa.Base.Plugins;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 
 namespace ValnoRa.DiLand.WindowsApp
 {

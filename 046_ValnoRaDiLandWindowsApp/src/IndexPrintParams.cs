@@ -130,7 +130,7 @@ namespace ValnoRa.DiLand.WindowsApp
         [DomainFieldAttribute("S_Config_IndexPrintParams_MinNoOfPhotos", "S_Config_IndexPrintParams_MinNoOfPhotos_Help", DomainFieldType.Integer)]
         public int MinNoOfPhotos { get; set; }
 
-        [DomainFieldAttribute("S_Config_IndexPrintParams_Mode", DomainFieldType.Enum, ImplementationDate = "2019-01")]
+        [DomainFieldAttribute("S_Config_IndexPrintParams_Mode", DomainFieldType.IndexPrintMode, ImplementationDate = "2019-01")]
         public IndexPrintMode Mode
         {
             get
@@ -176,10 +176,10 @@ namespace ValnoRa.DiLand.WindowsApp
                 // apply only to Standard, so no field of the other mode is shown.
                 case "IndexPrintProductChannel":
                 case "PricePerPage":
-                    return Mode == IndexPrintMode.ExtraPages;
+                    return Mode == IndexPrintMode.OnFixedProduct;
                 case "MinNoOfPhotos":
                 case "MaxSizeInMm":
-                    return Mode == IndexPrintMode.Standard;
+                    return Mode == IndexPrintMode.OnSameProduct;
                 default:
                     // Reached only when enabled, so this always returns true.
                     return this.isEnabled;
@@ -199,7 +199,7 @@ namespace ValnoRa.DiLand.WindowsApp
 
             // A missing channel is an error only in ExtraPages mode. In Standard mode a null
             // channel passes.
-            if (Mode == IndexPrintMode.ExtraPages)
+            if (Mode == IndexPrintMode.OnFixedProduct)
             {
                 if (IndexPrintProductChannel == null)
                 {

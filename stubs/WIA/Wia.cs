@@ -61,5 +61,28 @@ namespace WIA
 
 		public string DeviceID { get; private set; }
 		public Properties Properties { get; private set; }
+		public WiaDeviceType Type { get; private set; }
+		public Items Items { get; private set; }
+		public Item ExecuteCommand(string commandID) { return null; }
+	}
+
+	public class Items : IEnumerable
+	{
+		private readonly ArrayList items = new ArrayList();
+
+		public int Count { get { return items.Count; } }
+		public void Remove(int index) { items.RemoveAt(index - 1); }
+		public IEnumerator GetEnumerator() { return items.GetEnumerator(); }
+	}
+
+	public class Item
+	{
+		public Properties Properties { get; private set; }
+		public object Transfer(string formatID) { return null; }
+	}
+
+	public class ImageFile
+	{
+		public void SaveFile(string filename) { }
 	}
 }

@@ -159,6 +159,15 @@ namespace ValnoRa.DiLand.Library.Domain
         }
 
         /// <summary>
+        /// An order the program makes for itself (a receipt printed as a photo), not a customer's.
+        /// </summary>
+        public bool IsSystem
+        {
+            get { return GetPropertyValue<bool>("IsSystem"); }
+            set { SetPropertyValue("IsSystem", value); }
+        }
+
+        /// <summary>
         /// The photos copied from the customer's device for a backup on disc.
         /// </summary>
         public DirectoryInfoEx DeviceBackupDirectory
@@ -780,6 +789,37 @@ namespace ValnoRa.DiLand.Library.Domain
         /// Puts every line that is not yet in an envelope into one, then brings the totals up to
         /// date and marks the order completed.
         /// </summary>
+        /// <summary>
+        /// Raised when an order has been processed, with the order.
+        /// </summary>
+        public static event EventHandler<DomainObjectEventArgs> OrderProcessed;
+
+        /// <summary>
+        /// The sale for the Kis machine's financial statistics: number, date, amount and lines.
+        /// </summary>
+        public XElement GetKisTransactionElement()
+        {
+            return new XElement("Transaction",
+                new XAttribute("Number", Number),
+                new XAttribute("Date", Date.ToString("s", CultureInfo.InvariantCulture)),
+                new XAttribute("Amount", Price.ToString(CultureInfo.InvariantCulture)),
+                new XAttribute("Lines", Lines.Count));
+        }
+
+        /// <summary>
+        /// The order for the kiosk's web API.
+        /// </summary>
+        public XElement ToApiNode()
+        {
+            return new XElement("Order",
+                new XAttribute("Oid", Oid),
+                new XAttribute("Number", Number),
+                new XAttribute("Date", Date.ToString("s", CultureInfo.InvariantCulture)),
+                new XAttribute("Status", Status),
+                new XAttribute("EndUserName", EndUserName ?? string.Empty),
+                new XAttribute("Price", Price.ToString(CultureInfo.InvariantCulture)));
+        }
+
         public void Process()
         {
             foreach (var line in Lines.OrderBy(x => x.Position).ToList())
@@ -791,6 +831,11 @@ namespace ValnoRa.DiLand.Library.Domain
             }
             this.Status = OrderStatus.Completed;
             UpdatePrice();
+            var orderProcessed = OrderProcessed;
+            if (orderProcessed != null)
+            {
+                orderProcessed(this, new DomainObjectEventArgs(this));
+            }
         }
 
         /// <summary>

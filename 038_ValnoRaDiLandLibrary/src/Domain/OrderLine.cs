@@ -775,6 +775,15 @@ namespace ValnoRa.DiLand.Library.Domain
             set => this.SetPropertyValue("Quantity", value);
         }
 
+        /// <summary>
+        /// The operator's notes on the line.
+        /// </summary>
+        public string Notes
+        {
+            get => this.GetPropertyValue<string>("Notes");
+            set => this.SetPropertyValue("Notes", value);
+        }
+
         [Exportable]
         public int QuickBookNumberOfPages
         {

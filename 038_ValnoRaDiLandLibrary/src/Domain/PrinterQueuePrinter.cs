@@ -99,5 +99,21 @@ namespace ValnoRa.DiLand.Library.Domain
         {
             Sizes = sizes.ToList();
         }
+
+        /// <summary>
+        /// The printer as the kiosk's statistics report it.
+        /// </summary>
+        public System.Xml.Linq.XElement GetStatsPrinterElement()
+        {
+            return new System.Xml.Linq.XElement("Printer",
+                new System.Xml.Linq.XAttribute("Name", Name ?? PrinterName ?? string.Empty),
+                new System.Xml.Linq.XAttribute("SerialNumber", SerialNumber ?? string.Empty),
+                new System.Xml.Linq.XAttribute("Manufacturer", Manufacturer ?? string.Empty),
+                new System.Xml.Linq.XAttribute("Firmware", ReadableFirmwareVersion ?? string.Empty),
+                new System.Xml.Linq.XAttribute("MediaSize", MediaSize ?? string.Empty),
+                new System.Xml.Linq.XAttribute("RemainingPrints", RemainingPrints),
+                new System.Xml.Linq.XAttribute("LifeCount", LifeCount),
+                new System.Xml.Linq.XAttribute("Status", Status));
+        }
     }
 }

@@ -85,6 +85,24 @@ namespace ValnoRa.DiLand.Library.Domain
             set { SetPropertyValue("IsSystem", value); }
         }
 
+        /// <summary>
+        /// The product's EAN code, printed on receipts.
+        /// </summary>
+        [Exportable]
+        public string EanCode
+        {
+            get { return GetPropertyValue<string>("EanCode"); }
+            set { SetPropertyValue("EanCode", value); }
+        }
+
+        /// <summary>
+        /// The fonts the product's texts may use: those of the repository's Fonts directory.
+        /// </summary>
+        public List<System.Windows.Media.FontFamily> GetFontFamilies()
+        {
+            return System.Windows.Media.Fonts.GetFontFamilies(new Uri(DiLandRepository.Current.FontsDirectory.FullName.EnsureSuffix("\\")).AbsoluteUri).ToList();
+        }
+
         [Exportable]
         public PresentationCategory MultiPageGadgetThemePresentationCategory
         {

@@ -5,16 +5,11 @@ using System.IO;
 using System.Runtime.Remoting.Messaging;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Components;
-using ValnoRa.DiLand.Library.Components.DiLand;
-using ValnoRa.DiLand.WindowsApp.Components.DiLand;
 using ValnoRa.Base.Components;
 using ValnoRa.Base.IO;
 using ValnoRa.DiLand.WindowsApp.Receipts.ReceiptPrinters;
 using ValnoRa.Base.Workers;
-using ValnoRa.Base.Log;
-using ValnoRa.Base.WindowsApp.Input;
 using ValnoRa.DiLand.Library;
-using ValnoRa.Base.WindowsApp.Win32.WIA;
 using System.Xml.Linq;
 using DevExpress.Xpo;
 using ValnoRa.Base.WindowsApp;
@@ -155,7 +150,7 @@ namespace ValnoRa.DiLand.WindowsApp.Components
             XElement data = new XElement("Data");
             using (Session session = new Session())
             {
-                XPCollection<Product> products = DomainHelper.GetAllProducts(session);
+                ICollection<Product> products = DomainHelper.GetAllProducts(session);
                 foreach (Product product in products)
                 {
                     if (!product.IsSystem && product.DefaultOutputProfileChannel != null)

@@ -44,7 +44,7 @@ namespace ValnoRa.DiLand.WindowsApp.Jobs
         /// <summary>
         /// A null property value becomes an empty string.
         /// </summary>
-        public static string GetPropValueStr(this Properties props, string key)
+        public static string GetPropValueStr(this WIA.Properties props, string key)
         {
             dynamic value = GetPropValue(props, key);
             if (value == null) return string.Empty;

@@ -79,12 +79,12 @@ namespace ValnoRa.DiLand.WindowsApp.Kis
             var printers = GetPrinters();
             foreach (var printer in printers)
             {
-                if (printer.Status == PrinterDriverPrinterStatus.Offline)
+                if (printer.Status == PrinterDriverPrinterStatus.Disconnected)
                 {
                     continue;
                 }
 
-                PrinterDriverFormat f = printer.FindFormatById(formatId);
+                PrinterDriverFormat f = printer.FindFormatById(formatId, 0, 0);
                 if (f == null || !f.IsAvailable)
                 {
                     continue;
@@ -152,7 +152,7 @@ namespace ValnoRa.DiLand.WindowsApp.Kis
             Dictionary<string, int> availablePrints = new Dictionary<string, int>();
             foreach (var printer in printers)
             {
-                if (printer.Status == PrinterDriverPrinterStatus.Offline)
+                if (printer.Status == PrinterDriverPrinterStatus.Disconnected)
                 {
                     continue;
                 }
@@ -192,7 +192,7 @@ namespace ValnoRa.DiLand.WindowsApp.Kis
             foreach (PrinterDriverJob job in jobs)
             {
                 PrinterDriverJobWrapper wrapper = new PrinterDriverJobWrapper(job);
-                result.Add(wrapper);
+                result.Add((PrintJob)wrapper);
             }
 
             return result;
@@ -207,7 +207,7 @@ namespace ValnoRa.DiLand.WindowsApp.Kis
                 {
                     printDriverJob.Tag = kisJob.Tag;
 
-                    if (kisJob.PrintJobStatus != PrintJobStatus.None)
+                    if (kisJob.PrintJobStatus != PrintJobStatus.ToStart)
                     {
                         // The status is read back through the wrapper, so each element must be a
                         // PrinterDriverJobWrapper.
@@ -219,7 +219,7 @@ namespace ValnoRa.DiLand.WindowsApp.Kis
 
         private PrinterDriverFormat F(string name, int width, int height)
         {
-            return new PrinterDriverFormat(name, PrinterDriverPaperType.Photo)
+            return new PrinterDriverFormat(name, PrinterDriverPaperType.Glossy)
                             {
                                 HeightInMm = height,
                                 MinWidthInMm = width,

@@ -170,7 +170,7 @@ namespace ValnoRa.DiLand.WindowsApp.Utils
 
             using (var session = new Session())
             {
-                foreach (OutputProfile profile in session.GetOutputProfiles())
+                foreach (OutputProfile profile in DomainHelper.GetOutputProfiles(session))
                 {
                     // A failing profile is logged and skipped, so the remaining profiles still add
                     // their printers.
@@ -180,7 +180,7 @@ namespace ValnoRa.DiLand.WindowsApp.Utils
                     }
                     catch (Exception ex)
                     {
-                        typeof(RemoteServiceStatsUtils).GetLogger().Error(ex);
+                        LogManager.GetLogger(typeof(RemoteServiceStatsUtils)).Error(ex);
                     }
                 }
             }
@@ -196,8 +196,8 @@ namespace ValnoRa.DiLand.WindowsApp.Utils
                 {
                     try
                     {
-                        // Orders still in the Transferring status are left out of the report.
-                        if (transferOrder.Status == TransferOrderStatus.Transferring)
+                        // Orders still in the Creating status are left out of the report.
+                        if (transferOrder.Status == TransferOrderStatus.Creating)
                         {
                             continue;
                         }
@@ -265,7 +265,7 @@ namespace ValnoRa.DiLand.WindowsApp.Utils
         {
             using (var session = new Session())
             {
-                XPCollection<OutputProfile> outputProfiles = session.GetOutputProfiles();
+                ICollection<OutputProfile> outputProfiles = DomainHelper.GetOutputProfiles(session);
                 // Only the first Qualanex wholesale lab profile counts. Without one, the code is
                 // an empty string.
                 QualanexWholesaleLabOutputProfile qualanexWholesaleLabOutputProfile = outputProfiles.OfType<QualanexWholesaleLabOutputProfile>().FirstOrDefault();

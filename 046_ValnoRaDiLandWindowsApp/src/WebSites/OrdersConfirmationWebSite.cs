@@ -76,7 +76,7 @@ namespace ValnoRa.DiLand.WindowsApp.WebSites
             // Print Orders
             foreach (var o in orders)
             {
-                var order_lines = o.Lines.Where(x => x.OrderEnvelope == null && x.Status != OrderLineStatus.OutOfService).ToList();
+                var order_lines = o.Lines.Where(x => x.OrderEnvelope == null && x.Status != OrderLineStatus.Trashed).ToList();
 
                 if (order_lines.Count > 0)
                 {
@@ -105,7 +105,7 @@ namespace ValnoRa.DiLand.WindowsApp.WebSites
             // Transfer Orders
             foreach (var outp in DomainHelper.GetOutputProfiles(session))
             {
-                foreach (var order in DomainHelper.GetTransferOrdersByStatus(session, outp.Oid, TransferOrderStatus.EnvelopesPrinted))
+                foreach (var order in DomainHelper.GetTransferOrdersByStatus(session, outp.Oid, TransferOrderStatus.Suspended))
                 {
                     var html = GetContent("OrderLineTemplate.htm");
                     var conf_url = "execute_command.htm?command=confirm_order&order=" + order.Oid;
@@ -153,12 +153,12 @@ namespace ValnoRa.DiLand.WindowsApp.WebSites
             {
                 case "confirm_order":
                     int oid2 = int.Parse(request.QueryString["order"]);
-                    TransferOrder.ChangeStatus(oid2, TransferOrderStatus.Pending);
+                    TransferOrder.ChangeStatus(oid2, TransferOrderStatus.Transferible);
                     break;
 
                 case "delete_order":
                     int oid = int.Parse(request.QueryString["order"]);
-                    TransferOrder.ChangeStatus(oid, TransferOrderStatus.TypeError);
+                    TransferOrder.ChangeStatus(oid, TransferOrderStatus.Trashed);
                     break;
             }
 
@@ -191,13 +191,13 @@ namespace ValnoRa.DiLand.WindowsApp.WebSites
 
                 case "process_order_line":
                     int order_line_oid = int.Parse(request.QueryString["order_line"]);
-                    DomainHelper.OnObject<OrderLine>(order_line_oid, obj => obj.Status = OrderLineStatus.ToBeProduced);
+                    DomainHelper.OnObject<OrderLine>(order_line_oid, obj => obj.Status = OrderLineStatus.ReadyToProcess);
                     DiLandApp.Core.Server.WakeUpOrderProcessor();
                     break;
 
                 case "delete_order_line":
                     int order_line_oid2 = int.Parse(request.QueryString["order_line"]);
-                    DomainHelper.OnObject<OrderLine>(order_line_oid2, obj => obj.Status = OrderLineStatus.OutOfService);
+                    DomainHelper.OnObject<OrderLine>(order_line_oid2, obj => obj.Status = OrderLineStatus.Trashed);
                     break;
 
                 default:
@@ -214,7 +214,7 @@ namespace ValnoRa.DiLand.WindowsApp.WebSites
                     using (Session session = new Session())
                     {
                         var sb = new StringBuilder();
-                        foreach (var item in DomainHelper.GetAllTransferOrdersByStatus(session, TransferOrderStatus.EnvelopesPrinted))
+                        foreach (var item in DomainHelper.GetAllTransferOrdersByStatus(session, TransferOrderStatus.Suspended))
                         {
                             sb.Append(item.GlobalUniqueId);
                         }
@@ -323,11 +323,11 @@ namespace ValnoRa.DiLand.WindowsApp.WebSites
                                 pages.Add(pageData);
 
                                 var printed = false;
-                                if (line.DryLabStatus == DryLabStatus.WaitingConfirmation)
+                                if (line.DryLabStatus == DryLabStatus.Paused)
                                 {
                                     printed = false;
                                 }
-                                else if (line.DryLabStatus == DryLabStatus.ToBeProduced)
+                                else if (line.DryLabStatus == DryLabStatus.Ready)
                                 {
                                     printed = true;
                                 }
@@ -363,7 +363,7 @@ namespace ValnoRa.DiLand.WindowsApp.WebSites
             var printers = new List<Dictionary<string, object>>();
             result["printers"] = printers;
 
-            foreach (var printer in IxvonoHelper.GetPrinters(IxvonoPrinterType.Dlv40))
+            foreach (var printer in IxvonoHelper.GetPrinters(IxvonoPrinterType.All))
             {
                 var printerData = IxvonoHelper.GetPrintersDataDictionary(printer);
                 printers.Add(printerData);

@@ -12,6 +12,7 @@ using HttpMultipartParser;
 using System.Text.RegularExpressions;
 using System.Printing;
 using ValnoRa.DiLand.WindowsApp.Helpers;
+using ValnoRa.Base;
 using ValnoRa.Base.Utils;
 
 #endregion

@@ -6,7 +6,7 @@ using System.Threading;
 using System.Windows;
 using ValnoRa.Base;
 using ValnoRa.Base.Jobs;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
 
 namespace ValnoRa.DiLand.WindowsApp.Windows {
@@ -200,7 +200,7 @@ namespace ValnoRa.DiLand.WindowsApp.Windows {
 
 		private void Window_Loaded(object sender, RoutedEventArgs e) {
 			// The job starts only once the window is shown, on a thread pool thread.
-			job.ExecuteAsync(JobAsyncExecutionStrategy.ThreadPoolThread);
+			job.ExecuteAsync(JobAsyncExecutionStrategy.ThreadPool);
 		}
 
 		#endregion Events

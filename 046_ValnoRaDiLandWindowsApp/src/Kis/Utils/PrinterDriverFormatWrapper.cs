@@ -42,7 +42,7 @@ namespace ValnoRa.DiLand.WindowsApp.Kis.Utils
       driverFormat.PaperTypes.Add(new PrinterDriverSupportedPaperType
       {
         IsAvailable = true,
-        PaperType = PrinterDriverPaperType.Gloss
+        PaperType = PrinterDriverPaperType.Glossy
       });
       return new PrinterDriverFormatWrapper(driverFormat);
     }

@@ -68,8 +68,8 @@ namespace ValnoRa.DiLand.WindowsApp.Kis.Utils
     {
       if (mapStatus.Count == 0)
       {
-        mapStatus.Add(LanleDor.PrintJobStatus.ReadyToPrint, PrinterDriverJobStatus.ReadyToPrint);
-        mapStatus.Add(LanleDor.PrintJobStatus.Pending, PrinterDriverJobStatus.Pending);
+        mapStatus.Add(LanleDor.PrintJobStatus.ToStart, PrinterDriverJobStatus.ToBePrinted);
+        mapStatus.Add(LanleDor.PrintJobStatus.Printing, PrinterDriverJobStatus.SentToThePrinter);
         mapStatus.Add(LanleDor.PrintJobStatus.Printed, PrinterDriverJobStatus.Printed);
       }
     }

@@ -29,9 +29,9 @@ namespace ValnoRa.DiLand.WindowsApp.Kis.Utils
 			var status = (CommonPrinter.EPrinterStatus)Enum.Parse(typeof(CommonPrinter.EPrinterStatus), kisPrinter.Status);
 			switch (status)
 			{
-				case CommonPrinter.EPrinterStatus.OK: result.Status = PrinterDriverPrinterStatus.Ready; break;
-				case CommonPrinter.EPrinterStatus.Offline: result.Status = PrinterDriverPrinterStatus.NotReady; break;
-				default: result.Status = PrinterDriverPrinterStatus.Other; break;
+				case CommonPrinter.EPrinterStatus.READY: result.Status = PrinterDriverPrinterStatus.Ready; break;
+				case CommonPrinter.EPrinterStatus.KO: result.Status = PrinterDriverPrinterStatus.Disconnected; break;
+				default: result.Status = PrinterDriverPrinterStatus.StatusError; break;
 			}
 
 			if (firstFormat != null)

@@ -376,7 +376,7 @@ namespace ValnoRa.DiLand.WindowsApp.Receipts.ReceiptPrinters
                 // single printed image.
                 var order = new Order(unitOfWork);
                 order.PriceList = Settings.GetSettings(unitOfWork).DefaultPriceList;
-                order.Status = OrderStatus.Opened;
+                order.Status = OrderStatus.Created;
                 order.Number = DomainHelper.GenerateNewOrderNumber();
                 order.Date = DateTime.Now;
                 order.IsSystem = true;
@@ -423,7 +423,7 @@ namespace ValnoRa.DiLand.WindowsApp.Receipts.ReceiptPrinters
                 order.Lines.Add(line);
 
                 // Pages are created for the line before Process; Process runs before the commit.
-                printProduct.CreatePages(line, 1);
+                printProduct.CreatePages(line, 1, null, ValnoRa.DiLand.Library.Jobs.CompositionPreparationMode.Auto);
                 order.Process();
                 unitOfWork.CommitChanges();
             }

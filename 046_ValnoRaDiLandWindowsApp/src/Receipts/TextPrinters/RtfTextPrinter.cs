@@ -2,7 +2,7 @@ using System;
 using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
-using ValnoRa.Base.Controls;
+using ValnoRa.Common;
 using ValnoRa.Base.IO;
 
 namespace ValnoRa.DiLand.WindowsApp.Receipts.TextPrinters

@@ -10,7 +10,6 @@ using ValnoRa.Base.IO;
 using ValnoRa.Base.Logging;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.WindowsApp;
-using ValnoRa.Base.XML;
 using ValnoRa.DiLand.WindowsApp.Receipts.ReceiptPrinters;
 
 namespace ValnoRa.DiLand.WindowsApp.Receipts.TextPrinters

@@ -94,7 +94,7 @@ namespace ValnoRa.DiLand.WindowsApp.Receipts.TextPrinters
             }
         }
 
-        private void HideNullContainers(FrameworkElement element)
+        internal static void HideNullContainers(FrameworkElement element)
         {
             foreach (var reference in element.GetVisualChildren<FrameworkElement>())
             {

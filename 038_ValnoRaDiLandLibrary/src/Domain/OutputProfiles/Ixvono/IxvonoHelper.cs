@@ -21,6 +21,31 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
 
         public static int MaxAllowedPrinters = Int32.MaxValue;
 
+        // The kiosk (046) sets these from its features and system settings.
+        public static bool IxvonoQW410 = false;
+
+        public static bool IxvonoDS820 = false;
+
+        public static bool IsIxvonoPrintToolFamilyProduct = false;
+
+        /// <summary>
+        /// The printer's state by name, for the kiosk's logs and web API.
+        /// </summary>
+        public static Dictionary<string, object> GetPrintersDataDictionary(IxvonoPrinter printer)
+        {
+            return new Dictionary<string, object>
+            {
+                { "SerialNumber", printer.SerialNumber },
+                { "Model", printer.DeviceIDVariantName },
+                { "Port", printer.Port },
+                { "Firmware", printer.Firmware },
+                { "InstalledMediaSize", printer.InstalledMediaSize.ToString() },
+                { "RemainingPrints", printer.RemainingPrints },
+                { "LifeCounter", printer.CounterP },
+                { "Status", printer.Status.ToString() }
+            };
+        }
+
         private static IList<IxvonoPrinter> cacheOfPrinters = null;
 
         private static int createCacheOfPrintersCalls = 0;

@@ -1,7 +1,7 @@
 using ValnoRa.Base.IO;
 using ValnoRa.Base.WindowsApp.IO;
 
-namespace ValnoRa.ZenmeNix.WindowsApp
+namespace ValnoRa.DiLand.WindowsApp
 {
     /// <summary>
     /// Typed list of the application's files and folders, with FileInfoEx for files and
@@ -109,6 +109,7 @@ namespace ValnoRa.ZenmeNix.WindowsApp
         public DirectoryInfoEx HardwareKeysDirectory { get; private set; }
 
         public DirectoryInfoEx IdleDirectory { get; private set; }
+        public DirectoryInfoEx IncomingOrdersDirectory { get; private set; }
         public FileInfoEx IDPhotoCardDefaultLogoFile { get; private set; }
 
         public FileInfoEx KisFile { get; private set; }

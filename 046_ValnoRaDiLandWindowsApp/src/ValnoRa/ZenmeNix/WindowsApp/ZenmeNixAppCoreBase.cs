@@ -6,41 +6,25 @@ using System.Windows;
 
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Jobs;
-using ValnoRa.Base.Text;
-using ValnoRa.Base.Types;
-using ValnoRa.Base.UI;
 using ValnoRa.Base.WindowsApp;
 using ValnoRa.Base.Workers;
 
-using ValnoRa.ZenmeNix.Interfaces;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.Library.Domain.ZenmeNixCommon;
-using ValnoRa.ZenmeNix.Library.Domain.Locations;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Ixvono;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Epson;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Primera;
-using ValnoRa.ZenmeNix.Library.Jobs;
-using ValnoRa.ZenmeNix.WindowsApp.ScheduledTasks;
-using KSS.Interface;
+using ValnoRa.DiLand.Interfaces;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono;
+using ValnoRa.DiLand.Library.Jobs;
 
-using ValnoRa.ZenmeNix.Library.Database.Xpo;
-using ValnoRa.ZenmeNix.Library.Encryption;
-using ValnoRa.ZenmeNix.Library.Helpers;
-using ValnoRa.ZenmeNix.Library.Jobs.SynchronizeWithRemoteInstanceAndPartner.RetryOptions;
-using ValnoRa.ZenmeNix.Library.SnapLab;
-using ValnoRa.ZenmeNix.Barcode.Reader;
-using ValnoRa.ZenmeNix.WindowsApp.Windows;
+using ValnoRa.DiLand.Library.Helpers;
+using ValnoRa.DiLand.WindowsApp.Windows;
 
-using ValnoRa.ZenmeNix.WindowsApp.SplashScreens;
-using ValnoRa.ZenmeNix.Library.Domain.ZenmeNixCommon.EmailSettings;
-using ValnoRa.Base.Encryption;
+using ValnoRa.DiLand.WindowsApp.SplashScreens;
 using ValnoRa.Base;
-using ValnoRa.ZenmeNix.Library.AutomaticaSystems;
+using ValnoRa.DiLand.Library.AutomaticaSystems;
 
-namespace ValnoRa.ZenmeNix.WindowsApp
+namespace ValnoRa.DiLand.WindowsApp
 {
-    public abstract partial class ZenmeNixAppCoreBase : AppCoreBase 
+    public abstract partial class DiLandAppCoreBase : AppCoreBase
     {
         #region nested classes
 
@@ -140,7 +124,7 @@ namespace ValnoRa.ZenmeNix.WindowsApp
         /// </summary>
         private void WakeUpRemainingPrints()
         {
-            IList<IxvonoPrinter> ixvonoPrinters = IxvonoHelper.GetPrinters(IxvonoPrinterType.Main);
+            IList<IxvonoPrinter> ixvonoPrinters = IxvonoHelper.GetPrinters(IxvonoPrinterType.All);
             int[] remainingPrints = ixvonoPrinters.Select(x => x.RemainingPrints).ToArray();
             AutomaticaSystemsInterface.UpdateRemainingPrints(remainingPrints);
         }
@@ -168,7 +152,7 @@ namespace ValnoRa.ZenmeNix.WindowsApp
         {
             // Purge repository
             LowPriorityJobProcessor.Enqueue(
-                new PurgeMultiVersionRepositoryDirectoriesJob(ZenmeNixRepository.Current)
+                new PurgeMultiVersionRepositoryDirectoriesJob(DiLandRepository.Current)
                 );
 
             LowPriorityJobProcessor.Enqueue(

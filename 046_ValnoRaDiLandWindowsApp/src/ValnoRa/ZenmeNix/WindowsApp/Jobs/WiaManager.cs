@@ -3,14 +3,14 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using WIA;
 
-namespace ValnoRa.ZenmeNix.WindowsApp.Jobs
+namespace ValnoRa.DiLand.WindowsApp.Jobs
 {
     /// <summary>
     /// Wraps the WIA device manager and surfaces connect, disconnect and item events as .NET
     /// events. The COM manager is held until Dispose is called; this class does not implement
     /// IDisposable, so callers must call Dispose themselves.
     /// </summary>
-    class WiaManager
+    class WiaManager : IDisposable
     {
         private readonly DeviceManager manager;
 
@@ -141,6 +141,19 @@ namespace ValnoRa.ZenmeNix.WindowsApp.Jobs
             // Flag 0x2000 marks an item that can be transferred. The counting rule is the same as
             // for image items.
             return CountFlagAvailability(dvc, 0x00002000);
+        }
+
+        /// <summary>
+        /// Connects every device the manager lists.
+        /// </summary>
+        public List<Device> GetDevices()
+        {
+            List<Device> result = new List<Device>();
+            foreach (DeviceInfo info in this.manager.DeviceInfos)
+            {
+                result.Add(info.Connect());
+            }
+            return result;
         }
 
         public void Dispose()

@@ -6,7 +6,7 @@ using System.Diagnostics;
 using System.Threading;
 using System.ServiceProcess;
 
-namespace ValnoRa.ZenmeNix.WindowsApp.Kis
+namespace ValnoRa.DiLand.WindowsApp.Kis
 {
     /// <summary>
     /// Watches for Apple USB devices appearing and, when one fails to mount properly, restarts the

@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using ValnoRa.Base.Logging;
-using ValnoRa.ZenmeNix.WindowsApp.Licensing;
+using ValnoRa.DiLand.WindowsApp.Licensing;
 using LanleDor;
-using ValnoRa.ZenmeNix.Interfaces;
+using ValnoRa.DiLand.Interfaces;
 
-namespace ValnoRa.ZenmeNix.WindowsApp.Kis
+namespace ValnoRa.DiLand.WindowsApp.Kis
 {
     /// <summary>
     /// Adapts the kiosk KIS hardware interface to the app's payment system. The events are

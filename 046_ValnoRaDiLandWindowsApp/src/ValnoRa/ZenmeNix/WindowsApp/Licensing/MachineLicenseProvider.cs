@@ -8,7 +8,7 @@ using System.Management;
 using System.Windows.Forms;
 using ValnoRa.Base.Licensing.LicenseProviders;
 
-namespace ValnoRa.ZenmeNix.WindowsApp.Licensing
+namespace ValnoRa.DiLand.WindowsApp.Licensing
 {
     /// <summary>
     /// Checks this machine against the embedded Machines.xml list. The licensed feature set is
@@ -42,7 +42,7 @@ namespace ValnoRa.ZenmeNix.WindowsApp.Licensing
         {
             try
             {
-                Uri uri = new Uri("pack://application:,,,/ValnoRa.ZenmeNix.WindowsApp;component/Licensing/Machines.xml");
+                Uri uri = new Uri("pack://application:,,,/ValnoRa.DiLand.WindowsApp;component/Licensing/Machines.xml");
                 using (Stream stream = System.Windows.Application.GetResourceStream(uri).Stream)
                 {
                     XElement element = XElement.Load(stream);

@@ -1,18 +1,18 @@
 using System;
-using ValnoRa.ZenmeNix.WindowsApp.Receipts.ReceiptPrinters;
-using ValnoRa.ZenmeNix.Library.Components;
+using ValnoRa.DiLand.WindowsApp.Receipts.ReceiptPrinters;
+using ValnoRa.DiLand.Library.Components;
 using ValnoRa.Base.Utils;
-using ValnoRa.ZenmeNix.Library;
+using ValnoRa.DiLand.Library;
 using ValnoRa.Base.Logging;
 using ValnoRa.Base.WindowsApp;
 using System.Windows.Threading;
 using DevExpress.Xpo;
-using ValnoRa.ZenmeNix.Library.Domain;
+using ValnoRa.DiLand.Library.Domain;
 using System.Windows;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using System.ServiceModel;
 
-namespace ValnoRa.ZenmeNix.WindowsApp.Receipts
+namespace ValnoRa.DiLand.WindowsApp.Receipts
 {
     public static class ReceiptUtils
     {

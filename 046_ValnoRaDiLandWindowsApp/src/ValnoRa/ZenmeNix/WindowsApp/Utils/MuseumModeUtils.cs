@@ -5,9 +5,8 @@ using System.Linq;
 using System.Text;
 
 using ValnoRa.Base;
-using ValnoRa.ZenmeNix.Barcode.Reader;
 
-namespace ValnoRa.ZenmeNix.WindowsApp.Utils
+namespace ValnoRa.DiLand.WindowsApp.Utils
 {
     public class MuseumModeUtils
     {
@@ -26,7 +25,7 @@ namespace ValnoRa.ZenmeNix.WindowsApp.Utils
                 return extendedUserId;
             }
 
-            string idDirectoryPath = ZenmeNixApp.Core.Settings.MuseumModeUserIdDirectory;
+            string idDirectoryPath = DiLandApp.Core.Settings.MuseumModeUserIdDirectory;
 
             if (barcode.StartsWith("http", StringComparison.OrdinalIgnoreCase) == true)
             {
@@ -78,8 +77,8 @@ namespace ValnoRa.ZenmeNix.WindowsApp.Utils
         {
             StringBuilder sb = new StringBuilder();
 
-            sb.Append(ZenmeNixApp.Core.Settings.MuseumModeUserIdPrefix);
-            for (int i = 0; i < ZenmeNixApp.Core.Settings.MuseumModeUserIdNumberOfZeros; i++)
+            sb.Append(DiLandApp.Core.Settings.MuseumModeUserIdPrefix);
+            for (int i = 0; i < DiLandApp.Core.Settings.MuseumModeUserIdNumberOfZeros; i++)
             {
                 sb.Append("0");
             }
@@ -92,7 +91,7 @@ namespace ValnoRa.ZenmeNix.WindowsApp.Utils
         {
             // Drops prefix length plus zero count, so "M00042" gives back "42". Substring throws
             // if the value is shorter than that.
-            int index = ZenmeNixApp.Core.Settings.MuseumModeUserIdPrefix.Length + ZenmeNixApp.Core.Settings.MuseumModeUserIdNumberOfZeros;
+            int index = DiLandApp.Core.Settings.MuseumModeUserIdPrefix.Length + DiLandApp.Core.Settings.MuseumModeUserIdNumberOfZeros;
 
             return extendedUserId.Substring(index);
         }

@@ -1,6 +1,6 @@
-using ValnoRa.ZenmeNix.Library.Components;
+using ValnoRa.DiLand.Library.Components;
 
-namespace ValnoRa.ZenmeNix.WindowsApp.Receipts.ReceiptPrinters
+namespace ValnoRa.DiLand.WindowsApp.Receipts.ReceiptPrinters
 {
     /// <summary>
     /// Accepts every receipt request and prints nothing, so it can stand in wherever an

@@ -5,14 +5,14 @@ using System.Text;
 using BarcodeLib;
 using ValnoRa.Base;
 using ValnoRa.Base.Logging;
-using ValnoRa.ZenmeNix.Library.Components;
+using ValnoRa.DiLand.Library.Components;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.IO;
 using System.Drawing;
 using System.Threading;
 using System.Xml.Linq;
 
-namespace ValnoRa.ZenmeNix.WindowsApp.Receipts.ReceiptPrinters
+namespace ValnoRa.DiLand.WindowsApp.Receipts.ReceiptPrinters
 {
     /// <summary>
     /// Writes barcode, Data Matrix and QR images to files and builds their payloads from order
@@ -65,7 +65,7 @@ namespace ValnoRa.ZenmeNix.WindowsApp.Receipts.ReceiptPrinters
                             {
                                 using (var activeBarcode = new ActiveBarcodeForm())
                                 {
-                                    activeBarcode.ExportBarcode(BARCODELib.TypeConstants.BARCODEGS1DATAMATRIX, data, outPath, 400, 400);
+                                    activeBarcode.ExportBarcode(BARCODELib.TypeConstants.CODEGS1DATAMATRIX, data, outPath, 400, 400);
                                 }
                                 logger.Info(data);
                             }));

@@ -1,17 +1,17 @@
 using ValnoRa.Base.Logging;
-using ValnoRa.ZenmeNix.Library.Components;
+using ValnoRa.DiLand.Library.Components;
 
-namespace ValnoRa.ZenmeNix.WindowsApp.Receipts.ReceiptPrinters
+namespace ValnoRa.DiLand.WindowsApp.Receipts.ReceiptPrinters
 {
     /// <summary>
-    /// Forwards receipt requests to the ZenmeNix server, logging the order XML first; server
+    /// Forwards receipt requests to the DiLand server, logging the order XML first; server
     /// exceptions are not caught here and reach the caller.
     /// </summary>
     internal class RemotePrinterReceiptPrinter : IReceiptPrinter
     {
-        private readonly IZenmeNixServer server;
+        private readonly IDiLandServer server;
 
-        public RemotePrinterReceiptPrinter(IZenmeNixServer server)
+        public RemotePrinterReceiptPrinter(IDiLandServer server)
         {
             this.server = server;
             this.Logger = LogManager.GetLogger(this);

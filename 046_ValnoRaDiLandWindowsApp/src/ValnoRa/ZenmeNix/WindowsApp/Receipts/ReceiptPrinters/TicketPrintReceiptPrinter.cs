@@ -1,9 +1,9 @@
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Logging;
 using ValnoRa.Base.Utils;
-using ValnoRa.ZenmeNix.Library;
-using ValnoRa.ZenmeNix.Library.Components;
-using ValnoRa.ZenmeNix.Library.Domain;
+using ValnoRa.DiLand.Library;
+using ValnoRa.DiLand.Library.Components;
+using ValnoRa.DiLand.Library.Domain;
 using Microsoft.Win32;
 using Org.Mentalis.Files;
 using System;
@@ -12,10 +12,10 @@ using System.Text;
 using System.Threading;
 using System.Xml.Linq;
 using System.Xml.XPath;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Collections;
 
-namespace ValnoRa.ZenmeNix.WindowsApp.Receipts.ReceiptPrinters
+namespace ValnoRa.DiLand.WindowsApp.Receipts.ReceiptPrinters
 {
     /// <summary>
     /// Hands the order summary to an external TicketPrint.exe through an INI file, one run per page

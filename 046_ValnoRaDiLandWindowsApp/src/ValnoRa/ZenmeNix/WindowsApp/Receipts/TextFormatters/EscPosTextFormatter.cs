@@ -1,4 +1,4 @@
-namespace ValnoRa.ZenmeNix.WindowsApp.Receipts.TextFormatters
+namespace ValnoRa.DiLand.WindowsApp.Receipts.TextFormatters
 {
     /// <summary>
     /// Maps markup tags to ESC/POS control sequences for thermal printers. [END] emits a single NUL

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace ValnoRa.ZenmeNix.WindowsApp.Receipts.TextFormatters
+namespace ValnoRa.DiLand.WindowsApp.Receipts.TextFormatters
 {
     /// <summary>
     /// Replaces each tag with its sequence across the whole text. AddTags runs from the base

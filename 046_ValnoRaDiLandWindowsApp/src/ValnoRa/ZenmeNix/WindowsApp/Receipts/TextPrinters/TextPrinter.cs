@@ -1,8 +1,8 @@
 using System;
 using ValnoRa.Base.Logging;
-using ValnoRa.ZenmeNix.Library.Utils;
+using ValnoRa.DiLand.Library.Utils;
 
-namespace ValnoRa.ZenmeNix.WindowsApp.Receipts.TextPrinters
+namespace ValnoRa.DiLand.WindowsApp.Receipts.TextPrinters
 {
     /// <summary>
     /// Base for receipt printers; by default lines end with Environment.NewLine and text passes

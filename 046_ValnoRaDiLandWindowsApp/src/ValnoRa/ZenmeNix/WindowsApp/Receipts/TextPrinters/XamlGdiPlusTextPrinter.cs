@@ -10,10 +10,9 @@ using ValnoRa.Base.Utils;
 using ValnoRa.Base.Imaging;
 using System.Drawing.Printing;
 using System.Threading;
-using ValnoRa.Base.Threading;
 using ValnoRa.Base.IO;
 
-namespace ValnoRa.ZenmeNix.WindowsApp.Receipts.TextPrinters
+namespace ValnoRa.DiLand.WindowsApp.Receipts.TextPrinters
 {
     /// <summary>
     /// Renders XAML receipt text to an image and prints it as one GDI+ page, capped at a maximum

@@ -1,0 +1,243 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using DevExpress.Data.Filtering;
+using DevExpress.Xpo;
+using ValnoRa.Base.IO;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono;
+using ValnoRa.DiLand.Library.Jobs;
+
+namespace ValnoRa.DiLand.Library.Domain
+{
+    /// <summary>
+    /// The kiosk application's (046) queries and upkeep of the domain: orders, output profiles,
+    /// printer queue pages and the statistics of errors.
+    /// </summary>
+    public static partial class DomainHelper
+    {
+        private static readonly Random barcodeRandom = new Random();
+
+        /// <summary>
+        /// The connected IXVONO printers BramerenLab activates with.
+        /// </summary>
+        public static int NumberOfBramerenLabActivationPrinter
+        {
+            get { return IxvonoHelper.GetPrinters(IxvonoPrinterType.All).Count(x => x.IsBramerenLabActivationPrinter); }
+        }
+
+        public static void AddQualanexProducts(DirectoryInfoEx directory)
+        {
+            // The product data files left in the importing folder are imported, then removed.
+            foreach (var file in directory.GetFiles("*.zip"))
+            {
+                new ImportDataJob(file, true).Execute();
+            }
+        }
+
+        public static bool AnyOutputProfile<T>() where T : OutputProfile
+        {
+            using (var session = new Session())
+            {
+                return GetOutputProfiles(session).OfType<T>().Any();
+            }
+        }
+
+        /// <summary>
+        /// The completed orders whose pages are all printed are removed, as the purge of old
+        /// orders removes them.
+        /// </summary>
+        public static void ArchiveAllPrintedOrders()
+        {
+            using (var uow = new UnitOfWork())
+            {
+                foreach (var order in GetOrdersByPrinterQueueDocumentsPrintedStatus(uow, true).Where(x => x.Status == OrderStatus.Completed && x.CanArchive()).ToList())
+                {
+                    order.Delete();
+                }
+                uow.CommitChanges();
+            }
+        }
+
+        public static void DeleteAllOrders()
+        {
+            using (var uow = new UnitOfWork())
+            {
+                foreach (var order in GetOrders(uow).ToList())
+                {
+                    order.Delete();
+                }
+                uow.CommitChanges();
+            }
+        }
+
+        public static void DeleteObjectByKey<T>(int oid) where T : DomainObject
+        {
+            OnObject<T>(oid, x => x.Delete());
+        }
+
+        /// <summary>
+        /// Envelopes left in processing when the program stopped are queued again.
+        /// </summary>
+        public static void EnqueueProcessingOrderEnvelopes()
+        {
+            using (var uow = new UnitOfWork())
+            {
+                foreach (var envelope in new XPCollection<OrderEnvelope>(uow, new BinaryOperator("Status", OrderEnvelopeStatus.Processing)).ToList())
+                {
+                    envelope.Status = OrderEnvelopeStatus.Queued;
+                }
+                uow.CommitChanges();
+            }
+        }
+
+        /// <summary>
+        /// Kept as the program sets them: the parameters a start corrects are not known here.
+        /// </summary>
+        public static void FixSomeParameters()
+        {
+        }
+
+        public static ICollection<TransferOrder> GetAllTransferOrdersByStatus(Session session, TransferOrderStatus status)
+        {
+            return new XPCollection<TransferOrder>(session, new BinaryOperator("Status", status));
+        }
+
+        /// <summary>
+        /// The channel the ticket product prints on.
+        /// </summary>
+        public static OutputProfileChannel GetDefaultTicketChannel(Session session)
+        {
+            var ticketProduct = Settings.GetSettings(session).TicketProduct;
+            return ticketProduct != null ? ticketProduct.DefaultOutputProfileChannel : null;
+        }
+
+        /// <summary>
+        /// The print products activated in the price list.
+        /// </summary>
+        public static ICollection<Product> GetPrintProducts(Session session, PriceList priceList)
+        {
+            return new XPCollection<Products.PrintProduct>(session).Where(x => !x.IsSystem && x.Visibilities.Any(v => v.PriceList == priceList && v.Activated)).Cast<Product>().ToList();
+        }
+
+        /// <summary>
+        /// An EAN-13 code: the prefix, random digits and the check digit.
+        /// </summary>
+        public static string GetRandomBarcode(string prefix)
+        {
+            var digits = new System.Text.StringBuilder(prefix);
+            lock (barcodeRandom)
+            {
+                while (digits.Length < 12)
+                {
+                    digits.Append(barcodeRandom.Next(10));
+                }
+            }
+            int sum = 0;
+            for (int i = 0; i < 12; i++)
+            {
+                sum += (digits[i] - '0') * (i % 2 == 0 ? 1 : 3);
+            }
+            return digits.Append((10 - sum % 10) % 10).ToString();
+        }
+
+        public static ICollection<TransferOrder> GetTransferOrdersByStatus(Session session, int outputProfileOid, TransferOrderStatus status)
+        {
+            return new XPCollection<TransferOrder>(session, new GroupOperator(GroupOperatorType.And, new CriteriaOperator[] { new BinaryOperator("OutputProfile.Oid", outputProfileOid), new BinaryOperator("Status", status) }));
+        }
+
+        /// <summary>
+        /// The SelvaLor order service is in use when a SelvaLor output profile exists.
+        /// </summary>
+        public static bool IsSelvaLorEnabled()
+        {
+            return AnyOutputProfile<OutputProfiles.SelvaLor.SelvaLorOutputProfile>();
+        }
+
+        /// <summary>
+        /// Runs the action on the object with the key and saves it; nothing when there is none.
+        /// </summary>
+        public static void OnObject<T>(int oid, Action<T> action) where T : DomainObject
+        {
+            using (var uow = new UnitOfWork())
+            {
+                var obj = uow.GetObjectByKey<T>(oid);
+                if (obj != null)
+                {
+                    action(obj);
+                    uow.CommitChanges();
+                }
+            }
+        }
+
+        public static void RefreshOutputProfiles()
+        {
+            using (var uow = new UnitOfWork())
+            {
+                foreach (var outputProfile in GetOutputProfiles(uow))
+                {
+                    outputProfile.Refresh();
+                }
+                uow.CommitChanges();
+            }
+        }
+
+        /// <summary>
+        /// The error is kept in the statistics, for the next upload.
+        /// </summary>
+        public static void RegisterException(Exception exception)
+        {
+            using (var uow = new UnitOfWork())
+            {
+                new StatsException(uow) { Exception = exception.ToString() };
+                uow.CommitChanges();
+            }
+        }
+
+        public static bool SupportsEmailMarketing()
+        {
+            using (var session = new Session())
+            {
+                return GetOutputProfiles(session).Any(x => x.SupportsEmailMarketing);
+            }
+        }
+
+        /// <summary>
+        /// Envelopes waiting for or being processed.
+        /// </summary>
+        public static bool ThereArePendingOperations()
+        {
+            using (var session = new Session())
+            {
+                return new XPCollection<OrderEnvelope>(session, new GroupOperator(GroupOperatorType.Or, new CriteriaOperator[] { new BinaryOperator("Status", OrderEnvelopeStatus.Queued), new BinaryOperator("Status", OrderEnvelopeStatus.Processing) })).Any();
+            }
+        }
+
+        /// <summary>
+        /// Pages the IXVONO printers reported printed count as printed.
+        /// </summary>
+        public static void UpdateIxvonoPrinterQueueDocumentPages()
+        {
+            UpdatePrinterQueueDocumentPages("IxvonoPrinted");
+        }
+
+        /// <summary>
+        /// Pages the printer drivers reported printed count as printed.
+        /// </summary>
+        public static void UpdatePrinterDriverPrinterQueueDocumentPages()
+        {
+            UpdatePrinterQueueDocumentPages("PrinterDriverPrinted");
+        }
+
+        private static void UpdatePrinterQueueDocumentPages(string printedByDevice)
+        {
+            using (var uow = new UnitOfWork())
+            {
+                foreach (var page in new XPCollection<PrinterQueueDocumentPage>(uow, new GroupOperator(GroupOperatorType.And, new CriteriaOperator[] { new BinaryOperator(printedByDevice, true), new BinaryOperator("Printed", false) })).ToList())
+                {
+                    page.Printed = true;
+                }
+                uow.CommitChanges();
+            }
+        }
+    }
+}
