@@ -369,5 +369,18 @@ namespace ValnoRa.Base
 		public bool YawLeft { get; set; }
 
 		public bool YawRight { get; set; }
+
+		/// <summary>
+		/// Writes each readable property but the collections, in invariant form, under its name.
+		/// </summary>
+		public void SaveToIni(string section, Org.Mentalis.Files.IniReader ini)
+		{
+			foreach (var property in GetType().GetProperties())
+			{
+				var value = property.GetValue(this, null);
+				if (value != null && !(value is System.Collections.ICollection))
+					ini.Write(section, property.Name, TypeDescriptor.GetConverter(property.PropertyType).ConvertToInvariantString(value));
+			}
+		}
 	}
 }

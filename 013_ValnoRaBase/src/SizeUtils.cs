@@ -270,7 +270,7 @@ namespace ValnoRa.Base {
 		/// <summary>
 		/// Square sizes count as horizontal.
 		/// </summary>
-		public static bool IsSizeHorizontal(Size size) {
+		public static bool IsSizeHorizontal(this Size size) {
 			return HaveSameOrientations(size, new Size(2, 1));
 		}
 

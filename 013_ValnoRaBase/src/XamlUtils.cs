@@ -37,7 +37,7 @@ namespace ValnoRa.Base
         /// <typeparam name="T"></typeparam>
         /// <param name="str">The STR.</param>
         /// <returns>T.</returns>
-        public static T ConvertStringToObject<T>(string str) where T : class
+        public static T ConvertStringToObject<T>(this string str) where T : class
         {
             if (!string.IsNullOrEmpty(str))
             {

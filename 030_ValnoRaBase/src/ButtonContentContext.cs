@@ -27,6 +27,7 @@ namespace ValnoRa.Base {
             Background = Brushes.Transparent;
             // Icons starts as an empty list so GetStyleName can count it on a new instance.
             Icons = new List<string>();
+            Prices = new List<string>();
         }
 
         /// <summary>
@@ -102,6 +103,11 @@ namespace ValnoRa.Base {
         /// </summary>
         /// <value>The icons.</value>
         public ICollection<string> Icons { get; set; }
+
+        /// <summary>
+        /// The cells of a price table shown in the button, row by row.
+        /// </summary>
+        public List<string> Prices { get; set; }
 
         /// <summary>
         /// Gets or sets the image.

@@ -143,6 +143,15 @@ namespace ValnoRa.Base {
 			return string.Format(System.Globalization.CultureInfo.InvariantCulture, format, args);
 		}
 
+		/// <summary>
+		/// Every one of the old characters becomes the new one.
+		/// </summary>
+		public static string ReplaceChars(string str, char newChar, params char[] oldChars) {
+			foreach (char oldChar in oldChars)
+				str = str.Replace(oldChar, newChar);
+			return str;
+		}
+
 		public static string Hash(this string str) {
 			var dataHashed = str.HashInBytes();
 			var sb = new StringBuilder(str.Length * 2);
@@ -223,6 +232,14 @@ namespace ValnoRa.Base {
         public static bool IsNullOrEmpty(this string val)
         {
             return (null != val) ? string.Empty.Equals(val.Trim()) : true;
+        }
+
+        /// <summary>
+        /// The values that have content, joined by the separator.
+        /// </summary>
+        public static string Separate(string separator, params string[] values)
+        {
+            return string.Join(separator, values.Where(x => !string.IsNullOrEmpty(x)));
         }
 
         public static string OrDefault(this string str, string defaultValue = "")

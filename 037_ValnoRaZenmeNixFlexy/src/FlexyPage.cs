@@ -364,6 +364,13 @@ namespace ValnoRa.ZenmeNix.Flexy
             imageControl.ReleaseResources();
       }
 
+      public FrameworkElement RenderToPreviewElement(Size maxSizeInPx, Brush background)
+      {
+         var preview = (Canvas)RenderToPreviewElement(maxSizeInPx);
+         preview.Background = background;
+         return preview;
+      }
+
       public FrameworkElement RenderToPreviewElement(Size maxSizeInPx)
       {
          var size = SizeUtils.GetInnerSize(new Size(Width, Height), maxSizeInPx);
@@ -458,6 +465,7 @@ namespace ValnoRa.ZenmeNix.Flexy
       public List<double> CreaseLines { get; private set; } = new List<double>();
       public bool IgnoreBordersAndShadows { get; set; }
       public bool IsDummy { get; set; }
+      public bool ApplyWelsalioGloss { get; set; }
       public int PageNumberingPageNumber { get; set; }
       public double PageNumberingPositionX { get; set; }
       public double PageNumberingPositionY { get; set; }
@@ -481,7 +489,24 @@ namespace ValnoRa.ZenmeNix.Flexy
       public bool MemberOfVariablePages { get; set; }
       public BitmapSource SmallIconImage { get; set; }
 
-      internal void ApplyDefaultParametersOnPageItems()
+      /// <summary>
+      /// The first image of the page becomes its background, over the whole page.
+      /// </summary>
+      public void SetFirstImageAsBackground()
+      {
+         var image = Items.OfType<FlexyImage>().FirstOrDefault();
+         if (image == null)
+            return;
+         Items.Remove(image);
+         image.X = 0;
+         image.Y = 0;
+         image.Width = Width;
+         image.Height = Height;
+         Background = image;
+         OnChanged();
+      }
+
+      public void ApplyDefaultParametersOnPageItems()
       {
          var original = Composition;
          foreach (var item in Items.OfType<FlexyImage>())

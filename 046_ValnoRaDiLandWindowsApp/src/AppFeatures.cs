@@ -20,6 +20,11 @@ namespace ValnoRa.DiLand.WindowsApp
         [Feature("2016-11")]
         public bool CalendarStyles { get; set; }
 
+        /// <summary>
+        /// Undated: on only where the licence's features name it.
+        /// </summary>
+        public bool IDPhotoCardGraphicThemes { get; set; }
+
         [Feature("2017-03")]
         public bool CitizenCX2 { get; set; }
 
@@ -110,15 +115,45 @@ namespace ValnoRa.DiLand.WindowsApp
         // Switches without a Feature attribute: off unless the enabled list or Props turns them on.
         public bool ArchivePassportPhotosOnUsb { get; set; }
 
+        public bool AutoGroupApplePhotosByDateIfNeeded { get; set; }
+
+        public bool DalvoVikPsdCalendarProduct { get; set; }
+
+        public bool EndOrderImage { get; set; }
+
+        public bool IDPhotoCardPackagePrintProduct { get; set; }
+
+        public bool MultiPageGiftProduct { get; set; }
+
+        public bool MultiPagePosterProduct { get; set; }
+
+        public bool PassportPhotoPackagePrintProduct { get; set; }
+
+        public bool EpsonD1000 { get; set; }
+
+        public bool EpsonD500 { get; set; }
+
+        public bool FoldedBookProduct { get; set; }
+
         public bool IxvonoQW410 { get; set; }
 
         public bool LayoutCalculator { get; set; }
+
+        public bool OnlineFileTransfer { get; set; }
 
         public bool PartialMatte { get; set; }
 
         public bool PassportPhotosWithDedicatedScreen { get; set; }
 
         public bool Stripe { get; set; }
+
+        public bool SupportsAddDateStamp { get; set; }
+
+        public bool QRPhotoSource { get; set; }
+
+        public bool SendAndPrint { get; set; }
+
+        public bool SupportsOrderConfirmationModeByCreditCard { get; set; }
 
         public bool SupportsAvifFormat { get; set; }
 
@@ -129,5 +164,15 @@ namespace ValnoRa.DiLand.WindowsApp
         public bool SupportsPaperMediaTypes { get; set; }
 
         public bool SupportsPdfFormat { get; set; }
+
+        public bool SupportsDoc2PrintProduct { get; set; }
+
+        public bool SupportsPreloadPhotoSourceSession { get; set; }
+
+        public bool SLThemes { get; set; }
+
+        public bool WhatsApp { get; set; }
+
+        public bool WiFiQRCode { get; set; }
     }
 }

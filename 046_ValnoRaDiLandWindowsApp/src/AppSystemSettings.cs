@@ -232,6 +232,9 @@ namespace ValnoRa.DiLand.WindowsApp
 		[DefaultValue(false)]
 		public bool IsHomeClient { get; set; }
 
+		[DefaultValue(false)]
+		public bool IsDradaRixClient { get; set; }
+
 		public bool IsGalvorio { get { return LicenseApplicationId.Contains("Galvorio"); } }
 
 		public bool IsGalvorioOrWelsalio { get { return IsGalvorio || IsWelsalio; } }

@@ -36,6 +36,9 @@ namespace ValnoRa.DiLand.WindowsApp
 		AtechExS3,
 
 		[StringValue("Atech EX-S3C")]
-		AtechExS3C
+		AtechExS3C,
+
+		[StringValue("Virtual XK")]
+		VirtualXK
 	}
 }

@@ -17,6 +17,15 @@ namespace ValnoRa.DiLand.WindowsApp
 		HorizontalSlotIn,
 
 		[StringValue("S_Config_DiscReaderModel_HorizontalSlotInWithTray")]
-		HorizontalSlotInWithTray
+		HorizontalSlotInWithTray,
+
+		[StringValue("S_Config_DiscReaderModel_FlyingCD")]
+		FlyingCD,
+
+		[StringValue("S_Config_DiscReaderModel_DiMAGE_E30")]
+		DiMAGE_E30,
+
+		[StringValue("S_Config_DiscReaderModel_Generic_BarebonesV1")]
+		Generic_BarebonesV1
 	}
 }

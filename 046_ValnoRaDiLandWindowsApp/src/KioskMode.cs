@@ -17,6 +17,21 @@ namespace ValnoRa.DiLand.WindowsApp
 		SendAndPrint,
 
 		[StringValue("S_Config_KioskMode_Museum")]
-		Museum
+		Museum,
+
+		[StringValue("S_Config_KioskMode_Order")]
+		Order,
+
+		[StringValue("S_Config_KioskMode_WithMediaCards")]
+		WithMediaCards,
+
+		[StringValue("S_Config_KioskMode_Shutter")]
+		Shutter,
+
+		[StringValue("S_Config_KioskMode_Kiosk2")]
+		Kiosk2,
+
+		[StringValue("S_Config_KioskMode_Enabled")]
+		Enabled
 	}
 }

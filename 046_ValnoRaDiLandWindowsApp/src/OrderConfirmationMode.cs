@@ -29,6 +29,48 @@ namespace ValnoRa.DiLand.WindowsApp
 		ByCreditCard,
 
 		[StringValue("SLServer")]
-		SLServer
+		SLServer,
+
+		[StringValue("S_Config_OrderConfirmationMode_LocalPaymentConfirmation")]
+		LocalPaymentConfirmation,
+
+		[StringValue("S_Config_OrderConfirmationMode_Payment")]
+		Payment,
+
+		[StringValue("S_Config_OrderConfirmationMode_CloseKisOrder")]
+		CloseKisOrder,
+
+		[StringValue("S_Config_OrderConfirmationMode_FromLocalApplication")]
+		FromLocalApplication,
+
+		[StringValue("S_Config_OrderConfirmationMode_FromLocalApplicationWithPrintOrderProcess")]
+		FromLocalApplicationWithPrintOrderProcess,
+
+		[StringValue("S_Config_OrderConfirmationMode_OkAndDeliver")]
+		OkAndDeliver,
+
+		[StringValue("S_Config_OrderConfirmationMode_OkAndDeliverAndPrintA4")]
+		OkAndDeliverAndPrintA4,
+
+		[StringValue("S_Config_OrderConfirmationMode_OkAndPrintA4")]
+		OkAndPrintA4,
+
+		[StringValue("S_Config_OrderConfirmationMode_SimulatePayment")]
+		SimulatePayment,
+
+		[StringValue("S_Config_OrderConfirmationMode_WaitForCardPaymentWithPrintOrderProcess")]
+		WaitForCardPaymentWithPrintOrderProcess,
+
+		[StringValue("S_Config_OrderConfirmationMode_ConfirmOrderPrinting")]
+		ConfirmOrderPrinting,
+
+		[StringValue("S_Config_OrderConfirmationMode_Automatic")]
+		Automatic,
+
+		Default,
+
+		PayPalTerminal,
+
+		ThreePayTerminal
 	}
 }

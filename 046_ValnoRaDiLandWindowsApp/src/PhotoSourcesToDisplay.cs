@@ -1,12 +1,14 @@
 namespace ValnoRa.DiLand.WindowsApp
 {
 	/// <summary>
-	/// No labels. All is 0 and OnlyFolders is 1.
+	/// No labels. All is 0, OnlyFolders is 1 and Grid is 2.
 	/// </summary>
 	public enum PhotoSourcesToDisplay
 	{
 		All,
 
-		OnlyFolders
+		OnlyFolders,
+
+		Grid
 	}
 }

@@ -4,7 +4,7 @@ namespace ValnoRa.DiLand.WindowsApp
 {
 	/// <summary>
 	/// Labels are resource keys. Values run from AllProducts at 0 to
-	/// OnlyProductsOfSameOutputProfile at 2.
+	/// Disabled at 3.
 	/// </summary>
 	public enum PrintProductChangingMode
 	{
@@ -15,6 +15,9 @@ namespace ValnoRa.DiLand.WindowsApp
 		OnlyProductsInCurrentCategory,
 
 		[StringValue("S_Config_PrintProductChangingMode_OnlyProductsOfSameOutputProfile")]
-		OnlyProductsOfSameOutputProfile
+		OnlyProductsOfSameOutputProfile,
+
+		[StringValue("S_Config_PrintProductChangingMode_Disabled")]
+		Disabled
 	}
 }

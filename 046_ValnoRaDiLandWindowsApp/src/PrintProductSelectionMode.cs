@@ -14,6 +14,21 @@ namespace ValnoRa.DiLand.WindowsApp
 		SubcategoriesPhotosAndProducts,
 
 		[StringValue("S_Config_PrintProductSelectionMode_SubcategoriesProductsAndPrints")]
-		SubcategoriesProductsAndPrints
+		SubcategoriesProductsAndPrints,
+
+		[StringValue("S_Config_PrintProductSelectionMode_ForceShow")]
+		ForceShow,
+
+		[StringValue("S_Config_PrintProductSelectionMode_TreeBased")]
+		TreeBased,
+
+		[StringValue("S_Config_PrintProductSelectionMode_CategorySelect")]
+		CategorySelect,
+
+		[StringValue("S_Config_PrintProductSelectionMode_EasyPrintSelect")]
+		EasyPrintSelect,
+
+		[StringValue("S_Config_PrintProductSelectionMode_CanAddMorePhotosToOrder")]
+		CanAddMorePhotosToOrder
 	}
 }

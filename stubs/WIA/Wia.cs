@@ -81,6 +81,11 @@ namespace WIA
 		public object Transfer(string formatID) { return null; }
 	}
 
+	public class Vector
+	{
+		public object BinaryData { get { return new byte[0]; } }
+	}
+
 	public class ImageFile
 	{
 		public void SaveFile(string filename) { }

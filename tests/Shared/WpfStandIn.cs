@@ -235,10 +235,22 @@ internal static class WpfStandIn
 		else if (!standIn.Interface)
 		{
 			var il = method.GetILGenerator();
-			if (returnType != typeof(void))
+			ConstructorInfo collection = instance && name.StartsWith("get_") ? NewCollection(returnType) : null;
+			if (collection != null)
+				il.Emit(OpCodes.Newobj, collection);
+			else if (returnType != typeof(void))
 				il.Emit(OpCodes.Ldloc, il.DeclareLocal(returnType));
 			il.Emit(OpCodes.Ret);
 		}
+	}
+
+	/// <summary>A getter of a generic collection (e.g. MergedDictionaries) answers an empty one, so callers can clear and add.</summary>
+	private static ConstructorInfo NewCollection(Type type)
+	{
+		if (!type.IsGenericType || type.IsInterface || type.IsAbstract) return null;
+		var definition = type.GetGenericTypeDefinition().GetConstructor(Type.EmptyTypes);
+		if (definition == null) return null;
+		return type.GetGenericArguments().Any(a => a is TypeBuilder) ? TypeBuilder.GetConstructor(type, definition) : type.GetConstructor(Type.EmptyTypes);
 	}
 
 	/// <summary>The types of signatures: while kinds are read, only value types are noted; then stand-ins and real types.</summary>

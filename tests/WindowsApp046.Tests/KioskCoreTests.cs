@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Reflection.Emit;
 using System.Resources;
 using System.Runtime.Serialization;
+using System.Text;
 using ValnoRa.Base.Configuration;
 using ValnoRa.Base.Licensing;
 using ValnoRa.Base.Utils;
@@ -20,6 +21,7 @@ namespace WindowsApp046.Tests
 	/// its constructor (which reads the WPF application's resources) and given the embedded
 	/// configuration the constructor would read.
 	/// </summary>
+	[Collection("Kiosk core")]
 	public class KioskCoreTests
 	{
 		/// <summary>
@@ -45,6 +47,17 @@ namespace WindowsApp046.Tests
 				}
 			}
 			throw new FileNotFoundException(name);
+		}
+
+		/// <summary>
+		/// The embedded FileSystem.xml, with the program's folder (the test host's, under Mono)
+		/// moved to the tests' own, where the program's shipped files are copied (public: the made
+		/// core calls it).
+		/// </summary>
+		public static Stream ReadFileSystem()
+		{
+			string text = new StreamReader(ReadWpfResource("filesystem.xml")).ReadToEnd();
+			return new MemoryStream(Encoding.UTF8.GetBytes(text.Replace("Type=\"Program\" Path=\"\"", "Type=\"Program\" Path=\"" + Path.GetDirectoryName(typeof(KioskCoreTests).Assembly.Location) + "\"")));
 		}
 
 		private static void SetProperty(object target, string name, object value)
@@ -73,8 +86,7 @@ namespace WindowsApp046.Tests
 				var body = type.DefineMethod(name, (method.Attributes & MethodAttributes.MemberAccessMask) | MethodAttributes.Virtual | MethodAttributes.HideBySig, method.ReturnType, Type.EmptyTypes).GetILGenerator();
 				if (name == "GetFileSystemStream")
 				{
-					body.Emit(OpCodes.Ldstr, "filesystem.xml");
-					body.Emit(OpCodes.Call, typeof(KioskCoreTests).GetMethod("ReadWpfResource"));
+					body.Emit(OpCodes.Call, typeof(KioskCoreTests).GetMethod("ReadFileSystem"));
 				}
 				else
 				{
@@ -116,7 +128,7 @@ namespace WindowsApp046.Tests
 		/// data in a temp folder and the standard configuration. The constructor is skipped: it
 		/// reads the configuration through the WPF application, as given here.
 		/// </summary>
-		private static DiLandAppCoreBase Core
+		internal static DiLandAppCoreBase Core
 		{
 			get
 			{

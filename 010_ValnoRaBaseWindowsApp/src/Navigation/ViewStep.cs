@@ -19,7 +19,7 @@ namespace ValnoRa.Base.WindowsApp.Navigation
         public bool ForceHideGoingBack { get; protected set; }
         public bool ForceHideGoingForward { get; protected set; }
         public virtual bool HasLongInitialization { get { return false; } }
-        public ViewNavigator<TViewState> ViewNavigator { get; internal set; }
+        public ViewNavigator<TViewState> ViewNavigator { get; set; }
 
         /// <summary>
         /// Shown going back only when not force-hidden and Display returns true.

@@ -170,6 +170,9 @@ namespace ValnoRa.DiLand.WebReferences.RemoteServiceProxy {
 
     public class AccountAndCustomerInformation {
         public string CustomerReplicationId { get; set; }
+        public string CustomerFirstName { get; set; }
+        public string CustomerLastName { get; set; }
+        public string CustomerPhone { get; set; }
         public string AccountDataSafetyUrl { get; set; }
         public string AccountTermsAndAgreementsUrl { get; set; }
         public bool SupportsPayPal { get; set; }

@@ -14,7 +14,18 @@ namespace ValnoRa.Base.Components
 			Completed = completed;
 		}
 
+		/// <summary>
+		/// The request's address, with its headers (e.g. an authorization) sent along.
+		/// </summary>
+		public DownloadFile(System.Net.HttpWebRequest request, string destinationFullPath, Action completed)
+			: this(request.RequestUri, destinationFullPath, completed)
+		{
+			Headers = request.Headers;
+		}
+
 		public Uri Uri { get; private set; }
+
+		public System.Net.WebHeaderCollection Headers { get; private set; }
 
 		public string DestinationFullPath { get; private set; }
 

@@ -20,6 +20,8 @@ namespace ValnoRa.Base.Components
 			var tempFullPath = item.DestinationFullPath + ".download";
 			using (var webClient = new WebClient())
 			{
+				if (item.Headers != null)
+					webClient.Headers.Add(item.Headers);
 				webClient.DownloadFile(item.Uri, tempFullPath);
 			}
 			File.Delete(item.DestinationFullPath);

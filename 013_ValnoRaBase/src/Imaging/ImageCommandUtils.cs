@@ -9,7 +9,7 @@ namespace ValnoRa.Base.Imaging
 {
     public static class ImageCommandUtils
     {
-        public static string ConvertCommandsToString(IEnumerable<ImageCommand> commands)
+        public static string ConvertCommandsToString(this IEnumerable<ImageCommand> commands)
         {
             StringBuilder commandsAsString = new StringBuilder();
 

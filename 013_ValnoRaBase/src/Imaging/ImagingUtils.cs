@@ -82,7 +82,7 @@ namespace ValnoRa.Base.Imaging
         /// Throws if the file is shorter than four bytes. The first word is read little-endian, so
         /// 0xD8FF is the byte pair FF D8.
         /// </summary>
-        public static bool ContainsJpegHeader(string path)
+        public static bool ContainsJpegHeader(this string path)
         {
             using (var reader = new BinaryReader(File.OpenRead(path)))
             {
@@ -98,7 +98,7 @@ namespace ValnoRa.Base.Imaging
         /// Apply sRGB profile if the image is not tagged as sRGB, otherwise does nothing
         /// </summary>
         /// <param name="originalFile"></param>
-        public static void ConvertToRGB(FileInfoEx originalFile)
+        public static void ConvertToRGB(this FileInfoEx originalFile)
         {
             try
             {
@@ -286,7 +286,7 @@ namespace ValnoRa.Base.Imaging
             }
         }
 
-        public static BitmapImage GetBitmapImage(string path, bool useCache = true)
+        public static BitmapImage GetBitmapImage(this string path, bool useCache = true)
         {
             // The useCache argument is always overridden, so the stream path is always taken and
             // the UriSource branch runs only when opening the file throws.
@@ -372,7 +372,7 @@ namespace ValnoRa.Base.Imaging
             return image;
         }
 
-        public static BitmapImage GetBitmapImageOrNull(string path, bool useCache = true)
+        public static BitmapImage GetBitmapImageOrNull(this string path, bool useCache = true)
         {
             if (File.Exists(path))
             {
@@ -410,7 +410,7 @@ namespace ValnoRa.Base.Imaging
             return source;
         }
 
-        public static IImage GetEmbeddedThumbnail(string path)
+        public static IImage GetEmbeddedThumbnail(this string path)
         {
             var service = ServiceManager.GetService<IImagingService>();
             return service.GetEmbeddedThumbnail(path);
@@ -443,7 +443,7 @@ namespace ValnoRa.Base.Imaging
         /// <summary>
         /// Returns null, not an empty instance, when the file cannot be read as EXIF.
         /// </summary>
-        public static ExifInformation GetExifInformation(string path)
+        public static ExifInformation GetExifInformation(this string path)
         {
             try
             {

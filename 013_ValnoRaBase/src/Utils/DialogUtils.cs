@@ -58,6 +58,49 @@ namespace ValnoRa.Base.Utils
 			return SelectFiles(usedDirectoryId, filter, initialDirectory, true);
 		}
 
+		/// <summary>
+		/// Null when the user cancels. The chosen folder is remembered under usedDirectoryId.
+		/// </summary>
+		public static DirectoryInfoEx SelectDirectory(string usedDirectoryId = null, string initialDirectory = null)
+		{
+			using (var dialog = new System.Windows.Forms.FolderBrowserDialog { SelectedPath = UsedDirectoryUtils.GetUsedDirectory(usedDirectoryId, initialDirectory) ?? string.Empty })
+			{
+				if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+				{
+					return null;
+				}
+				if (!string.IsNullOrEmpty(usedDirectoryId))
+				{
+					UsedDirectoryUtils.SetUsedDirectory(usedDirectoryId, dialog.SelectedPath);
+				}
+				return new DirectoryInfoEx(dialog.SelectedPath);
+			}
+		}
+
+		/// <summary>
+		/// Null when the user cancels. A filter that is only an extension (".zip") offers that
+		/// extension. The folder of the chosen file is remembered under usedDirectoryId.
+		/// </summary>
+		public static FileInfoEx SelectFileToSave(string usedDirectoryId, string fileName, string initialDirectory = null, string filter = null, string title = null)
+		{
+			var dialog = new Microsoft.Win32.SaveFileDialog
+			{
+				FileName = fileName,
+				Filter = filter != null && !filter.Contains("|") ? "*" + filter + "|*" + filter : filter,
+				Title = title,
+				InitialDirectory = UsedDirectoryUtils.GetUsedDirectory(usedDirectoryId, initialDirectory)
+			};
+			if (dialog.ShowDialog() != true)
+			{
+				return null;
+			}
+			if (!string.IsNullOrEmpty(usedDirectoryId))
+			{
+				UsedDirectoryUtils.SetUsedDirectory(usedDirectoryId, Path.GetDirectoryName(dialog.FileName));
+			}
+			return new FileInfoEx(dialog.FileName);
+		}
+
 		public static bool ShowQuestion(DependencyObject owner, string message)
 		{
 			return ShowMessage(owner, message, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes;

@@ -227,8 +227,8 @@ namespace ValnoRa.Base.Utils
 
         private static void UnZipViaSharpZipLib(string ZipFilePath, string DestinationPath, string password)
         {
-            // A trailing backslash is ensured so entry names append directly as child paths.
-            string Directory = DestinationPath.EndsWith("\\") ? DestinationPath : DestinationPath + "\\";
+            // A trailing separator is ensured so entry names append directly as child paths.
+            string Directory = DestinationPath.EndsWith(Path.DirectorySeparatorChar.ToString()) ? DestinationPath : DestinationPath + Path.DirectorySeparatorChar;
             using (FileStream fileStreamIn = File.OpenRead(ZipFilePath))
             using (ZipInputStream zipInStream = new ZipInputStream(fileStreamIn))
             {

@@ -106,6 +106,16 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
         /// </summary>
         public bool DisableSelectionPageBorder { get; set; }
 
+        /// <summary>
+        /// The layout mode the creative editor works in on this page.
+        /// </summary>
+        public FlexyEditPageCreativeLayoutMode CreativeLayoutMode { get; set; }
+
+        /// <summary>
+        /// With false, an item moved on the page does not snap to the other items' edges.
+        /// </summary>
+        public bool UseSmartPoints { get; set; } = true;
+
         public double CanvasHeight { get { return canvas.Height; } }
 
         public double CanvasWidth { get { return canvas.Width; } }
@@ -193,6 +203,22 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
             ctrl.Height = this.ActualHeight / 3;
             ctrl.AutoWidth();
             AddItem(ctrl, new Point(-1, -1));
+        }
+
+        /// <summary>
+        /// A filled rectangle item, a third of the page wide and high, placed as new items are.
+        /// </summary>
+        public void AddRectangle(Brush background)
+        {
+            AddItem(new FlexyRectangleControl(background) { Width = this.ActualWidth / 3, Height = this.ActualHeight / 3 }, new Point(-1, -1));
+        }
+
+        /// <summary>
+        /// The colour seen where the page itself is transparent.
+        /// </summary>
+        public void SetTransparentBackground(Color color)
+        {
+            Background = new SolidColorBrush(color);
         }
 
         public void AddControl(FlexyTextControl control)
@@ -365,6 +391,10 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
             AttachPoints points = new AttachPoints();
             points.X.Value = -1;
             points.Y.Value = -1;
+            if (!UseSmartPoints)
+            {
+                return points;
+            }
 
             List<SmartPoint> sourceX = new List<SmartPoint>();
             List<SmartPoint> sourceY = new List<SmartPoint>();

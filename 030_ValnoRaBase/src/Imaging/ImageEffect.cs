@@ -59,5 +59,22 @@ namespace ValnoRa.Base.Imaging
         Curve_Highlight,
         Levels_Shadow,
         Levels_Highlight,
+        // The order-creation editor's (040) steps with no counterpart above.
+        Invert,
+        VerticalFlip,
+        FaceCorrectionLuminanceProcess,
+        FaceCorrectionLuminanceProcessStrength,
+        FaceCorrectionLuminanceProcessUpperLimit,
+        FaceCorrectionSkinColorProcess,
+        FaceCorrectionSmoothingProcess,
+        FaceCorrectionSmoothingProcessColorGamut,
+        FaceCorrectionSmoothingProcessFilter,
+        FaceCorrectionSmoothingProcessStrength,
+        // The LanrenexMatic Jade engine's settings the photo editor (040) toggles.
+        LanrenexMaticLevel,
+        LanrenexMaticJadeLevel,
+        LanrenexMaticJadeEnableSkinReductionLevel,
+        LanrenexMaticJadeSkinReductionLevel,
+        LanrenexMaticJadeFaceEnhancement,
     }
 }

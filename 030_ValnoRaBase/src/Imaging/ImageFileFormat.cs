@@ -9,6 +9,7 @@ namespace ValnoRa.Base.Imaging
         Jpeg,
         Jpg = Jpeg,
         Png,
-        Any
+        Any,
+        Bitmap
     }
 }

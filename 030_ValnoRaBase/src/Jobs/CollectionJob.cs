@@ -15,6 +15,11 @@ namespace ValnoRa.Base.Jobs
             this.items = items;
         }
 
+        /// <summary>
+        /// True runs ExecuteOnItem for the items at the same time, on pool threads.
+        /// </summary>
+        public bool ExecuteInParallel { get; set; }
+
         protected override int GetProgressMaximum()
         {
             return this.items.Count;
@@ -22,6 +27,20 @@ namespace ValnoRa.Base.Jobs
 
         protected override void OnExecute()
         {
+            if (this.ExecuteInParallel)
+            {
+                System.Threading.Tasks.Parallel.ForEach(this.items, item =>
+                {
+                    this.CheckStatus();
+                    this.ExecuteOnItem(item);
+                    lock (this.items)
+                    {
+                        this.IncrementProgressValue(1);
+                    }
+                });
+                return;
+            }
+
             foreach (var item in this.items)
             {
                 // Pause and cancel take effect between items, never partway through one.

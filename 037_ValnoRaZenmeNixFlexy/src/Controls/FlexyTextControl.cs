@@ -21,6 +21,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
 
         private TextBlock tb;
         private FontSource fontSource;
+        private TextAlignment textAlignment;
 
         public FlexyTextControl(string text)
             : this()
@@ -64,6 +65,27 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
             }
         }
 
+        /// <summary>
+        /// The text the editors offer for a new text item.
+        /// </summary>
+        public static string StaticPlaceholderText { get; set; }
+
+        /// <summary>
+        /// Kept in a field and pushed to the template TextBlock, as FontSource is.
+        /// </summary>
+        public TextAlignment TextAlignment
+        {
+            get { return textAlignment; }
+            set
+            {
+                textAlignment = value;
+                if (tb != null)
+                {
+                    tb.TextAlignment = value;
+                }
+            }
+        }
+
         public string Text
         {
             get { return (string)GetValue(TextProperty); }
@@ -97,6 +119,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
 
             // The template must contain a TextBlock named "tb", or the cast throws.
             tb = (TextBlock)GetTemplateChild("tb");
+            tb.TextAlignment = textAlignment;
 
             if (fontSource != null)
             {

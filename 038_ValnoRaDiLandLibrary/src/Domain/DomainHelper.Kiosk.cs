@@ -112,11 +112,35 @@ namespace ValnoRa.DiLand.Library.Domain
         }
 
         /// <summary>
+        /// The print product whose paper has the given side (the short or the long one) in mm and
+        /// whose proportions come closest to the photo's; null when no paper has that side.
+        /// </summary>
+        public static Product FindBestProductByWidth(Session session, System.Windows.Size pixelSize, int widthInMm, bool isShortSide)
+        {
+            var photoRatio = Math.Max(pixelSize.Width, pixelSize.Height) / Math.Max(1, Math.Min(pixelSize.Width, pixelSize.Height));
+            return new XPCollection<Products.PrintProduct>(session)
+                .Where(x => !x.IsSystem && !x.IsDeleted && x.DefaultOutputProfileChannel != null)
+                .Select(x => new { Product = x, Long = x.DefaultOutputProfileChannel.LongerSideInMm, Short = Math.Min(x.DefaultOutputProfileChannel.MinWidthInMm, x.DefaultOutputProfileChannel.MinHeightInMm) })
+                .Where(x => x.Short > 0 && (int)Math.Round(isShortSide ? x.Short : x.Long) == widthInMm)
+                .OrderBy(x => Math.Abs(x.Long / x.Short - photoRatio))
+                .Select(x => (Product)x.Product)
+                .FirstOrDefault();
+        }
+
+        /// <summary>
         /// The print products activated in the price list.
         /// </summary>
         public static ICollection<Product> GetPrintProducts(Session session, PriceList priceList)
         {
             return new XPCollection<Products.PrintProduct>(session).Where(x => !x.IsSystem && x.Visibilities.Any(v => v.PriceList == priceList && v.Activated)).Cast<Product>().ToList();
+        }
+
+        /// <summary>
+        /// The print products activated in the price list for that photo source.
+        /// </summary>
+        public static IList<Product> GetPrintProducts(Session session, PriceList priceList, PhotoSource photoSource)
+        {
+            return new XPCollection<Products.PrintProduct>(session).Where(x => !x.IsSystem && x.Visibilities.Any(v => v.PriceList == priceList && v.PhotoSource == photoSource && v.Activated)).Cast<Product>().ToList();
         }
 
         /// <summary>
@@ -190,6 +214,61 @@ namespace ValnoRa.DiLand.Library.Domain
             {
                 new StatsException(uow) { Exception = exception.ToString() };
                 uow.CommitChanges();
+            }
+        }
+
+        /// <summary>
+        /// The products activated in the price list for the photo source.
+        /// </summary>
+        public static ICollection<Product> GetProducts(this Session session, PriceList priceList, PhotoSource photoSource)
+        {
+            return new XPCollection<Product>(session).Where(x => !x.IsSystem && x.Visibilities.Any(v => v.PriceList == priceList && v.PhotoSource == photoSource && v.Activated)).ToList();
+        }
+
+        /// <summary>
+        /// The product paper type of the same paper; Undefined gives Manual (no fixed paper).
+        /// </summary>
+        public static ProductPaperType ConvertPaperTypeToProductPaperType(PaperType paperType)
+        {
+            return (ProductPaperType)(int)paperType;
+        }
+
+        /// <summary>
+        /// One element per country the system knows, with its EnglishName and two-letter Code, by name.
+        /// </summary>
+        public static IEnumerable<System.Xml.Linq.XElement> GetAllCountries()
+        {
+            return System.Globalization.CultureInfo.GetCultures(System.Globalization.CultureTypes.SpecificCultures)
+                .Select(x => new System.Globalization.RegionInfo(x.Name)).GroupBy(x => x.EnglishName).Select(x => x.First()).OrderBy(x => x.EnglishName)
+                .Select(x => new System.Xml.Linq.XElement("Country", new System.Xml.Linq.XAttribute("EnglishName", x.EnglishName), new System.Xml.Linq.XAttribute("Code", x.TwoLetterISORegionName)));
+        }
+
+        public static bool IsValidProductFrame(Product product, ProductFrame frame)
+        {
+            return product.IsValidProductFrame(frame);
+        }
+
+        /// <summary>
+        /// Confirms a pending order by its number, so the order processor prints it.
+        /// </summary>
+        public static void ProcessOrderByNumber(int number)
+        {
+            using (var uow = new UnitOfWork())
+            {
+                var order = uow.FindObject<Order>(new BinaryOperator("Number", number));
+                if (order != null && order.Status == OrderStatus.Pending)
+                {
+                    order.Status = OrderStatus.Completed;
+                    uow.CommitChanges();
+                }
+            }
+        }
+
+        public static bool ThereAreIssuesOnPrintingPrinters()
+        {
+            using (var session = new Session())
+            {
+                return GetOutputProfiles(session).Any(x => x.ThereAreIssuesOnPritingPrinters());
             }
         }
 

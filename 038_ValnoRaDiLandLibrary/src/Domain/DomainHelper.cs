@@ -114,9 +114,105 @@ namespace ValnoRa.DiLand.Library.Domain
             return GenerateNumbers(1, x => x.LastOrderNumber, (x, value) => x.LastOrderNumber = value).Dequeue();
         }
 
-        public static ICollection<Product> GetAllProducts(Session session)
+        /// <summary>
+        /// A copy of the object with its aggregated parts, under new ids.
+        /// </summary>
+        public static T Duplicate<T>(this T domainObject) where T : DomainObject
+        {
+            return (T)domainObject.Clone(true);
+        }
+
+        /// <summary>
+        /// One more than the highest daily number of today's orders, from 1 each day.
+        /// </summary>
+        public static string GenerateNewDailyOrderNumber()
+        {
+            lock (numbersLock)
+            {
+                using (var session = new Session())
+                {
+                    var todays = new XPCollection<Order>(session, new BinaryOperator("Date", DateTime.Today, BinaryOperatorType.GreaterOrEqual));
+                    int last = 0;
+                    foreach (var order in todays)
+                    {
+                        int number;
+                        if (int.TryParse(order.DailyNumber, out number))
+                        {
+                            last = Math.Max(last, number);
+                        }
+                    }
+                    return (last + 1).ToString(CultureInfo.InvariantCulture);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The paper type of the same name; Manual names none and throws.
+        /// </summary>
+        public static PaperType ConvertProductPaperTypeToPaperType(ProductPaperType productPaperType)
+        {
+            return (PaperType)Enum.Parse(typeof(PaperType), productPaperType.ToString());
+        }
+
+        public static ICollection<Product> GetAllProducts(this Session session)
         {
             return new XPCollection<Product>(session).ToList();
+        }
+
+        /// <summary>
+        /// The copy number for a new copy of the photo: one above the highest of the photos with
+        /// its number in the acquisition group.
+        /// </summary>
+        public static int GetCopyNumber(Session session, string group, int number)
+        {
+            var copies = new XPCollection<EventPhoto>(session).Where(x => x.Number == number && x.PhotoAcquisition != null && x.PhotoAcquisition.Group == group).ToList();
+            return copies.Count == 0 ? 0 : copies.Max(x => x.CopyNumber) + 1;
+        }
+
+        /// <summary>
+        /// Snap books are made on a LuminSys lab: one must be configured.
+        /// </summary>
+        public static bool CanCreateLuminSysProducts()
+        {
+            return ExistsOutputProfile<ValnoRa.DiLand.Library.Domain.OutputProfiles.LuminSys.LuminSysOutputProfile>();
+        }
+
+        public static bool ExistsOutputProfile<T>() where T : OutputProfile
+        {
+            using (var session = new Session())
+            {
+                return GetOutputProfiles(session).OfType<T>().Any();
+            }
+        }
+
+        /// <summary>
+        /// True when a channel of a configured output profile prints both sides.
+        /// </summary>
+        public static bool SupportsDuplexPrinting()
+        {
+            using (var session = new Session())
+            {
+                return GetOutputProfiles(session).SelectMany(x => x.Channels).Any(x => x.IsDuplex);
+            }
+        }
+
+        public static bool IsSQLite()
+        {
+            return DiLandRepository.Current.IsSQLite;
+        }
+
+        /// <summary>
+        /// Loads the catalogue (products, output profiles and their channels) into the session at
+        /// once, so the screens of the order do not wait on the database one object at a time.
+        /// </summary>
+        public static void PreloadData(Session session)
+        {
+            foreach (OutputProfile profile in GetOutputProfiles(session))
+            {
+                profile.Channels.ToList();
+            }
+
+            GetAllProducts(session);
         }
 
         public static ICollection<Product> GetAutoProducts(Session session)
@@ -124,7 +220,7 @@ namespace ValnoRa.DiLand.Library.Domain
             return GetAllProducts(session).Where(x => x.OutputProfileChannelMode == ProductOutputProfileChannelMode.Auto).ToList();
         }
 
-        public static Event GetCurrentEvent(Session session)
+        public static Event GetCurrentEvent(this Session session)
         {
             return Settings.GetSettings(session).CurrentEvent;
         }
@@ -250,9 +346,32 @@ namespace ValnoRa.DiLand.Library.Domain
                 + "Quantity, Price, OperatorCode, OperatorName, RegisteredOn AS RecordDate FROM [Stats]";
         }
 
-        public static ICollection<OutputProfile> GetOutputProfiles(Session session)
+        public static ICollection<OutputProfile> GetOutputProfiles(this Session session)
         {
             return new XPCollection<OutputProfile>(session).ToList();
+        }
+
+        /// <summary>
+        /// The output profiles that transfer their orders (SupportsOrderTransfer).
+        /// </summary>
+        public static ICollection<OutputProfile> GetOutputProfilesEnabledForOrderTransferring(Session session)
+        {
+            return GetOutputProfiles(session).Where(x => x.SupportsOrderTransfer).ToList();
+        }
+
+        /// <summary>
+        /// One new tag per name, added to the category in the session (committed by the caller).
+        /// </summary>
+        public static ICollection<EventTag> CreateNewTags(Session session, PresentationCategory category, IEnumerable<string> names)
+        {
+            var tags = new List<EventTag>();
+            foreach (var name in names)
+            {
+                var tag = new EventTag(session) { Name = name };
+                category.AddChild(tag);
+                tags.Add(tag);
+            }
+            return tags;
         }
 
         public static ICollection<EventPhoto> GetPhotosByUpdateKey(Session session, string updateKey)

@@ -228,6 +228,14 @@ namespace ValnoRa.DiLand.Library.Domain
         }
 
         /// <summary>
+        /// The translation of the field, or null when it has none.
+        /// </summary>
+        public Translation GetTranslation(string fieldName)
+        {
+            return FindTranslation(fieldName);
+        }
+
+        /// <summary>
         /// The translation of the field, made when missing.
         /// </summary>
         public Translation GetOrCreateTranslation(string fieldName)
@@ -270,6 +278,13 @@ namespace ValnoRa.DiLand.Library.Domain
         /// <summary>
         /// The translations of the object's fields.
         /// </summary>
+        /// <summary>
+        /// Translations are read from the session each time, so no cache is kept to clear.
+        /// </summary>
+        public static void ResetCachedTranslations()
+        {
+        }
+
         public ICollection<Translation> GetTranslations()
         {
             return new XPCollection<Translation>(Session, new BinaryOperator("ReferencedObjectGlobalUniqueId", GlobalUniqueId)).ToList();
@@ -333,6 +348,27 @@ namespace ValnoRa.DiLand.Library.Domain
         /// </summary>
         protected virtual void AddRelatedObjects(ICollection<DomainObject> objects)
         { }
+
+        /// <summary>
+        /// Whether a copy of the object may be made (Duplicate).
+        /// </summary>
+        public virtual bool CanDuplicate()
+        {
+            return true;
+        }
+
+        public ICollection<DomainObject> GetRelatedObjects()
+        {
+            var objects = new List<DomainObject>();
+            AddRelatedObjects(objects);
+            return objects;
+        }
+
+        public void DeleteRelatedObjects()
+        {
+            foreach (var obj in GetRelatedObjects())
+                obj.Delete();
+        }
 
         protected override void OnDeleting()
         {
@@ -456,6 +492,14 @@ namespace ValnoRa.DiLand.Library.Domain
             {
                 PresentationChanged(this, EventArgs.Empty);
             }
+        }
+
+        /// <summary>
+        /// Tells bound views that every property changed (an empty property name).
+        /// </summary>
+        public void RaisePropertyChangeForAllProperties()
+        {
+            OnPropertyChanged(string.Empty);
         }
 
         protected virtual void OnPropertyChanged(string propertyName)

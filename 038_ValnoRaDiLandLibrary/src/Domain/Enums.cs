@@ -113,7 +113,8 @@ namespace ValnoRa.DiLand.Library.Domain
         PayNl = 5,
         CheckoutFi = 6,
         Stripe = 7,
-        PaysonAB = 8
+        PaysonAB = 8,
+        CreditCard = 9
     }
 
     /// <summary>
@@ -277,7 +278,8 @@ namespace ValnoRa.DiLand.Library.Domain
         SendPassportPhotosViaEmail = 5,
         ANTS = 6,
         IndexPrint = 7,
-        UKePassport = 8
+        UKePassport = 8,
+        PaymentChange = 9
     }
 
     /// <summary>
@@ -327,6 +329,9 @@ namespace ValnoRa.DiLand.Library.Domain
         Draft = 1,
         Completed = 2,
         Trashed = 3,
+        InProgress = 4,
+        Pending = 5,
+        Edited = 6,
     }
 
     public enum OrderableObjectVisibility
@@ -359,7 +364,8 @@ namespace ValnoRa.DiLand.Library.Domain
         [StringValue("S_Config_OutputProfileType_Generic")]
         Generic = 3,
         [StringValue("NonValid")]
-        NonValid = 4
+        NonValid = 4,
+        Paper = 5
     }
 
     public enum PMILabOutputProfileChannelMultiProductStrategy
@@ -536,7 +542,9 @@ namespace ValnoRa.DiLand.Library.Domain
         [StringValue("S_Config_ProductDesignMode_Simple")]
         Simple = 0, 
         [StringValue("S_Config_ProductDesignMode_Creative")]
-        Creative = 1
+        Creative = 1,
+        [StringValue("S_Config_ProductDesignMode_Builder")]
+        Builder = 2
     }
 
     public enum ProductFlexyLayoutMode
@@ -612,7 +620,7 @@ namespace ValnoRa.DiLand.Library.Domain
 
     public enum ProductPriceSource
     {
-        Local = 0, Server = 1
+        Local = 0, Server = 1, ServerAndLocal = 2
     }
 
     public enum ProductPriceType
@@ -663,7 +671,11 @@ namespace ValnoRa.DiLand.Library.Domain
         [StringValue("S_Config_QuickBookStyle_Creative")]
         Creative = 0, 
         [StringValue("S_Config_QuickBookStyle_Simple")]
-        Simple = 1
+        Simple = 1,
+        [StringValue("S_Config_QuickBookStyle_BigFormatQuickLayout")]
+        BigFormatQuickLayout = 2,
+        [StringValue("S_Config_QuickBookStyle_MyCalendar")]
+        MyCalendar = 3
     }
 
     public enum QuickBookThemeBackgroundMode

@@ -97,6 +97,51 @@ namespace ValnoRa.DiLand.Library.Domain
             set { SetPropertyValue("DirectoryName", value); }
         }
 
+        /// <summary>
+        /// Acquisitions of the event's photos are numbered per group, asked before the import.
+        /// </summary>
+        public bool SupportsGroups
+        {
+            get { return GetCustomPropertyValue("SupportsGroups", false); }
+            set { SetCustomPropertyValue("SupportsGroups", value); }
+        }
+
+        /// <summary>
+        /// Each acquisition of the event's photos is given a name, asked before the import.
+        /// </summary>
+        public bool RequiresPhotoAcquisitionName
+        {
+            get { return GetCustomPropertyValue("RequiresPhotoAcquisitionName", false); }
+            set { SetCustomPropertyValue("RequiresPhotoAcquisitionName", value); }
+        }
+
+        /// <summary>
+        /// The products and frames of the event's photos can be changed at each acquisition.
+        /// </summary>
+        public bool CanChangeDefaultProductsAndFramesDuringPhotoAcquisitions
+        {
+            get { return GetCustomPropertyValue("CanChangeDefaultProductsAndFramesDuringPhotoAcquisitions", false); }
+            set { SetCustomPropertyValue("CanChangeDefaultProductsAndFramesDuringPhotoAcquisitions", value); }
+        }
+
+        /// <summary>
+        /// The event's photos are imported per photographer, asked before the import.
+        /// </summary>
+        public bool SupportsEventPhotographers
+        {
+            get { return GetCustomPropertyValue("SupportsEventPhotographers", false); }
+            set { SetCustomPropertyValue("SupportsEventPhotographers", value); }
+        }
+
+        /// <summary>
+        /// The event's photos can be tagged at the import.
+        /// </summary>
+        public bool SupportsEventTags
+        {
+            get { return GetCustomPropertyValue("SupportsEventTags", false); }
+            set { SetCustomPropertyValue("SupportsEventTags", value); }
+        }
+
         [Association, Aggregated]
         public XPCollection<EventPhotoAcquisitionGroupCounter> GroupCounters
         {
@@ -127,6 +172,26 @@ namespace ValnoRa.DiLand.Library.Domain
         public XPCollection<EventTagFamily> TagFamilies
         {
             get { return GetCollection<EventTagFamily>("TagFamilies"); }
+        }
+
+        public PresentationCategory FramePresentationCategory
+        {
+            get { return GetPropertyValue<PresentationCategory>("FramePresentationCategory"); }
+            set { SetPropertyValue("FramePresentationCategory", value); }
+        }
+
+        /// <summary>
+        /// The family of the lowest level; one is made when the event has none.
+        /// </summary>
+        public EventTagFamily GetDefaultTagFamily()
+        {
+            var family = TagFamilies.OrderBy(x => x.Level).FirstOrDefault();
+            if (family == null)
+            {
+                family = new EventTagFamily(Session);
+                TagFamilies.Add(family);
+            }
+            return family;
         }
 
         public override void AfterConstruction()

@@ -31,6 +31,11 @@ namespace ValnoRa.DiLand.Library.Domain
             set { SetPropertyValue("Photographer", value); }
         }
 
+        public string PhotographerName
+        {
+            get { return Photographer == null ? null : Photographer.Name; }
+        }
+
         [Association]
         public XPCollection<EventPhoto> Photos
         {

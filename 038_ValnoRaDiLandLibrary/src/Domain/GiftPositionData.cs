@@ -16,5 +16,10 @@ namespace ValnoRa.DiLand.Library.Domain
         public BitmapSource ImageMaskImage { get; set; }
 
         public BitmapSource OverlayImage { get; set; }
+
+        /// <summary>
+        /// True when the texts span the whole background rather than only the hole.
+        /// </summary>
+        public bool TextControlPositionBasedOnBackgroundImage { get; set; }
     }
 }

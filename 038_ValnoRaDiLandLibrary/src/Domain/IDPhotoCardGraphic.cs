@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.IO;
 using System.Windows;
 using DevExpress.Xpo;
@@ -19,6 +20,14 @@ namespace ValnoRa.DiLand.Library.Domain
         public IDPhotoCardGraphic(Session session)
             : base(session)
         { }
+
+        /// <summary>
+        /// The graphic whose file has the given name, or null.
+        /// </summary>
+        public static IDPhotoCardGraphic GetByGraphic(Session session, string fileName)
+        {
+            return new XPCollection<IDPhotoCardGraphic>(session).FirstOrDefault(x => Path.GetFileName(x.Graphic ?? string.Empty) == fileName);
+        }
 
         public string DirectoryName
         {
@@ -100,6 +109,45 @@ namespace ValnoRa.DiLand.Library.Domain
         {
             FileInfoEx file = PreparedDirectory.GetChildFile("Info.json");
             return file.Exists ? JsonConvert.DeserializeObject<IDPhotoCardGraphicInfo>(File.ReadAllText(file.FullName)) : new IDPhotoCardGraphicInfo();
+        }
+
+        /// <summary>
+        /// Whether the graphic has a frame named Background, which takes a background the customer
+        /// chooses.
+        /// </summary>
+        public bool SupportsBackgroundSelection()
+        {
+            return GetIDPhotoCardGraphicInfo().Frames.Any(x => "Background".Equals(x.Name, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// Writes the graphic to the file with each field's value drawn in the text frame of the
+        /// same name, in the frame's colour and font.
+        /// </summary>
+        public void Render(System.Collections.Generic.IDictionary<string, string> fields, string fileName)
+        {
+            using (var bitmap = new System.Drawing.Bitmap(GraphicFile.FullName))
+            {
+                using (var graphics = System.Drawing.Graphics.FromImage(bitmap))
+                {
+                    foreach (var frame in GetIDPhotoCardGraphicInfo().Frames)
+                    {
+                        string text;
+                        if (!frame.IsUserText || frame.Name == null || !fields.TryGetValue(frame.Name, out text))
+                        {
+                            continue;
+                        }
+                        var properties = frame.GetProperties();
+                        var color = properties.Color.HasContent() ? System.Drawing.ColorTranslator.FromHtml(properties.Color) : System.Drawing.Color.Black;
+                        using (var font = new System.Drawing.Font(properties.Font.OrDefault("Arial"), (float)Math.Max(1, frame.Height * 0.7), System.Drawing.GraphicsUnit.Pixel))
+                        using (var brush = new System.Drawing.SolidBrush(color))
+                        {
+                            graphics.DrawString(text, font, brush, new System.Drawing.RectangleF((float)frame.X, (float)frame.Y, (float)frame.Width, (float)frame.Height));
+                        }
+                    }
+                }
+                bitmap.Save(fileName, Path.GetExtension(fileName).Equals(".png", StringComparison.OrdinalIgnoreCase) ? System.Drawing.Imaging.ImageFormat.Png : System.Drawing.Imaging.ImageFormat.Jpeg);
+            }
         }
 
         public void MarkToPrepare()

@@ -22,6 +22,14 @@ namespace ValnoRa.DiLand.Library.Domain
             return GetPageLayouts(layoutGroupId).Where(x => x.NumberOfImages == noOfImages).ToList();
         }
 
+        /// <summary>
+        /// The group's layouts for exactly that many vertical and horizontal photos.
+        /// </summary>
+        public ICollection<IProductPageLayout> GetPageLayoutsByNoOfImages(string layoutGroupId, int noOfVerticalImages, int noOfHorizontalImages)
+        {
+            return GetPageLayouts(layoutGroupId).Where(x => x.VerticalImages == noOfVerticalImages && x.HorizontalImages == noOfHorizontalImages).ToList();
+        }
+
         public ICollection<IProductPageLayout> GetPageLayouts(string layoutGroupId)
         {
             return layouts;

@@ -8,6 +8,21 @@ namespace ValnoRa.DiLand.Library.Domain
     /// </summary>
     public class MultiPageGadgetTheme : PresentationItem
     {
+        public MultiPageGadgetTheme(Session session, int numberOfPages)
+            : this(session)
+        {
+            this.NumberOfPages = numberOfPages;
+        }
+
+        /// <summary>
+        /// The pages of the theme, as many as its product has.
+        /// </summary>
+        public int NumberOfPages
+        {
+            get { return GetPropertyValue<int>("NumberOfPages"); }
+            set { SetPropertyValue("NumberOfPages", value); }
+        }
+
         public MultiPageGadgetTheme(Session session)
             : base(session)
         { }

@@ -15,6 +15,12 @@ namespace ValnoRa.DiLand.Library.Domain
     /// </summary>
     public class Order : DomainObject, IProtectable
     {
+        public enum CancelAllPrinterQueueDocumentsMode
+        {
+            CancelIfPaymentWasned,
+            PrintedDocumentsOnly
+        }
+
         private readonly Lazy<DirectoryInfoEx> lazyDirectory;
 
         public Order(Session session)
@@ -114,6 +120,12 @@ namespace ValnoRa.DiLand.Library.Domain
         {
             get { return GetPropertyValue<string>("EndUserEmail"); }
             set { SetPropertyValue("EndUserEmail", value); }
+        }
+
+        public bool AgreeToReceiveEmailMarketing
+        {
+            get { return GetPropertyValue<bool>("AgreeToReceiveEmailMarketing"); }
+            set { SetPropertyValue("AgreeToReceiveEmailMarketing", value); }
         }
 
         public string EndUserName
@@ -218,6 +230,17 @@ namespace ValnoRa.DiLand.Library.Domain
         public bool IsFromSelvaLor
         {
             get { return OrderSource == OrderSource.SelvaLor; }
+        }
+
+        /// <summary>
+        /// For an order that came from SelvaLor: its number, end user and customer, a line each;
+        /// null for any other order.
+        /// </summary>
+        public string GetSelvaLorDetails()
+        {
+            if (!IsFromSelvaLor)
+                return null;
+            return string.Join(Environment.NewLine, new[] { DisplayedNumber, EndUserName, EndUserEmail, EndUserPhone, CustomerReplicationId }.Where(x => !string.IsNullOrEmpty(x)));
         }
 
         public bool IsRightToLeftCulture
@@ -577,6 +600,45 @@ namespace ValnoRa.DiLand.Library.Domain
             set { SetCustomPropertyValue("PayWithCreditCardOnSLServer", value); }
         }
 
+        public bool PaidByCreditCard
+        {
+            get { return GetCustomPropertyValue<bool>("PaidByCreditCard"); }
+            set { SetCustomPropertyValue("PaidByCreditCard", value); }
+        }
+
+        /// <summary>
+        /// The total the customer gets back when printing ends with fewer prints than were paid.
+        /// </summary>
+        public decimal RefundAmount
+        {
+            get { return GetCustomPropertyValue<decimal>("RefundAmount"); }
+            set { SetCustomPropertyValue("RefundAmount", value); }
+        }
+
+        /// <summary>
+        /// An archived order is kept for reference only: the operator screens do not change it.
+        /// </summary>
+        public bool IsArchived
+        {
+            get { return GetCustomPropertyValue<bool>("IsArchived"); }
+            set { SetCustomPropertyValue("IsArchived", value); }
+        }
+
+        public void AddPaidCash(decimal amount, string device)
+        {
+            PaidCashes.Add(new OrderPaidCash(Session) { Amount = amount, Device = device });
+        }
+
+        /// <summary>
+        /// True when the text is part of the order's number, barcode or end user's name, phone or
+        /// e-mail, whatever the case.
+        /// </summary>
+        public bool AcceptFullTextSearch(string text)
+        {
+            return new[] { Number.ToString(), Barcode, EndUserName, EndUserPhone, EndUserEmail }
+                .Any(x => x != null && x.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
+        }
+
         public bool PrintOrderSeparatorPages
         {
             get { return GetCustomPropertyValue<bool>("PrintOrderSeparatorPages"); }
@@ -617,6 +679,14 @@ namespace ValnoRa.DiLand.Library.Domain
         {
             get { return GetCustomPropertyValue<string>("SolnovexPassword"); }
             set { SetCustomPropertyValue("SolnovexPassword", value); }
+        }
+
+        /// <summary>
+        /// The names of the products of the order's lines.
+        /// </summary>
+        public string Products
+        {
+            get { return string.Join(", ", Lines.Where(x => x.Product != null).Select(x => x.Product.NameInCentimetersOrInches).Distinct()); }
         }
 
         public string SolnovexProducts
@@ -670,9 +740,283 @@ namespace ValnoRa.DiLand.Library.Domain
             set { SetCustomPropertyValue("UserLanguage", value); }
         }
 
+        public bool GetDeviceBackupOnDisc
+        {
+            get { return GetCustomPropertyValue<bool>("GetDeviceBackupOnDisc"); }
+            set { SetCustomPropertyValue("GetDeviceBackupOnDisc", value); }
+        }
+
+        /// <summary>
+        /// Index prints as one line of the settings' index print product holding copies of the
+        /// images of the print lines.
+        /// </summary>
+        public bool IncludeIndexPrintsFixedProductMode
+        {
+            get { return GetCustomPropertyValue<bool>("IncludeIndexPrintsFixedProductMode"); }
+            set { SetCustomPropertyValue("IncludeIndexPrintsFixedProductMode", value); }
+        }
+
+        public string MuseumModeExtendedUserId
+        {
+            get { return GetCustomPropertyValue<string>("MuseumModeExtendedUserId"); }
+            set { SetCustomPropertyValue("MuseumModeExtendedUserId", value); }
+        }
+
+        public string MuseumModeShortUserId
+        {
+            get { return GetCustomPropertyValue<string>("MuseumModeShortUserId"); }
+            set { SetCustomPropertyValue("MuseumModeShortUserId", value); }
+        }
+
+        /// <summary>
+        /// The museum visitor's folder of the day, set when the order's folders are prepared.
+        /// </summary>
+        [NonPersistent]
+        public DirectoryInfoEx MuseumModeExportOrderDirectory { get; set; }
+
+        /// <summary>
+        /// The totals of the order summary when the lines were last created.
+        /// </summary>
+        public decimal OrderSummaryPrice
+        {
+            get { return GetCustomPropertyValue<decimal>("OrderSummaryPrice"); }
+            set { SetCustomPropertyValue("OrderSummaryPrice", value); }
+        }
+
+        public decimal FixFeeForMinimumPrice
+        {
+            get { return GetCustomPropertyValue<decimal>("FixFeeForMinimumPrice"); }
+            set { SetCustomPropertyValue("FixFeeForMinimumPrice", value); }
+        }
+
+        public decimal PaymentFee
+        {
+            get { return GetCustomPropertyValue<decimal>("PaymentFee"); }
+            set { SetCustomPropertyValue("PaymentFee", value); }
+        }
+
+        public decimal ShippingFee
+        {
+            get { return GetCustomPropertyValue<decimal>("ShippingFee"); }
+            set { SetCustomPropertyValue("ShippingFee", value); }
+        }
+
+        [Association]
+        public XPCollection<OrderPaidCash> PaidCashes
+        {
+            get { return GetCollection<OrderPaidCash>("PaidCashes"); }
+        }
+
+        /// <summary>
+        /// The lines that print photos: those that are no fee, archive or index print line.
+        /// </summary>
+        public IEnumerable<OrderLine> PrintLines
+        {
+            get { return Lines.Where(x => x.SpecialType == OrderLineSpecialType.Normal); }
+        }
+
+        /// <summary>
+        /// Photos the order downloads for its previews (web, social networks, the phone app).
+        /// </summary>
+        public DirectoryInfoEx PreviewImagesDirectory
+        {
+            get { return Directory.GetChildDirectory("Preview"); }
+        }
+
+        /// <summary>
+        /// The order's burn folders lie in the repository's Burns directory under the order's
+        /// date (yyyy-MM-dd, the only one its purge keeps): Temp gathers the files, Discs holds
+        /// one folder per disc, Backup what is burnt to a folder.
+        /// </summary>
+        public DirectoryInfoEx BurnTempDirectory
+        {
+            get { return BurnsDirectory.GetChildDirectory("Temp"); }
+        }
+
+        public DirectoryInfoEx BurnDirectory
+        {
+            get { return BurnsDirectory.GetChildDirectory("Discs"); }
+        }
+
+        public DirectoryInfoEx BurnBackupDirectory
+        {
+            get { return BurnsDirectory.GetChildDirectory("Backup"); }
+        }
+
+        private DirectoryInfoEx BurnsDirectory
+        {
+            get { return DiLandRepository.Current.BurnsDirectory.GetChildDirectory(Date.ToString("yyyy-MM-dd")).GetChildDirectory(DirectoryName); }
+        }
+
+        /// <summary>
+        /// The change the payment machine gave back for this order.
+        /// </summary>
+        public decimal CashbackAmount
+        {
+            get { return GetCustomPropertyValue<decimal>("CashbackAmount"); }
+            set { SetCustomPropertyValue("CashbackAmount", value); }
+        }
+
+        /// <summary>
+        /// The address the customer typed to get the receipt of the order as a VAT ticket.
+        /// </summary>
+        public string EmailForTicket
+        {
+            get { return GetCustomPropertyValue<string>("EmailForTicket"); }
+            set { SetCustomPropertyValue("EmailForTicket", value); }
+        }
+
+        /// <summary>
+        /// When the customer ended the order and it was processed (or left waiting).
+        /// </summary>
+        public DateTime EndOperationDateTime
+        {
+            get { return GetCustomPropertyValue<DateTime>("EndOperationDateTime"); }
+            set { SetCustomPropertyValue("EndOperationDateTime", value); }
+        }
+
+        /// <summary>
+        /// The transaction the payment service knows the order's payment by.
+        /// </summary>
+        public string PaymentTransactionId
+        {
+            get { return GetCustomPropertyValue<string>("PaymentTransactionId"); }
+            set { SetCustomPropertyValue("PaymentTransactionId", value); }
+        }
+
+        /// <summary>
+        /// An amount the customer pays on top of the lines (the kiosk service chosen).
+        /// </summary>
+        public decimal AdditionalPrice
+        {
+            get { return GetCustomPropertyValue<decimal>("AdditionalPrice", 0m); }
+            set { SetCustomPropertyValue("AdditionalPrice", value); }
+        }
+
+        /// <summary>
+        /// The latest delivery date the output profiles expect for the order's lines.
+        /// </summary>
+        public DateTime ExpectedDeliveryDate
+        {
+            get { return GetCustomPropertyValue<DateTime>("ExpectedDeliveryDate", DateTime.MinValue); }
+            set { SetCustomPropertyValue("ExpectedDeliveryDate", value); }
+        }
+
+        /// <summary>
+        /// How the order was paid ("Operator", "CreditCard", "Stripe", ...).
+        /// </summary>
+        public string PaymentType
+        {
+            get { return GetCustomPropertyValue<string>("PaymentType"); }
+            set { SetCustomPropertyValue("PaymentType", value); }
+        }
+
+        public string SendReceiptByEmailAddress
+        {
+            get { return GetCustomPropertyValue<string>("SendReceiptByEmailAddress"); }
+            set { SetCustomPropertyValue("SendReceiptByEmailAddress", value); }
+        }
+
+        /// <summary>
+        /// The receipt sent by e-mail, in HTML, as the kiosk stored it; else one made here: the
+        /// shop's logo (the embedded image cid:Logo.png@1), the order's number and date, a row per
+        /// product line and the total.
+        /// </summary>
+        public string SendReceiptByEmailBody
+        {
+            set { SetCustomPropertyValue("SendReceiptByEmailBody", value); }
+            get
+            {
+                var stored = GetCustomPropertyValue<string>("SendReceiptByEmailBody");
+                if (stored.HasContent())
+                    return stored;
+                var rows = Lines.Where(x => x.Product != null).OrderBy(x => x.Position).Select(x => string.Format(
+                    "<tr><td>{0}</td><td>{1}</td><td>{2:C}</td></tr>", System.Net.WebUtility.HtmlEncode(x.Product.Name), x.Quantity, x.Price));
+                return string.Format("<html><body><img src=\"cid:Logo.png@1\"/><p>{0} - {1}</p><table>{2}</table><p>{3:C}</p></body></html>",
+                    DisplayedNumber, Date, string.Concat(rows), Price);
+            }
+        }
+
+        public bool SupportsPrintingProgress
+        {
+            get { return Lines.Any(x => x.SupportsPrintingProgress); }
+        }
+
         #endregion
 
         #region Methods
+
+        /// <summary>
+        /// False when a line is sent to an output profile channel that is not available now.
+        /// </summary>
+        public bool AreAllUsedChannelsAvailable()
+        {
+            return Lines.Where(x => x.OutputProfileChannel != null).All(x => x.OutputProfileChannel.IsAvailable());
+        }
+
+        /// <summary>
+        /// The archive price of each line whose passport photos go on USB, the biometric price
+        /// for products with biometric data.
+        /// </summary>
+        public decimal GetArchivePassportOnUsbTotalPrice()
+        {
+            var settings = Settings.GetSettings(Session);
+            return Lines.Where(x => x.ArchivePassportPhotosOnUsb && x.Product != null)
+                .Sum(x => x.Product.SupportsPassportPhotosBiometricData ? settings.ArchiveBioPassportPhotosOnUsbPrice : settings.ArchivePassportPhotosOnUsbPrice);
+        }
+
+        /// <summary>
+        /// The e-mail price of each passport photo line, the biometric price for products with
+        /// biometric data.
+        /// </summary>
+        public decimal GetSendPassportPhotosViaEmailTotalPrice()
+        {
+            var settings = Settings.GetSettings(Session);
+            return Lines.Where(x => x.Product != null && x.Product.IsPassportPhoto)
+                .Sum(x => x.Product.SupportsPassportPhotosBiometricData ? settings.SendBioPassportPhotosViaEmailPrice : settings.SendPassportPhotosViaEmailPrice);
+        }
+
+        /// <summary>
+        /// The country and document of the first line that has them, else empty.
+        /// </summary>
+        public string GetInternationalPassportPhotosParamsDesc()
+        {
+            return Lines.Select(x => x.GetInternationalPassportPhotosParamsDesc()).FirstOrDefault(x => x.Length > 0) ?? string.Empty;
+        }
+
+        /// <summary>
+        /// Takes out of the printer queue the documents of this order that still have pages to
+        /// print. CancelIfPaymentWasned also trashes the order when nothing was paid for it.
+        /// </summary>
+        public void CancelAllPrinterQueueDocuments(CancelAllPrinterQueueDocumentsMode mode)
+        {
+            using (var uow = new UnitOfWork())
+            {
+                var order = uow.GetObjectByKey<Order>(Oid);
+                foreach (var doc in order.Lines.SelectMany(x => x.PrinterQueueDocuments).Where(x => x.GetPagesToPrint().Count > 0).ToList())
+                    doc.Delete();
+
+                if (mode == CancelAllPrinterQueueDocumentsMode.CancelIfPaymentWasned
+                    && order.PaymentStatus == OrderPaymentStatus.NotPaid && !order.PaidByCreditCard && order.PaidCashes.Count == 0)
+                {
+                    order.Status = OrderStatus.Trashed;
+                }
+
+                uow.CommitChanges();
+            }
+        }
+
+        /// <summary>
+        /// Removes and deletes the product lines not yet in an envelope that have no image left.
+        /// </summary>
+        public void PurgeEmptyLines()
+        {
+            foreach (var line in Lines.Where(x => x.Product != null && x.OrderEnvelope == null && x.Images.Count == 0).ToList())
+            {
+                Lines.Remove(line);
+                line.Delete();
+            }
+        }
 
         /// <summary>
         /// A completed order may be archived (and purged) once none of its envelopes is still
@@ -712,6 +1056,15 @@ namespace ValnoRa.DiLand.Library.Domain
         /// <summary>
         /// The fixed fees the output profiles add to the envelopes.
         /// </summary>
+        /// <summary>
+        /// The fix fees of the output profiles the channels print on, each fee once.
+        /// </summary>
+        public static decimal GetOutputProfilesFee(Order order, IEnumerable<OutputProfileChannel> channels)
+        {
+            var codes = channels.Where(x => x != null && x.OutputProfile != null).SelectMany(x => x.OutputProfile.GetOutputProfileFixFees().Keys).Distinct().ToArray();
+            return OutputProfileFixFee.GetTotalFixFeeByCodes(codes);
+        }
+
         public decimal GetOutputProfilesFee()
         {
             return Envelopes.Sum(x => x.FixFee);
@@ -965,6 +1318,116 @@ namespace ValnoRa.DiLand.Library.Domain
             }
             Price = price;
             VatAmount = vatAmount;
+        }
+
+        /// <summary>
+        /// Adds the ticket line: one ticket page of the settings' ticket product printed on the
+        /// channel, copies times. RenderTicketOrderPage draws the page.
+        /// </summary>
+        public void AddTicketOrderPage(int copies, OutputProfileChannel channel)
+        {
+            var line = new OrderLine(Session)
+            {
+                Product = Settings.GetSettings(Session).TicketProduct,
+                OutputProfileChannel = channel,
+                SpecialType = OrderLineSpecialType.Ticket,
+                Position = Lines.Count + 1
+            };
+            line.Pages.Add(new OrderPage(Session) { SpecialType = OrderPageSpecialType.Ticket, Quantity = copies, Position = 1 });
+            Lines.Add(line);
+        }
+
+        /// <summary>
+        /// Writes the order, its lines and pages to the log, for the step that called it.
+        /// </summary>
+        public void DumpToLog(string caller, Exception exception = null)
+        {
+            var text = new System.Text.StringBuilder();
+            text.AppendFormat("{0}: order {1} ({2}), status {3}, price {4}", caller, Oid, DisplayedNumber, Status, Price).AppendLine();
+            foreach (var line in Lines.OrderBy(x => x.Position))
+            {
+                text.AppendFormat("  line {0}: {1}, {2}, {3} pages, {4} images, channel {5}", line.Position, line.Product != null ? line.Product.Name : "-",
+                    line.SpecialType, line.Pages.Count, line.Images.Count, line.OutputProfileChannel != null ? line.OutputProfileChannel.Name : "-").AppendLine();
+            }
+            ValnoRa.Base.Logging.LogManager.GenericLogger.Info(text.ToString(), null, exception);
+        }
+
+        /// <summary>
+        /// A new order to edit a processed one again: the same end user and product lines (with
+        /// their pages and images) in a folder of its own holding a copy of this order's files,
+        /// not yet numbered and in no envelope.
+        /// </summary>
+        public Order Duplicate()
+        {
+            var result = (Order)Clone(false);
+            result.Status = OrderStatus.Created;
+            result.Number = 0;
+            result.Date = DateTime.Now;
+            result.DirectoryName = PathUtils.CreateDirectoryName();
+            foreach (var line in Lines.Where(x => x.Product != null && x.SpecialType == OrderLineSpecialType.Normal).OrderBy(x => x.Position))
+            {
+                var copy = (OrderLine)line.Clone(true);
+                copy.OrderEnvelope = null;
+                result.Lines.Add(copy);
+            }
+            if (Directory.Exists)
+            {
+                Directory.CopyTo(result.Directory.FullName);
+            }
+            return result;
+        }
+
+        public IEnumerable<OutputProfileChannel> GetUsedOutputProfileChannels()
+        {
+            return Lines.Where(x => x.OutputProfileChannel != null).Select(x => x.OutputProfileChannel).Distinct().ToList();
+        }
+
+        public IEnumerable<OutputProfile> GetUsedOutputProfiles()
+        {
+            return GetUsedOutputProfileChannels().Select(x => x.OutputProfile).Distinct().ToList();
+        }
+
+        public ICollection<int> GetUsedOutputProfileKeys()
+        {
+            return GetUsedOutputProfiles().Select(x => x.Oid).ToList();
+        }
+
+        /// <summary>
+        /// True when every line is printed by a local printer (and there is at least one).
+        /// </summary>
+        public bool IsLocalPrintOnly()
+        {
+            var outputProfiles = GetUsedOutputProfiles().ToList();
+            return outputProfiles.Count > 0 && outputProfiles.All(x => x.IsLocalPrinter);
+        }
+
+        /// <summary>
+        /// Draws the ticket page added by AddTicketOrderPage from the XAML layout.
+        /// </summary>
+        public void RenderTicketOrderPage(string ticketXamlFile, Components.ReceiptParameters parameters, string receiptLanguage)
+        {
+            var page = Lines.Where(x => x.SpecialType == OrderLineSpecialType.Ticket).SelectMany(x => x.Pages).First(x => x.SpecialType == OrderPageSpecialType.Ticket);
+            page.ComposedFile.Parent.Require();
+            RenderTicketOrderPageToFile(ticketXamlFile, parameters, receiptLanguage, page.ComposedFile.FullName, page.OrderLine.OutputProfileChannel);
+        }
+
+        /// <summary>
+        /// Draws the order's ticket from the XAML layout into a JPEG file, at the size and
+        /// resolution of the ticket product's default channel.
+        /// </summary>
+        public void RenderTicketOrderPageToFile(string ticketXamlFile, Components.ReceiptParameters parameters, string receiptLanguage, string file)
+        {
+            RenderTicketOrderPageToFile(ticketXamlFile, parameters, receiptLanguage, file, DomainHelper.GetDefaultTicketChannel(Session));
+        }
+
+        private void RenderTicketOrderPageToFile(string ticketXamlFile, Components.ReceiptParameters parameters, string receiptLanguage, string file, OutputProfileChannel channel)
+        {
+            var size = new System.Windows.Size(channel.PageWidthInMm / 25.4 * 96, channel.PageHeightInMm / 25.4 * 96);
+            var visual = new Utils.OrderPageTicketCreator(this, ticketXamlFile, size, parameters, receiptLanguage).GetResult();
+            visual.Measure(size);
+            visual.Arrange(new System.Windows.Rect(size));
+            visual.UpdateLayout();
+            visual.SaveToFile(channel.DpiX, channel.DpiY, file);
         }
 
         #endregion

@@ -6,6 +6,7 @@ namespace ValnoRa.DiLand.Library.Domain
     public enum OrderDryLabStatus
     {
         Processing,
-        Completed
+        Completed,
+        NotFound
     }
 }

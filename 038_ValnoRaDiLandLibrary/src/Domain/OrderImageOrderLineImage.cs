@@ -14,6 +14,24 @@ namespace ValnoRa.DiLand.Library.Domain
         {
         }
 
+        /// <summary>
+        /// True deletes the customer's original (OriginalSourceFileFullPath) when the order ends.
+        /// </summary>
+        public bool DeleteOriginalSourceFileAtEndOfOrder
+        {
+            get { return this.GetCustomPropertyValue<bool>("DeleteOriginalSourceFileAtEndOfOrder"); }
+            set { this.SetCustomPropertyValue("DeleteOriginalSourceFileAtEndOfOrder", value); }
+        }
+
+        /// <summary>
+        /// Where the photo came from (the customer's media), before it was copied into the order.
+        /// </summary>
+        public string OriginalSourceFileFullPath
+        {
+            get { return this.GetCustomPropertyValue<string>("OriginalSourceFileFullPath"); }
+            set { this.SetCustomPropertyValue("OriginalSourceFileFullPath", value); }
+        }
+
         [Exportable]
         public string FileName
         {
@@ -24,6 +42,32 @@ namespace ValnoRa.DiLand.Library.Domain
             set
             {
                 this.SetPropertyValue("FileName", value);
+            }
+        }
+
+        [Exportable]
+        public string PartialMatteHorizontalImage
+        {
+            get
+            {
+                return this.GetPropertyValue<string>("PartialMatteHorizontalImage");
+            }
+            set
+            {
+                this.SetPropertyValue("PartialMatteHorizontalImage", value);
+            }
+        }
+
+        [Exportable]
+        public string PartialMatteVerticalImage
+        {
+            get
+            {
+                return this.GetPropertyValue<string>("PartialMatteVerticalImage");
+            }
+            set
+            {
+                this.SetPropertyValue("PartialMatteVerticalImage", value);
             }
         }
 

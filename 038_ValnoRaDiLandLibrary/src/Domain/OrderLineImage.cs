@@ -273,6 +273,15 @@ namespace ValnoRa.DiLand.Library.Domain
             set { SetCustomPropertyValue("IDPhotoCardGraphicFrameName", value); }
         }
 
+        /// <summary>
+        /// Whether the image has come out of a printer (the operator screens reload the others).
+        /// </summary>
+        public bool Printed
+        {
+            get { return GetCustomPropertyValue<bool>("Printed"); }
+            set { SetCustomPropertyValue("Printed", value); }
+        }
+
         public bool IsNoImage
         {
             get { return GetCustomPropertyValue<bool>("IsNoImage"); }

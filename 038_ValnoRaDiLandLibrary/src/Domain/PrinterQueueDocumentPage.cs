@@ -101,6 +101,15 @@ namespace ValnoRa.DiLand.Library.Domain
             set { SetPropertyValue("Position", value); }
         }
 
+        /// <summary>
+        /// The seconds the printer is expected to take for the page.
+        /// </summary>
+        public double PrintingTime
+        {
+            get { return GetPropertyValue<double>("PrintingTime"); }
+            set { SetPropertyValue("PrintingTime", value); }
+        }
+
         public bool Printed
         {
             get { return GetPropertyValue<bool>("Printed"); }

@@ -43,6 +43,25 @@ namespace ValnoRa.DiLand.Library.Domain
             get { return GetCollection<ProductAlias>("Aliases"); }
         }
 
+        [Association, Aggregated]
+        public XPCollection<GenericCompositionProductPage> GenericCompositionProductPages
+        {
+            get { return GetCollection<GenericCompositionProductPage>("GenericCompositionProductPages"); }
+        }
+
+        [Exportable]
+        public PresentationCategory IDPhotoCardGraphicPresentationCategory
+        {
+            get { return GetPropertyValue<PresentationCategory>("IDPhotoCardGraphicPresentationCategory"); }
+            set { SetPropertyValue("IDPhotoCardGraphicPresentationCategory", value); }
+        }
+
+        [Association, Aggregated]
+        public XPCollection<ProductProperty> ProductProperties
+        {
+            get { return GetCollection<ProductProperty>("ProductProperties"); }
+        }
+
         [Association("AutoOutputProfileChannel")]
         public OutputProfileChannel AutoOutputProfileChannel
         {
@@ -63,6 +82,18 @@ namespace ValnoRa.DiLand.Library.Domain
         {
             get { return GetPropertyValue<OutputProfileChannel>("DefaultOutputProfileChannel"); }
             set { SetPropertyValue("DefaultOutputProfileChannel", value); }
+        }
+
+        public StandardProductFrame DefaultHorizontalFrame
+        {
+            get { return GetPropertyValue<StandardProductFrame>("DefaultHorizontalFrame"); }
+            set { SetPropertyValue("DefaultHorizontalFrame", value); }
+        }
+
+        public StandardProductFrame DefaultVerticalFrame
+        {
+            get { return GetPropertyValue<StandardProductFrame>("DefaultVerticalFrame"); }
+            set { SetPropertyValue("DefaultVerticalFrame", value); }
         }
 
         [Exportable]
@@ -149,6 +180,13 @@ namespace ValnoRa.DiLand.Library.Domain
         {
             get { return GetPropertyValue<RetailerConfiguration>("RetailerConfiguration"); }
             set { SetPropertyValue("RetailerConfiguration", value); }
+        }
+
+        [Association]
+        [Aggregated]
+        public XPCollection<GadgetProductPage> GadgetProductPages
+        {
+            get { return GetCollection<GadgetProductPage>("GadgetProductPages"); }
         }
 
         [Association, Aggregated]
@@ -270,6 +308,26 @@ namespace ValnoRa.DiLand.Library.Domain
         {
             get { return GetCustomPropertyValue<string>("BarcodeType", null); }
             set { SetCustomPropertyValue("BarcodeType", value); }
+        }
+
+        /// <summary>
+        /// The ';'-separated two-letter region codes a calendar offers; empty offers them all.
+        /// </summary>
+        [Exportable, NonPersistent]
+        public string CalendarRegions
+        {
+            get { return GetCustomPropertyValue<string>("CalendarRegions", null); }
+            set { SetCustomPropertyValue("CalendarRegions", value); }
+        }
+
+        /// <summary>
+        /// The ';'-separated culture names the product is offered in; empty offers them all.
+        /// </summary>
+        [Exportable, NonPersistent]
+        public string ProductCultures
+        {
+            get { return GetCustomPropertyValue<string>("ProductCultures", null); }
+            set { SetCustomPropertyValue("ProductCultures", value); }
         }
 
         [Exportable, NonPersistent]
@@ -553,6 +611,7 @@ namespace ValnoRa.DiLand.Library.Domain
         public bool HasColors { get { return HasChildren(ColorPresentationCategory); } }
         public bool HasMultiPageGadgetThemes { get { return HasChildren(MultiPageGadgetThemePresentationCategory); } }
         public bool HasFrames { get { return HasChildren(FramePresentationCategory); } }
+        public string OutputProfileChannelName { get { return DefaultOutputProfileChannel == null ? string.Empty : DefaultOutputProfileChannel.Name; } }
         public bool HasSizes { get { return HasChildren(SizePresentationCategory); } }
 
         public virtual string IxvonoCategory { get { return GetCustomPropertyValue<string>("IxvonoCategory", null); } }
@@ -581,11 +640,36 @@ namespace ValnoRa.DiLand.Library.Domain
         public virtual bool SupportsAutoMinQuantityAndIncrement { get { return false; } }
         public virtual bool SupportsBio { get { return false; } }
         public virtual bool SupportsColors { get { return false; } }
+
+        public virtual bool CanChangeBackgroundFromPhoto { get { return false; } }
         public virtual bool SupportsDalvoVikDefaultLayouts { get { return true; } }
         public virtual bool SupportsDalvoVikFlexyGraphics { get { return false; } }
+        /// <summary>
+        /// True when the product's pages are edited in the Flexy composition editor.
+        /// </summary>
+        public virtual bool SupportsFlexy { get { return false; } }
+
+        /// <summary>
+        /// Compositions (books, gadgets) have a cover chosen among covers (its
+        /// CoverPresentationCategory).
+        /// </summary>
+        public virtual bool SupportsCovers { get { return this.IsComposition; } }
+
+        public virtual bool SupportsGenericCompositionProductPages { get { return false; } }
+
+        /// <summary>
+        /// The weight of one piece, in grams, for the price of home shipping.
+        /// </summary>
+        public int Weight
+        {
+            get { return GetCustomPropertyValue<int>("Weight"); }
+            set { SetCustomPropertyValue("Weight", value); }
+        }
         public virtual bool SupportsDalvoVikFlexyLayoutMode { get { return false; } }
         public virtual bool SupportsFrames { get { return false; } }
         public virtual bool SupportsGadgetProductPage { get { return true; } }
+
+        public virtual bool SupportsPagingInCompositionPreview { get { return true; } }
         public virtual bool SupportsGraphics { get { return true; } }
         public virtual bool SupportsHotFolder { get { return true; } }
         public virtual bool SupportsIDPhotoCardGraphic { get { return false; } }
@@ -594,6 +678,7 @@ namespace ValnoRa.DiLand.Library.Domain
         public virtual bool SupportsMargins { get { return true; } }
         public virtual bool SupportsMultiPageGadgetThemes { get { return false; } }
         public virtual bool SupportsPartialMatte { get { return true; } }
+        public virtual bool SupportsPercMargin { get { return false; } }
         public virtual bool SupportsPassportPhotosBiometricData { get { return false; } }
         public virtual bool SupportsPreviewUIElement { get { return false; } }
         public virtual bool SupportsPricesPerImage { get { return false; } }
@@ -614,6 +699,66 @@ namespace ValnoRa.DiLand.Library.Domain
         {
             get { return GetCustomPropertyValue("ApplyFaceMatic", false); }
             set { SetCustomPropertyValue("ApplyFaceMatic", value); }
+        }
+
+        /// <summary>
+        /// An order with a line of the product must be archived on USB.
+        /// </summary>
+        [Exportable, NonPersistent]
+        public bool AutoArchiveOnUsb
+        {
+            get { return GetCustomPropertyValue("AutoArchiveOnUsb", false); }
+            set { SetCustomPropertyValue("AutoArchiveOnUsb", value); }
+        }
+
+        /// <summary>
+        /// An order with a line of the product always gets its index prints.
+        /// </summary>
+        [Exportable, NonPersistent]
+        public bool AutoIndexPrint
+        {
+            get { return GetCustomPropertyValue("AutoIndexPrint", false); }
+            set { SetCustomPropertyValue("AutoIndexPrint", value); }
+        }
+
+        /// <summary>
+        /// Whether the customer must (Yes), may (Optional) or does not (No) give the photo book a
+        /// title.
+        /// </summary>
+        [Exportable, NonPersistent]
+        public YesNoOptional RequiresPhotoBookTitle
+        {
+            get { return GetCustomPropertyValue("RequiresPhotoBookTitle", YesNoOptional.No); }
+            set { SetCustomPropertyValue("RequiresPhotoBookTitle", value); }
+        }
+
+        /// <summary>
+        /// The quantity a new line of the product starts with.
+        /// </summary>
+        [Exportable, NonPersistent]
+        public int MinimumQuantity
+        {
+            get { return GetCustomPropertyValue("MinimumQuantity", 1); }
+            set { SetCustomPropertyValue("MinimumQuantity", value); }
+        }
+
+        /// <summary>
+        /// The step by which the quantity of a line of the product goes up or down.
+        /// </summary>
+        [Exportable, NonPersistent]
+        public int QuantityIncrementationStep
+        {
+            get { return GetCustomPropertyValue("QuantityIncrementationStep", 1); }
+            set { SetCustomPropertyValue("QuantityIncrementationStep", value); }
+        }
+
+        /// <summary>
+        /// The photos of its lines go on index prints when it fits the settings' maximum size, as
+        /// GetNoOfIndexPrints asks.
+        /// </summary>
+        public bool SupportsIndexPrint
+        {
+            get { return FitsInMaxSize(Settings.GetSettings(Session).IndexPrintMaxSizeInMm); }
         }
 
         [Exportable, NonPersistent]
@@ -868,6 +1013,40 @@ namespace ValnoRa.DiLand.Library.Domain
         /// <summary>
         /// The product's frames category, made when missing.
         /// </summary>
+        /// <summary>
+        /// Copies the shipping method prices of the source product onto this one.
+        /// </summary>
+        public void CopyShippingMethodPricesFrom(Product source)
+        {
+            foreach (var price in ShippingMethodPrices.ToList())
+            {
+                price.Delete();
+            }
+            foreach (var price in source.ShippingMethodPrices)
+            {
+                new ShippingMethodPrice(Session) { Product = this, ShippingMethod = price.ShippingMethod, FromQuantity = price.FromQuantity, Price = price.Price, FixFee = price.FixFee };
+            }
+        }
+
+        public ICollection<ShippingMethod> GetAllShippingMethods()
+        {
+            return new XPCollection<ShippingMethod>(Session).ToList();
+        }
+
+        /// <summary>
+        /// The first price tier of the product in the price list for the photo source; null when it has none.
+        /// </summary>
+        public ProductPrice GetPrice(PriceList priceList, PhotoSource photoSource)
+        {
+            var visibility = Visibilities.FirstOrDefault(x => x.PriceList == priceList && x.PhotoSource == photoSource);
+            return visibility == null ? null : visibility.Prices.OrderBy(x => x.FromQuantity).FirstOrDefault();
+        }
+
+        public bool IsValidProductFrame(ProductFrame frame)
+        {
+            return frame != null && SupportsFrames;
+        }
+
         public PresentationCategory GetFramePresentationCategory()
         {
             if (FramePresentationCategory == null)
@@ -891,6 +1070,8 @@ namespace ValnoRa.DiLand.Library.Domain
         }
 
         public virtual FrameworkElement GetGadgetPreviewElement(OrderLine orderLine, FrameworkElement pageElement, double width, double height) { return pageElement; }
+
+        public FrameworkElement GetGadgetPreviewElement(OrderLine orderLine, FrameworkElement pageElement, double width, double height, int page) { return GetGadgetPreviewElement(orderLine, pageElement, width, height); }
 
         public virtual PresentationCategory GetIDPhotoCardPresentationCategory() { return null; }
 
@@ -925,6 +1106,16 @@ namespace ValnoRa.DiLand.Library.Domain
         /// How many index prints a line of the product gets for the given number of photos, as
         /// the settings decide.
         /// </summary>
+        /// <summary>
+        /// The channels of the product's default channel ready for the prints; none without a
+        /// default channel.
+        /// </summary>
+        public IEnumerable<ReadyToPrintOutputProfileChannel> GetReadyToPrintOutputProfileChannels(int noOfRequiredPrints, PaperType paperType)
+        {
+            return DefaultOutputProfileChannel == null ? Enumerable.Empty<ReadyToPrintOutputProfileChannel>()
+                : DefaultOutputProfileChannel.GetReadyToPrintOutputProfileChannels(noOfRequiredPrints, paperType);
+        }
+
         public int GetNoOfIndexPrints(int noOfImages)
         {
             var settings = Settings.GetSettings(Session);
@@ -1009,6 +1200,46 @@ namespace ValnoRa.DiLand.Library.Domain
         public virtual Range<int> GetRangeOfAcceptedPhotos(OrderLineContext context) { return new Range<int>(1, Int32.MaxValue); }
 
         public virtual Range<int> GetRangeOfAvailablePagesPerOrderLine() { return new Range<int>(1, 1); }
+
+        /// <summary>
+        /// The stencils a composition editor shows around a page; none by default.
+        /// </summary>
+        public virtual FlexyCompositionPreviewData GetFlexyCompositionPreviewData(OrderLine orderLine, int page, int numberOfPages) { return null; }
+
+        /// <summary>
+        /// Whether the composition editor warns about pages left empty.
+        /// </summary>
+        public virtual bool HasToCheckForFlexyCompositionEmptyPages() { return true; }
+
+        /// <summary>
+        /// Another product better suited to that number of photos, or null to keep this one.
+        /// </summary>
+        public virtual Product SuggestProductByNumberOfSelectedPhotos(int numberOfPhotos) { return null; }
+
+        /// <summary>
+        /// Called before the product is given to photos. Photos are not drawn in their product's
+        /// colour in this version, so there is no brush to prepare.
+        /// </summary>
+        public void ApplyProductBrush() { }
+
+        /// <summary>
+        /// The texts offered for the single text: the custom field SingleTextPresetValues, one per
+        /// line.
+        /// </summary>
+        public List<string> GetSingleTextPresetValues()
+        {
+            var values = GetCustomPropertyValue<string>("SingleTextPresetValues");
+            return values == null ? new List<string>() : values.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+        }
+
+        /// <summary>
+        /// Whether an order line of the product may have more or fewer pages.
+        /// </summary>
+        public bool IsLengthVariable()
+        {
+            var range = GetRangeOfAvailablePagesPerOrderLine();
+            return range.Minimum != range.Maximum;
+        }
 
         public virtual string GetSelectCalmeLionitialMessage() { return null; }
 
@@ -1114,6 +1345,12 @@ namespace ValnoRa.DiLand.Library.Domain
 
         protected virtual FlexyRect GetLayoutArea(int page, double width, double height) { return new FlexyRect(0, 0, (int)width, (int)height); }
 
+        /// <summary>
+        /// The view that composes this product's pages at that step (GadgetPagesView, BookPagesView...);
+        /// null when the product has none.
+        /// </summary>
+        public object GetTemplateCompositionMode(TemplateCompositionModeStep step) { return GetTemplateCompositionModeInternal(step); }
+
         protected virtual object GetTemplateCompositionModeInternal(TemplateCompositionModeStep step) { return null; }
 
         protected virtual void SetTemplatePageProperties(TemplatePage tPage, int page) { }
@@ -1129,6 +1366,85 @@ namespace ValnoRa.DiLand.Library.Domain
             }
             return Math.Max(DefaultOutputProfileChannel.MaxWidthInMm, DefaultOutputProfileChannel.MaxHeightInMm) <= maxSizeInMm;
         }
+
+        #endregion
+
+        #region Order creation (040): the product's further option categories and rules
+
+        public PresentationCategory BackgroundPresentationCategory
+        {
+            get { return GetPropertyValue<PresentationCategory>("BackgroundPresentationCategory"); }
+            set { SetPropertyValue("BackgroundPresentationCategory", value); }
+        }
+
+        public PresentationCategory CoverBackgroundPresentationCategory
+        {
+            get { return GetPropertyValue<PresentationCategory>("CoverBackgroundPresentationCategory"); }
+            set { SetPropertyValue("CoverBackgroundPresentationCategory", value); }
+        }
+
+        public PresentationCategory CoverPresentationCategory
+        {
+            get { return GetPropertyValue<PresentationCategory>("CoverPresentationCategory"); }
+            set { SetPropertyValue("CoverPresentationCategory", value); }
+        }
+
+        public PresentationCategory QuickBookModelPresentationCategory
+        {
+            get { return GetPropertyValue<PresentationCategory>("QuickBookModelPresentationCategory"); }
+            set { SetPropertyValue("QuickBookModelPresentationCategory", value); }
+        }
+
+        public PresentationCategory ThemePresentationCategory
+        {
+            get { return GetPropertyValue<PresentationCategory>("ThemePresentationCategory"); }
+            set { SetPropertyValue("ThemePresentationCategory", value); }
+        }
+
+        /// <summary>
+        /// A text shown with the prices when the product has several price tiers.
+        /// </summary>
+        public string PriceDescription
+        {
+            get { return GetCustomPropertyValue<string>("PriceDescription", null); }
+            set { SetCustomPropertyValue("PriceDescription", value); }
+        }
+
+        public bool HasCovers { get { return HasChildren(CoverPresentationCategory); } }
+        public bool HasQuickBookThemes { get { return HasChildren(QuickBookThemePresentationCategory); } }
+        public bool HasThemes { get { return HasChildren(ThemePresentationCategory); } }
+
+        public virtual bool IsDuplex { get { return false; } }
+        public bool IsPerforated { get { return DefaultOutputProfileChannel != null && DefaultOutputProfileChannel.IsPaperMediaTypePerforated; } }
+        public bool IsPhotoAlbum { get { return this is Products.PhotoAlbumProduct; } }
+        public virtual bool SupportsCoverBackgrounds { get { return false; } }
+        public virtual bool SupportsDefaultBackgrounds { get { return false; } }
+
+        /// <summary>
+        /// A product that accepts no photos at all (text only).
+        /// </summary>
+        public bool SupportsNoImage { get { return GetRangeOfAcceptedPhotos(null).Minimum == 0; } }
+
+        public virtual bool CanSelectLayout() { return false; }
+
+        public bool GetDefaultApplyCrop() { return ApplyCropByDefault; }
+
+        public Range<int> GetEffectiveRangeOfAcceptedPhotos(OrderLineContext context = null) { return GetRangeOfAcceptedPhotos(context); }
+
+        /// <summary>
+        /// The slitter of the product's IXVONO channel (0: none).
+        /// </summary>
+        public int GetSlitter()
+        {
+            var channel = DefaultOutputProfileChannel as OutputProfiles.Ixvono.IxvonoOutputProfileChannel;
+            return channel == null ? 0 : channel.Slitter;
+        }
+
+        public bool IsValidQuickBookTheme(QuickBookTheme theme) { return theme != null && !theme.IsDeleted; }
+
+        #endregion
+
+        #region Private Methods
 
         private static bool HasChildren(PresentationCategory category)
         {

@@ -72,6 +72,13 @@ namespace ValnoRa.DiLand.Library.Domain {
 		public abstract FrameworkElement GetGraphic();
 		public virtual void Prepare() { }
 
+		/// <summary>
+		/// The background as an item of a Flexy page: its graphic as markup over the whole page.
+		/// </summary>
+		public ValnoRa.ZenmeNix.Flexy.FlexyPageItem ToFlexyPageItem(ValnoRa.ZenmeNix.Flexy.FlexyPage page) {
+			return new ValnoRa.ZenmeNix.Flexy.FlexyXaml(page) { Xaml = GetGraphic().ConvertObjectToString(), Width = page.Width, Height = page.Height };
+		}
+
 		protected void MarkToPrepare() {
 			HasToPrepare = true;
 			// The global settings flag is raised as well as this object's own flag, so a change is

@@ -22,6 +22,11 @@ namespace ValnoRa.DiLand.Library.Domain
             set { SetPropertyValue("Color", value); }
         }
 
+        public Brush ConvertColorToBrush()
+        {
+            return GetBrush(Color, Brushes.White);
+        }
+
         public override FrameworkElement GetGraphic()
         {
             return new Border { Background = GetBrush(Color, Brushes.White) };

@@ -32,5 +32,10 @@ namespace ValnoRa.DiLand.Library.Domain
         public abstract FrameworkElement GetPreviewUIElement(Product product, OutputProfileChannel channel, BitmapSource image, Size size, bool applyCrop);
 
         public abstract FrameworkElement GetUIElement(OrderLineImage image);
+
+        /// <summary>
+        /// A frame's window fixes the photo's shape: the photo always fills it.
+        /// </summary>
+        public virtual bool CanChangeFitOrFill() { return false; }
     }
 }

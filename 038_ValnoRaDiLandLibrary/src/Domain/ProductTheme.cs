@@ -19,6 +19,21 @@ namespace ValnoRa.DiLand.Library.Domain
             set { SetPropertyValue("Code", value); }
         }
 
+        [Association, Aggregated]
+        public XPCollection<ProductPageLayoutGroup> PageLayoutGroups
+        {
+            get { return GetCollection<ProductPageLayoutGroup>("PageLayoutGroups"); }
+        }
+
+        /// <summary>
+        /// The code the lab's server knows the theme's graphics by.
+        /// </summary>
+        public string ServerSideCode
+        {
+            get { return GetPropertyValue<string>("ServerSideCode"); }
+            set { SetPropertyValue("ServerSideCode", value); }
+        }
+
         public string GetCodeOrName()
         {
             return Code.HasContent() ? Code : Name;

@@ -22,11 +22,33 @@ namespace ValnoRa.DiLand.Library.Domain
             set { SetPropertyValue("BackgroundPresentationCategory", value); }
         }
 
+        public bool HasBackgrounds
+        {
+            get { return BackgroundPresentationCategory != null && BackgroundPresentationCategory.Children.Count > 0; }
+        }
+
+        [Exportable]
+        public QuickBookThemeBackgroundMode BackgroundMode
+        {
+            get { return GetPropertyValue<QuickBookThemeBackgroundMode>("BackgroundMode"); }
+            set { SetPropertyValue("BackgroundMode", value); }
+        }
+
         [Exportable]
         public double BorderWidth
         {
             get { return GetPropertyValue<double>("BorderWidth"); }
             set { SetPropertyValue("BorderWidth", value); }
+        }
+
+        /// <summary>
+        /// The images of the theme's pages have a shadow.
+        /// </summary>
+        [Exportable]
+        public bool Shadow
+        {
+            get { return GetPropertyValue<bool>("Shadow"); }
+            set { SetPropertyValue("Shadow", value); }
         }
 
         [Exportable]

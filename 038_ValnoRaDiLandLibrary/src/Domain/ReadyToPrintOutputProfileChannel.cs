@@ -1,23 +1,23 @@
 namespace ValnoRa.DiLand.Library.Domain
 {
     /// <summary>
-    /// A channel able to print now, with the parameter that picks its printer and the state
-    /// shown next to its name.
+    /// A channel able to print now: the printer it prints on, the parameter that picks that
+    /// printer and whether it is preselected.
     /// </summary>
     public class ReadyToPrintOutputProfileChannel
     {
-        public ReadyToPrintOutputProfileChannel(string name, OutputProfileChannel channel, string parameter, string status, bool isAvailable)
+        public ReadyToPrintOutputProfileChannel(string name, OutputProfileChannel channel, string printerName, string parameter, bool isDefault)
         {
             Name = name;
             Channel = channel;
+            PrinterName = printerName;
             Parameter = parameter;
-            Status = status;
-            IsAvailable = isAvailable;
+            IsDefault = isDefault;
         }
 
         public OutputProfileChannel Channel { get; private set; }
 
-        public bool IsAvailable { get; private set; }
+        public bool IsDefault { get; private set; }
 
         public string Name { get; private set; }
 
@@ -28,6 +28,6 @@ namespace ValnoRa.DiLand.Library.Domain
 
         public string Parameter { get; private set; }
 
-        public string Status { get; private set; }
+        public string PrinterName { get; private set; }
     }
 }

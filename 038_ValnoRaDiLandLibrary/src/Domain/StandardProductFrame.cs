@@ -162,6 +162,28 @@ namespace ValnoRa.DiLand.Library.Domain
             }
         }
 
+        /// <summary>
+        /// The frame of the same name in the same category that is wider than tall (horizontal) or
+        /// not; this frame when it has that shape or has no such sibling.
+        /// </summary>
+        public StandardProductFrame GetHorizontalOrVertical(bool horizontal)
+        {
+            if ((FrameWidth >= FrameHeight) == horizontal || Parent == null)
+            {
+                return this;
+            }
+            return Parent.Children.OfType<StandardProductFrame>()
+                .FirstOrDefault(x => x != this && x.Name == Name && (x.FrameWidth >= x.FrameHeight) == horizontal) ?? this;
+        }
+
+        /// <summary>
+        /// Whether the frame has its image: a theme's page may have none.
+        /// </summary>
+        public bool IsValid()
+        {
+            return FrameImage.HasContent() && FrameFile.Exists;
+        }
+
         public void Prepare()
         {
             string fileName = FrameFile.FullName;

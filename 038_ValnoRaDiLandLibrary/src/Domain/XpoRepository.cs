@@ -48,6 +48,8 @@ namespace ValnoRa.DiLand.Library.Domain {
         public DirectoryInfoEx BackupsDirectory { get; private set; }
         public DirectoryInfoEx CacheDirectory { get; private set; }
 		public ConnectionSettings ConnectionSettings { get; private set; }
+
+		public bool IsSQLite { get { return dataEngine is ValnoRa.DiLand.Library.DataEngines.SQLiteDataEngine; } }
         public DirectoryInfoEx Directory { get; private set; }
 		public bool IsServer { get; private set; }
 		public Logger Logger { get; set; }

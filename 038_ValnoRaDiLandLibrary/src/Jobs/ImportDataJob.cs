@@ -892,7 +892,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                     }
                     else if (element.Name == "MuseumModeDefaultPresentationCategory")
                     {
-                        ImportPresentationCategory(uow, element, settings.DefaultProductPresentationCategory, CollectionImportStrategy.Merge);
+                        ImportPresentationCategory(uow, element, settings.MuseumModeDefaultPresentationCategory, CollectionImportStrategy.Merge);
                         if (overwriteDefaultProductPresentationCategoryTemplate)
                         {
                             settings.DefaultProductPresentationCategoryTemplate = element.ToString(SaveOptions.DisableFormatting);

@@ -26,7 +26,7 @@ namespace ValnoRa.DiLand.WindowsApp.Commands
                     ProductLibrary = "DEFAULT",
                     RegenerateProductCategories = false,
                     OverwriteDefaultProductPresentationCategoryTemplate = true,
-                    DefaultObjectImportStrategy = ObjectImportStrategy.Overwrite,
+                    DefaultObjectImportStrategy = ObjectImportStrategy.InsertOrUpdate,
                     PatchId = Guid.NewGuid().ToString()
                 };
 

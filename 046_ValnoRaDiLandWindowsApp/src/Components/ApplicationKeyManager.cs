@@ -39,6 +39,23 @@ namespace ValnoRa.DiLand.WindowsApp.Components
       AddAction(key, action, onKeyDownActions);
     }
 
+    /// <summary>
+    /// With withControl true the action runs only while a Ctrl key is held.
+    /// </summary>
+    public void OnKeyDown(bool withControl, Key key, Action action)
+    {
+      OnKeyDown(key, () => { if (!withControl || (Keyboard.Modifiers & ModifierKeys.Control) != 0) action(); });
+    }
+
+    /// <summary>
+    /// Forgets the keys seen going down, so the next press of each runs its actions again.
+    /// </summary>
+    public void Reset()
+    {
+      lock (currentDownKeys)
+        currentDownKeys.Clear();
+    }
+
     public void OnKeyDown(Action action)
     {
       AddAction(Key.System, action, onKeyDownActions);

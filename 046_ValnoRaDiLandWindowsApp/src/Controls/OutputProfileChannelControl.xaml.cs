@@ -8,10 +8,6 @@ using ValnoRa.Base.ComponentModel;
 using ValnoRa.DiLand.Interfaces;
 using ValnoRa.DiLand.Library;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.Library.Domain.Conditions;
-using ValnoRa.DiLand.WindowsApp.ComponentModel;
-using ValnoRa.DiLand.WindowsApp.Dialogs;
-using DiLandApp.Core;
 using DevExpress.Xpo;
 
 namespace ValnoRa.DiLand.WindowsApp.Controls
@@ -144,7 +140,7 @@ namespace ValnoRa.DiLand.WindowsApp.Controls
                 // channel that remains.
                 var channels = profile.Channels.OrderBy(x => x.Name).ToList();
 
-                if (SystemSettings.IsAlviVik)
+                if (DiLandApp.Core.SystemSettings.IsAlviVik)
                 {
                     channels = channels.Where(x => x.SupportedByAlviVik).ToList();
                 }

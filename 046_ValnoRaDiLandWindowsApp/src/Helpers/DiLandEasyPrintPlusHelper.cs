@@ -19,6 +19,32 @@ namespace ValnoRa.DiLand.WindowsApp.Helpers
             return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), "EasyPrintPlus");
         }
 
+        /// <summary>
+        /// Whether EasyPrintPlus is installed (its installation directory exists).
+        /// </summary>
+        public static bool IsInstalled()
+        {
+            return Directory.Exists(GetInstallationDirectory());
+        }
+
+        /// <summary>
+        /// Whether the EasyPrintPlus program (a process of that name) is running.
+        /// </summary>
+        public static bool IsRunning()
+        {
+            return System.Diagnostics.Process.GetProcessesByName("EasyPrintPlus").Length > 0;
+        }
+
+        /// <summary>
+        /// The status EasyPrintPlus writes as the single line of Data\Status.txt (DONE once it has
+        /// taken the jobs), or null while there is none.
+        /// </summary>
+        public static string ReadStatus()
+        {
+            var file = Path.Combine(GetInstallationDirectory(), "Data", "Status.txt");
+            return File.Exists(file) ? File.ReadAllText(file).Trim() : null;
+        }
+
         public static void SendCommand(string command, string parameters = null)
         {
             var dataDirectory = Path.Combine(GetInstallationDirectory(), "Data");

@@ -124,7 +124,7 @@ namespace ValnoRa.DiLand.WindowsApp.Kis
 
     public ECoinDeviceType GetCoinDeviceType()
     {
-      return ECoinDeviceType.UNKNOWN;
+      return ECoinDeviceType.None;
     }
 
     /// <summary>
@@ -274,7 +274,7 @@ namespace ValnoRa.DiLand.WindowsApp.Kis
 
     public ENetworkConnectionType GetNetworkConnectionType()
     {
-      return ENetworkConnectionType.NO_NETWORK;
+      return ENetworkConnectionType.None;
     }
 
     /// <summary>
@@ -480,7 +480,7 @@ namespace ValnoRa.DiLand.WindowsApp.Kis
 
     }
 
-    public void RunTool(EKisTool tool, bool waitExit = false)
+    public void RunTool(EDravezaTool tool, bool waitExit = false)
     {
 
     }

@@ -82,7 +82,7 @@ namespace ValnoRa.DiLand.WindowsApp.Windows {
 			return wnd.JobExecution;
 		}
 
-		public static JobExecution ExecuteJobEx(DependencyObject owner, Job job, bool displayThrownException) {
+		public static JobExecution ExecuteJobEx(DependencyObject owner, Job job, bool displayThrownException = true) {
 
 			Window window = WindowsUtils.FindAncestor<Window>(owner);
 

@@ -90,7 +90,7 @@ namespace LanleDor
 	public enum ECoinDeviceType { None, CoinAcceptor, CoinChanger }
 	public enum EDravezaTool { TicketZ }
 	public enum ENetworkConnectionType { GPRS, Modem3G, Lan, None }
-	public enum EPaymentDeviceType { CB, CoinAcceptor, Note, CoinChanger, Sms, PrepaidCard, PinCode, None }
+	public enum EPaymentDeviceType { CB, CoinAcceptor, Note, CoinChanger, Sms, PrepaidCard, PinCode, None, MANUAL }
 
 	public enum EMoneygramStatus { Cancelled, Successful}
 }

@@ -37,5 +37,16 @@ namespace ValnoRa.DiLand.Library.Domain.Products
 				return true;
 			}
 		}
+
+		/// <summary>
+		/// With only even pages accepted on a product of variable length the count must be even;
+		/// otherwise it must be a multiple of pageMultiplicity.
+		/// </summary>
+		public bool IsValidNoOfPages(int noOfPages, bool acceptOnlyEvenPages, int pageMultiplicity)
+		{
+			if (acceptOnlyEvenPages && IsLengthVariable())
+				return noOfPages % 2 == 0;
+			return noOfPages % pageMultiplicity == 0;
+		}
 	}
 }

@@ -401,6 +401,42 @@ namespace ValnoRa.DiLand.Library.Domain.Products
 
 		[NonPersistent]
 		[Exportable]
+		[DomainField("S_Config_Products_EventContactSheetProduct_AdditionalPrintProductPaperType", DomainFieldType.AdditionalPrintProductPaperType)]
+		public ProductPaperType AdditionalPrintProductPaperType
+		{
+			get { return GetCustomPropertyValue("AdditionalPrintProductPaperType", ProductPaperType.Manual); }
+			set { SetCustomPropertyValue("AdditionalPrintProductPaperType", value); }
+		}
+
+		[NonPersistent]
+		[Exportable]
+		[DomainField("S_Config_Products_EventContactSheetProduct_AdditionalPrintPartialMattePaperType", DomainFieldType.PartialMattePaperType)]
+		public PartialMattePaperType AdditionalPrintPartialMattePaperType
+		{
+			get { return GetCustomPropertyValue("AdditionalPrintPartialMattePaperType", PartialMattePaperType.Disabled); }
+			set { SetCustomPropertyValue("AdditionalPrintPartialMattePaperType", value); }
+		}
+
+		[NonPersistent]
+		[Exportable]
+		[DomainField("S_Config_Products_EventContactSheetProduct_AdditionalPrintPartialMatteHorizontalImage", DomainFieldType.PartialMatteImage)]
+		public string AdditionalPrintPartialMatteHorizontalImage
+		{
+			get { return GetCustomPropertyValue<string>("AdditionalPrintPartialMatteHorizontalImage", null); }
+			set { SetCustomPropertyValue("AdditionalPrintPartialMatteHorizontalImage", value); }
+		}
+
+		[NonPersistent]
+		[Exportable]
+		[DomainField("S_Config_Products_EventContactSheetProduct_AdditionalPrintPartialMatteVerticalImage", DomainFieldType.PartialMatteImage)]
+		public string AdditionalPrintPartialMatteVerticalImage
+		{
+			get { return GetCustomPropertyValue<string>("AdditionalPrintPartialMatteVerticalImage", null); }
+			set { SetCustomPropertyValue("AdditionalPrintPartialMatteVerticalImage", value); }
+		}
+
+		[NonPersistent]
+		[Exportable]
 		[DomainField("S_Config_Products_EventContactSheetProduct_PrintPhotosWithNumbering", DomainFieldType.Boolean)]
 		public bool PrintPhotosWithNumbering
 		{

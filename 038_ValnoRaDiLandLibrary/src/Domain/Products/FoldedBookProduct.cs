@@ -137,6 +137,8 @@ namespace ValnoRa.DiLand.Library.Domain.Products
 			return false;
 		}
 
+		public override bool SupportsFlexy { get { return true; } }
+
 		/// <summary>
 		/// Horizontal opening with SinglePage keeps the base page creation; the double modes pair
 		/// composition pages into spreads; vertical opening always yields a front and a back sheet.

@@ -12,5 +12,14 @@ namespace ValnoRa.DiLand.Library.Domain.Products
             : base(session)
         {
         }
+
+        /// <summary>
+        /// The English name of the country preselected for the product's photos.
+        /// </summary>
+        public string DefaultPassportPhotoCountry
+        {
+            get { return GetCustomPropertyValue<string>("DefaultPassportPhotoCountry"); }
+            set { SetCustomPropertyValue("DefaultPassportPhotoCountry", value); }
+        }
     }
 }

@@ -32,6 +32,11 @@ namespace ValnoRa.DiLand.Library.Domain.Products
             get { return true; }
         }
 
+        public override bool SupportsPercMargin
+        {
+            get { return true; }
+        }
+
         public override bool CanChangeFitOrFill()
         {
             return true;

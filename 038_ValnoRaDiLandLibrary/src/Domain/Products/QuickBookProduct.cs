@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Windows;
 using DevExpress.Xpo;
 using ValnoRa.Base;
@@ -322,6 +323,22 @@ namespace ValnoRa.DiLand.Library.Domain.Products
         public override Range<int> GetRangeOfAvailablePagesPerOrderLine()
         {
             return new Range<int>(System.Math.Max(1, MinNumberOfPages), MaxNumberOfPages > 0 ? MaxNumberOfPages : int.MaxValue);
+        }
+
+        /// <summary>
+        /// The numbers of pages, in the product's range, that take the photos with between the
+        /// least and the most photos a page, in ascending order.
+        /// </summary>
+        public List<int> GetQuickBookPages(int numberOfPhotos)
+        {
+            var range = GetRangeOfAvailablePagesPerOrderLine();
+            var pages = new List<int>();
+            for (int n = range.Minimum; n <= range.Maximum && n * ComputedMinNumberOfPhotosPerPage <= numberOfPhotos; n++)
+            {
+                if (n * ComputedMaxNumberOfPhotosPerPage >= numberOfPhotos)
+                    pages.Add(n);
+            }
+            return pages;
         }
     }
 }

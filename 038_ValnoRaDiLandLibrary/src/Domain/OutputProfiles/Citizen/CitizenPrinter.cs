@@ -146,6 +146,13 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen
             }
         }
 
+        /// <summary>
+        /// The Citizen printers report no lot number for their media.
+        /// </summary>
+        public string MediaLotNo => string.Empty;
+
+        public string ReadableFirmwareVersion => FirmwareVersion.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
+
         public string RemainingMedia { get; private set; }
 
         public int RemainingPrints { get; private set; }
@@ -365,6 +372,8 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen
                 return mediaSize == CitizenMediaSize.CSP_8x10 || mediaSize == CitizenMediaSize.CSP_8x12;
             return mediaSize == CitizenMediaSize.CSP_8x6 || mediaSize == CitizenMediaSize.CSP_6x8;
         }
+
+        public string LongReadableDeviceName => ToString();
 
         public override string ToString()
         {

@@ -17,6 +17,8 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
     {
         public static bool RequiresOnlyAlviVikPrinters = false;
 
+        public static bool IsCspStatApiBlocked = false;
+
         public static bool IsBramerenLab = false;
 
         public static int MaxAllowedPrinters = Int32.MaxValue;
@@ -127,6 +129,14 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
             return GetPrinters().FirstOrDefault(x => x.SerialNumber.Equals(serialNumber, StringComparison.OrdinalIgnoreCase));
         }
 
+        /// <summary>
+        /// Whether a connected printer has this serial number.
+        /// </summary>
+        public static bool ExistsSerialNumber(string serialNumber)
+        {
+            return GetPrinterBySerialNumber(serialNumber) != null;
+        }
+
         public static IList<IxvonoPrinter> GetPrinters(IxvonoPrinterType type = IxvonoPrinterType.All)
         {
             lock (typeof(CspStatApi))
@@ -137,6 +147,8 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
                 // port, model and unit of each printer, three slots apiece
                 var portCount = new int[36];
                 int? portNum = new CspStatApi().GetPrinterPortNum(portCount, portCount.Length);
+                // a null count means the status API failed: "API down", not "no printers"
+                IsCspStatApiBlocked = portNum == null;
                 if (portNum == null)
                     return new List<IxvonoPrinter>();
 

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using DevExpress.Xpo;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.Base.Utils;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.ComponentModel;
 
 namespace ValnoRa.DiLand.OrderCreation.Controls {
@@ -21,7 +21,7 @@ namespace ValnoRa.DiLand.OrderCreation.Controls {
 		/// for the entered date on Confirm. The date of an existing registration is shown read-only
 		/// so it cannot be moved to another day.
 		/// </summary>
-		public AddEventDailyRegistrationControl(Session session, EventDailyRegistration registration) {
+		public AddEventDailyRegistrationControl(Session session, EventDailyRegistration registration = null) {
 			InitializeComponent();
 			this.registration = registration;
 			this.session = session;

@@ -10,11 +10,9 @@ using System.Windows.Media;
 using ValnoRa.DiLand.Library.Domain;
 using System.Data;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
-using ValnoRa.Base.WindowsApp.KeyboardInput;
+using static ValnoRa.Base.Lang;
 using System.Windows.Input;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
-using ValnoRa.Base.Data;
+using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.Base.ComponentModel;
 

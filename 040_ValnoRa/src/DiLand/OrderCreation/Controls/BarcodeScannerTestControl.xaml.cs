@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
+using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.Base.Components;
 
 namespace ValnoRa.DiLand.OrderCreation.Controls {

@@ -9,10 +9,6 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
 	using ValnoRa.Base.Commanding;
 	using ValnoRa.Base.IO;
 	using ValnoRa.Base.Utils;
-	using ValnoRa.Base.WindowsApp.Commanding;
-	using ValnoRa.Base.WindowsApp.Input;
-	using ValnoRa.Base.WindowsApp.KeyEvents;
-	using ValnoRa.Base.WindowsApp.Localization;
 	using ValnoRa.DiLand.WindowsApp;
 	using ValnoRa.DiLand.WindowsApp.Helpers;
 	using ValnoRa.DiLand.OrderCreation.Navigation;

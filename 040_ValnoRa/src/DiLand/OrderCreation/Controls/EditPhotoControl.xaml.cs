@@ -8,7 +8,7 @@ using System.Windows.Media.Animation;
 using ValnoRa.Base.Commanding;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.Controls;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.OrderCreation.Navigation;

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Input;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using ValnoRa.DiLand.OrderCreation.Navigation;
 using ValnoRa.DiLand.Library.Domain;
 

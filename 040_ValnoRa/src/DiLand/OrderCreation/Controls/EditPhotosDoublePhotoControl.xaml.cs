@@ -1,5 +1,3 @@
-using ValnoRa.Base.Facilities;
-using ValnoRa.DiLand.OrderCreation.ViewModels;
 using System.Windows;
 using ValnoRa.Base.Controls;
 using System.Windows.Controls;

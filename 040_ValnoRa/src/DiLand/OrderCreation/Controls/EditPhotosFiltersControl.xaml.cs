@@ -2,21 +2,12 @@ using System.Collections.Generic;
 using ValnoRa.Base;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.Imaging.ImageEffectServices;
-using ValnoRa.Base.Types.Collections;
 using ValnoRa.Base.Utils;
-using ValnoRa.Base.WindowsApp.Commanding;
-using ValnoRa.Base.WindowsApp.Media;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.Base.WindowsApp.Types;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.OrderCreation.Navigation;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.WindowsApp.KeyEvents;
-using ValnoRa.DiLand.WindowsApp.Settings;
-using ValnoRa.DiLand.WindowsApp.UI.WindowsMediaItems;
-using ValnoRa.DiLand.WindowsApp.UI.WindowsMediaItems.Controls;
-using ValnoRa.DiLand.WindowsApp.UI.WindowsMediaItems.Controls.MediaItemsControl;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -24,7 +15,6 @@ using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Imaging;
-using ValnoRa.DiLand.WindowsApp.Input;
 
 namespace ValnoRa.DiLand.OrderCreation.Controls
 {
@@ -251,7 +241,7 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
                 {
                     // Applies only this item's filter, by id, to a fresh image opened from the
                     // shared source.
-                    image.ApplyCommands(new ImageCommand(ImageEffect.DiLand, this.filter.Id));
+                    image.ApplyCommands(new ImageCommand(ImageEffect.DiLandFilter, this.filter.Id));
                     this.preview = image.BitmapSource;
 
                     // Raised so bound tiles pick up the new preview once rendering finishes.

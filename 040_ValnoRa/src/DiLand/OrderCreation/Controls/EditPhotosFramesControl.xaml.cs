@@ -4,6 +4,7 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
     using System.Windows.Controls;
     using ValnoRa.DiLand.Library.Domain;
     using ValnoRa.DiLand.OrderCreation.MediaLoading;
+    using ValnoRa.Base.WindowsApp.Navigation;
     using ValnoRa.DiLand.OrderCreation.Navigation;
 
     /// <summary>

@@ -7,7 +7,7 @@ using System.Windows.Controls.Primitives;
 using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.DiLand.Library.Domain;
@@ -172,14 +172,14 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
                 //Quita Productos de con Frame
                 List<Product> products = new List<Product>();
                 // Print products that come with a frame are left out of this list.
-                foreach (var p in DomainHelper.GetPrintProducts(uow, Settings.GetSettings(uow).DefaultPriceList, PhotoSource.InStore))
+                foreach (var p in DomainHelper.GetPrintProducts(uow, Settings.GetSettings(uow).DefaultPriceList))
                 {
                     if (!(p is PrintWithFrameProduct))
                         products.Add(p);
                 }
 
                 //Incluye los productos PassportPhotos
-                var printPhotoProducts = DomainHelper.GetProducts(uow, Settings.GetSettings(uow).DefaultPriceList, PhotoSource.InStore);
+                var printPhotoProducts = DomainHelper.GetProducts(uow, Settings.GetSettings(uow).DefaultPriceList, PhotoSource.EndUserPhotos);
                 // Passport photo products come from the general product list, so they are added
                 // separately; the same product can arrive twice, which the Distinct below removes.
                 foreach (var product in printPhotoProducts)
@@ -234,9 +234,9 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
                     outputProfiles.ForEach(x => x.DeleteCacheOfPrinters());
                 }
 
-                // PaperType.Any is not offered as a button; if it is the only type found, the
+                // PaperType.Undefined is not offered as a button; if it is the only type found, the
                 // paper-type row stays collapsed.
-                paperTypes.RemoveAll(x => x == PaperType.Any);
+                paperTypes.RemoveAll(x => x == PaperType.Undefined);
                 
                 if (paperTypes.Count > 0)
                 {

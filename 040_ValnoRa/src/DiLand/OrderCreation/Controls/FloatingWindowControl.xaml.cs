@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using ValnoRa.Base.WindowsApp.Graphics;
 using ValnoRa.DiLand.OrderCreation.Navigation;
 
 namespace ValnoRa.DiLand.OrderCreation.Controls

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using ValnoRa.DiLand.Library.Domain.Media.Files;
 
 namespace ValnoRa.DiLand.OrderCreation.Controls
 {

@@ -17,7 +17,7 @@ using ValnoRa.DiLand.OrderCreation.ProcessView;
 using ValnoRa.DiLand.OrderCreation.Navigation;
 using ValnoRa.Base.WindowsApp;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.WindowsApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Controls

@@ -248,7 +248,7 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
 
             // Every child is cast to MediaItemBox and its Content.DataContext to MediaItem. Any
             // other child type throws an InvalidCastException.
-            MediaItem _MediaItem = (MediaItem) mb.Content.DataContext;
+            MediaItem _MediaItem = (MediaItem) ((FrameworkElement)mb.Content).DataContext;
             Dictionary<MediaItemBox, MoveInfo> dct = new Dictionary<MediaItemBox, MoveInfo>();
             bool saved = false;
 
@@ -268,7 +268,7 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
                     mouseY < ( currentTop + _MediaItemBox.ActualHeight ) )
                 {
                     // Found candidate.
-                    MediaItem _MediaItemCandidate = (MediaItem) _MediaItemBox.Content.DataContext;
+                    MediaItem _MediaItemCandidate = (MediaItem) ((FrameworkElement)_MediaItemBox.Content).DataContext;
                     if ( _MediaItem.Position > _MediaItemCandidate.Position )
                     {
                         // Going left.
@@ -286,7 +286,7 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
                                 // first and applied only after the loop. Changing a Position here
                                 // would make later lookups find the wrong box.
                                 Point newDestination = GetDestination( newPosition );
-                                MediaItem __MediaItem = (MediaItem) __MediaItemBox.Content.DataContext;
+                                MediaItem __MediaItem = (MediaItem) ((FrameworkElement)__MediaItemBox.Content).DataContext;
                                 dct.Add( __MediaItemBox, new MoveInfo() { Point = newDestination, Position = newPosition } );
                             }
                         }
@@ -304,7 +304,7 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
                             {
                                 int newPosition = i - 1;
                                 Point newDestination = GetDestination( newPosition );
-                                MediaItem __MediaItem = (MediaItem) __MediaItemBox.Content.DataContext;
+                                MediaItem __MediaItem = (MediaItem) ((FrameworkElement)__MediaItemBox.Content).DataContext;
                                 dct.Add( __MediaItemBox, new MoveInfo() { Point = newDestination, Position = newPosition } );
                             }
                         }
@@ -318,7 +318,7 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
                     mb.MoveTo( currentLeft, currentTop );
                     foreach ( KeyValuePair<MediaItemBox,MoveInfo> keyValue in dct )
                     {
-                        MediaItem __MediaItem = (MediaItem) keyValue.Key.Content.DataContext;
+                        MediaItem __MediaItem = (MediaItem) ((FrameworkElement)keyValue.Key.Content).DataContext;
                         __MediaItem.Position = keyValue.Value.Position;
                         keyValue.Key.MoveTo( keyValue.Value.Point.X, keyValue.Value.Point.Y );
                     }
@@ -340,7 +340,7 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
         {
             foreach ( MediaItemBox _MediaItemBox in Children )
             {
-                MediaItem _MediaItem = (MediaItem) _MediaItemBox.Content.DataContext;
+                MediaItem _MediaItem = (MediaItem) ((FrameworkElement)_MediaItemBox.Content).DataContext;
                 if ( _MediaItem.Position == position )
                 {
                     return _MediaItemBox;
@@ -353,7 +353,7 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
         {
             foreach ( MediaItemBox _MediaItemBox in Children )
             {
-                MediaItem _MediaItem = (MediaItem) _MediaItemBox.Content.DataContext;
+                MediaItem _MediaItem = (MediaItem) ((FrameworkElement)_MediaItemBox.Content).DataContext;
                 if ( _MediaItem.Position == position )
                 {
                     return new Point( GetLeft( _MediaItemBox ), GetTop( _MediaItemBox ) );

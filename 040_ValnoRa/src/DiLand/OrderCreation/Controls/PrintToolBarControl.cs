@@ -5,14 +5,10 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
 	using System.Windows.Controls.Primitives;
 	using System.Windows.Media.Imaging;
 	using ValnoRa.Base.Commanding;
-	using ValnoRa.Base.Environment;
-	using ValnoRa.Base.Runtime;
 	using ValnoRa.DiLand.Library.Domain;
-	using ValnoRa.DiLand.Library.Support;
 	using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 	using ValnoRa.DiLand.WindowsApp;
 	using ValnoRa.SDSystem.Library;
-	using ValnoRa.SDSystem.Library.Helpers;
 	using ThoughtWorks.QRCode.Codec;
 
 	/// <summary>

@@ -4,9 +4,8 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
 	using System.Windows;
 	using System.Windows.Controls;
 	using ValnoRa.Base.Commanding;
-	using ValnoRa.Base.Domain;
 	using ValnoRa.Base.Jobs;
-	using ValnoRa.Base.Lang;
+	using static ValnoRa.Base.Lang;
 	using ValnoRa.DiLand.Library.Domain;
 	using ValnoRa.DiLand.OrderCreation.Navigation;
 	using ValnoRa.DiLand.OrderCreation.Navigation.Views;

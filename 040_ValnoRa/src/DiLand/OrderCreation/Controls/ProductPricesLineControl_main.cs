@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using ValnoRa.Base.Commanding;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
+using ValnoRa.DiLand.WindowsApp;
 using DevExpress.Xpo;
 
 namespace ValnoRa.DiLand.OrderCreation.Controls
@@ -39,7 +39,7 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
 				{
 					this.OverrideServerPricesCheckBox.Visibility = Visibility.Collapsed;
 				}
-				else if (outputChannel.ProductPriceSource == ProductPriceSource.CustomerGroupOrOrCustomer)
+				else if (outputChannel.ProductPriceSource == ProductPriceSource.ServerAndLocal)
 				{
 					this.OverrideServerPricesCheckBox.Visibility = Visibility.Visible;
 					if (this.visibility.OverrideServerProductPrices)
@@ -68,20 +68,20 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
 			// page, then per image, followed by one control per shipping method.
 			if (prod.SupportsPricesPerOrderLine)
 			{
-				var control = new ProductPricesProductPriceTypeControl(visibility, ProductPriceType.PerOrderLine, unitOfWork);
+				var control = new ProductPricesProductPriceTypeControl(visibility, ProductPriceType.PerOrderLineQuantity, unitOfWork);
 				this.PricesPanel.Children.Add(control);
 			}
 
 			if (prod.SupportsPricesPerPage)
 			{
-				ProductPricesProductPriceTypeControl control = new ProductPricesProductPriceTypeControl(visibility, ProductPriceType.PerPage, unitOfWork);
+				ProductPricesProductPriceTypeControl control = new ProductPricesProductPriceTypeControl(visibility, ProductPriceType.PerPageQuantity, unitOfWork);
 				this.PricesPanel.Children.Add(control);
 			}
 
 			// Per-image prices need both the system setting and product support.
 			if (DiLandApp.Core.SystemSettings.SupportsPricesPerImage && prod.SupportsPricesPerImage)
 			{
-				ProductPricesProductPriceTypeControl control = new ProductPricesProductPriceTypeControl(visibility, ProductPriceType.PerImage, unitOfWork);
+				ProductPricesProductPriceTypeControl control = new ProductPricesProductPriceTypeControl(visibility, ProductPriceType.PerImageQuantity, unitOfWork);
 				this.PricesPanel.Children.Add(control);
 			}
 

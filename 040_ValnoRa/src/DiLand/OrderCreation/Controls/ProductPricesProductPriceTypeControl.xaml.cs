@@ -1,6 +1,6 @@
 using DevExpress.Xpo;
 using ValnoRa.Base.Commanding;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.WindowsApp;
 using System.Linq;
@@ -87,9 +87,9 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
         {
             switch (type)
             {
-                case ProductPriceType.PerOrderLine:
+                case ProductPriceType.PerOrderLineQuantity:
                     return "S_Product_PricesPerOrderLine";
-                case ProductPriceType.PerPage:
+                case ProductPriceType.PerPageQuantity:
                     return product.SupportsPricesPerOrderLine ? "S_Product_PricesPerPage" : "S_Product_PricesPerOrderLine";
                 default:
                     return "S_Product_PricesPerImage";

@@ -1,7 +1,7 @@
 using DevExpress.Xpo;
 using DevExpress.Xpo.DB;
 using ValnoRa.Base.Commanding;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Library.Domain;
 using System.Linq;
 using System.Windows;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
@@ -37,7 +37,7 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
             var channel = visibility.Product.DefaultOutputProfileChannel;
             if (channel != null)
             {
-                if (channel.ProductPriceSource == ProductPriceSource.ServerOnly)
+                if (channel.ProductPriceSource == ProductPriceSource.Server)
                 {
                     OverrideServerPricesCheckBox.Visibility = Visibility.Collapsed;
                 }
@@ -104,19 +104,19 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
 
             if (visibility.Product.SupportsPricesPerOrderLine)
             {
-                tabs.Add(GetPage(LocManager.GetString("S_Product_PricesPerOrderLine"), visibility, ProductPriceType.PerOrderLine));
+                tabs.Add(GetPage(LocManager.GetString("S_Product_PricesPerOrderLine"), visibility, ProductPriceType.PerOrderLineQuantity));
             }
 
             if (visibility.Product.SupportsPricesPerPage)
             {
-                tabs.Add(GetPage(LocManager.GetString("S_Product_PricesPerPage"), visibility, ProductPriceType.PerPage));
+                tabs.Add(GetPage(LocManager.GetString("S_Product_PricesPerPage"), visibility, ProductPriceType.PerPageQuantity));
             }
 
             // Per-image prices need both the system setting and the product flag; either one off
             // leaves the tab out.
             if (DiLandApp.Core.SystemSettings.SupportsPricesPerImage && visibility.Product.SupportsPricesPerImage)
             {
-                tabs.Add(GetPage(LocManager.GetString("S_Product_PricesPerImage"), visibility, ProductPriceType.PerImage));
+                tabs.Add(GetPage(LocManager.GetString("S_Product_PricesPerImage"), visibility, ProductPriceType.PerImageQuantity));
             }
 
             // With a single price type, the view is shown bare without tabs; its Content is

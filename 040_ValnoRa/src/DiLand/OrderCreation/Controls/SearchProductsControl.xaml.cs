@@ -7,9 +7,8 @@ using System.Windows.Data;
 using ValnoRa.Base;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.OrderCreation.Navigation.Controls;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 
 using DevExpress.Xpo;
 

@@ -3,8 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpo;
-using ValnoRa.Base.Lang;
-using ValnoRa.Base.UI;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Library.Domain;
 
 namespace ValnoRa.DiLand.OrderCreation.Controls

@@ -8,7 +8,7 @@ using ValnoRa.Base;
 using ValnoRa.Base.Collections;
 using ValnoRa.Base.Commanding;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.WindowsApp;
 using ValnoRa.DiLand.OrderCreation.Navigation;

@@ -3,11 +3,10 @@ using DevExpress.Xpo;
 using ValnoRa.Base.ComponentModel;
 using System.Windows.Controls;
 using System.Linq;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.Products;
-using ValnoRa.DiLand.Library.SearchQueries;
 using ValnoRa.DiLand.WindowsApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Controls

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpo;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.WindowsApp;
 using UserControl = System.Windows.Controls.UserControl;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DevExpress.Xpo;
 using ValnoRa.Base.ComponentModel;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
 using System.Windows;
 using System.Windows.Controls;

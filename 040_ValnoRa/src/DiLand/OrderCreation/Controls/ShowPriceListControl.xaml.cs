@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using DevExpress.Xpo;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.WindowsApp;
 using UserControl = System.Windows.Controls.UserControl;
@@ -20,7 +20,7 @@ namespace ValnoRa.DiLand.OrderCreation.Controls {
 		UserControl {
 		private readonly String fixFeeHeader;
 		private readonly String fromQuantityHeader;
-		private readonly PhotoSource photoSource = PhotoSource.Empty;
+		private readonly PhotoSource photoSource = PhotoSource.EndUserPhotos;
 		private readonly String priceHeader;
 		private readonly PriceList priceList;
 		private readonly String serviceFeeHeader;
@@ -41,7 +41,7 @@ namespace ValnoRa.DiLand.OrderCreation.Controls {
 			// On a VeryHome client prices and visibility are looked up for the payment kiosk
 			// source instead of the empty one.
 			if (DiLandApp.Core.SystemSettings.IsVeryHomeClient)
-				photoSource = PhotoSource.PaymentKiosk;
+				photoSource = PhotoSource.PhotosFromHome;
 			tv.SelectedItemChanged += WhenSelectedItemChanged;
 			Loaded += WhenLoaded;
 			UpdateData();
@@ -124,13 +124,13 @@ namespace ValnoRa.DiLand.OrderCreation.Controls {
 				// the same rule applies to the page and image blocks below.
 				if (!p.SupportsPricesPerPage && !p.SupportsPricesPerImage)
 					text = String.Empty;
-				pricesPanel.Children.Add(GetPricesControl(p, text, priceList, photoSource, ProductPriceType.OrderLine, showFixFee, showServiceFee));
+				pricesPanel.Children.Add(GetPricesControl(p, text, priceList, photoSource, ProductPriceType.PerOrderLineQuantity, showFixFee, showServiceFee));
 			}
 			if (p.SupportsPricesPerPage) {
 				var text = LocManager.GetString("S_Product_PricesPerPage");
 				if (!p.SupportsPricesPerOrderLine && !p.SupportsPricesPerImage)
 					text = String.Empty;
-				pricesPanel.Children.Add(GetPricesControl(p, text, priceList, photoSource, ProductPriceType.Page, showFixFee, showServiceFee));
+				pricesPanel.Children.Add(GetPricesControl(p, text, priceList, photoSource, ProductPriceType.PerPageQuantity, showFixFee, showServiceFee));
 			}
 			// Per-image prices show only when the system setting allows them as well as the
 			// product.
@@ -138,7 +138,7 @@ namespace ValnoRa.DiLand.OrderCreation.Controls {
 				var text = LocManager.GetString("S_Product_PricesPerImage");
 				if (!p.SupportsPricesPerOrderLine && !p.SupportsPricesPerPage)
 					text = String.Empty;
-				pricesPanel.Children.Add(GetPricesControl(p, text, priceList, photoSource, ProductPriceType.Image, showFixFee, showServiceFee));
+				pricesPanel.Children.Add(GetPricesControl(p, text, priceList, photoSource, ProductPriceType.PerImageQuantity, showFixFee, showServiceFee));
 			}
 			return pricesPanel;
 		}

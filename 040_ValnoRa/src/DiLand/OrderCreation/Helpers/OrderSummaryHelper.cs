@@ -3,13 +3,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Logging;
-using ValnoRa.Base.Persistence;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.OrderCreation.Navigation;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 using ValnoRa.DiLand.WindowsApp;
 
 #endregion
@@ -70,7 +70,7 @@ namespace ValnoRa.DiLand.OrderCreation.Helpers
                     }
 
                     foreach (var result in OrderLine.GetOrderLineSummary(state.Order, state.Language, pair.Product, pair.PaperType, Guid.Empty,
-                        state.Order.PriceList, state.Order.PhotoSource, 1, pages, quantity))
+                        state.Order.PriceList, state.Order.PhotoSource, 1, pages, quantity, null))
                     {
                         results.Add(result);
                         if (result.Product != null)
@@ -281,7 +281,7 @@ namespace ValnoRa.DiLand.OrderCreation.Helpers
                 {
                     // Index prints are only priced for kiosk orders that contain no device backup
                     // line.
-                    if (!state.Order.Lines.Any(x => x.SpecialType == OrderLineSpecialType.DeviceBackupOnDisc) && state.Order.Source == OrderSource.Kiosk)
+                    if (!state.Order.GetDeviceBackupOnDisc && state.Order.OrderSource == OrderSource.Local)
                     {
                         if (state.Order != null && state.Order.IncludeIndexPrints)
                         {
@@ -301,7 +301,7 @@ namespace ValnoRa.DiLand.OrderCreation.Helpers
                             }
                             else if (state.Order.IncludeIndexPrintsFixedProductMode)
                             {
-                                var priceObject = settings.IndexPrintProduct.GetPrice(settings.DefaultPriceList, PhotoSource.Kiosk);
+                                var priceObject = settings.IndexPrintProduct.GetPrice(settings.DefaultPriceList, PhotoSource.EndUserPhotos);
                                 // Fixed-product mode adds a line if either the unit price or the
                                 // fixed fee is positive. The quantity comes from the number of
                                 // distinct photos, not from the print quantities.
@@ -322,7 +322,7 @@ namespace ValnoRa.DiLand.OrderCreation.Helpers
                     }
                 }
                 // check for archive lines...
-                if (state.ArchiveType == ArchiveTypes.Usb)
+                if (state.ArchiveType == (int)ArchiveTypeNativeEnum.Usb)
                 {
                     // archive usb added ... ?
                     if (!state.Order.Lines.Any(x => x.SpecialType == OrderLineSpecialType.ArchiveOnUsb))
@@ -339,10 +339,10 @@ namespace ValnoRa.DiLand.OrderCreation.Helpers
                     }
                 }
 
-                if (state.ArchiveType == ArchiveTypes.Dvd)
+                if (state.ArchiveType == (int)ArchiveTypeNativeEnum.BurnOnDisc)
                 {
                     // archive dvd added ... ?
-                    if (!state.Order.Lines.Any(x => x.SpecialType == OrderLineSpecialType.ArchiveOnDVD))
+                    if (!state.Order.Lines.Any(x => x.SpecialType == OrderLineSpecialType.ArchiveOnDisc))
                     {
                         ret.Lines.Add(new OrderSummaryResultLine
                         {
@@ -356,10 +356,10 @@ namespace ValnoRa.DiLand.OrderCreation.Helpers
                     }
                 }
 
-                if (state.ArchiveType == ArchiveTypes.Passport)
+                if (state.ArchiveType == (int)ArchiveTypeNativeEnum.PassportPhotos)
                 {
                     // archive passport added ... ?
-                    if (!state.Order.Lines.Any(x => x.SpecialType == OrderLineSpecialType.ArchivePassportOnDisc))
+                    if (!state.Order.Lines.Any(x => x.SpecialType == OrderLineSpecialType.ArchivePassportPhotosOnUsb))
                     {
                         ret.Lines.Add(new OrderSummaryResultLine
                         {

@@ -9,7 +9,7 @@ using ValnoRa.DiLand.OrderCreation.Controls;
 using System.Collections.Generic;
 using System.Linq;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 
 namespace ValnoRa.DiLand.OrderCreation.LanrenexControls
 {

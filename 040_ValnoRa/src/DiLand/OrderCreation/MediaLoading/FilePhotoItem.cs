@@ -5,7 +5,6 @@ using ValnoRa.Base.IO;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.Base.Logging;
 using ValnoRa.Base.Imaging;
-using ValnoRa.Base.Extensions;
 using System.Drawing.Imaging;
 
 namespace ValnoRa.DiLand.OrderCreation.MediaLoading
@@ -15,10 +14,8 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
     using System.Threading.Tasks;
     using System.Windows;
     using ValnoRa.Base;
-    using ValnoRa.Base.Bll;
     using ValnoRa.Base.Utils;
     using ValnoRa.DiLand.Library.Helpers;
-    using ValnoRa.DiLand.WindowsApp.DiLandApp;
 
     class FilePhotoItem : PhotoItem
     {

@@ -1,3 +1,4 @@
+using ValnoRa.Base;
 using System;
 using ValnoRa.Base.Libraries;
 using ValnoRa.Base.IO;

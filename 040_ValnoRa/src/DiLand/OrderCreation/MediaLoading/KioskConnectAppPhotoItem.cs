@@ -1,3 +1,4 @@
+using ValnoRa.Base;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Imaging;
 using ValnoRa.DiLand.Library.Domain;
@@ -128,7 +129,7 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
                     using (IImage img = ImagingUtils.OpenImage(tf.FullName))
                     {
                         img.Rotate(this.internalAngle);
-                        img.Save(this.fullFile.FullName, ImageFileFormat.JPEG, 90);
+                        img.Save(this.fullFile.FullName, ImageFileFormat.Jpeg, 90);
                     }
                 }
                 else
@@ -149,7 +150,7 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
                     using (IImage img = ImagingUtils.OpenImage(downloadedFile.FullName))
                     {
                         img.Rotate(this.Angle);
-                        img.Save(this.thumbFile.FullName, ImageFileFormat.JPEG, 90);
+                        img.Save(this.thumbFile.FullName, ImageFileFormat.Jpeg, 90);
                     }
                 }
                 else

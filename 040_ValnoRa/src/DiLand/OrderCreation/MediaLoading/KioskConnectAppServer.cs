@@ -9,7 +9,7 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
     /// <summary>
     /// HTTP client for the phone app. Each request is a command appended to the base address.
     /// </summary>
-    internal class KioskConnectAppServer
+    public class KioskConnectAppServer
     {
         private readonly string fullAddress;
         /// <summary>

@@ -18,10 +18,6 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
     using ValnoRa.DiLand.Library.Domain;
     using ValnoRa.Base.Logging;
     using DevExpress.Xpo;
-    using LanleDor.Interfaces;
-    using ValnoRa.DiLand.OrderCreation.MontageTool.Core;
-    using ValnoRa.DiLand.WindowsApp.DiLandApp;
-    using ValnoRa.Base.Bll;
 
     /// <summary>
     /// This class defines a single file.
@@ -41,7 +37,7 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
         /// </summary>
         /// <param name="orderPage">The OrderPage that this such instance wraps.</param>
         /// <param name="parent">The parent.</param>
-        public OrderPageItem(OrderPage orderPage, MediaGroup parent)
+        public OrderPageItem(OrderPage orderPage, MediaGroup parent = null)
             : base(parent)
         {
             this.orderPage = orderPage;
@@ -185,7 +181,7 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
             // A layout is taken only when its horizontal and vertical counts both match exactly.
             // For example, 2 horizontal and 1 vertical file images need a 3-image layout with 2
             // and 1; anything else leaves the page unchanged and the method returns false.
-            List<IProductPageLayout> layouts = provider.GetLayoutsByNoOfImages(templatePage.LayoutGroupId, verticalImages + horizontalImages);
+            List<IProductPageLayout> layouts = provider.GetLayoutsByNoOfImages(templatePage.LayoutGroupId, verticalImages + horizontalImages).ToList();
 
             IProductPageLayout okLayout = null;
             foreach (IProductPageLayout layout in layouts)
@@ -253,7 +249,7 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
                 }
             }
 
-            List<IProductPageLayout>layouts = provider.GetLayoutsByNoOfImages(templatePage.LayoutGroupId, verticalImages + horizontalImages);
+            List<IProductPageLayout>layouts = provider.GetLayoutsByNoOfImages(templatePage.LayoutGroupId, verticalImages + horizontalImages).ToList();
 
             IProductPageLayout okLayout = null;
             foreach (IProductPageLayout layout in layouts)

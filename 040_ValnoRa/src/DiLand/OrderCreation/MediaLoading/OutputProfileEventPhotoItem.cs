@@ -2,7 +2,6 @@ using System;
 using ValnoRa.Base;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Imaging;
-using ValnoRa.Base.Windows.Controls;
 using ValnoRa.DiLand.Library.Domain;
 
 namespace ValnoRa.DiLand.OrderCreation.MediaLoading

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Windows;
-using ValnoRa.Base.Windows.Controls;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Controls;
 

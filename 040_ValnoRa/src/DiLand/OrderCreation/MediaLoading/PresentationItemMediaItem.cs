@@ -1,4 +1,3 @@
-using ValnoRa.Base.Windows.Controls;
 using ValnoRa.DiLand.Library.Domain;
 using System.Windows;
 using System.Windows.Controls;
@@ -11,7 +10,7 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
     {
         private readonly PresentationItem item;
 
-        public PresentationItemMediaItem(PresentationItem item, MediaGroup parent) : base(parent)
+        public PresentationItemMediaItem(PresentationItem item, MediaGroup parent = null) : base(parent)
         {
             this.item = item;
         }

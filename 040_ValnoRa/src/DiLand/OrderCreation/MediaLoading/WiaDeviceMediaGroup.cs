@@ -4,6 +4,7 @@ using System.Windows;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Libraries;
 using WIA;
+using ValnoRa.DiLand.WindowsApp.Jobs;
 using ValnoRa.Base.Logging;
 using ValnoRa.DiLand.OrderCreation.Controls;
 

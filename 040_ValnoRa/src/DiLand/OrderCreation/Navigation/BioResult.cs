@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Media;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation
@@ -9,6 +10,11 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
     public class BioResult
     {
         public Color BackgroundAverageColor { get; set; }
+
+        /// <summary>
+        /// The crop around the face, in pixels of the reduced photo the detection read.
+        /// </summary>
+        public Rect CropRect { get; set; }
         public int BackgroundGrayscaleDensity { get; set; }
         public int BackgroundUniformity { get; set; }
         public int EmotionAngerConfidence { get; set; }

@@ -2,10 +2,8 @@ using ValnoRa.Base;
 using ValnoRa.Base.Logging;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.Library.Domain.Products.Coupons;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.DiLand.WindowsApp.Controls;
-using ValnoRa.DiLand.WindowsApp.HotkeyHandling;
 using System;
 using System.Collections.Generic;
 
@@ -59,6 +57,10 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
 			Argument = argument;
 		}
 
+		public Option(string styleName): this(styleName, null)
+		{
+		}
+
 		public object Argument { get; private set; }
 		public bool BeginNewPage { get; set; }
 		public bool CanOptimize { get; set; }
@@ -102,7 +104,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
 					}
 					catch (Exception e)
 					{
-						this.GetLogger().Error(e);
+						LogManager.GetLogger(this).Error(e);
 					}
 				}
 				// Only a load with images marks the option loaded, so a load without images is

@@ -6,7 +6,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
     using ValnoRa.Base.Configuration;
     using ValnoRa.Base.IO;
     using ValnoRa.Base.Jobs;
-    using ValnoRa.Base.Lang;
+    using static ValnoRa.Base.Lang;
     using ValnoRa.Base.Logging;
     using ValnoRa.Base.Workers;
     using ValnoRa.DiLand.Library.Domain;
@@ -51,7 +51,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
 
             this.TransferOrdersParams = new TransferOrdersParams();
 
-            this.LocManager = new LocManager();
+            this.LocManager = new ValnoRa.ZenmeNix.OrderCreation.Navigation.LocManager();
 
             // -1 means no slideshow monitor has been chosen.
             this.SlideshowMonitorId = -1;
@@ -76,6 +76,17 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
         public OrderViewTask AfterFinalMessageViewTask { get; set; }
 
         public decimal AmountToRefund { get; set; }
+
+        /// <summary>
+        /// The end user's answer whether the biometric licence may be activated because a
+        /// hardware key is connected.
+        /// </summary>
+        public bool AutoActivateBioLicenseBecauseHardwareKey { get; set; }
+
+        /// <summary>
+        /// The message of a failed automatic activation of the biometric licence; null when none.
+        /// </summary>
+        public string AutoActivateBioLicenseError { get; set; }
 
         /// <summary>
         /// With no order the archive type reads as 0 and writes are silently ignored.
@@ -340,7 +351,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
 
         public PhotoItem LastSelectedPhoto { get; set; }
 
-        public LocManager LocManager { get; set; }
+        public ValnoRa.ZenmeNix.OrderCreation.Navigation.LocManager LocManager { get; set; }
 
         public OperatorKind LoggedOperator { get; set; }
 
@@ -612,7 +623,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
         /// </summary>
         internal List<int> KisMediaIndexesEnabled { get; private set; }
 
-        internal PhotoSource PhotoSource { get; set; }
+        internal PhotoSources.PhotoSource PhotoSource { get; set; }
 
         internal PhotoSourceMode PhotoSourceMode { get; set; }
 
@@ -656,13 +667,13 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
         /// </summary>
         public void CreatePhotoLoader()
         {
-            var autoRedEyes = 0;
+            var autoRedEyes = false;
 
-            if (ValnoRa.DiLand.WindowsApp.DiLandApp.Core.Settings.AutoCorrectionMode == AutoRedEyeCorrectionMode.Enabled)
-                autoRedEyes = 1;
+            if (ValnoRa.DiLand.WindowsApp.DiLandApp.Core.Settings.AutoCorrectionMode != AutoRedEyeCorrectionMode.Disabled)
+                autoRedEyes = true;
             else
-            if (ValnoRa.DiLand.WindowsApp.DiLandApp.Core.Settings.AutoRedEyeCorrectionMode == AutoRedEyeCorrectionMode.Enabled)
-                autoRedEyes = 1;
+            if (ValnoRa.DiLand.WindowsApp.DiLandApp.Core.Settings.AutoRedEyeCorrectionMode != AutoRedEyeCorrectionMode.Disabled)
+                autoRedEyes = true;
 
             this.PhotoLoader = new PhotoLoader(autoRedEyes);
         }
@@ -822,14 +833,14 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
         {
             var productList = new List<Product>();
             productList.AddRange(ValnoRa.DiLand.Library.Domain.DomainHelper.GetPrintProducts(UnitOfWork, Order.PriceList, Order.PhotoSource));
-            productList = productList.Where(x => x.IsAvailableInChangeProduct()).ToList();
+            productList = productList.Where(x => x.IsAvailableInChangeProductList).ToList();
 
             var printProductChangingMode = ValnoRa.DiLand.WindowsApp.DiLandApp.Core.Settings.PrintProductChangingMode;
             // can change this product to any product 
-            if (printProductChangingMode == PrintProductChangingMode.None) return productList;
+            if (printProductChangingMode == PrintProductChangingMode.AllProducts) return productList;
 
             // can change this product to any product of the same category
-            if (printProductChangingMode == PrintProductChangingMode.SameCategory)
+            if (printProductChangingMode == PrintProductChangingMode.OnlyProductsInCurrentCategory)
             {
                 // With no category chosen the same-category rule cannot apply, so every changeable
                 // product is offered.
@@ -845,7 +856,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
             }
 
             // can change this product to products with the same output profile
-            if (printProductChangingMode == PrintProductChangingMode.SameOutputProfile)
+            if (printProductChangingMode == PrintProductChangingMode.OnlyProductsOfSameOutputProfile)
             {
                 // Needs a current product with a default output profile channel.
                 var outProf = Product.DefaultOutputProfileChannel.OutputProfile;
@@ -1178,7 +1189,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
             this.StripePaymentType = StripePaymentType.NotSelected;
             this.StripeReceiptEmail = string.Empty;
 
-            this.CompositionCreationMode = CompositionCreationMode.Editor;
+            this.CompositionCreationMode = CompositionCreationMode.Manual;
 
             // The order confirmation file is removed on every reset so a confirmation from the
             // previous customer cannot be picked up by the next order.
@@ -1368,7 +1379,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
         {
             if (paymentTypes == null || paymentTypes.Count == 0) return true;
 
-            var validPaymentTypes = new List<LanleDor.EPaymentType> { LanleDor.EPaymentType.Coin, LanleDor.EPaymentType.Paper, LanleDor.EPaymentType.Creditcard };
+            var validPaymentTypes = new List<LanleDor.EPaymentType> { LanleDor.EPaymentType.COINS, LanleDor.EPaymentType.NOTES, LanleDor.EPaymentType.CB };
             var amount = paymentTypes.Intersect(validPaymentTypes).Count();
             if (amount == 0) return true;
 

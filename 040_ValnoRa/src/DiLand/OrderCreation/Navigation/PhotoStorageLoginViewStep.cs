@@ -2,7 +2,6 @@ using System.Windows;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.WebReferences.PhotoStorageService;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using ValnoRa.Base.IO;

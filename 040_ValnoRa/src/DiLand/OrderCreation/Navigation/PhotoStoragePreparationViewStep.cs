@@ -4,7 +4,6 @@ using System.Windows;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.WebReferences.PhotoStorageService;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using ValnoRa.Base.IO;
@@ -34,7 +33,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
 
             Order order = ViewNavigator.ViewState.Order;
 
-            order.Purge();
+            order.PurgeEmptyLines();
 
             foreach (OrderLine line in order.Lines)
             {
@@ -47,7 +46,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
 
                     #region Thumbnail
                     // creo anche il thumbnail
-                    using (IImage thumnail = ImagingUtils.OpenResizedImage(savedImageFile.FullName, new Size(100, 100), ImageDecodeResizeMode.IgnoreAspect, 0.0))
+                    using (IImage thumnail = ImagingUtils.OpenResizedImage(savedImageFile.FullName, new Size(100, 100), ImageDecodeResizeMode.Inner, 0.0))
                     {
                         thumnail.Save(savedImageFile.GetFileWithChangedExtension(".thumb").FullName, ImageFileFormat.Jpeg, 90);
                     }

@@ -3,22 +3,15 @@ using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Jobs;
-using ValnoRa.Base.KIMachine;
-using ValnoRa.Base.Platforms.ImageEffects;
-using ValnoRa.Base.Printing;
-using ValnoRa.Base.Printing.KodakPrinting;
 using ValnoRa.Base.WindowsApp;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.Library;
-using ValnoRa.DiLand.Library.Contracts;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Jobs;
 using ValnoRa.DiLand.OrderCreation;
-using ValnoRa.DiLand.OrderCreation.Navigation.Printing;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.WindowsApp.Navigation;
 using LanleDor;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation

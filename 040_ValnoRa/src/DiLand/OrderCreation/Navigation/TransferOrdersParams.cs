@@ -1,15 +1,8 @@
 using ValnoRa.Base.IO;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
-using ValnoRa.Base.DigitalSignage.HttpRequests;
-using ValnoRa.Base.Parsers;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks.DownloadOrders;
-using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks.ReceiveOrders;
-using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks.UploadOrders;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
 using System.Windows;
-using ValnoRa.DiLand.WebReferences.LanleDor;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation

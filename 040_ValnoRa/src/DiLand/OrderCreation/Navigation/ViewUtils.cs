@@ -1,22 +1,9 @@
 using DevExpress.Xpo;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.DiLand.Library.Domain.BarcodeReading;
-using ValnoRa.DiLand.Library.Domain.LoyaltyPrograms;
 using ValnoRa.DiLand.Library.Domain.Products;
-using ValnoRa.DiLand.Library.Domain.Products.CapacityRestrictions;
-using ValnoRa.DiLand.Library.Domain.Products.Coupons;
-using ValnoRa.DiLand.Library.Domain.Products.PhotoMontages;
-using ValnoRa.DiLand.Library.Domain.Products.PublicPhotography;
-using ValnoRa.DiLand.Library.Domain.Products.ShippingMethods;
-using ValnoRa.DiLand.Library.Domain.Products.ShippingMethods.Destinations;
-using ValnoRa.DiLand.Library.Domain.Products.ShippingMethods.KeyboardFormComponents;
-using ValnoRa.DiLand.OrderCreation.HistoricalOrders;
 using ValnoRa.DiLand.OrderCreation.Navigation.Popups;
 using ValnoRa.DiLand.OrderCreation.Controls;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
-using ValnoRa.DiLand.Library.Management.Taxes;
-using ValnoRa.DiLand.OrderCreation.Printing;
-using ValnoRa.DiLand.Library.Product;
 using ValnoRa.DiLand.WindowsApp;
 using System;
 using System.Collections;
@@ -26,36 +13,14 @@ using System.Text;
 using System.Windows;
 using System.Windows.Input;
 using ValnoRa.Base;
-using ValnoRa.Base.ThirdParties.Entities.Adyen;
 using ValnoRa.DiLand.Library;
-using ValnoRa.DiLand.Library.Barcode;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.Library.Domain.A3Printing;
-using ValnoRa.DiLand.Library.Domain.CommonKiosk;
-using ValnoRa.DiLand.Library.Domain.Complementaries;
-using ValnoRa.DiLand.Library.Domain.Currencies;
-using ValnoRa.DiLand.Library.Domain.Customers;
-using ValnoRa.DiLand.Library.Domain.Events;
-using ValnoRa.DiLand.Library.Domain.Orders;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono;
-using ValnoRa.DiLand.Library.Domain.Payments.Core;
-using ValnoRa.DiLand.Library.Domain.People;
-using ValnoRa.DiLand.Library.Management;
-using ValnoRa.DiLand.Library.People;
-using ValnoRa.DiLand.Library.PhotoFinding;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
-using ValnoRa.DiLand.OrderCreation.PhotoEditing;
-using ValnoRa.DiLand.OrderCreation.PhotoEditing.CommonUi;
-using ValnoRa.DiLand.OrderCreation.PhotoEditing.Demo;
 using ValnoRa.DiLand.OrderCreation.Views;
 using ValnoRa.SDSystem.Library;
 using DevExpress.Xpo.DB;
 using ValnoRa.Base.Logging;
-using ValnoRa.Base.Untabify;
-using ValnoRa.DiLand.Library.Domain.Payments;
-using ValnoRa.DiLand.Library.Domain.Printing;
-using ValnoRa.DiLand.OrderCreation.HotkeyHandling;
-using ValnoRa.DiLand.ServerSynchronization;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation
 {
@@ -129,7 +94,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
 			                                                  }));
 		}
 
-		public static void ChangeTabTitle(DependencyObject owner, string title)
+		public static void ChangeTabTitle(this DependencyObject owner, string title)
 		{
 			var item = owner.FindAncestor<System.Windows.Controls.TabItem>();
 			if (item != null)
@@ -138,14 +103,14 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
 
 		#region Checks
 
-		public static bool CheckForBramerenLabDemo(DependencyObject owner)
+		public static bool CheckForBramerenLabDemo(this DependencyObject owner)
 		{
 			if (!DiLandApp.Core.SystemSettings.IsBramerenLab)
 				return false;
 			
 			// Demo mode means no Format1 printer is marked as the activation printer; true tells
 			// the caller the action was blocked.
-			if (IxvonoHelper.GetPrinters(IxvonoPrinterType.Format1).Count(x => x.IsBramerenLabActivationPrinter) == 0)
+			if (IxvonoHelper.GetPrinters(IxvonoPrinterType.All).Count(x => x.IsBramerenLabActivationPrinter) == 0)
 			{
 				ShowMessage(owner, "S_Texts_NotAvailableInBramerenLabDemoMode", MessageBoxButton.OK, result => {  });
 				return true;
@@ -158,24 +123,24 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
 
 		#region Miscellaneous
 
-		public static void CloseDialog(DependencyObject owner, object result)
+		public static void CloseDialog(this DependencyObject owner, object result = null)
 		{
 			owner.FindAncestor<IPopupOwner>().CloseDialog(result);
 		}
 
-		public static void CloseFloatingWindow(DependencyObject owner)
+		public static void CloseFloatingWindow(this DependencyObject owner)
 		{
 			owner.FindAncestor<IPopupOwner>().CloseFloatingWindow();
 		}
 		
-		public static void ClosePopup(DependencyObject owner, object result)
+		public static void ClosePopup(this DependencyObject owner, object result = null)
 		{
 			var popupHost = owner.FindAncestor<IPopupOwner>();
 			if (popupHost != null)
 				popupHost.ClosePopup(result);
 		}
 
-		public static void DisplayLongMessage(DependencyObject owner, string message, Action onClose = null)
+		public static void DisplayLongMessage(this DependencyObject owner, string message, Action onClose = null)
 		{
 			var viewNavigator = owner.GetViewNavigator<OrderViewState>();
 			if (viewNavigator == null)
@@ -187,7 +152,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
 			dm.DisplayMessage(lm.GetString(message), TimeSpan.FromSeconds(4), onClose);
 		}
 
-	    public static void DisplayMessage(DependencyObject owner, string message, Action onClose = null)
+	    public static void DisplayMessage(this DependencyObject owner, string message, Action onClose = null)
 		{
 			var viewNavigator = owner.GetViewNavigator<OrderViewState>();
 			if (viewNavigator == null)
@@ -198,7 +163,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
 			dm.DisplayMessage(lm.GetString(message), TimeSpan.FromSeconds(2), onClose);
 		}
 		
-		public static void ExecuteParameterizedCommand(DependencyObject owner, string command, object parameter)
+		public static void ExecuteParameterizedCommand(this DependencyObject owner, string command, object parameter)
 		{
 			// When no ancestor implements the executor, the first matching user control under the
 			// main window is used; with none found the command is dropped.
@@ -212,7 +177,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
 				executor.ExecuteParameterizedCommand(command, parameter);
 		}
 		
-		public static void ExecuteProtectedAction(DependencyObject owner, string password, Action onCorrectPassword)
+		public static void ExecuteProtectedAction(this DependencyObject owner, string password, Action onCorrectPassword)
 		{
 			// A null or empty password runs the action at once without opening a dialog.
 			if (password.IsNullOrEmpty())
@@ -235,7 +200,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
 			OpenDialog(owner, "S_Views_ProcessConfirmation_Password", control, onConfirm);
 		}
 		
-		public static void ExecuteProtectedActionWithMultiplePasswords(DependencyObject owner, ICollection<string> passwords, Action<string> onCorrectPassword)
+		public static void ExecuteProtectedActionWithMultiplePasswords(this DependencyObject owner, ICollection<string> passwords, Action<string> onCorrectPassword)
 		{
 			var control = new InputControl(string.Empty, true);
 			var onConfirm = new Action(() =>
@@ -256,12 +221,17 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
 			OpenDialog(owner, "S_Views_ProcessConfirmation_Password", control, onConfirm);
 		}
 		
-		public static OrderViewState GetViewState(DependencyObject owner)
+		public static ViewNavigator<OrderViewState> GetViewNavigator(this DependencyObject owner)
+		{
+			return owner.GetViewNavigator<OrderViewState>();
+		}
+
+		public static OrderViewState GetViewState(this DependencyObject owner)
 		{
 			return owner.GetViewNavigator<OrderViewState>().ViewState;
 		}
 
-		public static void HideMessage(DependencyObject owner)
+		public static void HideMessage(this DependencyObject owner)
 		{
 			var viewNavigator = owner.GetViewNavigator<OrderViewState>();
 			if (viewNavigator == null)
@@ -287,7 +257,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
 			menu.IsOpen = true;
 		}
 
-		public static void OpenDialog(DependencyObject owner, string title, FrameworkElement content, Action onConfirm, Action onCancel = null, TimeSpan? timeout = default(TimeSpan?))
+		public static void OpenDialog(this DependencyObject owner, string title, FrameworkElement content, Action onConfirm, Action onCancel = null, TimeSpan? timeout = default(TimeSpan?))
 		{
 			var viewNavigator = owner.GetViewNavigator<OrderViewState>();
 			if (viewNavigator == null)
@@ -298,7 +268,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
 			dialogOwner.OpenDialog(lm.GetString(title), string.Empty, content, onConfirm, onCancel, timeout);
 		}
 
-		public static void OpenDialog(DependencyObject owner, string title, string helpMessage, FrameworkElement content, Action onConfirm = null, Action onCancel = null, TimeSpan? timeout = default(TimeSpan?))
+		public static void OpenDialog(this DependencyObject owner, string title, string helpMessage, FrameworkElement content, Action onConfirm = null, Action onCancel = null, TimeSpan? timeout = default(TimeSpan?))
 		{
 			var viewNavigator = owner.GetViewNavigator<OrderViewState>();
 			if (viewNavigator == null)
@@ -309,13 +279,13 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
 			dialogOwner.OpenDialog(lm.GetString(title), lm.GetString(helpMessage), content, onConfirm, onCancel, timeout);
 		}
 
-		public static void OpenFloatingWindow(DependencyObject owner, string title, FrameworkElement element, FrameworkElement control, bool showClose = false, TimeSpan? timeout = default(TimeSpan?))
+		public static void OpenFloatingWindow(this DependencyObject owner, string title, FrameworkElement element, FrameworkElement control, bool showClose = false, TimeSpan? timeout = default(TimeSpan?))
 		{
 			var popupOwner = owner.FindAncestor<IPopupOwner>();
 			popupOwner.OpenFloatingWindow(title, element, control, showClose, timeout);
 		}
 		
-		public static void OpenPopup(DependencyObject owner, FrameworkElement popup, Action<object> onClosed, TimeSpan? timeout = default(TimeSpan?))
+		public static void OpenPopup(this DependencyObject owner, FrameworkElement popup, Action<object> onClosed, TimeSpan? timeout = default(TimeSpan?))
 		{
 			owner.FindAncestor<IPopupOwner>().OpenPopup(popup, onClosed, timeout);
 		}
@@ -324,7 +294,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
 		/// Blocks the calling thread until the work item finishes; the wait indicator is shown
 		/// before and hidden through the owner's dispatcher after the action.
 		/// </summary>
-		public static void RunAsync(DependencyObject owner, Action action)
+		public static void RunAsync(this DependencyObject owner, Action action)
 		{
 			var ev = new System.Threading.ManualResetEvent(false);
 			owner.FindAncestor<IOrderView>().DisplayWait();
@@ -340,7 +310,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
 			ev.WaitOne();
 		}
 
-		public static void ShowConfirmation(DependencyObject owner, string message, Action onConfirmed, TimeSpan? timeout = default(TimeSpan?))
+		public static void ShowConfirmation(this DependencyObject owner, string message, Action onConfirmed, TimeSpan? timeout = default(TimeSpan?))
 		{
 			var viewNavigator = owner.GetViewNavigator<OrderViewState>();
 			if (viewNavigator == null)
@@ -357,7 +327,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
 			                          	}, timeout);
 		}
 
-		public static void ShowConfirmationYesNo(DependencyObject owner, string message, Action<MessageBoxResult> onResult, TimeSpan? timeout = default(TimeSpan?))
+		public static void ShowConfirmationYesNo(this DependencyObject owner, string message, Action<MessageBoxResult> onResult, TimeSpan? timeout = default(TimeSpan?))
 		{
 			var viewNavigator = owner.GetViewNavigator<OrderViewState>();
 			if (viewNavigator == null)
@@ -369,7 +339,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
 			OpenPopup(owner, control, result => onResult((MessageBoxResult)result), timeout);
 		}
 		
-		public static void ShowMessage(DependencyObject owner, string message, MessageBoxButton button, Action<object> onClosed = null, TimeSpan? timeout = default(TimeSpan?))
+		public static void ShowMessage(this DependencyObject owner, string message, MessageBoxButton button = MessageBoxButton.OK, Action<object> onClosed = null, TimeSpan? timeout = default(TimeSpan?))
 		{
 			// A no-op callback is substituted so the popup always has one to call.
 			if (onClosed == null) 
@@ -384,7 +354,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
 			OpenPopup(owner, control, onClosed, timeout);
 		}
 
-		public static void ShowQuantityMultipleWarning(DependencyObject owner, IEnumerable<PhotoItem> openedItems)
+		public static void ShowQuantityMultipleWarning(this DependencyObject owner, IEnumerable<PhotoItem> openedItems)
 		{
 			// Quantities are summed per product across all opened items before the duplex check,
 			// so the warning is about the product total.
@@ -405,12 +375,12 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
 				}
 		}
 
-		public static void StartNewTask(DependencyObject owner, string header, OrderViewTask task)
+		public static void StartNewTask(this DependencyObject owner, string header, OrderViewTask task)
 		{
 			owner.FindAncestor<IViewTaskOwner>().StartNewTask(header, task);
 		}
 
-		public static bool ValidateGetRangeOfAcceptedPhotos(DependencyObject owner, IEnumerable<PhotoItem> openedItems)
+		public static bool ValidateGetRangeOfAcceptedPhotos(this DependencyObject owner, IEnumerable<PhotoItem> openedItems)
 		{
 			// Returns false at the first product whose total quantity falls outside its accepted
 			// range and shows one message for it only.

@@ -1,7 +1,7 @@
 using ValnoRa.Base;
 using ValnoRa.Base.Commanding;
 using ValnoRa.Base.ComponentModel;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.WindowsApp;
 using ValnoRa.DiLand.Library.Domain;
@@ -62,7 +62,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                 .OrderBy(x => x.Text)
                 .Select(x => new FilterValue { Text = LocManager.GetString(x.Text), AcceptFunction = p => p.IxvonoCategory == x.Text }));
 
-            AddFilter("S_Config_Products_ProductPaperType", new[] { PaperMediaType.Ordinary, PaperMediaType.Silk1, PaperMediaType.Silk2, PaperMediaType.Matte, PaperMediaType.Fabric, PaperMediaType.Metal, PaperMediaType.Highgloss }
+            AddFilter("S_Config_Products_ProductPaperType", new[] { PaperMediaType.Normal, PaperMediaType.Metallic, PaperMediaType.Perfo1, PaperMediaType.Perfo2, PaperMediaType.Perfo3, PaperMediaType.Sticker, PaperMediaType.SuperMatte }
                 .Select(x => new FilterValue { Text = LocManager.GetString(EnumUtils.GetStringValue(x)), AcceptFunction = p => p.PaperMediaType == x }));
 
             AddFilter("S_Config_OutputProfiles", allProducts.Select(x => x.DefaultOutputProfileChannel.OutputProfile).Distinct().OrderBy(x => x.Name).Select(x => new FilterValue { Text = x.Name, AcceptFunction = p => p.DefaultOutputProfileChannel.OutputProfile == x }));
@@ -73,7 +73,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             AddFilter("S_Config_OutputProfiles_Channels", allProducts
                 .Select(x => x.DefaultOutputProfileChannel)
                 .Distinct()
-                .Where(x => x.PaperMediaType == PaperMediaType.Ordinary)
+                .Where(x => x.PaperMediaType == PaperMediaType.Normal)
                 .Select(x => new { Text = x.NameInCentimetersOrInches })
                 .Distinct()
                 .OrderBy(x => x.Text, new AlphanumNameComparer())

@@ -5,17 +5,12 @@ using System.Windows;
 using System.Windows.Documents;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.Base.Commanding;
-using ValnoRa.Base.Application;
 using System.Windows.Controls;
 using DevExpress.Xpo;
-using ValnoRa.DiLand.Library.Application;
-using ValnoRa.DiLand.Library.Domain.DTO;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.WindowsApp.Windows;
 using ValnoRa.DiLand.Library.Jobs;
-using ValnoRa.Base.Jobs.Syncronous;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Tasks;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.OrderCreation.Misc.PresentationControllers;
 using ValnoRa.DiLand.OrderCreation.Navigation;
@@ -121,7 +116,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             var selectedFiles = DialogUtils.SelectFilesToOpen("ImportFrames", "Borders|*.png");
             if (selectedFiles != null && selectedFiles.Count > 0)
             {
-                ExecuteJobWindow.ExecuteJobEx(this, new ImportProductFramesJob(
+                ExecuteJobWindow.ExecuteJobEx(this, new ImportProductFramesExJob(
                     selectedFiles.Select(x => new FileInfoEx(x)).ToList(), 
                     (PresentationCategory)subcategoriesListBox.SelectedItem));
 
@@ -142,7 +137,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             var dir = DialogUtils.SelectDirectory("ImportFrames");
             if (dir != null)
             {
-                ExecuteJobWindow.ExecuteJobEx(this, new ImportProductFramesJob(dir.FullName, (PresentationCategory)subcategoriesListBox.SelectedItem));
+                ExecuteJobWindow.ExecuteJobEx(this, new ImportProductFramesExJob(dir.FullName, (PresentationCategory)subcategoriesListBox.SelectedItem));
 
                 ReorderRootFramesAndSubcategories();
                 unitOfWork.CommitChanges();

@@ -10,7 +10,7 @@ using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.DiLand;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono;

@@ -13,14 +13,11 @@ using System.Windows.Data;
 using System.Windows.Media;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.Utils;
-using ValnoRa.Base.WindowsUtils_SD;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono;
-using ValnoRa.DiLand.OrderCreation.Helpers_SD;
 using ValnoRa.DiLand.OrderCreation.Navigation;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.DiLand.WindowsApp.ProcessViews;
-using ValnoRa.DiLand.WindowsApp.UserControls;
 using ValnoRa.Base;
 
 namespace ValnoRa.DiLand.OrderCreation.ProcessView
@@ -463,7 +460,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
         {
             var result = new List<NameValue<string, string>>();
 
-            foreach (IxvonoPrinter printer in IxvonoHelper.GetPrinters(IxvonoPrinterType.RealDevice).Where(x => x.SupportsPanorama))
+            foreach (IxvonoPrinter printer in IxvonoHelper.GetPrinters(IxvonoPrinterType.All).Where(x => x.SupportsPanorama))
             {
                 result.Add(new NameValue<string, string>(printer.LongReadableDeviceName, printer.SerialNumber));
             }
@@ -483,7 +480,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                                                          string.Empty));
             }
 
-            foreach (IxvonoPrinter printer in IxvonoHelper.GetPrinters(IxvonoPrinterType.RealDevice))
+            foreach (IxvonoPrinter printer in IxvonoHelper.GetPrinters(IxvonoPrinterType.All))
             {
                 result.Add(new NameValue<string, string>(printer.LongReadableDeviceName, printer.SerialNumber));
             }
@@ -496,7 +493,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             var result = new List<NameValue<string, string>>();
 
             // Lists each model once even when several devices of that model are attached.
-            foreach (string printerName in IxvonoHelper.GetPrinters(IxvonoPrinterType.RealDevice).Select(x => x.ReadableDeviceName).Distinct())
+            foreach (string printerName in IxvonoHelper.GetPrinters(IxvonoPrinterType.All).Select(x => x.ReadableDeviceName).Distinct())
             {
                 result.Add(new NameValue<string, string>(printerName, printerName));
             }
@@ -505,16 +502,16 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             
         }
         /// <summary>
-        /// The list is lazy. Printer names and the serial numbers of matching IXVONO devices that use
-        /// the 2-inch receipt driver format are merged, without removing duplicates.
+        /// The list is lazy. The installed printers' names and the serial numbers of the IXVONO
+        /// devices are merged, without removing duplicates.
         /// </summary>
         private IEnumerable<string> GetReceiptPrinters()
         {
-            foreach (string str in PrinterUtils.GetIxvonoPrinters(ReceiptPaperSize.Small2Inch))
+            foreach (string str in System.Drawing.Printing.PrinterSettings.InstalledPrinters)
             {
                 yield return str;
             }
-            foreach (IxvonoPrinter printer in IxvonoHelper.GetPrinters(IxvonoPrinterType.RealDevice).Where(x => x.SupportsPaperSize(ReceiptPaperSize.Small2Inch) && x.PrinterDriverFormat == ReceiptPaperSize.Small2Inch.PrinterDriverFormat))
+            foreach (IxvonoPrinter printer in IxvonoHelper.GetPrinters(IxvonoPrinterType.All))
             {
                 yield return printer.SerialNumber;
             }

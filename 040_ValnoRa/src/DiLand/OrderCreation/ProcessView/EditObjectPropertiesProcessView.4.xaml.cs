@@ -8,7 +8,7 @@ using ValnoRa.Base.ComponentModel;
 using ValnoRa.DiLand.OrderCreation.Navigation;
 using ValnoRa.Base.Libraries;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using System.Windows.Media;
 using System.Windows.Controls;
 using System.Windows.Shapes;
@@ -23,6 +23,14 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
     {
 		
 					private sealed partial class abl {
+					// The state each handler reads: the view, the edited property's name, header and
+					// attribute, and the button that shows and holds its value.
+					public EditObjectPropertiesProcessView gvh;
+					public DomainFieldAttribute field;
+					public PropertyButton result;
+					public string header;
+					public string name;
+
 					/// <summary>
 					/// Each handler here opens a picker for one property and writes the chosen
 					/// value back into result.Value; field supplies the help text and gvh hosts the
@@ -54,27 +62,27 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 		                // result.Value must already hold a value of that type; null or another
 		                // type throws before the picker opens.
 		                gvh.ChooseEnumValues(field, result,
-		                 (ItemHorizontalAlignment)result.Value, ItemHorizontalAlignment.Left, ItemHorizontalAlignment.Centered, ItemHorizontalAlignment.Right);
+		                 (ItemHorizontalAlignment)result.Value, ItemHorizontalAlignment.Center, ItemHorizontalAlignment.Left, ItemHorizontalAlignment.Right);
 		            }
 					
 					public void gwg (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result,
-		                 (ItemVerticalAlignment)result.Value, ItemVerticalAlignment.Top, ItemVerticalAlignment.Middle, ItemVerticalAlignment.Bottom);
+		                 (ItemVerticalAlignment)result.Value, ItemVerticalAlignment.Center, ItemVerticalAlignment.Top, ItemVerticalAlignment.Bottom);
 		            }
 					
 					public void gwh (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result,
-		                 (GadgetProductPreviewMode)result.Value, GadgetProductPreviewMode.DoNotShow, GadgetProductPreviewMode.ShowOnPortrait, GadgetProductPreviewMode.ShowOnLandscape);
+		                 (GadgetProductPreviewMode)result.Value, GadgetProductPreviewMode.WithOne2DView, GadgetProductPreviewMode.WithStatic3DViews, GadgetProductPreviewMode.Full3DModel);
 		            }
 					
 					public void gwi (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result,
-		                  (FoldedBookProductPageMode)result.Value, FoldedBookProductPageMode.NoPaper, FoldedBookProductPageMode.WhitePage, FoldedBookProductPageMode.TransparentPage);
+		                  (FoldedBookProductPageMode)result.Value, FoldedBookProductPageMode.SinglePage, FoldedBookProductPageMode.DoublePageV, FoldedBookProductPageMode.DoublePageW);
 		            }
 					
 					public void gwj (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result,
-						(QuickBookNumberOfPagesMode)result.Value, QuickBookNumberOfPagesMode.Variable, QuickBookNumberOfPagesMode.Fixed);
+						(QuickBookNumberOfPagesMode)result.Value, QuickBookNumberOfPagesMode.ChoosenByTheUser, QuickBookNumberOfPagesMode.Auto);
 		            }
 					
 					public void gwk (System.Object sender, RoutedEventArgs e) {
@@ -86,67 +94,67 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 					
 					public void gwl (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result,
-						(ReceiptWindowsPrinterType)result.Value, ReceiptWindowsPrinterType.None, ReceiptWindowsPrinterType.Epson_Tm_T20, ReceiptWindowsPrinterType.Ixvono, ReceiptWindowsPrinterType.Karatsu);
+						(ReceiptWindowsPrinterType)result.Value, ReceiptWindowsPrinterType.Auto, ReceiptWindowsPrinterType.Xaml, ReceiptWindowsPrinterType.GdiPlus, ReceiptWindowsPrinterType.Rtf);
 		            }
 					
 					public void gwm (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result,
-						(PhotoSortingStrategy)result.Value, PhotoSortingStrategy.None, PhotoSortingStrategy.Alphabetical, PhotoSortingStrategy.CreationDateAscending, PhotoSortingStrategy.CreationDateDescending, PhotoSortingStrategy.CreationDateAscendingAvoidingSequence);
+						(PhotoSortingStrategy)result.Value, PhotoSortingStrategy.Default, PhotoSortingStrategy.Name, PhotoSortingStrategy.NameDesc, PhotoSortingStrategy.DateTaken, PhotoSortingStrategy.DateTakenDesc);
 		            }
 					
 					public void gwn (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result,
-						(HarrierEndUserDetails)result.Value, HarrierEndUserDetails.Optional, HarrierEndUserDetails.Mandatory);
+						(HarrierEndUserDetails)result.Value, HarrierEndUserDetails.FullAddress, HarrierEndUserDetails.FirstNameAndLastName);
 		            }
 					
 					public void gwo (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result,
-						(DisplaysVatAs)result.Value, DisplaysVatAs.Discriminated, DisplaysVatAs.Included);
+						(DisplaysVatAs)result.Value, DisplaysVatAs.Vat, DisplaysVatAs.Tax);
 		            }
 					
 					public void gwp (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result,
-						(QuickBookStyle)result.Value, QuickBookStyle.Clasic, QuickBookStyle.Alternative);
+						(QuickBookStyle)result.Value, QuickBookStyle.Creative, QuickBookStyle.Simple, QuickBookStyle.BigFormatQuickLayout);
 		            }
 					
 					public void gwq (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result,
-						(ENetworkConnectionType)result.Value, ENetworkConnectionType.CNC_LOCAL, ENetworkConnectionType.CNC_CURRENT, ENetworkConnectionType.CNC_USEWINNT, ENetworkConnectionType.CNC_USE9X);
+						(ENetworkConnectionType)result.Value, ENetworkConnectionType.GPRS, ENetworkConnectionType.Modem3G, ENetworkConnectionType.Lan, ENetworkConnectionType.None);
 		            }
 					
 					public void gwr (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result,
-		                  (Doc2PrintColor)result.Value, Doc2PrintColor.ColorNoFaxing, Doc2PrintColor.MonochromaticNoFaxing);
+		                  (Doc2PrintColor)result.Value, Doc2PrintColor.Color, Doc2PrintColor.Monochrome);
 		            }
 					
 					public void gws (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result,
-		                  (Doc2PrintSimplexDuplex)result.Value, Doc2PrintSimplexDuplex.Simplex, Doc2PrintSimplexDuplex.DuplexLongitudinal, Doc2PrintSimplexDuplex.DuplexLongitudinalTransverse, Doc2PrintSimplexDuplex.DuplexTransverse);
+		                  (Doc2PrintSimplexDuplex)result.Value, Doc2PrintSimplexDuplex.Simplex, Doc2PrintSimplexDuplex.Duplex, Doc2PrintSimplexDuplex.DuplexShort, Doc2PrintSimplexDuplex.DuplexLong);
 		            }
 					
 					public void gwt (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result,
-						(SolnovexOrderReleaseMode)result.Value, SolnovexOrderReleaseMode.Print, SolnovexOrderReleaseMode.PayThenPrint);
+						(SolnovexOrderReleaseMode)result.Value, SolnovexOrderReleaseMode.VerifyPayment, SolnovexOrderReleaseMode.OrderRelease);
 		            }
 					
 					public void gwu (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result,
-						(DiLandWebOrderReleaseMode)result.Value, DiLandWebOrderReleaseMode.RemoteRelease, DiLandWebOrderReleaseMode.AutomaticRelease);
+						(DiLandWebOrderReleaseMode)result.Value, DiLandWebOrderReleaseMode.VerifyPayment, DiLandWebOrderReleaseMode.OrderRelease);
 		            }
 					
 					public void gwv (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result,
-						(SLServerUnlockModeSupportsCreditCardMode)result.Value, SLServerUnlockModeSupportsCreditCardMode.UpTo20, SLServerUnlockModeSupportsCreditCardMode.UpTo50, SLServerUnlockModeSupportsCreditCardMode.Unlimited);
+						(SLServerUnlockModeSupportsCreditCardMode)result.Value, SLServerUnlockModeSupportsCreditCardMode.None, SLServerUnlockModeSupportsCreditCardMode.Local, SLServerUnlockModeSupportsCreditCardMode.SLServer);
 		            }
 					
 					public void gww (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result,
-						(FtpUploadProfileFileTransferMode)result.Value, FtpUploadProfileFileTransferMode.PassiveOnlyOriginal, FtpUploadProfileFileTransferMode.PassiveEncapsulationProtocol, FtpUploadProfileFileTransferMode.ExtendedPassive, FtpUploadProfileFileTransferMode.ExtendedActive);
+						(FtpUploadProfileFileTransferMode)result.Value, FtpUploadProfileFileTransferMode.Ftp, FtpUploadProfileFileTransferMode.FtpSslImplicit, FtpUploadProfileFileTransferMode.FtpSslExplicit, FtpUploadProfileFileTransferMode.Sftp);
 		            }
 					
 					public void gwx (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result,
-						(GenericXmlDialect)result.Value, GenericXmlDialect.Builtin, GenericXmlDialect.Custom);
+						(GenericXmlDialect)result.Value, GenericXmlDialect.Standard, GenericXmlDialect.Qualanex);
 		            }
 					
 					/// <summary>
@@ -206,28 +214,23 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 		                    options.Add(ANTSService.FNPv2);
 		                if (iniReader.ReadBoolean("FNP", "Visible", false))
 		                    options.Add(ANTSService.FNP);
-		                if (iniReader.ReadBoolean("Datav2", "Visible", false))
-		                    options.Add(ANTSService.Datav2);
-		                if (iniReader.ReadBoolean("Data", "Visible", false))
-		                    options.Add(ANTSService.Data);
 		                // If no section is marked visible, the picker opens with an empty list.
 		                gvh.ChooseEnumValues(field, result,
 						(ANTSService)result.Value, options.ToArray());
 		            }
 					
 					public void gxa (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
-						(BarcodeType)result.Value, BarcodeType.Code128, BarcodeType.Code39, BarcodeType.CodeITF, BarcodeType.CodeMSI, BarcodeType.EAN128, BarcodeType.EAN13, BarcodeType.EAN8, BarcodeType.QRCode, BarcodeType.TxtOutlineChar, BarcodeType.TxtOutlineLine, BarcodeType.TxtOutlineOval, BarcodeType.TxtOutlineRectangle);
+		                gvh.ChooseKeyValueValues(field, result, (string)result.Value, false, new[] { "Code128", "Code39", "CodeITF", "CodeMSI", "EAN128", "EAN13", "EAN8", "QRCode", "TxtOutlineChar", "TxtOutlineLine", "TxtOutlineOval", "TxtOutlineRectangle" }.Select(x => new NameValue<string, string>(x, x)).ToArray());
 		            }
 					
 					public void gxb (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result,
-						(ProductPriority)result.Value, ProductPriority.Optional, ProductPriority.Mandatory, ProductPriority.Alwayspresent);
+						(ProductPriority)result.Value, ProductPriority.Normal, ProductPriority.AboveNormal, ProductPriority.High, ProductPriority.Delayed);
 					}
 					
 					public void gxc (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result,
-						(SpecialPresentationCategory)result.Value, SpecialPresentationCategory.None, SpecialPresentationCategory.New, SpecialPresentationCategory.Offer, SpecialPresentationCategory.Christmas, SpecialPresentationCategory.HalfPrice, SpecialPresentationCategory.OneEuroPrice, SpecialPresentationCategory.TwoForOne, SpecialPresentationCategory.FreePrints20, SpecialPresentationCategory.FreePrints30, SpecialPresentationCategory.FreePrints50, SpecialPresentationCategory.Final30, SpecialPresentationCategory.Final5050, SpecialPresentationCategory.LastMinuteDeal, SpecialPresentationCategory.FifthPrintedForFree, SpecialPresentationCategory.SixthPrintedForFree, SpecialPresentationCategory.Free500, SpecialPresentationCategory.Double, SpecialPresentationCategory.Halloween, SpecialPresentationCategory.BlackFriday, SpecialPresentationCategory.BlackFridayPlusBirthday, SpecialPresentationCategory.BirthdayToday, SpecialPresentationCategory.Seasonal, SpecialPresentationCategory.Custom);
+						(SpecialPresentationCategory)result.Value, SpecialPresentationCategory.None, SpecialPresentationCategory.Prints, SpecialPresentationCategory.PassportPhotos, SpecialPresentationCategory.PhotoBooks, SpecialPresentationCategory.MultiPhotos, SpecialPresentationCategory.Gadgets, SpecialPresentationCategory.PrintWithBorders, SpecialPresentationCategory.PhotoAlbums, SpecialPresentationCategory.LocalPrinter, SpecialPresentationCategory.WidePhotos, SpecialPresentationCategory.LargePrints, SpecialPresentationCategory.Frames, SpecialPresentationCategory.Canvases, SpecialPresentationCategory.Calendars, SpecialPresentationCategory.WallCalendars, SpecialPresentationCategory.DesktopCalendars, SpecialPresentationCategory.GreetingCards, SpecialPresentationCategory.SingleSideCards, SpecialPresentationCategory.DoubleSidedCards, SpecialPresentationCategory.FoldedCards, SpecialPresentationCategory.Collages, SpecialPresentationCategory.Posters, SpecialPresentationCategory.DoubleSidedPrints, SpecialPresentationCategory.SLWholesaleLab, SpecialPresentationCategory.BioPassportPhotos, SpecialPresentationCategory.PackagePrints, SpecialPresentationCategory.PanoramicCollages, SpecialPresentationCategory.IDPhotoCards, SpecialPresentationCategory.IDPhotoCardsPrints, SpecialPresentationCategory.IDPhotoCardsFrames, SpecialPresentationCategory.IDPhotoCardsGraphics, SpecialPresentationCategory.GiftBoxes, SpecialPresentationCategory.PhotoGrids, SpecialPresentationCategory.RetroPrints);
 		            }
 					
 					public void gxd (System.Object sender, RoutedEventArgs e) {
@@ -237,12 +240,12 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 					
 					public void gxe (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result,
-						(PhotoAlbumPaperType)result.Value, PhotoAlbumPaperType.Glossy, PhotoAlbumPaperType.MetalFilm);
+						(PhotoAlbumPaperType)result.Value, PhotoAlbumPaperType.Glossy, PhotoAlbumPaperType.Matte);
 		            }
 					
 					public void gxf (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result,
-						(PartialMattePaperType)result.Value, PartialMattePaperType.Glossy, PartialMattePaperType.Peg10, PartialMattePaperType.Peg20, PartialMattePaperType.Peg30);
+						(PartialMattePaperType)result.Value, PartialMattePaperType.Disabled, PartialMattePaperType.Matte, PartialMattePaperType.FineMatte, PartialMattePaperType.Luster);
 		            }
 					
 					/// <summary>
@@ -252,11 +255,12 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 					public void gxg (System.Object sender, RoutedEventArgs e) {
 		                List<Enum> options = new List<Enum>
 		                {
-		                    SendAndPrintModePhotoSource.Automatic,
-		                    SendAndPrintModePhotoSource.SelectInFTP,
+		                    SendAndPrintModePhotoSource.WiFiWithoutApp,
+		                    SendAndPrintModePhotoSource.Bluetooth,
+		                    SendAndPrintModePhotoSource.WiFiWithAirPrint,
 		                };
 		                if (DiLandApp.Core.Features.OnlineFileTransfer)
-		                    options.Add(SendAndPrintModePhotoSource.Afi);
+		                    options.Add(SendAndPrintModePhotoSource.OnlineFileTransfer);
 		                if (DiLandApp.Core.Features.QRPhotoSource)
 		                    options.Add(SendAndPrintModePhotoSource.QR);
 		                gvh.ChooseEnumValues(field, result,
@@ -266,9 +270,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 					public void gxh (System.Object sender, RoutedEventArgs e) {
 		                List<Enum> options = new List<Enum>
 		                {
-		                    IssuesOnPrintingPrintersBehavior.DoNothing,
-		                    IssuesOnPrintingPrintersBehavior.CancelOrder,
-		                    IssuesOnPrintingPrintersBehavior.Auto
+		                    IssuesOnPrintingPrintersBehavior.DisplayAllPrinters, IssuesOnPrintingPrintersBehavior.DisplayStandardMessage, IssuesOnPrintingPrintersBehavior.DisplayCustomMessage
 		                };
 		                gvh.ChooseEnumValues(field, result,
 		                (IssuesOnPrintingPrintersBehavior)result.Value, options.ToArray());
@@ -277,8 +279,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 					public void gxi (System.Object sender, RoutedEventArgs e) {
 		                List<Enum> options = new List<Enum>
 		                {
-		                    ShippingMethodType.SendToStore,
-		                    ShippingMethodType.HomeDelivery
+		                    ShippingMethodType.Undefined, ShippingMethodType.StorePickup, ShippingMethodType.ShipToCustomer
 		                };
 		                
 		                
@@ -303,22 +304,23 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 					public void gxk (System.Object sender, RoutedEventArgs e) {
 		                List<Enum> options = new List<Enum>
 		                {
-		                    KioskMode.SelfService,
-		                    KioskMode.Phone,
+		                    KioskMode.Standard,
+		                    KioskMode.Event,
+		                    KioskMode.Order,
 		                };
-		                // Afi is gated by the "sp" program tag on IXVONO PrintTool family products,
+		                // SendAndPrint is gated by the "sp" program tag on IXVONO PrintTool family products,
 		                // and by the SendAndPrint feature everywhere else.
 		                bool exists = false;
 		                if (DiLandApp.Core.SystemSettings.IsIxvonoPrintToolFamilyProduct ? DiLandApp.Core.Settings.HasProgramTag("sp") : DiLandApp.Core.Features.SendAndPrint)
-		                    options.Add(KioskMode.Afi);
+		                    options.Add(KioskMode.SendAndPrint);
 		
-		                // Museum mode needs both a IXVONO QuickLab system and a MuseumMode.txt file
+		                // Museum needs both a IXVONO QuickLab system and a MuseumMode.txt file
 		                // in the application folder; the file's contents are never read.
 		                if (DiLandApp.Core.SystemSettings.IsIxvonoQuickLab && new FileInfoEx(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MuseumMode.txt")).Exists)
 		                       exists = true;
 		
 		                if (exists)
-		                     options.Add(KioskMode.MuseumMode);
+		                     options.Add(KioskMode.Museum);
 		
 		                gvh.ChooseEnumValues(field, result,
 		                (KioskMode)result.Value, options.ToArray());
@@ -326,27 +328,27 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 					
 					public void gxl (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result,
-		                 (PassportPhotoProductFaceType)result.Value, PassportPhotoProductFaceType.None, PassportPhotoProductFaceType.Minimun, PassportPhotoProductFaceType.Portrait);
+		                 (PassportPhotoProductFaceType)result.Value, PassportPhotoProductFaceType.Oval, PassportPhotoProductFaceType.Rectangle, PassportPhotoProductFaceType.Lines);
 		            }
 					
 					public void gxm (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result,
-						(ProductPriceVisualizationMode)result.Value, ProductPriceVisualizationMode.NormalPrice, ProductPriceVisualizationMode.Original, ProductPriceVisualizationMode.Reversed, ProductPriceVisualizationMode.Strikethrough, ProductPriceVisualizationMode.Discount, ProductPriceVisualizationMode.PercentageDiscountOnly);
+						(ProductPriceVisualizationMode)result.Value, ProductPriceVisualizationMode.Default, ProductPriceVisualizationMode.None, ProductPriceVisualizationMode.MinPrice, ProductPriceVisualizationMode.MaxPrice, ProductPriceVisualizationMode.FirstPrice, ProductPriceVisualizationMode.AllPrices);
 		            }
 					
 					public void gxn (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result,
-						(ProductOutputProfileChannelMode)result.Value, ProductOutputProfileChannelMode.RGB, ProductOutputProfileChannelMode.RGBK);
+						(ProductOutputProfileChannelMode)result.Value, ProductOutputProfileChannelMode.Fixed, ProductOutputProfileChannelMode.Auto);
 		            }
 					
 					public void gxo (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result,
-						(OutputProfileType)result.Value, OutputProfileType.RGB, OutputProfileType.CMYK, OutputProfileType.RGBK, OutputProfileType.OriginalRGB);
+						(OutputProfileType)result.Value, OutputProfileType.LocalPrinter, OutputProfileType.Minilab, OutputProfileType.Lab, OutputProfileType.Generic, OutputProfileType.NonValid);
 		            }
 					
 					public void gxp (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result,
-						(LowQualityFactor)result.Value, LowQualityFactor.None, LowQualityFactor.Minimun, LowQualityFactor.Medium, LowQualityFactor.High);
+						(LowQualityFactor)result.Value, LowQualityFactor.None, LowQualityFactor.Low, LowQualityFactor.Medium, LowQualityFactor.High);
 		            }
 					
 					/// <summary>
@@ -356,50 +358,43 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 					public void gxq (System.Object sender, RoutedEventArgs e) {
 		                List<OrderConfirmationMode> options = new List<OrderConfirmationMode>
 		                {
-		                    OrderConfirmationMode.Disabled,
-		                    OrderConfirmationMode.Enabled,
-		                    OrderConfirmationMode.OnSinglePhoto,
-		                    OrderConfirmationMode.WithTimeout,
-		                    OrderConfirmationMode.WithForcedPreview
+		                    OrderConfirmationMode.None,
+		                    OrderConfirmationMode.Password,
+		                    OrderConfirmationMode.Delayed,
+		                    OrderConfirmationMode.Keypress,
+		                    OrderConfirmationMode.ByOperator,
+		                    OrderConfirmationMode.ByBarcode,
+		                    OrderConfirmationMode.LocalPaymentConfirmation,
+		                    OrderConfirmationMode.Payment,
+		                    OrderConfirmationMode.CloseKisOrder,
+		                    OrderConfirmationMode.FromLocalApplication,
+		                    OrderConfirmationMode.FromLocalApplicationWithPrintOrderProcess,
+		                    OrderConfirmationMode.OkAndDeliver,
 		                };
 		
-		                // On QuickLab systems that are not SL Pro, the whole list is replaced, so
-		                // WithTimeout is swapped for WithForcedPreviewAfterTimeout.
-		                if (DiLandApp.Core.SystemSettings.IsIxvonoQuickLabButNotSLPro)
-		                {
-		                    options = new List<OrderConfirmationMode>
-		                    {
-		                        OrderConfirmationMode.Disabled,
-		                        OrderConfirmationMode.Enabled,
-		                        OrderConfirmationMode.OnSinglePhoto,
-		                        OrderConfirmationMode.WithForcedPreviewAfterTimeout,
-		                        OrderConfirmationMode.WithForcedPreview,
-		                    };
-		                }
-		
-		                // These additions come after the replacement so they apply to both lists;
-		                // the credit-card option, when enabled, always comes before Automatic.
+		                // These options are added only when their feature is on;
+		                // the credit-card option, when enabled, always comes before SLServer.
 		                if (DiLandApp.Core.Features.SupportsOrderConfirmationModeByCreditCard)
-		                    options.Add(OrderConfirmationMode.OnPaymentByCreditCard);
+		                    options.Add(OrderConfirmationMode.ByCreditCard);
 		                if (DiLandApp.Core.SystemSettings.IsSLPro)
-		                    options.Add(OrderConfirmationMode.Automatic);
+		                    options.Add(OrderConfirmationMode.SLServer);
 		                gvh.ChooseEnumValues(field, result,
 		                (OrderConfirmationMode)result.Value, options.Cast<Enum>().ToArray());
 		            }
 					
 					public void gxr (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result,
-		                (ExportEventPhotoCropMode)result.Value, ExportEventPhotoCropMode.NoEventExportPhotosAreCroppedForFitting, ExportEventPhotoCropMode.DoNotCropEventExportPhotos, ExportEventPhotoCropMode.ProductHasTwoExportSizes, ExportEventPhotoCropMode.IfSmallerThanProductFormatCropToFit);
+		                (ExportEventPhotoCropMode)result.Value, ExportEventPhotoCropMode.Original, ExportEventPhotoCropMode.OriginalWithRotation, ExportEventPhotoCropMode.Cropped, ExportEventPhotoCropMode.Framed);
 		            }
 					
 					public void gxs (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result,
-		                (CalmelioColorCorrection)result.Value, CalmelioColorCorrection.None, CalmelioColorCorrection.Office, CalmelioColorCorrection.Neimei);
+		                (CalmelioColorCorrection)result.Value, CalmelioColorCorrection.Normal, CalmelioColorCorrection.ProfWithCorrection, CalmelioColorCorrection.ProfWithoutCorrection);
 		            }
 					
 					public void gxt (System.Object sender, RoutedEventArgs e) {
 		                gvh.ChooseEnumValues(field, result, 
-						(ProductOrientation)result.Value, ProductOrientation.Portrait, ProductOrientation.Landscape);
+						(ProductOrientation)result.Value, ProductOrientation.Horizontally, ProductOrientation.Vertically);
 					}}
     }
 }

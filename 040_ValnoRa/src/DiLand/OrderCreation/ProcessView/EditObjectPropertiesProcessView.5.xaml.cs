@@ -6,25 +6,17 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using DevExpress.Data.Filtering;
-using DevExpress.Data.Filtering.Helpers;
 using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.DigitalSignage;
 using ValnoRa.Base.WindowsApp;
 using ValnoRa.Base.Utils;
-using ValnoRa.Base.Utils.Strings;
-using ValnoRa.Base.WindowsApp.Dialogs;
-using ValnoRa.Base.WindowsApp.ProcessView;
 using ValnoRa.DiLand.Library;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.Library.Domain.Flexy;
-using ValnoRa.DiLand.Library.Domain.OutputProfiles.ApplicationRun;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.PrinterDriver;
-using ValnoRa.DiLand.Library.Domain.OutputProfiles.PrintManager;
 using ValnoRa.DiLand.Library.Jobs;
 using ValnoRa.DiLand.OrderCreation.Navigation;
-using ValnoRa.DiLand.OrderCreation.WPF.Components;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.DiLand.Interfaces;
 
@@ -35,7 +27,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 	/// </summary>
 	public partial class EditObjectPropertiesProcessView : UserControl, IConfirmable
 	{
-		private sealed partial class PropertyButtonContext
+		private sealed partial class abl
 		{
 			#region Lambdas
 
@@ -48,21 +40,16 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 			{
 				gvh.ChooseEnumValues(field, result, (FlexyImageStretchMode)result.Value, new System.Enum[]
 					{
-						FlexyImageStretchMode.None,
-						FlexyImageStretchMode.Uniform,
+						FlexyImageStretchMode.UniformToFill, FlexyImageStretchMode.Uniform,
 					});
 			}
 
 			public void result_StringButtonClicked2(object sender, RoutedEventArgs e)
 			{
-				// Only these five strategies can be chosen, in this order.
+				// The strategies are offered in their declared order.
 				gvh.ChooseEnumValues(field, result, (PMILabOutputProfileChannelMultiProductStrategy)result.Value, new System.Enum[]
 					{
-						PMILabOutputProfileChannelMultiProductStrategy.Default,
-						PMILabOutputProfileChannelMultiProductStrategy.Average,
-						PMILabOutputProfileChannelMultiProductStrategy.ColorBoostBase,
-						PMILabOutputProfileChannelMultiProductStrategy.ProductBoostBase,
-						PMILabOutputProfileChannelMultiProductStrategy.ProductSizeBalanceBase,
+						PMILabOutputProfileChannelMultiProductStrategy.Default, PMILabOutputProfileChannelMultiProductStrategy.Single, PMILabOutputProfileChannelMultiProductStrategy.SilverHalide, PMILabOutputProfileChannelMultiProductStrategy.Canvas, PMILabOutputProfileChannelMultiProductStrategy.Gift,
 					});
 			}
 
@@ -70,9 +57,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 			{
 				gvh.ChooseEnumValues(field, result, (GadgetProductOrientation)result.Value, new System.Enum[]
 					{
-						GadgetProductOrientation.Landscape,
-						GadgetProductOrientation.Portrait,
-						GadgetProductOrientation.Custom,
+						GadgetProductOrientation.Free, GadgetProductOrientation.Horizontally, GadgetProductOrientation.Vertically,
 					});
 			}
 
@@ -80,20 +65,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 			{
 				gvh.ChooseEnumValues(field, result, (BackgroundColor)result.Value, new System.Enum[]
 					{
-						BackgroundColor.White,
-						BackgroundColor.Ivory,
-						BackgroundColor.LightYellow,
-						BackgroundColor.Yellow,
-						BackgroundColor.LightOrange,
-						BackgroundColor.Orange,
-						BackgroundColor.OrangeRed,
-						BackgroundColor.Red,
-						BackgroundColor.Violet,
-						BackgroundColor.Purple,
-						BackgroundColor.LightBlue,
-						BackgroundColor.Blue,
-						BackgroundColor.LightGreen,
-						BackgroundColor.Green,
+						BackgroundColor.Default, BackgroundColor.Blue, BackgroundColor.Brown, BackgroundColor.Green, BackgroundColor.Pink, BackgroundColor.Purple, BackgroundColor.Red, BackgroundColor.DarkGrey, BackgroundColor.Teal, BackgroundColor.Lime, BackgroundColor.Magenta, BackgroundColor.Mango, BackgroundColor.DarkBlue, BackgroundColor.Orange,
 					});
 			}
 
@@ -101,8 +73,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 			{
 				gvh.ChooseEnumValues(field, result, (QuickBookThemeBackgroundMode)result.Value, new System.Enum[]
 					{
-						QuickBookThemeBackgroundMode.Object,
-						QuickBookThemeBackgroundMode.Page,
+						QuickBookThemeBackgroundMode.UseOneBackground, QuickBookThemeBackgroundMode.UseAllBackgrounds,
 					});
 			}
 
@@ -110,9 +81,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 			{
 				gvh.ChooseEnumValues(field, result, (ImportEventPhotosStrategy)result.Value, new System.Enum[]
 					{
-						ImportEventPhotosStrategy.ImportAll,
-						ImportEventPhotosStrategy.ImportRandom,
-						ImportEventPhotosStrategy.ImportMostPopular,
+						ImportEventPhotosStrategy.ImportAllPhotos, ImportEventPhotosStrategy.ImportOnlyNewPhotos, ImportEventPhotosStrategy.ImportAndDelete,
 					});
 			}
 
@@ -120,9 +89,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 			{
 				gvh.ChooseEnumValues(field, result, (FlexibleProductsMode)result.Value, new System.Enum[]
 					{
-						FlexibleProductsMode.ShowClassicProducts,
-						FlexibleProductsMode.ShowFlexibleProducts,
-						FlexibleProductsMode.SelectFromCustomList,
+						FlexibleProductsMode.Disabled, FlexibleProductsMode.SingleWhiteBorder, FlexibleProductsMode.DoubleWhiteBorder,
 					});
 			}
 
@@ -130,9 +97,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 			{
 				gvh.ChooseEnumValues(field, result, (MitsubishiCPUSBXPMPrintFinish)result.Value, new System.Enum[]
 					{
-						MitsubishiCPUSBXPMPrintFinish.Gloss,
-						MitsubishiCPUSBXPMPrintFinish.Satin,
-						MitsubishiCPUSBXPMPrintFinish.Matt,
+						MitsubishiCPUSBXPMPrintFinish.Fine, MitsubishiCPUSBXPMPrintFinish.Auto, MitsubishiCPUSBXPMPrintFinish.UltraFine,
 					});
 			}
 
@@ -140,8 +105,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 			{
 				gvh.ChooseEnumValues(field, result, (OutputProfileChannelVerification)result.Value, new System.Enum[]
 					{
-						OutputProfileChannelVerification.None,
-						OutputProfileChannelVerification.VerifyBySize,
+						OutputProfileChannelVerification.OnlyAvailableChannels, OutputProfileChannelVerification.AllSupportedChannels,
 					});
 			}
 
@@ -183,12 +147,10 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 
 			public void result_StringButtonClicked11(object sender, RoutedEventArgs e)
 			{
-				// ReadyMade is listed after FullPreview, so FullPreview shows first in the
-				// chooser.
+				// The modes are offered in their declared order.
 				gvh.ChooseEnumValues(field, result, (ProductDesignMode)result.Value, new System.Enum[]
 				{
-					ProductDesignMode.FullPreview,
-					ProductDesignMode.ReadyMade,
+					ProductDesignMode.Simple, ProductDesignMode.Creative, ProductDesignMode.Builder,
 				});
 			}
 
@@ -196,51 +158,43 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 			{
 				gvh.ChooseEnumValues(field, result, (OrderableObjectVisibility)result.Value, new System.Enum[]
 				{
-					OrderableObjectVisibility.Show,
-					OrderableObjectVisibility.Hide,
+					OrderableObjectVisibility.Visible, OrderableObjectVisibility.Hidden,
 				});
 			}
 			public void result_StringButtonClicked13(object sender, RoutedEventArgs e)
 			{
 				gvh.ChooseEnumValues(field, result, (DuplexPrintingFlipMode)result.Value, new System.Enum[]
 				{
-					DuplexPrintingFlipMode.FlipBackRight,
-					DuplexPrintingFlipMode.FlipBackLeft,
+					DuplexPrintingFlipMode.OnLongEdge, DuplexPrintingFlipMode.OnShortEdge,
 				});
 			}
 			public void result_StringButtonClicked14(object sender, RoutedEventArgs e)
 			{
 				gvh.ChooseEnumValues(field, result, (FitImageBehaviour)result.Value, new System.Enum[]
 				{
-					FitImageBehaviour.Strict,
-					FitImageBehaviour.WhiteSpace,
+					FitImageBehaviour.LeaveOriginal, FitImageBehaviour.ApplyWhiteBorders,
 				});
 			}
 			public void result_StringButtonClicked15(object sender, RoutedEventArgs e)
 			{
 				gvh.ChooseEnumValues(field, result, (FillImageBehaviour)result.Value, new System.Enum[]
 				{
-					FillImageBehaviour.Strict,
-					FillImageBehaviour.Cropped,
+					FillImageBehaviour.Crop, FillImageBehaviour.CropOnlyIfChanged, FillImageBehaviour.Never,
 				});
 			}
 			public void result_StringButtonClicked16(object sender, RoutedEventArgs e)
 			{
 				gvh.ChooseEnumValues(field, result, (WiFiMode)result.Value, new System.Enum[]
 				{
-					WiFiMode.Client,
-					WiFiMode.AdHoc,
+					WiFiMode.Normal, WiFiMode.AdHoc,
 				});
 			}
 			public void result_StringButtonClicked17(object sender, RoutedEventArgs e)
 			{
-				// Generic is listed last, after the specific reader models.
+				// The reader models are offered in their declared order.
 				gvh.ChooseEnumValues(field, result, (DiscReaderModel)result.Value, new System.Enum[]
 				{
-					DiscReaderModel.OxfordSP3501,
-					DiscReaderModel.OxfordSP3804,
-					DiscReaderModel.OxfordSP3601,
-					DiscReaderModel.Generic,
+					DiscReaderModel.Classic, DiscReaderModel.VerticalSlotIn, DiscReaderModel.HorizontalSlotIn, DiscReaderModel.HorizontalSlotInWithTray, DiscReaderModel.FlyingCD, DiscReaderModel.DiMAGE_E30, DiscReaderModel.Generic_BarebonesV1,
 				});
 			}
 			public void result_StringButtonClicked18(object sender, RoutedEventArgs e)
@@ -249,44 +203,30 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 				// declared.
 				gvh.ChooseEnumValues(field, result, (CardReaderModel)result.Value, new System.Enum[]
 				{
-					CardReaderModel.None,
-					CardReaderModel.OxfordLibrary,
-					CardReaderModel.ValnoraScanner,
-					CardReaderModel.ETEC,
-					CardReaderModel.Bionmetric_finger,
-					CardReaderModel.Fujitsu,
-					CardReaderModel.Bionmetric,
-					CardReaderModel.Электронный_код,
-					CardReaderModel.FingerTec,
-					CardReaderModel.OlonGov,
+					CardReaderModel.AtechXm35u, CardReaderModel.AtechXm5u, CardReaderModel.AtechDr7, CardReaderModel.AtechEx3u, CardReaderModel.ImageDevice, CardReaderModel.Generic1, CardReaderModel.Generic2, CardReaderModel.None, CardReaderModel.AtechExS3, CardReaderModel.AtechExS3C, CardReaderModel.VirtualXK,
 				});
 			}
 			public void result_StringButtonClicked19(object sender, RoutedEventArgs e)
 			{
 				gvh.ChooseEnumValues(field, result, (AutoRedEyeCorrectionMode)result.Value, new System.Enum[]
 				{
-					AutoRedEyeCorrectionMode.Strict,
-					AutoRedEyeCorrectionMode.MultipleAreaStrength,
-					AutoRedEyeCorrectionMode.SingleArea,
+					AutoRedEyeCorrectionMode.Disabled, AutoRedEyeCorrectionMode.EnabledWithPreview, AutoRedEyeCorrectionMode.EnabledWithoutPreview,
 				});
 			}
 			public void result_StringButtonClicked20(object sender, RoutedEventArgs e)
 			{
 				gvh.ChooseEnumValues(field, result, (ProductNameUnitOfMeasure)result.Value, new System.Enum[]
 				{
-					ProductNameUnitOfMeasure.Millimeter,
-					ProductNameUnitOfMeasure.Inch,
+					ProductNameUnitOfMeasure.Centimeters, ProductNameUnitOfMeasure.Inches,
 				});
 			}
 
 			public void result_StringButtonClicked21(object sender, RoutedEventArgs e)
 			{
-				// None comes first, so turning the feature off is the top choice.
+				// The modes are offered in their declared order.
 				gvh.ChooseEnumValues(field, result, (PrintProductChangingMode)result.Value, new System.Enum[]
 				{
-					PrintProductChangingMode.None,
-					PrintProductChangingMode.List1,
-					PrintProductChangingMode.List2,
+					PrintProductChangingMode.AllProducts, PrintProductChangingMode.OnlyProductsInCurrentCategory, PrintProductChangingMode.OnlyProductsOfSameOutputProfile, PrintProductChangingMode.Disabled,
 				});
 			}
 
@@ -294,9 +234,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 			{
 				gvh.ChooseEnumValues(field, result, (PrintProductSelectionMode)result.Value, new System.Enum[]
 				{
-					PrintProductSelectionMode.Classic,
-					PrintProductSelectionMode.OnlyList1,
-					PrintProductSelectionMode.OnlyList2,
+					PrintProductSelectionMode.PhotosSubcategoriesAndPrints, PrintProductSelectionMode.SubcategoriesPhotosAndProducts, PrintProductSelectionMode.SubcategoriesProductsAndPrints, PrintProductSelectionMode.ForceShow, PrintProductSelectionMode.TreeBased, PrintProductSelectionMode.CategorySelect, PrintProductSelectionMode.EasyPrintSelect, PrintProductSelectionMode.CanAddMorePhotosToOrder,
 				});
 			}
 
@@ -304,9 +242,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 			{
 				gvh.ChooseEnumValues(field, result, (IndexPrintImageLabel)result.Value, new System.Enum[]
 				{
-					IndexPrintImageLabel.ImageLink,
-					IndexPrintImageLabel.ImageNumber,
-					IndexPrintImageLabel.OriginalFileName,
+					IndexPrintImageLabel.None, IndexPrintImageLabel.Progressive, IndexPrintImageLabel.FileName,
 				});
 			}
 
@@ -314,8 +250,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 			{
 				gvh.ChooseEnumValues(field, result, (IndexPrintMode)result.Value, new System.Enum[]
 				{
-					IndexPrintMode.QualityPrint,
-					IndexPrintMode.DirectPrint,
+					IndexPrintMode.OnSameProduct, IndexPrintMode.OnFixedProduct,
 				});
 			}
 
@@ -349,14 +284,14 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 					}
 				}
 				List<System.Enum> supportedPaperTypes = new List<System.Enum>();
-				// Automatic is always the first choice, whatever the channels report.
-				supportedPaperTypes.Add(ValnoRa.DiLand.Library.Domain.ProductPaperType.Automatic);
+				// Manual (no fixed paper) is always the first choice, whatever the channels report.
+				supportedPaperTypes.Add(ValnoRa.DiLand.Library.Domain.ProductPaperType.Manual);
 				foreach (PaperType paperType in paperTypes)
 				{
-					// If a channel also reports Automatic, it is skipped here so it is not listed
+					// If a channel also reports Undefined (no fixed paper), it is skipped here so it is not listed
 					// twice. The other values are mapped from PaperType to ProductPaperType,
 					// because the edited value has that type.
-					if (paperType != PaperType.Automatic)
+					if (paperType != PaperType.Undefined)
 					{
 						supportedPaperTypes.Add(DomainHelper.ConvertPaperTypeToProductPaperType(paperType));
 					}
@@ -389,10 +324,10 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 							.ToList();
 					}
 				}
-				// Automatic is taken out of the list because it is passed separately to
+				// Undefined is taken out of the list because it is passed separately to
 				// ChooseKeyValueValues as the default value.
-				if (paperTypes.Contains(PaperType.Automatic))
-					paperTypes.Remove(PaperType.Automatic);
+				if (paperTypes.Contains(PaperType.Undefined))
+					paperTypes.Remove(PaperType.Undefined);
 				List<NameValue<string, PaperType>> supportedPaperTypes = new List<NameValue<string, PaperType>>();
 				foreach (PaperType paperType in paperTypes)
 				{
@@ -400,7 +335,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 					// itself.
 					supportedPaperTypes.Add(new NameValue<string, PaperType>(paperType.GetStringValue(), paperType));
 				}
-				gvh.ChooseKeyValueValues<PaperType>(field, result, PaperType.Automatic, true, supportedPaperTypes.ToArray());
+				gvh.ChooseKeyValueValues<PaperType>(field, result, PaperType.Undefined, true, supportedPaperTypes.ToArray());
 			}
 
 			public void result_StringButtonClicked27(object sender, RoutedEventArgs e)
@@ -429,10 +364,10 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 					}
 				}
 				List<System.Enum> supportedPaperTypes = new List<System.Enum>();
-				supportedPaperTypes.Add(ValnoRa.DiLand.Library.Domain.ProductPaperType.Automatic);
+				supportedPaperTypes.Add(ValnoRa.DiLand.Library.Domain.ProductPaperType.Manual);
 				foreach (PaperType paperType in paperTypes)
 				{
-					if (paperType != PaperType.Automatic)
+					if (paperType != PaperType.Undefined)
 					{
 						supportedPaperTypes.Add(DomainHelper.ConvertPaperTypeToProductPaperType(paperType));
 					}
@@ -453,12 +388,12 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 						.Distinct()
 						.ToList();
 				}
-				// Here Automatic is never offered. The PaperType values are passed in as they are,
+				// Here Undefined is never offered. The PaperType values are passed in as they are,
 				// not converted, while the current value is still read as ProductPaperType.
 				List<System.Enum> supportedPaperTypes = new List<System.Enum>();
 				foreach (PaperType paperType in paperTypes)
 				{
-					if (paperType != PaperType.Automatic)
+					if (paperType != PaperType.Undefined)
 					{
 						supportedPaperTypes.Add(paperType);
 					}
@@ -470,8 +405,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 			{
 				gvh.ChooseEnumValues(field, result, (AppRunMode)result.Value, new System.Enum[]
 				{
-					AppRunMode.MediaType,
-					AppRunMode.Default,
+					AppRunMode.Manual, AppRunMode.Auto, AppRunMode.ShellReplacement,
 				});
 			}
 

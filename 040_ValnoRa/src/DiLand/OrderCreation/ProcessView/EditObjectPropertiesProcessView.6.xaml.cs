@@ -14,13 +14,10 @@ using System.Windows.Media.Animation;
 using ValnoRa.Base;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.Configuration;
-using ValnoRa.Base.Extenders;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Lang;
-using ValnoRa.Base.Reflection;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Services.Burning;
 using ValnoRa.Base.Utils;
-using ValnoRa.Base.WindowsApp.Controls.Editing;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.HPDesignJet;
@@ -28,12 +25,26 @@ using ValnoRa.DiLand.OrderCreation.Controls;
 using ValnoRa.DiLand.OrderCreation.Navigation;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.DiLand.WindowsApp.Controls;
-using SDK_HP.HpApi;
+using static SDK_HP.HpApi;
 
 namespace ValnoRa.DiLand.OrderCreation.ProcessView
 {
     public partial class EditObjectPropertiesProcessView : UserControl, IConfirmable
     {
+        /// <summary>
+        /// The state of gzy's dialog: the text typed is stored as the value on confirm.
+        /// </summary>
+        private sealed class ach
+        {
+            public abl hds;
+            public InputControl content;
+
+            public void hdt()
+            {
+                hds.result.Value = content.TypedText;
+            }
+        }
+
         private sealed partial class abl
         {
             /// <summary>
@@ -59,15 +70,15 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             }
             public void gzc(object sender, RoutedEventArgs e)
             {
-                gvh.ChooseEnumValues(field, result, (ProductPriceMode)result.Value, ProductPriceMode.Qty, ProductPriceMode.Flat);
+                gvh.ChooseEnumValues(field, result, (ProductPriceMode)result.Value, ProductPriceMode.Replace, ProductPriceMode.Add);
             }
             public void gzd(object sender, RoutedEventArgs e)
             {
-                gvh.ChooseEnumValues(field, result, (RetroPrintProductCuttingLinesMode)result.Value, RetroPrintProductCuttingLinesMode.NoCuttingLines, RetroPrintProductCuttingLinesMode.OutsideCuttingLines, RetroPrintProductCuttingLinesMode.OutsideCuttingLinesWithTabsCenterLine);
+                gvh.ChooseEnumValues(field, result, (RetroPrintProductCuttingLinesMode)result.Value, RetroPrintProductCuttingLinesMode.Complete, RetroPrintProductCuttingLinesMode.DividersOnly, RetroPrintProductCuttingLinesMode.None);
             }
             public void gze(object sender, RoutedEventArgs e)
             {
-                gvh.ChooseEnumValues(field, result, (EventContactSheetProductFolderSelection)result.Value, EventContactSheetProductFolderSelection.MultipleFolders, EventContactSheetProductFolderSelection.SingleFolder);
+                gvh.ChooseEnumValues(field, result, (EventContactSheetProductFolderSelection)result.Value, EventContactSheetProductFolderSelection.Automatic, EventContactSheetProductFolderSelection.Manual);
             }
             public void gzf(object sender, RoutedEventArgs e)
             {

@@ -5,12 +5,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using ValnoRa.Base.AddIn;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Navigation;
-using ValnoRa.DiLand.Library.Domain.Enum;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base;
 using System.IO;
@@ -353,7 +351,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
         {
             // Only None and Default are offered. The cast to AlvovexCutterType throws if the current
             // value is null.
-            return new PropertyButton((sender, e) => ChooseEnumValues(field, result, (AlvovexCutterType)result.Value, new Enum[] { AlvovexCutterType.None, AlvovexCutterType.Default }));
+            return new PropertyButton((sender, e) => ChooseEnumValues(field, result, (AlvovexCutterType)result.Value, new Enum[] { AlvovexCutterType.IDP, AlvovexCutterType.RTAI }));
         }
 
         private PropertyButton CreatePropertyButtonChooseValue(string header, DomainFieldAttribute field, PropertyButton result, string name, List<NameValue<string, string>> values, bool option)

@@ -12,7 +12,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView {
     using ValnoRa.Base;
     using ValnoRa.Base.ComponentModel;
     using ValnoRa.Base.IO;
-    using ValnoRa.Base.Lang;
+    using static ValnoRa.Base.Lang;
     using ValnoRa.Base.Utils;
     using ValnoRa.DiLand.Library.Domain;
     using ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen;
@@ -39,7 +39,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView {
 
         private readonly IDomainFieldsController domainFieldsController;
 
-        private readonly ValnoRa.DiLand.OrderCreation.Navigation.LocManager locManager;
+        private readonly ValnoRa.ZenmeNix.OrderCreation.Navigation.LocManager locManager;
 
         private bool hasProtectedParameters;
 
@@ -50,10 +50,6 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView {
         private string initialFields;
 
         private bool isUnlocked;
-
-        internal WrapPanel ButtonsContainer;
-
-        internal ContentControl Container;
 
         public EditObjectPropertiesProcessView() {
             this.InitializeComponent();

@@ -1,12 +1,10 @@
 using ValnoRa.Base;
 using ValnoRa.Base.ComponentModel;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
-using ValnoRa.DiLand.Interfaces.Orders;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Controls;
 using ValnoRa.DiLand.OrderCreation.Navigation;
-using ValnoRa.DiLand.OrderCreation.Printing;
 using ValnoRa.DiLand.WebReferences;
 using ValnoRa.DiLand.WindowsApp;
 using System;

@@ -65,7 +65,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             // checked first, so it wins if both are somehow checked.
             if (CoinMechanismCheckBox.IsChecked.Value)
             {
-                settings["CoinDeviceType"] = ECoinDeviceType.CoinMechanism;
+                settings["CoinDeviceType"] = ECoinDeviceType.CoinAcceptor;
             }
             else if (CoinChangerCheckBox.IsChecked.Value)
             {
@@ -73,7 +73,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             }
             else
             {
-                settings["CoinDeviceType"] = ECoinDeviceType.NoCoins;
+                settings["CoinDeviceType"] = ECoinDeviceType.None;
             }
 
             kis.ApplyOnMachine(settings); 
@@ -149,7 +149,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             ECoinDeviceType configuredDeviceType = kis.GetCoinDeviceType();
             // Any other configured type leaves both boxes unchecked, which Confirm saves as
             // NoCoins.
-            if (configuredDeviceType == ECoinDeviceType.CoinMechanism)
+            if (configuredDeviceType == ECoinDeviceType.CoinAcceptor)
             {
                 CoinMechanismCheckBox.IsChecked = true;
             }

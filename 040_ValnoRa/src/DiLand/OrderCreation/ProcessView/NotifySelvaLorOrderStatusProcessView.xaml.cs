@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
 using ValnoRa.Base.Commanding;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Controls;
 using ValnoRa.DiLand.OrderCreation.Navigation;
@@ -209,7 +209,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                             {
                                 // No home shipping method means the customer collects the order,
                                 // so it is shown in the produced grid.
-                                orderInfo.ShippingMethodType = ShippingMethodType.Pickup;
+                                orderInfo.ShippingMethodType = ShippingMethodType.StorePickup;
                             }
 
 
@@ -223,8 +223,8 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 
 
             // Sorted by Number as text, so "10" comes before "9".
-            this.gridProduced.ItemsSource = orderInfos.Where(x => x.ShippingMethodType == ShippingMethodType.Pickup).OrderBy(x => x.Number).ToList();
-            this.gridShipped.ItemsSource = orderInfos.Where(x => x.ShippingMethodType == ShippingMethodType.Shipping).OrderBy(x => x.Number).ToList();
+            this.gridProduced.ItemsSource = orderInfos.Where(x => x.ShippingMethodType == ShippingMethodType.StorePickup).OrderBy(x => x.Number).ToList();
+            this.gridShipped.ItemsSource = orderInfos.Where(x => x.ShippingMethodType == ShippingMethodType.ShipToCustomer).OrderBy(x => x.Number).ToList();
         }
 
 

@@ -29,7 +29,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
         /// <summary>
         /// Each tab edits the product's visibility on the given price list for one photo source.
         /// </summary>
-        public ProductPriceListProcessView(Product product, PriceList priceList, LocManager locManager)
+        public ProductPriceListProcessView(Product product, PriceList priceList, ValnoRa.ZenmeNix.OrderCreation.Navigation.LocManager locManager)
             : this()
         {
             this.product = product;
@@ -38,12 +38,12 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             // photos, plus photos from home when SelvaLor is enabled.
             if (DiLandApp.Core.SystemSettings.IsAlviVik)
             {
-                this.AddPage(locManager.GetString("S_Config_ProductPriceList_EndUserPhotos"), PhotoSource.EndUser);
+                this.AddPage(locManager.GetString("S_Config_ProductPriceList_EndUserPhotos"), PhotoSource.EndUserPhotos);
             }
             else
             {
-                this.AddPage(locManager.GetString("S_Config_ProductPriceList_EndUserPhotos"), PhotoSource.EndUser);
-                this.AddPage(locManager.GetString("S_Config_ProductPriceList_EventsPhotos"), PhotoSource.Order);
+                this.AddPage(locManager.GetString("S_Config_ProductPriceList_EndUserPhotos"), PhotoSource.EndUserPhotos);
+                this.AddPage(locManager.GetString("S_Config_ProductPriceList_EventsPhotos"), PhotoSource.EventsPhotos);
                 if (DomainHelper.IsSelvaLorEnabled())
                 {
                     // Only the tab header changes between these branches. Both use the

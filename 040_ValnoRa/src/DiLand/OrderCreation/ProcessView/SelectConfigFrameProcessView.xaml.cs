@@ -142,13 +142,13 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             // A null or empty result means no files were picked, so nothing is imported.
             if (res != null && res.Count > 0)
             {
-                this.ExecuteJobEx(
-                    new ImportProductFramesJob(
+                ExecuteJobWindow.ExecuteJobEx(this, 
+                    new ImportProductFramesExJob(
                         res.Select(x => new FileInfoEx(x)).ToList(), acat));
                 // The imported frames are committed before PrepareProductFramesJob runs, so that
                 // job works on the saved frames.
                 aucat.CommitChanges();
-                this.ExecuteJobEx(
+                ExecuteJobWindow.ExecuteJobEx(this, 
                    new PrepareProductFramesJob());
                 // The filter is dropped so newly imported frames are listed even if the caller's
                 // predicate would reject them. It stays dropped for later refreshes too.
@@ -170,12 +170,12 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             // A null result means no folder was picked, so nothing is imported.
             if (res != null)
             {
-                this.ExecuteJobEx(
-                    new ImportProductFramesJob(
+                ExecuteJobWindow.ExecuteJobEx(this, 
+                    new ImportProductFramesExJob(
                         res.FullName, acat, false));
                 // The same commit-then-prepare order as the file import applies here.
                 aucat.CommitChanges();
-                this.ExecuteJobEx(
+                ExecuteJobWindow.ExecuteJobEx(this, 
                    new PrepareProductFramesJob());
                 this.acceptFrame = null;
                 this.UpdateData();

@@ -9,12 +9,11 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media.Effects;
 using Microsoft.Win32;
 using System.Windows.Interop;
-using ValnoRa.Base.Xml;
 using ValnoRa.Base.IO;
 using System.Windows.Threading;
 using ValnoRa.DiLand.OrderCreation.Controls;
 
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Interfaces;
 
 namespace ValnoRa.DiLand.OrderCreation.ProcessView

@@ -75,7 +75,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             {
                 // The preview is decoded again, to fit 500x500, each time this property is read.
                 // Nothing caches it.
-                get { return ImagingUtils.OpenResizedBitmapSource(FullPath, new System.Windows.Size(500, 500), ImageDecodeResizeMode.FullResolution); }
+                get { return ImagingUtils.OpenResizedBitmapSource(FullPath, new System.Windows.Size(500, 500), ImageDecodeResizeMode.Inner); }
             }
         }
     }

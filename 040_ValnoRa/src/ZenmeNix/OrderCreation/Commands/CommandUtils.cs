@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Input;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Commands
+namespace ValnoRa.DiLand.OrderCreation.Commands
 {
     public static class CommandUtils
     {

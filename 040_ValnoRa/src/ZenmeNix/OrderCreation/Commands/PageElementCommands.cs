@@ -1,6 +1,6 @@
 using System.Windows.Input;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Commands
+namespace ValnoRa.DiLand.OrderCreation.Commands
 {
     /// <summary>
     /// Commands only identify the action. Whatever handles them must bind CommandBindings on an

@@ -8,23 +8,22 @@ using System.Windows.Media;
 using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.Base.Commanding;
-using ValnoRa.Base.Email;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Jobs;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
-using ValnoRa.ZenmeNix.Library;
-using ValnoRa.ZenmeNix.Library.Components;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.Library.Jobs;
-using ValnoRa.ZenmeNix.OrderCreation.Helpers;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewTasks;
-using ValnoRa.ZenmeNix.WindowsApp;
-using ValnoRa.ZenmeNix.WindowsApp.Components;
-using ValnoRa.ZenmeNix.WindowsApp.Windows;
+using ValnoRa.DiLand.Library;
+using ValnoRa.DiLand.Library.Components;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Jobs;
+using ValnoRa.DiLand.OrderCreation.Helpers;
+using ValnoRa.DiLand.OrderCreation.Navigation;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
+using ValnoRa.DiLand.WindowsApp;
+using ValnoRa.DiLand.WindowsApp.Components;
+using ValnoRa.DiLand.WindowsApp.Windows;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Controls
+namespace ValnoRa.DiLand.OrderCreation.Controls
 {
     public partial class DryLabSingleOrderControl
     {
@@ -48,12 +47,12 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Controls
 
             // Editing is offered only for selvalor orders in studios with the feature enabled.
             // Otherwise the button stays collapsed as declared in XAML.
-            if (order.IsFromSelvaLor && DomainHelper.IsStudio && ZenmeNixApp.Core.Features.IsFeatureSupportedByImplementationDate("2021-03"))
+            if (order.IsFromSelvaLor && DomainHelper.IsStudio && DiLandApp.Core.Features.IsFeatureSupportedByImplementationDate("2021-03"))
             {
                 EditOrderButton.Visibility = Visibility.Visible;
             }
 
-            if (ZenmeNixApp.Core.SystemSettings.IsBramerenLab)
+            if (DiLandApp.Core.SystemSettings.IsBramerenLab)
             {
                 PrintOrderEnvelopeButton.Visibility = Visibility.Collapsed;
             }
@@ -203,7 +202,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Controls
 
         private void EditOrder()
         {
-            if (ZenmeNixApp.Core.SystemSettings.IsBramerenLab)
+            if (DiLandApp.Core.SystemSettings.IsBramerenLab)
             {
                 this.StartNewTask("S_Views_DryLab_EditOrder", new OpenOrderViewTask(order.Oid));
                 return;
@@ -244,7 +243,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Controls
 
         private void PrintOrderEnvelope()
         {
-            ZenmeNixApp.Core.PrintOrderEnvelope(order, true);
+            DiLandApp.Core.PrintOrderEnvelope(order, true);
         }
 
         private void ProcessOrder()
@@ -317,7 +316,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Controls
                         viewManager.UnitOfWork.CommitChanges();
                         order.RefreshDryLabStatus(true);
                         visibleMultiProcessControlPerOrderLine.Values.ForEach(x => x.UpdatePrintersPanelStatus());
-                        ZenmeNixApp.Core.Server.WakeUpOrderProcessor();
+                        DiLandApp.Core.Server.WakeUpOrderProcessor();
                         PrinterQueue.Instance.WakeUp();
                     });
         }
@@ -431,7 +430,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Controls
                         // The inline multi-process control is created only on DS labs. Because of
                         // that, visibleMultiProcessControlPerOrderLine is empty elsewhere, and the
                         // selected-printer paths in ProcessOrder and the line click never apply.
-                        if (ZenmeNixApp.Core.SystemSettings.IsDSLab)
+                        if (DiLandApp.Core.SystemSettings.IsDSLab)
                         {
                             DryLabOrderLineMultiProcessControl visibleMultiProcessControl = new DryLabOrderLineMultiProcessControl(orderLine);
                             visibleMultiProcessControl.ProductNameTextBlock.Visibility = Visibility.Collapsed;
@@ -568,7 +567,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Controls
                 viewManager.UnitOfWork.CommitChanges();
                 order.RefreshDryLabStatus(true);
                 visibleMultiProcessControlPerOrderLine.Values.ForEach(x => x.UpdatePrintersPanelStatus());
-                ZenmeNixApp.Core.Server.WakeUpOrderProcessor();
+                DiLandApp.Core.Server.WakeUpOrderProcessor();
                 PrinterQueue.Instance.WakeUp();
             }
         }

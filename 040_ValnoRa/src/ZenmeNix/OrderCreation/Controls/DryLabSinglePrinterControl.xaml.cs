@@ -9,15 +9,14 @@ using System.Windows.Input;
 using System.Windows.Media;
 using DevExpress.Xpo;
 using ValnoRa.Base.Commanding;
-using ValnoRa.Base.Threading;
 using ValnoRa.Base.Utils;
-using ValnoRa.ZenmeNix.Library.Components;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.Library.Components;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.OrderCreation.Navigation;
+using ValnoRa.DiLand.WindowsApp;
 using System.Threading;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Controls
+namespace ValnoRa.DiLand.OrderCreation.Controls
 {
   public partial class DryLabSinglePrinterControl : System.Windows.Controls.UserControl
   {
@@ -55,7 +54,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Controls
       DragLeave += WhenDragLeave;
       PrintingContainer.PreviewMouseDown += WhenPreviewMouseDown;
       // The colour profile button appears only when the feature is enabled.
-      ChangeProfileContainer.Visibility = ZenmeNixApp.Core.Features.ChangePrinterQueuePrinterColorProfile ? Visibility.Visible : Visibility.Collapsed;
+      ChangeProfileContainer.Visibility = DiLandApp.Core.Features.ChangePrinterQueuePrinterColorProfile ? Visibility.Visible : Visibility.Collapsed;
     }
 
     /// <summary>
@@ -150,7 +149,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Controls
     {
       // Shown only when batch printing is supported, the product family flag is set and the
       // printer's manufacturer matches exactly.
-      if (!ZenmeNixApp.Core.Settings.SupportsBatchPrinting)
+      if (!DiLandApp.Core.Settings.SupportsBatchPrinting)
       {
         return Visibility.Collapsed;
       }
@@ -161,7 +160,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Controls
         return Visibility.Collapsed;
       }
 
-      if (!ZenmeNixApp.Core.SystemSettings.IsIxvonoPrintToolFamilyProduct)
+      if (!DiLandApp.Core.SystemSettings.IsIxvonoPrintToolFamilyProduct)
       {
         return Visibility.Collapsed;
       }
@@ -358,7 +357,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Controls
       }
       catch (Exception e)
       {
-        ZenmeNixApp.Core.Logger.Error(e);
+        DiLandApp.Core.Logger.Error(e);
       }
     }
 
@@ -374,7 +373,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Controls
       // An existing file of the same name in the profiles directory is reused without copying;
       // otherwise the chosen file is copied under a unique name. Only the file name is stored on
       // the printer.
-      var destinationFile = ZenmeNixRepository.Current.ColorProfilesDirectory.GetExistingOrUniqueChildFile(colorProfileFile);
+      var destinationFile = DiLandRepository.Current.ColorProfilesDirectory.GetExistingOrUniqueChildFile(colorProfileFile);
 
       if (!destinationFile.Exists)
       {
@@ -384,7 +383,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Controls
       printer.SetColorProfile(destinationFile.Name);
 
       // Rebuilds the printer registry so the new profile is seen by the rest of the application.
-      ZenmeNixApp.Core.RefreshPrinterQueuePrinterRegistry();
+      DiLandApp.Core.RefreshPrinterQueuePrinterRegistry();
     }
 
     private void WhenChangeNumberOfPrintsPerJobButtonClick(object sender, RoutedEventArgs e)

@@ -1,10 +1,8 @@
-using ValnoRa.ZenmeNix.Flexy.Shared;
 using System.Windows.Controls;
 using ValnoRa.Base.Commanding;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation;
-using ValnoRa.Base.DigitalSignage.Instrumentation;
+using ValnoRa.DiLand.OrderCreation.Navigation;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Controls
+namespace ValnoRa.DiLand.OrderCreation.Controls
 {
     /// <summary>
     /// Interaction logic for LanrenexOrderSummaryConfirmationControl.xaml

@@ -1,9 +1,8 @@
 using System.Windows.Controls;
 using ValnoRa.Base.Commanding;
-using ValnoRa.Base.Measures;
 using System.Windows;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Controls
+namespace ValnoRa.DiLand.OrderCreation.Controls
 {
     public class OrderPageControl : Control
     {

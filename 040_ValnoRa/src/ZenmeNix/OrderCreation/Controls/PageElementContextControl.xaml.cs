@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using ValnoRa.Base.Utils;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Controls
+namespace ValnoRa.DiLand.OrderCreation.Controls
 {
     /// <summary>
     /// Interaction logic for PageElementContextControl.xaml

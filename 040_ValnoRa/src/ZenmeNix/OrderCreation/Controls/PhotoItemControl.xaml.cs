@@ -1,9 +1,8 @@
-using ValnoRa.ZenmeNix.Flexy.Container;
 using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Input;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Controls
+namespace ValnoRa.DiLand.OrderCreation.Controls
 {
     public class PhotoItemControl : Control
     {

@@ -7,10 +7,10 @@ using System.Windows.Data;
 using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.Base.Controls;
-using ValnoRa.Base.Lang;
-using ValnoRa.ZenmeNix.OrderCreation.Misc;
+using static ValnoRa.Base.Lang;
+using ValnoRa.DiLand.OrderCreation.Misc;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Controls
+namespace ValnoRa.DiLand.OrderCreation.Controls
 {
     public class StatsViewControl : ViewControl
     {

@@ -1,8 +1,8 @@
 using System.Windows.Media;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Helpers {
+namespace ValnoRa.DiLand.OrderCreation.Helpers {
   /// <summary>
   /// Presents one biometric photo check as a pass, warning or failure with an icon and a localized
   /// property name.

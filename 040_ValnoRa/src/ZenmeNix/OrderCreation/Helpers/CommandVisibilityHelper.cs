@@ -1,18 +1,18 @@
 using System;
 using System.Linq;
 using ValnoRa.Base;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.ZenmeNix;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Lannelix;
-using ValnoRa.ZenmeNix.Library.Domain.Products;
-using ValnoRa.ZenmeNix.Library.PrinterDrivers.FujiDE100;
-using ValnoRa.ZenmeNix.WindowsApp;
-using ValnoRa.ZenmeNix.WindowsApp.ZenmeNixApp;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.DiLand;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.Lannelix;
+using ValnoRa.DiLand.Library.Domain.Products;
+using ValnoRa.DiLand.Library.PrinterDrivers.FujiDE100;
+using ValnoRa.DiLand.WindowsApp;
+using static ValnoRa.DiLand.WindowsApp.DiLandApp;
 using DevExpress.Xpo;
 using System.IO;
 using ValnoRa.Base.IO;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Helpers {
+namespace ValnoRa.DiLand.OrderCreation.Helpers {
   /// <summary>
   /// Decides whether an admin menu command is shown for the installed features and settings.
   /// </summary>
@@ -63,13 +63,13 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Helpers {
           return true;
 
         case "ResetANTSFNPLicense":
-          return Core.Settings.ANTSService == ANTSService.Fnp;
+          return Core.Settings.ANTSService == ANTSService.FNP;
 
         case "OpenFujiFrontierDE100Tool":
           return DomainHelper.AnyPrinterDriver<FujiDE100PrinterDriver>();
 
         case "TestZenmeNixStudioConnection":
-          return DomainHelper.AnyOutputProfile<ZenmeNixOutputProfile>();
+          return DomainHelper.AnyOutputProfile<DiLandOutputProfile>();
 
         case "SetUpSolnovex":
           // The command appears only when a Solnovex.txt marker file sits in the application base
@@ -135,7 +135,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Helpers {
           return Core.Settings.IsSolnovexConfigured;
 
         case "ZenmeNixWebOrders":
-          return Core.Settings.IsZenmeNixWebProcessConfirmationEnabled;
+          return Core.Settings.IsDiLandWebProcessConfirmationEnabled;
 
         case "LannelixTransferOrders":
           using (var session = new Session()) {

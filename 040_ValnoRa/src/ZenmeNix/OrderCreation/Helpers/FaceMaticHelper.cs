@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Helpers
+namespace ValnoRa.DiLand.OrderCreation.Helpers
 {
     internal static class FaceMaticHelper
     {

@@ -4,14 +4,14 @@ using System.Linq;
 using System.Windows.Controls;
 using ValnoRa.Base;
 using ValnoRa.Base.Imaging;
-using ValnoRa.ZenmeNix.OrderCreation.MediaLoading;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.WindowsApp.ZenmeNixApp;
+using ValnoRa.DiLand.OrderCreation.MediaLoading;
+using ValnoRa.DiLand.Library.Domain;
+using static ValnoRa.DiLand.WindowsApp.DiLandApp;
 using AForge.Video.DirectShow;
 using DevExpress.Xpo;
 using ValnoRa.Base.IO;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Helpers {
+namespace ValnoRa.DiLand.OrderCreation.Helpers {
   public static class Helper {
     /// <summary>
     /// Returns the first camera whose name contains "rear", ignoring case, otherwise the first
@@ -46,7 +46,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Helpers {
       if (useMinimumFileLength) {
         minLength = Core.Settings.MinimumFileSizeInKB * 1024;
       }
-      return new DrariNooryMediaGroupAcceptor(ImageExtensionHelper.GetExtensions(Core.Settings.ShowRawFiles, Core.Settings.ShowPdfFiles), minLength);
+      return new DrariNooryMediaGroupAcceptor(ImageExtensionHelper.GetExtensions(Core.Settings.ShowRawFiles, Core.Settings.ShowPdfFiles).ToArray(), minLength);
     }
 
     /// <summary>

@@ -1,5 +1,5 @@
 using ValnoRa.Base.IO;
-using ValnoRa.ZenmeNix.Library.Domain;
+using ValnoRa.DiLand.Library.Domain;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -8,7 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Helpers
+namespace ValnoRa.DiLand.OrderCreation.Helpers
 {
     public static class StripeHelper
     {

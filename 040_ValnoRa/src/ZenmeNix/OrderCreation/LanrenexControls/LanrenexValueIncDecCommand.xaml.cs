@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.LanrenexControls
+namespace ValnoRa.DiLand.OrderCreation.LanrenexControls
 {
     /// <summary>
     /// Interaction logic for LanrenexValueIncDecCommand.xaml

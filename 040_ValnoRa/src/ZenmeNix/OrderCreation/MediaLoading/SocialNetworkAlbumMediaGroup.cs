@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.OrderCreation.Controls;
-using ValnoRa.ZenmeNix.SocialNetworks;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.OrderCreation.Controls;
+using ValnoRa.DiLand.SocialNetworks;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.MediaLoading
+namespace ValnoRa.DiLand.OrderCreation.MediaLoading
 {
   /// <summary>
   /// Group for one album; its items are built lazily when enumerated, loading the album's children

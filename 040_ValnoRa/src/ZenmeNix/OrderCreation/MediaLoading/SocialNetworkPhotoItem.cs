@@ -4,13 +4,12 @@ using ValnoRa.Base;
 using ValnoRa.Base.Components;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.WindowsApp.ImageProcessing;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.OrderCreation.Controls;
-using ValnoRa.ZenmeNix.OrderCreation.Libraries;
-using ValnoRa.ZenmeNix.SocialNetworks;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.OrderCreation.Controls;
+using ValnoRa.DiLand.OrderCreation.Libraries;
+using ValnoRa.DiLand.SocialNetworks;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.MediaLoading
+namespace ValnoRa.DiLand.OrderCreation.MediaLoading
 {
   /// <summary>
   /// Photo from an online album, downloaded into the order's folders under a new random file name,

@@ -5,13 +5,13 @@ using ValnoRa.Base;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.WindowsApp;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.OrderCreation.Controls;
-using ValnoRa.ZenmeNix.OrderCreation.Libraries;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.OrderCreation.Controls;
+using ValnoRa.DiLand.OrderCreation.Libraries;
 using DateTime = System.DateTime;
 using Path = System.IO.Path;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.MediaLoading
+namespace ValnoRa.DiLand.OrderCreation.MediaLoading
 {
   /// <summary>
   /// Picture on a WIA camera or scanner, saved locally under a random JPEG name before use.

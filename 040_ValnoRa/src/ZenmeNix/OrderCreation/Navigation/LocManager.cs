@@ -8,8 +8,8 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation
 	using ValnoRa.Base.IO;
 	using ValnoRa.Base.Logging;
 	using ValnoRa.Base.Utils;
-	using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Ixvono;
-	using ValnoRa.ZenmeNix.WindowsApp;
+	using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono;
+	using ValnoRa.DiLand.WindowsApp;
 
 	/// <summary>
 	/// Gestisce il binding per un linguaggio specifico
@@ -24,8 +24,8 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation
 
 		public LocManager()
 		{
-			var administratorLanguage = ZenmeNixApp.Core.Settings.AdministratorLanguage;
-			var selLanguage = ZenmeNixApp.Core.SystemSettings.GetProps().GetProperty("Languages", administratorLanguage, administratorLanguage);
+			var administratorLanguage = DiLandApp.Core.Settings.AdministratorLanguage;
+			var selLanguage = DiLandApp.Core.SystemSettings.GetProps().GetProperty("Languages", administratorLanguage, administratorLanguage);
 			this.SelectLanguage(selLanguage);
 		}
 
@@ -80,7 +80,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation
 					// becomes a line break.
 					str = str.Replace("\\n", Environment.NewLine);
 
-					if (ZenmeNixApp.Core.SystemSettings.IsGalvorio && stringId.StartsWith("S_") && !stringId.StartsWith("S_Galvorio_Names"))
+					if (DiLandApp.Core.SystemSettings.IsGalvorio && stringId.StartsWith("S_") && !stringId.StartsWith("S_Galvorio_Names"))
 					{
 						return str.ToLowerInvariant();
 					}
@@ -160,9 +160,9 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation
 
 				var fileName = language + ".xaml";
 
-				var onlineDirectory = ZenmeNixApp.Core.FileSystemEntries.OnlineXamlLocalizationDirectory;
+				var onlineDirectory = DiLandApp.Core.FileSystemEntries.OnlineXamlLocalizationDirectory;
 				var onlineFile = onlineDirectory.GetChildFile(fileName);
-				var builtInFile = ZenmeNixApp.Core.FileSystemEntries.XamlLocalizationDirectory.GetChildFile(fileName);
+				var builtInFile = DiLandApp.Core.FileSystemEntries.XamlLocalizationDirectory.GetChildFile(fileName);
 
 				// An online file replaces the built-in file completely; the two are not merged.
 				if (onlineFile.Exists)
@@ -171,7 +171,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation
 				}
 				else
 				{
-					this.AddLanguageFromXamlExternalFile(language, ZenmeNixApp.Core.FileSystemEntries.XamlLocalizationDirectory, dictionary);
+					this.AddLanguageFromXamlExternalFile(language, DiLandApp.Core.FileSystemEntries.XamlLocalizationDirectory, dictionary);
 				}
 
 				// Spreadsheet values are written after the XAML ones, so they replace the same
@@ -190,7 +190,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation
 		{
 			try
 			{
-				var excelFile = ZenmeNixApp.Core.FileSystemEntries.ExcelLocalizationDirectory.GetChildFile(language + ".xlsx");
+				var excelFile = DiLandApp.Core.FileSystemEntries.ExcelLocalizationDirectory.GetChildFile(language + ".xlsx");
 				if (!excelFile.Exists) return;
 
 				var ds = ExcelUtils.GetDataSet(excelFile.FullName);

@@ -1,6 +1,6 @@
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation
+namespace ValnoRa.DiLand.OrderCreation.Navigation
 {
-	using ValnoRa.ZenmeNix.OrderCreation.MediaLoading;
+	using ValnoRa.DiLand.OrderCreation.MediaLoading;
 
 	/// <summary>
 	/// Holds the view state of a media grid: layout, filter, selected item and scroll offset.

@@ -9,12 +9,12 @@ using System.Windows.Shapes;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.Commanding;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.Imaging;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation;
+using ValnoRa.DiLand.OrderCreation.Navigation;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.ProcessView
+namespace ValnoRa.DiLand.OrderCreation.ProcessView
 {
     /// <summary>
     /// View model for one image file in the folder; wraps the path and whether the acceptance check
@@ -60,7 +60,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.ProcessView
             {
                 try
                 {
-                    return ImagingUtils.OpenResizedBitmapSource(this.FullName, new Size(200, 200), ImageDecodeResizeMode.BestFit);
+                    return ImagingUtils.OpenResizedBitmapSource(this.FullName, new Size(200, 200), ImageDecodeResizeMode.Inner);
                 }
                 catch
                 {

@@ -7,9 +7,9 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.WindowsApp;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.WindowsApp;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.ProcessView
+namespace ValnoRa.DiLand.OrderCreation.ProcessView
 {
     /// <summary>
     /// Interaction logic for SelectFontFamilyViewProcess.xaml
@@ -51,7 +51,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.ProcessView
                 {
                     // A failing font is logged and skipped so one bad family does not stop the
                     // list from filling.
-                    ZenmeNixApp.Core.Logger.Error("SelectFontFamilyViewProcess", ex);
+                    DiLandApp.Core.Logger.Error("SelectFontFamilyViewProcess", ex);
                 }
 
             }

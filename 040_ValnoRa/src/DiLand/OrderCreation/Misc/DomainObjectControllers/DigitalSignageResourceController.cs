@@ -4,7 +4,6 @@ using DevExpress.Xpo;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Navigation;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
-using ValnoRa.DiLand.OrderCreation.ProcessActions;
 using ValnoRa.DiLand.OrderCreation.ProcessView;
 using ValnoRa.DiLand.WindowsApp;
 

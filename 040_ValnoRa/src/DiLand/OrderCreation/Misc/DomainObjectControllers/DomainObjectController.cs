@@ -3,14 +3,9 @@ using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Utils;
-using ValnoRa.DiLand.OrderCreation.Navigation.Items;
-using ValnoRa.DiLand.OrderCreation.Navigation.Navigator;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
-using ValnoRa.DiLand.WindowsApp.Services;
 using ValnoRa.DiLand.OrderCreation.ProcessView;
-using ValnoRa.DiLand.Library.Utils.WhiteLabel;
 using DevExpress.Xpo.DB;
-using ValnoRa.DiLand.OrderCreation.Navigation.Dialogs;
 
 namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers
 {

@@ -20,6 +20,11 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers
         {
         }
 
+        public DomainObjectCreableType(string name, Type type, int? groupPosition = null)
+            : this(name, session => (DomainObject)Activator.CreateInstance(type, session), groupPosition)
+        {
+        }
+
         /// <summary>
         /// The name comes from CreableTypeAttribute when present, otherwise from the type name. The
         /// type needs a public constructor taking a Session, or creation fails at run time.

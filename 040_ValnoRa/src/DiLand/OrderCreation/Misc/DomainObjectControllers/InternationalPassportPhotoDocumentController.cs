@@ -7,7 +7,6 @@ using ValnoRa.Base;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Navigation;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
-using ValnoRa.DiLand.OrderCreation.ProcessActions;
 using ValnoRa.DiLand.OrderCreation.ProcessView;
 using ValnoRa.DiLand.WindowsApp;
 
@@ -78,7 +77,7 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers
 					  // object.
 					  var uow = new UnitOfWork();
 					  var settings = Settings.GetSettings(uow);
-					  List<string> countries = DomainHelper.GetInternationalPassportCountries(DiLandApp.Core.FileSystemEntries.PassportPhotosFile.FullName);
+					  List<string> countries = DomainHelper.GetInternationalPassportPhotos(DiLandApp.Core.FileSystemEntries.PassportPhotosFile.FullName).Select(x => x.EnglishName).ToList();
 					  List<NameValue<string, string>> itemsSourceList = new List<NameValue<string, string>>();
 					  foreach (var country in countries)
 						  itemsSourceList.Add(new NameValue<string, string>(country, country));

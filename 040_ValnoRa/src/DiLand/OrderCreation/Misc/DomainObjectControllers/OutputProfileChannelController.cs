@@ -8,7 +8,6 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers
     using ValnoRa.Base.IO;
     using ValnoRa.Base.Utils;
     using ValnoRa.DiLand.Library.Domain;
-    using ValnoRa.DiLand.Library.Domain.Core;
     using ValnoRa.DiLand.Library.Domain.OutputProfiles.WindowsPrinter;
     using ValnoRa.DiLand.Library.Utils;
     using ValnoRa.DiLand.WindowsApp;
@@ -81,7 +80,7 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers
                     var channel = x as OutputProfileChannel;
                     if (channel != null)
                     {
-                        if (channel.PaperMediaType != PaperMediaType.Undefined)
+                        if (channel.PaperMediaType != PaperMediaType.Normal)
                             return false;
                     }
                     return true;
@@ -119,7 +118,7 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers
             // Without a printer name no print dialog can be opened, so null is returned.
             if (String.IsNullOrEmpty(windowsPrinter.PrinterName)) return null;
 
-            var dlgPrint = PrintingUtils.CreatePrintDialog(windowsPrinter.PrinterName);
+            var dlgPrint = PrintingUtils.CreatePrintDialog(windowsPrinter.PrinterName, null);
             // If the dialog is cancelled, no channel is created and null is returned.
             if (dlgPrint.ShowDialog() == true)
             {

@@ -7,7 +7,7 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers
 	using System.Windows.Ink;
 	using System.Windows.Media.Animation;
 
-	using ValnoRa.Base.Lang;
+	using static ValnoRa.Base.Lang;
 	using ValnoRa.DiLand.Library.Domain;
     using ProcessView;
     using ValnoRa.DiLand.OrderCreation.Misc.PresentationControllers;

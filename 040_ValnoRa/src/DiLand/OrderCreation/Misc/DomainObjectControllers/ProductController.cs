@@ -8,19 +8,13 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers {
     using DevExpress.Data.Filtering;
     using DevExpress.Xpo;
     using ValnoRa.Base;
-    using ValnoRa.Base.Lang;
+    using static ValnoRa.Base.Lang;
     using ValnoRa.Base.Configuration;
     using ValnoRa.Base.IO;
-    using ValnoRa.Base.Xpf.Controls.ColorControl;
-    using ValnoRa.Base.Xpf.Controls.FileSelector;
-    using ValnoRa.Base.Xpf.Controls.FormattedText;
     using ValnoRa.Base.WindowsApp.Navigation;
     using ValnoRa.Base.WindowsApp;
-    using ValnoRa.Base.WindowsApp.Verification;
-    using ValnoRa.Base.Xpf.Extensions;
     using ValnoRa.DiLand.Library.Domain;
     using ValnoRa.DiLand.Library.Jobs;
-    using ValnoRa.DiLand.Library.Jobs.JobObjects;
     using ValnoRa.DiLand.Library.Utils;
     using ValnoRa.DiLand.Library.Domain.Products;
     using ValnoRa.DiLand.Library.Domain.OutputProfiles.Alvovex;
@@ -28,12 +22,10 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers {
     using ValnoRa.DiLand.WindowsApp;
     using ValnoRa.DiLand.OrderCreation.ProcessView;
     using ValnoRa.DiLand.OrderCreation.Misc.PresentationControllers;
-    using ValnoRa.DiLand.OrderCreation.Misc.PresentationVisualizations;
     using ValnoRa.DiLand.OrderCreation.Navigation;
     using ValnoRa.DiLand.OrderCreation.Navigation.Views;
     using ValnoRa.DiLand.Library.Domain.OutputProfiles.ServicePhoto;
     using System.Windows.Controls.Primitives;
-    using LocManager = ValnoRa.Base.Lang.LocManager;
 
     public class ProductController : DomainObjectController<Product> {
         public override bool CanDuplicateObjects {
@@ -83,7 +75,7 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers {
             if (!DiLandApp.Core.Features.SupportsPaperMediaTypes) {
                 items = items.Where(x => {
                     Product p = x as Product;
-                    if (p != null && p.PaperMediaType != PaperMediaType.None) return false;
+                    if (p != null && p.PaperMediaType != PaperMediaType.Normal) return false;
                     return true;
                 }).ToList();
             }
@@ -101,7 +93,7 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers {
                 return toolbarActions;
             }
 
-            ValnoRa.DiLand.OrderCreation.Navigation.LocManager locManager = NavigationUtils.GetViewNavigator<OrderViewState>(owner).ViewState.LocManager;
+            ValnoRa.ZenmeNix.OrderCreation.Navigation.LocManager locManager = NavigationUtils.GetViewNavigator<OrderViewState>(owner).ViewState.LocManager;
 
             Product editedProduct = (Product)obj;
             Settings settings = Settings.GetSettings(editedProduct.Session);
@@ -283,7 +275,7 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers {
 
             if (editedProduct.SupportsGadgetProductPage) {
                 toolbarActions.Add(new EditObjectPropertiesAction("S_Config_Products_GadgetPages", (x) => {
-                    EditDomainObjectsView content = new EditDomainObjectsView(new GadgetProductPageController(editedProduct, GadgetProductPageType.GadgetProductPage), editedProduct.UnitOfWork);
+                    EditDomainObjectsView content = new EditDomainObjectsView(new GadgetProductPageController(editedProduct, GadgetProductPageType.Edit), editedProduct.UnitOfWork);
                     ViewUtils.OpenDialog(owner, "S_Config_Products_GadgetPages", content, delegate { });
                 }));
             }

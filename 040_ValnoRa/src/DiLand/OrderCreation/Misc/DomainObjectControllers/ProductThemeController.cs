@@ -7,7 +7,6 @@ using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Misc.PresentationControllers;
 using ValnoRa.DiLand.OrderCreation.Navigation;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
-using ValnoRa.DiLand.OrderCreation.ProcessActions;
 using ValnoRa.DiLand.OrderCreation.ProcessView;
 using ValnoRa.DiLand.WindowsApp;
 

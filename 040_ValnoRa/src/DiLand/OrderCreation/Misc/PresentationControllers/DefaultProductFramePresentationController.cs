@@ -53,7 +53,7 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.PresentationControllers
             {
                 using (UnitOfWork uow = new UnitOfWork())
                 {
-                    ExecuteJobWindow.ExecuteJobEx(owner, new ImportProductFramesJob(sourcePath.FullName, GetDefaultCategory(uow), true), true);
+                    ExecuteJobWindow.ExecuteJobEx(owner, new ImportProductFramesExJob(sourcePath.FullName, GetDefaultCategory(uow).Oid, true), true);
                     uow.CommitChanges();
                 }
             }

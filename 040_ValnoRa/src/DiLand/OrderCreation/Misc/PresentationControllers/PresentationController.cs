@@ -2,14 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Controls;
 using ValnoRa.Base.Utils;
-using ValnoRa.Base.WindowsApp.Framework.Controls;
 using ValnoRa.DiLand.Library.Domain;
 using System.ComponentModel;
-using ValnoRa.DiLand.Library.Utils.Services;
 using ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers;
 using System.Windows;
-using ValnoRa.DiLand.WindowsApp.Services;
-using ValnoRa.DiLand.OrderCreation.Navigation.Items;
 using System.Windows.Input;
 using DevExpress.Xpo;
 using DevExpress.Data.Filtering;
@@ -94,7 +90,7 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.PresentationControllers
 			} else if (item is ProductTheme) {
 				return new ProductThemeController ();
 			} else if (item is ProductPageLayout) {
-				return new ProductPageLayoutController ();
+				return new DomainObjectController<ProductPageLayout> ();
 			} else if (item is ProductImageBackground) {
 				return new ProductImageBackgroundController ();
 			} else if (item is ProductColorBackground) {
@@ -114,7 +110,7 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.PresentationControllers
 			} else if (item is ItemProduct) {
 				return new DomainObjectController<ItemProduct> ();
 			} else if (item is Product3dMaterial) {
-				return new Product3dMaterialController ();
+				return new DomainObjectController<Product3dMaterial> ();
 			} else if (item is Product3dColor) {
 				return new DomainObjectController<Product3dColor> ();
 			} else if (item is ShippingMethod) {
@@ -142,7 +138,7 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.PresentationControllers
 		protected virtual void OnUpdateDataRequired ()
 		{
 			// Raised asynchronously, so handlers do not run inside the current UI call.
-			UpdateDataRequired.InvokeAsync (this, EventArgs.Empty);
+			DelegateUtils.InvokeAsync(UpdateDataRequired, this, EventArgs.Empty);
 		}
 
 		/// <summary>

@@ -54,7 +54,7 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.PresentationControllers
             DirectoryInfoEx sourcePath = DialogUtils.SelectDirectory("ImportFrames");
             if (sourcePath != null)
             {
-                ExecuteJobWindow.ExecuteJobEx(owner, new ImportProductFramesJob(sourcePath.FullName, category, true));
+                ExecuteJobWindow.ExecuteJobEx(owner, new ImportProductFramesExJob(sourcePath.FullName, category.Oid, true));
             }
         }
     }

@@ -70,7 +70,7 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.PresentationControllers {
 			var productInfos = DomainHelper.GetAllProducts(session);
 			var items = new Dictionary<string, TreeViewItem>();
 			var products = productInfos.Select(x => new {
-				OutputProfileName = x.DefaultOutputProfileChannel.GetDisplaySourceNameOrOutputProfile() ?? x.DefaultOutputProfileName,
+				OutputProfileName = x.DefaultOutputProfileChannel.GetDisplaySourceNameOrOutputProfile(false) ?? x.DefaultOutputProfileName,
 				ProductTypeName = x.CreableTypeName,
 				Name = x.NameInCentimetersOrInches,
 				Product = x

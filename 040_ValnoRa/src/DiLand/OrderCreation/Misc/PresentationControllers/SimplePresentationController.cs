@@ -1,5 +1,5 @@
 using System;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Library.Domain;
 using DevExpress.Xpo;
 

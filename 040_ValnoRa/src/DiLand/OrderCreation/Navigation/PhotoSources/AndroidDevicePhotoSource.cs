@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
-using ValnoRa.DiLand.OrderCreation.Controls.MediaItemPanels;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources

@@ -1,8 +1,7 @@
 using System.Collections.Generic;
-using ValnoRa.DiLand.OrderCreation.Controls.MediaItemPanels;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
+using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.Base.IO;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources

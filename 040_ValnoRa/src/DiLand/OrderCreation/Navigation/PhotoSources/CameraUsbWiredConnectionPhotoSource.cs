@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ValnoRa.DiLand.OrderCreation.Controls.MediaItemPanels;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 using ValnoRa.Base.IO;
 

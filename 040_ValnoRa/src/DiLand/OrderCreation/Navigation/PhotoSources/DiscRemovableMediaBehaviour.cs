@@ -2,9 +2,8 @@ using System.Collections.Generic;
 using System.IO;
 using ValnoRa.Base.IO;
 using ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
+using ValnoRa.DiLand.WindowsApp;
 using DiscReaderModel = ValnoRa.DiLand.WindowsApp.DiscReaderModel;
-using ValnoRa.DiLand.WindowsApp.KIS;
 using System.Windows.Media.Imaging;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources
@@ -45,9 +44,9 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources
         {
             switch (DiLandApp.Core.Settings.DiscReaderModel)
             {
-                case DiscReaderModel.Vertical:
+                case DiscReaderModel.VerticalSlotIn:
                     return GetImageHelper.GetImage("Backgrounds", "SlotInVerticalDisc.png", false);
-                case DiscReaderModel.Horizontal:
+                case DiscReaderModel.HorizontalSlotIn:
                     return GetImageHelper.GetImage("Backgrounds", "SlotInHorizontalDisc.png", false);
                 default:
                     return GetImageHelper.GetImage("Backgrounds", "Disc.png", false);
@@ -58,9 +57,9 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources
         {
             switch (DiLandApp.Core.Settings.DiscReaderModel)
             {
-                case DiscReaderModel.Vertical:
+                case DiscReaderModel.VerticalSlotIn:
                     return GetImageHelper.GetImage("Backgrounds", "SlotInVerticalDiscIn.png", false);
-                case DiscReaderModel.Horizontal:
+                case DiscReaderModel.HorizontalSlotIn:
                     return GetImageHelper.GetImage("Backgrounds", "SlotInHorizontalDiscIn.png", false);
                 default:
                     return GetImageHelper.GetImage("Backgrounds", "DiscIn.png", false);
@@ -80,9 +79,9 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources
         {
             switch (DiLandApp.Core.Settings.DiscReaderModel)
             {
-                case DiscReaderModel.Vertical:
+                case DiscReaderModel.VerticalSlotIn:
                     return GetImageHelper.GetImage("Backgrounds", "SlotInVerticalDiscOut.png", false);
-                case DiscReaderModel.Horizontal:
+                case DiscReaderModel.HorizontalSlotIn:
                     return GetImageHelper.GetImage("Backgrounds", "SlotInHorizontalDiscOut.png", false);
                 default:
                     return GetImageHelper.GetImage("Backgrounds", "DiscOut.png", false);

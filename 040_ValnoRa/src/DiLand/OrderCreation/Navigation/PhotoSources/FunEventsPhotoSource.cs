@@ -23,7 +23,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources
 
     public override DomainPhotoSource? GetPhotoSource()
     {
-      return DomainPhotoSource.FromEvent;
+      return DomainPhotoSource.EventsPhotos;
     }
 
     public override PhotoSourceMode GetPhotoSourceMode()

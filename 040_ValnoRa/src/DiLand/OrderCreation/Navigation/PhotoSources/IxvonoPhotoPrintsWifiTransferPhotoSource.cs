@@ -4,13 +4,11 @@ using System.Linq;
 using ValnoRa.Base;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Threading;
 using ValnoRa.Base.Utils;
-using ValnoRa.DiLand.OrderCreation.Controls.MediaItemPanels;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
+using ValnoRa.DiLand.WindowsApp;
 using ThoughtWorks.QRCode.Codec;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources

@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Parsers;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
+using ValnoRa.DiLand.WindowsApp;
 using System.Xml.Linq;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources

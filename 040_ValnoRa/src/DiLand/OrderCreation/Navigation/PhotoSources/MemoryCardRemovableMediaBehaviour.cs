@@ -85,16 +85,16 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources
             // The reader image follows the configured card reader model.
             switch (DiLandApp.Core.Settings.CardReaderModel)
             {
-                case CardReaderModel.AtechXM1U: return GetImageHelper.GetImage(ApplicationImageFolder.Backgrounds, "AtechXM-5U.png");
-                case CardReaderModel.AtechDR7: return GetImageHelper.GetImage(ApplicationImageFolder.Backgrounds, "AtechDR-7.png");
-                case CardReaderModel.AtechEX3U: return GetImageHelper.GetImage(ApplicationImageFolder.Backgrounds, "AtechEX-3U.png");
-                case CardReaderModel.ImageDevice1: return GetImageHelper.GetImage(ApplicationImageFolder.Backgrounds, "ImageDevice.png");
-                case CardReaderModel.Generic1: return GetImageHelper.GetImage(ApplicationImageFolder.Backgrounds, "Generic 1.png");
-                case CardReaderModel.Generic2: return GetImageHelper.GetImage(ApplicationImageFolder.Backgrounds, "Generic 2.png");
-                case CardReaderModel.AtechEXS3: return GetImageHelper.GetImage(ApplicationImageFolder.Backgrounds, "AtechEX-S3.png");
-                case CardReaderModel.AtechEXS3C: return GetImageHelper.GetImage(ApplicationImageFolder.Backgrounds, "AtechEX-S3C.png");
+                case CardReaderModel.AtechXm5u: return GetImageHelper.GetImage("Backgrounds", "AtechXM-5U.png");
+                case CardReaderModel.AtechDr7: return GetImageHelper.GetImage("Backgrounds", "AtechDR-7.png");
+                case CardReaderModel.AtechEx3u: return GetImageHelper.GetImage("Backgrounds", "AtechEX-3U.png");
+                case CardReaderModel.ImageDevice: return GetImageHelper.GetImage("Backgrounds", "ImageDevice.png");
+                case CardReaderModel.Generic1: return GetImageHelper.GetImage("Backgrounds", "Generic 1.png");
+                case CardReaderModel.Generic2: return GetImageHelper.GetImage("Backgrounds", "Generic 2.png");
+                case CardReaderModel.AtechExS3: return GetImageHelper.GetImage("Backgrounds", "AtechEX-S3.png");
+                case CardReaderModel.AtechExS3C: return GetImageHelper.GetImage("Backgrounds", "AtechEX-S3C.png");
                 // Unlisted models, including any added later, show the default reader image.
-                default: return GetImageHelper.GetImage(ApplicationImageFolder.Backgrounds, "AtechXM-35U.png");
+                default: return GetImageHelper.GetImage("Backgrounds", "AtechXM-35U.png");
             }
         }
 
@@ -106,7 +106,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources
         /// </returns>
         public override BitmapSource GetInsertionOverlayImage()
         {
-            return GetImageHelper.GetImage(ApplicationImageFolder.Backgrounds, "MemoryCardIn.png");
+            return GetImageHelper.GetImage("Backgrounds", "MemoryCardIn.png");
         }
 
         /// <summary>
@@ -117,7 +117,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources
         /// </returns>
         public override BitmapSource GetRemotionOverlayImage()
         {
-            return GetImageHelper.GetImage(ApplicationImageFolder.Backgrounds, "MemoryCardOut.png");
+            return GetImageHelper.GetImage("Backgrounds", "MemoryCardOut.png");
         }
 
         /// <summary>

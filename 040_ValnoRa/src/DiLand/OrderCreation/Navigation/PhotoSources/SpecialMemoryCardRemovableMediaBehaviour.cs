@@ -1,4 +1,3 @@
-using ValnoRa.Base.DriveInformation;
 using ValnoRa.Base.IO;
 using System;
 using System.Collections.Generic;
@@ -7,11 +6,9 @@ using System.IO;
 using ValnoRa.DiLand.WindowsApp;
 
 using ValnoRa.Base.Utils;
-using ValnoRa.Base.Extensions;
 using System.Xml.Linq;
 using System.Collections;
 using System.Windows;
-using ValnoRa.Base.Windows.Media.Imaging;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources
 {

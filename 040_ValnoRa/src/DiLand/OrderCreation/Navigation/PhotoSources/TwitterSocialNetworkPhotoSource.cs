@@ -1,4 +1,4 @@
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 using ValnoRa.DiLand.SocialNetworks;
 using ValnoRa.DiLand.WindowsApp;

@@ -1,4 +1,3 @@
-using ValnoRa.Base.DriveInformation;
 using ValnoRa.Base.IO;
 using System;
 using System.Collections.Generic;
@@ -7,7 +6,6 @@ using ValnoRa.DiLand.WindowsApp;
 
 using ValnoRa.Base.Utils;
 using System.Windows.Media.Imaging;
-using ValnoRa.Base.Extensions;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources
 {
@@ -40,11 +38,11 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources
 			// uses the generic picture.
 			switch (model)
 			{
-				case WindowsApp.CardReaderModel.AtechBr7:
+				case WindowsApp.CardReaderModel.AtechDr7:
 					return GetImageHelper.GetImage("Backgrounds", "AtechDR-7Usb.png");
-				case WindowsApp.CardReaderModel.AtechCs202s:
+				case WindowsApp.CardReaderModel.AtechExS3:
 					return GetImageHelper.GetImage("Backgrounds", "AtechEX-S3Usb.png");
-				case WindowsApp.CardReaderModel.AtechCs203s:
+				case WindowsApp.CardReaderModel.AtechExS3C:
 					return GetImageHelper.GetImage("Backgrounds", "AtechEX-S3CUsb.png");
 				default:
 					return GetImageHelper.GetImage("Backgrounds", "Usb.png");

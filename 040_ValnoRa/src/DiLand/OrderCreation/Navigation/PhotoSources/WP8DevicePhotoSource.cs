@@ -1,8 +1,6 @@
 using ValnoRa.Base;
-using ValnoRa.Base.Extensions;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Lang;
-using ValnoRa.Base.Media;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Controls;

@@ -4,9 +4,8 @@ using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.DiLand.OrderCreation.Controls;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Configuration;
-using ValnoRa.Base.Wpf.Extensions;
 using ValnoRa.Base;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
-using ValnoRa.Base.Media;
-using ValnoRa.Base.Extensions;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources
 {

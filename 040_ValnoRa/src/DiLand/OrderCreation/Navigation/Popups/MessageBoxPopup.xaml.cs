@@ -6,12 +6,12 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Popups
 {
     public partial class MessageBoxPopup
     {
-        private readonly LocManager locManager;
+        private readonly ValnoRa.ZenmeNix.OrderCreation.Navigation.LocManager locManager;
         public MessageBoxPopup()
         {
             InitializeComponent();
         }
-        public MessageBoxPopup(string message, MessageBoxButton button, LocManager locManager)
+        public MessageBoxPopup(string message, MessageBoxButton button, ValnoRa.ZenmeNix.OrderCreation.Navigation.LocManager locManager)
             : this()
         {
             MessageTextBlock.Text = locManager.GetString(message);

@@ -5,20 +5,15 @@ using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using System.Linq;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Logging;
 using DevExpress.Xpo;
-using ValnoRa.DiLand.Library.BarcodeScanning;
 using ValnoRa.Base.Utils;
-using ValnoRa.WebReferences.DiLandValidation;
-using ValnoRa.DiLand.Library.Exceptions;
 using ValnoRa.Base;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.OrderCreation.Helpers;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.Base.IO;
-using Elvozo.Common.EventManager3D;
-using DevExpress.Xpf.LayoutControl;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

@@ -26,13 +26,13 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             // No selected photo means no cover: the step does nothing rather than fail.
             if (first == null)
                 return;
-            if (viewState.Product.CoverPhotoStrategy == CoverPhotoStrategy.None)
+            if (viewState.Product.CoverPhotoStrategy == CoverPhotoStrategy.MoveToFirstPosition)
             {
                 // With no crop strategy the chosen photo itself is marked as the cover by giving
                 // it position -1.
                 first.Position = -1;
             }
-            else if (viewState.Product.CoverPhotoStrategy == CoverPhotoStrategy.CropFullCover)
+            else if (viewState.Product.CoverPhotoStrategy == CoverPhotoStrategy.CloneAndMoveToFirstPosition)
             {
                 // Any earlier cover clone is deselected and unmarked first, so that going through
                 // this step twice leaves only one cover photo.

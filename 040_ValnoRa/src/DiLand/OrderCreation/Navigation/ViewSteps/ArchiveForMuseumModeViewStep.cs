@@ -19,7 +19,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 
             // Runs only in museum mode, when the order has a short user id and its export
             // directory already exists; the directory is never created here.
-            return (DiLandApp.Core.Settings.KioskMode == KioskMode.MuseumMode) && (StringUtils.HasContent(orderViewState.Order.MuseumModeShortUserId) && orderViewState.Order.MuseumModeExportOrderDirectory.Exists);
+            return (DiLandApp.Core.Settings.KioskMode == KioskMode.Museum) && (StringUtils.HasContent(orderViewState.Order.MuseumModeShortUserId) && orderViewState.Order.MuseumModeExportOrderDirectory.Exists);
         }
 
         protected override void OnExecute()
@@ -76,7 +76,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             System.Xml.Linq.XElement linesXml = new System.Xml.Linq.XElement("Lines");
             foreach (OrderLine line in order.Lines)
             {
-                System.Xml.Linq.XElement lineXml = line.GetExpNode(new List<ValnoRa.DiLand.Library.Jobs.ExportDataJobFileInfo>());
+                System.Xml.Linq.XElement lineXml = line.GetExpNode(new List<ValnoRa.DiLand.Library.Jobs.ExportDataJobFileInfo>(), false);
                 if (line.OutputProfileChannel is ValnoRa.DiLand.Library.Domain.OutputProfiles.DiLand.DiLandOutputProfileChannel)
                 {
                     var diLandChannel = (ValnoRa.DiLand.Library.Domain.OutputProfiles.DiLand.DiLandOutputProfileChannel)line.OutputProfileChannel;
@@ -148,7 +148,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 
             // Attributes from the order's own export node only fill gaps; names already set above
             // keep their values.
-            foreach (var attr in order.GetExpNode(new System.Collections.Generic.List<ValnoRa.DiLand.Library.Jobs.ExportDataJobFileInfo>()).Attributes())
+            foreach (var attr in order.GetExpNode(new System.Collections.Generic.List<ValnoRa.DiLand.Library.Jobs.ExportDataJobFileInfo>(), false).Attributes())
             {
                 if (orderXml.Attribute(attr.Name.ToString()) == null)
                 {
@@ -171,7 +171,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 
             // Payment is always added but stays empty unless the order was confirmed by credit
             // card.
-            if (this.ViewNavigator.ViewState.GetOrderConfirmationMode() == OrderConfirmationMode.CreditCardPayment)
+            if (this.ViewNavigator.ViewState.GetOrderConfirmationMode() == OrderConfirmationMode.ByCreditCard)
             {
                 paymentNotification.Add(new System.Xml.Linq.XAttribute("PaidByCreditCard", this.ViewNavigator.ViewState.PaidByCreditCard));
                 paymentNotification.Add(new System.Xml.Linq.XAttribute("StripePaymentType", this.ViewNavigator.ViewState.StripePaymentType));

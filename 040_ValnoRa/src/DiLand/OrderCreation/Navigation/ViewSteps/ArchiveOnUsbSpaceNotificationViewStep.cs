@@ -4,7 +4,7 @@ using ValnoRa.DiLand.Library.Jobs;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.Base;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

@@ -1,7 +1,7 @@
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

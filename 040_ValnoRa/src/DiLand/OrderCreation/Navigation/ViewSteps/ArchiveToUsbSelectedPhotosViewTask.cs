@@ -3,8 +3,8 @@ using System.Text;
 using ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
-using ValnoRa.Base.Lang;
+using static ValnoRa.DiLand.WindowsApp.DiLandApp;
+using static ValnoRa.Base.Lang;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
@@ -30,7 +30,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             add(new UpdatePreviousPhotoSourceSessionsViewStep());
             // The product price is read from settings when the steps are built, not when this step
             // executes.
-            add(new CreateBurnOrderLinesViewStep(LocManager.GetString("S_Buttons_ArchiveToUsbSelectedPhotos"), Settings.GetSettings(ViewState.UnitOfWork).ArchiveToUsbSelectedPhotosProductPrice));
+            add(new CreateBurnOrderLinesViewStep(LocManager.GetString("S_Buttons_ArchiveToUsbSelectedPhotos"), Library.Domain.Settings.GetSettings(ViewState.UnitOfWork).ArchiveToUsbSelectedPhotosProductPrice));
             add(new OrderSummaryViewStep(false));
             add(new EndUserInformationViewStep(true, true));
 

@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using ValnoRa.DiLand.OrderCreation.Navigation;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.Base;
 using System.Diagnostics.Contracts;

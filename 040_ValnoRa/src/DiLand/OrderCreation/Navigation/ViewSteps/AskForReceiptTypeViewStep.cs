@@ -3,7 +3,7 @@ using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using System;
 using System.Windows;
 using ValnoRa.Base.Utils;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.WindowsApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps

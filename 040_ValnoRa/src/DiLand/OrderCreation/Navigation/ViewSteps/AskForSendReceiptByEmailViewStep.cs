@@ -2,9 +2,8 @@ using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using System.Collections.Generic;
 using System;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using System.Windows;
-using ValnoRa.Base.WindowsApp.Controls;
 using ValnoRa.Base.Utils;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps

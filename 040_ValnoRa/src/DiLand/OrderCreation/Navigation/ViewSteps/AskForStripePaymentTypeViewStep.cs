@@ -41,10 +41,10 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 
         protected override bool Display()
         {
-            if (ViewNavigator.ViewState.GetOrderConfirmationMode() == OrderConfirmationMode.OfflinePaymentTypes || UseCreditCard())
+            if (ViewNavigator.ViewState.GetOrderConfirmationMode() == OrderConfirmationMode.ByCreditCard || UseCreditCard())
             {
                 var creditCardPaymentTypes = DiLandApp.Core.Settings.GetCreditCardPaymentTypes().ToList();
-                if (creditCardPaymentTypes.Contains(CreditCardPaymentType.StripeOnline))
+                if (creditCardPaymentTypes.Contains(CreditCardPaymentType.Stripe))
                 {
                     // Cash is counted only when the setting is on, even though expired updates add
                     // a cash option. With every setting off, the step stays hidden.
@@ -90,7 +90,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 
             //From SelvaLor
             var homePaymentMethodOnlineAndSelvaLor =// From SelvaLor POs  
-                orderViewState.Order.IsFromSelvaLor && orderViewState.Order.HomePaymentMethod == HomePaymentMethod.OnlineStore;
+                orderViewState.Order.IsFromSelvaLor && orderViewState.Order.HomePaymentMethod == HomePaymentMethod.CreditCard;
 
             if (DiLandApp.Core.SystemSettings.IsSLServer && DiLandApp.Core.Settings.SLServerSupportsCreditCard)
             {                

@@ -5,7 +5,7 @@ using ValnoRa.DiLand.WebReferences;
 using ValnoRa.DiLand.WebReferences.ActivationServiceProxy;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.DiLand.WindowsApp.Helpers;
-using ValnoRa.DiLand.WindowsApp.Navigation.ViewSteps;
+using ValnoRa.DiLand.WindowsApp.Utils;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
@@ -32,6 +32,15 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             if (DiLandApp.Core.IsBioLicensed) return false;
 
             return true;
+        }
+
+        /// <summary>
+        /// True when this step would run while a hardware key is connected: the end user is then
+        /// asked first.
+        /// </summary>
+        internal static bool ShouldAutoActivateBioLicenseBecauseHardwareKey(OrderViewState state)
+        {
+            return HardwareKeyUtils.IsHardwareKeyConnected() && new AutoActivateBioLicenseViewStep().Display();
         }
 
         protected override void OnExecute()

@@ -1,7 +1,6 @@
 using ValnoRa.Base.Jobs;
 using ValnoRa.DiLand.Library.Jobs;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.WindowsApp.Navigation.ViewSteps;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

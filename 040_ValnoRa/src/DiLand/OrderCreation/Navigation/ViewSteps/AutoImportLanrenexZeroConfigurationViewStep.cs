@@ -5,7 +5,6 @@ using ValnoRa.Base.Jobs;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Jobs;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.WindowsApp.Navigation.ViewSteps;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
@@ -23,7 +22,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             }
 
             /* Se la dbz è già stata importata non la si importa più */
-            if (Settings.GetSettings().LanrenexZeroConfigurationStatus != LanrenexZeroConfigurationStatus.NotImported) return false;
+            if (Settings.GetSettings().LanrenexZeroConfigurationStatus != LanrenexZeroConfigurationStatus.Unverified) return false;
 
             // The step shows only when the folder exists, even if it is empty.
             var observablePreviewDirectory = GetLanrenexZeroConfigDir();

@@ -2,7 +2,6 @@ using ValnoRa.Base.IO;
 using ValnoRa.Base.Jobs;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Jobs;
-using ValnoRa.DiLand.WindowsApp.Navigation.ViewSteps;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

@@ -1,10 +1,8 @@
 using ValnoRa.Base.Jobs;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.Library.Domain.Helpers;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.DiLand;
 using ValnoRa.DiLand.Library.Jobs;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.WindowsApp.Navigation.ViewSteps;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
@@ -17,7 +15,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
         protected override bool Display()
         {
             // Skipped whenever a DiLand output profile exists, as for QuickBook themes.
-            if (DomainHelper.ExistsOutputProfile<DiLandOutputProfile>()) return false;
+            if (DomainHelper.AnyOutputProfile<DiLandOutputProfile>()) return false;
 
             var directory = DiLandApp.Core.FileSystemEntries.AutoImportSingleSidePhotoCardThemesDirectory;
             return directory.GetFiles("*").Count > 0 || directory.GetDirectories("*").Count > 0;

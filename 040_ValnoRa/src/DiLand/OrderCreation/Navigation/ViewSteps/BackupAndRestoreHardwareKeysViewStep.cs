@@ -2,9 +2,9 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using ValnoRa.Base;
+using ValnoRa.Base.Logging;
 using ValnoRa.Base.IO;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.WindowsApp.Navigation.ViewSteps;
 using ValnoRa.DiLand.WindowsApp.Utils;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using ValnoRa.Base.IO;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.WindowsApp.Navigation.ViewSteps;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

@@ -1,7 +1,6 @@
 using DevExpress.Xpo;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.WindowsApp.Packages;
 using System;
 using System.Linq;
 using System.Threading;

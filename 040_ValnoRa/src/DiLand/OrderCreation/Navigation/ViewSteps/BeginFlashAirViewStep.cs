@@ -1,7 +1,7 @@
 using ValnoRa.Base.Logging;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
+using ValnoRa.DiLand.WindowsApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

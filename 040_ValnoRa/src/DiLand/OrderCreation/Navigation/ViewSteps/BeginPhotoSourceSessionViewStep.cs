@@ -4,15 +4,11 @@ using System.Linq;
 using System.Text;
 using DevExpress.Xpo;
 using ValnoRa.Base;
-using ValnoRa.Base.Wpf.Media;
-using ValnoRa.Base.Wpf.Windows;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.WindowsApp.Media.Enhance;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
-using ValnoRa.Base.Extensions;
 using ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps

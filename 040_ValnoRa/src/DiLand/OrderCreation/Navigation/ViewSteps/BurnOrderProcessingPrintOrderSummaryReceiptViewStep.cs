@@ -5,8 +5,8 @@ using ValnoRa.Base.IO;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
 using ValnoRa.DiLand.Library.Domain;
 using DevExpress.Xpo;
-using ValnoRa.Base.Lang;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
+using static ValnoRa.Base.Lang;
+using static ValnoRa.DiLand.WindowsApp.DiLandApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

@@ -5,8 +5,7 @@ using ValnoRa.Base.IO;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
 using ValnoRa.DiLand.Library.Domain;
 using DevExpress.Xpo;
-using ValnoRa.Base.Lang;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
+using static ValnoRa.Base.Lang;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

@@ -38,7 +38,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
                 if (discDirectories.Count == 1)
                 {
                     var discDirectoryInfo = discDirectories.Single();
-                    this.singleDiscRequiredSpace = discDirectoryInfo.GetLength(FileSystemLengthUnit.Megabyte);
+                    this.singleDiscRequiredSpace = discDirectoryInfo.GetLength(FileSystemLengthUnit.MegaBytes);
 
                     // Over 700 MB sets the count to 1, which still uses the one-disc message
                     // showing the size.

@@ -4,7 +4,6 @@ using System.Windows.Media.Imaging;
 using ValnoRa.Base.Jobs;
 using ValnoRa.Base.IO;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
 using ValnoRa.DiLand.Library.Jobs;
 using System.IO;
 

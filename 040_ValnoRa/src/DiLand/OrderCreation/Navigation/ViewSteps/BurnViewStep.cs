@@ -3,7 +3,6 @@ using ValnoRa.Base.Jobs;
 using ValnoRa.Base.IO;
 using ValnoRa.DiLand.Library.Jobs;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using ValnoRa.Base;
-using ValnoRa.DiLand.Library.Domain.ViewState;
 using ValnoRa.DiLand.WindowsApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Media.Imaging;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.WindowsApp.Navigation.ViewSteps;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using System.Collections.Generic;
 

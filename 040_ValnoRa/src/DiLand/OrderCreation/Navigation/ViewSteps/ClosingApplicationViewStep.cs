@@ -1,4 +1,3 @@
-using ValnoRa.Base.Navigation.ViewSteps;
 using ValnoRa.DiLand.WindowsApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps

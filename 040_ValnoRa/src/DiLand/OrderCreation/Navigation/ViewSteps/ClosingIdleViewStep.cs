@@ -1,8 +1,6 @@
 using ValnoRa.Base;
 using ValnoRa.Base.Utils;
-using ValnoRa.DiLand.Library.Controllers;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.OrderCreation.UI;
 using ValnoRa.DiLand.WindowsApp;
 using System;
 using System.Windows.Threading;

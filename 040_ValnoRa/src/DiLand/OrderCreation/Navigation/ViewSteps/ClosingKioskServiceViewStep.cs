@@ -1,14 +1,11 @@
 using DevExpress.Xpo;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.WindowsApp;
 using ValnoRa.Base.Workers;
-using ValnoRa.DiLand.Library.Controllers;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Jobs;
-using ValnoRa.DiLand.Library.Objects;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
-using ValnoRa.DiLand.OrderCreation.UI;
 using ValnoRa.DiLand.WindowsApp;
 using System;
 using System.Windows;

@@ -4,9 +4,7 @@ using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.Base.Jobs;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.WindowsApp.RetailPrintings.Jobs;
 using DevExpress.Xpo;
-using ValnoRa.DiLand.Library.Utilities;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

@@ -1,6 +1,4 @@
 using ValnoRa.Base;
-using ValnoRa.Base.Extensions;
-using ValnoRa.Base.HardwareComm.Printing.PrintedContents;
 using ValnoRa.Base.IO;
 using ValnoRa.DiLand.Library.Components;
 using ValnoRa.DiLand.Library.Domain;

@@ -1,6 +1,5 @@
 using System.Windows;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.WindowsApp.Navigation.ViewSteps;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps

@@ -2,7 +2,6 @@ using System.Windows;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.DiLand.WindowsApp.Licensing;
-using ValnoRa.DiLand.WindowsApp.Navigation.ViewSteps;
 using ValnoRa.DiLand.WindowsApp.Utils;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 

@@ -1,5 +1,4 @@
 using ValnoRa.Base;
-using ValnoRa.DiLand.OrderCreation.UI;
 using ValnoRa.DiLand.WindowsApp;
 using System;
 using System.Linq;
@@ -28,7 +27,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
         {
             // Administrators get the full control panel menu; everyone else gets the operator
             // menu.
-            if (ViewNavigator.ViewState.LoggedOperator == ValnoRa.DiLand.Library.Domain.OperatorType.Administrator)
+            if (ViewNavigator.ViewState.LoggedOperator == OperatorKind.Administrator)
             {
                 AddOptionsFromMenu(add, "DiLandKioskControlPanelMenu");
             }

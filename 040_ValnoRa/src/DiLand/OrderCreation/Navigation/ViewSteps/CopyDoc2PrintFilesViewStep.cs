@@ -1,4 +1,3 @@
-using ValnoRa.Base.HardwareComm.Printing.PrintedContents;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;

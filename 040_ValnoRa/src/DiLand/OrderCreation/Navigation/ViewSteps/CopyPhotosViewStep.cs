@@ -11,15 +11,12 @@ using ValnoRa.Base.WindowsApp;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Jobs;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.Library.Printing;
 
-using EasyImageService;
 using ValnoRa.Base.IO;
 using System.Windows.Media.Imaging;
 using System.Windows;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 
 

@@ -8,11 +8,9 @@ using ValnoRa.Base.Workers;
 using ValnoRa.Base.WindowsApp;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Jobs;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 
-using EasyImageService;
 using System.Windows.Media.Imaging;
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

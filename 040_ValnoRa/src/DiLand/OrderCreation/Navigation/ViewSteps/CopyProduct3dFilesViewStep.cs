@@ -1,6 +1,5 @@
 using System.Linq;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

@@ -6,7 +6,6 @@ using ValnoRa.Base.IO;
 using ValnoRa.Base.Jobs;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
 using ValnoRa.DiLand.Library.Jobs;
 using ValnoRa.Base;
 

@@ -1,5 +1,4 @@
 using ValnoRa.Base.Collections;
-using ValnoRa.Base.HardwareComm.Printing.PrintedContents;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Helpers;

@@ -149,7 +149,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 
                     // Pages are created after the line is filled with images and attached to the
                     // order.
-                    newGenericProduct.CreatePages(newOrderLine, 1);
+                    newGenericProduct.CreatePages(newOrderLine, 1, null, Library.Jobs.CompositionPreparationMode.Auto);
 
                     // If the channel is unavailable the order is still saved, but not processed.
                     if (newOutputProfileChannel.IsAvailable())

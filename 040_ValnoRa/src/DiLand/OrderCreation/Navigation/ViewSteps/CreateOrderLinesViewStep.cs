@@ -3,11 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using DevExpress.Xpo;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.Products;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
-using ValnoRa.DiLand.OrderCreation.MediaLoading.PhotoLoaderWidgets;
 using ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using ValnoRa.DiLand.WindowsApp;
@@ -247,7 +246,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
                 // ArchiveType 1, 2 and 3 each add one fixed line; any other value adds none.
                 if (viewState.ArchiveType == 1) {
                     var orderLine = new OrderLine(uow) {
-                        SpecialType = OrderLineSpecialType.PassportPhotoOnUsb,
+                        SpecialType = OrderLineSpecialType.ArchiveOnUsb,
                         Price = settings.ArchiveOnUsbPrice,
                         UnitPrice = settings.ArchiveOnUsbPrice,
                         Description = LocManager.GetString("S_Texts_ArchiveOnUsb"),
@@ -258,7 +257,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
                 }
                 else if (viewState.ArchiveType == 2) {
                     var orderLine = new OrderLine(uow) {
-                        SpecialType = OrderLineSpecialType.PassportPhotoOnDisc,
+                        SpecialType = OrderLineSpecialType.ArchiveOnDisc,
                         Price = settings.ArchiveOnDiscPrice,
                         UnitPrice = settings.ArchiveOnDiscPrice,
                         Description = LocManager.GetString("S_Texts_ArchiveOnDisc"),
@@ -270,7 +269,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
                 else if (viewState.ArchiveType == 3) {
                     var price = viewState.Order.GetArchivePassportOnUsbTotalPrice();
                     var orderLine = new OrderLine(uow) {
-                        SpecialType = OrderLineSpecialType.ArchivePassportOnUsb,
+                        SpecialType = OrderLineSpecialType.ArchivePassportPhotosOnUsb,
                         Price = price,
                         UnitPrice = price,
                         Description = LocManager.GetString("S_Texts_ArchivePassportPhotosOnUsb"),
@@ -313,7 +312,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
                 if (viewState.Order.UKePassport) {
                     var price = settings.UKePassportPrice;
                     var orderLine = new OrderLine(uow) {
-                        SpecialType = OrderLineSpecialType.UkrainianPassport,
+                        SpecialType = OrderLineSpecialType.UKePassport,
                         Price = price,
                         UnitPrice = price,
                         Description = LocManager.GetString("S_Texts_UKePassport") + versionsDesc,
@@ -350,7 +349,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
                 // Fee lines and index print product lines are then moved behind all others,
                 // keeping their relative order.
                 foreach (var orderLine in orderLines) {
-                    if (orderLine.SpecialType != OrderLineSpecialType.None) {
+                    if (orderLine.SpecialType != OrderLineSpecialType.Normal) {
                         orderLine.Position = ++position;
                     } else if (orderLine.Product == settings.IndexPrintProduct) {
                         orderLine.Position = ++position;

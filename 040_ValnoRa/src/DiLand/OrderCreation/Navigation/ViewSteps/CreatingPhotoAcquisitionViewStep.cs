@@ -1,4 +1,5 @@
 using ValnoRa.Base.Jobs;
+using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Jobs;
 using ValnoRa.DiLand.WindowsApp;

@@ -2,9 +2,8 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     using ValnoRa.DiLand.Library;
     using ValnoRa.DiLand.Library.Domain;
+    using ValnoRa.ZenmeNix.Flexy;
     using ValnoRa.DiLand.OrderCreation.Navigation.Views;
-    using ValnoRa.DiLand.Flexy;
-    using ValnoRa.DiLand.Interfaces.DocumentPrinters;
     using ValnoRa.DiLand.WindowsApp;
     using System;
     using System.Collections.Generic;
@@ -16,10 +15,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
     using System.IO;
     using ValnoRa.Base.IO;
     using System.Xml.Linq;
-    using ValnoRa.DiLand.WindowsApp.Navigation;
     using System.Windows.Media;
-    using ValnoRa.DiLand.WindowsApp.Messages;
-    using ValnoRa.Base.AppFwk;
 
     internal class FlexyCompositionEditorViewStep : OrderViewStep
     {
@@ -379,7 +375,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
                     // With a random-from-category theme, backgrounds come from every product
                     // background in the theme's category. Otherwise the single product background
                     // is used.
-                    if (viewState.QuickBookTheme != null && viewState.QuickBookTheme.BackgroundMode == QuickBookThemeBackgroundMode.RandomFromCategory)
+                    if (viewState.QuickBookTheme != null && viewState.QuickBookTheme.BackgroundMode == QuickBookThemeBackgroundMode.UseAllBackgrounds)
                     {
                         productBackgrounds.AddRange(viewState.QuickBookTheme.BackgroundPresentationCategory.GetAllChildrenByType<ProductBackground>(false));
                     }

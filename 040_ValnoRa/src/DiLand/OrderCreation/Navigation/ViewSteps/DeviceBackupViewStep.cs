@@ -1,8 +1,7 @@
 using System.Windows;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.WindowsApp.Navigation.ViewSteps;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps

@@ -1,10 +1,7 @@
-using ValnoRa.Base.Navigation.ViewSteps;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
 using ValnoRa.DiLand.OrderCreation.Views;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.WindowsApp.App;
-using ValnoRa.DiLand.WindowsApp.Navigation.ViewSteps;
 using ValnoRa.Base.Utils;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
@@ -31,7 +28,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 
             // Set on every pass, so a change to the unit setting takes effect the next time this
             // step is reached.
-            DomainHelper.ShowNameInInches = DiLandApp.Core.Settings.ProductNameUnitOfMeasure == ProductNameUnitOfMeasure.Inch;
+            DomainHelper.ShowNameInInches = DiLandApp.Core.Settings.ProductNameUnitOfMeasure == ProductNameUnitOfMeasure.Inches;
 
             // Activation checks are allowed only after start-up has reached this point.
             DiLandApp.Core.CanCheckActivation = true;

@@ -1,6 +1,5 @@
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.WindowsApp.Navigation.ViewSteps;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using System.Collections.Generic;
 

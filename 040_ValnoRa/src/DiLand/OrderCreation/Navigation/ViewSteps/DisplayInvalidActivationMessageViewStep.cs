@@ -3,7 +3,6 @@ using System.Linq;
 using ValnoRa.Base;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.Base.WindowsApp.Utils;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using ValnoRa.DiLand.WindowsApp;
 

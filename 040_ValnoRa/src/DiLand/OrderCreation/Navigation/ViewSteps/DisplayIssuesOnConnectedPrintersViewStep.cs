@@ -2,8 +2,6 @@ using ValnoRa.Base;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.WindowsApp.Domain;
-using ValnoRa.DiLand.WindowsApp.UI;
 using System.Windows;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps

@@ -1,5 +1,5 @@
 using System.Windows;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps

@@ -8,13 +8,13 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
   {
     protected override void OnExecute()
     {
-      // With no line key the whole order is cancelled; otherwise only that line is.
+      // With no line key the whole order is trashed; otherwise only that line is.
       if (ViewNavigator.ViewState.OrderLineKey == null)
-        ViewNavigator.ViewState.Order.Status = OrderStatus.Cancelled;
+        ViewNavigator.ViewState.Order.Status = OrderStatus.Trashed;
       else
       {
         var orderLine = ViewNavigator.ViewState.UnitOfWork.GetObjectByKey<OrderLine>(ViewNavigator.ViewState.OrderLineKey);
-        orderLine.Status = OrderLineStatus.Cancelled;
+        orderLine.Status = OrderLineStatus.Trashed;
       }
 
       ViewNavigator.ViewState.UnitOfWork.CommitChanges();

@@ -18,7 +18,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
       // Client orders come from online transfer and carry the customer's details when known.
       if (DiLandApp.Core.SystemSettings.IsVeryHomeClient)
       {
-        v.Order.PhotoSource = PhotoSource.OnlineFileTransfer;
+        v.Order.PhotoSource = PhotoSource.PhotosFromHome;
         if (DiLandApp.Core.AccountAndCustomerInformation != null)
           v.Order.CustomerReplicationId = DiLandApp.Core.AccountAndCustomerInformation.CustomerReplicationId;
         var info = DiLandApp.Core.AccountAndCustomerInformation;

@@ -1,8 +1,6 @@
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     using System.Collections.Generic;
-    using ValnoRa.Base.Validation;
-    using ValnoRa.DiLand.Flexy.Xpo;
     using ValnoRa.DiLand.Library.Domain;
     using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
     using ValnoRa.DiLand.OrderCreation.Navigation.Views;

@@ -18,7 +18,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
         {
             // A fresh controller is created each time the content is built, so no editing state is
             // carried over between activations.
-            return new EditPhotosView(new EditEventPhotosEditPhotosViewController());
+            return new EditPhotosView(new EditEventPhotosEditPhotosViewController(), false);
         }
 
         #endregion

@@ -25,7 +25,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
             var settings = DiLandApp.Core.Settings;
             // In event mode the editor is shown only when event-mode editing is allowed; otherwise
             // the base rules decide.
-            if (settings.KioskMode == KioskMode.EventMode && !settings.EventModeAllowEditPhotos) {
+            if (settings.KioskMode == KioskMode.Event && !settings.EventModeAllowEditPhotos) {
                 return false;
             }
 

@@ -2,9 +2,7 @@ using System;
 using System.Windows;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
-using ValnoRa.DiLand.WindowsApp.Views;
 using ValnoRa.Base.Jobs;
-using ValnoRa.DiLand.WindowsApp.Views.Jobs;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

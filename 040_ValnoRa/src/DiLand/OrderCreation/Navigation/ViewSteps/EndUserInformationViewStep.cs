@@ -1,4 +1,3 @@
-using ValnoRa.Base.Extensions;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using ValnoRa.DiLand.WindowsApp;

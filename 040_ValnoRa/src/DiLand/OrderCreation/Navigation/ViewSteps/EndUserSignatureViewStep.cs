@@ -1,11 +1,8 @@
-using ValnoRa.Base.Lang;
 using ValnoRa.Base.WindowsApp;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.OrderCreation.Config;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using System.Windows;
-using ValnoRa.DiLand.OrderCreation.Validation;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

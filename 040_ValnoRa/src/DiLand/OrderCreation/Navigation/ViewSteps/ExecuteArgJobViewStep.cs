@@ -1,6 +1,5 @@
 using System.Windows;
 using ValnoRa.Base.Jobs;
-using ValnoRa.Base.WindowsApp.Jobs;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

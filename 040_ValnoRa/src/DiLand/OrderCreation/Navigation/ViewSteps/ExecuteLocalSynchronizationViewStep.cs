@@ -3,7 +3,6 @@ using DevExpress.Xpo;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.DiLand;
 using ValnoRa.Base.Jobs;
-using ValnoRa.DiLand.WindowsApp.Views.Jobs;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

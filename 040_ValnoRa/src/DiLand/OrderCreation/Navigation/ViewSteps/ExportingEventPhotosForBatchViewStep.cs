@@ -6,7 +6,6 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
     using ValnoRa.Base.Jobs;
     using ValnoRa.Base.IO;
     using ValnoRa.Base.Logging;
-    using ValnoRa.Base.Validation;
 
     /// <summary>
     /// Step di vista per esportare una selezione di foto evento effettuando le operazioni indicate in

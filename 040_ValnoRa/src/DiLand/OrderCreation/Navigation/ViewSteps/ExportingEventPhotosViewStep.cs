@@ -2,7 +2,6 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     using ValnoRa.Base.Jobs;
     using ValnoRa.Base.Logging;
-    using ValnoRa.Base.Validation;
     using ValnoRa.DiLand.Library.Domain;
     using ValnoRa.DiLand.Library.Jobs;
     using ValnoRa.DiLand.OrderCreation.Navigation.ViewStateParams;

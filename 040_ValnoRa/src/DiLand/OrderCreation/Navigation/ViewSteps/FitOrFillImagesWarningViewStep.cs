@@ -2,12 +2,10 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Media.Imaging;
 
-using ValnoRa.Base.Lang;
 using ValnoRa.Base.WindowsApp;
 using ValnoRa.DiLand.OrderCreation.Controls;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
 using ValnoRa.DiLand.WindowsApp;
 
 

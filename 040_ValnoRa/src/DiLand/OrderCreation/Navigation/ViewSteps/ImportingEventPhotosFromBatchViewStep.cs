@@ -1,7 +1,6 @@
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     using ValnoRa.Base.Jobs;
-    using ValnoRa.Base.Validation;
     using ValnoRa.DiLand.Library.Jobs;
 
     /// <summary>

@@ -2,10 +2,8 @@ using System;
 
 using ValnoRa.Base;
 using ValnoRa.Base.WindowsApp;
-using ValnoRa.Base.Lang;
 using ValnoRa.DiLand.OrderCreation.Controls;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.DiLand.OrderCreation.Helpers;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;

@@ -1,7 +1,7 @@
+using static ValnoRa.Base.Lang;
 using System;
 using System.Windows;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
 using ValnoRa.Base.Logging;
 using ValnoRa.DiLand.Library.Components;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;

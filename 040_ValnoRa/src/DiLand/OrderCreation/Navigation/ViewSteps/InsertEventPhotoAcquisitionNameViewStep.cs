@@ -1,11 +1,9 @@
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     using System.Windows;
-    using ValnoRa.DiLand.Interfaces.Views;
     using ValnoRa.DiLand.Library.Domain;
     using ValnoRa.DiLand.Library.Jobs;
     using ValnoRa.DiLand.OrderCreation.Navigation.Views;
-    using ValnoRa.Base.Validation;
 
     /// <summary>
     /// Step di vista per richiedere il nome di attivazione delle attivazione delle foto evento da acquisire.

@@ -1,6 +1,5 @@
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
-using ValnoRa.Base.Lang;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
@@ -24,7 +23,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             }
 
             var requiresPhotoBookTitle = ViewNavigator.ViewState.Product.RequiresPhotoBookTitle;
-            return requiresPhotoBookTitle == YesNoOptional.Yes || requiresPhotoBookTitle == YesNoOptional.CustomerChoice;
+            return requiresPhotoBookTitle == YesNoOptional.Yes || requiresPhotoBookTitle == YesNoOptional.Optional;
         }
 
         protected override string GetDefaultValue()

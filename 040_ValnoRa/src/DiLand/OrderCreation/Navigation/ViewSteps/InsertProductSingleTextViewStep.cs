@@ -1,6 +1,5 @@
 using System.Windows.Media.Imaging;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
-using ValnoRa.Base.Lang;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

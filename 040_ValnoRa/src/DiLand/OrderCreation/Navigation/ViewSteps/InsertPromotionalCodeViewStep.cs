@@ -20,7 +20,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 
         protected override bool Display()
         {
-            OrderSummary s = OrderSummaryHelper.GetOrderSummary(base.ViewNavigator.ViewState, false);
+            OrderSummaryResult s = OrderSummaryHelper.GetOrderSummary(base.ViewNavigator.ViewState, false);
             return s.GetUsedOutputProfiles().Any(x => x.SupportsPromotionalCodes);
         }
 

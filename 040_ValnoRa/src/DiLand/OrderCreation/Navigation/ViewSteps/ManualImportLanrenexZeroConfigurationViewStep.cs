@@ -1,3 +1,4 @@
+using static ValnoRa.Base.Lang;
 using System;
 using System.IO;
 using System.Threading;
@@ -5,10 +6,8 @@ using System.Windows;
 using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Lang;
 using ValnoRa.Base.WindowsApp;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.Base.WindowsApp.Utils;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Jobs;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
@@ -30,10 +29,10 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 
         protected override bool Display()
         {
-            if (DiLandApp.Core.SystemSettings.ImportLanrenexZeroConfigurationStrategy != ImportLanrenexZeroConfigurationStrategy.ManualImport) return false;
-            // Once OnYes or OnNo changes the status away from None, this step is never shown
+            if (DiLandApp.Core.SystemSettings.ImportLanrenexZeroConfigurationStrategy != ImportLanrenexZeroConfigurationStrategy.Manual) return false;
+            // Once OnYes or OnNo changes the status away from Unverified, this step is never shown
             // again.
-            return Settings.GetSettings(null).LanrenexZeroConfigurationStatus == LanrenexZeroConfigurationStatus.None && GetLanrenexZeroConfigDir().Exists;
+            return Settings.GetSettings(null).LanrenexZeroConfigurationStatus == LanrenexZeroConfigurationStatus.Unverified && GetLanrenexZeroConfigDir().Exists;
         }
 
         protected override FrameworkElement GetOrderContent()
@@ -55,7 +54,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
         {
             using (UnitOfWork uow = new UnitOfWork())
             {
-                Settings.GetSettings(uow).LanrenexZeroConfigurationStatus = LanrenexZeroConfigurationStatus.NoImport;
+                Settings.GetSettings(uow).LanrenexZeroConfigurationStatus = LanrenexZeroConfigurationStatus.DoNotImported;
                 uow.CommitChanges();
             }
 
@@ -64,14 +63,14 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
         }
 
         /// <summary>
-        /// The Intention status is committed before the import starts, so a failure part way
+        /// The Imported status is committed before the import starts, so a failure part way
         /// through still leaves a recorded choice.
         /// </summary>
         private void OnYes(DependencyObject owner)
         {
             using (UnitOfWork uow = new UnitOfWork())
             {
-                Settings.GetSettings(uow).LanrenexZeroConfigurationStatus = LanrenexZeroConfigurationStatus.Intention;
+                Settings.GetSettings(uow).LanrenexZeroConfigurationStatus = LanrenexZeroConfigurationStatus.Imported;
                 uow.CommitChanges();
             }
             DirectoryInfoEx dir = GetLanrenexZeroConfigDir();

@@ -1,5 +1,4 @@
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
-using ValnoRa.DiLand.OrderCreation.Resources;
 using System.Windows;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps

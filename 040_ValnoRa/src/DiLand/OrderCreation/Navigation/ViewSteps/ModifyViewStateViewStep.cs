@@ -1,7 +1,6 @@
 using System;
 using ValnoRa.Base.Logging;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
-using SDS.IO;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

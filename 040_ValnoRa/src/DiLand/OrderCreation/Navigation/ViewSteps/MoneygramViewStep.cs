@@ -5,7 +5,6 @@ using ValnoRa.DiLand.WindowsApp;
 using System;
 using System.Windows;
 using LanleDor;
-using ValnoRa.DiLand.Library.Domain.Behaviors;
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     /// <summary>

@@ -2,8 +2,8 @@ using System.IO;
 using ValnoRa.Base.IO;
 using ValnoRa.DiLand.OrderCreation.Helpers;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
-using SDS.IO;
+using ValnoRa.DiLand.WindowsApp;
+using Helper = ValnoRa.DiLand.OrderCreation.Helpers.Helper;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
@@ -21,7 +21,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             var state = ViewNavigator.ViewState;
             // Requires the order to already hold an extended user id from an earlier step.
             var museumModeUserDir = Path.Combine(DiLandApp.Core.Settings.MuseumModeUserIdDirectory, state.Order.MuseumModeExtendedUserId);
-            var photoDirAcceptor = Helper.GetDrariNooryMediaGroupAcceptor(forceCloseDirectoryOnLoad: true);
+            var photoDirAcceptor = Helper.GetDrariNooryMediaGroupAcceptor(false);
             ViewNavigator.ViewState.MediaGroup = new DrariNooryMediaGroup(state.Order, museumModeUserDir, photoDirAcceptor) {CopyLocalBeforeBetterThumb=true};
 
             // The export path is base, then the current date as day-month-year, then the short

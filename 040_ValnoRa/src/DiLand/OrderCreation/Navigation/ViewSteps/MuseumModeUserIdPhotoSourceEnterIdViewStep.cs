@@ -3,9 +3,8 @@ using ValnoRa.Base;
 using ValnoRa.Base.Logging;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
+using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.DiLand.WindowsApp.Utils;
-using SDS.IO;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

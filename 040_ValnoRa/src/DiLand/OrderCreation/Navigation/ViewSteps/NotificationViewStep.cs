@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.Alvovex;

@@ -1,3 +1,4 @@
+using ValnoRa.Base;
 using System;
 using System.Linq;
 using System.Text;

@@ -2,7 +2,6 @@ using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Helpers;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using ValnoRa.Base.Jobs;
-using ValnoRa.DiLand.WindowsApp.RetailPrintings.Jobs;
 using System.Windows;
 using ValnoRa.Base.WindowsApp;
 using ValnoRa.Base.Converters;

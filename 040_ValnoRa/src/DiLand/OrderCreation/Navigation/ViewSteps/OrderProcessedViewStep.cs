@@ -1,5 +1,5 @@
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
@@ -90,7 +90,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             var customText = DiLandApp.Core.Settings.OrderProcessedMessage;
             if (StringUtils.HasContent(customText))
                 return customText;
-            else if (DiLandApp.Core.SystemSettings.IsValnetix)
+            else if (DiLandApp.Core.Settings.IsValnetix)
                 return "L'ordine è stato completato.\\n\\nRecarsi cortesemente alla cassa per ritirare lo scontrino.\\n\\nGrazie per aver scelto Valnetix!";
             else if (DiLandApp.Core.SystemSettings.IsCalmeLioGDO)
             {

@@ -7,15 +7,12 @@ using ValnoRa.Base.Converters;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.WindowsApp;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.Library.Photo.Configuration;
 using ValnoRa.DiLand.OrderCreation.Helpers;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.Base.Jobs;
 using ValnoRa.Base.Logging;
-using ValnoRa.DiLand.WindowsApp.Views.Jobs;
 using System.Windows;
-using AirPrint;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
@@ -70,7 +67,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 
 
             //Gestione Sistemi Stampa
-            if (order.Lines.Any(x => x.Product != null && x.Product.Priority == ProductPriority.Low))
+            if (order.Lines.Any(x => x.Product != null && x.Product.Priority == ProductPriority.Delayed))
                 viewState.ProcessOrderAtEnd = false;
 
             if (DiLandApp.Core.SystemSettings.IsPhotoBookPlusD)
@@ -84,7 +81,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
                 }
             }
 
-            if (order.GetUsedOutputProfiles().Any(x => x.KisAlwaysPrintTicketOnChannel))
+            if (order.GetUsedOutputProfiles().Any(x => x.DravezaAlwaysPrintTicketOnChannel))
             {
                 viewState.HasToCreateTicket = true;
             }
@@ -181,7 +178,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 
             try
             {
-                order.Purge();
+                order.PurgeEmptyLines();
             }
             catch (Exception ex)
             {

@@ -1,9 +1,8 @@
+using static ValnoRa.Base.Lang;
 using System;
 using System.Windows;
 
-using ValnoRa.Base.Lang;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
 using ValnoRa.DiLand.WindowsApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps

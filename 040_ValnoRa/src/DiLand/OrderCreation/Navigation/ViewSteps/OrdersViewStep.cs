@@ -1,3 +1,4 @@
+using static ValnoRa.Base.Lang;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -5,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using DevExpress.Xpo;
-using ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Controls;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
@@ -47,7 +47,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
                         {
                             // Dry-lab status is refreshed only for orders without paused lines.
                             order.RefreshDryLabStatus(false);
-                            if (order.DryLabStatus == DryLabStatus.NotFound)
+                            if (order.DryLabStatus == OrderDryLabStatus.NotFound)
                                 isNotFoundDryLabFound = true;
                         }
 
@@ -75,7 +75,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
                         show = true;
                     }
 
-                    var isSelvaLorCreation = !DomainHelper.IsStudio && DomainHelper.IsSelvaLorEnabled();
+                    var isSelvaLorCreation = !DiLandApp.Core.SystemSettings.IsStudio && DomainHelper.IsSelvaLorEnabled();
 
                     if (isSelvaLorCreation)
                     {

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using ValnoRa.Base.Utils;
-using ValnoRa.DiLand.Library.Domain.ViewState;
 using ValnoRa.DiLand.WindowsApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps

@@ -1,9 +1,8 @@
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base;
 using ValnoRa.Base.Jobs;
-using ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Jobs;
-using ValnoRa.DiLand.Library.Objects;
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -66,19 +65,19 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             // ANTS takes precedence over UK e-passport when an order has both flags.
             if (order.ANTS)
             {
-                if (settings.ANTSService == ANTSService.Ants)
+                if (settings.ANTSService == ANTSService.Easyephoto)
                 {
                     return new ANTSJob(orderOid, settings.ANTSUserName, settings.ANTSPassword, accountInfo);
                 }
-                else if (settings.ANTSService == ANTSService.AntsV2)
+                else if (settings.ANTSService == ANTSService.Easyephotov2)
                 {
                     return new ANTSv2Job(orderOid, settings.ANTSv2_UserName, settings.ANTSv2_Password, accountInfo);
                 }
-                else if (settings.ANTSService == ANTSService.FnpOld)
+                else if (settings.ANTSService == ANTSService.FNP)
                 {
                     return new ANTSFNPJob(orderOid, settings.ANTSFNPStationCode, settings.ANTSFNPToken, accountInfo);
                 }
-                else if (settings.ANTSService == ANTSService.FnpNew)
+                else if (settings.ANTSService == ANTSService.FNPv2)
                 {
                     return new ANTSFNPv2Job(orderOid, settings.ANTSFNPv2_UserName, settings.ANTSFNPv2_Password, settings.ANTSFNPv2_StationCode, accountInfo);
                 }

@@ -1,6 +1,6 @@
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base;
 using ValnoRa.Base.Jobs;
-using ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Jobs;
 using ValnoRa.DiLand.WindowsApp;

@@ -1,7 +1,7 @@
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.Base.Jobs;
 using System;
-using ValnoRa.Base.Lang;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

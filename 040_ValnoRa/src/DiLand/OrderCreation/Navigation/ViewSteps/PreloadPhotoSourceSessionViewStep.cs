@@ -1,10 +1,7 @@
 using ValnoRa.Base.Jobs;
-using ValnoRa.Base.Windows;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
-using ValnoRa.Base.Extensions;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps

@@ -1,9 +1,8 @@
 using ValnoRa.Base;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Utils;
+using ValnoRa.Base.Workers;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.Library.Domain.Helpers;
-using ValnoRa.DiLand.Library.Domain.Images;
 using ValnoRa.DiLand.OrderCreation.Helpers;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.WindowsApp;
@@ -47,7 +46,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
         {
             var loader = ViewNavigator.ViewState.PhotoLoader;
             // The loader is suspended for the scan and resumed only when it was running before.
-            var wasOperating = loader.Status == WorkerStatus.Operating;
+            var wasOperating = loader.Status == WorkerStatus.Started;
 
             loader.Suspend();
             photos.Clear();

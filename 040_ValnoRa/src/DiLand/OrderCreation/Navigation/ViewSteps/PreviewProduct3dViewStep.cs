@@ -2,10 +2,8 @@ using System.Windows;
 using System.Windows.Media.Animation;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
-using ValnoRa.Base.Lang;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
+using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.Base;
-using ValnoRa.DiLand.OrderCreation.MediaLoading.SketchFab;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

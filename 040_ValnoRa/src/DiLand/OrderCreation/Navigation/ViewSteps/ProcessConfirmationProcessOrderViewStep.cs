@@ -3,10 +3,8 @@ using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Components;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.Base;
-using ValnoRa.Base.WindowsApp.Controls;
 using ValnoRa.DiLand.OrderCreation.Helpers;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
-using ValnoRa.DiLand.OrderCreation.Navigation.Views.Steps;
 using DevExpress.Xpo;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps

@@ -4,11 +4,8 @@ using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.Base;
-using ValnoRa.Base.WindowsApp.Controls;
 using ValnoRa.DiLand.OrderCreation.Helpers;
-using ValnoRa.Base.WindowsApp.Navigation.Controls;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
-using ValnoRa.DiLand.OrderCreation.Navigation.Views.Steps;
 using System.Windows.Controls;
 using System.Windows;
 

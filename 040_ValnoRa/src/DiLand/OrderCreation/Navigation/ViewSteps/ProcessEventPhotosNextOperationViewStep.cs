@@ -1,6 +1,6 @@
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
-    using ValnoRa.DiLand.WindowsApp.DiLandApp;
+    using static ValnoRa.DiLand.WindowsApp.DiLandApp;
 
     /// <summary>
     /// Step di vista per elencare le operazioni eseguibili relative alle foto dell'evento sulle quali

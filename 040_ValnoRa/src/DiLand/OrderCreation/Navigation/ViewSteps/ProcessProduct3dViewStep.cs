@@ -4,7 +4,7 @@ using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.Library.Domain;
 using DevExpress.Xpo;
 using ValnoRa.DiLand.Library.Jobs;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
+using ValnoRa.DiLand.WindowsApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

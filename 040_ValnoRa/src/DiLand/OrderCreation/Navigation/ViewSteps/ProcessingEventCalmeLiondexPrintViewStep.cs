@@ -2,9 +2,8 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     using ValnoRa.DiLand.Library.Domain;
     using ValnoRa.DiLand.Library.Jobs;
-    using ValnoRa.DiLand.WindowsApp.DiLandApp;
+    using static ValnoRa.DiLand.WindowsApp.DiLandApp;
     using ValnoRa.Base.Jobs;
-    using ValnoRa.Base.Validation;
     using ValnoRa.DiLand.Library.Domain.Products;
 
     /// <summary>

@@ -34,7 +34,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 
             if (string.IsNullOrEmpty(state.Order.PromotionalCode))
             {
-                OrderSummary s = OrderCreation.Helpers.OrderSummaryHelper.GetOrderSummary(state, false);
+                OrderCreation.Helpers.OrderSummaryResult s = OrderCreation.Helpers.OrderSummaryHelper.GetOrderSummary(state, false);
                 return s.GetUsedOutputProfiles().Any(x => x.SupportsPromotionalCodes);
             }
             return false;

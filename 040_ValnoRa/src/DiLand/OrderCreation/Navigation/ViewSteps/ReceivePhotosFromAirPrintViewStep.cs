@@ -16,7 +16,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
       this.hotFolder = hotFolder;
       LongTimeout = true;
       // In send-and-print mode this screen must not time out and shows no button bar.
-      if (DiLandApp.Core.Settings.KioskMode == KioskMode.KioskModeSendAndPrint)
+      if (DiLandApp.Core.Settings.KioskMode == KioskMode.SendAndPrint)
       {
         CanTimeout = false;
         DisplayButtonBar = false;

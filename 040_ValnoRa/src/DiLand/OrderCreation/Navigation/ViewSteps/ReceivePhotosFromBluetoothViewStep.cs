@@ -13,7 +13,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
       Title = "S_Views_ReceivePhotosFromBluetooth_Title";
       LongTimeout = true;
       // Send-and-print mode keeps the screen open with no timeout and no button bar.
-      if (DiLandApp.Core.Settings.KioskMode == KioskMode.KioskModeSendAndPrint)
+      if (DiLandApp.Core.Settings.KioskMode == KioskMode.SendAndPrint)
       {
         CanTimeout = false;
         DisplayButtonBar = false;

@@ -11,12 +11,12 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
       Title = "S_PhotoSources_OnlineFileTransfer2";
       LongTimeout = true;
       // In send-and-print mode this step never times out.
-      if (DiLandApp.Core.Settings.KioskMode == KioskMode.KioskModeSendAndPrint)
+      if (DiLandApp.Core.Settings.KioskMode == KioskMode.SendAndPrint)
       {
         CanTimeout = false;
         // When online transfer is the configured source, the bar stays but both navigation buttons
         // are hidden.
-        if (DiLandApp.Core.Settings.SendAndPrintModePhotoSource == SendAndPrintModePhotoSource.PhotoSourceOnlineFileTransfer)
+        if (DiLandApp.Core.Settings.SendAndPrintModePhotoSource == SendAndPrintModePhotoSource.OnlineFileTransfer)
         {
           ForceHideActivatePreviousViewButton = true;
           ForceHideActivateNextViewButton = true;

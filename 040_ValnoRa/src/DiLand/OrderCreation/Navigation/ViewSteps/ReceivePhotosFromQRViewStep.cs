@@ -13,7 +13,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
       Title = "S_Views_ReceivePhotosFromQR_Title";
       LongTimeout = true;
       // Send-and-print mode disables the timeout and the button bar.
-      if (DiLandApp.Core.Settings.KioskMode == KioskMode.KioskModeSendAndPrint)
+      if (DiLandApp.Core.Settings.KioskMode == KioskMode.SendAndPrint)
       {
         CanTimeout = false;
         DisplayButtonBar = false;

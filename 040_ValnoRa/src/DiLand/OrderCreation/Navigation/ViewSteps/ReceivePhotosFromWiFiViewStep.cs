@@ -19,10 +19,10 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
       // built.
       DiLandApp.Core.WiFiPhotoUploadWebSite.Parameters["Param_Allowed_Extensions"] = string.Join(",", allowedExtensions.ToArray());
 
-      if (DiLandApp.Core.Settings.KioskMode == KioskMode.KioskModeSendAndPrint)
+      if (DiLandApp.Core.Settings.KioskMode == KioskMode.SendAndPrint)
       {
         CanTimeout = false;
-        if (DiLandApp.Core.Settings.SendAndPrintModePhotoSource == SendAndPrintModePhotoSource.PhotoSourceWiFi)
+        if (DiLandApp.Core.Settings.SendAndPrintModePhotoSource == SendAndPrintModePhotoSource.WiFiWithoutApp)
         {
           // With WiFi as the send-and-print source, the upload page caps files per order and
           // starts its counter at zero.

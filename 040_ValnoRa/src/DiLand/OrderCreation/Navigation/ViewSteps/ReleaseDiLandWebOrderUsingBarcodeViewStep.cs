@@ -1,5 +1,4 @@
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
 using ValnoRa.Base.WindowsApp;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.WindowsApp;

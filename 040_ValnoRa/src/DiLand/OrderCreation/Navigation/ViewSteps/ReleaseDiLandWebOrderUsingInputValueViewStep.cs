@@ -1,6 +1,5 @@
 using System.Windows;
 using ValnoRa.Base;
-using ValnoRa.DiLand.Base.Resources;
 using ValnoRa.DiLand.Library.Domain;
 using DevExpress.Xpo;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;

@@ -2,9 +2,7 @@ using System.Windows;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
-using SDS.IO;
-using SDS.Repository;
+using ValnoRa.DiLand.WindowsApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

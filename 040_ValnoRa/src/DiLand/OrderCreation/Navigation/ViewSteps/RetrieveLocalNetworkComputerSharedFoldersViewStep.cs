@@ -1,6 +1,6 @@
 using ValnoRa.Base;
 using ValnoRa.Base.Utils;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
+using ValnoRa.DiLand.WindowsApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

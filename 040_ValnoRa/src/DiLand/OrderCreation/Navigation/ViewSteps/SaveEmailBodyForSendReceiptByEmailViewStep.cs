@@ -3,7 +3,7 @@ using ValnoRa.Base.Jobs;
 using System;
 using ValnoRa.DiLand.OrderCreation.Helpers;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.IO;
 using System.Text;
 

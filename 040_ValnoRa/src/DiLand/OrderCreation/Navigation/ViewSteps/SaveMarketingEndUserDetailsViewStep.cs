@@ -1,6 +1,6 @@
 using ValnoRa.Base;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
+using ValnoRa.DiLand.WindowsApp;
 using DevExpress.Xpo;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using ValnoRa.Base.Utils;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewStateParams;
 using ValnoRa.DiLand.Library.Domain;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.Base.WindowsApp.Wpf;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.Base;
@@ -41,7 +40,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             condition.Products.AddRange(parameters.Products);
             condition.Frames.AddRange(parameters.Frames);
             // At most 10000 photos are returned.
-            ICollection<EventPhoto> photoes = DomainHelper.SearchEventPhotos(state.UnitOfWork, condition, 10000);
+            IEnumerable<EventPhoto> photoes = DomainHelper.SearchEventPhotos(state.UnitOfWork, condition, 10000);
             state.SearchEventPhotosParams.FoundPhotos.ReplaceWithRange(photoes);
 
             // Once a search has been done, leaving the wizard asks for confirmation.

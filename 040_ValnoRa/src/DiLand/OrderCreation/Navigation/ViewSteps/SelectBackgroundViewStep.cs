@@ -5,8 +5,8 @@ using System.Windows;
 using ValnoRa.Base;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
-using ValnoRa.Base.Lang;
+using ValnoRa.DiLand.WindowsApp;
+using static ValnoRa.Base.Lang;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
@@ -89,7 +89,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
                     return false;
                 }
 
-                if (theme.BackgroundMode == QuickBookThemeBackgroundMode.DefaultBackground && theme.HasBackgrounds)
+                if (theme.BackgroundMode == QuickBookThemeBackgroundMode.UseOneBackground && theme.HasBackgrounds)
                 {
                     return false;
                 }

@@ -38,7 +38,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
         {
             Product product = this.ViewNavigator.ViewState.Product;
             if (this.ViewNavigator.ViewState.QuickBookTheme == null
-                && product.GetProductFlexyLayoutMode() == ProductFlexyLayoutMode.Animations)
+                && product.GetProductFlexyLayoutMode() == ProductFlexyLayoutMode.DalvoVikFlexy)
             {
                 LanrenexWorkflow workflow = product.GetDalvoVikWorkflow();
                 return workflow != null && workflow.GetFlexyThemes().Count > 0;

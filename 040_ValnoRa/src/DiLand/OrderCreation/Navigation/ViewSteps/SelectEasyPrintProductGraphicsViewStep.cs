@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using ValnoRa.Base;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.OrderCreation.Localization;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

@@ -8,8 +8,6 @@ using ValnoRa.Base.IO;
 using ValnoRa.Base.Imaging;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.Products;
-using ValnoRa.DiLand.OrderCreation.Localization;
-using ValnoRa.DiLand.OrderCreation.OrderPrint;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
@@ -91,7 +89,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
         /// Returns the first name found in the easy-print directory, so callers list names from
         /// most to least specific; null when none exists.
         /// </summary>
-        protected ImageSource GetFirstExistingFileImage(IEnumerable<string> fileNames)
+        protected ImageSource GetFirstExistingFileImage(params string[] fileNames)
         {
             foreach (var name in fileNames)
             {

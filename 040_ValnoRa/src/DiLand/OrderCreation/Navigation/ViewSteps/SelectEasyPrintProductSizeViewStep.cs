@@ -4,17 +4,12 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Com.Calmelio;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
-using ValnoRa.Base.Util;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.WindowsApp;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.OrderCreation.Wizard;
-using ValnoRa.DiLand.Utils;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.WindowsApp.Navigation;
 using PaperMediaType = ValnoRa.DiLand.Library.Domain.PaperMediaType;
-using ValnoRa.DiLand.Library.Domain.Exceptions;
 using DevExpress.Xpo;
 using ValnoRa.DiLand.OrderCreation;
 

@@ -1,5 +1,5 @@
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.Products;
@@ -33,7 +33,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             // Both the view state folder and the order's stored path must be set for the step to
             // be skipped.
             var hasEventNumberingManualFolder = state.EventNumberingManualFolder != null && state.Order.EventNumberingManualFolder.HasContent();
-            return product != null && product.FolderSelection == EventContactSheetProductFolderSelection.ManualFolder && !hasEventNumberingManualFolder;
+            return product != null && product.FolderSelection == EventContactSheetProductFolderSelection.Manual && !hasEventNumberingManualFolder;
         }
 
         protected override string GetMessage()

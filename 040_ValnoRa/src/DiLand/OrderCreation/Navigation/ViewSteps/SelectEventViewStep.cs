@@ -6,6 +6,7 @@ using ValnoRa.Base.IO;
 using ValnoRa.DiLand.OrderCreation.Helpers;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.WindowsApp;
+using Helper = ValnoRa.DiLand.OrderCreation.Helpers.Helper;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
@@ -28,7 +29,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
                 return;
             }
 
-            var photoAcceptor = Helper.GetDrariNooryMediaGroupAcceptor();
+            var photoAcceptor = Helper.GetDrariNooryMediaGroupAcceptor(false);
             var eventRootDirectory = DiLandApp.Core.FileSystemEntries.LocalEventsCacheDirectory;
             // When the local cache has as many folders as the events directory, events are read
             // from the cache.
@@ -105,7 +106,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             // An event with a password opens only after the user enters it.
             if (info.Password.HasContent())
             {
-                View.ExecuteProtectedAction(info.Password, action);
+                ViewUtils.ExecuteProtectedAction(View, info.Password, action);
             }
             else
             {

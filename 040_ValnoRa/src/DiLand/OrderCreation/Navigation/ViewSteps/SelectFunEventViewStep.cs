@@ -5,10 +5,9 @@ using DevExpress.Xpo;
 
 using ValnoRa.Base;
 using ValnoRa.Base.WindowsApp;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.OrderCreation.Controls;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using System.Diagnostics.Contracts;

@@ -59,7 +59,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             // Pay in the shop is always added when nothing else is offered, so the list is never
             // empty.
             if (supportsPayInTheShop || !somePaymentMethodIsAvailable)
-                add(new Option(new ButtonContentContext("S_Views_SelectHomePaymentMethod_PayInTheShop"), HomePaymentMethod.PaysInTheShop));
+                add(new Option(new ButtonContentContext("S_Views_SelectHomePaymentMethod_PayInTheShop"), HomePaymentMethod.PayInTheShop));
         }
 
         protected override bool Display()

@@ -36,11 +36,11 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             {
                 // The ranges allow exactly one photo, since the card uses a single picture. Select
                 // all is turned off to match.
-                return new LanrenexSelectPhotosView(PhotoPreviewMode.Thumbnail, new Range<int>(1, 1), new Range<int>(1, 1), allowSelectAll, root_mediaFilter, allowEditInPlace : true);
+                return new LanrenexSelectPhotosView(PhotoPreviewMode.Thumbnail, new Range<int>(1, 1), new Range<int>(1, 1), allowSelectAll, root_mediaFilter);
             }
             else
             {
-                return new SelectPhotosView(PhotoPreviewMode.Thumbnail, new Range<int>(1, 1), allowSelectAll, root_mediaFilter, allowEditInPlace: true);
+                return new SelectPhotosView(PhotoPreviewMode.Thumbnail, new Range<int>(1, 1), allowSelectAll, root_mediaFilter);
             }
         }
     }

@@ -5,8 +5,8 @@ using ValnoRa.Base;
 using ValnoRa.Base.Configuration;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.Products;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
-using ValnoRa.Base.Lang;
+using ValnoRa.DiLand.WindowsApp;
+using static ValnoRa.Base.Lang;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

@@ -1,10 +1,9 @@
 using System;
 
 using ValnoRa.Base.WindowsApp;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.OrderCreation.Controls;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
 using ValnoRa.DiLand.WindowsApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps

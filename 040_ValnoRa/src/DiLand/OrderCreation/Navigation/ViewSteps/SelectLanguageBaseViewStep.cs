@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
-using ValnoRa.Base.MarkupExtensions;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using ValnoRa.DiLand.WindowsApp;
 

@@ -1,4 +1,3 @@
-using ValnoRa.DiLand.OrderCreation.Navigation.ViewState;
 using ValnoRa.DiLand.WindowsApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps

@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 
 using ValnoRa.Base.WindowsApp;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.OrderCreation.Controls;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.Base;
 using ValnoRa.Base.Utils;

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using ValnoRa.Base;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
+using ValnoRa.DiLand.WindowsApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

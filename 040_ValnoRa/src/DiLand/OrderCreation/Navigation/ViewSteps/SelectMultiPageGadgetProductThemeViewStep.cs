@@ -1,9 +1,8 @@
 using System;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.WindowsApp;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.Utils;
 using ValnoRa.DiLand.WindowsApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps

@@ -7,18 +7,13 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
-using ValnoRa.Base.Util;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.WindowsApp;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.OrderCreation.Wizard;
-using ValnoRa.DiLand.Utils;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.WindowsApp.Navigation;
 using PaperMediaType = ValnoRa.DiLand.Library.Domain.PaperMediaType;
-using ValnoRa.DiLand.Library.Domain.Exceptions;
 using DevExpress.Xpo;
 using ValnoRa.DiLand.OrderCreation;
 
@@ -37,9 +32,9 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 			{
 				// Built first because it is the fallback in two cases: the feature is off, or no
 				// visible product has a media type.
-				prodAllTypeOption = new Option(new ButtonContentContext { Title = string.Empty }, PaperMediaType.Unspecified);
+				prodAllTypeOption = new Option(new ButtonContentContext { Title = string.Empty }, PaperMediaType.Normal);
 	
-				// Without media-type support a single untitled "Unspecified" option is offered,
+				// Without media-type support a single untitled "Normal" option is offered,
 				// which places no filter on the product list.
 				if(!DiLandApp.Core.Features.SupportsPaperMediaTypes)
 				{
@@ -58,7 +53,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 					paperMediaTypeList.Add(group.Key);
 
 			// This fixed array sets the order of the buttons, whatever order the query returns.
-			foreach (var type in new[] { PaperMediaType.Unspecified, PaperMediaType.Brochure, PaperMediaType.Greetings, PaperMediaType.Large, PaperMediaType.Standard, PaperMediaType.Touch, PaperMediaType.Other })
+			foreach (var type in new[] { PaperMediaType.Normal, PaperMediaType.Metallic, PaperMediaType.Perfo1, PaperMediaType.Perfo2, PaperMediaType.Perfo3, PaperMediaType.Sticker, PaperMediaType.SuperMatte })
 			{
 				// With no matching types, the loop adds the fallback option once and stops.
 				if (paperMediaTypeList.Count == 0)

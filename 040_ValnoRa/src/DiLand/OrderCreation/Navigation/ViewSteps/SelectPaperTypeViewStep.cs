@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Windows;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
 using ValnoRa.DiLand.WindowsApp;
@@ -37,7 +37,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             }
 
             // Event mode with a paper type configured offers only that one.
-            if (DiLandApp.Core.Settings.KioskMode == KioskMode.EventMode && DiLandApp.Core.Settings.EventModeProductPaperType != ProductPaperType.None)
+            if (DiLandApp.Core.Settings.KioskMode == KioskMode.Event && DiLandApp.Core.Settings.EventModeProductPaperType != ProductPaperType.Manual)
             {
                 add(new Option(new ButtonContentContext(), DomainHelper.ConvertProductPaperTypeToPaperType(DiLandApp.Core.Settings.EventModeProductPaperType)));
                 return;
@@ -51,7 +51,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             {
                 switch (paperType)
                 {
-                    case PaperType.LustreMatte:
+                    case PaperType.Undefined:
                         add(new Option(new ButtonContentContext(), paperType));
                         break;
                     case PaperType.Glossy:

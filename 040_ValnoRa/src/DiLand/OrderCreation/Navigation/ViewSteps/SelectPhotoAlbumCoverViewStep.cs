@@ -6,7 +6,7 @@ using ValnoRa.Base.IO;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using System.Windows.Media.Imaging;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

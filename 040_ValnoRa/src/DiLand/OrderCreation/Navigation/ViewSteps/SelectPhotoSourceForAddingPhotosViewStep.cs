@@ -1,5 +1,4 @@
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.OrderCreation.Localization;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources;
 

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows;
 using ValnoRa.Base;
 using ValnoRa.Base.Imaging;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.WindowsApp;
 using ValnoRa.Base.WindowsApp.Navigation;
@@ -101,7 +101,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
 
             // In museum kiosk mode with a known extended user id, the QR source is the only
             // choice, so the customer is not asked again.
-            if (DiLandApp.Core.Settings.KioskMode == KioskMode.Kiosk && StringUtils.HasContent(orderViewState.MuseumModeExtendedUserId)) {
+            if (DiLandApp.Core.Settings.KioskMode == KioskMode.Museum && StringUtils.HasContent(orderViewState.MuseumModeExtendedUserId)) {
                 add(new Option("MuseumModeQRCodePhotoSourceButtonStyle", new MuseumModeQRCodePhotoSource()));
                 return;
             }
@@ -111,10 +111,10 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
             // then the event-kiosk or museum-kiosk setting, then the BramerenLab setting last of
             // all. Whichever assignment runs last wins.
             string eventModeAvailableSimplifiedPhotoSources = DiLandApp.Core.Settings.SimplifiedPhotoSources;
-            if (DiLandApp.Core.Settings.KioskMode == KioskMode.EventKiosk) {
+            if (DiLandApp.Core.Settings.KioskMode == KioskMode.Event) {
                 eventModeAvailableSimplifiedPhotoSources = DiLandApp.Core.Settings.EventModeSimplifiedPhotoSources;
             }
-            if (DiLandApp.Core.Settings.KioskMode == KioskMode.Kiosk) {
+            if (DiLandApp.Core.Settings.KioskMode == KioskMode.Museum) {
                 eventModeAvailableSimplifiedPhotoSources = DiLandApp.Core.Settings.MuseumModeSimplifiedPhotoSources;
             }
             if (DiLandApp.Core.SystemSettings.IsBramerenLab) {
@@ -124,7 +124,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
             // model-specific lists below apply.
             if (showSimplifiedPhotoSources && StringUtils.HasContent(eventModeAvailableSimplifiedPhotoSources)) {
                 Dictionary<string, Func<Option>> availablePhotoSources = new Dictionary<string, Func<Option>>();
-                if (DiLandApp.Core.Settings.KioskMode == KioskMode.Kiosk) {
+                if (DiLandApp.Core.Settings.KioskMode == KioskMode.Museum) {
                     availablePhotoSources["MuseumModeQRCode"] = () => new Option("MuseumModeQRCodePhotoSourceButtonStyle", new MuseumModeQRCodePhotoSource());
                     availablePhotoSources["MuseumModeUserId"] = () => new Option("MuseumModeUserIdPhotoSourceButtonStyle", new MuseumModeUserIdPhotoSource());
                 }
@@ -196,7 +196,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
                 }
 
                 // aggiungi directory per Event Mode
-                if (DiLandApp.Core.Settings.KioskMode == KioskMode.EventKiosk && StringUtils.HasContent(DiLandApp.Core.Settings.EventModeInputFolder)) {
+                if (DiLandApp.Core.Settings.KioskMode == KioskMode.Event && StringUtils.HasContent(DiLandApp.Core.Settings.EventModeInputFolder)) {
                     AddDirectories(
                         add,
                         DiLandApp.Core.Settings.EventModeInputFolder);
@@ -398,7 +398,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
             if (DiLandApp.Core.SystemSettings.IsIxvonoQuickLab) {
                 // On IxvonoQuickLab event kiosks, removable media and phones appear only if
                 // EventModeAllowAllMedia is set. The event input folder is added in either case.
-                if (DiLandApp.Core.Settings.KioskMode == KioskMode.EventKiosk) {
+                if (DiLandApp.Core.Settings.KioskMode == KioskMode.Event) {
                     if (DiLandApp.Core.Settings.EventModeAllowAllMedia) {
                         if (DiLandApp.Core.Settings.MemoryCardEnabled) {
                             add(new Option("MemoryCardPhotoSourceButtonStyle", new RemovableMediaPhotoSource(new MemoryCardRemovableMediaBehaviour())));
@@ -467,7 +467,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
                     // event mode.
                     AddOneOrderDirectoryPhotoSource(add);
                 }
-            } else if (DiLandApp.Core.Settings.KioskMode == KioskMode.EventKiosk && !DiLandApp.Core.Settings.EventModeAllowAllMedia && StringUtils.HasContent(DiLandApp.Core.Settings.EventModeInputFolder)) {
+            } else if (DiLandApp.Core.Settings.KioskMode == KioskMode.Event && !DiLandApp.Core.Settings.EventModeAllowAllMedia && StringUtils.HasContent(DiLandApp.Core.Settings.EventModeInputFolder)) {
                 // solo selezione cartelle (ad esempio per fiere)
                 AddDirectories(
                     add,
@@ -1070,7 +1070,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
                 new ButtonContentContext {
                     Title = LocManager.GetString("S_PhotoSources_MemoryCardsUsb"),
                     Icon = GetImageHelper.GetImage("Cards/MemoryCardsUsb.png")
-                });
+                }, null);
             if (IsKisKioskDeviceEnabled("SD")) {
                 memoryCardsOption.Children.Add(GetSpecialMemoryCardOption("SD", "SD"));
             }

@@ -1,6 +1,6 @@
 using ValnoRa.Base;
 using ValnoRa.Base.Controls;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.Products;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;

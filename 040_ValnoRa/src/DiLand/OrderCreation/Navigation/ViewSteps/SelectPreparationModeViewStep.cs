@@ -1,10 +1,10 @@
 using System;
 
+using ValnoRa.Base;
 using ValnoRa.Base.WindowsApp;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.OrderCreation.Controls;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.DiLand.Library.Jobs;
 
@@ -22,7 +22,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 
         protected override void AddOptions(Action<Option> add)
         {
-            add(new Option(new ButtonContentContext("Automatica"), CompositionPreparationMode.Automatic));
+            add(new Option(new ButtonContentContext("Automatica"), CompositionPreparationMode.Auto));
         }
 
         protected override bool Display()

@@ -5,12 +5,9 @@ using DevExpress.Xpo;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.Base.WindowsApp.Controls;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
-using ValnoRa.DiLand.OrderCreation.Navigation.Views.Steps;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
 using System.Collections;
-using ValnoRa.DiLand.OrderCreation.Navigation.Views.Controls;
 using ValnoRa.Base.IO;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
@@ -52,10 +49,10 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
                 {
                     // On kiosks in CommonPayment mode, card payment depends on the unlock mode;
                     // otherwise it depends on SupportsLocalPayment.
-                    if (DiLandApp.Core.Settings.OrderConfirmationMode == OrderConfirmationMode.CommonPayment)
+                    if (DiLandApp.Core.Settings.OrderConfirmationMode == OrderConfirmationMode.SLServer)
                     {
-                        if (DiLandApp.Core.Settings.SLServerUnlockModeSupportsCreditCard == SLServerUnlockModeSupportsCreditCardMode.Automatic
-                            || DiLandApp.Core.Settings.SLServerUnlockModeSupportsCreditCard == SLServerUnlockModeSupportsCreditCardMode.KeepCustomerWaiting)
+                        if (DiLandApp.Core.Settings.SLServerUnlockModeSupportsCreditCard == SLServerUnlockModeSupportsCreditCardMode.Local
+                            || DiLandApp.Core.Settings.SLServerUnlockModeSupportsCreditCard == SLServerUnlockModeSupportsCreditCardMode.SLServer)
                             return true;
                     }
                     else if (DiLandApp.Core.Settings.SupportsLocalPayment)
@@ -100,13 +97,13 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
                 }
                 else
                 {
-                    if (DiLandApp.Core.Settings.OrderConfirmationMode == OrderConfirmationMode.CommonPayment)
+                    if (DiLandApp.Core.Settings.OrderConfirmationMode == OrderConfirmationMode.SLServer)
                     {
                         // Automatic pays at this kiosk. KeepCustomerWaiting marks the order for
                         // payment on the server instead.
-                        if (DiLandApp.Core.Settings.SLServerUnlockModeSupportsCreditCard == SLServerUnlockModeSupportsCreditCardMode.Automatic)
+                        if (DiLandApp.Core.Settings.SLServerUnlockModeSupportsCreditCard == SLServerUnlockModeSupportsCreditCardMode.Local)
                             yield return new NextOperationItem("S_Texts_PaymentMethod_CreditCard", PayWithCreditCardLocal);
-                        else if (DiLandApp.Core.Settings.SLServerUnlockModeSupportsCreditCard == SLServerUnlockModeSupportsCreditCardMode.KeepCustomerWaiting)
+                        else if (DiLandApp.Core.Settings.SLServerUnlockModeSupportsCreditCard == SLServerUnlockModeSupportsCreditCardMode.SLServer)
                             yield return new NextOperationItem("S_Texts_PaymentMethod_CreditCard", PayWithCreditCardOnSLServer);
                     }
                     else if (DiLandApp.Core.Settings.SupportsLocalPayment)

@@ -48,7 +48,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             var viewState = ViewNavigator.ViewState;
             Product product = viewState.Product;
 
-            if ((DiLandApp.Core.Settings.KioskMode == KioskMode.EventsWithAutomaticPhotos) && DiLandApp.Core.Settings.EventModeUseDefaultFrames)
+            if ((DiLandApp.Core.Settings.KioskMode == KioskMode.Event) && DiLandApp.Core.Settings.EventModeUseDefaultFrames)
             { 
                 // The sizes 1500 by 1000 and 1000 by 1500 only ask for a landscape or portrait
                 // default; in event mode the defaults come from the output channel, and an empty

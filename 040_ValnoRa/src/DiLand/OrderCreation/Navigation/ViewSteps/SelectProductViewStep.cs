@@ -29,7 +29,6 @@ using System.Windows.Media;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.GarlaRaDigital;
 using ValnoRa.DiLand.Interfaces;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.DiLand.WindowsApp.Validation;
 using ValnoRa.Base.WindowsApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
@@ -123,7 +122,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
 			OutputProfileChannel channel = p.DefaultOutputProfileChannel;
 			// Channels that require a specific paper media type are hidden when the feature set
 			// cannot handle media types.
-			if (channel != null && channel.PaperMediaType != PaperMediaType.NotSpecified && !DiLandApp.Core.Features.SupportsPaperMediaTypes) {
+			if (channel != null && channel.PaperMediaType != PaperMediaType.Normal && !DiLandApp.Core.Features.SupportsPaperMediaTypes) {
 				return false;
 			}
 
@@ -153,7 +152,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
 
 			if (!DiLandApp.Core.LicensedFeatures.CreativeDesign) {
 				// Template-designed products need the CreativeDesign licence, whatever their type.
-				if (p.DesignMode == ProductDesignMode.Template) {
+				if (p.DesignMode == ProductDesignMode.Creative) {
 					return false;
 				}
 
@@ -420,14 +419,14 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
 					shouldPassThrough = true;
 				}
 
-				if (!shouldPassThrough && this.mode == SelectProductMode.Default && category.ContainsOnlyPrintProducts) {
+				if (!shouldPassThrough && this.mode == SelectProductMode.SkipPrintsProduct && category.ContainsOnlyPrintProducts) {
                     
 					// Disability mode is turned off once the flow leaves for the order task.
 					this.ViewNavigator.ViewState.CanEnterDisabilityMode = false;
 
 					this.ViewNavigator.ViewState.IsProductSelected = false;
                     this.ViewNavigator.ViewState.Category = category;
-					this.ViewNavigator.StartTask(new NewtOrderWithoutPrintProductViewTask(), backActionEnabled: false, startDescriptionChangeEnabled: true);
+					this.ViewNavigator.StartTask(new NewtOrderWithoutPrintProductViewTask(), false, true);
 					return false;
 				}
 			}
@@ -469,7 +468,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
                 PresentationCategory categoryToShow;
                 // Default mode always starts from the configured default category. Other modes
                 // reopen the category already stored in the view state, if there is one.
-                if(this.ViewNavigator.ViewState.Category != null && this.mode != SelectProductMode.Default) {
+                if(this.ViewNavigator.ViewState.Category != null && this.mode != SelectProductMode.SkipPrintsProduct) {
                     categoryToShow = this.ViewNavigator.ViewState.Category;
                 }
                 else {
@@ -578,7 +577,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
                     this.ViewNavigator.RestartTask();
                 }));
 
-                return new NextOperationView(message: message, operations: operations);
+                return new NextOperationView(null, message, operations);
             }
 
             return base.GetOrderContentWhenNoOptions();
@@ -586,7 +585,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
 
         /// <summary>
         /// Fills the button text with prices, but only for product links that have no content yet.
-        /// Highlight mode and an empty price list leave the context unchanged.
+        /// None mode and an empty price list leave the context unchanged.
         /// </summary>
         protected override ButtonContentContext GetUpdatedButtonContentContext(PresentationItem sourceItem, ButtonContentContext defaultContext) {
             if(sourceItem is ProductPresentationLink && string.IsNullOrEmpty(defaultContext.Content)) {
@@ -600,20 +599,20 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
                 }
 
                 // Resolves the price display mode. A product set to Default inherits the settings
-                // value, and Default there means Unit. VeryHome clients always use Minimum.
+                // value, and Default there means AllPrices. VeryHome clients always use MinPrice.
                 var visualizationMode = prod.PriceVisualizationMode;
                 if(visualizationMode == ProductPriceVisualizationMode.Default) {
                     visualizationMode = Settings.GetSettings(prod.Session).ProductPriceVisualizationMode;
                     if(visualizationMode == ProductPriceVisualizationMode.Default) {
-                        visualizationMode = ProductPriceVisualizationMode.Unit;
+                        visualizationMode = ProductPriceVisualizationMode.AllPrices;
                     }
                 }
 
                 if(DiLandApp.Core.SystemSettings.IsVeryHomeClient) {
-                    visualizationMode = ProductPriceVisualizationMode.Minimum;
+                    visualizationMode = ProductPriceVisualizationMode.MinPrice;
                 }
 
-                if(visualizationMode == ProductPriceVisualizationMode.Highlight) {
+                if(visualizationMode == ProductPriceVisualizationMode.None) {
                     return defaultContext;
                 }
 
@@ -628,12 +627,12 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
 
                 var hasMultiplePricePoints = detailList.Count > 1;
 
-                // With several price tiers, Minimum and Maximum keep one tier. It is ranked by the
+                // With several price tiers, MinPrice and MaxPrice keep one tier. It is ranked by the
                 // price the product is charged by: per order line, else per page, else per image.
-                // First keeps the first tier as listed. Any other mode keeps all tiers, each
+                // FirstPrice keeps the first tier as listed. Any other mode keeps all tiers, each
                 // prefixed with its starting quantity.
                 if(hasMultiplePricePoints) {
-                    if(visualizationMode == ProductPriceVisualizationMode.Minimum) {
+                    if(visualizationMode == ProductPriceVisualizationMode.MinPrice) {
                         if(prod.SupportsPricesPerOrderLine) {
                             // Ties keep the earliest tier, because OrderBy is stable.
                             detailList = new List<ProductPriceDetail>() { detailList.OrderBy(p => p.PricePerQuantity).First() };
@@ -647,7 +646,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
 
                         priceDescriptionPattern = state.LocManager.GetString("S_Views_SelectProduct_MinPricePattern");
                     }
-                    else if(visualizationMode == ProductPriceVisualizationMode.Maximum) {
+                    else if(visualizationMode == ProductPriceVisualizationMode.MaxPrice) {
                         if(prod.SupportsPricesPerOrderLine) {
                             detailList = new List<ProductPriceDetail>() { detailList.OrderBy(p => p.PricePerQuantity).Last() };
                         }
@@ -660,7 +659,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
 
                         priceDescriptionPattern = state.LocManager.GetString("S_Views_SelectProduct_MaxPricePattern");
                     }
-                    else if(visualizationMode == ProductPriceVisualizationMode.First) {
+                    else if(visualizationMode == ProductPriceVisualizationMode.FirstPrice) {
                         detailList = new List<ProductPriceDetail>() { detailList.First() };
                     }
                     else {
@@ -885,7 +884,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
                 var productLinks=categoryToShow.GetAllChildrenByType<ProductPresentationLink>(false);
                 var productLink=productLinks.FirstOrDefault(x=>x.Product.Oid==product.Oid);
                 if(productLink!=null) {
-                    add(new Option(productLink, context => GetUpdatedButtonContentContext(productLink,context), ViewNavigator.ViewState.Language));
+                    add(new Option(loadImages => productLink.GetButtonContentContext(ViewNavigator.ViewState.Language, loadImages, null), context => GetUpdatedButtonContentContext(productLink,context), productLink));
                 }
             }
         }
@@ -974,7 +973,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
             if (product.IsComposition) {
 				bool reset = this.ViewNavigator.ViewState.PhotosForComposition.Count > 0;
 				this.ViewNavigator.ViewState.CurrentOrderLineGuid = Guid.NewGuid();
-				this.ViewNavigator.StartTask(new NewOrderWithCompositionProductViewTask(useSelectedPhotos: reset, cropPhotoIfRequired: !this.ViewNavigator.ViewState.HasPhotosLoaded), false, true);
+				this.ViewNavigator.StartTask(new NewOrderWithCompositionProductViewTask(reset, !this.ViewNavigator.ViewState.HasPhotosLoaded), false, true);
 			}
 			else {
 				this.ViewNavigator.ViewState.CurrentOrderLineGuid = Guid.Empty;
@@ -984,7 +983,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
 					this.ViewNavigator.ActivateNextView();
 				}
 				else {
-					this.ViewNavigator.StartTask(new NewOrderWithPrintProductViewTask(), backActionEnabled: false, startDescriptionChangeEnabled: true);
+					this.ViewNavigator.StartTask(new NewOrderWithPrintProductViewTask(), false, true);
 				}
 			}
 		}

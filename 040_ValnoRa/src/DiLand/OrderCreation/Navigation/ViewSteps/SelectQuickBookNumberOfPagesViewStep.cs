@@ -4,8 +4,8 @@ using ValnoRa.Base;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.Products;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
-using ValnoRa.Base.Lang;
+using ValnoRa.DiLand.WindowsApp;
+using static ValnoRa.Base.Lang;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
@@ -31,9 +31,9 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             var set = new System.Collections.Generic.HashSet<int>();
             if (numberOfPagesList.Count > 0)
             {
-                if (product.NumberOfPagesMode == QuickBookNumberOfPagesMode.SelectOne)
+                if (product.NumberOfPagesMode == QuickBookNumberOfPagesMode.Auto)
                 {
-                    // In SelectOne mode the single offered count is the one closest to 2.5 photos
+                    // In Auto mode the single offered count is the one closest to 2.5 photos
                     // per page, e.g. 20 photos with candidates 4, 8 and 12 picks 8, since 20/8 =
                     // 2.5.
                     int numberOfPages = numberOfPagesList.OrderBy(pp => Math.Abs((double)numberOfPhotos / pp - 2.5)).First();

@@ -4,8 +4,8 @@ using ValnoRa.Base;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.Products;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
-using ValnoRa.Base.Lang;
+using ValnoRa.DiLand.WindowsApp;
+using static ValnoRa.Base.Lang;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
@@ -69,7 +69,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
                 return false;
             }
             // A valid model category shows the step even when the flexy layout mode is not
-            // OneScreen.
+            // PrintOrFrame.
             if (product != null && product.QuickBookModelPresentationCategory != null && product.QuickBookModelPresentationCategory.IsValidPresentationCategory())
             {
                 return true;
@@ -77,7 +77,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 
             // This dereferences Product without a null check, so Product is expected to be set
             // whenever the earlier checks fall through.
-            return state.Product.GetProductFlexyLayoutMode() == ProductFlexyLayoutMode.OneScreen && GetPresentationCategory() != null;
+            return state.Product.GetProductFlexyLayoutMode() == ProductFlexyLayoutMode.PrintOrFrame && GetPresentationCategory() != null;
         }
 
         protected override void SelectOption(object argument)

@@ -1,4 +1,5 @@
 using ValnoRa.Base;
+using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;

@@ -1,7 +1,6 @@
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

@@ -33,7 +33,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             // The loader is paused while items change and resumed at the end only if it was
             // running before.
             bool mustResume = false;
-            if (state.PhotoLoader.Status == Base.Workers.WorkerStatus.Running)
+            if (state.PhotoLoader.Status == Base.Workers.WorkerStatus.Started)
             {
                 state.PhotoLoader.Suspend();
                 mustResume = true;

@@ -2,7 +2,6 @@ using ValnoRa.Base.WindowsApp;
 using ValnoRa.DiLand.OrderCreation.Controls;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
 using System.Windows;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps

@@ -5,13 +5,11 @@ using ValnoRa.DiLand.OrderCreation.Helpers;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Windows;
 using DevExpress.Xpo;
-using ValnoRa.DiLand.Library.Domain.Filtering;
 using System.Diagnostics.Contracts;
 
 

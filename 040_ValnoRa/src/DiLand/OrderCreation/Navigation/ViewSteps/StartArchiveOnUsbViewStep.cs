@@ -41,7 +41,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             var outputProfiles = OrderSummaryHelper.GetOrderSummary(viewState).GetUsedOutputProfiles();
             // Passport photo archiving is skipped when every used output profile is a DiLand
             // profile; with no profiles the check is skipped.
-            if (viewState.ArchiveType == ArchiveType.PassportPhotos && outputProfiles.Count > 0)
+            if (viewState.ArchiveType == (int)ArchiveTypeNativeEnum.PassportPhotos && outputProfiles.Count > 0)
             {
                 if (outputProfiles.All(x => x is Library.Domain.OutputProfiles.DiLand.DiLandOutputProfile))
                 {
@@ -50,20 +50,20 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             }
 
             // Relies on the enum order: every value above None is an archive type.
-            return viewState.ArchiveType > ArchiveType.None;
+            return viewState.ArchiveType > (int)ArchiveTypeNativeEnum.NoArchive;
         }
 
         protected override void SelectOption(object argument)
         {
             switch (ViewNavigator.ViewState.ArchiveType)
             {
-                case ArchiveType.Archive:
+                case (int)ArchiveTypeNativeEnum.Usb:
                     ViewNavigator.StartTask(new ArchiveOnUsbViewTask());
                     break;
-                case ArchiveType.ArchiveInBurningFormat:
+                case (int)ArchiveTypeNativeEnum.BurnOnDisc:
                     ViewNavigator.StartTask(new ArchiveOnDiscViewTask());
                     break;
-                case ArchiveType.PassportPhotos:
+                case (int)ArchiveTypeNativeEnum.PassportPhotos:
                     ViewNavigator.StartTask(new ArchivePassportPhotosOnUsbViewTask());
                     break;
                 default:

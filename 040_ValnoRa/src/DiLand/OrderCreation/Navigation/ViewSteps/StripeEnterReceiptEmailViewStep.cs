@@ -19,10 +19,10 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 
         protected override bool Display()
         {
-            if (ViewNavigator.ViewState.GetOrderConfirmationMode() == OrderConfirmationMode.OfflinePaymentTypes)
+            if (ViewNavigator.ViewState.GetOrderConfirmationMode() == OrderConfirmationMode.ByCreditCard)
             {
                 var creditCardPaymentTypes = DiLandApp.Core.Settings.GetCreditCardPaymentTypes().ToList();
-                if (creditCardPaymentTypes.Contains(CreditCardPaymentType.StripeOnline))
+                if (creditCardPaymentTypes.Contains(CreditCardPaymentType.Stripe))
                 {
                     // An explicit payment type decides first: only the terminal path asks for an
                     // e-mail.

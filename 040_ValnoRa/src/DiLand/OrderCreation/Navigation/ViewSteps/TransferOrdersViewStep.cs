@@ -2,12 +2,9 @@ using System.Windows;
 using System.Windows.Controls;
 using ValnoRa.Base;
 using ValnoRa.Base.Controls;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.Library.Domain.IxvonoOutputProfiles;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles;
-using ValnoRa.DiLand.Library.Domain.OutputTypes;
-using ValnoRa.DiLand.Library.VersioningServices;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using ValnoRa.DiLand.WindowsApp;
 

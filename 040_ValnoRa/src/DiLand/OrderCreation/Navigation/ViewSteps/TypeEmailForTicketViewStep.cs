@@ -22,7 +22,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 		protected override System.Windows.FrameworkElement GetOrderContent()
 		{
 			// The typed address goes straight onto the order's EmailForTicket.
-			return new EmailView("S_Views_TypeEmailForTicket_Message", inputOnNewLine: false, editValueAction: email =>
+			return new EmailView("S_Views_TypeEmailForTicket_Message", false, email =>
 			{
 				ViewNavigator.ViewState.Order.EmailForTicket = email;
 			}); ;

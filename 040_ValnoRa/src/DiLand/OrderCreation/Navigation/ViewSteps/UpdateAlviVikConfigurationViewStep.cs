@@ -46,7 +46,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
                                       Name = "Passport Photo",
                                       Rows = 2,
                                       Columns = 3,
-                                      Orientation = ProductOrientation.Portrait,
+                                      Orientation = ProductOrientation.Vertically,
                                       DefaultOutputProfileChannel = outputProfileChannel,
                                       SpacingBetweenCalmeLionMm = 2,
                                       HorizontalSpacingBetweenCalmeLionMm = 2,

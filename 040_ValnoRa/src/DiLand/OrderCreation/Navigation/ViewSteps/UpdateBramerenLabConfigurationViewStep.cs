@@ -33,7 +33,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
                     ixvono = new IxvonoOutputProfile(uow) { Name = "Ixvono", CanSplitBetweenPrinters = false };
                 }
 
-                var productsUpdatesOccurred = ixvono.GenerateAllBramerenLabProducts();
+                var productsUpdatesOccurred = ixvono.GenerateAllDefaultProducts();
                 uow.CommitChanges();
 
                 // Categories are rebuilt only when product generation reported a change and

@@ -6,7 +6,6 @@ using DevExpress.Xpo;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.Base.WindowsApp.Controls;
 using ValnoRa.DiLand.Library.Components;
 using ValnoRa.DiLand.WindowsApp.Helpers;
 using ValnoRa.DiLand.OrderCreation.Helpers;

@@ -2,7 +2,6 @@ using System.Linq;
 using ValnoRa.Base;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.Library.SharedServices;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.WindowsApp;
 

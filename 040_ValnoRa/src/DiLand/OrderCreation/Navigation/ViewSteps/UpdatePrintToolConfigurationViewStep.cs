@@ -31,7 +31,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
                     return;
                 }
 
-                var productsUpdatesOccurred = ixvono.GenerateAllPrintToolPrintProducts();
+                var productsUpdatesOccurred = ixvono.GenerateAllDefaultProducts();
                 uow.CommitChanges();
 
                 if (productsUpdatesOccurred && DiLandApp.Core.SystemSettings.ProductCategoriesAutoRegeneration)

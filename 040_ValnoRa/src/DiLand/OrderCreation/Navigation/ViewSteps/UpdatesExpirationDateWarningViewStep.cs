@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using ValnoRa.DiLand.OrderCreation.ProcessView;
@@ -171,12 +171,8 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 
             if (content != null)
             {
-                ViewUtils.OpenDialog(
-                    showBaloonTipOn: View, 
-                    panel1baloonTip: String.Empty,
-                    panel2baloonTip: "S_Views_UpdatesExpirationDateWarning_HelpMessage",
-                    panel3Content: content,
-                    executeOnClose: continueAction);
+                // continueAction runs however the dialog is closed.
+                ViewUtils.OpenDialog(View, String.Empty, "S_Views_UpdatesExpirationDateWarning_HelpMessage", content, continueAction, continueAction);
             }            
         }
 

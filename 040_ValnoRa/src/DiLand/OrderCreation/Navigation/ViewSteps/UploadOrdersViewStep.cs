@@ -1,7 +1,6 @@
 using System;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.Base.Jobs;
-using ValnoRa.DiLand.WindowsApp.Views.Jobs;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

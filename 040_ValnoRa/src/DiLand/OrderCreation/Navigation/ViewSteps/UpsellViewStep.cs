@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.OrderCreation.Misc;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using ValnoRa.DiLand.WindowsApp;
@@ -85,7 +85,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
                     Random rnd = new Random();
                     foreach (var product in products)
                     {
-                        var price = orderViewState.Order.PriceList.GetMinimumProductPrice(product, PhotoSource.Unknown);
+                        var price = orderViewState.Order.PriceList.GetMinimumProductPrice(product, PhotoSource.EndUserPhotos);
 
                         // The shipping flag follows the cheapest product only. For example, prices
                         // 5 and 3 show the shipping note only if the 3-priced product has shipping

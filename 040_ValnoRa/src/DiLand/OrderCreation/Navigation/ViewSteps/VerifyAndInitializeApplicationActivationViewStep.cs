@@ -67,7 +67,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             doc.SetAttributeValue("MaxNumberOfConcurrentWebClients", DiLandApp.Core.Features.MaxNumberOfConcurrentWebClients);
             // The web service reads its concurrent client limit from this compressed file, so it
             // must be written before the service starts.
-            File.WriteAllText(DiLandApp.Core.FileSystemEntries.PrintOrderWebServiceFile.FullName, doc.ToString().Compress());
+            File.WriteAllText(DiLandApp.Core.FileSystemEntries.PrintOrderWebServiceFile.FullName, ValnoRa.Base.Utils.WebSharedUtils.CompressString(doc.ToString()));
 
             DiLandApp.Core.StartPrintOrderWebService();
         }

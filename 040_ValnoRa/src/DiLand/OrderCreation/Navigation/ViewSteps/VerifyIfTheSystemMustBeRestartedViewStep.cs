@@ -29,7 +29,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
                 {
                     // This is called for its side effect of refreshing IsCspStatApiBlocked. The
                     // returned printers are not used.
-                    IxvonoHelper.GetPrinters(IxvonoPrinterType.Sublimation);
+                    IxvonoHelper.GetPrinters(IxvonoPrinterType.All);
                     if (IxvonoHelper.IsCspStatApiBlocked)
                     {
                         this.hasToDisplay = true;
@@ -38,7 +38,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 
                 if (DomainHelper.AnyOutputProfile<CitizenOutputProfile>())
                 {
-                    CitizenHelper.GetPrinters(CitizenPrinterType.Sublimation);
+                    CitizenHelper.GetPrinters(CitizenPrinterType.All);
                     if (CitizenHelper.IsCspStatApiBlocked)
                     {
                         this.hasToDisplay = true;

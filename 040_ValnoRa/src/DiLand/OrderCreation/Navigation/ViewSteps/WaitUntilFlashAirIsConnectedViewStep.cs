@@ -3,7 +3,7 @@ using System.Threading;
 using ValnoRa.Base.Jobs;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
+using ValnoRa.DiLand.WindowsApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {

@@ -17,11 +17,11 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             {
                 // Models are appended to the shared list, so running this step twice adds
                 // duplicates.
-                IxvonoPrinter.UseOnlyTheseDevices.AddRange(new IxvonoDeviceIDs[] {IxvonoDeviceIDs.DS80, IxvonoDeviceIDs.DSRXD, IxvonoDeviceIDs.DSRX1HS, IxvonoDeviceIDs.DSRX2HS, IxvonoDeviceIDs.DSRX1});
+                IxvonoPrinter.UseOnlyTheseDevices.AddRange(new IxvonoDeviceIDs[] {IxvonoDeviceIDs.DS80DUP_DEF});
             }
             else if (DiLandApp.Core.SystemSettings.IsQW)
             {
-                IxvonoPrinter.UseOnlyTheseDevices.AddRange(new IxvonoDeviceIDs[] {IxvonoDeviceIDs.DS80});
+                IxvonoPrinter.UseOnlyTheseDevices.AddRange(new IxvonoDeviceIDs[] {IxvonoDeviceIDs.DS80DUP_DEF});
             }
             else if (DiLandApp.Core.SystemSettings.IsBramerenLab)
             {

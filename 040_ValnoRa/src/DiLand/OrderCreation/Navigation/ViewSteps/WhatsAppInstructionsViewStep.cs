@@ -1,8 +1,5 @@
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
-using ValnoRa.Base.StringFormatting;
-using ValnoRa.Base.StringFormatting.TokenResolverProviders;
-using ValnoRa.DiLand.Library.TokenResolverProviders;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.WindowsApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Controls;
 using ValnoRa.Base.Controls;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.DiLand.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks

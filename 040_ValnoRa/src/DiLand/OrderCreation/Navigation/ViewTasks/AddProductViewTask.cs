@@ -1,14 +1,10 @@
 using System;
 using System.Windows.Controls;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.DiLand.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
-using ValnoRa.DiLand.Base.Kis.PhotoSource;
 using ValnoRa.Base.Controls;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.OrderCreation.UserInterface.Pages;
 using System.Windows;
-using ValnoRa.DiLand.Library.Usability;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
 {

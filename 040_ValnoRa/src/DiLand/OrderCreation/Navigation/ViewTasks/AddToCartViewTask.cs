@@ -1,9 +1,7 @@
 using System;
 using System.Windows.Controls;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.DiLand.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
-using ValnoRa.DiLand.OrderCreation.UserInterface.Pages;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
 {

@@ -25,9 +25,9 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
             }
             else
             {
-                // Any archive type above WithoutArchive ends the chain here, without the
+                // Any archive type above NoArchive ends the chain here, without the
                 // completion task.
-                if (this.ViewState.ArchiveType > ArchiveType.WithoutArchive)
+                if (this.ViewState.ArchiveType > (int)OCVS.ArchiveTypeNativeEnum.NoArchive)
                     return null;
 
                 return new CompleteBurnOperationViewTask();

@@ -1,9 +1,9 @@
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
-using ValnoRa.DiLand.WindowsApp.DiLandApp.Core;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Controls;
 using DevExpress.Xpo;
+using ValnoRa.DiLand.WindowsApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
 {
@@ -21,7 +21,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
             // Quantity is fixed because each selected photo is burned once; only rotation is
             // allowed.
             @add(new SelectPhotosViewStep(PhotoPreviewMode.Selection) { CanChangeQuantity = false, CanRotatePhotos = true });
-            @add(new CopySelectedPhotosToBurnTempDirectoryViewStep(Settings.BurnSelectedPhotosFileNamePattern));
+            @add(new CopySelectedPhotosToBurnTempDirectoryViewStep(DiLandApp.Core.Settings.BurnSelectedPhotosFileNamePattern));
             @add(new CopyBurnTempDirectoryContentInDiscsToBurnViewStep());
             // Order workers are stopped before the media is removed, after the temp directory has
             // been split into discs.

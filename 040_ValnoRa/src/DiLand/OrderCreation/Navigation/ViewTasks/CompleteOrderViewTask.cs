@@ -5,7 +5,6 @@ using OCVS=ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.Base.Threading;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.Alvovex;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
@@ -196,7 +195,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
                 add(new OCVS.CloseKisOrderViewStep(true));
             }
 
-            if (DiLandApp.Core.Settings.KioskMode == KioskMode.MuseumMode)
+            if (DiLandApp.Core.Settings.KioskMode == KioskMode.Museum)
             {
                 add(new OCVS.ArchiveForMuseumModeViewStep());
             }

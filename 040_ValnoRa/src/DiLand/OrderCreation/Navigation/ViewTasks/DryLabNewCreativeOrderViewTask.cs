@@ -1,5 +1,5 @@
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
-using ValnoRa.DiLand.WindowsApp.DiLandApp.Core;
+using ValnoRa.DiLand.WindowsApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
 {
@@ -31,7 +31,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
             base.SetViewState();
             base.ViewState.VerifyOutputProfileVolume = false;
             // The order language follows the kiosk's configured language.
-            base.ViewState.Language = Settings.Language;
+            base.ViewState.Language = DiLandApp.Core.Settings.Language;
         }
     }
 }

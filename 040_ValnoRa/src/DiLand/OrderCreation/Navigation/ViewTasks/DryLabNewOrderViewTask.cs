@@ -1,6 +1,6 @@
 using ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
-using ValnoRa.DiLand.WindowsApp.DiLandApp.Core;
+using ValnoRa.DiLand.WindowsApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
 {
@@ -38,11 +38,11 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
 
             // With both print and email receipts enabled the user chooses the receipt type; with
             // email only, the user is just asked whether to send it.
-            if (Settings.PrintReceipt && Settings.SendReceiptByEmail)
+            if (DiLandApp.Core.Settings.PrintReceipt && DiLandApp.Core.Settings.SendReceiptByEmail)
             {
                 @add(new AskForReceiptTypeViewStep());
             }
-            else if (Settings.SendReceiptByEmail)
+            else if (DiLandApp.Core.Settings.SendReceiptByEmail)
             {
                 @add(new AskForSendReceiptByEmailViewStep());
             }
@@ -50,7 +50,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
             @add(new OrderProcessingViewStep());
 
             // Email sending runs after processing, so the receipt reflects the processed order.
-            if (Settings.SendReceiptByEmail)
+            if (DiLandApp.Core.Settings.SendReceiptByEmail)
             {
                 @add(new SaveEmailBodyForSendReceiptByEmailViewStep());
                 @add(new TypeEmailForSendSendReceiptByEmailViewStep());

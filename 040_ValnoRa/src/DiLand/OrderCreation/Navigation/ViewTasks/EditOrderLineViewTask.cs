@@ -1,6 +1,6 @@
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
-using ValnoRa.DiLand.WindowsApp.DiLandApp.Core;
+using ValnoRa.DiLand.WindowsApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
 {
@@ -33,7 +33,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
             }
             else
             {
-                if (SystemSettings.IsLanrenex)
+                if (DiLandApp.Core.SystemSettings.IsLanrenex)
                 {
                     @add(new LanrenexEditPhotosViewStep());
                 }

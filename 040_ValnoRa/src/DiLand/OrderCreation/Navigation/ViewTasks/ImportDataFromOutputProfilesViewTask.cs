@@ -27,7 +27,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
 
             // The profile jobs are queued before the import so it sees updated local products;
             // frames and backgrounds are prepared only after the import.
-            add(new ImportDataFromOutputProfilesViewStep());
+            add(new ExecuteUpdateProductsViewStep());
 
             add(new ImportPendingDataViewStep());
 

@@ -82,11 +82,11 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
                     add(new ReceivePhotosFromOnlineFileTransferViewStep());
                     break;
 
-                case SendAndPrintModePhotoSource.WiFi:
+                case SendAndPrintModePhotoSource.WiFiWithoutApp:
                     add(new ReceivePhotosFromWiFiViewStep());
                     break;
 
-                case SendAndPrintModePhotoSource.AirPrint:
+                case SendAndPrintModePhotoSource.WiFiWithAirPrint:
                     // AirPrint photos are received into the Bluetooth directory.
                     add(new ReceivePhotosFromAirPrintViewStep(DiLandApp.Core.FileSystemEntries.BluetoothDirectory.FullName));
                     break;

@@ -12,7 +12,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
     {
         public override void AddViewSteps(Action<ValnoRa.Base.WindowsApp.Navigation.ViewStep<OrderViewState>> add)
         {
-            add(new ImportDataFromOutputProfilesViewStep());
+            add(new ExecuteUpdateProductsViewStep());
             add(new ImportPendingDataViewStep());
             add(new DownloadDalvoVikHighResFilesViewStep());
             add(new PrepareProductFramesViewStep());

@@ -5,7 +5,6 @@ using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 using ValnoRa.DiLand.WindowsApp;
 using DevExpress.Data.Filtering;
-using ValnoRa.DiLand.WindowsApp.DiLandUI.Product;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
 {
@@ -30,7 +29,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
                     showProductSelection = true;
 
                 // Museum kiosk mode takes its presentation category from a separate setting.
-                var presentationCategory = DiLandApp.Core.Settings.KioskMode == KioskMode.App4YouKioskMuseumMode
+                var presentationCategory = DiLandApp.Core.Settings.KioskMode == KioskMode.Museum
                     ? Settings.GetSettings(uow).MuseumModeDefaultPresentationCategory
                     : Settings.GetSettings(uow).DefaultProductPresentationCategory;
 

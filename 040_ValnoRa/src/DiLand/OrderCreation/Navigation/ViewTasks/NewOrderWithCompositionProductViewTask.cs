@@ -5,10 +5,7 @@ using ValnoRa.DiLand.Library.Domain;
 using DevExpress.Xpo;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.Base.WindowsApp.Navigation.Paging;
 using ValnoRa.Base.Controls;
-using ValnoRa.Base.WindowsApp.Services.Printing;
-using ValnoRa.DiLand.WindowsApp.DiLandUI.Product;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
 {

@@ -5,10 +5,7 @@ using DevExpress.Xpo;
 using DevExpress.Data.Filtering;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.Base.WindowsApp.Services.Printing;
 using ValnoRa.Base.Controls;
-using ValnoRa.Base.WindowsApp.Navigation.Paging;
-using ValnoRa.DiLand.WindowsApp.DiLandUI.Product;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
 {

@@ -6,8 +6,6 @@ using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 using ValnoRa.Base.Controls;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.Base.WindowsApp.Navigation.Paging;
-using ValnoRa.DiLand.WindowsApp.DiLandUI.Product;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
 {

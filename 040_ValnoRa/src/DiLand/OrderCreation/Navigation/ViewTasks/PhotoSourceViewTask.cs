@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.WindowsApp.DiLandUI.Service;
 using ValnoRa.Base.WindowsApp.Navigation;
-using CustomerMonitorPhotoSource = ValnoRa.DiLand.Library.Domain.CustomerMonitorPhotoSource;
 using ValnoRa.DiLand.WindowsApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks

@@ -1,6 +1,5 @@
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
-using ValnoRa.DiLand.WindowsApp.DiLandUI.Service;
 using ValnoRa.Base.WindowsApp.Navigation;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks

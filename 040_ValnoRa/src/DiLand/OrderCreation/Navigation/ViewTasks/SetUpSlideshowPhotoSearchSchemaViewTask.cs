@@ -3,12 +3,8 @@ using ValnoRa.Base;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.Library;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.Library.Domain.Campaigns;
 using ValnoRa.DiLand.Library.Domain.Products;
-using ValnoRa.DiLand.Library.Domain.LoyaltyPrograms;
-using ValnoRa.DiLand.OrderCreation.HistoricalOrders;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
-using ValnoRa.DiLand.OrderCreation.PhotoEditing;
 using ValnoRa.DiLand.WindowsApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks

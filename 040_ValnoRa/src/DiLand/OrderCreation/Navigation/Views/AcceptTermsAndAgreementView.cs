@@ -2,8 +2,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
 	using ValnoRa.Base;
 	using ValnoRa.Base.Commanding;
-	using ValnoRa.Base.Lang;
-	using ValnoRa.Base.Mvc;
+	using static ValnoRa.Base.Lang;
 	using ValnoRa.Base.WindowsApp.Navigation;
 	using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
 	using ValnoRa.DiLand.WindowsApp;

@@ -5,9 +5,7 @@ using System.Windows.Forms.Integration;
 using System.Windows.Forms;
 using ValnoRa.DiLand.OrderCreation.Controls;
 using ValnoRa.Base.ComponentModel;
-using ValnoRa.DiLand.AppServices.Services;
 using Gecko;
-using ValnoRa.DiLand.OrderCreation.Services;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {

@@ -14,7 +14,6 @@ using System.Windows.Forms.Integration;
 using ValnoRa.Base.Logging;
 using Xpo = DevExpress.Xpo;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.Base.WindowsApp.Commands;
 using ValnoRa.Base.WindowsApp;
 using ValnoRa.DiLand.WindowsApp.Commands;
 
@@ -77,7 +76,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             AlvovexNativeMethods.AlvovexDelete(alvovexHandle);
 
           var alvovexPrinter = AlvovexNativeMethods.GetPrinterFromFormat(outputProfileChannel.LinkedOutputProfileChannel.Name);
-          alvovexHandle = AlvovexNativeMethods.AlvovexNew(orientation, alvovexPrinter, outputProfile.CutterType);
+          alvovexHandle = AlvovexNativeMethods.AlvovexNew(orientation, alvovexPrinter, (ALVOVEX_CUTTER)outputProfile.CutterType);
 
           // Load the image
           AlvovexNativeMethods.AlvovexLoadImage(alvovexHandle, outputFile.FullName);
@@ -438,7 +437,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
         AlvovexNativeMethods.AlvovexDelete(alvovexHandle);
 
       var alvovexPrinter = AlvovexNativeMethods.GetPrinterFromFormat(outputProfileChannel.LinkedOutputProfileChannel.Name);
-      alvovexHandle = AlvovexNativeMethods.AlvovexNew(orientation, alvovexPrinter, outputProfile.CutterType);
+      alvovexHandle = AlvovexNativeMethods.AlvovexNew(orientation, alvovexPrinter, (ALVOVEX_CUTTER)outputProfile.CutterType);
 
       // Find Layout size supported by the drivers
       int printerPageWidth = AlvovexNativeMethods.AlvovexGetWidth(alvovexHandle);
@@ -511,7 +510,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
       IntPtr ptr = previewPanel.Handle;
       System.Drawing.Graphics graphics = System.Drawing.Graphics.FromHwnd(ptr);
       IntPtr hdc = graphics.GetHdc();
-      var res2 = AlvovexNativeMethods.AlvovexDraw(alvovexHandle, hdc, ALVOVEX_DRAW_MODE.ALVOVEX_DRAW_TYPE_PAPER_CONTOUR);
+      var res2 = AlvovexNativeMethods.AlvovexDraw(alvovexHandle, hdc, ALVOVEX_DRAW_MODE.ALVOVEX_DRAW_MODE_CONTOUR);
       graphics.ReleaseHdc(hdc);
 
       Logger.Info("UpdatePreview", LogParams.Add("FindContoursResult", res).And("DrawImageResult", res2));

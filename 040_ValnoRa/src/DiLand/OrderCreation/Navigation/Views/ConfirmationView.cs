@@ -2,8 +2,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
 	using ValnoRa.Base;
 	using ValnoRa.Base.Commanding;
-	using ValnoRa.Base.Lang;
-	using ValnoRa.Base.Mvc;
+	using static ValnoRa.Base.Lang;
 	using ValnoRa.DiLand.OrderCreation.LanrenexControls;
 	using ValnoRa.DiLand.WindowsApp;
 	using System;

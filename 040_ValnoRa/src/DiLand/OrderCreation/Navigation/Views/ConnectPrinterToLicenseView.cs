@@ -45,7 +45,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             }
 
             // Runs only when no serial number is stored yet, so the licence is tied on first use.
-            var printers = IxvonoHelper.GetPrinters(IxvonoPrinterType.Auto);
+            var printers = IxvonoHelper.GetPrinters(IxvonoPrinterType.All);
             if(printers.Count == 0)
             {
                 this.DisplayMessage("S_Views_ConnectPrinterToLicense_NoPrintersConnected");

@@ -8,7 +8,6 @@ using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.WindowsApp.Utils;
 using Microsoft.Win32;
 
-using ValnoRa.DiLand.OrderCreation.Navigation.Launchers;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.Views

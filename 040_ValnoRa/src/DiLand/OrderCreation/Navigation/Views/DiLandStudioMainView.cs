@@ -4,9 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using ValnoRa.Base;
 using ValnoRa.Base.WindowsApp;
-using ValnoRa.Base.Lang;
-using ValnoRa.Base.Input;
-using ValnoRa.Base.Media;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Commanding;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.WindowsApp.Navigation;
@@ -15,7 +13,6 @@ using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers;
 using ValnoRa.DiLand.OrderCreation.ProcessView;
-using ValnoRa.DiLand.OrderCreation.Views;
 using ValnoRa.DiLand.WindowsApp.Windows;
 using DevExpress.Xpo;
 using ValnoRa.Base.IO;
@@ -23,6 +20,7 @@ using DevExpress.Xpo.DB;
 using ValnoRa.DiLand.Library;
 using DevExpress.Xpo.DB.Exceptions;
 
+using ValnoRa.DiLand.OrderCreation.Views;
 namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
     /// <summary>
     /// Main view that shows each configured page as a tab and opens new tasks as further tabs.

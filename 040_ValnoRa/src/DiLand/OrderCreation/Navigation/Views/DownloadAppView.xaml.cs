@@ -1,5 +1,4 @@
 using System.Windows;
-using ValnoRa.DiLand.WindowsApp.Navigation;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {

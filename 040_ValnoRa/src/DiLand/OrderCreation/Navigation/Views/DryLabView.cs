@@ -25,7 +25,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
   using System.Windows.Controls;
   using System.Windows.Input;
   using System.Windows.Media;
-  using ValnoRa.Base.Lang;
+  using static ValnoRa.Base.Lang;
 
   /// <summary>
   ///   DryLab main view.
@@ -200,7 +200,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                                 new PhotoBookPlusDOrdersImportOrdersJobActivity(), new DiLandOrdersImportOrdersJobActivity(false)
                               };
         var directories = new[] { new DirectoryInfoEx(directory.FullName, false) };
-        var job = new ImportOrdersJob(directories, false, ImportOrdersJobNextOperation.None, () => false, jobActivities);
+        var job = new ImportOrdersJob(directories, false, ImportOrdersJobNextOperation.Ignore, () => false, jobActivities);
         JobExecution resultEx = ExecuteJobWindow.ExecuteJobEx(this, job, true);
         // Orders are reloaded only when the job succeeded and returned an ImportOrdersJobResult.
         // The message carries the count of imported orders.
@@ -210,7 +210,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
           if (result != null)
           {
             // Mostra il numero di ordini importati
-            ViewUtils.ShowMessage(this, "S_Views_Orders_ImportOrders_Result".GetString(result.ImportedOrders.Count), MessageBoxButton.OK, x => { });
+            ViewUtils.ShowMessage(this, LocManager.GetString("S_Views_Orders_ImportOrders_Result", result.ImportedOrders.Count), MessageBoxButton.OK, x => { });
             RefreshOrders();
           }
         }
@@ -327,7 +327,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
       
       // Acts only when the queue is not running. A repeated click neither resumes again nor shows
       // the message.
-      if (queue.Status != WorkerStatus.Running)
+      if (queue.Status != WorkerStatus.Started)
       {
         queue.Resume();
 
@@ -344,7 +344,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
       var queue = PrinterQueue.Instance;
       // Acts only while the queue is running. A repeated click neither suspends again nor shows
       // the message.
-      if (queue.Status == WorkerStatus.Running)
+      if (queue.Status == WorkerStatus.Started)
       {
         queue.Suspend();
 
@@ -360,7 +360,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
     {
       // The lit button marks the current state: resume while running, suspend otherwise. Both
       // template buttons must exist.
-      if (PrinterQueue.Instance.Status == WorkerStatus.Running)
+      if (PrinterQueue.Instance.Status == WorkerStatus.Started)
       {
         this.resumePrinterQueueButton.Background = (Brush)this.FindResource("DryLabStatusPrintingBrush");
         this.suspendPrinterQueueButton.Background = Brushes.Transparent;

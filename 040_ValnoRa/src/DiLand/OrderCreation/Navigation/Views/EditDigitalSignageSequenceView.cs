@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using ValnoRa.Base.ComponentModel;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Controls;
 using System.Windows.Controls;
@@ -17,12 +17,11 @@ using System.IO;
 using System.Windows.Forms;
 using ValnoRa.DiLand.WindowsApp.Windows;
 using ValnoRa.Base.Jobs;
-using ValnoRa.Base.Worker;
 using ValnoRa.Base.Utils;
 using System.Windows.Threading;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.DiLand.Library.Jobs;
-using DevExpress.Xpo.Exceptions;
+using ValnoRa.Base;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
     /// <summary>
@@ -109,7 +108,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
                         var objectAfterSave = controller.GetObject(this.UnitOfWork, objectToEdit.GlobalUniqueId);
 
                         if (objectAfterSave != null) {
-                            this.treeView.AddPresentationItem(objectAfterSave);
+                            this.treeView.AddPresentationItem((ITreeViewElement)objectAfterSave);
                         }
                     });
                 }
@@ -140,7 +139,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
 							var objectAfterSave = controller.GetObject(this.UnitOfWork, objectToEdit.GlobalUniqueId);
 
 							if (objectAfterSave != null) {
-								this.treeView.AddPresentationItem(objectAfterSave);
+								this.treeView.AddPresentationItem((ITreeViewElement)objectAfterSave);
 							}
 						});
 					}

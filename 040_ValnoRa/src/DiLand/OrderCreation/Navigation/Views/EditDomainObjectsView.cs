@@ -15,7 +15,8 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
     using ValnoRa.Base;
     using ValnoRa.Base.Commanding;
     using ValnoRa.Base.IO;
-    using ValnoRa.Base.Lang;
+    using static ValnoRa.Base.Lang;
+    using ValnoRa.DiLand.WindowsApp;
     using ValnoRa.DiLand.Library.Domain;
     using ValnoRa.DiLand.Library.Domain.Products;
     using ValnoRa.DiLand.Library.Jobs;
@@ -25,7 +26,6 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
     using ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers;
     using ValnoRa.DiLand.OrderCreation.ProcessView;
     using ValnoRa.DiLand.WindowsApp.Components;
-    using ValnoRa.DiLand.WindowsApp.DiLandApp;
     using ValnoRa.DiLand.WindowsApp.Windows;
 
     #endregion

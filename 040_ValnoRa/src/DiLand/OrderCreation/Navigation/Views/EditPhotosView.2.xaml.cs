@@ -12,9 +12,8 @@ using ValnoRa.Base;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.Controls;
 using ValnoRa.Base.Imaging;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
-using ValnoRa.Base.Utils.Threading;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Controls;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
@@ -22,7 +21,7 @@ using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.Base.WindowsApp.Navigation;
 using System.Threading;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 using DevExpress.Xpo;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
@@ -339,7 +338,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             grId.ItemsAddedWaitHandle.WaitOne();
             orderVN.ViewState.Product = p;
             orderVN.ViewState.ProductTheme = null;
-            orderVN.StartTask(new NewOrderWithCompositionProductViewTask(true));
+            orderVN.StartTask(new NewOrderWithCompositionProductViewTask(true, false));
         }
 
         private void CopyCommands()
@@ -613,9 +612,9 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
         {
             this.ApplyCommandsOnPhotos
             (
-                photos: null,
+                confirmationMessage: null,
                 destination: EditPhotosView.PhotoItemActionDestination.AllPhotos,
-                modification: ApplyCommandsModification.Enqueue,
+                modificationType: ApplyCommandsModification.Enqueue,
                 commands: imageCommand
             );
         }

@@ -9,27 +9,16 @@ using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.Components;
-using ValnoRa.Base.Exceptions;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.WindowsApp;
-using ValnoRa.Base.WindowsApp.Imaging;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.Base.WindowsApp.UserInterface;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.Library.Domain.ProductList;
 using ValnoRa.DiLand.OrderCreation.Controls;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.WebReferences;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.WindowsApp.Hardware;
-using ValnoRa.DiLand.WindowsApp.Validation;
-using ValnoRa.DiLand.WindowsApp.ViewModel;
 using AForge.Video;
-using ValnoRa.DiLand.WindowsApp.Classes;
-using ValnoRa.DiLand.WindowsApp.Hardware.Controls;
-using ValnoRa.DiLand.WindowsApp.Hardware.DataTransportObjects;
-using ValnoRa.Base.Utils.IO;
 namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
     /// <summary>
@@ -349,7 +338,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                     ThreadPool.QueueUserWorkItem(
                         state =>
                             {
-                                navigator.ViewState.PhotoLoader.OptimizeItems(newPhoto);
+                                navigator.ViewState.PhotoLoader.OptimizeSingleItem(newPhoto);
                             });
                 }
             }

@@ -16,12 +16,8 @@ using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.Logging;
 
-using ValnoRa.Base.Animation;
 using ValnoRa.DiLand.OrderCreation.Controls;
-using ValnoRa.DiLand.OrderCreation.Controls.Collages;
-using ValnoRa.DiLand.OrderCreation.Extensions;
 using ValnoRa.DiLand.OrderCreation.Helpers;
-using ValnoRa.DiLand.OrderCreation.Navigation.Views.Design;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.DiLand.WindowsApp.Components;

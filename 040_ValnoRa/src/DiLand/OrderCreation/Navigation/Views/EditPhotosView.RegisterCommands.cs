@@ -100,22 +100,22 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
             // EnqueueCommand with +1 or -1 adds one step of the effect in that direction. Pressing
             // a key several times therefore queues several steps rather than setting an absolute
             // value.
-            r.Register("IncrementR", () => EnqueueCommand(ImageEffect.AdjustChannelR, 1));
-            r.Register("DecrementR", () => EnqueueCommand(ImageEffect.AdjustChannelR, -1));
-            r.Register("IncrementG", () => EnqueueCommand(ImageEffect.AdjustChannelG, 1));
-            r.Register("DecrementG", () => EnqueueCommand(ImageEffect.AdjustChannelG, -1));
-            r.Register("IncrementB", () => EnqueueCommand(ImageEffect.AdjustChannelB, 1));
-            r.Register("DecrementB", () => EnqueueCommand(ImageEffect.AdjustChannelB, -1));
-            r.Register("IncrementBrightness", () => EnqueueCommand(ImageEffect.AdjustBrightness, 1));
-            r.Register("DecrementBrightness", () => EnqueueCommand(ImageEffect.AdjustBrightness, -1));
-            r.Register("IncrementContrast", () => EnqueueCommand(ImageEffect.AdjustContrast, 1));
-            r.Register("DecrementContrast", () => EnqueueCommand(ImageEffect.AdjustContrast, -1));
-            r.Register("IncrementSaturation", () => EnqueueCommand(ImageEffect.AdjustSaturation, 1));
-            r.Register("DecrementSaturation", () => EnqueueCommand(ImageEffect.AdjustSaturation, -1));
-            r.Register("IncrementSharpen", () => EnqueueCommand(ImageEffect.AdjustSharpen, 1));
-            r.Register("DecrementSharpen", () => EnqueueCommand(ImageEffect.AdjustSharpen, -1));
-            r.Register("IncrementGamma", () => EnqueueCommand(ImageEffect.AdjustGamma, 1));
-            r.Register("DecrementGamma", () => EnqueueCommand(ImageEffect.AdjustGamma, -1));
+            r.Register("IncrementR", () => EnqueueCommand(ImageEffect.Red, 1));
+            r.Register("DecrementR", () => EnqueueCommand(ImageEffect.Red, -1));
+            r.Register("IncrementG", () => EnqueueCommand(ImageEffect.Green, 1));
+            r.Register("DecrementG", () => EnqueueCommand(ImageEffect.Green, -1));
+            r.Register("IncrementB", () => EnqueueCommand(ImageEffect.Blue, 1));
+            r.Register("DecrementB", () => EnqueueCommand(ImageEffect.Blue, -1));
+            r.Register("IncrementBrightness", () => EnqueueCommand(ImageEffect.Brightness, 1));
+            r.Register("DecrementBrightness", () => EnqueueCommand(ImageEffect.Brightness, -1));
+            r.Register("IncrementContrast", () => EnqueueCommand(ImageEffect.Contrast, 1));
+            r.Register("DecrementContrast", () => EnqueueCommand(ImageEffect.Contrast, -1));
+            r.Register("IncrementSaturation", () => EnqueueCommand(ImageEffect.Saturation, 1));
+            r.Register("DecrementSaturation", () => EnqueueCommand(ImageEffect.Saturation, -1));
+            r.Register("IncrementSharpen", () => EnqueueCommand(ImageEffect.Sharpen, 1));
+            r.Register("DecrementSharpen", () => EnqueueCommand(ImageEffect.Sharpen, -1));
+            r.Register("IncrementGamma", () => EnqueueCommand(ImageEffect.Gamma, 1));
+            r.Register("DecrementGamma", () => EnqueueCommand(ImageEffect.Gamma, -1));
             // The auto effects go through ToggleCommand, so repeating the command turns the effect
             // on and off. AutoWhiteBalance is toggled with 0 rather than 1, and that argument is
             // passed to the effect as given.
@@ -127,23 +127,23 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
             r.Register("AutoCorrectionForAll", AutoCorrectionForAll);
             r.Register("AutoLevels", () => ToggleCommand(ImageEffect.AutoLevels, 1));
             r.Register("AutoWhiteBalance", () => ToggleCommand(ImageEffect.AutoWhiteBalance, 0));
-            r.Register("BlackAndWhite", () => ToggleCommand(ImageEffect.Grayscale, 1));
+            r.Register("BlackAndWhite", () => ToggleCommand(ImageEffect.BlackAndWhite, 1));
             r.Register("Sepia", () => ToggleCommand(ImageEffect.Sepia, 1));
             r.Register("CancelEffects", CancelEffects);
             r.Register("CancelProductFrame", CancelProductFrame);
             r.Register("Invert", () => ToggleCommand(ImageEffect.Invert, 1));
-            r.Register("HorizontalFlip", () => ToggleCommand(ImageEffect.HorizontalFlip, 1));
+            r.Register("HorizontalFlip", () => ToggleCommand(ImageEffect.Mirror, 1));
             r.Register("VerticalFlip", () => ToggleCommand(ImageEffect.VerticalFlip, 1));
-            r.Register("IncrementCurveShadow", () => EnqueueCommand(ImageEffect.AdjustCurveShadow, 1));
-            r.Register("DecrementCurveShadow", () => EnqueueCommand(ImageEffect.AdjustCurveShadow, -1));
-            r.Register("IncrementCurveBrightness", () => EnqueueCommand(ImageEffect.AdjustCurveBrightness, 1));
-            r.Register("DecrementCurveBrightness", () => EnqueueCommand(ImageEffect.AdjustCurveBrightness, -1));
-            r.Register("IncrementCurveHighlight", () => EnqueueCommand(ImageEffect.AdjustCurveHighlight, 1));
-            r.Register("DecrementCurveHighlight", () => EnqueueCommand(ImageEffect.AdjustCurveHighlight, -1));
-            r.Register("IncrementLevelsHighlight", () => EnqueueCommand(ImageEffect.AdjustLevelsHighlight, 1));
-            r.Register("DecrementLevelsHighlight", () => EnqueueCommand(ImageEffect.AdjustLevelsHighlight, -1));
-            r.Register("IncrementLevelsShadow", () => EnqueueCommand(ImageEffect.AdjustLevelsShadow, 1));
-            r.Register("DecrementLevelsShadow", () => EnqueueCommand(ImageEffect.AdjustLevelsShadow, -1));
+            r.Register("IncrementCurveShadow", () => EnqueueCommand(ImageEffect.Curve_Shadow, 1));
+            r.Register("DecrementCurveShadow", () => EnqueueCommand(ImageEffect.Curve_Shadow, -1));
+            r.Register("IncrementCurveBrightness", () => EnqueueCommand(ImageEffect.Curve_Midtones, 1));
+            r.Register("DecrementCurveBrightness", () => EnqueueCommand(ImageEffect.Curve_Midtones, -1));
+            r.Register("IncrementCurveHighlight", () => EnqueueCommand(ImageEffect.Curve_Highlight, 1));
+            r.Register("DecrementCurveHighlight", () => EnqueueCommand(ImageEffect.Curve_Highlight, -1));
+            r.Register("IncrementLevelsHighlight", () => EnqueueCommand(ImageEffect.Levels_Highlight, 1));
+            r.Register("DecrementLevelsHighlight", () => EnqueueCommand(ImageEffect.Levels_Highlight, -1));
+            r.Register("IncrementLevelsShadow", () => EnqueueCommand(ImageEffect.Levels_Shadow, 1));
+            r.Register("DecrementLevelsShadow", () => EnqueueCommand(ImageEffect.Levels_Shadow, -1));
             r.Register("IncrementLanrenexMaticEnhance", () => EnqueueCommand(ImageEffect.LanrenexMaticEnhance, 1));
             r.Register("DecrementLanrenexMaticEnhance", () => EnqueueCommand(ImageEffect.LanrenexMaticEnhance, -1));
             r.Register("IncrementLanrenexMaticRedEye", () => EnqueueCommand(ImageEffect.LanrenexMaticRedEye, 1));

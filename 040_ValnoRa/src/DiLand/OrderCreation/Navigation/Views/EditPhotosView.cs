@@ -7,32 +7,15 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
     using ValnoRa.Base.Controls;
     using ValnoRa.Base.Imaging;
     using ValnoRa.Base.IO;
-    using ValnoRa.Base.Lang;
-    using ValnoRa.Base.Log;
-    using ValnoRa.Base.PDF;
-    using ValnoRa.Base.Runtime;
-    using ValnoRa.Base.Threading;
+    using static ValnoRa.Base.Lang;
     using ValnoRa.Base.Utils;
     using ValnoRa.Base.WindowsApp;
-    using ValnoRa.Base.WindowsApp.Commanding;
     using ValnoRa.Base.WindowsApp.Navigation;
     using ValnoRa.DiLand.Library.Domain;
     using ValnoRa.DiLand.OrderCreation.Controls;
-    using ValnoRa.DiLand.OrderCreation.Framework.Kiosk;
-    using ValnoRa.DiLand.OrderCreation.Input.BarcodeDetection;
     using ValnoRa.DiLand.OrderCreation.MediaLoading;
-    using ValnoRa.DiLand.OrderCreation.RemotePrinting.Jobs;
-    using ValnoRa.DiLand.OrderCreation.RuntimeInstanceManagement;
-    using ValnoRa.DiLand.OrderCreation.SpecialOffers;
-    using ValnoRa.DiLand.OrderCreation.SpecialOffers.Discounts;
-    using ValnoRa.DiLand.OrderCreation.SpecialOffers.Rewards;
-    using ValnoRa.DiLand.Reporting;
     using ValnoRa.DiLand.WindowsApp;
     using ValnoRa.DiLand.WindowsApp.Components;
-    using ValnoRa.DiLand.WindowsApp.Configuration;
-    using ValnoRa.DiLand.WindowsApp.Modules.Admin;
-    using ValnoRa.DiLand.WindowsApp.Modules.Stats;
-    using ValnoRa.DiLand.WindowsApp.Views.PhotoProducts;
 
     using System;
     using System.Collections.Generic;
@@ -44,9 +27,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
     using System.Windows.Documents;
     using System.Windows.Input;
 
-    using Points;
 
-    using MessageBox = ValnoRa.Base.WindowsApp.MessageBox;
     using KeyEventArgs = System.Windows.Input.KeyEventArgs;
 
     public partial class EditPhotosView : UserControl, IConfirmable, ICancellable, IParameterizedCommandExecutor, IEditPhotosContainer
@@ -75,7 +56,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
             // Brightness, colour, navigation, Enter and the modifier-flagged shortcuts exist only
             // in studio mode. The quantity keys below are bound in every mode.
-            if (DomainHelper.IsStudio)
+            if (DiLandApp.Core.SystemSettings.IsStudio)
             {
                 m.OnKeyDown(Key.F, () => this.commandRegistry.Execute("IncrementBrightness"));
                 m.OnKeyDown(Key.V, () => this.commandRegistry.Execute("DecrementBrightness"));
@@ -473,7 +454,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                         var viewNavigator = this.GetViewNavigator<OrderViewState>();
                         if (viewNavigator != null)
                         {
-                            ThreadPool.QueueUserWorkItem(state => viewNavigator.ViewState.PhotoLoader.OptimizeItems(p));
+                            ThreadPool.QueueUserWorkItem(state => viewNavigator.ViewState.PhotoLoader.OptimizeSingleItem(p));
                         }
                     });
 
@@ -514,7 +495,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                                 var viewNavigator = this.GetViewNavigator<OrderViewState>();
                                 if (viewNavigator != null)
                                 {
-                                    ThreadPool.QueueUserWorkItem(state => viewNavigator.ViewState.PhotoLoader.OptimizeItems(p));
+                                    ThreadPool.QueueUserWorkItem(state => viewNavigator.ViewState.PhotoLoader.OptimizeSingleItem(p));
                                 }
                             }
                         );

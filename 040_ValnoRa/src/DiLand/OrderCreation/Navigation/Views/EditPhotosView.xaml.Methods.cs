@@ -5,9 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpo;
 using ValnoRa.Base.Controls;
-using ValnoRa.Base.Domain;
 using ValnoRa.Base.Imaging;
-using ValnoRa.Base.Navigation;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library.Domain;
@@ -15,13 +13,9 @@ using ValnoRa.DiLand.Library.Domain.Products;
 using ValnoRa.DiLand.OrderCreation.Controls;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources;
-using ValnoRa.DiLand.OrderCreation.Notifications;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
-using ValnoRa.DiLand.WindowsApp.Services;
 using ValnoRa.DiLand.WindowsApp.Utils;
-using ValnoRa.DiLand.WebReferences.OrderManagerProxy;
-using UserMessage = ValnoRa.DiLand.WindowsApp.Controls.UserMessage;
 
+using ValnoRa.DiLand.WindowsApp;
 namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
   public partial class EditPhotosView
@@ -58,11 +52,11 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
         {
           var firstCommand = commands.First();
 
-          if (firstCommand.Effect == ImageEffect.SepiaTone || firstCommand.Effect == ImageEffect.BlackAndWhite)
+          if (firstCommand.Effect == ImageEffect.Sepia || firstCommand.Effect == ImageEffect.BlackAndWhite)
           {
             // Removing either tone clears both sepia and black-and-white commands from the photo,
             // so removing one of them never leaves the other behind.
-            var effects = new[] { ImageEffect.SepiaTone, ImageEffect.BlackAndWhite };
+            var effects = new[] { ImageEffect.Sepia, ImageEffect.BlackAndWhite };
 
             ExecuteActionOnPhotosWithConfirmation(
               confirmationMessage,
@@ -77,7 +71,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
                 // This runs after the command list has been cleared, so RemoveEffect is still
                 // called for the photo even though its matching commands are already gone.
-                photo.RemoveEffect(ImageEffect.SepiaTone);
+                photo.RemoveEffect(ImageEffect.Sepia);
               });
 
             return;
@@ -103,7 +97,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
       // A wait indicator is shown only when a positive fine rotation is queued; rotating with a
       // value of zero or below runs without one.
-      var containsRotateFine = commands.Any(x => x.Effect == ImageEffect.RotateFine && x.Value > 0);
+      var containsRotateFine = commands.Any(x => x.Effect == ImageEffect.FineRotation && x.Value > 0);
 
       DisplayWaitAndRun(
         containsRotateFine,
@@ -237,7 +231,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
       "S_Messages_AutoContrastForAllConfirmation",
       PhotoItemActionDestination.AllPhotos,
       ApplyCommandsModification.Enqueue,
-      new[] { new ImageCommand(ImageEffect.AutocontrastPhotoshop, 1) });
+      new[] { new ImageCommand(ImageEffect.AutoContrast, 1) });
     }
 
     /// <summary>
@@ -281,7 +275,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
     /// </summary>
     private void AutoRedEye()
     {
-      var command = new ImageCommand(ImageEffect.RedEyeCorrection, 1);
+      var command = new ImageCommand(ImageEffect.LanrenexMaticRedEye, 1);
 
       ToggleCommand(command.Effect, command.Value);
     }
@@ -438,7 +432,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
     /// </summary>
     /// <param name="newPreviewMode">The new preview mode.</param>
     /// <param name="optimize">if set to <c>true</c> [optimize].</param>
-    private void ChangePreviewMode(PhotoPreviewMode newPreviewMode, bool optimize)
+    private void ChangePreviewMode(PhotoPreviewMode newPreviewMode, bool optimize = true)
     {
       ExecuteActionOnPhotos(PhotoItemActionDestination.AllPhotos, false, x => x.PreviewMode = newPreviewMode);
       // The photos waiting to be optimized are cleared of that flag once the preview mode has

@@ -8,32 +8,22 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using ValnoRa.Base;
-using ValnoRa.Base.Aop;
 using ValnoRa.Base.Collections;
 using ValnoRa.Base.Commanding;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.Configuration;
 using ValnoRa.Base.Controls;
 using ValnoRa.Base.Imaging;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.WindowsApp;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.DiLand.OrderCreation.Aspects;
-using ValnoRa.DiLand.OrderCreation.Chooser;
 using ValnoRa.DiLand.OrderCreation.Controls;
 using ValnoRa.DiLand.OrderCreation.Helpers;
-using ValnoRa.DiLand.OrderCreation.IO;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
-using ValnoRa.DiLand.OrderCreation.Messages;
-using ValnoRa.DiLand.OrderCreation.Navigation.TransitionStrategies;
-using ValnoRa.DiLand.OrderCreation.PaymentValidation;
 using ValnoRa.DiLand.OrderCreation.ProcessView;
-using ValnoRa.DiLand.OrderCreation.Resources;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.DiLand.WindowsApp.Components;
-using ValnoRa.DiLand.WindowsApp.DiLandApp;
-using ValnoRa.DiLand.WindowsApp.Reduced;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
@@ -228,16 +218,16 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 		{
 			if (filterId > 0)
 			{
-				ExecuteActionOnPhotos(PhotoItemActionDestination.SelectedOptionalPhotos, true, delegate(PhotoItem x)
+				ExecuteActionOnPhotos(PhotoItemActionDestination.SelectedPhotos, true, delegate(PhotoItem x)
 				{
-					x.SetFilterCommand(new ImageCommand(ImageEffect.Filters, filterId));
+					x.SetFilterCommand(new ImageCommand(ImageEffect.Filter, filterId));
 				});
 			}
 			else
 			{
 				ExecuteActionOnPhotos(PhotoItemActionDestination.SelectedPhotos, true, delegate(PhotoItem x)
 				{
-					x.RemoveEffect(ImageEffect.Filters);
+					x.RemoveEffect(ImageEffect.Filter);
 				});
 			}
 		}

@@ -1,7 +1,5 @@
 using ValnoRa.Base.Controls;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
-using ValnoRa.DiLand.OrderCreation.ViewModels.PaperTypes;
-using ValnoRa.DiLand.OrderCreation.ViewModels.Products;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
@@ -65,7 +63,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             switch (key)
             {
                 case Key.Delete:
-                    return nameof(OrderViewState.RemoveFromOrder);
+                    return "RemoveFromOrder";
             }
 
             return null;
@@ -172,7 +170,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             switch (key)
             {
                 case Key.Delete:
-                    return nameof(OrderViewState.ShowOrHideEventPhotos);
+                    return "ShowOrHideEventPhotos";
             }
 
             return null;

@@ -7,6 +7,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 	{
 		Idle,
 		Select,
-		Edit
+		Edit,
+		Slideshow
 	}
 }

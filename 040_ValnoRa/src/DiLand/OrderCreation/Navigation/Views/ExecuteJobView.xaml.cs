@@ -15,20 +15,10 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
     using Controls;
     using ValnoRa.DiLand.Library.Helpers;
     using ValnoRa.DiLand.WindowsApp;
-    using ValnoRa.DiLand.WindowsApp.Environment;
-    using ValnoRa.DiLand.WindowsApp.Printing;
-    using ValnoRa.DiLand.WindowsApp.UserControls;
-    using Launchpad;
     using Library;
-    using Library.BusinessObjects.Data;
-    using Library.BusinessObjects.Utilities;
     using Library.Components;
     using Navigation.ViewTasks;
     using WindowsApp;
-    using WindowsApp.Hardware;
-    using WindowsApp.Models;
-    using WindowsApp.UI;
-    using Validation;
 
     public partial class ExecuteJobView : UserControl
 	{
@@ -127,8 +117,8 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             {
                 this.cancelJobStrategy = value;
                 // The XAML starts the button collapsed, so it only appears once this setter
-                // receives a strategy other than DoNotCancel.
-                this.CancelJobButton.Visibility = (this.cancelJobStrategy == ExecuteJobViewCancelJobStrategy.DoNotCancel ? Visibility.Collapsed : Visibility.Visible);
+                // receives a strategy other than NotSupported.
+                this.CancelJobButton.Visibility = (this.cancelJobStrategy == ExecuteJobViewCancelJobStrategy.NotSupported ? Visibility.Collapsed : Visibility.Visible);
             }            
         }
 

@@ -3,7 +3,7 @@ using ValnoRa.Base.Components;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Jobs;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Workers;
 using ValnoRa.DiLand.Library;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;

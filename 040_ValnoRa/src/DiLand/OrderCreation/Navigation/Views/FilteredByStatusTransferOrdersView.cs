@@ -12,10 +12,9 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
     using ValnoRa.Base.Utils;
     using ValnoRa.DiLand.Library.Domain;
     using ValnoRa.DiLand.WindowsApp;
-    using ValnoRa.DiLand.WindowsApp.Commands;
     using ValnoRa.DiLand.WindowsApp.Windows;
     using ValnoRa.Base.Collections;
-    using Utils;
+    using ValnoRa.DiLand.WindowsApp.Commands;
 
     public class FilteredByStatusTransferOrdersView : DataOrderViewBase {
         private ListBox listBox;
@@ -32,15 +31,15 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
         }
 
         public Visibility ShowConfirmationCommands {
-            get { return (status == TransferOrderStatus.Awaiting) ? Visibility.Visible : Visibility.Collapsed; }
+            get { return (status == TransferOrderStatus.Suspended) ? Visibility.Visible : Visibility.Collapsed; }
         }
 
         public Visibility ShowHistoryCommands {
-            get { return (status == TransferOrderStatus.Transfered || status == TransferOrderStatus.Trashed) ? Visibility.Visible : Visibility.Collapsed; }
+            get { return (status == TransferOrderStatus.Transferred || status == TransferOrderStatus.Trashed) ? Visibility.Visible : Visibility.Collapsed; }
         }
 
         public Visibility ShowTransferibleCommands {
-            get { return (status == TransferOrderStatus.Confirmed) ? Visibility.Visible : Visibility.Collapsed; }
+            get { return (status == TransferOrderStatus.Transferible) ? Visibility.Visible : Visibility.Collapsed; }
         }
 
         public override void OnApplyTemplate() {
@@ -63,15 +62,15 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
             r.Register("MoveTransferibleOrders", MoveOrders, () => ExistsOrders(false));
             r.Register("BurnTransferibleOrders", BurnOrders, () => ExistsOrders(false));
 
-            r.Register("ConfirmSelectedOrders", () => ChangeStatusOfSelectedOrders(TransferOrderStatus.Confirmed),
+            r.Register("ConfirmSelectedOrders", () => ChangeStatusOfSelectedOrders(TransferOrderStatus.Transferible),
                        () => ExistsOrders(true));
             r.Register("RestoreSelectedOrders", RestoreSelectedOrders, () => ExistsOrders(true));
-            r.Register("SuspendSelectedOrders", () => ChangeStatusOfSelectedOrders(TransferOrderStatus.Awaiting),
+            r.Register("SuspendSelectedOrders", () => ChangeStatusOfSelectedOrders(TransferOrderStatus.Suspended),
                        () => ExistsOrders(true));
             r.Register("TrashSelectedOrders", () => ChangeOrders(GetSelectedOrders(), order => order.SetTrashed()),
                        () => ExistsOrders(true));
 
-            r.Register("ConfirmOpenedOrders", () => ChangeStatusOfOpenedOrders(TransferOrderStatus.Confirmed),
+            r.Register("ConfirmOpenedOrders", () => ChangeStatusOfOpenedOrders(TransferOrderStatus.Transferible),
                        () => ExistsOrders(false));
             r.Register("DeleteOpenedOrders", DeleteOpenedOrders, () => ExistsOrders(false));
 
@@ -155,7 +154,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
         private void RestoreSelectedOrders() {
             ChangeOrders(GetSelectedOrders(), order => {
                 order.Unprotect();
-                order.Status = TransferOrderStatus.Confirmed;
+                order.Status = TransferOrderStatus.Transferible;
                 order.OutputProfile.TransferOrderAgain(order);
             });
         }
@@ -168,7 +167,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
                 }
 
                 Exception firstException = null;
-                IList<Job> uploadJobs = outputProfile.GetUploadOrdersJobs(TimeSpan.Zero);
+                ICollection<Job> uploadJobs = outputProfile.GetUploadOrdersJobs(TimeSpan.Zero);
                 foreach (Job job in uploadJobs) {
                    JobExecution execution = ExecuteJobWindow.ExecuteJobEx(this, job, false);
                     if (execution != null) {

@@ -1,6 +1,6 @@
 namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
-    using ValnoRa.Base.Lang;
+    using static ValnoRa.Base.Lang;
     using ValnoRa.Base.WindowsApp.Navigation;
     using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
     using System;

@@ -9,38 +9,24 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
     using ValnoRa.Base.Imaging;
     using ValnoRa.Base.IO;
     using ValnoRa.Base.Jobs;
-    using ValnoRa.Base.Lang;
-    using ValnoRa.Base.Misc;
-    using ValnoRa.Base.Plugins;
+    using static ValnoRa.Base.Lang;
+    using ValnoRa.DiLand.OrderCreation.Views;
+    using static ValnoRa.Base.WindowsUtils;
     using ValnoRa.Base.Utils;
-    using ValnoRa.Base.Validation;
-    using ValnoRa.Base.Windows;
-    using ValnoRa.Base.WindowsApp.Jobs;
-    using ValnoRa.Base.WindowsApp.Materials;
-    using ValnoRa.Base.WindowsApp.Media;
     using ValnoRa.Base.WindowsApp.Navigation;
-    using ValnoRa.Base.WindowsUtils;
-    using ValnoRa.DiLand.Flexy;
-    using ValnoRa.DiLand.Flexy.Controls;
-    using ValnoRa.DiLand.Flexy.Info;
+    using ValnoRa.ZenmeNix.Flexy;
+    using ValnoRa.ZenmeNix.Flexy.Controls;
     using ValnoRa.DiLand.Library.Domain;
-    using ValnoRa.DiLand.Library.Domain.Orders;
     using ValnoRa.DiLand.Library.Domain.OutputProfiles.Welsalio;
-    using ValnoRa.DiLand.Library.Domain.PhotoBooks;
     using ValnoRa.DiLand.Library.Domain.Products;
-    using ValnoRa.DiLand.Library.Extensions;
     using ValnoRa.DiLand.Library.Helpers;
     using ValnoRa.DiLand.Library.Jobs;
-    using ValnoRa.DiLand.Library.Repository;
     using ValnoRa.DiLand.OrderCreation;
     using ValnoRa.DiLand.OrderCreation.Controls;
-    using ValnoRa.DiLand.OrderCreation.Converters;
-    using ValnoRa.DiLand.OrderCreation.Extensions;
     using ValnoRa.DiLand.OrderCreation.Helpers;
     using ValnoRa.DiLand.OrderCreation.MediaLoading;
     using ValnoRa.DiLand.OrderCreation.LanrenexControls;
     using ValnoRa.DiLand.OrderCreation.ProcessView;
-    using ValnoRa.DiLand.OrderCreation.Views;
     using ValnoRa.DiLand.WindowsApp;
     using ValnoRa.DiLand.WindowsApp.Windows;
     using System;
@@ -59,6 +45,8 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
     using System.Windows.Media.Imaging;
     using System.Windows.Shapes;
     using System.Xml.Linq; 
+    using FlexyImageStretchMode = ValnoRa.ZenmeNix.Flexy.FlexyImageStretchMode;
+    using Helper = ValnoRa.DiLand.OrderCreation.Helpers.Helper;
     #endregion
 
     public class FlexyCompositionEditorView : OrderViewBase, IConfirmable {
@@ -317,7 +305,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
             }
 
             // For automatically created compositions the photos popup opens immediately.
-            if (this.orderLine.CompositionCreationMode == CompositionCreationMode.AutomaticFromPresentationEngine)
+            if (this.orderLine.CompositionCreationMode == CompositionCreationMode.Auto)
             {
                 this.OpenPhotos(openPhotosButton);
             }
@@ -378,7 +366,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
             r.Register("AddPhoto", this.AddPhoto);
             r.Register("AddFill", this.AddFill);
             r.Register("CancelAndClosePopup", this.CancelAndClosePopup);
-            r.Register("ClosePopup", this.ClosePopup);
+            r.Register("ClosePopup", () => this.ClosePopup());
             r.Register("ApplyBackgroundToAllPages", this.ApplyBackgroundToAllPages);
             r.Register("ApplyLayoutToAllPages", this.ApplyLayoutToAllPages);
             r.Register("AddPhotos", this.AddPhotos);
@@ -449,7 +437,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
 
             // Null button entries are ignored.
             buttons = buttons.Where(x => x != null).ToList();
-            LocManager locManager = ViewState.LocManager;
+            var locManager = ViewState.LocManager;
             if (beginGroup) AddButtonSeparator();
             var dp = new DockPanel();
             var wp = new WrapPanel { HorizontalAlignment = HorizontalAlignment.Center };
@@ -573,7 +561,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
             Boolean supportsShuffle = this.composition.SupportsShuffle;
             Boolean canSwitchEditPageMode = this.CanSwitchBetweenFlexyEditPageModes();
             // Quantity and shuffle buttons show only in unlocked mode or in landscape.
-            Boolean showQuantityButtons = this.currentEditPageMode == FlexyEditPageMode.NotLocked || this.ActualWidth > this.ActualHeight;
+            Boolean showQuantityButtons = this.currentEditPageMode == FlexyEditPageMode.Creative || this.ActualWidth > this.ActualHeight;
 
             Boolean isPhotoBookProduct = this.orderLine.Product is IDPhotoCardPackagePrintProduct;
 
@@ -763,7 +751,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
                         this.AddButton(true, "S_Views_FlexyCompositionEditor_Buttons_Unlock", new[] { new FlexyButtonInfo("appbar.unlock.png", "LockImage", "ToggleEditPageMode", null, Brushes.DarkGreen) });
                     }
                 } else {
-                    if (this.currentCreativeLayoutMode == FlexyEditPageCreativeLayoutMode.Locked)
+                    if (this.currentCreativeLayoutMode == FlexyEditPageCreativeLayoutMode.MoveContent)
                     {
                         this.AddButton(true, "S_Views_FlexyCompositionEditor_Buttons_LockLayout", new[] { new FlexyButtonInfo("appbar.lock.png", "LockImage", "ToggleCreativeLayoutMode", null, Brushes.DarkOrange) });
                     }
@@ -1733,7 +1721,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
                         // A 300 px thumbnail is generated once next to each PNG with a .thumb
                         // extension and reused afterwards.
                         if (thumbnailFileInfo.Exists == false) {
-                            using (var img = ImagingUtils.OpenResizedImage(file, new Size(300, 300), ImageDecodeResizeMode.DoNotUseSourceSize, 0)) {
+                            using (var img = ImagingUtils.OpenResizedImage(file, new Size(300, 300), ImageDecodeResizeMode.Inner, 0)) {
                                 img.Save(thumbnailFileInfo.FullName, ImageFileFormat.Png, 90);
                             }
                         }
@@ -1842,35 +1830,35 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
         {
             if (DiLandApp.Core.SystemSettings.IsKis)
             {
-                return FlexyEditPageCreativeLayoutMode.Locked;
+                return FlexyEditPageCreativeLayoutMode.MoveContent;
             }
 
 
 
             if (this.orderLine.Product is IDPhotoCardPackagePrintProduct)
             {
-                return FlexyEditPageCreativeLayoutMode.Locked;
+                return FlexyEditPageCreativeLayoutMode.MoveContent;
             }
 
             if (this.orderLine.Product is SingleSidePhotoCardProduct)
             {
-                return FlexyEditPageCreativeLayoutMode.Locked;
+                return FlexyEditPageCreativeLayoutMode.MoveContent;
             }
 
             
             if (DiLandApp.Core.SystemSettings.IsWelsalio == true)
             {
-                return FlexyEditPageCreativeLayoutMode.Locked;
+                return FlexyEditPageCreativeLayoutMode.MoveContent;
             }
 
 
             if (this.orderLine.QuickBookTheme != null && this.orderLine.QuickBookTheme.SLTheme.HasContent())
             {
-                return FlexyEditPageCreativeLayoutMode.Locked;
+                return FlexyEditPageCreativeLayoutMode.MoveContent;
             }
             
 
-            return FlexyEditPageCreativeLayoutMode.Unlocked;
+            return FlexyEditPageCreativeLayoutMode.MoveBox;
         }
 
         private FlexyEditPageMode GetInitialFlexyEditPageMode() {
@@ -1908,7 +1896,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
             composition.PagesChanged += this.WhenCompositionPagesChanged;
             composition.ItemRemoved += this.composition_ItemRemoved;
             // Creative-limited is only ever switched on here, never off.
-            if (composition.SupportsCreativeLimitedOnly || this.IsCreativeLimited()) {
+            if (composition.Behaviour.CreativeLimited || this.IsCreativeLimited()) {
                 composition.Behaviour.CreativeLimited = true;
             }
 
@@ -2060,7 +2048,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
                 var bg = mediaItem as PresentationItemMediaItem;
                 if (bg != null) {
                     this.customCursor = this.CreateCursor(bg.CreateDragControl());
-                    var fImg = bg.Item.FlexyGlobalUniqueId.ToString();
+                    var fImg = bg.Item.GlobalUniqueId.ToString();
                     var c = bg.CreateDragControl();
                     if (bg.Item is ProductColorBackground) {
                         var e = new DataObject("fFill", new FlexyDataObject { Thumbnail = c.ConvertToBitmapSource(96, 96), Parent = mic, Control = mic, DataInfo = new FlexyRectangleDataObjectInfo() { Background = ((ProductColorBackground)bg.Item).ConvertColorToBrush() } });
@@ -2068,7 +2056,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
                     }
                     else
                     {
-                        var e = new DataObject("fBackground", new FlexyDataObject { Thumbnail = c.ConvertToBitmapSource(96, 96), Parent = mic, Control = mic, DataInfo = new FlexyImageDataObjectInfo(new FlexyImageRef(fImg, FlexyImageSource.Resource)) });
+                        var e = new DataObject("fBackground", new FlexyDataObject { Thumbnail = c.ConvertToBitmapSource(96, 96), Parent = mic, Control = mic, DataInfo = new FlexyImageDataObjectInfo(new FlexyImageRef(fImg, FlexyImageSource.Background)) });
                         DragDrop.DoDragDrop(mic, e, System.Windows.DragDropEffects.Move);
                     }
                     
@@ -2143,7 +2131,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
                     var b = bg.Value;
                     this.customCursor = this.CreateCursor(bg.CreateDragControl());
                     var c = bg.CreateDragControl();
-                    var e = new DataObject("fBackground", new FlexyDataObject { Thumbnail = c.ConvertToBitmapSource(96, 96), Parent = mic, Control = mic, DataInfo = new FlexyImageDataObjectInfo(new FlexyImageRef(b.BackgroundID.ToString(), FlexyImageSource.Lanrenex)) });
+                    var e = new DataObject("fBackground", new FlexyDataObject { Thumbnail = c.ConvertToBitmapSource(96, 96), Parent = mic, Control = mic, DataInfo = new FlexyImageDataObjectInfo(new FlexyImageRef(b.BackgroundID.ToString(), FlexyImageSource.LanrenexGraphicPage)) });
                     DragDrop.DoDragDrop(mic, e, System.Windows.DragDropEffects.Move);
                 }
             };
@@ -2506,7 +2494,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
                 theme.Model = comp.GetNode().ToString();
 
                 unitOfWork.CommitChanges();
-                ShowMessage("S_Views_FlexyCompositionEditor_ModelSaved", MessageBoxButton.OK, null);
+                this.ShowMessage("S_Views_FlexyCompositionEditor_ModelSaved", MessageBoxButton.OK, null);
             }, null);
         }
 
@@ -2556,7 +2544,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
 
             if (DiLandApp.Core.SystemSettings.UsedByOperator == false)
             {
-                orderLine.Order.Status = OrderStatus.InPreparation;
+                orderLine.Order.Status = OrderStatus.Draft;
             }
             
             orderLine.FlexyCompositionXml = composition.GetNode().ToString();
@@ -2587,8 +2575,8 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
                         return;
                     }
 
-                    var fImg = bg.Item.FlexyGlobalUniqueId.ToString();
-                    control.ChangeBackground(fImg, FlexyImageSource.Resource, 1d);
+                    var fImg = bg.Item.GlobalUniqueId.ToString();
+                    control.ChangeBackground(fImg, FlexyImageSource.Background, 1d);
                 }
             }
         }
@@ -2600,7 +2588,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
                 var bg = mediaItem as TemplateMediaItem<LanrenexFlexyBackground>;
                 if (bg != null) {
                     this.SaveCompositionState();
-                    control.ChangeBackground(bg.Value.BackgroundID.ToString(), FlexyImageSource.Lanrenex, 1d);
+                    control.ChangeBackground(bg.Value.BackgroundID.ToString(), FlexyImageSource.LanrenexGraphicPage, 1d);
                 }
             }
         }
@@ -2671,13 +2659,13 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
         private void ToggleCreativeLayoutMode()
         {
             ClosePopup();
-            if (this.currentCreativeLayoutMode == FlexyEditPageCreativeLayoutMode.Locked)
+            if (this.currentCreativeLayoutMode == FlexyEditPageCreativeLayoutMode.MoveContent)
             {
-                this.currentCreativeLayoutMode = FlexyEditPageCreativeLayoutMode.Unlocked;
+                this.currentCreativeLayoutMode = FlexyEditPageCreativeLayoutMode.MoveBox;
             }
             else
             {
-                this.currentCreativeLayoutMode = FlexyEditPageCreativeLayoutMode.Locked;
+                this.currentCreativeLayoutMode = FlexyEditPageCreativeLayoutMode.MoveContent;
             }
 
             foreach (var control in this.openedPageControls)
@@ -2691,7 +2679,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
         private void ToggleEditPageMode() {
             ClosePopup();
             if (this.currentEditPageMode == FlexyEditPageMode.Locked) {
-                this.currentEditPageMode = FlexyEditPageMode.NotLocked;
+                this.currentEditPageMode = FlexyEditPageMode.Creative;
             }
             else {
                 this.currentEditPageMode = FlexyEditPageMode.Locked;

@@ -12,7 +12,7 @@ using System.Windows.Threading;
 using System.Xml.Linq;
 using ValnoRa.Base;
 using ValnoRa.Base.ComponentModel;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.ProcessView;
@@ -87,7 +87,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
                     // Required fields are expected to carry a DomainFieldAttribute.
                     var domainField = property.GetCustomAttributes(typeof(DomainFieldAttribute), true).FirstOrDefault() as DomainFieldAttribute;
-                    if (domainField.FieldType == DomainFieldType.EndUserEmail && !CommonUtils.IsValidEmail(value))
+                    if (domainField.FieldType == DomainFieldType.Email && !CommonUtils.IsValidEmail(value))
                     {
                         this.ShowMessage("S_Views_EndUserInformation_EndUserEmailIsInvalid", MessageBoxButton.OK, result => FocusField(field));
                         return false;
@@ -201,7 +201,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             if (domainField != null)
             {
                 header = LocManager.GetString(domainField.Header);
-                if (domainField.FieldType == DomainFieldType.EndUserCountryName)
+                if (domainField.FieldType == DomainFieldType.Country)
                 {
                     // Country and title cannot be typed. They change only through the chooser
                     // opened on mouse down.

@@ -2,18 +2,16 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
   using ValnoRa.Base;
   using ValnoRa.Base.ComponentModel;
-  using ValnoRa.Base.Extensions;
-  using ValnoRa.Base.Lang;
+  using static ValnoRa.Base.Lang;
   using ValnoRa.Base.Logging;
   using ValnoRa.Base.Utils;
-  using ValnoRa.Base.Windows.Extensions;
   using ValnoRa.DiLand.OrderCreation.Controls;
-  using ValnoRa.DiLand.WindowsApp.Commands;
   using ValnoRa.DiLand.WindowsApp;
   using System;
   using System.Windows;
   using System.Windows.Controls;
   using System.Windows.Media.Imaging;
+  using ValnoRa.DiLand.WindowsApp.Commands;
 
   /// <summary>
   ///   Enter value view.
@@ -238,14 +236,14 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
           // Se nell'header è presente un'andata a capo, il testo viene mostrato in un oggetto TextBlock,
           // dove può contenere testo formattato attraverso le stesse formattazioni utilizzate nei labels.
 
-          var details = this.header.GetString();
+          var details = LocManager.GetString(this.header);
           var inlines = WpfUtils.GetFormattedInlines(details);
           this.headerDetailsTextBox.Inlines.AddRange(inlines);
           this.headerDetailsTextBox.Visibility = Visibility.Visible;
         }
         else
         {
-          this.headeredContentControl.Header = this.header.GetString();
+          this.headeredContentControl.Header = LocManager.GetString(this.header);
         }
         
         // Without an icon the image is collapsed so it takes no space.
@@ -274,7 +272,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
         // Uses the box's own MaxLength. For example, a limit of 20 with "Hello" typed shows 15
         // remaining.
         var remaining = this.textBox.MaxLength - this.textBox.Text.Length;
-        this.infoTextBlock.Text = "S_Views_InputValue_RemainingChars".GetString(remaining);
+        this.infoTextBlock.Text = LocManager.GetString("S_Views_InputValue_RemainingChars", remaining);
       }
     }
 

@@ -9,8 +9,7 @@ using System.Windows.Media.Imaging;
 using ValnoRa.Base;
 using ValnoRa.Base.Services.Burning;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Lang;
-using ValnoRa.Base.WindowsApp.Dialogs;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.Base.ComponentModel;
 
@@ -79,13 +78,13 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
             BitmapSource image = null;
 
-            if (DiLandApp.Core.Settings.DiscReaderModel == DiscReaderModel.NormalTrayCdDvd)
+            if (DiLandApp.Core.Settings.DiscReaderModel == DiscReaderModel.Classic)
                 image = GetImageHelper.GetImage("Backgrounds", "Disc.png", false);
-            else if (DiLandApp.Core.Settings.DiscReaderModel == DiscReaderModel.SlotIn)
+            else if (DiLandApp.Core.Settings.DiscReaderModel == DiscReaderModel.VerticalSlotIn)
                 image = GetImageHelper.GetImage("Backgrounds", "SlotInVerticalDisc.png", false);
-            else if (DiLandApp.Core.Settings.DiscReaderModel == DiscReaderModel.SlotInHorizontal)
+            else if (DiLandApp.Core.Settings.DiscReaderModel == DiscReaderModel.HorizontalSlotIn)
                 image = GetImageHelper.GetImage("Backgrounds", "SlotInHorizontalDisc.png", false);
-            else if (DiLandApp.Core.Settings.DiscReaderModel == DiscReaderModel.SlotInCdDvdAndLightScribeDisc)
+            else if (DiLandApp.Core.Settings.DiscReaderModel == DiscReaderModel.HorizontalSlotInWithTray)
                 image = GetImageHelper.GetImage("Backgrounds", "Disc.png", false);
 
             this.image.Source = image;

@@ -7,7 +7,7 @@ using ValnoRa.Base;
 using ValnoRa.Base.Commanding;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.Imaging;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.Controls;
 using ValnoRa.Base.WindowsApp.Navigation;
@@ -402,7 +402,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             {
                 Product multiProduct = null;
                 ProductFrame multiFrame = null;
-                var multiPaperType = PaperType.Any;
+                var multiPaperType = PaperType.Undefined;
                 // The selection is captured before the dialog opens. The non-clone branch and
                 // OptimizeItems use this snapshot, even if the selection changes while the dialog
                 // is open.
@@ -608,7 +608,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
         /// <summary>
         /// Each value is kept only when every item shares it. Otherwise it becomes null or
-        /// PaperType.Any, so the dialog opens with no preset for mixed selections. For example, two
+        /// PaperType.Undefined, so the dialog opens with no preset for mixed selections. For example, two
         /// items with different frames give frame = null.
         /// </summary>
         private Boolean GetMultiSelectedValues(
@@ -632,15 +632,15 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                     {
                         frame = null;
                     }
-                    if (paperType != PaperType.Any && item.PaperType != paperType)
+                    if (paperType != PaperType.Undefined && item.PaperType != paperType)
                     {
-                        paperType = PaperType.Any;
+                        paperType = PaperType.Undefined;
                     }
                 }
                 return true;
             }
             product = null;
-            paperType = PaperType.Any;
+            paperType = PaperType.Undefined;
             frame = null;
             return false;
         }
@@ -669,7 +669,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
         {
             OnAllOrSelectedPhotos(photos =>
                                       {
-                                          const ImageEffect effect = ImageEffect.AutomaticColorEnhance;
+                                          const ImageEffect effect = ImageEffect.LanrenexMaticEnhance;
                                           // Toggle rule: if every photo already has the effect
                                           // with value 1, a command with -1 is queued. Otherwise 1
                                           // is queued for all of them, including photos that
@@ -695,7 +695,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
         {
             OnAllOrSelectedPhotos(photos =>
             {
-                const ImageEffect effect = ImageEffect.AutomaticRedEyesCorrection;
+                const ImageEffect effect = ImageEffect.LanrenexMaticRedEye;
                 if (photos.All(
                     x => x.Commands.Any(y => y.Effect == effect && y.Value == 1)))
                 {

@@ -10,7 +10,6 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
     using ValnoRa.Base.ComponentModel;
     using ValnoRa.Base.WindowsApp.Navigation;
-    using ValnoRa.Base.WindowsApp.UI;
     using ValnoRa.DiLand.Library.Domain;
     using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
     using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;

@@ -8,7 +8,7 @@ using ValnoRa.Base;
 using ValnoRa.Base.Commanding;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.Controls;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.Library.Domain;
@@ -359,22 +359,22 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 				PhotoSortingStrategy sortBy = DiLandApp.Core.Settings.PhotoSortingStrategy;
 				switch (sortBy)
 				{
-					case PhotoSortingStrategy.RelativeOrderInMediaSource:
+					case PhotoSortingStrategy.Default:
 						if (viewNavigator.ViewState.PhotoSource != null)
 						{
 							viewNavigator.ViewState.PhotoSource.ApplySort(mic);
 						}
 						break;
-					case PhotoSortingStrategy.ByFileName:
+					case PhotoSortingStrategy.Name:
 						mic.ApplySortByFunctions(true, false);
 						break;
-					case PhotoSortingStrategy.ReverseByFileName:
+					case PhotoSortingStrategy.NameDesc:
 						mic.ApplySortByFunctions(false, false);
 						break;
-					case PhotoSortingStrategy.ByDate:
+					case PhotoSortingStrategy.DateTaken:
 						mic.ApplySortByFunctions(true, true, x => x.DateTaken);
 						break;
-					case PhotoSortingStrategy.ReverseByDate:
+					case PhotoSortingStrategy.DateTakenDesc:
 						mic.ApplySortByFunctions(false, true, x => x.DateTaken);
 						break;
 				}
@@ -660,7 +660,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 																																							// product, so later Confirm calls and the "select
 																																							// first N" limit use the new product's limits.
 																																							viewNavigator.ViewState.Product = newProduct;
-																																							noOfPhotosToSelect = newProduct.GetRangeOfAcceptedPhotos();
+																																							noOfPhotosToSelect = newProduct.GetRangeOfAcceptedPhotos(null);
 																																							effectiveNoOfPhotosToSelect = newProduct.GetEffectiveRangeOfAcceptedPhotos();
 																																						}
 																																						else

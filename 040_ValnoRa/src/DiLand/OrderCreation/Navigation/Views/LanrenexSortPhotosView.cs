@@ -1,15 +1,10 @@
 using ValnoRa.Base.Commanding;
 using ValnoRa.Base.ComponentModel;
-using ValnoRa.Base.Connectivity;
 using ValnoRa.Base.Controls;
-using ValnoRa.Base.Diagnostics;
-using ValnoRa.Base.Lang;
-using ValnoRa.Base.Model;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.Library.Services;
-using ValnoRa.DiLand.OrderCreation.Connectivity.Server;
 using ValnoRa.DiLand.OrderCreation.Controls;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.OrderCreation.Properties;
@@ -79,7 +74,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                 // order.
                 if (!n.ViewState.Sorted)
                 {
-                    this.mic.ApplySortByFunctions(initialApply: true, mergeCurrentSorters: false);
+                    this.mic.ApplySortByFunctions(true, false);
                 }
                 else
                 {

@@ -6,7 +6,6 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
     using ValnoRa.Base.Configuration;
     using ValnoRa.Base.IO;
     using ValnoRa.Base.Licensing;
-    using ValnoRa.Base.Threading;
     using ValnoRa.DiLand.WindowsApp;
     using ValnoRa.DiLand.WindowsApp.Licensing;
     using ComponentModelColors = System.Windows.SystemColors;

@@ -9,23 +9,14 @@ using System.Windows.Input;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using ValnoRa.Base;
-using ValnoRa.Base.DataMapping;
-using ValnoRa.Base.DigitalSignage.DigitalSignageAigt;
-using ValnoRa.Base.Lang;
-using ValnoRa.Base.ObjectConversion;
-using ValnoRa.Base.Primitives;
-using ValnoRa.Base.Threading;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.WindowsApp;
 using ValnoRa.DiLand.OrderCreation.Helpers;
 using ValnoRa.DiLand.OrderCreation.ProcessView;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.Library.Domain.OutputProfiles.FinalLocation;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.DiLand.WindowsApp.Components;
-using ValnoRa.DiLand.WindowsApp.Models;
-using ValnoRa.DiLand.WindowsApp.Navigation;
-using ValnoRa.Base.DataMapping.Expressions;
 
 using DevExpress.Xpo;
 using ValnoRa.Base.DigitalSignage;
@@ -80,7 +71,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
         private void FillContent()
         {
-            LocManager lm = ViewState.LocManager;
+            var lm = ViewState.LocManager;
 
             // Clearing first means a repeated load rebuilds the menu instead of appending a second
             // copy.

@@ -17,18 +17,13 @@ using ValnoRa.Base;
 using ValnoRa.Base.Commanding;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.Controls;
-using ValnoRa.Base.Controls.ViewModel;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Lang;
-using ValnoRa.Base.Misc;
-using ValnoRa.Base.Navigation;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
-using ValnoRa.Base.WindowsApp.Controls.Views;
-using ValnoRa.Base.WindowsApp.Service;
 using ValnoRa.Base.Workers;
-using ValnoRa.DiLand.Flexy;
-using ValnoRa.DiLand.Flexy.Controls;
+using ValnoRa.ZenmeNix.Flexy;
+using ValnoRa.ZenmeNix.Flexy.Controls;
 using ValnoRa.DiLand.Interfaces;
 using ValnoRa.DiLand.Library;
 using ValnoRa.DiLand.Library.Domain;
@@ -36,6 +31,7 @@ using ValnoRa.DiLand.OrderCreation.Controls;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.OrderCreation.ProcessView;
 using ValnoRa.DiLand.WindowsApp;
+using FlexyImageStretchMode = ValnoRa.ZenmeNix.Flexy.FlexyImageStretchMode;
 using DiLandApp = ValnoRa.DiLand.WindowsApp.DiLandApp;
 using Path = System.IO.Path;
 using Settings = ValnoRa.DiLand.Library.Domain.Settings;
@@ -371,7 +367,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
             buttons = buttons.Where(x => x != null).ToList();
 
-            LocManager locManager = ViewState.LocManager;
+            var locManager = ViewState.LocManager;
             if (beginGroup)
                 AddButtonSeparator();
 
@@ -1166,7 +1162,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                         var pngFileInfoThumb = pngFileInfo.GetFileWithChangedExtension(".thumb");
                         if (!pngFileInfoThumb.Exists)
                         {
-                            var image = ImagingUtils.OpenResizedImage(pngFile, new Size(300, 300), ImageDecodeResizeMode.None);
+                            var image = ImagingUtils.OpenResizedImage(pngFile, new Size(300, 300), ImageDecodeResizeMode.Inner);
                             try
                             {
                                 image.Save(pngFileInfoThumb.FullName, ImageFileFormat.Jpeg, 90);
@@ -1252,7 +1248,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
         private FlexyImageRef GetImageRefFromPhotoItem(PhotoItem photoItem)
         {
-            const FlexyImageSource flexyImageSource = FlexyImageSource.UserPhoto;
+            const FlexyImageSource flexyImageSource = FlexyImageSource.UserImage;
             var imageRefId = photoItem.FlexyImageRefId;
             var imageRef = new FlexyImageRef(imageRefId, flexyImageSource);
             return imageRef;
@@ -1260,12 +1256,12 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
         private FlexyEditPageCreativeLayoutMode GetInitialFlexyCreativeLayoutMode()
         {
-            return FlexyEditPageCreativeLayoutMode.Manual;
+            return FlexyEditPageCreativeLayoutMode.MoveBox;
         }
 
         private FlexyEditPageMode GetInitialFlexyEditPageMode()
         {
-            return FlexyEditPageMode.Editable;
+            return FlexyEditPageMode.Creative;
         }
 
         private Grid GetMetroButtonContent(string icon, Brush background)
@@ -1310,7 +1306,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             composition.PagesChanged += WhenCompositionPagesChanged;
             composition.ItemRemoved += composition_ItemRemoved;
 
-            if (composition.SupportsCreativeLimitedOnly || IsCreativeLimited())
+            if (composition.Behaviour.CreativeLimited || IsCreativeLimited())
             {
                 composition.Behaviour.CreativeLimited = true;
             }
@@ -1332,7 +1328,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                 FlexyImage flexyImage = new FlexyImage(page)
                 {
                     ImageRefId = photoItem.FlexyImageRefId,
-                    ImageSource = FlexyImageSource.UserPhoto,
+                    ImageSource = FlexyImageSource.UserImage,
                     Width = 100,
                     Height = 50,
                     BorderBrush = composition.DefaultImageBorderBrush,
@@ -1479,7 +1475,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                 {
                     customCursor = CreateCursor(presItem.CreateDragControl());
 
-                    string uri = presItem.Item.FlexyGlobalUniqueId.ToString();
+                    string uri = presItem.Item.GlobalUniqueId.ToString();
                     FrameworkElement control = presItem.CreateDragControl();
                     if (presItem.Item is ProductColorBackground)
                     {
@@ -1501,7 +1497,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                             Thumbnail = WindowsUtils.ConvertToBitmapSource(control, 96, 96),
                             Parent = mic,
                             Control = mic,
-                            DataInfo = new FlexyImageDataObjectInfo(new FlexyImageRef(uri, FlexyImageSource.ProductBackground))
+                            DataInfo = new FlexyImageDataObjectInfo(new FlexyImageRef(uri, FlexyImageSource.Background))
                         });
                         DragDrop.DoDragDrop(mic, obj, DragDropEffects.Move);
                     }
@@ -1565,7 +1561,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                         Thumbnail = WindowsUtils.ConvertToBitmapSource(control, 96, 96),
                         Parent = mic,
                         Control = mic,
-                        DataInfo = new FlexyImageDataObjectInfo(new FlexyImageRef(value.BackgroundID.ToString(), FlexyImageSource.OblonetProductBackground))
+                        DataInfo = new FlexyImageDataObjectInfo(new FlexyImageRef(value.BackgroundID.ToString(), FlexyImageSource.LanrenexGraphicPage))
                     });
                     DragDrop.DoDragDrop(mic, obj, DragDropEffects.Move);
                 }
@@ -1907,8 +1903,8 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                 }
                 else
                 {
-                    string uri = presItem.Item.FlexyGlobalUniqueId.ToString();
-                    FlexyImageSource source = FlexyImageSource.ProductBackground;
+                    string uri = presItem.Item.GlobalUniqueId.ToString();
+                    FlexyImageSource source = FlexyImageSource.Background;
                     c.ChangeBackground(uri, source, 1, commands);
                 }
             }
@@ -1924,7 +1920,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             {
                 SaveCompositionState();
                 List<ImageCommand> commands = null;
-                FlexyImageSource source = FlexyImageSource.OblonetProductBackground;
+                FlexyImageSource source = FlexyImageSource.LanrenexGraphicPage;
                 c.ChangeBackground(presItem.Value.BackgroundID.ToString(), source, 1, commands);
             }
         }

@@ -1,6 +1,5 @@
 using System.Windows;
 using ValnoRa.Base.ComponentModel;
-using ValnoRa.Base.Extensions;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.Base.Commanding;
 using ValnoRa.DiLand.WindowsApp;
@@ -68,7 +67,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
       // Invalidate the PaidByCreditCard because if we pay later the order is, by definition, NOT paid by credit card
       ViewState.PaidByCreditCard = false;
       // An order reaching this point counts as pay-later and goes straight to production.
-      ViewState.Order.Status = OrderStatus.ReadyForProduction;
+      ViewState.Order.Status = OrderStatus.Completed;
       ViewState.Order.PaidByCreditCard = false;
       // Turned off because this view finishes the order itself before the kiosk is reset.
       ViewState.ProcessOrderAtEnd = false;

@@ -6,7 +6,6 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
     using ValnoRa.Base.Commanding;
     using ValnoRa.Base.Utils;
     using ValnoRa.DiLand.Library.Domain;
-    using Utils;
 
     public class OrderEnvelopesView : DataOrderViewBase {
         private ListView listView;
@@ -43,11 +42,11 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
         }
 
         private void DeleteAllOrderEnvelopesInError() {
-            ICollection<OrderEnvelope> envelopes = DomainHelper.GetOrderEnvelopesByStatus(UnitOfWork, OrderEnvelopeStatus.InError);
+            ICollection<OrderEnvelope> envelopes = DomainHelper.GetOrderEnvelopesByStatus(UnitOfWork, OrderEnvelopeStatus.Error);
             if (envelopes.Count > 0) {
                 ViewUtils.ShowConfirmation(this, "S_Views_OrderEnvelopes_DeleteAllOrderEnvelopesInError", () => {
                     foreach (OrderEnvelope envelope in envelopes) {
-                        envelope.Status = OrderEnvelopeStatus.Awaiting;
+                        envelope.Status = OrderEnvelopeStatus.Queued;
                         envelope.ProcessError = string.Empty;
                     }
                     UnitOfWork.CommitChanges();

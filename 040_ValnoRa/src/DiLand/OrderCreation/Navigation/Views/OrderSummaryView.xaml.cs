@@ -6,10 +6,8 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using ValnoRa.Base;
 using ValnoRa.Base.Commanding;
-using ValnoRa.Base.Lang;
-using ValnoRa.Base.NotEditableByDevelopersHelpers;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.DiLand.Interfaces.Wrapper;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.Products;
 using ValnoRa.DiLand.OrderCreation.Controls;
@@ -17,11 +15,9 @@ using ValnoRa.DiLand.OrderCreation.Helpers;
 using ValnoRa.DiLand.OrderCreation.Navigation.Popups;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
-using ValnoRa.DiLand.Properties;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.WindowsApp.Navigation.ViewTasks;
 using System.Windows.Media;
-using ValnoRa.DiLand.Views.Wrapper;
+using ValnoRa.DiLand.WebReferences.RemoteServiceProxy;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
@@ -223,7 +219,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 							var result = (LanrenexOrderSummaryConfirmationControlResult)x;
 							switch (result)
 							{
-								case LanrenexOrderSummaryConfirmationControlResult.Approved:
+								case LanrenexOrderSummaryConfirmationControlResult.Checkout:
 									navigator.ActivateNextView();
 									break;
 								case LanrenexOrderSummaryConfirmationControlResult.AddToCart:
@@ -232,7 +228,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 							}
 						});
 					// Returns false so the caller doesn't move on; the popup callback moves to the
-					// next view itself on Approved. Any other result leaves the user on this
+					// next view itself on Checkout. Any other result leaves the user on this
 					// screen.
 					return false;
 				}
@@ -443,7 +439,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 						if (photoItem.Product == sessionProduct && photoItem.PaperType == orderLineRef.PaperType)
 						{
 							photoItem.Product = null;
-							photoItem.PaperType = PaperType.None;
+							photoItem.PaperType = PaperType.Undefined;
 							photoItem.Selected = false;
 							photoItem.Quantity = 1;
 						}

@@ -1,4 +1,4 @@
-using System;using System.Collections.Generic;using System.Collections.ObjectModel;using System.Linq;using System.Threading;using System.Windows;using System.Windows.Controls;using System.Windows.Media;using DevExpress.Data.Filtering;using DevExpress.Xpo;using ValnoRa.Base;using ValnoRa.Base.Commanding;using ValnoRa.Base.Imaging;using ValnoRa.Base.IO;using ValnoRa.Base.Jobs;using ValnoRa.Base.Lang;using ValnoRa.Base.Logging;using ValnoRa.Base.Utils;using ValnoRa.Base.WindowsApp.Navigation;using ValnoRa.DiLand.Flexy;using ValnoRa.DiLand.Library.Domain;using ValnoRa.DiLand.Library.Jobs;using ValnoRa.DiLand.Library.Jobs.ImportOrdersJobActivities;using ValnoRa.DiLand.OrderCreation.Controls;using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;using ValnoRa.DiLand.OrderCreation.ProcessView;using ValnoRa.DiLand.WindowsApp;using ValnoRa.DiLand.WindowsApp.Windows;
+using System;using System.Collections.Generic;using System.Collections.ObjectModel;using System.Linq;using System.Threading;using System.Windows;using System.Windows.Controls;using System.Windows.Media;using DevExpress.Data.Filtering;using DevExpress.Xpo;using ValnoRa.Base;using ValnoRa.Base.Commanding;using ValnoRa.Base.Imaging;using ValnoRa.Base.IO;using ValnoRa.Base.Jobs;using static ValnoRa.Base.Lang;using ValnoRa.Base.Logging;using ValnoRa.Base.Utils;using ValnoRa.Base.WindowsApp.Navigation;using ValnoRa.ZenmeNix.Flexy;using ValnoRa.DiLand.Library.Domain;using ValnoRa.DiLand.Library.Jobs;using ValnoRa.DiLand.Library.Jobs.ImportOrdersJobActivities;using ValnoRa.DiLand.OrderCreation.Controls;using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;using ValnoRa.DiLand.OrderCreation.ProcessView;using ValnoRa.DiLand.WindowsApp;using ValnoRa.DiLand.WindowsApp.Windows;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
@@ -223,7 +223,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
 			UnprotectSelectedItems();
 
-			if (DiLandApp.Core.IsQuaritiaLimited)
+			if (DiLandApp.Core.IsRikordaLimited)
 			{
 				ViewUtils.ShowMessage(this, "Questa funzione non è disponibile in questa versione.", MessageBoxButton.OK, delegate { return; });
 				return;
@@ -442,7 +442,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
 			UnprotectSelectedItems();
 
-			if (DiLandApp.Core.IsQuaritiaLimited)
+			if (DiLandApp.Core.IsRikordaLimited)
 			{
 				ViewUtils.ShowMessage(this, "Questa funzione non è disponibile in questa versione.", MessageBoxButton.OK, delegate { return; });
 				return;
@@ -583,7 +583,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
 				IEnumerable<ImportOrdersJobActivity> importOrdersJobActivities = new List<ImportOrdersJobActivity> { new PhotoBookPlusDOrdersImportOrdersJobActivity() };
 
-				var job = new ImportOrdersJob(new[] { new DirectoryInfoEx(selectedDir.FullName, false) }, VERIFY_MANIFESTS_INTEGRITY, ImportOrdersJobNextOperation.None, () => false, importOrdersJobActivities);
+				var job = new ImportOrdersJob(new[] { new DirectoryInfoEx(selectedDir.FullName, false) }, VERIFY_MANIFESTS_INTEGRITY, ImportOrdersJobNextOperation.Ignore, () => false, importOrdersJobActivities);
 				var jobExecution = ExecuteJobWindow.ExecuteJobEx(this, job, true);
 
 				if (jobExecution.Succedeed)
@@ -656,7 +656,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 						DailyNumber = DomainHelper.GenerateNewDailyOrderNumber(),
 						PriceList = Settings.GetSettings(uow)
 						                    .DefaultPriceList,
-						Status = OrderStatus.OnHold,
+						Status = OrderStatus.Pending,
 						EndUserName = singleLine.Order.EndUserName,
 						EndUserPhone = singleLine.Order.EndUserPhone,
 						EndUserEmail = singleLine.Order.EndUserEmail,
@@ -783,7 +783,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 					DailyNumber = DomainHelper.GenerateNewDailyOrderNumber(),
 					PriceList = Settings.GetSettings(uow)
 					                    .DefaultPriceList,
-					Status = OrderStatus.OnHold,
+					Status = OrderStatus.Pending,
 					EndUserName = singleLine.Order.EndUserName,
 					EndUserPhone = singleLine.Order.EndUserPhone,
 					EndUserEmail = singleLine.Order.EndUserEmail,
@@ -893,7 +893,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 				var singleOrder = orders.Single();
 
 				// Non chiedere per scegliere le buste se non ha senso
-				if ((singleOrder.PrintLines.Count > 1) && (singleOrder.PrintLines.Count != selectedLines.Count))
+				if ((singleOrder.PrintLines.Count() > 1) && (singleOrder.PrintLines.Count() != selectedLines.Count))
 				{
 					var control = new ChooserProcessView(singleOrder.PrintLines, "ProductFullName", null, true, selectedLines);
 					ViewUtils.OpenDialog(this, string.Empty, "S_Views_Orders_MultiOrderLine", control, delegate {
@@ -1242,7 +1242,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 					{
 						foreach (var line in order.Lines.OrderBy(x => x.Position).ToList())
 						{
-							if (line.SpecialType == OrderLineSpecialType.None)
+							if (line.SpecialType == OrderLineSpecialType.Normal)
 							{
 								result.Add(line);
 							}
@@ -1374,7 +1374,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
 					// A damaged envelope colours both its line and its order in crimson, so the
 					// problem is visible while the order is collapsed.
-					if ((orderLine.OrderEnvelope != null) && (orderLine.OrderEnvelope.Status == OrderEnvelopeStatus.Damaged))
+					if ((orderLine.OrderEnvelope != null) && (orderLine.OrderEnvelope.Status == OrderEnvelopeStatus.Error))
 					{
 						childNode.Foreground = Brushes.Crimson;
 						orderNode.Foreground = childNode.Foreground;

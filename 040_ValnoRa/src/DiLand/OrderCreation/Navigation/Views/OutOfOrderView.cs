@@ -1,13 +1,9 @@
 using System;
 using ValnoRa.Base.Commanding;
-using ValnoRa.Base.Connectivity;
 using ValnoRa.Base.Controls;
-using ValnoRa.Base.Diagnostics;
 using ValnoRa.Base.Jobs;
-using ValnoRa.Base.Lang;
-using ValnoRa.Base.Security;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.DiLand.Library.Connectivity;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
 using ValnoRa.DiLand.OrderCreation.Properties;
@@ -62,7 +58,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                 // invoked by the scheduler.
                 this.Dispatcher.Invoke(new Action(() =>
                 {
-                    this.ViewNavigator.StartTask(new KioskServiceViewTask(), subtask: true, fromExternal: true);
+                    this.ViewNavigator.StartTask(new KioskServiceViewTask(), false, true);
                 }));
             }
         }

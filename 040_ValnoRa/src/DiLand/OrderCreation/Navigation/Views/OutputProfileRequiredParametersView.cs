@@ -7,7 +7,7 @@ using System.Windows.Controls.Primitives;
 using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.Base.ComponentModel;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Forms.Integration;
 using Gecko;
 using ValnoRa.Base.ComponentModel;
-using ValnoRa.Base.Import;
 using ValnoRa.DiLand.WindowsApp;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.Views

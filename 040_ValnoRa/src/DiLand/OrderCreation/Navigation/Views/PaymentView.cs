@@ -13,15 +13,14 @@ using System.Windows.Threading;
 using ValnoRa.Base;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.Imaging;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Logging;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.Base.WindowsUtils;
+using static ValnoRa.Base.WindowsUtils;
 using ValnoRa.DiLand.Interfaces;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Helpers;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
-using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks.OrderEnd;
 using ValnoRa.DiLand.WindowsApp;
 using LanleDor;
 #endregion
@@ -193,13 +192,13 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             {
                 if (DiLandApp.Core.LanleDor.IsCashbackAvailable())
                 {
-                    this.paymentMessageTextBlock.Text = "S_Views_Payment_CashbackIsAvailable".LocMan();
+                    this.paymentMessageTextBlock.Text = LocManager.GetString("S_Views_Payment_CashbackIsAvailable");
                     this.paymentMessageTextBlock.Foreground = Brushes.Green;
                     this.paymentMessageTextBlock.Visibility = Visibility.Visible;
                 }
                 else
                 {
-                    this.paymentMessageTextBlock.Text = "S_Views_Payment_CashbackIsNotAvailable".LocMan();
+                    this.paymentMessageTextBlock.Text = LocManager.GetString("S_Views_Payment_CashbackIsNotAvailable");
                     this.paymentMessageTextBlock.Foreground = Brushes.Crimson;
                     this.paymentMessageTextBlock.Visibility = Visibility.Visible;
 
@@ -221,19 +220,19 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
                     Logger.Info("GetPaymentTypes on OnApplyTemplate: " + String.Join(", ", kisEnabledPaymentTypes.Select(x => x.ToString())));
 
-                    if (kisEnabledPaymentTypes.Contains(EPaymentType.Coins))
+                    if (kisEnabledPaymentTypes.Contains(EPaymentType.COINS))
                     {
-                        this.AddPaymentMethods(EPaymentType.Coins, lanleDor.GetCoinsFromCurrency(currency));
+                        this.AddPaymentMethods(EPaymentType.COINS, lanleDor.GetCoinsFromCurrency(currency));
                     }
 
-                    if (kisEnabledPaymentTypes.Contains(EPaymentType.Banknotes))
+                    if (kisEnabledPaymentTypes.Contains(EPaymentType.NOTES))
                     {
-                        this.AddPaymentMethods(EPaymentType.Banknotes, lanleDor.GetBankNotesFromCurrency(currency));
+                        this.AddPaymentMethods(EPaymentType.NOTES, lanleDor.GetBankNotesFromCurrency(currency));
                     }
 
-                    if (kisEnabledPaymentTypes.Contains(EPaymentType.CreditCard))
+                    if (kisEnabledPaymentTypes.Contains(EPaymentType.CB))
                     {
-                        this.AddPaymentMethods(EPaymentType.CreditCard, lanleDor.GetCreditCardFromCurrency(currency));
+                        this.AddPaymentMethods(EPaymentType.CB, lanleDor.GetCreditCardFromCurrency(currency));
 
                         // Picks which instruction is shown when no change can be given.
                         hasToAddCreditCardPaymenType = true;
@@ -249,7 +248,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
                 if (settings.KisVatReceiptDisplayMessage)
                 {
-                    kisVatReceipt.Text = "S_KIS_InstructionsToReceiveTheVatReceipt".LocMan(
+                    kisVatReceipt.Text = LocManager.GetString("S_KIS_InstructionsToReceiveTheVatReceipt", 
                         settings.KisVatReceiptCompanyName, 
                         settings.KisVatReceiptEmailAddress);
                 }
@@ -273,12 +272,12 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                 if (hasToAddCreditCardPaymenType)
                 {
                     this.initialMessageToDisplay = 
-                        "S_Views_Payment_YouHaveToInsertYourExactAmountOrCreditCard".LocMan();
+                        LocManager.GetString("S_Views_Payment_YouHaveToInsertYourExactAmountOrCreditCard");
                 }
                 else
                 {
                     this.initialMessageToDisplay = 
-                        "S_Views_Payment_YouHaveToInsertYourExactAmount".LocMan();
+                        LocManager.GetString("S_Views_Payment_YouHaveToInsertYourExactAmount");
                 }
             }
         }
@@ -309,7 +308,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                 var usedOutputProfiles = this.ViewState.Order.GetUsedOutputProfiles();
 
                 bool atLeastOneOutputProfileHasKisAlwaysPrintTicketOnChannel = usedOutputProfiles.Any(
-                    x => x.KisAlwaysPrintTicketOnChannel);
+                    x => x.DravezaAlwaysPrintTicketOnChannel);
 
                 if (atLeastOneOutputProfileHasKisAlwaysPrintTicketOnChannel)
                 {
@@ -409,7 +408,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 	            // semi-transparent white background dims them.
 	            TextBlock textBlock = new TextBlock()
 	                {
-	                    Text = "S_KIS_ServiceIsCurrentlyNotAvailable".LocMan(),
+	                    Text = LocManager.GetString("S_KIS_ServiceIsCurrentlyNotAvailable"),
 
 	                    Background = new SolidColorBrush(Colors.White)
 	                        {
@@ -501,12 +500,12 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                     // credit card alone does not count.
                     this.supportsCashback = false;
 
-                    if (enabledPaymentTypes.Contains(EPaymentType.Coins))
+                    if (enabledPaymentTypes.Contains(EPaymentType.COINS))
                     {
                         this.supportsCashback = true;
                     }
 
-                    if (enabledPaymentTypes.Contains(EPaymentType.Banknotes))
+                    if (enabledPaymentTypes.Contains(EPaymentType.NOTES))
                     {
                         this.supportsCashback = true;
                     }
@@ -708,11 +707,11 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                                        
                                        lock (this.paymentElements)
                                        {
-                                           if (this.paymentElements.ContainsKey(EPaymentType.CreditCard))
+                                           if (this.paymentElements.ContainsKey(EPaymentType.CB))
                                            {
                                                // Once cash has been inserted, the credit card group
                                                // is covered by its not-available overlay.
-                                               this.paymentElements[EPaymentType.CreditCard].Visibility = Visibility.Visible;
+                                               this.paymentElements[EPaymentType.CB].Visibility = Visibility.Visible;
                                            }
                                        }
                                    });

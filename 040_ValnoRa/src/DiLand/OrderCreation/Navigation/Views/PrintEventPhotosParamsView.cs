@@ -3,7 +3,7 @@ using System.Windows.Controls;
 
 using DevExpress.Xpo;
 using ValnoRa.Base.ComponentModel;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Library.Domain;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.Views

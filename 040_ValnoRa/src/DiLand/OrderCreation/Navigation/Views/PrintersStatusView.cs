@@ -7,14 +7,12 @@ using System.Windows.Media;
 
 using DevExpress.Xpo;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen;
-using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono.IxvonoPrinterResults;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.WPS;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.WindowsApp.Flexy;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.PrinterDriver;
 using ValnoRa.DiLand.Interfaces;
 
@@ -100,7 +98,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             if (DomainHelper.AnyOutputProfile<IxvonoOutputProfile>())
             {
                 IxvonoPrinter.DropCacheOfFargoPrinters();
-                System.Collections.Generic.IList<IxvonoPrinter> ixvonoPrinters = IxvonoHelper.GetPrinters(IxvonoPrinterType.AllPrinters);
+                System.Collections.Generic.IList<IxvonoPrinter> ixvonoPrinters = IxvonoHelper.GetPrinters(IxvonoPrinterType.All);
                 foreach (var ixvonoPrinter in ixvonoPrinters)
                 {
                     // Offline IXVONO printers get no row.
@@ -153,7 +151,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             // CITIZEN
             if (DomainHelper.AnyOutputProfile<CitizenOutputProfile>())
             {
-                IList<CitizenPrinter> citizenPrinters = CitizenHelper.GetPrinters(CitizenPrinterType.AllPrinters);
+                IList<CitizenPrinter> citizenPrinters = CitizenHelper.GetPrinters(CitizenPrinterType.All);
                 foreach (var citizenPrinter in citizenPrinters)
                 {
                     // Same rules as IXVONO: offline printers are skipped, and the row is crimson
@@ -213,15 +211,15 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                     {
                         // A status other than these three sets no colour, so the row keeps the
                         // previous row's brush.
-                        if (printerDriverPrinter.Status == PrinterDriverPrinterStatus.NoContact)
+                        if (printerDriverPrinter.Status == PrinterDriverPrinterStatus.Disconnected)
                         {
                             this.brush = Brushes.Crimson; //WARNING
                         }
-                        if (printerDriverPrinter.Status == PrinterDriverPrinterStatus.TemporarilyUnavailable)
+                        if (printerDriverPrinter.Status == PrinterDriverPrinterStatus.Busy)
                         {
                             this.brush = Brushes.Gold; //WARNING
                         }
-                        if (printerDriverPrinter.Status == PrinterDriverPrinterStatus.OK)
+                        if (printerDriverPrinter.Status == PrinterDriverPrinterStatus.Ready)
                         {
                             this.brush = Brushes.Green; // OK
                         }

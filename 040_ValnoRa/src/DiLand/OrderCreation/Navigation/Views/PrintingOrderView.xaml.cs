@@ -10,7 +10,7 @@ using System.Windows.Threading;
 using ValnoRa.Base;
 using ValnoRa.Base.Commanding;
 using ValnoRa.Base.Jobs;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Controls;
 using ValnoRa.DiLand.OrderCreation.Helpers;
@@ -460,13 +460,13 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                 // message is used only when it has content.
                 var message = string.Empty;
 
-                if (DiLandApp.Core.Settings.IssuesOnPrintingPrintersBehavior == IssuesOnPrintingPrintersBehavior.DisplayMessage)
+                if (DiLandApp.Core.Settings.IssuesOnPrintingPrintersBehavior == IssuesOnPrintingPrintersBehavior.DisplayStandardMessage)
                 {
                     message = "S_Views_IssuesOnConnectedPrinters_SingleMessage_Error";
                 }
                 else
                 {
-                    if (DiLandApp.Core.Settings.IssuesOnPrintingPrintersBehavior == IssuesOnPrintingPrintersBehavior.DiplayCustomMessage
+                    if (DiLandApp.Core.Settings.IssuesOnPrintingPrintersBehavior == IssuesOnPrintingPrintersBehavior.DisplayCustomMessage
                         && DiLandApp.Core.Settings.IssuesOnPrintingPrintersBehaviorCustomMessage.HasContent())
                     {
                         message = DiLandApp.Core.Settings.IssuesOnPrintingPrintersBehaviorCustomMessage;

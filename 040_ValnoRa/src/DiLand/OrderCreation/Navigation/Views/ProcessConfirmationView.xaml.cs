@@ -8,14 +8,11 @@ using ValnoRa.Base;
 using ValnoRa.Base.Commanding;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Jobs;
-using ValnoRa.Base.WindowsApp.Commanding;
-using ValnoRa.Base.WindowsApp.Input;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Controls;
 using ValnoRa.DiLand.OrderCreation.Helpers;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
-using ValnoRa.DiLand.Library.DTOs;
 using ValnoRa.DiLand.WindowsApp;
 using Org.Mentalis.Files;
 
@@ -134,8 +131,8 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
         protected override void RegisterCommands(CommandRegistry r)
         {
             base.RegisterCommands(r);
-            r.Register("ConfirmOrder", delegate {AcceptUserAndRunAction(ConfirmOrderProcess);});
-            r.Register("CancelOrder", delegate { AcceptUserAndRunAction(CancelOrderProcess);});
+            r.Register("ConfirmOrder", delegate() {AcceptUserAndRunAction(ConfirmOrderProcess);});
+            r.Register("CancelOrder", delegate() { AcceptUserAndRunAction(CancelOrderProcess);});
             r.Register("ShowOrderDetails", ShowOrderDetails);
         }
 
@@ -184,7 +181,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             }
             if(doCancel)
             {
-                ViewNavigator.StartTask(new CancelOrderViewTask(CancelOrderReason.Cancelled), exitCurrentView: true, showWelcomeView: true);
+                ViewNavigator.StartTask(new CancelOrderViewTask(CancelOrderReason.Cancelled), true, true);
             }
             else
             {

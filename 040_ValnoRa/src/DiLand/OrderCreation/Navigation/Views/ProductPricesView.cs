@@ -9,8 +9,7 @@ using System.Windows.Media;
 using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.Base.Commanding;
-using ValnoRa.Base.Commanding.Commands;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.WindowsApp.Components;
 using ValnoRa.DiLand.Library.Domain;
@@ -19,10 +18,10 @@ using ValnoRa.DiLand.Library.Jobs;
 using ValnoRa.DiLand.Library.Utils;
 using ValnoRa.DiLand.OrderCreation.Controls;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.WindowsApp.Commands;
 using ValnoRa.DiLand.WindowsApp.Windows;
 using WindowsInput;
 using WindowsInput.Native;
+using ValnoRa.DiLand.WindowsApp.Commands;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {

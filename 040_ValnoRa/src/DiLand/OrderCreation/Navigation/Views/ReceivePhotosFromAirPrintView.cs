@@ -2,11 +2,10 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using AirPrintService;
 using ValnoRa.Base;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.WindowsApp;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views.Stuff;
@@ -96,7 +95,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             // folder then becomes the order's media group.
             if (NumberOfReceivedPhotos > 0)
             {
-                DrariNooryMediaGroupAcceptor drariNooryMediaGroupAcceptor = Helpers.Helper.GetDrariNooryMediaGroupAcceptor(useMiniDialogs: false);
+                DrariNooryMediaGroupAcceptor drariNooryMediaGroupAcceptor = Helpers.Helper.GetDrariNooryMediaGroupAcceptor(false);
                 ViewState.MediaGroup = new DrariNooryMediaGroup(ViewState.Order, hotFolderDirectory.FullName, drariNooryMediaGroupAcceptor);
                 return true;
             }

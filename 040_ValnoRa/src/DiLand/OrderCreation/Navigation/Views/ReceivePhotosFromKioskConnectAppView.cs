@@ -7,13 +7,12 @@ using System.Windows.Controls;
 using ValnoRa.Base.Commanding;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.Components;
-using ValnoRa.Base.Drawing;
 using ValnoRa.Base.Logging;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views.Stuff;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.Base.IO;
@@ -56,7 +55,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
             // In manual mode the credentials come from settings; otherwise they are read from the
             // hosted network the kiosk itself runs.
-            if (DiLandApp.Core.Settings.WiFiMode == WiFiMode.Manual)
+            if (DiLandApp.Core.Settings.WiFiMode == WiFiMode.Normal)
             {
                 WiFiName = DiLandApp.Core.Settings.WiFiName;
                 WiFiPassword = DiLandApp.Core.Settings.WiFiPassword;

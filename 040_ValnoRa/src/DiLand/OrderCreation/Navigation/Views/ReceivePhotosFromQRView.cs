@@ -2,7 +2,6 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
     using ValnoRa.Base;
     using ValnoRa.Base.ComponentModel;
-    using ValnoRa.Base.Diagnostics;
     using ValnoRa.Base.IO;
     using ValnoRa.Base.Imaging;
     using ValnoRa.Base.Logging;
@@ -22,6 +21,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
     using System.Windows.Shapes;
     using System.Windows.Threading;
     using System.Xml.Linq;
+    using Helper = ValnoRa.DiLand.OrderCreation.Helpers.Helper;
 
     public class ReceivePhotosFromQRView : OrderViewBase, IConfirmable, IBarcodeReceiver
     {

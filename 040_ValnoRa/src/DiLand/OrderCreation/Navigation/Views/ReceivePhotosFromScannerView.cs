@@ -79,7 +79,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
         {
             if (NumberOfReceivedPhotos > 0)
             {
-                var mediaGroupAcceptor = Helper.GetDrariNooryMediaGroupAcceptor();
+                var mediaGroupAcceptor = Helper.GetDrariNooryMediaGroupAcceptor(false);
 
                 ViewState.MediaGroup = new DrariNooryMediaGroup(ViewState.Order, hotFolderDirectory.FullName, mediaGroupAcceptor)
                 {

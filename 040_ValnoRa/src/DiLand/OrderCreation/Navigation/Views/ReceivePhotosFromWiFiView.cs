@@ -6,7 +6,6 @@ using System.Windows.Threading;
 using ValnoRa.Base;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.Components;
-using ValnoRa.Base.Drawing;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Logging;
@@ -16,6 +15,7 @@ using ValnoRa.DiLand.OrderCreation.Helpers;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views.Stuff;
 using ValnoRa.DiLand.WindowsApp;
+using Helper = ValnoRa.DiLand.OrderCreation.Helpers.Helper;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
@@ -128,7 +128,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                 }
                 else
                 {
-                    var mediaGroupAcceptor = Helper.GetDrariNooryMediaGroupAcceptor();
+                    var mediaGroupAcceptor = Helper.GetDrariNooryMediaGroupAcceptor(false);
                     viewNavigator.MediaGroup = new DrariNooryMediaGroup(ViewState.Order, receiveFolder, mediaGroupAcceptor);                    
                 }			
                 return true;

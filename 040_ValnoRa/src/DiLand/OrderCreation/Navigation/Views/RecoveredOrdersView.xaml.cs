@@ -76,7 +76,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             unitOfWork = new UnitOfWork();
             
             lv.ItemsSource = new XPCollection<Order>(unitOfWork)
-                .Where(x => x.Status == OrderStatus.ReadyToBeSent)
+                .Where(x => x.Status == OrderStatus.Completed)
                 .ToList();
         }
     }

@@ -15,6 +15,7 @@ using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.DiLand.WindowsApp.Windows;
+using Helper = ValnoRa.DiLand.OrderCreation.Helpers.Helper;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
@@ -254,7 +255,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
 				// PositionFromBottom is a percentage of the view height. For example, 20 on a
 				// 1920-pixel view gives a bottom margin of 384.
-				var height = tryMediaIndicator.PositionFromBottom;
+				double height = tryMediaIndicator.PositionFromBottom;
 				height = (this.ActualHeight * height) / 100;
 				MediaIndicatorPanel.Margin = new Thickness(10, 0, 10, height);
 				
@@ -503,7 +504,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 					// space is compared in MB against the root of the device directory.
 					if (this.requiredFreeSpaceInMb > 0)
 					{
-						var deviceFreeSpaceInMB = IOUtils.GetDiskFreeSpace(directory.Root);
+						var deviceFreeSpaceInMB = IOUtils.GetDiskFreeSpace(directory.Root, FileSystemLengthUnit.MegaBytes);
 						if (this.requiredFreeSpaceInMb > deviceFreeSpaceInMB)
 						{
 							message = "S_InsufficientFreeSpaceOnTheDevice";

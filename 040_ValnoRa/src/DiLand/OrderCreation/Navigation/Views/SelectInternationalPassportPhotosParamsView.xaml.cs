@@ -8,31 +8,18 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
     using DevExpress.Xpo;
 
     using ValnoRa.Base.Utils;
-    using ValnoRa.Base.Data;
-    using ValnoRa.Base.Data.Utils;
     using ValnoRa.Base.Collections;
-    using ValnoRa.Base.Diagnostics;
     using ValnoRa.Base.ComponentModel;
-    using ValnoRa.Base.WindowsApp.Data.Xpo;
     using ValnoRa.Base.WindowsApp.Navigation;
     using System.Windows.Controls.Primitives;
 
 
-    using ValnoRa.Base.ComponentModel.Wpf;
     using ValnoRa.DiLand.Library;
-    using ValnoRa.DiLand.Library.Data;
     using ValnoRa.DiLand.Library.Domain;
-    using ValnoRa.DiLand.WindowsApp.Media;
-    using ValnoRa.DiLand.Library.Information;
 
-    using ValnoRa.Base.DigitalSignage.RemoteResources;
-    using ValnoRa.Base.DigitalSignage.Runtime;
     using ValnoRa.Base.IO;
-    using ValnoRa.Base.WindowsApp.ComponentModel;
 
     using ValnoRa.DiLand.WindowsApp;
-    using ValnoRa.DiLand.WindowsApp.Presentation;
-    using ValnoRa.DiLand.Library.Media.File;
     public partial class SelectInternationalPassportPhotosParamsView : UserControl, IConfirmable
     {
         public SelectInternationalPassportPhotosParamsView()

@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using ValnoRa.Base;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.Controls;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.Products;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
@@ -17,7 +17,6 @@ using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.WindowsApp;
-using ValnoRa.Base.Models;
 using System.Windows.Threading;
 using ValnoRa.Base.WindowsApp.Navigation;
 
@@ -148,7 +147,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             }
             // Copy limits are checked only when the count is already within range and the kiosk is
             // in Even mode.
-            if (errorMessage.IsNullOrEmpty() && settings.KioskMode == KioskMode.Even)
+            if (errorMessage.IsNullOrEmpty() && settings.KioskMode == KioskMode.Event)
             {
                 var totalQuantity = mic.SelectedItems.Cast<PhotoItem>().Sum(x => x.BoxQuantity);
                 errorMessage = navigator.ViewState.GetCopiesMessage(
@@ -318,22 +317,22 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                 // A strategy not listed here leaves the current order unchanged.
                 switch (DiLandApp.Core.Settings.PhotoSortingStrategy)
                 {
-                    case PhotoSortingStrategy.AppProgram:
+                    case PhotoSortingStrategy.Default:
                         if (navigator.ViewState.PhotoSource != null)
                         {
                             navigator.ViewState.PhotoSource.ApplySort(mic);
                         }
                         break;
-                    case PhotoSortingStrategy.OldestFirst:
+                    case PhotoSortingStrategy.Name:
                         mic.ApplySortByFunctions(true, false);
                         break;
-                    case PhotoSortingStrategy.MostRecentFirst:
+                    case PhotoSortingStrategy.NameDesc:
                         mic.ApplySortByFunctions(false, false);
                         break;
-                    case PhotoSortingStrategy.OldestFirstByDateTaken:
+                    case PhotoSortingStrategy.DateTaken:
                         mic.ApplySortByFunctions(true, true, x => x.DateTaken);
                         break;
-                    case PhotoSortingStrategy.MostRecentFirstByDateTaken:
+                    case PhotoSortingStrategy.DateTakenDesc:
                         mic.ApplySortByFunctions(false, true, x => x.DateTaken);
                         break;
                 }

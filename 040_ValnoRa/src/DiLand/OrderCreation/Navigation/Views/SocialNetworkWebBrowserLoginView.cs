@@ -1,5 +1,4 @@
 using Gecko;
-using Gecko.Events;
 using System;
 using System.IO;
 using System.Linq;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using DevExpress.Xpf.Editors.DataPager;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.Base.Controls;

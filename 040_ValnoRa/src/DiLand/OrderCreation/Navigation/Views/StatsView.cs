@@ -11,10 +11,9 @@ using System.Windows.Controls;
 using ValnoRa.Base;
 using ValnoRa.Base.Commanding;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Logging;
 using ValnoRa.Base.Utils;
-using ValnoRa.Base.Windows.Controls;
 using ValnoRa.DiLand.OrderCreation.Controls;
 using ValnoRa.DiLand.OrderCreation.Misc;
 using ValnoRa.DiLand.Library.Domain;
@@ -46,7 +45,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             container = GetTemplateChild("PART_Container") as ContentControl;
             // General mode shows a single control, and every other mode shows the tabbed event
             // pages.
-            if (mode == StatsViewMode.General)
+            if (mode == StatsViewMode.Kiosk)
             {
                 container.Content = new StatsViewControl(new StatsViewController());
             }
@@ -167,7 +166,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
             var queries = new List<Tuple<string, string>>();
 
-            if (mode == StatsViewMode.General)
+            if (mode == StatsViewMode.Kiosk)
             {
                 queries.Add(Tuple.Create("Stats", DomainHelper.GetStatsQuery()));
                 // DISTINCT lists each phone and email pair once, and only for customers who agreed

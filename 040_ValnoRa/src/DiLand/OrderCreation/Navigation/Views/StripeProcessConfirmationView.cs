@@ -319,7 +319,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                     // The order is closed and marked not paid by card before the kiosk restarts.
                     // ProcessOrderAtEnd is cleared so the order is not handled again later.
                     ViewState.PaidByCreditCard = false;
-                    ViewState.Order.Status = OrderStatus.Closed;
+                    ViewState.Order.Status = OrderStatus.Completed;
                     ViewState.Order.PaidByCreditCard = false;
                     ViewState.ProcessOrderAtEnd = false;
                     ViewState.UnitOfWork.CommitChanges();

@@ -6,26 +6,17 @@ using System.Windows;
 using ValnoRa.Base;
 using ValnoRa.Base.Commanding;
 using ValnoRa.Base.Logging;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.DiLand.Library;
-using ValnoRa.DiLand.Library.Business;
 using ValnoRa.Base.WindowsApp.Navigation;
 using DevExpress.Xpo;
-using ValnoRa.Base.WindowsApp.Lang;
-using ValnoRa.DiLand.WindowsApp.Navigation.ViewSteps;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
-using ValnoRa.DiLand.WindowsApp.CustomLayouts.PhotoSelectionLayouts;
-using ValnoRa.Base.WebService;
-using ValnoRa.DiLand.WindowsApp.Controls.NavigationLogic;
 using System.IO.IsolatedStorage;
-using ValnoRa.DiLand.WindowsApp.ServicesLocalInform.Club;
 using ValnoRa.DiLand.SocialNetworks;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
-using ValnoRa.DiLand.WindowsApp.CustomLayouts.FotobuchLayouts;
 using ValnoRa.Base.WindowsApp;
-using ValnoRa.DiLand.WindowsApp.SocialNetworks;
 using System.Windows.Controls.Primitives;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.OrderCreation.Helpers;
@@ -308,7 +299,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 					}
 
 					this.ViewState.PaidByCreditCard = false;
-					this.ViewState.Order.Status = OrderStatus.Paying;
+					this.ViewState.Order.Status = OrderStatus.Pending;
 					this.ViewState.Order.PaidByCreditCard = false;
 					this.ViewState.ProcessOrderAtEnd = false;
 					this.ViewState.UnitOfWork.CommitChanges();
@@ -321,7 +312,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 					{
 						this.ViewNavigator.StartTask(
 							new ResetAndRestartKioskOrderViewTask("S_Views_ProcessConfirmation_Description"),
-							waitUntilCompetes: true, forceStartNow: true);
+							true, true);
 					}
 				}
 			}
@@ -484,7 +475,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
 		private void ShowOrderDetails()
 		{
-			var summaryView = new OrderSummaryView(showDiscounts: false)
+			var summaryView = new OrderSummaryView(displayCommands: false)
 			{
 				Margin = new Thickness(30)
 			};
@@ -496,11 +487,11 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 				{
 					Child = summaryView,
 				},
-				onYes: () =>
+				onConfirm: () =>
 				{
 					this.Focus();	// Back to this screen.
 				},
-				onNo: () =>
+				onCancel: () =>
 				{
 					this.Focus();	// Back to this screen.
 				}

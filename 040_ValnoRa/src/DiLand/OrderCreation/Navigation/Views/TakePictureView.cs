@@ -13,8 +13,7 @@ using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.Commanding;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.IO;
-using ValnoRa.Base.Lang;
-using ValnoRa.Base.Printing;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.Products;
@@ -23,12 +22,9 @@ using ValnoRa.DiLand.OrderCreation.Misc;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views.Stuff;
 using ValnoRa.DiLand.OrderCreation.ProcessView;
-using ValnoRa.DiLand.SaleApp.Helpers;
-using ValnoRa.DiLand.SaleApp.PrintingEngine;
-using ValnoRa.DiLand.Scenario.Operations.Media.Observables;
-using ValnoRa.DiLand.Scenario;
 using ValnoRa.DiLand.WindowsApp;
 using Elvozo;
+using Helper = ValnoRa.DiLand.OrderCreation.Helpers.Helper;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {

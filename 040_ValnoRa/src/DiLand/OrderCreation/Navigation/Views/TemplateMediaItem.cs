@@ -9,7 +9,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
     {
         private FrameworkElement control;
 
-        public TemplateMediaItem(T value, FrameworkElement control, MediaGroup parent) : base(parent)
+        public TemplateMediaItem(T value, FrameworkElement control, MediaGroup parent = null) : base(parent)
         {
             Value = value;
             this.control = control;

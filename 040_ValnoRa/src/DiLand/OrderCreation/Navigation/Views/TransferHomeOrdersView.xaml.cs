@@ -3,7 +3,6 @@ using System.Windows;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.WindowsApp.Navigation;
 using ValnoRa.DiLand.WindowsApp.Utils;
 using ValnoRa.DiLand.WindowsApp.Windows;
 

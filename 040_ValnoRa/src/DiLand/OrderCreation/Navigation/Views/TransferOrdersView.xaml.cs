@@ -1,12 +1,10 @@
 using System.Linq;
 using System.Windows;
 using DevExpress.Xpo;
-using DevExpress.Xpf.Editors;
 using ValnoRa.Base.ComponentModel;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library.Domain;
-using ValnoRa.DiLand.Library.Domain.Helpers;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.SelvaLor;
 using ValnoRa.DiLand.OrderCreation.Controls;
 
@@ -73,7 +71,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             this.tabControl.Items.Add(new System.Windows.Controls.TabItem()
             {
                 Header = LocManager.GetString("S_Views_TransferOrdersView_Transferible"),
-                Content = new FilteredByStatusTransferOrdersView(TransferOrderStatus.ForTransfer)
+                Content = new FilteredByStatusTransferOrdersView(TransferOrderStatus.Transferible)
             });
 
             this.tabControl.Items.Add(new System.Windows.Controls.TabItem()
@@ -91,7 +89,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             this.tabControl.Items.Add(new System.Windows.Controls.TabItem()
             {
                 Header = LocManager.GetString("S_Views_TransferOrdersView_Trashed"),
-                Content = new FilteredByStatusTransferOrdersView(TransferOrderStatus.Trash)
+                Content = new FilteredByStatusTransferOrdersView(TransferOrderStatus.Trashed)
             });
         }
 

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Collections.Generic;
 using ValnoRa.Base.Commanding;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.OrderCreation.Misc;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
@@ -12,12 +12,9 @@ using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.Base.ComponentModel;
 using Elvozo;
-using ValnoRa.DiLand.Scenario.Printing;
 using ValnoRa.Base.Collections;
 using ValnoRa.Base.Utils;
-using ValnoRa.Base.Globalization;
 using Newtonsoft.Json;
-using ValnoRa.Base.Serialization;
 using Newtonsoft.Json.Linq;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.Views 

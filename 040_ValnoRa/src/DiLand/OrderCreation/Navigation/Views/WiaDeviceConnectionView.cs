@@ -6,13 +6,14 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.Jobs;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Logging;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.OrderCreation.Libraries;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.Base;
 using System.Threading.Tasks;
+using ValnoRa.DiLand.WindowsApp.Jobs;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
@@ -155,7 +156,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             wiaManager.DeviceDisconnected += WhenDeviceDisconnected;
             // Background and overlay images are set only when the reader model is not WiaDevice or
             // the Lanledor is supported. The message text is set in every case.
-            var isReaderSupported = DiLandApp.Core.Settings.CardReaderModel != CardReaderModel.WiaDevice ||
+            var isReaderSupported = DiLandApp.Core.Settings.CardReaderModel != CardReaderModel.ImageDevice ||
                                     DiLandApp.Core.SystemSettings.SupportsLanleDor;
 
             if (isReaderSupported)
@@ -223,11 +224,11 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
         {
             switch (DiLandApp.Core.Settings.CardReaderModel)
             {
-                case CardReaderModel.AtechDR_7:
+                case CardReaderModel.AtechDr7:
                     return "AtechDR-7WiaDevice.png";
-                case CardReaderModel.AtechEX_S3:
+                case CardReaderModel.AtechExS3:
                     return "AtechEX-S3WiaDevice.png";
-                case CardReaderModel.AtechEX_S3C:
+                case CardReaderModel.AtechExS3C:
                     return "AtechEX-S3CWiaDevice.png";
                 default:
                     // Unknown reader models fall back to the generic picture.

@@ -1,14 +1,12 @@
-namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers
+namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers
 {
     using DevExpress.Xpo;
-    using ValnoRa.ZenmeNix.Library.Domain;
-    using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Ixvono;
-    using ValnoRa.ZenmeNix.OrderCreation.Admin;
-    using ValnoRa.ZenmeNix.OrderCreation.Navigation;
-    using ValnoRa.ZenmeNix.OrderCreation.Navigation.Views;
-    using ValnoRa.ZenmeNix.OrderCreation.ProcessView;
-    using ValnoRa.ZenmeNix.WindowsApp;
-    using ValnoRa.ZenmeNix.WindowsApp.Workflow.Order.Administration;
+    using ValnoRa.DiLand.Library.Domain;
+    using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono;
+    using ValnoRa.DiLand.OrderCreation.Navigation;
+    using ValnoRa.DiLand.OrderCreation.Navigation.Views;
+    using ValnoRa.DiLand.OrderCreation.ProcessView;
+    using ValnoRa.DiLand.WindowsApp;
     using System.Collections;
     using System.Collections.Generic;
     using System.Linq;
@@ -32,7 +30,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers
 
             // On IXVONO QuickLab systems that are not SL Pro, each folder offers the channel editor
             // of the first IXVONO output profile.
-            if (ZenmeNixApp.Core.SystemSettings.IsIxvonoQuickLabButNotSLPro)
+            if (DiLandApp.Core.SystemSettings.IsIxvonoQuickLabButNotSLPro)
             {
                 result.Add(new EditObjectPropertiesAction("S_Config_OutputProfiles_Channels", delegate
                 {
@@ -43,7 +41,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers
                         // Shares the folder's session, cast to UnitOfWork, so channel edits are
                         // committed together with the folder.
                         EditDomainObjectsView view = new EditDomainObjectsView(new OutputProfileChannelController(outputProfile), (UnitOfWork)obj.Session);
-                        ViewUtils.OpenDialog(owner, "S_Config_OutputProfiles_Channels", view);
+                        ViewUtils.OpenDialog(owner, "S_Config_OutputProfiles_Channels", view, () => { });
                     }
                 }));
             }

@@ -2,56 +2,56 @@ using DevExpress.Data.Filtering;
 using ValnoRa.Base;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Jobs;
-using ValnoRa.ZenmeNix.Library;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Citizen;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.ZenmeNix;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.ZenmeNixStudioV1;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.DKS;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Ixvono;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.EpsonSureLab;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Folder;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Fotoevolution;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Ixrevex;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Fuji;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.GenericXml;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Harrier;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.HPDesignJet;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Alvovex;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Konica;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.LuminSys;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Noritsu;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.SelvaLor;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.DLogicPrintrlab;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.GarlaRaDigital;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.DalvoVik;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.OrderManagerLanrenex;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.PCSServer;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.PMILab;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.PdfDocument;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.PrinterDriver;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.PrnMinilabAgfa;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Welsalio;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.ServicePhoto;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.QualanexWholesaleLab;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.QualanexWholesaleLabXml;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Lannelix;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.WPS;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.WindowsPrinter;
-using ValnoRa.ZenmeNix.Library.Jobs;
-using ValnoRa.ZenmeNix.Library.PrinterDrivers.CsjCx2Sts;
-using ValnoRa.ZenmeNix.Library.PrinterDrivers.FujiASK400;
-using ValnoRa.ZenmeNix.Library.PrinterDrivers.FujiDE100;
-using ValnoRa.ZenmeNix.Library.PrinterDrivers.MitsubishiCPUSBM1;
-using ValnoRa.ZenmeNix.Library.PrinterDrivers.MitsubishiCPUSBXPM;
-using ValnoRa.ZenmeNix.Library.PrinterDrivers.MitsubishiCPW5000DW;
-using ValnoRa.ZenmeNix.OrderCreation.Misc.PresentationControllers;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.Views;
-using ValnoRa.ZenmeNix.OrderCreation.ProcessView;
-using ValnoRa.ZenmeNix.WindowsApp;
-using ValnoRa.ZenmeNix.WindowsApp.Kis;
-using ValnoRa.ZenmeNix.WindowsApp.Windows;
+using ValnoRa.DiLand.Library;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.DiLand;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.DiLandStudioV1;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.DKS;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.Folder;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.Fotoevolution;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixrevex;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.Fuji;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.GenericXml;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.Harrier;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.HPDesignJet;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.Alvovex;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.Konica;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.LuminSys;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.Noritsu;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.SelvaLor;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.DLogicPrintrlab;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.GarlaRaDigital;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.DalvoVik;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.OrderManagerLanrenex;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.PCSServer;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.PMILab;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.PdfDocument;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.PrinterDriver;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.PrnMinilabAgfa;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.Welsalio;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.ServicePhoto;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.QualanexWholesaleLab;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.QualanexWholesaleLabXml;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.Lannelix;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.WPS;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.WindowsPrinter;
+using ValnoRa.DiLand.Library.Jobs;
+using ValnoRa.DiLand.Library.PrinterDrivers.CsjCx2Sts;
+using ValnoRa.DiLand.Library.PrinterDrivers.FujiASK400;
+using ValnoRa.DiLand.Library.PrinterDrivers.FujiDE100;
+using ValnoRa.DiLand.Library.PrinterDrivers.MitsubishiCPUSBM1;
+using ValnoRa.DiLand.Library.PrinterDrivers.MitsubishiCPUSBXPM;
+using ValnoRa.DiLand.Library.PrinterDrivers.MitsubishiCPW5000DW;
+using ValnoRa.DiLand.OrderCreation.Misc.PresentationControllers;
+using ValnoRa.DiLand.OrderCreation.Navigation;
+using ValnoRa.DiLand.OrderCreation.Navigation.Views;
+using ValnoRa.DiLand.OrderCreation.ProcessView;
+using ValnoRa.DiLand.WindowsApp;
+using ValnoRa.DiLand.WindowsApp.Kis;
+using ValnoRa.DiLand.WindowsApp.Windows;
 using System;
 using System.Collections.Generic;
 using System.Collections;
@@ -60,7 +60,7 @@ using System.Windows;
 using DevExpress.Xpo;
 using ValnoRa.Base.Utils;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers {
+namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers {
     /// <summary>
     /// Lists the non-system output profiles and supplies the creatable profile types, the list
     /// actions and the per-profile actions of the settings screen.
@@ -84,7 +84,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers {
                 if (!this.canCreate) {
                     return false;
                 }
-                return ZenmeNixApp.Core.SystemSettings.CanCreateNewOutputProfiles;
+                return DiLandApp.Core.SystemSettings.CanCreateNewOutputProfiles;
             }
         }
 
@@ -172,7 +172,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers {
                 ));
             // Colour corrections need both the global feature and support by this profile; once
             // added the action is always enabled.
-            if (ZenmeNixApp.Core.Features.PrinterColorCorrections && outputProfile.SupportsPrinterColorCorrections) {
+            if (DiLandApp.Core.Features.PrinterColorCorrections && outputProfile.SupportsPrinterColorCorrections) {
                 actions.Add(new EditObjectPropertiesAction(
                     () => (true),
                     "S_Config_OutputProfiles_PrinterColorCorrections",
@@ -185,14 +185,14 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers {
                     }
                     ));
             }
-            if (outputProfile is ZenmeNixOutputProfile) {
+            if (outputProfile is DiLandOutputProfile) {
                 actions.Add(new EditObjectPropertiesAction(
                     () => (true),
                     "S_Config_OutputProfiles_Synchronize",
                     new Action<DependencyObject>((d) => {
                         // A ZenmeNix profile without a host cannot be synchronized, so the user is
                         // asked to check the input and nothing is stopped or started.
-                        if (((ZenmeNixOutputProfile)outputProfile).Host.IsNullOrEmpty()) {
+                        if (((DiLandOutputProfile)outputProfile).Host.IsNullOrEmpty()) {
                             ViewUtils.ShowMessage(owner, "S_Messages_PleaseVerifyTheInput", MessageBoxButton.OK);
                             return;
                         }
@@ -206,11 +206,11 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers {
                             // throws, the finally block still calls Start.
                             var job = outputProfile.GetLocalSynchronizationJob(true, true);
                             ExecuteJobWindow.ExecuteJob(owner, new RelayJob(() => {
-                                ZenmeNixApp.Core.OutputProfileLocalSynchronizer.Stop();
+                                DiLandApp.Core.OutputProfileLocalSynchronizer.Stop();
                             }), foreground: false);
                             ExecuteJobWindow.ExecuteJob(owner, job, foreground: true);
                         } finally {
-                            ZenmeNixApp.Core.OutputProfileLocalSynchronizer.Start();
+                            DiLandApp.Core.OutputProfileLocalSynchronizer.Start();
                         }
                     })));
             }
@@ -220,16 +220,16 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers {
 
         protected override void AddActions(Action<DomainObjectControllerAction> add) {
             base.AddActions(add);
-            var licensedFeatures = ZenmeNixApp.Core.LicensedFeatures;
-            bool canCreateWindowsPrinters = this.canCreate && ZenmeNixApp.Core.SystemSettings.CanCreateWindowsPrinterOutputProfile;
+            var licensedFeatures = DiLandApp.Core.LicensedFeatures;
+            bool canCreateWindowsPrinters = this.canCreate && DiLandApp.Core.SystemSettings.CanCreateWindowsPrinterOutputProfile;
             // This edition never registers Windows printers, whatever the settings say.
-            if (ZenmeNixApp.Core.IsQuaritiaLimited) {
+            if (DiLandApp.Core.IsQuaritiaLimited) {
                 canCreateWindowsPrinters = false;
             }
 
             // All three gates must pass: setup allowed, creation allowed for this controller and
             // edition, and either a full licence or the Windows printer licence.
-            if (ZenmeNixApp.Core.SystemSettings.CanSetUpOutputProfiles) {
+            if (DiLandApp.Core.SystemSettings.CanSetUpOutputProfiles) {
                 if (canCreateWindowsPrinters) {
                     if (licensedFeatures.IsFullLicense || licensedFeatures.WindowsPrinterOutputProfile) {
                         add(new DomainObjectControllerAction("S_Config_OutputProfiles_RegisterWindowsPrinter", RegisterWindowsPrinters));
@@ -259,7 +259,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers {
             // Each edition check below returns its own fixed list, so the first matching edition
             // wins and the later checks and licence rules never run for it. Keep the order of
             // these blocks when adding an edition.
-            if (ZenmeNixApp.Core.SystemSettings.IsFL) {
+            if (DiLandApp.Core.SystemSettings.IsFL) {
                 types.Add(new DomainObjectCreableType("Fuji ASK-400", (s) => new PrinterDriverOutputProfile(s, "Fuji ASK-400", typeof(FujiASK400PrinterDriver))));
                 types.Add(new DomainObjectCreableType("Fuji Frontier-S DX100", (s) => new PrinterDriverOutputProfile(s, "Fuji Frontier-S DX100", typeof(Epson_A.DX100PrinterDriver))));
                 types.Add(new DomainObjectCreableType("Fuji Frontier DE100", (s) => new PrinterDriverOutputProfile(s, "Fuji Frontier DE100", typeof(FujiDE100PrinterDriver))));
@@ -267,22 +267,22 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers {
             }
             // Editions limited to Epson and Fuji printers always get SL-D700 and DX100; D800,
             // D1000, D500 and DE100 depend on features.
-            if (ZenmeNixApp.Core.SystemSettings.SupportsOnlyEpsonAndFujiPrinters) {
+            if (DiLandApp.Core.SystemSettings.SupportsOnlyEpsonAndFujiPrinters) {
                 types.Add(new DomainObjectCreableType("Epson SL-D700", (s) => new PrinterDriverOutputProfile(s, "Epson SL-D700", typeof(Epson_A.SLD700PrinterDriver))));
-                if (ZenmeNixApp.Core.Features.EpsonD800) {
+                if (DiLandApp.Core.Features.EpsonD800) {
                     types.Add(new DomainObjectCreableType("Epson SL-D800", (s) => new PrinterDriverOutputProfile(s, "Epson SL-D800", typeof(Epson_A.SLD800PrinterDriver))));
                 }
 
-                if (ZenmeNixApp.Core.Features.EpsonD1000) {
+                if (DiLandApp.Core.Features.EpsonD1000) {
                     types.Add(new DomainObjectCreableType("Epson SL-D1000", (s) => new PrinterDriverOutputProfile(s, "Epson SL-D1000", typeof(Epson_A.SLD1000PrinterDriver))));
                 }
 
-                if (ZenmeNixApp.Core.Features.EpsonD500) {
+                if (DiLandApp.Core.Features.EpsonD500) {
                     types.Add(new DomainObjectCreableType("Epson SL-D500", (s) => new PrinterDriverOutputProfile(s, "Epson SL-D500", typeof(Epson_A.SLD500PrinterDriver))));
                 }
 
                 types.Add(new DomainObjectCreableType("Fuji Frontier-S DX100", (s) => new PrinterDriverOutputProfile(s, "Fuji Frontier-S DX100", typeof(Epson_A.DX100PrinterDriver))));
-                if (ZenmeNixApp.Core.Features.FujiDE100) {
+                if (DiLandApp.Core.Features.FujiDE100) {
                     types.Add(new DomainObjectCreableType("Fuji Frontier DE100", (s) => new PrinterDriverOutputProfile(s, "Fuji Frontier DE100", typeof(FujiDE100PrinterDriver))));
                 }
 
@@ -291,13 +291,13 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers {
 
             // With a Ixvono licence this edition offers only Ixvono, DSLab and SLServer; without it, the
             // wider list below is offered.
-            if (ZenmeNixApp.Core.SystemSettings.IsSLProOrDSLab) {
-                if (ZenmeNixApp.Core.LicensedFeatures.IxvonoOutputProfile) {
+            if (DiLandApp.Core.SystemSettings.IsSLProOrDSLab) {
+                if (DiLandApp.Core.LicensedFeatures.IxvonoOutputProfile) {
                     types.Add(new DomainObjectCreableType("Ixvono", (s) => new IxvonoOutputProfile(s, "Ixvono")));
-                    // DSLab and SLServer are both ZenmeNixOutputProfile; only the name given at
+                    // DSLab and SLServer are both DiLandOutputProfile; only the name given at
                     // creation differs.
-                    types.Add(new DomainObjectCreableType("DSLab", (s) => new ZenmeNixOutputProfile(s) { Name = "DSLab" }));
-                    types.Add(new DomainObjectCreableType("SLServer", (s) => new ZenmeNixOutputProfile(s) { Name = "SLServer" }));
+                    types.Add(new DomainObjectCreableType("DSLab", (s) => new DiLandOutputProfile(s) { Name = "DSLab" }));
+                    types.Add(new DomainObjectCreableType("SLServer", (s) => new DiLandOutputProfile(s) { Name = "SLServer" }));
                     return types;
                 }                
                 
@@ -309,25 +309,25 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers {
                 types.Add(DomainObjectCreableType.FromType(typeof(DKSOutputProfile)));
                 types.Add(DomainObjectCreableType.FromType(typeof(FujiOutputProfile)));
                 types.Add(new DomainObjectCreableType("SureLab OrderController", (s) => new NoritsuOutputProfile(s, NoritsuOutputProfileDialect.SureLabOrderController)));
-                if (ZenmeNixApp.Core.SupportsEpsonAndFujiPrinters || forceNormalInstaller) {
+                if (DiLandApp.Core.SupportsEpsonAndFujiPrinters || forceNormalInstaller) {
                     types.Add(new DomainObjectCreableType("Epson SL-D700", (s) => new PrinterDriverOutputProfile(s, "Epson SL-D700", typeof(Epson_A.SLD700PrinterDriver))));
                     types.Add(new DomainObjectCreableType("Epson SL-D800", (s) => new PrinterDriverOutputProfile(s, "Epson SL-D800", typeof(Epson_A.SLD800PrinterDriver))));
                     types.Add(new DomainObjectCreableType("Fuji Frontier-S DX100", (s) => new PrinterDriverOutputProfile(s, "Fuji Frontier-S DX100", typeof(Epson_A.DX100PrinterDriver))));
                     types.Add(new DomainObjectCreableType("Fuji Frontier DE100", (s) => new PrinterDriverOutputProfile(s, "Fuji Frontier DE100", typeof(FujiDE100PrinterDriver))));
                 }
-                types.Add(new DomainObjectCreableType("DSLab", (s) => new ZenmeNixOutputProfile(s) { Name = "DSLab" }));
-                types.Add(new DomainObjectCreableType("SLServer", (s) => new ZenmeNixOutputProfile(s) { Name = "SLServer" }));
+                types.Add(new DomainObjectCreableType("DSLab", (s) => new DiLandOutputProfile(s) { Name = "DSLab" }));
+                types.Add(new DomainObjectCreableType("SLServer", (s) => new DiLandOutputProfile(s) { Name = "SLServer" }));
                 types.Add(DomainObjectCreableType.FromType(typeof(GenericXmlOutputProfile)));
                 // The PDF profile is offered in this edition only when the marker file is present
                 // in the application's base directory.
-                if (ZenmeNixApp.Core.FileExistsInBaseDirectory("Pdf.txt")) { 
+                if (DiLandApp.Core.FileExistsInBaseDirectory("Pdf.txt")) { 
                     types.Add(DomainObjectCreableType.FromType(typeof(PdfDocumentOutputProfile)));
                 }                
                 return types;
             }
 
             // This edition has a fixed list with no feature or licence checks.
-            if (ZenmeNixApp.Core.SystemSettings.IsQualanexTE) {
+            if (DiLandApp.Core.SystemSettings.IsQualanexTE) {
                 types.Add(DomainObjectCreableType.FromType(typeof(FolderOutputProfile)));
                 types.Add(DomainObjectCreableType.FromType(typeof(WindowsPrinterOutputProfile)));
                 types.Add(new DomainObjectCreableType("Ixvono", (s) => new IxvonoOutputProfile(s, "Ixvono")));
@@ -340,41 +340,41 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers {
 
             // This edition gets only Ixvono and the optional lab profiles. The Windows printer
             // registration action is also withheld from it in AddActions.
-            if (ZenmeNixApp.Core.IsQuaritiaLimited) {
+            if (DiLandApp.Core.IsQuaritiaLimited) {
                 types.Add(new DomainObjectCreableType("Ixvono", (s) => new IxvonoOutputProfile(s, "Ixvono")));
-                if (ZenmeNixApp.Core.SystemSettings.ShowUnicolorOutputProfile) {
+                if (DiLandApp.Core.SystemSettings.ShowUnicolorOutputProfile) {
                     types.Add(new DomainObjectCreableType("Unicolor", (s) => new LuminSysOutputProfile(s, LuminSysKnownLab.Unicolor)));
                 }
-                if (ZenmeNixApp.Core.SystemSettings.ShowPhotorecOutputProfile) {
+                if (DiLandApp.Core.SystemSettings.ShowPhotorecOutputProfile) {
                     types.Add(new DomainObjectCreableType("Photorec", (s) => new LuminSysOutputProfile(s, LuminSysKnownLab.Photorec)));
                 }
-                if (ZenmeNixApp.Core.SystemSettings.ShowExtracolorOutputProfile) {
+                if (DiLandApp.Core.SystemSettings.ShowExtracolorOutputProfile) {
                     types.Add(new DomainObjectCreableType("Extracolor", (s) => new LuminSysOutputProfile(s, LuminSysKnownLab.Extracolor)));
                 }
                 return types;
             }
 
             // Folder is always offered here; Ixvono and Windows printer need their licences.
-            if (ZenmeNixApp.Core.SystemSettings.IsDAlbum) {
+            if (DiLandApp.Core.SystemSettings.IsDAlbum) {
                 types.Add(DomainObjectCreableType.FromType(typeof(FolderOutputProfile)));
-                if (ZenmeNixApp.Core.LicensedFeatures.IxvonoOutputProfile) {
+                if (DiLandApp.Core.LicensedFeatures.IxvonoOutputProfile) {
                     types.Add(new DomainObjectCreableType("Ixvono", (s) => new IxvonoOutputProfile(s, "Ixvono")));
                 }                
-                if (ZenmeNixApp.Core.LicensedFeatures.WindowsPrinterOutputProfile) {
+                if (DiLandApp.Core.LicensedFeatures.WindowsPrinterOutputProfile) {
                     types.Add(DomainObjectCreableType.FromType(typeof(WindowsPrinterOutputProfile)));
                 }                
                 return types;
             }
 
-            if (ZenmeNixApp.Core.LicensedFeatures.IxvonoOutputProfile) {
+            if (DiLandApp.Core.LicensedFeatures.IxvonoOutputProfile) {
                 types.Add(new DomainObjectCreableType("Ixvono", (s) => new IxvonoOutputProfile(s, "Ixvono")));
             }
 
-            if (ZenmeNixApp.Core.LicensedFeatures.CitizenOutputProfile && ZenmeNixApp.Core.Features.Citizen) {
+            if (DiLandApp.Core.LicensedFeatures.CitizenOutputProfile && DiLandApp.Core.Features.Citizen) {
                 types.Add(new DomainObjectCreableType("Citizen", (s) => new CitizenOutputProfile(s, "Citizen")));
             }
 
-            if (ZenmeNixApp.Core.LicensedFeatures.WindowsPrinterOutputProfile) {
+            if (DiLandApp.Core.LicensedFeatures.WindowsPrinterOutputProfile) {
                 types.Add(DomainObjectCreableType.FromType(typeof(WindowsPrinterOutputProfile)));
             }
 
@@ -382,19 +382,19 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers {
             // finished with the ZenmeNix profile and returned. The settings-driven types below are
             // offered only when no such licence applies.
             if (types.Count > 0) {
-                types.Add(DomainObjectCreableType.FromType(typeof(ZenmeNixOutputProfile)));
+                types.Add(DomainObjectCreableType.FromType(typeof(DiLandOutputProfile)));
                 return types;
             }
 
             // From here on, types carry a category used to group them; the list may still end up
             // empty if no setting or feature applies.
-            if (ZenmeNixApp.Core.SystemSettings.CanCreateIxvonoOutputProfile) {
+            if (DiLandApp.Core.SystemSettings.CanCreateIxvonoOutputProfile) {
                 types.Add(new DomainObjectCreableType("Ixvono", (s) => new IxvonoOutputProfile(s, "Ixvono"), DomainObjectCreableTypeCategory.MiniLab));
             }
-            if (ZenmeNixApp.Core.SystemSettings.CanCreateWindowsPrinterOutputProfile) {
+            if (DiLandApp.Core.SystemSettings.CanCreateWindowsPrinterOutputProfile) {
                 types.Add(DomainObjectCreableType.FromType(typeof(WindowsPrinterOutputProfile), DomainObjectCreableTypeCategory.MiniLab));
             }
-            if (ZenmeNixApp.Core.SystemSettings.CanCreateMinilabOutputProfiles) {
+            if (DiLandApp.Core.SystemSettings.CanCreateMinilabOutputProfiles) {
                 types.Add(DomainObjectCreableType.FromType(typeof(KonicaOutputProfile), DomainObjectCreableTypeCategory.Old));
                 types.Add(DomainObjectCreableType.FromType(typeof(NoritsuOutputProfile), DomainObjectCreableTypeCategory.Old));
                 types.Add(DomainObjectCreableType.FromType(typeof(DKSOutputProfile), DomainObjectCreableTypeCategory.Old));
@@ -402,142 +402,142 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers {
                 types.Add(new DomainObjectCreableType("SureLab OrderController", (s) => new NoritsuOutputProfile(s, NoritsuOutputProfileDialect.SureLabOrderController), DomainObjectCreableTypeCategory.WIP));
                 types.Add(DomainObjectCreableType.FromType(typeof(OrderManagerLanrenexOutputProfile), DomainObjectCreableTypeCategory.WIP));
             }
-            if (ZenmeNixApp.Core.SystemSettings.ShowFolderOutputProfile) { 
+            if (DiLandApp.Core.SystemSettings.ShowFolderOutputProfile) { 
                 types.Add(DomainObjectCreableType.FromType(typeof(FolderOutputProfile), 0));
             }
 
-            if (ZenmeNixApp.Core.SystemSettings.ShowFotoevolutionOutputProfile) {
+            if (DiLandApp.Core.SystemSettings.ShowFotoevolutionOutputProfile) {
                 types.Add(DomainObjectCreableType.FromType(typeof(FotoevolutionOutputProfile), DomainObjectCreableTypeCategory.Custom));
             }
-            if (ZenmeNixApp.Core.SystemSettings.ShowUnicolorOutputProfile) {
+            if (DiLandApp.Core.SystemSettings.ShowUnicolorOutputProfile) {
                 types.Add(new DomainObjectCreableType("Unicolor", (s) => new LuminSysOutputProfile(s, LuminSysKnownLab.Unicolor), DomainObjectCreableTypeCategory.Custom));
             }
-            if (ZenmeNixApp.Core.SystemSettings.ShowFotoServiceOutputProfile) {
+            if (DiLandApp.Core.SystemSettings.ShowFotoServiceOutputProfile) {
                 types.Add(new DomainObjectCreableType("FotoService", (s) => new LuminSysOutputProfile(s, LuminSysKnownLab.FotoService), DomainObjectCreableTypeCategory.Custom));
             }
-            if (ZenmeNixApp.Core.SystemSettings.ShowPhotorecOutputProfile) {
+            if (DiLandApp.Core.SystemSettings.ShowPhotorecOutputProfile) {
                 types.Add(new DomainObjectCreableType("Photorec", (s) => new LuminSysOutputProfile(s, LuminSysKnownLab.Photorec), DomainObjectCreableTypeCategory.Custom));
             }
-            if (ZenmeNixApp.Core.SystemSettings.ShowExtracolorOutputProfile) {
+            if (DiLandApp.Core.SystemSettings.ShowExtracolorOutputProfile) {
                 types.Add(new DomainObjectCreableType("Extracolor", (s) => new LuminSysOutputProfile(s, LuminSysKnownLab.Extracolor), DomainObjectCreableTypeCategory.Custom));
             }
-            if (ZenmeNixApp.Core.SystemSettings.ShowPMILabOutputProfile) {
+            if (DiLandApp.Core.SystemSettings.ShowPMILabOutputProfile) {
                 types.Add(new DomainObjectCreableType("PMI Lab", (s) => new PMILabOutputProfile(s), DomainObjectCreableTypeCategory.Custom));
             }
-            if (ZenmeNixApp.Core.SystemSettings.CanCreateZenmeNixOutputProfiles) {
-                if (ZenmeNixApp.Core.SystemSettings.IsIxvonoPrintToolFamilyProduct) {
+            if (DiLandApp.Core.SystemSettings.CanCreateDiLandOutputProfiles) {
+                if (DiLandApp.Core.SystemSettings.IsIxvonoPrintToolFamilyProduct) {
                     // In this product family the DSLab entry is created without setting a name,
                     // unlike SLServer.
-                    types.Add(new DomainObjectCreableType("DSLab", s => new ZenmeNixOutputProfile(s)));
-                    types.Add(new DomainObjectCreableType("SLServer", s => new ZenmeNixOutputProfile(s) { Name = "SLServer" }));
+                    types.Add(new DomainObjectCreableType("DSLab", s => new DiLandOutputProfile(s)));
+                    types.Add(new DomainObjectCreableType("SLServer", s => new DiLandOutputProfile(s) { Name = "SLServer" }));
                 } else {
-                    types.Add(DomainObjectCreableType.FromType(typeof(ZenmeNixOutputProfile), 1));
+                    types.Add(DomainObjectCreableType.FromType(typeof(DiLandOutputProfile), 1));
                 }
-                types.Add(DomainObjectCreableType.FromType(typeof(ZenmeNixStudioV1OutputProfile), DomainObjectCreableTypeCategory.WIP));
+                types.Add(DomainObjectCreableType.FromType(typeof(DiLandStudioV1OutputProfile), DomainObjectCreableTypeCategory.WIP));
             }
             // The SureLab type is added once, either because the setting shows it or because the
             // SLD3000 licence allows it.
-            if (ZenmeNixApp.Core.SystemSettings.ShowSureLabOutputProfile || forceNormalInstaller) {
+            if (DiLandApp.Core.SystemSettings.ShowSureLabOutputProfile || forceNormalInstaller) {
                 types.Add(DomainObjectCreableType.FromType(typeof(EpsonSureLabOutputProfile), DomainObjectCreableTypeCategory.MiniLab));
-            } else if (ZenmeNixApp.Core.LicensedFeatures.SupportsEpsonSLD3000) {
+            } else if (DiLandApp.Core.LicensedFeatures.SupportsEpsonSLD3000) {
                 types.Add(DomainObjectCreableType.FromType(typeof(EpsonSureLabOutputProfile), DomainObjectCreableTypeCategory.MiniLab));
             }
-            if (ZenmeNixApp.Core.SystemSettings.ShowLannelixOutputProfile || forceNormalInstaller) {
+            if (DiLandApp.Core.SystemSettings.ShowLannelixOutputProfile || forceNormalInstaller) {
                 types.Add(DomainObjectCreableType.FromType(typeof(LannelixOutputProfile), DomainObjectCreableTypeCategory.Custom));
             }
-            if (ZenmeNixApp.Core.SystemSettings.ShowDalvoVikOutputProfile || forceNormalInstaller) {
+            if (DiLandApp.Core.SystemSettings.ShowDalvoVikOutputProfile || forceNormalInstaller) {
                 types.Add(DomainObjectCreableType.FromType(typeof(DalvoVikOutputProfile), DomainObjectCreableTypeCategory.WIP));
             }
-            if (ZenmeNixApp.Core.SystemSettings.ShowServicePhotoOutputProfile || forceNormalInstaller) {
+            if (DiLandApp.Core.SystemSettings.ShowServicePhotoOutputProfile || forceNormalInstaller) {
                 types.Add(DomainObjectCreableType.FromType(typeof(ServicePhotoOutputProfile), DomainObjectCreableTypeCategory.WIP));
             }
             // KisPrinter is offered only when a Lanledor instance can be created.
-            if (ZenmeNixApp.Core.CanCreateLanleDorInstance()) {
+            if (DiLandApp.Core.CanCreateLanleDorInstance()) {
                 types.Add(new DomainObjectCreableType("KisPrinter", (s) => new PrinterDriverOutputProfile(s, "KisPrinter", typeof(KisPrinterDriver)), DomainObjectCreableTypeCategory.MiniLab));
             }
-            if (ZenmeNixApp.Core.LicensedFeatures.AlvovexOutputProfile) {
+            if (DiLandApp.Core.LicensedFeatures.AlvovexOutputProfile) {
                 types.Add(new DomainObjectCreableType("Alvovex", (s) => new AlvovexOutputProfile(s, "Alvovex"), DomainObjectCreableTypeCategory.MiniLab));
             }
-            if (ZenmeNixApp.Core.SupportsEpsonAndFujiPrinters || forceNormalInstaller) {
-                if (ZenmeNixApp.Core.Features.EpsonD500 || forceNormalInstaller) {
+            if (DiLandApp.Core.SupportsEpsonAndFujiPrinters || forceNormalInstaller) {
+                if (DiLandApp.Core.Features.EpsonD500 || forceNormalInstaller) {
                     types.Add(new DomainObjectCreableType("Epson SL-D500", (s) => new PrinterDriverOutputProfile(s, "Epson SL-D500", typeof(Epson_A.SLD500PrinterDriver)), DomainObjectCreableTypeCategory.MiniLab));
                 }
                 
                 types.Add(new DomainObjectCreableType("Epson SL-D700", (s) => new PrinterDriverOutputProfile(s, "Epson SL-D700", typeof(Epson_A.SLD700PrinterDriver)), DomainObjectCreableTypeCategory.MiniLab));
 
-                if (ZenmeNixApp.Core.Features.EpsonD800 || forceNormalInstaller) {
+                if (DiLandApp.Core.Features.EpsonD800 || forceNormalInstaller) {
                     types.Add(new DomainObjectCreableType("Epson SL-D800", (s) => new PrinterDriverOutputProfile(s, "Epson SL-D800", typeof(Epson_A.SLD800PrinterDriver)), DomainObjectCreableTypeCategory.MiniLab));
 
                 }
-                if (ZenmeNixApp.Core.Features.EpsonD1000 || forceNormalInstaller) {
+                if (DiLandApp.Core.Features.EpsonD1000 || forceNormalInstaller) {
                     types.Add(new DomainObjectCreableType("Epson SL-D1000", (s) => new PrinterDriverOutputProfile(s, "Epson SL-D1000", typeof(Epson_A.SLD1000PrinterDriver)), DomainObjectCreableTypeCategory.MiniLab));
                 }
                 types.Add(new DomainObjectCreableType("Fuji Frontier-S DX100", (s) => new PrinterDriverOutputProfile(s, "Fuji Frontier-S DX100", typeof(Epson_A.DX100PrinterDriver)), DomainObjectCreableTypeCategory.MiniLab));
-                if (ZenmeNixApp.Core.Features.FujiDE100 || forceNormalInstaller) {
+                if (DiLandApp.Core.Features.FujiDE100 || forceNormalInstaller) {
                     types.Add(new DomainObjectCreableType("Fuji Frontier DE100", (s) => new PrinterDriverOutputProfile(s, "Fuji Frontier DE100", typeof(FujiDE100PrinterDriver)), DomainObjectCreableTypeCategory.MiniLab));
                 }
                 
             }
-            if (ZenmeNixApp.Core.Features.FujiASK400 || forceNormalInstaller) {
+            if (DiLandApp.Core.Features.FujiASK400 || forceNormalInstaller) {
                 types.Add(new DomainObjectCreableType("Fuji ASK-400", (s) => new PrinterDriverOutputProfile(s, "Fuji ASK-400", typeof(FujiASK400PrinterDriver)), DomainObjectCreableTypeCategory.MiniLab));
             }
-            if (ZenmeNixApp.Core.SystemSettings.ShowHPDesignJetOutputProfile) {
+            if (DiLandApp.Core.SystemSettings.ShowHPDesignJetOutputProfile) {
                 types.Add(DomainObjectCreableType.FromType(typeof(HPDesignJetOutputProfile), DomainObjectCreableTypeCategory.WIP));
             }
-            if (ZenmeNixApp.Core.SystemSettings.IsKis || forceNormalInstaller) {
+            if (DiLandApp.Core.SystemSettings.IsKis || forceNormalInstaller) {
                 types.Add(DomainObjectCreableType.FromType(typeof(HarrierOutputProfile), DomainObjectCreableTypeCategory.Custom));
             }
-            if (ZenmeNixApp.Core.Features.SupportsWPS) {
+            if (DiLandApp.Core.Features.SupportsWPS) {
                 types.Add(DomainObjectCreableType.FromType(typeof(WPSOutputProfile), DomainObjectCreableTypeCategory.WIP));
             }
-            if (ZenmeNixApp.Core.SystemSettings.IsQualanex || forceNormalInstaller) {
+            if (DiLandApp.Core.SystemSettings.IsQualanex || forceNormalInstaller) {
                 types.Add(DomainObjectCreableType.FromType(typeof(QualanexWholesaleLabOutputProfile), DomainObjectCreableTypeCategory.Custom));
                 types.Add(DomainObjectCreableType.FromType(typeof(QualanexWholesaleLabXmlOutputProfile), DomainObjectCreableTypeCategory.Custom));
                 types.Add(DomainObjectCreableType.FromType(typeof(PCSServerOutputProfile), DomainObjectCreableTypeCategory.Custom));
             }
 
-            if (ZenmeNixApp.Core.Features.MitsubishiCPW5000DW) {
+            if (DiLandApp.Core.Features.MitsubishiCPW5000DW) {
                 types.Add(new DomainObjectCreableType("Mitsubishi CP-W5000DW", (s) => new PrinterDriverOutputProfile(s, "Mitsubishi CP-W5000DW", typeof(MitsubishiCPW5000DWPrinterDriver)), DomainObjectCreableTypeCategory.MiniLab));
             }
-            if (ZenmeNixApp.Core.SystemSettings.IsQualanex && ZenmeNixApp.Core.Features.CitizenCX2) {
+            if (DiLandApp.Core.SystemSettings.IsQualanex && DiLandApp.Core.Features.CitizenCX2) {
                 types.Add(new DomainObjectCreableType("CITIZEN CX-02", (s) => new PrinterDriverOutputProfile(s, "CITIZEN CX-02", typeof(CsjCx2StsPrinterDriver)), DomainObjectCreableTypeCategory.MiniLab));
             }
-            if (ZenmeNixApp.Core.Features.MitsubishiCPUSBM1) {
+            if (DiLandApp.Core.Features.MitsubishiCPUSBM1) {
                 types.Add(new DomainObjectCreableType("Mitsubishi CP-M1", (s) => new PrinterDriverOutputProfile(s, "Mitsubishi CP-M1", typeof(MitsubishiCPUSBM1PrinterDriver)), DomainObjectCreableTypeCategory.MiniLab));
             }
-            if (ZenmeNixApp.Core.Features.MitsubishiCPUSBXPM) {
+            if (DiLandApp.Core.Features.MitsubishiCPUSBXPM) {
                 types.Add(new DomainObjectCreableType("Mitsubishi", (s) => new PrinterDriverOutputProfile(s, "Mitsubishi", typeof(MitsubishiCPUSBXPMPrinterDriver)), DomainObjectCreableTypeCategory.MiniLab));
-                if (ZenmeNixApp.Core.SystemSettings.IsQualanex || forceNormalInstaller) {
+                if (DiLandApp.Core.SystemSettings.IsQualanex || forceNormalInstaller) {
                     types.Add(new DomainObjectCreableType("Mitsubishi SL", (s) => new PrinterDriverOutputProfile(s, "Mitsubishi SL", typeof(MitsubishiCPUSBXPMQualanexPrinterDriver)), DomainObjectCreableTypeCategory.MiniLab));
                 }
-                if (ZenmeNixApp.Core.SystemSettings.IsBrinera || forceNormalInstaller) {
+                if (DiLandApp.Core.SystemSettings.IsBrinera || forceNormalInstaller) {
                     types.Add(new DomainObjectCreableType("Mitsubishi Red", (s) => new PrinterDriverOutputProfile(s, "Mitsubishi Red", typeof(MitsubishiCPUSBXPMRedPrinterDriver)), DomainObjectCreableTypeCategory.MiniLab));
                 }
             }
-            if (ZenmeNixApp.Core.Features.Citizen) {
+            if (DiLandApp.Core.Features.Citizen) {
                 types.Add(new DomainObjectCreableType("Citizen", (s) => new CitizenOutputProfile(s, "Citizen"), DomainObjectCreableTypeCategory.MiniLab));
             }
-            if (ZenmeNixApp.Core.SystemSettings.CanCreateIxrevexOutputProfile || forceNormalInstaller) {
+            if (DiLandApp.Core.SystemSettings.CanCreateIxrevexOutputProfile || forceNormalInstaller) {
                 types.Add(DomainObjectCreableType.FromType(typeof(IxrevexOutputProfile), DomainObjectCreableTypeCategory.WIP));
             }
-            if (ZenmeNixApp.Core.Features.SelvaLor) {
+            if (DiLandApp.Core.Features.SelvaLor) {
                 types.Add(DomainObjectCreableType.FromType(typeof(SelvaLorOutputProfile), DomainObjectCreableTypeCategory.WIP));
             }
-            if (ZenmeNixApp.Core.LicensedFeatures.GarlaRaDigital || forceNormalInstaller) {
+            if (DiLandApp.Core.LicensedFeatures.GarlaRaDigital || forceNormalInstaller) {
                 types.Add(DomainObjectCreableType.FromType(typeof(GarlaRaDigitalOutputProfile), DomainObjectCreableTypeCategory.Custom));
             }
 
-            if (ZenmeNixApp.Core.Features.IsFeatureSupportedByImplementationDate("2018-04") || forceNormalInstaller) {
+            if (DiLandApp.Core.Features.IsFeatureSupportedByImplementationDate("2018-04") || forceNormalInstaller) {
                 types.Add(DomainObjectCreableType.FromType(typeof(PdfDocumentOutputProfile), DomainObjectCreableTypeCategory.WIP));
                 types.Add(DomainObjectCreableType.FromType(typeof(GenericXmlOutputProfile), DomainObjectCreableTypeCategory.WIP));
             }
-            if (ZenmeNixApp.Core.SystemSettings.IsGalvorioOrWelsalio || forceNormalInstaller) {
+            if (DiLandApp.Core.SystemSettings.IsGalvorioOrWelsalio || forceNormalInstaller) {
                 types.Add(DomainObjectCreableType.FromType(typeof(WelsalioOutputProfile), DomainObjectCreableTypeCategory.WIP));
             }
-            if (ZenmeNixApp.Core.Features.SupportsAgfa) {
+            if (DiLandApp.Core.Features.SupportsAgfa) {
                 types.Add(DomainObjectCreableType.FromType(typeof(PrnMinilabAgfaOutputProfile), DomainObjectCreableTypeCategory.Old));
             }
-            if (ZenmeNixApp.Core.Features.SupportsDLogicPrintrlabOutputProfile) {
+            if (DiLandApp.Core.Features.SupportsDLogicPrintrlabOutputProfile) {
                 types.Add(DomainObjectCreableType.FromType(typeof(DLogicPrintrlabOutputProfile), DomainObjectCreableTypeCategory.WIP));
             }
             return types;

@@ -1,14 +1,12 @@
-namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers
+namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers
 {
     using DevExpress.Xpo;
-    using ValnoRa.ZenmeNix.Library.Domain;
-    using ValnoRa.ZenmeNix.OrderCreation;
-    using ValnoRa.ZenmeNix.OrderCreation.Admin;
-    using ValnoRa.ZenmeNix.OrderCreation.Navigation;
-    using ValnoRa.ZenmeNix.OrderCreation.Navigation.Views;
-    using ValnoRa.ZenmeNix.OrderCreation.ProcessView;
-    using ValnoRa.ZenmeNix.WindowsApp;
-    using ValnoRa.ZenmeNix.WindowsApp.Workflow.Order.Administration;
+    using ValnoRa.DiLand.Library.Domain;
+    using ValnoRa.DiLand.OrderCreation;
+    using ValnoRa.DiLand.OrderCreation.Navigation;
+    using ValnoRa.DiLand.OrderCreation.Navigation.Views;
+    using ValnoRa.DiLand.OrderCreation.ProcessView;
+    using ValnoRa.DiLand.WindowsApp;
     using System.Collections;
     using System.Collections.Generic;
     using System.Windows;
@@ -45,11 +43,11 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers
         {
             var result = new List<EditObjectPropertiesAction>();
             // DSTL, PrintTool and Brameren Lab systems get no extra actions.
-            if (ZenmeNixApp.Core.SystemSettings.IsDSTL) return result;
-            if (ZenmeNixApp.Core.SystemSettings.IsPrintToolOrBramerenLab) return result;
+            if (DiLandApp.Core.SystemSettings.IsDSTL) return result;
+            if (DiLandApp.Core.SystemSettings.IsPrintToolOrBramerenLab) return result;
 
             bool addChannels = true; 
-            if (ZenmeNixApp.Core.SystemSettings.IsAlviVik)
+            if (DiLandApp.Core.SystemSettings.IsAlviVik)
             {
                 addChannels = false;
             }
@@ -67,7 +65,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers
 
             // Shown only when the feature is licensed and the profile type supports colour
             // corrections.
-            if (ZenmeNixApp.Core.Features.PrinterColorCorrections && outputProfile.SupportsPrinterColorCorrections)
+            if (DiLandApp.Core.Features.PrinterColorCorrections && outputProfile.SupportsPrinterColorCorrections)
             {
                 result.Add(new EditObjectPropertiesAction(() => true, "S_Config_OutputProfiles_PrinterColorCorrections", delegate
                 {
@@ -86,19 +84,19 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers
             // Later checks overwrite earlier ones, so when several system flags are set, the last
             // matching one (Brameren Lab) decides the field list.
             string fields = obj.GetFields();
-            if (ZenmeNixApp.Core.SystemSettings.IsIxvonoQuickLabButNotSLPro)
+            if (DiLandApp.Core.SystemSettings.IsIxvonoQuickLabButNotSLPro)
             {
                 fields = obj.GetPrintToolFields();
             }
-            if (ZenmeNixApp.Core.SystemSettings.IsAlviVik)
+            if (DiLandApp.Core.SystemSettings.IsAlviVik)
             {
                 fields = obj.GetAlviVikFields();
             }
-            if (ZenmeNixApp.Core.SystemSettings.IsPrintTool)
+            if (DiLandApp.Core.SystemSettings.IsPrintTool)
             {
                 fields = obj.GetPrintToolFields();
             }
-            if (ZenmeNixApp.Core.SystemSettings.IsBramerenLab)
+            if (DiLandApp.Core.SystemSettings.IsBramerenLab)
             {
                 fields = obj.GetBramerenLabFields();
             }

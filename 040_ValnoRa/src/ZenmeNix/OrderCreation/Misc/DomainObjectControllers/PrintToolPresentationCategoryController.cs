@@ -1,6 +1,6 @@
-namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers
+namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers
 {
-    using ValnoRa.ZenmeNix.Library.Domain;
+    using ValnoRa.DiLand.Library.Domain;
     using System.Collections;
     using System.Collections.Generic;
     using System.Linq;

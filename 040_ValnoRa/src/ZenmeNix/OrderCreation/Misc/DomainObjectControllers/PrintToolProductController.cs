@@ -4,15 +4,16 @@ using System.Linq;
 using System.Windows;
 using DevExpress.Xpo;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.Library.Domain.Products;
-using ValnoRa.ZenmeNix.OrderCreation.ProcessView;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Domain.Products;
+using ValnoRa.DiLand.OrderCreation.ProcessView;
+using ValnoRa.DiLand.WindowsApp;
 using System;
+using Flexy = ValnoRa.ZenmeNix.Flexy;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers
+namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers
 {
     // -------
 
@@ -26,7 +27,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers
             {
                 // New products can be created only on a IXVONO QuickLab system; deleting and
                 // duplicating are always off.
-                if (ZenmeNixApp.Core.SystemSettings.IsIxvonoQuickLab)
+                if (DiLandApp.Core.SystemSettings.IsIxvonoQuickLab)
                 {
                     return true;
                 }
@@ -103,14 +104,14 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers
             {
                 // The template action is offered only when the templates file exists; the
                 // biometric-data editor below is added either way.
-                if (ZenmeNixApp.Core.FileSystemEntries.PassportPhotosFile.Exists)
+                if (DiLandApp.Core.FileSystemEntries.PassportPhotosFile.Exists)
                 {
                     var titleLoadFromTemplate = LocManager.GetString("S_Config_Products_PassportPhotos_LoadFromTemplate");
 
                     list.Add(new EditObjectPropertiesAction(titleLoadFromTemplate.ToLower(), x =>
                     {
                         List<NameValue<string, PassportPhotoDocument>> availableItemsSource = new List<NameValue<string, PassportPhotoDocument>>();
-                        var countries = DomainHelper.GetInternationalPassportPhotos(ZenmeNixApp.Core.FileSystemEntries.PassportPhotosFile.FullName);
+                        var countries = DomainHelper.GetInternationalPassportPhotos(DiLandApp.Core.FileSystemEntries.PassportPhotosFile.FullName);
                         foreach (var country in countries)
                         {
                             foreach (var doc in country.Documents)
@@ -185,7 +186,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers
         protected override FrameworkElement CreateObjectView(DependencyObject owner, DomainObject obj)
         {
             // Brameren lab systems show a different property field set from other systems.
-            string fields = ZenmeNixApp.Core.SystemSettings.IsBramerenLab ? obj.GetBramerenLabFields() : obj.GetPrintToolFields();
+            string fields = DiLandApp.Core.SystemSettings.IsBramerenLab ? obj.GetBramerenLabFields() : obj.GetPrintToolFields();
             // The same actions built by GetObjectActions are shown inside the property view.
             return new EditObjectPropertiesProcessView(owner, obj, fields, GetObjectActions(owner, obj));
         }
@@ -259,7 +260,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers
             {
                 // Source names are compared only when both products have a channel; when either is
                 // missing, the ordering starts from the output profile name.
-                criteria.Add(string.Compare(p1.DefaultOutputProfileChannel.GetDisplaySourceName(), p2.DefaultOutputProfileChannel.GetDisplaySourceName()));
+                criteria.Add(string.Compare(p1.DefaultOutputProfileChannel.GetDisplaySourceName(false), p2.DefaultOutputProfileChannel.GetDisplaySourceName(false)));
             }
 
             // output profile name
@@ -304,7 +305,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers
       bool showDetails = true;
       // Print-tool family systems hide the details dialog, so on them this controller returns no
       // actions.
-      if (ZenmeNixApp.Core.SystemSettings.IsIxvonoPrintToolFamilyProduct) showDetails = false;
+      if (DiLandApp.Core.SystemSettings.IsIxvonoPrintToolFamilyProduct) showDetails = false;
 
       if (showDetails)
       {
@@ -336,7 +337,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers
 
       // details
       bool showDetails = true;
-      if (ZenmeNixApp.Core.SystemSettings.IsIxvonoPrintToolFamilyProduct) showDetails = false;
+      if (DiLandApp.Core.SystemSettings.IsIxvonoPrintToolFamilyProduct) showDetails = false;
 
       // A theme with a model gets only the text-edit action; the early return leaves out the
       // details, backgrounds and graphics actions.
@@ -412,7 +413,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers
           }
           ));
 
-      if (ZenmeNixApp.Core.Features.IDPhotoCardGraphicThemes)
+      if (DiLandApp.Core.Features.IDPhotoCardGraphicThemes)
       {
         actions.Add(
           new EditObjectPropertiesAction("S_Config_Products_Graphics", x =>

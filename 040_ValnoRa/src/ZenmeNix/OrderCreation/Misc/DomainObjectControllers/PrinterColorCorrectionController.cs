@@ -1,23 +1,21 @@
-namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers
+namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers
 {
-    using ValnoRa.Base.Lang;
-    using ValnoRa.ZenmeNix.Library.Domain;
-    using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Ixvono;
-    using ValnoRa.ZenmeNix.OrderCreation;
-    using ValnoRa.ZenmeNix.OrderCreation.Navigation;
-    using ValnoRa.ZenmeNix.OrderCreation.ProcessView;
+    using static ValnoRa.Base.Lang;
+    using ValnoRa.DiLand.Library.Domain;
+    using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono;
+    using ValnoRa.DiLand.OrderCreation;
+    using ValnoRa.DiLand.OrderCreation.Navigation;
+    using ValnoRa.DiLand.OrderCreation.ProcessView;
     using System;
     using System.Collections;
     using System.Collections.Generic;
     using System.Linq;
     using System.Text;
     using System.Windows;
-    using ValnoRa.ZenmeNix.OrderCreation.Admin;
     using DevExpress.Data.Filtering;
     using DevExpress.Xpo;
     using ValnoRa.Base;
-    using ValnoRa.ZenmeNix.WindowsApp;
-    using ValnoRa.ZenmeNix.WindowsApp.Workflow.Order.Administration;
+    using ValnoRa.DiLand.WindowsApp;
 
     /// <summary>
     /// Lists the printer colour corrections of one output profile and regenerates them from fields

@@ -1,7 +1,6 @@
-namespace ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers
+namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers
 {
-    using ValnoRa.ZenmeNix.Library.Domain;
-    using ValnoRa.ZenmeNix.OrderCreation.Admin;
+    using ValnoRa.DiLand.Library.Domain;
 
     /// <summary>
     /// Print products are listed by header; staff can edit them but not add or remove them.

@@ -1,6 +1,6 @@
 using System.Windows.Controls;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Popups {
+namespace ValnoRa.DiLand.OrderCreation.Navigation.Popups {
 	/// <summary>
 	/// Interaction logic for WrongPromotionalCodePopup.xaml
 	/// </summary>

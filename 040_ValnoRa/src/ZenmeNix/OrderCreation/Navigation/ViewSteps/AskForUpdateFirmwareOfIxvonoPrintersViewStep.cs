@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.Views;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.OrderCreation.Navigation.Views;
+using ValnoRa.DiLand.WindowsApp;
 	
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     /// <summary>
     /// On DS-lab systems it asks whether to update IXVONO printer firmware when an update is flagged.
@@ -16,7 +16,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
 
         protected override bool Display()
         {
-            if (ViewNavigator.ViewState.HasToUpdateFirmwareOfIxvonoPrinters && ZenmeNixApp.Core.SystemSettings.IsDSLab)
+            if (ViewNavigator.ViewState.HasToUpdateFirmwareOfIxvonoPrinters && DiLandApp.Core.SystemSettings.IsDSLab)
             {
                 return true;
             }

@@ -1,9 +1,9 @@
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.Views;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.OrderCreation.Navigation.Views;
+using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.Base.WindowsApp.Navigation;
 using System.Windows;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     /// <summary>
     /// Admin step that shows the digital signage sequence editor; the next-view button stays hidden
@@ -15,7 +15,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
         {
             Title = "S_Views_EditDigitalSignageSequence_Title";
             // IXVONO quick-lab systems show the signage editor under a different title key.
-            if (ZenmeNixApp.Core.SystemSettings.IsIxvonoQuickLab)
+            if (DiLandApp.Core.SystemSettings.IsIxvonoQuickLab)
             {
                 Title = "S_Config_Settings_Ixvono_DigitalSignage";
             }

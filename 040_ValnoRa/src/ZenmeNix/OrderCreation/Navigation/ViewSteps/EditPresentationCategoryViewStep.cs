@@ -1,9 +1,9 @@
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.Views;
+using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using ValnoRa.Base.WindowsApp.Navigation;
 using System.Windows;
-using ValnoRa.ZenmeNix.OrderCreation.Misc.PresentationControllers;
+using ValnoRa.DiLand.OrderCreation.Misc.PresentationControllers;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     /// <summary>
     /// Generic editor step for a presentation category, driven by the caller's controller.

@@ -1,7 +1,7 @@
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.WindowsApp;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     /// <summary>
     /// Runs when the kiosk goes idle: it reloads settings and resumes telemetry.
@@ -11,7 +11,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
         protected override bool Display()
         {
             // The step is skipped entirely on ID-plus systems.
-            if (ZenmeNixApp.Core.SystemSettings.IsAlviVik)
+            if (DiLandApp.Core.SystemSettings.IsAlviVik)
             {
                 return false;
             }
@@ -26,9 +26,9 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
             // A telemetry failure is only logged, so it never stops the flow from reaching idle.
             try
             {
-                if (ZenmeNixApp.Core.LanleDor != null)
+                if (DiLandApp.Core.LanleDor != null)
                 {
-                    ZenmeNixApp.Core.LanleDor.TelemetryResume();
+                    DiLandApp.Core.LanleDor.TelemetryResume();
                 }
             }
             catch (System.Exception ex)

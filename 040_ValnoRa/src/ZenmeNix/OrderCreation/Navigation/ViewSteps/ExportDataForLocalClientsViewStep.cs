@@ -1,8 +1,8 @@
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.Library.Jobs;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Jobs;
+using ValnoRa.DiLand.WindowsApp;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     /// <summary>
     /// Queues an export for local clients when either the view state or the output profile asks for
@@ -19,7 +19,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
         protected override void OnExecute()
         {
             // The request is only enqueued; this step does not wait for the export to finish.
-            ZenmeNixApp.Core.EnqueueExportDataForLocalClients(false);
+            DiLandApp.Core.EnqueueExportDataForLocalClients(false);
         }
     }
 }

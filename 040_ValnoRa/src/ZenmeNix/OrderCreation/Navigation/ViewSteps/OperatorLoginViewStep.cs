@@ -1,9 +1,9 @@
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.Views;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.OrderCreation.Navigation.Views;
+using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.Base.WindowsApp.Navigation;
 using System.Windows;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     /// <summary>
     /// Login step for the operator or administrator.
@@ -18,14 +18,14 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
         protected override bool Display()
         {
             // Demo licences skip the login.
-            if (ZenmeNixApp.Core.LicensedFeatures.Demo)
+            if (DiLandApp.Core.LicensedFeatures.Demo)
             {
                 return false;
             }
 
             // The step is shown only when at least one password is set; with both empty, no one
             // has to log in.
-            return !string.IsNullOrEmpty(ZenmeNixApp.Core.Settings.AdministratorPassword) || !string.IsNullOrEmpty(ZenmeNixApp.Core.Settings.OperatorPassword);
+            return !string.IsNullOrEmpty(DiLandApp.Core.Settings.AdministratorPassword) || !string.IsNullOrEmpty(DiLandApp.Core.Settings.OperatorPassword);
         }
 
         protected override FrameworkElement GetOrderContent()

@@ -1,8 +1,8 @@
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.Views;
+using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using ValnoRa.Base.WindowsApp.Navigation;
 using System.Windows;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     /// <summary>
     /// Out-of-order screen with no button bar and no timeout, so it stays up until the flow moves

@@ -1,8 +1,8 @@
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.Views;
+using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using ValnoRa.Base.WindowsApp.Navigation;
 using System.Windows;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     /// <summary>
     /// Admin step that shows the printer status screen.

@@ -1,9 +1,9 @@
 using System;
 using ValnoRa.Base;
 using ValnoRa.Base.Utils;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.WindowsApp;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     internal class SelectDiscReaderModelViewStep : SelectOptionViewStep
     {
@@ -18,7 +18,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
         /// </summary>
         protected override void AddOptions(Action<Option> add)
         {
-            string model = ZenmeNixApp.Core.SystemSettings.GetProps().GetProperty<string>("FirstExecution", "DiscReaderModel", String.Empty);
+            string model = DiLandApp.Core.SystemSettings.GetProps().GetProperty<string>("FirstExecution", "DiscReaderModel", String.Empty);
 
             // No preset value means the operator chooses freely among all models.
             if (string.IsNullOrEmpty(model))
@@ -50,7 +50,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
         protected override void SelectOption(object argument)
         {
             // The argument is always the DiscReaderModel value stored in the chosen Option.
-            ZenmeNixApp.Core.Settings.DiscReaderModel = (DiscReaderModel)argument;
+            DiLandApp.Core.Settings.DiscReaderModel = (DiscReaderModel)argument;
 
             ViewNavigator.ActivateNextView();
         }

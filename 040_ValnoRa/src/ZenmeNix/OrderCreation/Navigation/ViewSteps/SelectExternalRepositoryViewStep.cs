@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using ValnoRa.Base;
 using ValnoRa.Base.IO;
-using ValnoRa.ZenmeNix.Library.Domain;
+using ValnoRa.DiLand.Library.Domain;
 using DevExpress.Xpo;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     internal class SelectExternalRepositoryViewStep : SelectOptionViewStep
     {

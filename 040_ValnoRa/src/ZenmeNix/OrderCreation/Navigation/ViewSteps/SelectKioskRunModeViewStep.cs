@@ -1,7 +1,7 @@
 using System;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.WindowsApp;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     internal class SelectKioskRunModeViewStep : SelectOptionViewStep
     {
@@ -15,7 +15,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
         /// </summary>
         protected override void AddOptions(Action<Option> add)
         {
-            string runMode = ZenmeNixApp.Core.SystemSettings.GetProps().GetProperty<string>("FirstExecution", "RunMode", String.Empty);
+            string runMode = DiLandApp.Core.SystemSettings.GetProps().GetProperty<string>("FirstExecution", "RunMode", String.Empty);
 
             if (string.IsNullOrEmpty(runMode))
             {
@@ -42,8 +42,8 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
             AppRunMode appRunMode = (AppRunMode)argument;
 
             // Stores the mode and also applies it to the running core.
-            ZenmeNixApp.Core.Settings.RunMode = appRunMode;
-            ZenmeNixApp.Core.SetRunMode(appRunMode);
+            DiLandApp.Core.Settings.RunMode = appRunMode;
+            DiLandApp.Core.SetRunMode(appRunMode);
 
             ViewNavigator.ActivateNextView();
         }

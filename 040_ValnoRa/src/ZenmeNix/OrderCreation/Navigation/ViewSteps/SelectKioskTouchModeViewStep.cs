@@ -1,7 +1,7 @@
 using System;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.WindowsApp;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     internal class SelectKioskTouchModeViewStep : SelectOptionViewStep
     {
@@ -15,7 +15,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
         /// </summary>
         protected override void AddOptions(Action<Option> add)
         {
-            if (ZenmeNixApp.Core.SystemSettings.IsKis)
+            if (DiLandApp.Core.SystemSettings.IsKis)
             {
                 add(new Option("SelectTouchModeButtonStyle", true));
             }
@@ -31,7 +31,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
             bool isTouchAllowed = (bool)argument;
 
             // Touch input hides the cursor, and mouse input shows it.
-            ZenmeNixApp.Core.Settings.ShowCursor = !isTouchAllowed;
+            DiLandApp.Core.Settings.ShowCursor = !isTouchAllowed;
 
             ViewNavigator.ActivateNextView();
         }

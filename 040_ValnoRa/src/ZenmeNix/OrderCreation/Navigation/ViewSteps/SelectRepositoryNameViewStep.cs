@@ -1,8 +1,8 @@
 using System;
 using ValnoRa.Base;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.WindowsApp;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     internal class SelectRepositoryNameViewStep : SelectOptionViewStep
     {
@@ -13,7 +13,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
 
         protected override void AddOptions(Action<Option> add)
         {
-            foreach (var dir in ZenmeNixApp.Core.FileSystemEntries.ConfigurationsDirectory.GetDirectories("*"))
+            foreach (var dir in DiLandApp.Core.FileSystemEntries.ConfigurationsDirectory.GetDirectories("*"))
             {
                 add(new Option(new ButtonContentContext() { Title = dir.Name }, dir));
             }
@@ -25,7 +25,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
         /// </summary>
         protected override bool Display()
         {
-            return ZenmeNixApp.Core.FileSystemEntries.ConfigurationsDirectory.GetDirectories("*").Count > 1 && StringUtils.IsNullOrEmpty(ZenmeNixApp.Core.Settings.Configuration);
+            return DiLandApp.Core.FileSystemEntries.ConfigurationsDirectory.GetDirectories("*").Count > 1 && StringUtils.IsNullOrEmpty(DiLandApp.Core.Settings.Configuration);
         }
 
         protected override void SelectOption(object argument)
@@ -34,14 +34,14 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
 
             // Selecting the current configuration again, in any case, triggers no save and no
             // restart.
-            if (!String.Equals(ZenmeNixApp.Core.Settings.Configuration, configurationDir.Name, StringComparison.OrdinalIgnoreCase))
+            if (!String.Equals(DiLandApp.Core.Settings.Configuration, configurationDir.Name, StringComparison.OrdinalIgnoreCase))
             {
                 // A changed configuration takes effect only after a restart once the first run is
                 // complete.
                 ViewNavigator.ViewState.HasToRestartApplicationAfterFirstExecution = true;
 
-                ZenmeNixApp.Core.Settings.Configuration = configurationDir.Name;
-                ZenmeNixApp.Core.Settings.Save();
+                DiLandApp.Core.Settings.Configuration = configurationDir.Name;
+                DiLandApp.Core.Settings.Save();
             }
 
             ViewNavigator.ActivateNextView();

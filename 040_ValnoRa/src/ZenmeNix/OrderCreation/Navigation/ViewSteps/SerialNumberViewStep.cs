@@ -1,9 +1,9 @@
 using System.Windows;
-using ValnoRa.ZenmeNix.WindowsApp;
-using ValnoRa.ZenmeNix.WindowsApp.Licensing;
-using ValnoRa.ZenmeNix.WindowsApp.Utils;
+using ValnoRa.DiLand.WindowsApp;
+using ValnoRa.DiLand.WindowsApp.Licensing;
+using ValnoRa.DiLand.WindowsApp.Utils;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     internal class SerialNumberViewStep : InputValueViewStep
     {
@@ -24,10 +24,10 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
 
             if (!ViewNavigator.ViewState.IsSoftwareActivated)
             {
-                string serialNumber = ZenmeNixApp.Core.LicenseSettings.SerialNumber;
+                string serialNumber = DiLandApp.Core.LicenseSettings.SerialNumber;
                 // Otherwise shown only if the system requires a serial number and the stored one
                 // is not valid.
-                return ZenmeNixApp.Core.SystemSettings.RequiresSerialNumber && !ZenmeNixActivationHelper.IsValidSerialNumber(serialNumber);
+                return DiLandApp.Core.SystemSettings.RequiresSerialNumber && !DiLandActivationHelper.IsValidSerialNumber(serialNumber);
             }
 
             return false;
@@ -49,13 +49,13 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
                 return false;
             }
 
-            if (!ZenmeNixActivationHelper.IsValidSerialNumber(value))
+            if (!DiLandActivationHelper.IsValidSerialNumber(value))
             {
                 ViewUtils.DisplayMessage(owner, "S_Views_SerialNumber_SerialNumberIsNotValid");
                 return false;
             }
 
-            ZenmeNixApp.Core.LicenseSettings.SerialNumber = value;
+            DiLandApp.Core.LicenseSettings.SerialNumber = value;
 
             return true;
         }

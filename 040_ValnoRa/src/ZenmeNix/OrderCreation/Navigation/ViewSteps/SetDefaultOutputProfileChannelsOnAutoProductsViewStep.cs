@@ -1,7 +1,7 @@
 using ValnoRa.Base.Jobs;
-using ValnoRa.ZenmeNix.Library.Jobs;
+using ValnoRa.DiLand.Library.Jobs;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     /// <summary>
     /// Job step that sets the default output profile channels on auto products.

@@ -1,8 +1,8 @@
-using ValnoRa.ZenmeNix.OrderCreation.Views;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.OrderCreation.Views;
+using ValnoRa.DiLand.WindowsApp;
 using System.Windows.Threading;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     /// <summary>
     /// On KIS systems this step switches on the disability mode of the enclosing order view.
@@ -11,7 +11,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
     {
         protected override bool Display()
         {
-            return ZenmeNixApp.Core.SystemSettings.IsKis;
+            return DiLandApp.Core.SystemSettings.IsKis;
         }
 
         protected override void OnExecute()

@@ -1,8 +1,8 @@
 using ValnoRa.Base.Jobs;
-using ValnoRa.ZenmeNix.Library.Jobs;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.Library.Jobs;
+using ValnoRa.DiLand.WindowsApp;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     /// <summary>
     /// Applies IXVONO output channels that match the connected printers; used only on IXVONO quick-lab
@@ -12,7 +12,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
     {
         protected override bool Display()
         {
-            return ZenmeNixApp.Core.SystemSettings.IsIxvonoQuickLab;
+            return DiLandApp.Core.SystemSettings.IsIxvonoQuickLab;
         }
 
         protected override Job GetJob()

@@ -1,12 +1,13 @@
 using System.Linq;
-using ValnoRa.ZenmeNix.OrderCreation.Helpers;
-using ValnoRa.ZenmeNix.OrderCreation.MediaLoading;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.OrderCreation.Helpers;
+using ValnoRa.DiLand.OrderCreation.MediaLoading;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.Base.Imaging;
-using ValnoRa.ZenmeNix.WindowsApp.Helpers;
+using ValnoRa.DiLand.WindowsApp.Helpers;
+using Helper = ValnoRa.DiLand.OrderCreation.Helpers.Helper;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     /// <summary>
     /// Builds the media group for the current order from a folder.
@@ -27,7 +28,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
         {
             bool copyLocal = false;
             OrderViewState model = ViewNavigator.ViewState;
-            bool showRaw = ZenmeNixApp.Core.Settings.ShowRawFiles;
+            bool showRaw = DiLandApp.Core.Settings.ShowRawFiles;
             ImageExtensionHelper.GetExtensions(showRaw, true);
             DrariNooryMediaGroupAcceptor photoAcceptor = Helper.GetDrariNooryMediaGroupAcceptor(true);
             Order o = model.Order;

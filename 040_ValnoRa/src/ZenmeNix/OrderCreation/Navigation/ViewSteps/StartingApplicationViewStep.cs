@@ -1,13 +1,13 @@
 using System.Globalization;
 using System.Linq;
 using System.Threading;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.PrinterDriver;
-using ValnoRa.ZenmeNix.WindowsApp;
-using ValnoRa.ZenmeNix.WindowsApp.Kis;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.PrinterDriver;
+using ValnoRa.DiLand.WindowsApp;
+using ValnoRa.DiLand.WindowsApp.Kis;
 using DevExpress.Xpo;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     internal class StartingApplicationViewStep : ExecuteRelayJobViewStep
     {
@@ -23,14 +23,14 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
         {
             LoadAdministratorOrDefaultLanguage();
 
-            ZenmeNixApp.Core.DeleteAllOrdersIfRequired();
+            DiLandApp.Core.DeleteAllOrdersIfRequired();
 
-            if (ZenmeNixApp.Core.SystemSettings.SupportsLanleDor)
+            if (DiLandApp.Core.SystemSettings.SupportsLanleDor)
             {
                 UpdateKisKioskConfiguration();
             }
 
-            if (ZenmeNixApp.Core.LocalSettings.IsFirstExecution)
+            if (DiLandApp.Core.LocalSettings.IsFirstExecution)
             {
                 // Flags a printer-connection alert that is shown only on the first run.
                 ViewNavigator.ViewState.ShowBramerenLabFirstExecutionPrintersConnectedAlert = true;
@@ -40,11 +40,11 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
         private void LoadAdministratorOrDefaultLanguage()
         {
             // After the first run the administrator's stored language is used.
-            string languageCode = ZenmeNixApp.Core.Settings.AdministratorLanguage;
+            string languageCode = DiLandApp.Core.Settings.AdministratorLanguage;
 
             // On the first run the Windows UI language is used if it is Italian or English, and
             // English otherwise.
-            if (ZenmeNixApp.Core.LocalSettings.IsFirstExecution)
+            if (DiLandApp.Core.LocalSettings.IsFirstExecution)
             {
                 CultureInfo currentCulture = Thread.CurrentThread.CurrentUICulture;
                 string currentLanguageCode = currentCulture.TwoLetterISOLanguageName;
@@ -62,7 +62,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
 
             ViewUtils.ChangeLanguage(View, languageCode, ViewNavigator.ViewState);
             // Localised after the language change, so it appears in the chosen language.
-            ZenmeNixApp.Core.ClosingWindowMessage = ViewNavigator.ViewState.LocManager.GetString("S_Texts_Wait");
+            DiLandApp.Core.ClosingWindowMessage = ViewNavigator.ViewState.LocManager.GetString("S_Texts_Wait");
         }
 
         /// <summary>

@@ -1,10 +1,10 @@
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Ixvono;
-using ValnoRa.ZenmeNix.OrderCreation.MediaLoading;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono;
+using ValnoRa.DiLand.OrderCreation.MediaLoading;
+using ValnoRa.DiLand.WindowsApp;
 using System;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     /// <summary>
     /// Resets the shared state at the start of each kiosk order.
@@ -13,10 +13,10 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
     {
         protected override void OnExecute()
         {
-            ZenmeNixApp.Core.DeleteGeckoFxFolder();
+            DiLandApp.Core.DeleteGeckoFxFolder();
             IxvonoPrinter.DropCacheOfFargoPrinters();
             DomainHelper.RefreshOutputProfiles();
-            ZenmeNixApp.Core.CreateAndStartWiFi();
+            DiLandApp.Core.CreateAndStartWiFi(false);
             Logger.Info("VerifyOutputProfileChannels");
             // The channels are checked only after the output profiles have been refreshed, so they
             // are checked against current profiles.
@@ -26,11 +26,11 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
             // The quantity is reset to 1 first so that a change of mode since the last order
             // leaves no stale value.
             PhotoItem.DefaultBoxQuantity = 1;
-            if (ZenmeNixApp.Core.Settings.KioskMode == KioskMode.EventMode)
+            if (DiLandApp.Core.Settings.KioskMode == KioskMode.Event)
             {
                 // Event mode never goes below 1; for example, a setting of 0 gives 1 and a setting
                 // of 3 gives 3.
-                PhotoItem.DefaultBoxQuantity = Math.Max(1, ZenmeNixApp.Core.Settings.EventModePhotoQuantity);
+                PhotoItem.DefaultBoxQuantity = Math.Max(1, DiLandApp.Core.Settings.EventModePhotoQuantity);
             }
 
             var viewState = ViewNavigator.ViewState;

@@ -1,14 +1,13 @@
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.Library.Jobs;
-using ValnoRa.ZenmeNix.OrderCreation.Views;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Jobs;
+using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.Base.Jobs;
 using ValnoRa.Base.Utils;
 using System;
 using System.Windows.Interop;
 using System.Windows.Media;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     /// <summary>
     /// Prepares the kiosk when the service starts: it resets state, restarts the controllers, loads
@@ -22,8 +21,8 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
             // it is left as it is.
             base.PassThrough();
 
-            var isDemoInstance = ZenmeNixApp.Core.LicensedFeatures.Demo;
-            var showCursor = ZenmeNixApp.Core.Settings.ShowCursor;
+            var isDemoInstance = DiLandApp.Core.LicensedFeatures.Demo;
+            var showCursor = DiLandApp.Core.Settings.ShowCursor;
             if (!isDemoInstance && !showCursor)
             {
                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.None;
@@ -36,28 +35,28 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
             var viewState = ViewNavigator.ViewState;
             // Reset comes first, because every property set below would otherwise be lost.
             viewState.Reset();
-            viewState.SupportsTimeout = ZenmeNixApp.Core.SupportsTimeoutInNormalFlow();
+            viewState.SupportsTimeout = DiLandApp.Core.SupportsTimeoutInNormalFlow();
             // The control panel is offered only when there is a task for it.
             viewState.SupportsControlPanel = viewState.ControlPanelViewTask != null;
             viewState.IsControlPanelOpened = false;
             viewState.VerifyOutputProfileVolume = true;
             viewState.AfterFinalMessageViewTask = viewState.NormalFlowViewTask;
             // When timeouts are supported, an exception sends the flow back into the normal flow.
-            if (ZenmeNixApp.Core.SupportsTimeoutInNormalFlow())
+            if (DiLandApp.Core.SupportsTimeoutInNormalFlow())
             {
                 viewState.ExceptionViewTask = viewState.NormalFlowViewTask;
             }
 
-            ZenmeNixApp.Core.OrderUploader.Start();
+            DiLandApp.Core.OrderUploader.Start();
             RestartShutdownControllerWithUpdatedDateTime();
 
-            if (ZenmeNixApp.Core.SupportsDiscLockingInNormalFlow)
+            if (DiLandApp.Core.SupportsDiscLockingInNormalFlow)
             {
-                ZenmeNixApp.Core.DiscLock();
+                DiLandApp.Core.DiscLock();
             }
 
             // The language is applied before content that uses translations is loaded.
-            ViewUtils.ChangeLanguage(View, ZenmeNixApp.Core.Settings.Language, ViewNavigator.ViewState);
+            ViewUtils.ChangeLanguage(View, DiLandApp.Core.Settings.Language, ViewNavigator.ViewState);
 
             UpdateProcessRenderMode();
 
@@ -68,16 +67,16 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
             OutputProfileMonitor.VerifyOutputProfileChannels();
             Logger.Info("VerifyOutputProfileChannels DONE");
 
-            ZenmeNixApp.Core.EnqueueUpdateEventsCache();
-            ZenmeNixApp.Core.CreateAndStartWiFi();
+            DiLandApp.Core.EnqueueUpdateEventsCache();
+            DiLandApp.Core.CreateAndStartWiFi(false);
             ImportFilesToRestore();
 
             // Cached translations are cleared after the language changes so the new language is
             // used.
             DomainObject.ResetCachedTranslations();
-            OrderLine.DefaultIndexPrintLogoFile = ZenmeNixApp.Core.GetLogoFile();
+            OrderLine.DefaultIndexPrintLogoFile = DiLandApp.Core.GetLogoFile();
 
-            if (ZenmeNixApp.Core.SystemSettings.IsIxvonoQuickLab)
+            if (DiLandApp.Core.SystemSettings.IsIxvonoQuickLab)
             {
                 // A short-lived XPO session builds the per-channel subfolders for each monitoring
                 // folder; the inverted inches flag is passed on.
@@ -87,15 +86,15 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
                 }
             }
 
-            if (ZenmeNixApp.Core.SystemSettings.IsAlviVik)
+            if (DiLandApp.Core.SystemSettings.IsAlviVik)
             {
-                DomainHelper.GetInternationalPassportPhotosOrCache(true, ZenmeNixApp.Core.FileSystemEntries.PassportPhotosFile.FullName);
+                DomainHelper.GetInternationalPassportPhotosOrCache(true, DiLandApp.Core.FileSystemEntries.PassportPhotosFile.FullName);
             }
 
             // The passport status download is only enqueued and runs in the background.
-            ZenmeNixApp.Core.DefaultJobProcessor.Enqueue(new DownloadOnlinePassportStatusJob(ZenmeNixApp.Core.FileSystemEntries.OnlinePassportsStatusFile.FullName));
+            DiLandApp.Core.DefaultJobProcessor.Enqueue(new DownloadOnlinePassportStatusJob(DiLandApp.Core.FileSystemEntries.OnlinePassportsStatusFile.FullName));
 
-            ZenmeNixApp.Core.LoadUnusableGraphics();
+            DiLandApp.Core.LoadUnusableGraphics();
         }
 
         /// <summary>
@@ -106,17 +105,17 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
         {
             try
             {
-                var directory = ZenmeNixRepository.Current.Directory.GetChildDirectory("FilesToBackup", false);
+                var directory = DiLandRepository.Current.Directory.GetChildDirectory("FilesToBackup", false);
                 if (directory.Exists)
                 {
                     foreach (var file in directory.GetFiles("*"))
                     {
-                        var property = ZenmeNixApp.Core.FileSystemEntries.GetType().GetProperty(file.NameWithoutExtension + "File");
+                        var property = DiLandApp.Core.FileSystemEntries.GetType().GetProperty(file.NameWithoutExtension + "File");
                         if (property != null)
                         {
                             // The cast yields null if the property is not a FileInfoEx; the catch
                             // below only logs such a failure.
-                            var destionationFile = property.GetValue(ZenmeNixApp.Core.FileSystemEntries, null) as Base.IO.FileInfoEx;
+                            var destionationFile = property.GetValue(DiLandApp.Core.FileSystemEntries, null) as Base.IO.FileInfoEx;
                             file.CopyTo(destionationFile.FullName, true);
                             file.SafeDelete();
                         }
@@ -138,20 +137,20 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
         /// </summary>
         private void RestartShutdownControllerWithUpdatedDateTime()
         {
-            ZenmeNixApp.Core.ShutdownController.Stop();
-            ZenmeNixApp.Core.RestartController.Stop();
-            var shutDownDateTime = ZenmeNixApp.Core.GetShutdownDateTime();
+            DiLandApp.Core.ShutdownController.Stop();
+            DiLandApp.Core.RestartController.Stop();
+            var shutDownDateTime = DiLandApp.Core.GetShutdownDateTime();
             if (shutDownDateTime != null)
             {
-                ZenmeNixApp.Core.ShutdownController.ShutdownDateTime = shutDownDateTime;
-                ZenmeNixApp.Core.ShutdownController.Start();
+                DiLandApp.Core.ShutdownController.ShutdownDateTime = shutDownDateTime;
+                DiLandApp.Core.ShutdownController.Start();
             }
 
-            var restartDateTime = ZenmeNixApp.Core.GetRestartDateTime();
+            var restartDateTime = DiLandApp.Core.GetRestartDateTime();
             if (restartDateTime != null)
             {
-                ZenmeNixApp.Core.RestartController.ShutdownDateTime = restartDateTime;
-                ZenmeNixApp.Core.RestartController.Start();
+                DiLandApp.Core.RestartController.ShutdownDateTime = restartDateTime;
+                DiLandApp.Core.RestartController.Start();
             }
         }
 
@@ -161,7 +160,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
         /// </summary>
         private void UpdateProcessRenderMode()
         {
-            var value = ZenmeNixApp.Core.Settings.EnableHardwareAcceleration ? RenderMode.Default : RenderMode.SoftwareOnly;
+            var value = DiLandApp.Core.Settings.EnableHardwareAcceleration ? RenderMode.Default : RenderMode.SoftwareOnly;
             if (RenderOptions.ProcessRenderMode != value)
             {
                 RenderOptions.ProcessRenderMode = value;

@@ -1,9 +1,9 @@
 using System;
 using System.Windows.Forms;
 using ValnoRa.Base.Helpers;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.WindowsApp;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     internal class SwitchToDisplaySettingsViewStep : ExecuteRelayJobViewStep
     {
@@ -29,7 +29,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
                         {
                             if (ChangeDisplaySettingsHelper.SwitchToDisplaySettings(1280, 1024))
                             {
-                                ZenmeNixApp.Core.RestartApplication();
+                                DiLandApp.Core.RestartApplication();
                             }
                         }));
         }

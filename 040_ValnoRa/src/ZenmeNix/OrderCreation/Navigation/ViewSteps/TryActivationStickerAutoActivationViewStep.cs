@@ -1,11 +1,11 @@
 using System.Xml.Linq;
 using ValnoRa.Base;
-using ValnoRa.ZenmeNix.WebReferences;
-using ValnoRa.ZenmeNix.WebReferences.ActivationServiceProxy;
-using ValnoRa.ZenmeNix.WindowsApp;
-using ValnoRa.ZenmeNix.WindowsApp.Utils;
+using ValnoRa.DiLand.WebReferences;
+using ValnoRa.DiLand.WebReferences.ActivationServiceProxy;
+using ValnoRa.DiLand.WindowsApp;
+using ValnoRa.DiLand.WindowsApp.Utils;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     internal class TryActivationStickerAutoActivationViewStep : ExecuteRelayJobViewStep
     {
@@ -25,7 +25,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
                 return false;
             }
 
-            if (StringUtils.HasContent(ZenmeNixApp.Core.LicenseSettings.ActivationSticker))
+            if (StringUtils.HasContent(DiLandApp.Core.LicenseSettings.ActivationSticker))
             {
                 return true;
             }
@@ -35,13 +35,13 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
 
         protected override void OnExecute()
         {
-            string activationSticker = ZenmeNixApp.Core.LicenseSettings.ActivationSticker;
-            var lm = ZenmeNixApp.Core.CreateLicenseManager();
+            string activationSticker = DiLandApp.Core.LicenseSettings.ActivationSticker;
+            var lm = DiLandApp.Core.CreateLicenseManager();
             var result = ProxyManager.GetProxies().ActivationService.ActivateSticker(
                 new ActivateStickerParams
                 {
                     CustomerCode = lm.GetComputerCode(),
-                    ProductCode = ZenmeNixApp.Core.SystemSettings.ActivationProductKey,
+                    ProductCode = DiLandApp.Core.SystemSettings.ActivationProductKey,
                     SerialNumber = activationSticker,
                     HardwareDetails = ActivationStickerUseUtils.GetMachineElement().ToString(SaveOptions.DisableFormatting)
                 });
@@ -49,7 +49,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
             // Only a reply with no error message has its activation code verified and saved.
             if (StringUtils.IsNullOrEmpty(result.ErrorMessage))
             {
-                ZenmeNixApp.Core.VerifyAndSaveActivationCode(result.ActivationCode);
+                DiLandApp.Core.VerifyAndSaveActivationCode(result.ActivationCode);
             }
         }
     }

@@ -1,18 +1,18 @@
 using System.Linq;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Ixvono;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono;
+using ValnoRa.DiLand.WindowsApp;
 using DevExpress.Xpo;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     internal class UpdateConfigurationsViewStep : ExecuteRelayJobViewStep
     {
         protected override void OnExecute()
         {
-            // For this application id only, the first IXVONO profile, created if missing, is updated
-            // for IMAGO.
-            if (ZenmeNixApp.Core.SystemSettings.GetLicenseOrApplicationId().Equals("ValnoRa.ZenmeNix.Studio.IMAGO.2"))
+            // For this application id only, the first IXVONO profile, created if missing, gets its
+            // channels and their default products.
+            if (DiLandApp.Core.SystemSettings.GetLicenseOrApplicationId().Equals("ValnoRa.ZenmeNix.Studio.IMAGO.2"))
             {
                 using (UnitOfWork unitOfWork = new UnitOfWork())
                 {
@@ -22,7 +22,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
                         outputProfile = new IxvonoOutputProfile(unitOfWork) { Name = "Ixvono" };
                     }
 
-                    outputProfile.UpdateForImago();
+                    outputProfile.GenerateAllDefaultProducts();
 
                     unitOfWork.CommitChanges();
                 }
@@ -32,9 +32,9 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
             // startup.
             try
             {
-                if (ZenmeNixApp.Core.SystemSettings.IsQualanex)
+                if (DiLandApp.Core.SystemSettings.IsQualanex)
                 {
-                    DomainHelper.AddQualanexProducts(ZenmeNixApp.Core.FileSystemEntries.LocalImportingDataDirectory);
+                    DomainHelper.AddQualanexProducts(DiLandApp.Core.FileSystemEntries.LocalImportingDataDirectory);
                 }
             }
             catch (System.Exception ex)

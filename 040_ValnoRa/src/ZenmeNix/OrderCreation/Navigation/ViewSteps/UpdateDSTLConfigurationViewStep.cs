@@ -1,12 +1,12 @@
 using System.Linq;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Ixvono;
-using ValnoRa.ZenmeNix.Library.Domain.Products;
-using ValnoRa.ZenmeNix.Library.Jobs;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono;
+using ValnoRa.DiLand.Library.Domain.Products;
+using ValnoRa.DiLand.Library.Jobs;
+using ValnoRa.DiLand.WindowsApp;
 using DevExpress.Xpo;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     internal class UpdateDSTLConfigurationViewStep : ExecuteRelayJobViewStep
     {
@@ -17,7 +17,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
         /// </summary>
         protected override bool Display()
         {
-            if (ZenmeNixApp.Core.SystemSettings.IsDSTL)
+            if (DiLandApp.Core.SystemSettings.IsDSTL)
             {
                 return true;
             }
@@ -33,7 +33,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
 
                 bool updated = false;
 
-                XPCollection<Product> allProducts = DomainHelper.GetAllProducts(unitOfWork);
+                System.Collections.Generic.ICollection<Product> allProducts = DomainHelper.GetAllProducts(unitOfWork);
 
                 IxvonoOutputProfile ixvonoOutputProfile = DomainHelper.GetOutputProfiles(unitOfWork).OfType<IxvonoOutputProfile>().FirstOrDefault();
                 if (ixvonoOutputProfile is null)
@@ -41,7 +41,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
                     ixvonoOutputProfile = new IxvonoOutputProfile(unitOfWork) { Name = "Ixvono" };
                 }
                 // Channels are generated first, so the 10x15 channel can be looked up.
-                ixvonoOutputProfile.GenerateChannels();
+                ixvonoOutputProfile.GenerateChannels(null);
 
                 IxvonoOutputProfileChannel channelfor10x15 = (IxvonoOutputProfileChannel)ixvonoOutputProfile.Channels.Cast<IxvonoOutputProfileChannel>().FirstOrDefault(x => x.Name.Equals("10x15"));
                 // Without a 10x15 channel, nothing is committed or regenerated.
@@ -50,7 +50,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
                     return;
                 }
 
-                updated = ixvonoOutputProfile.GenerateAllDSTLProducts();
+                updated = ixvonoOutputProfile.GenerateAllDefaultProducts();
 
                 // The passport photo product is created only when missing. It prints a 2x2 grid on
                 // the 10x15 channel.
@@ -62,7 +62,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
                         Name = "Passport Photo",
                         Columns = 2,
                         Rows = 2,
-                        Orientation = ProductOrientation.Portrait,
+                        Orientation = ProductOrientation.Vertically,
                         DefaultOutputProfileChannel = channelfor10x15,
                         SysCode = "Ixvono_DefaultInternationalPassportPhoto",
                         SpacingBetweenCalmeLionMm = 0,

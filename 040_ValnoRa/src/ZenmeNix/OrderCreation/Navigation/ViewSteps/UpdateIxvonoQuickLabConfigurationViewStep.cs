@@ -1,12 +1,12 @@
 using System;
 using System.Linq;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.Ixvono;
-using ValnoRa.ZenmeNix.Library.Jobs;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono;
+using ValnoRa.DiLand.Library.Jobs;
+using ValnoRa.DiLand.WindowsApp;
 using DevExpress.Xpo;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     internal class UpdateIxvonoQuickLabConfigurationViewStep : ExecuteRelayJobViewStep
     {
@@ -17,20 +17,20 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
         /// </summary>
         protected override bool Display()
         {
-            if (String.Equals(ZenmeNixApp.Core.LocalSettings.LastUpdateIxvonoQuickLabConfigurationVersion, ZenmeNixApp.Core.ApplicationVersion, StringComparison.OrdinalIgnoreCase))
+            if (String.Equals(DiLandApp.Core.LocalSettings.LastUpdateIxvonoQuickLabConfigurationVersion, DiLandApp.Core.ApplicationVersion, StringComparison.OrdinalIgnoreCase))
             {
                 return false;
             }
 
-            if (ZenmeNixApp.Core.SystemSettings.IsSLProOrDSLab)
+            if (DiLandApp.Core.SystemSettings.IsSLProOrDSLab)
             {
                 return true;
             }
-            else if (ZenmeNixApp.Core.SystemSettings.IsSLServer)
+            else if (DiLandApp.Core.SystemSettings.IsSLServer)
             {
                 return true;
             }
-            else if (ZenmeNixApp.Core.SystemSettings.IsDSTmini)
+            else if (DiLandApp.Core.SystemSettings.IsDSTmini)
             {
                 return true;
             }
@@ -52,12 +52,12 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
                     return;
                 }
 
-                bool updated = ixvonoOutputProfile.InitializeIxvonoProducts(true);
+                bool updated = ixvonoOutputProfile.GenerateAllDefaultProducts();
 
                 // Committed before the job runs, so the job works from the updated products.
                 unitOfWork.CommitChanges();
 
-                if (updated && ZenmeNixApp.Core.SystemSettings.ProductCategoriesAutoRegeneration)
+                if (updated && DiLandApp.Core.SystemSettings.ProductCategoriesAutoRegeneration)
                 {
                     RegenerateProductCategoriesJob job = new RegenerateProductCategoriesJob(settings.DefaultProductPresentationCategory.Oid);
                     job.Execute();
@@ -69,15 +69,15 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
                 string hotFoldertemplate = @"C:\{0} Hot Folder";
 
                 string printerSubtype = "DS-Tmini_IXVONO";
-                if (ZenmeNixApp.Core.SystemSettings.IsDSLab)
+                if (DiLandApp.Core.SystemSettings.IsDSLab)
                 {
                     printerSubtype = "DSLab";
                 }
-                if (ZenmeNixApp.Core.SystemSettings.IsSLPro)
+                if (DiLandApp.Core.SystemSettings.IsSLPro)
                 {
                     printerSubtype = "SLPro";
                 }
-                if (ZenmeNixApp.Core.SystemSettings.IsSLServer)
+                if (DiLandApp.Core.SystemSettings.IsSLServer)
                 {
                     printerSubtype = "SLServer";
                 }
@@ -89,8 +89,8 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
 
             // Recorded only after success, so an exception makes the step run again at the next
             // start.
-            ZenmeNixApp.Core.LocalSettings.LastUpdateIxvonoQuickLabConfigurationVersion = ZenmeNixApp.Core.ApplicationVersion;
-            ZenmeNixApp.Core.LocalSettings.Save();
+            DiLandApp.Core.LocalSettings.LastUpdateIxvonoQuickLabConfigurationVersion = DiLandApp.Core.ApplicationVersion;
+            DiLandApp.Core.LocalSettings.Save();
         }
         #endregion
     }

@@ -1,10 +1,10 @@
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewTasks;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
+using ValnoRa.DiLand.WindowsApp;
 using LanleDor;
 using System;
 using System.Threading.Tasks;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     /// <summary>
     /// On KIS systems it checks whether the kiosk is out of order and, if so, starts the
@@ -14,7 +14,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
     {
         protected override bool Display()
         {
-            if (ZenmeNixApp.Core.SystemSettings.SupportsLanleDor)
+            if (DiLandApp.Core.SystemSettings.SupportsLanleDor)
             {
                 return true;
             }
@@ -40,7 +40,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
             }
             catch (Exception ex)
             {
-                ZenmeNixApp.Core.Logger.Error(ex);
+                DiLandApp.Core.Logger.Error(ex);
                 ViewNavigator.ViewState.IsOutOfOrder = true;
             }
 

@@ -1,13 +1,13 @@
-using ValnoRa.ZenmeNix.Library.Domain;
+using ValnoRa.DiLand.Library.Domain;
 using DevExpress.Xpo;
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.Views;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.OrderCreation.Navigation.Views;
+using ValnoRa.DiLand.WindowsApp;
 using System.Windows.Input;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     /// <summary>
     /// Asks the operator to review order envelopes that went into error in the last seven days.
@@ -26,7 +26,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
         protected override bool Display()
         {
             // Demo licences never show this prompt.
-            if (ZenmeNixApp.Core.LicensedFeatures.Demo)
+            if (DiLandApp.Core.LicensedFeatures.Demo)
             {
                 return false;
             }
@@ -35,9 +35,9 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
             {
                 using (var unitOfWork = new UnitOfWork())
                 {
-                    // The window is 7 days back from the local time now; older errors are ignored.
+                    // The window is 7 days back from the local time now; envelopes created earlier are ignored.
                     var dateLimit = DateTime.Now.Subtract(TimeSpan.FromDays(7.0));
-                    var orderEnvelopesInError = DomainHelper.GetOrderEnvelopesByStatus(unitOfWork, OrderEnvelopeStatus.Error).Where(x => x.ModifiedOn > dateLimit).ToList();
+                    var orderEnvelopesInError = DomainHelper.GetOrderEnvelopesByStatus(unitOfWork, OrderEnvelopeStatus.Error).Where(x => x.CreatedOn > dateLimit).ToList();
                     return orderEnvelopesInError.Count > 0;
                 }
             }
@@ -58,12 +58,12 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
             // These commands pass a string parameter that names the screen to open.
             yield return new NextOperationItem("S_Views_VerifyOrderEnvelopersInError_OpenOrderEnvelopes", () =>
             {
-                ApplicationCommands.New.Execute("OrderEnvelopes");
+                ApplicationCommands.New.Execute("OrderEnvelopes", null);
             });
 
             yield return new NextOperationItem("S_Views_VerifyOrderEnvelopersInError_OpenOrders", () =>
             {
-                ApplicationCommands.New.Execute("Orders");
+                ApplicationCommands.New.Execute("Orders", null);
             });
 
             yield return new NextOperationItem("S_Views_VerifyOrderEnvelopersInError_Continue", () =>

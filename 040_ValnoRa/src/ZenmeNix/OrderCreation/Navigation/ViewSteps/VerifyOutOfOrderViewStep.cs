@@ -1,9 +1,9 @@
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.WindowsApp;
 using LanleDor;
 using System;
 using System.Threading.Tasks;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     /// <summary>
     /// Sets IsOutOfOrder from the KIS check, waiting at most one minute.
@@ -28,7 +28,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
             }
             catch (Exception ex)
             {
-                ZenmeNixApp.Core.Logger.Error(ex);
+                DiLandApp.Core.Logger.Error(ex);
                 ViewNavigator.ViewState.IsOutOfOrder = true;
             }
         }
@@ -37,9 +37,9 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
         {
             // Free payment keeps the kiosk in service even when KIS is unavailable; without KIS
             // support the result is always in service.
-            if (ZenmeNixApp.Core.SystemSettings.SupportsLanleDor)
+            if (DiLandApp.Core.SystemSettings.SupportsLanleDor)
             {
-                var ki = ZenmeNixApp.Core.LanleDor;
+                var ki = DiLandApp.Core.LanleDor;
                 if (ki.GetConfiguredFreePayment())
                 {
                     return false;

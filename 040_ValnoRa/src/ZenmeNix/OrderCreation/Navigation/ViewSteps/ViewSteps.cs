@@ -4,31 +4,24 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media.Imaging;
-using Elvozo.Assimp;
 using DevExpress.Xpo;
-using LanleDorLib;
 using Newtonsoft.Json;
 using ValnoRa.Base;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Jobs;
-using ValnoRa.Base.Reset;
-using ValnoRa.ZenmeNix.Library.Domain.ArtCenter;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.Library.Domain.Crm;
-using ValnoRa.ZenmeNix.Library.Domain.PhotoBooth;
-using ValnoRa.ZenmeNix.Library.Domain.Products;
-using ValnoRa.ZenmeNix.Library.Domain.Welsalio;
-using ValnoRa.ZenmeNix.OrderCreation.Controls;
-using ValnoRa.ZenmeNix.Library;
-using ValnoRa.ZenmeNix.OrderCreation.Properties;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Domain.Products;
+using ValnoRa.DiLand.OrderCreation.Controls;
+using ValnoRa.DiLand.Library;
+using ValnoRa.DiLand.OrderCreation.Properties;
+using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.ZenmeNix.WindowsApp.Utils;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.Views;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewTasks;
+using ValnoRa.DiLand.WindowsApp.Utils;
+using ValnoRa.DiLand.OrderCreation.Navigation.Views;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     public class SelectPhotoFromGalleryViewStep : SelectOptionViewStep
     {
@@ -85,17 +78,17 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
 
         protected override void AddOptions(Action<Option> add)
         {
-            AddFileOptionsFromDirectory(add, ZenmeNixRepository.Current.TexturesDirectory.FullName);
+            AddFileOptionsFromDirectory(add, DiLandRepository.Current.TexturesDirectory.FullName);
         }
 
         protected override bool Display()
         {
-            if (!ZenmeNixApp.Core.SystemSettings.IsGalvorioOrWelsalio)
+            if (!DiLandApp.Core.SystemSettings.IsGalvorioOrWelsalio)
                 return false;
             // An explicit yes or no from AskForSelectTextureViewStep takes precedence. Only when
             // that answer is null does the step show whenever the textures directory holds at
             // least one file.
-            return ViewNavigator.ViewState.HasToSelectTexture ?? ZenmeNixRepository.Current.TexturesDirectory.GetFiles("*").Count > 0;
+            return ViewNavigator.ViewState.HasToSelectTexture ?? DiLandRepository.Current.TexturesDirectory.GetFiles("*").Count > 0;
         }
 
         protected override BitmapSource GetManipulatedImage(string path)
@@ -213,7 +206,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
                         // Images are decoded to fit within 1000x1000 and written as JPEG at
                         // quality 90, even though the file extension is .tiny.
                         using (var image = ImagingUtils.OpenResizedImage(missingFile.FullName,
-                            new Size(1000, 1000), ImageDecodeResizeMode.Max))
+                            new Size(1000, 1000), ImageDecodeResizeMode.Inner))
                             image.Save(destination.FullName, ImageFileFormat.Jpg, 90);
                     }
                     catch (Exception ex)
@@ -282,7 +275,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
 
         protected override bool Display()
         {
-            if (!ZenmeNixApp.Core.SystemSettings.IsGalvorioOrWelsalio)
+            if (!DiLandApp.Core.SystemSettings.IsGalvorioOrWelsalio)
                 return false;
             if (ViewNavigator.ViewState.SelectTextureOnly)
                 return false;
@@ -325,13 +318,13 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
 
         protected override bool Display()
         {
-            if (!ZenmeNixApp.Core.SystemSettings.IsGalvorioOrWelsalio)
+            if (!DiLandApp.Core.SystemSettings.IsGalvorioOrWelsalio)
                 return false;
             if (ViewNavigator.ViewState.SelectTextureOnly)
                 return false;
             // The question is asked only when at least one texture file exists, matching the
             // fallback in SelectTextureViewStep.Display.
-            return ZenmeNixRepository.Current.TexturesDirectory.GetFiles("*").Count > 0;
+            return DiLandRepository.Current.TexturesDirectory.GetFiles("*").Count > 0;
         }
 
         protected override string GetMessage()
@@ -363,7 +356,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
 
         protected override bool Display()
         {
-            if (!ZenmeNixApp.Core.SystemSettings.IsGalvorioOrWelsalio)
+            if (!DiLandApp.Core.SystemSettings.IsGalvorioOrWelsalio)
                 return false;
             var product = ViewNavigator.ViewState.Product;
             // Builder products never take text in this step. PhotoOnly, or an order type that was

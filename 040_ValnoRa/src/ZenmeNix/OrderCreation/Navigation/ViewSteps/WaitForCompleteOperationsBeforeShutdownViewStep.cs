@@ -1,8 +1,8 @@
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.Views;
+using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using ValnoRa.Base.WindowsApp.Navigation;
 using System.Windows;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     /// <summary>
     /// Shown while running operations finish before shutdown; it has no button bar.

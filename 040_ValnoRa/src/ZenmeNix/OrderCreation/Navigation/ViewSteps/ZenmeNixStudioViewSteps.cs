@@ -1,31 +1,31 @@
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewTasks;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.Views;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
+using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using System;
 using System.Windows;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 using System.Collections.Generic;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
-    #region ZenmeNixApplicationMainViewStep
+    #region DiLandApplicationMainViewStep
 
     /// <summary>
     /// Base class for the application main screens, shown with no button bar and no header bar.
     /// </summary>
-    public abstract class ZenmeNixApplicationMainViewStep : OrderViewStep
+    public abstract class DiLandApplicationMainViewStep : OrderViewStep
     {
-        public ZenmeNixApplicationMainViewStep()
+        public DiLandApplicationMainViewStep()
         {
             DisplayButtonBar = false;
             DisplayHeaderBar = false;
         }
     }
 
-    #endregion ZenmeNixApplicationMainViewStep
+    #endregion DiLandApplicationMainViewStep
 
     #region ZenmeNixDryLabMainViewStep
 
-    public class ZenmeNixDryLabMainViewStep : ZenmeNixApplicationMainViewStep
+    public class ZenmeNixDryLabMainViewStep : DiLandApplicationMainViewStep
     {
         protected override FrameworkElement GetOrderContent()
         {
@@ -37,10 +37,10 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
 
     #region ZenmeNixStudioMainViewStep
 
-    public class ZenmeNixStudioMainViewStep : ZenmeNixApplicationMainViewStep
+    public class ZenmeNixStudioMainViewStep : DiLandApplicationMainViewStep
     {
         private readonly FrameworkElement headerControl;
-        private readonly ICollection<Tuple<string, ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewTasks.OrderViewTask>> pages;
+        private readonly ICollection<Tuple<string, ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks.OrderViewTask>> pages;
 
         /// <summary>
         /// The header control and the page list are kept as given and passed to every view this
@@ -54,14 +54,14 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
 
         protected override FrameworkElement GetOrderContent()
         {
-            return new ZenmeNixStudioMainView(headerControl, pages);
+            return new DiLandStudioMainView(headerControl, pages);
         }
     }
     #endregion
 
     #region ZenmeNixSureLabControllerMainViewStep
 
-    public class ZenmeNixSureLabControllerMainViewStep : ZenmeNixApplicationMainViewStep
+    public class ZenmeNixSureLabControllerMainViewStep : DiLandApplicationMainViewStep
     {
         protected override FrameworkElement GetOrderContent()
         {
@@ -73,7 +73,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
 
     #region DryLabProcessedOrdersViewStep
 
-    public class DryLabProcessedOrdersViewStep : ZenmeNixApplicationMainViewStep
+    public class DryLabProcessedOrdersViewStep : DiLandApplicationMainViewStep
     {
         protected override FrameworkElement GetOrderContent()
         {

@@ -1,9 +1,9 @@
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.ZenmeNix.Library;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.Library;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
+using ValnoRa.DiLand.WindowsApp;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewTasks
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
 {
     /// <summary>
     /// Photo editing, with optional preparation, followed by order completion.
@@ -13,14 +13,14 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewTasks
         public override void AddViewSteps(System.Action<ViewStep<OrderViewState>> add)
         {
             // Files are copied and reduced only when default fixed image commands exist.
-            if (ZenmeNixApp.Core.GetDefaultFixedImageCommands().Count > 0)
+            if (DiLandApp.Core.GetDefaultFixedImageCommands().Count > 0)
             {
                 add(new CopyAllFilesBeforePreviewViewStep());
                 add(new GenerateReducedFilesViewStep("S_Views_GenerateReducedFilesForRedEyes_Message"));
             }
 
             // The system setting chooses which editor screen is used.
-            if (ZenmeNixApp.Core.SystemSettings.IsLanrenex)
+            if (DiLandApp.Core.SystemSettings.IsLanrenex)
             {
                 add(new LanrenexEditPhotosViewStep());
             }

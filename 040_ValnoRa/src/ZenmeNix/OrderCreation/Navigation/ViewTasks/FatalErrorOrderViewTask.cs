@@ -1,7 +1,7 @@
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewTasks
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
 {
     /// <summary>
     /// Recovery after a fatal error: closes services, stops and cancels the order, then resumes or

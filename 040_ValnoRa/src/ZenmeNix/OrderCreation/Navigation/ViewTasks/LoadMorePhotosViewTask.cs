@@ -1,7 +1,7 @@
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewTasks
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
 {
     /// <summary>
     /// Copies the photos already loaded, then stops workers and removes media so another source can

@@ -1,8 +1,8 @@
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewTasks
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
 {
     public class PayPalViewTask : OrderViewTask
     {

@@ -1,10 +1,10 @@
 using ValnoRa.Base;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.ZenmeNix.Library;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps;
+using ValnoRa.DiLand.Library;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewTasks
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
 {
     /// <summary>
     /// Order flow for a 3D print: a single model file, material and colour, preview, order lines,
@@ -24,7 +24,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewTasks
             add(new PreviewProduct3dViewStep());
             add(new CreateProduct3dOrderLinesViewStep());
             add(new OrderSummaryViewStep());
-            add(new EndUserInformationViewStep(askOptOut: true, askCoordinated: true));
+            add(new EndUserInformationViewStep(true, true));
             // Devices are removed before processing starts.
             CommonViewSteps.AddRemoveDevicesViewSteps(add);
             add(new ProcessProduct3dViewStep());

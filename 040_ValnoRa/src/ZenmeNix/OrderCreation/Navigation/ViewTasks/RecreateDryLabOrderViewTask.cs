@@ -1,8 +1,8 @@
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewTasks
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
 {
     /// <summary>
     /// Recreates an existing lab order identified by its key, running the dry-lab edit and copy

@@ -7,22 +7,21 @@ using ValnoRa.Base.Imaging;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewTasks;
-using ValnoRa.ZenmeNix.Library.Domain.ArtCenter;
-using ValnoRa.ZenmeNix.Library.Domain.Products;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps;
-using ValnoRa.ZenmeNix.WindowsApp;
-using ValnoRa.ZenmeNix.WindowsApp.Utils;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
+using ValnoRa.DiLand.Library.Domain.Products;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
+using ValnoRa.DiLand.WindowsApp;
+using ValnoRa.DiLand.WindowsApp.Utils;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewTasks
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
 {
     public abstract class OrderViewTask : ViewTask<OrderViewState>
     {
     }
 }
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
+namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     internal class AddPictureplixProductViewTask : OrderViewTask
     {
@@ -39,7 +38,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
         {
             // Going back from the first step of this task leaves the task and returns to the
             // previous one.
-            return ViewStepPosition.PreviousViewTask;
+            return ViewStepPosition.Previous;
         }
     }
 
@@ -111,7 +110,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
 
         private System.Windows.Media.Imaging.BitmapSource GetPictureplixImage(string name)
         {
-            return ImagingUtils.GetBitmapImageOrNull(ZenmeNixApp.Core.FileSystemEntries.PictureplixDirectory.GetChildFile(name).FullName, true);
+            return ImagingUtils.GetBitmapImageOrNull(DiLandApp.Core.FileSystemEntries.PictureplixDirectory.GetChildFile(name).FullName, true);
         }
     }
 
@@ -124,7 +123,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
 
         protected override void AddOptions(Action<Option> add)
         {
-            DirectoryInfoEx directory = ZenmeNixApp.Core.FileSystemEntries.PictureplixDirectory;
+            DirectoryInfoEx directory = DiLandApp.Core.FileSystemEntries.PictureplixDirectory;
             FileInfoEx file = directory.GetChildFile("styles.json");
             // The style list is read from styles.json in the partner directory each time the
             // options are built.
@@ -163,7 +162,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps
 
         private System.Windows.Media.Imaging.BitmapSource GetPictureplixImage(string name)
         {
-            return ImagingUtils.GetBitmapImageOrNull(ZenmeNixApp.Core.FileSystemEntries.PictureplixDirectory.GetChildFile(name).FullName, true);
+            return ImagingUtils.GetBitmapImageOrNull(DiLandApp.Core.FileSystemEntries.PictureplixDirectory.GetChildFile(name).FullName, true);
         }
 
         class PictureplixSyle

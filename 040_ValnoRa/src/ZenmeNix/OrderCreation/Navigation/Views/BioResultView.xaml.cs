@@ -1,14 +1,14 @@
 using ValnoRa.Base;
 using ValnoRa.Base.Commanding;
 using ValnoRa.Base.ComponentModel;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.OrderCreation.Helpers;
-using ValnoRa.ZenmeNix.OrderCreation.MediaLoading;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewTasks;
-using ValnoRa.ZenmeNix.WindowsApp.ZenmeNixApp;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.OrderCreation.Helpers;
+using ValnoRa.DiLand.OrderCreation.MediaLoading;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
+using ValnoRa.DiLand.WindowsApp;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -19,7 +19,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
+namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
     /// <summary>
     /// Interaction logic for BioResultView.xaml
@@ -87,7 +87,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
                     this.NextButton.Visibility = Visibility.Collapsed;
                 }
 
-                if (ZenmeNixApp.Core.SystemSettings.IsAlviVik)
+                if (DiLandApp.Core.SystemSettings.IsAlviVik)
                 {
                     this.EditPhotosButton.Visibility = Visibility.Visible;
                 }
@@ -136,7 +136,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
             nav.ViewState.CurrentGadgetPreviewCompositionFlexyImageRefId = currentItem.FlexyImageRefId;
             // The edit step is followed by PrepareBioViewStep so checks are recomputed before this
             // view is shown again.
-            nav.StartTask(new SimpleViewTask(ViewStepPosition.After, new EditCompositionPhotosViewStep(aggregation: true), new PrepareBioViewStep()), false, true);
+            nav.StartTask(new SimpleViewTask(ViewStepPosition.After, new EditCompositionPhotosViewStep(), new PrepareBioViewStep()), false, true);
         }
 
         private void MoveNext()

@@ -2,10 +2,10 @@ using System.Windows;
 using System.Linq;
 using System.Windows.Controls;
 
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewTasks;
-using ValnoRa.ZenmeNix.WindowsApp.Helpers;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
+using ValnoRa.DiLand.WindowsApp.Helpers;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
+namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
     /// <summary>
     /// Shows the start view of the customer monitor task for every active display. When there are

@@ -8,19 +8,19 @@ using System.Windows.Input;
 
 using ValnoRa.Base;
 using ValnoRa.Base.Commanding;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.Library.Domain.Products;
-using ValnoRa.ZenmeNix.Library.Jobs;
-using ValnoRa.ZenmeNix.OrderCreation.Controls;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewTasks;
-using ValnoRa.ZenmeNix.WindowsApp;
-using ValnoRa.ZenmeNix.WindowsApp.Components;
-using ValnoRa.ZenmeNix.WindowsApp.Windows;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Domain.Products;
+using ValnoRa.DiLand.Library.Jobs;
+using ValnoRa.DiLand.OrderCreation.Controls;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
+using ValnoRa.DiLand.WindowsApp;
+using ValnoRa.DiLand.WindowsApp.Components;
+using ValnoRa.DiLand.WindowsApp.Windows;
 using System.Collections.Generic;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
+namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
     /// <summary>
     /// A searchable list of processed orders. Its commands reopen, reuse the photos of, delete,
@@ -161,9 +161,9 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
                         {
                             foreach (Order o in orders)
                             {
-                                // Orders are only given the Deleted status; they are not removed
+                                // Orders are only given the Trashed status; they are not removed
                                 // as objects. All of them are saved in one commit.
-                                o.Status = OrderStatus.Deleted;
+                                o.Status = OrderStatus.Trashed;
                             }
 
                             this.UnitOfWork.CommitChanges();
@@ -254,7 +254,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
             {
                 foreach (Order order in orders)
                 {
-                    ZenmeNixApp.Core.PrintOrderEnvelope(order, true);
+                    DiLandApp.Core.PrintOrderEnvelope(order, true);
                 }
             }
         }

@@ -1,16 +1,16 @@
 using ValnoRa.Base.Commanding;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewTasks;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.Views;
-using ValnoRa.ZenmeNix.WindowsApp;
-using ValnoRa.ZenmeNix.WindowsApp.Components;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
+using ValnoRa.DiLand.OrderCreation.Navigation.Views;
+using ValnoRa.DiLand.WindowsApp;
+using ValnoRa.DiLand.WindowsApp.Components;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
+namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
 	public partial class EditEventPhotoAcquisitionsView : UserControl
 	{
@@ -42,7 +42,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
 						if(photoAcquisition.CanDelete())
 						{
 							photoAcquisition.Delete();
-							ZenmeNixApp.Core.Server.ExportPhotos();
+							DiLandApp.Core.Server.ExportPhotos();
 						}
 						else
 						{

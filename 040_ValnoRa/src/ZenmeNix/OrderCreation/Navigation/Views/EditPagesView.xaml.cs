@@ -10,19 +10,17 @@ using ValnoRa.Base;
 using ValnoRa.Base.Commanding;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.Controls;
-using ValnoRa.Base.Reflection;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.ZenmeNix.Library.Controls;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.OrderCreation.Controls;
-using ValnoRa.ZenmeNix.OrderCreation.Context;
-using ValnoRa.ZenmeNix.OrderCreation.MediaLoading;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewTasks;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.Views.ViewPagesControls;
+using ValnoRa.DiLand.Library.Controls;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.OrderCreation.Controls;
+using ValnoRa.DiLand.OrderCreation.MediaLoading;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
+using ValnoRa.DiLand.OrderCreation.Navigation.Views.ViewPagesControls;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
+namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
     public partial class EditPagesView : IConfirmable
     {

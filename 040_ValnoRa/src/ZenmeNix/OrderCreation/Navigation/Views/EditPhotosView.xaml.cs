@@ -10,16 +10,16 @@ using ValnoRa.Base.Controls;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.Library.Domain.Products;
-using ValnoRa.ZenmeNix.OrderCreation.Controls;
-using ValnoRa.ZenmeNix.OrderCreation.MediaLoading;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.PhotoSources;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewStateParams;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewTasks;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Domain.Products;
+using ValnoRa.DiLand.OrderCreation.Controls;
+using ValnoRa.DiLand.OrderCreation.MediaLoading;
+using ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewStateParams;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
+using ValnoRa.DiLand.WindowsApp;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
+namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
     /// <summary>
     /// Interaction logic for EditPhotosView.xaml
@@ -46,7 +46,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
                         // The preset is deleted by key, and the event lets other views reload
                         // their preset lists.
                         CorrectionPreset.DeleteCorrectionPreset(((CorrectionPreset)parameter).Oid);
-                        EventAggregator.Instance.RaiseEvent("CorrectionPresetsChanged", null);
+                        EventAggregator.Instance.RaiseEvent<object>("CorrectionPresetsChanged", null);
                         break;
                     case "ApplyProduct":
                         break;
@@ -403,7 +403,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
             {
                 Product selectedProduct = null;
                 ProductFrame selectedProductFrame = null;
-                PaperType selectedPaperType = PaperType.GlossyPaper;
+                PaperType selectedPaperType = PaperType.Glossy;
 
                 List<PhotoItem> selectedPhotos = this.mic.SelectedItems.Cast<PhotoItem>().ToList();
 
@@ -421,14 +421,14 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
 
                     List<Product> products = nav.ViewState.GetPrintProductsForChangeProduct();
 
-                    if (ZenmeNixApp.Core.HasToVerifyOutputProfileAvailability())
+                    if (DiLandApp.Core.HasToVerifyOutputProfileAvailability())
                     {
                         products = products.Where(p => OutputProfileMonitor.IsOutputProfileChannelAvailable(p.DefaultOutputProfileChannel.Oid)).ToList();
                     }
 
                     // On this lab type, the choice is limited to the exact product class already
                     // selected. With no single product selected, frame products are excluded.
-                    if (ZenmeNixApp.Core.SystemSettings.IsIxvonoQuickLab)
+                    if (DiLandApp.Core.SystemSettings.IsIxvonoQuickLab)
                     {
                         if (selectedProduct != null)
                         {
@@ -582,7 +582,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
                     // The current text control is unselected before the update. Nothing happens
                     // when no edit control or text control is active.
                     editImageTextControl.Unselect();
-                    this.UpdateImageTextControl(editImageTextControl);
+                    this.UpdateImageTextControl(editImageTextControl, null);
                 }
             }
         }

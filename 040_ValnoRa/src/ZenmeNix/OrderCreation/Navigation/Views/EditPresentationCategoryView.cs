@@ -5,24 +5,21 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using ValnoRa.ZenmeNix.Library.ComponentModel;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.Library.Domain.Media;
-using ValnoRa.ZenmeNix.OrderCreation.Controls;
-using ValnoRa.ZenmeNix.OrderCreation.Misc.DomainObjectControllers;
-using ValnoRa.ZenmeNix.OrderCreation.Misc.PresentationControllers;
-using ValnoRa.ZenmeNix.WindowsApp;
-using ValnoRa.ZenmeNix.WindowsApp.Components;
-using ValnoRa.ZenmeNix.OrderCreation.ProcessView;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.OrderCreation.Controls;
+using ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers;
+using ValnoRa.DiLand.OrderCreation.Misc.PresentationControllers;
+using ValnoRa.DiLand.WindowsApp;
+using ValnoRa.DiLand.WindowsApp.Components;
+using ValnoRa.DiLand.OrderCreation.ProcessView;
 using ValnoRa.Base;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Commanding;
 using ValnoRa.Base.Utils;
-using ValnoRa.ZenmeNix.Library.Domain.Flows;
 using DevExpress.Xpo;
 
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
+namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
     /// <summary>
     /// Staff editor for the controller's default category tree. Every write path commits only when
@@ -51,7 +48,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
         /// UpdateData as its reload callback.
         /// </summary>
         public EditPresentationCategoryView(PresentationController controller, UnitOfWork existingUnitOfWork = null)
-            : base(ViewNavigationMode.Stack)
+            : base(null)
         {
             this.controller = controller;
             this.controller.UpdateDataRequired += WhenUpdateDataRequired;
@@ -343,11 +340,11 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
 
                 // The page-break button is hidden for this controller on IxvonoQuickLab systems and
                 // for every controller on BramerenLab systems.
-                if (ZenmeNixApp.Core.SystemSettings.IsIxvonoQuickLab && CommonUtils.IsExactInstanceOf(controller, typeof(HomeShippingMethodPresentationController)))
+                if (DiLandApp.Core.SystemSettings.IsIxvonoQuickLab && CommonUtils.IsExactInstanceOf(controller, typeof(HomeShippingMethodPresentationController)))
                 {
                     enabledBeginNewPage = false;
                 }
-                if (ZenmeNixApp.Core.SystemSettings.IsBramerenLab)
+                if (DiLandApp.Core.SystemSettings.IsBramerenLab)
                 {
                     enabledBeginNewPage = false;
                 }

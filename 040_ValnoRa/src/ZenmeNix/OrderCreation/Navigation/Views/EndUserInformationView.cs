@@ -4,14 +4,14 @@ using System.Windows;
 using System.Windows.Controls;
 using ValnoRa.Base;
 using ValnoRa.Base.ComponentModel;
-using ValnoRa.Base.Lang;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.OrderCreation.Controls;
-using ValnoRa.ZenmeNix.WindowsApp;
+using static ValnoRa.Base.Lang;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.OrderCreation.Controls;
+using ValnoRa.DiLand.WindowsApp;
 using DevExpress.Xpo;
 
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
+namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
     /// <summary>
     /// Collects the customer's contact details into the current order. Which fields are shown and
@@ -70,27 +70,27 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
 
         public bool IsEndUserCardRequired
         {
-            get { return ZenmeNixApp.Core.Settings.EndUserCardRequired; }
+            get { return DiLandApp.Core.Settings.EndUserCardRequired; }
         }
 
         public bool IsEndUserEmailRequired
         {
-            get { return ZenmeNixApp.Core.Settings.EndUserEmailRequired; }
+            get { return DiLandApp.Core.Settings.EndUserEmailRequired; }
         }
 
         public bool IsEndUserPhoneRequired
         {
-            get { return ZenmeNixApp.Core.Settings.EndUserPhoneRequired; }
+            get { return DiLandApp.Core.Settings.EndUserPhoneRequired; }
         }
 
         public bool IsEndUserRoomNumberRequired
         {
-            get { return ZenmeNixApp.Core.Settings.EndUserRoomNumberRequired; }
+            get { return DiLandApp.Core.Settings.EndUserRoomNumberRequired; }
         }
 
         public bool IsEndUserSurnameRequired
         {
-            get { return ZenmeNixApp.Core.Settings.EndUserSurnameRequired; }
+            get { return DiLandApp.Core.Settings.EndUserSurnameRequired; }
         }
 
         /// <summary>
@@ -99,7 +99,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
         /// </summary>
         private bool IsMaiuscRequired
         {
-            get { return ZenmeNixApp.Core.SystemSettings.IsIxvonoPrintToolFamilyProduct == false; }
+            get { return DiLandApp.Core.SystemSettings.IsIxvonoPrintToolFamilyProduct == false; }
         }
 
         public bool Confirm()
@@ -219,16 +219,16 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
                     {
                         agreeToReceiveEmailMarketingCheckBox.Visibility = Visibility.Visible;
                     }
-                    if (ZenmeNixApp.Core.Settings.DisplayFlagToReceiveEmailMarketing)
+                    if (DiLandApp.Core.Settings.DisplayFlagToReceiveEmailMarketing)
                     {
                         agreeToReceiveEmailMarketingCheckBox.Visibility = Visibility.Visible;
                     }
                     // A conditions file switches the checkbox to data-safety wording and shows the
                     // privacy button. It also makes consent mandatory whenever an email is given.
-                    if (ZenmeNixApp.Core.FileSystemEntries.EndUserInformationConditionsFile.HasContent())
+                    if (DiLandApp.Core.FileSystemEntries.EndUserInformationConditionsFile.HasContent())
                     {
                         agreeToReceiveEmailMarketingCheckBox.Content = LocManager.GetString("S_Views_OrderSummary_IHaveReadDataSafety");
-                        if (ZenmeNixApp.Core.SystemSettings.IsValnetix)
+                        if (DiLandApp.Core.Settings.IsValnetix)
                         {
                             // Valnetix replaces the wording just set with a wrapping offers text.
                             agreeToReceiveEmailMarketingCheckBox.Content = new TextBlock { Text = LocManager.GetString("S_Views_FullEndUserInformations_Valnetix_IAgreeToReceiveOffers"), TextWrapping = TextWrapping.Wrap };
@@ -267,7 +267,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
 
         private void ShowPrivacyConditions()
         {
-            ViewUtils.ShowMessage(this, ZenmeNixApp.Core.FileSystemEntries.EndUserInformationConditionsFile.ReadAllText(), MessageBoxButton.OK);
+            ViewUtils.ShowMessage(this, DiLandApp.Core.FileSystemEntries.EndUserInformationConditionsFile.ReadAllText(), MessageBoxButton.OK);
         }
 
         private bool VerifyEmail(TextBox textBox, ref string result)

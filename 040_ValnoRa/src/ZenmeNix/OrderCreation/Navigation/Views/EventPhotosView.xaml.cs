@@ -6,11 +6,11 @@ using System.Windows;
 using System.Windows.Threading;
 using DevExpress.Xpo;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.OrderCreation.Controls;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.OrderCreation.Controls;
+using ValnoRa.DiLand.WindowsApp;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
+namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
     public partial class EventPhotosView
     {
@@ -194,11 +194,11 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
                 {
                     UpdateNewPhotos(true);
 
-                    ZenmeNixApp.Core.SlideshowUpdateNotified += WhenSlideshowUpdateNotified;
-                    ZenmeNixApp.Core.OutputProfileLocalSynchronizer.NewFilesImported += WhenOutputProfileLocalSynchronizerNewFilesImported;
+                    DiLandApp.Core.SlideshowUpdateNotified += WhenSlideshowUpdateNotified;
+                    DiLandApp.Core.OutputProfileLocalSynchronizer.NewFilesImported += WhenOutputProfileLocalSynchronizerNewFilesImported;
                     // The same handler serves both import sources, and both reload without
                     // resetting the page.
-                    ZenmeNixApp.Core.NewFilesImported += WhenOutputProfileLocalSynchronizerNewFilesImported;
+                    DiLandApp.Core.NewFilesImported += WhenOutputProfileLocalSynchronizerNewFilesImported;
                 }
 
                 isDataLoaded = true;
@@ -217,9 +217,9 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
 
         private void WhenUnloaded(object sender, RoutedEventArgs e)
         {
-            ZenmeNixApp.Core.SlideshowUpdateNotified -= WhenSlideshowUpdateNotified;
-            ZenmeNixApp.Core.OutputProfileLocalSynchronizer.NewFilesImported -= WhenOutputProfileLocalSynchronizerNewFilesImported;
-            ZenmeNixApp.Core.NewFilesImported -= WhenOutputProfileLocalSynchronizerNewFilesImported;
+            DiLandApp.Core.SlideshowUpdateNotified -= WhenSlideshowUpdateNotified;
+            DiLandApp.Core.OutputProfileLocalSynchronizer.NewFilesImported -= WhenOutputProfileLocalSynchronizerNewFilesImported;
+            DiLandApp.Core.NewFilesImported -= WhenOutputProfileLocalSynchronizerNewFilesImported;
         }
     }
 }

@@ -1,14 +1,9 @@
 using System.Media;
 using System.Windows;
 using System.Windows.Media.Animation;
-using ValnoRa.ZenmeNix.Library.Progress;
-using ValnoRa.ZenmeNix.Library.Menu;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.Classes;
-using ValnoRa.ZenmeNix.WindowsApp.Behaviours;
 using System.Timers;
-using Elvozo.PowerToys.Assimp;
 using System.Windows.Controls.Primitives;
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views {
+namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
     public class IdleView2 : OrderViewBase
     {
         static IdleView2()

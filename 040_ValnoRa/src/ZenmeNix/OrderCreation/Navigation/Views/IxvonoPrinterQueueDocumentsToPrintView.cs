@@ -4,9 +4,9 @@ using System.Windows;
 using System.Windows.Controls;
 
 using ValnoRa.Base.ComponentModel;
-using ValnoRa.ZenmeNix.Library.Domain;
+using ValnoRa.DiLand.Library.Domain;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
+namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
     /// <summary>
     /// Lists the print queue documents still to be printed and deletes some or all of them after a

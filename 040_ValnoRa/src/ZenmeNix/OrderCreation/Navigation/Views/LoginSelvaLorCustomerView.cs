@@ -2,14 +2,13 @@ using DevExpress.Xpo;
 using ValnoRa.Base;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.Library.Domain.OutputProfiles.SelvaLor;
-using ValnoRa.ZenmeNix.OrderCreation.Controls;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewTasks;
-using ValnoRa.ZenmeNix.OrderCreation.OrderData;
-using ValnoRa.ZenmeNix.WebReferences;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.SelvaLor;
+using ValnoRa.DiLand.OrderCreation.Controls;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
+using ValnoRa.DiLand.WebReferences;
+using ValnoRa.DiLand.WindowsApp;
 using System;
 using System.Linq;
 using System.Threading;
@@ -18,7 +17,7 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using Action = System.Action;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
+namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
     public class LoginSelvaLorCustomerView : OrderViewBase, IConfirmable
     {
@@ -154,7 +153,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
             }
             catch (Exception e)
             {
-                ZenmeNixApp.Core.Logger.Error(e);
+                DiLandApp.Core.Logger.Error(e);
             }
         }
 

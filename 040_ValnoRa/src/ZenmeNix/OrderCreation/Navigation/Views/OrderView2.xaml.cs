@@ -1,4 +1,4 @@
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views {
+namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
     using System;
     using System.Windows;
     using System.Windows.Controls;
@@ -7,16 +7,8 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views {
     using System.Windows.Media.Imaging;
     using System.Windows.Threading;
     using ValnoRa.Base.ComponentModel;
-    using ValnoRa.Base.Events;
     using ValnoRa.Base.Logging;
-    using ValnoRa.Base.ReportingServices.Events;
-    using ValnoRa.Base.RestaurantServices.Proxies;
-    using ValnoRa.Base.WindowsApp.Events;
-    using ValnoRa.Base.WindowsApp.Navigation.Layouts;
-    using ValnoRa.Base.WindowsApp.Synchronization;
-    using ValnoRa.ZenmeNix.OrderCreation.Events;
-    using ValnoRa.ZenmeNix.OrderCreation.Navigation.Flows;
-    using ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewTasks;
+    using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
     using RoutedEventArgs = System.Windows.RoutedEventArgs;
 
     /// <summary>
@@ -55,6 +47,11 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views {
                 this.timeoutTimer.Interval = timeout;
             }
             this.viewContent = viewContent;
+        }
+
+        private Storyboard UseStoryboard(string key) {
+            // A copy per use, so the Completed handlers added to it do not pile up on the resource.
+            return ((Storyboard)this.FindResource(key)).Clone();
         }
 
         public void DisplayWait() {

@@ -13,24 +13,24 @@ using ValnoRa.Base;
 using ValnoRa.Base.Commanding;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.Controls;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.Library.Domain.Products;
-using ValnoRa.ZenmeNix.OrderCreation.Controls;
-using ValnoRa.ZenmeNix.OrderCreation.Helpers;
-using ValnoRa.ZenmeNix.OrderCreation.MediaLoading;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewSteps;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.ViewTasks;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.Views.PreviewCompositionControls;
-using ValnoRa.ZenmeNix.OrderCreation.LanrenexControls;
-using ValnoRa.ZenmeNix.OrderCreation.ProcessView;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Domain.Products;
+using ValnoRa.DiLand.OrderCreation.Controls;
+using ValnoRa.DiLand.OrderCreation.Helpers;
+using ValnoRa.DiLand.OrderCreation.MediaLoading;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
+using ValnoRa.DiLand.OrderCreation.Navigation.Views.PreviewCompositionControls;
+using ValnoRa.DiLand.OrderCreation.LanrenexControls;
+using ValnoRa.DiLand.OrderCreation.ProcessView;
+using ValnoRa.DiLand.WindowsApp;
 
 #endregion
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
+namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
     /// <summary>
     /// Kiosk step that previews the composed pages of the current order line. It builds the action
@@ -137,7 +137,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
         /// </summary>
         public Visibility CommandsVisibility
         {
-            get { return ZenmeNixApp.Core.SystemSettings.IsGalvorio ? Visibility.Collapsed : Visibility.Visible; }
+            get { return DiLandApp.Core.SystemSettings.IsGalvorio ? Visibility.Collapsed : Visibility.Visible; }
         }
 
         /// <summary>
@@ -200,7 +200,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
             // In AlviVik mode, an unavailable output channel produces a warning instead of a hard
             // stop. Once the user accepts, confirmed skips the check on the retried Confirm call
             // that ActivateNextView triggers.
-            if (ZenmeNixApp.Core.SystemSettings.IsAlviVik && !confirmed)
+            if (DiLandApp.Core.SystemSettings.IsAlviVik && !confirmed)
             {
                 if (!orderLine.Product.DefaultOutputProfileChannel.IsAvailable())
                 {
@@ -227,7 +227,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
 
             previewCompositionContainer = (Decorator) GetTemplateChild("PART_PreviewCompositionContainer");
 
-            if (ZenmeNixApp.Core.SystemSettings.IsGalvorioOrWelsalio && previewCompositionContainer != null)
+            if (DiLandApp.Core.SystemSettings.IsGalvorioOrWelsalio && previewCompositionContainer != null)
             {
                 previewCompositionContainer.MaxHeight = 700;
             }
@@ -252,7 +252,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
             if (verticalCommandsPanel == null)
                 return;
 
-            if (ZenmeNixApp.Core.SystemSettings.IsAlviVik)
+            if (DiLandApp.Core.SystemSettings.IsAlviVik)
             {
                 commandsPanelToUse = verticalCommandsPanel;
 
@@ -301,7 +301,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
                 // controls differently. Only one of the two properties is ever set.
                 var supportsPaging = orderLine.Product.SupportsPagingInCompositionPreview && orderLine.Pages.Count > 1;
 
-                if (ZenmeNixApp.Core.SystemSettings.IsAlviVik)
+                if (DiLandApp.Core.SystemSettings.IsAlviVik)
                 {
                     AlviVikSupportsPaging = supportsPaging;
                 }
@@ -317,8 +317,8 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
                     // that case.
                     if (orderLine.FlexyCompositionXml.HasContent())
                     {
-                        if (ZenmeNixApp.Core.LicensedFeatures.CreativeDesign &&
-                            ZenmeNixApp.Core.SystemSettings.CanEditFlexyCompositions)
+                        if (DiLandApp.Core.LicensedFeatures.CreativeDesign &&
+                            DiLandApp.Core.SystemSettings.CanEditFlexyCompositions)
                         {
                             commandsPanel.Children.Add(new Button
                             {
@@ -331,7 +331,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
                     else if (!actionsAdded)
                     {
 
-                        if (ZenmeNixApp.Core.SystemSettings.IsAlviVik)
+                        if (DiLandApp.Core.SystemSettings.IsAlviVik)
                         {
                             // The paper button cycles through paper types, so it appears only when
                             // there are at least two. Its empty caption is filled in by
@@ -353,7 +353,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
 
                         //se em modo AlviVik ChangePhoto estiver na lista de ações disponíveis ela não aparecerá
                         var contain = new HashSet<string>();
-                        if (ZenmeNixApp.Core.SystemSettings.IsAlviVik)
+                        if (DiLandApp.Core.SystemSettings.IsAlviVik)
                         {
                             contain.Add("ChangePhoto");
                         }
@@ -425,7 +425,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
                             }
                         }
 
-                        if (ZenmeNixApp.Core.SystemSettings.IsAlviVik)
+                        if (DiLandApp.Core.SystemSettings.IsAlviVik)
                         {
                             var saveButton = new Button
                             {
@@ -442,7 +442,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
 
                             // Without an order summary step, AlviVik prints directly from this
                             // view, so the print button is shown here.
-                            if (!ZenmeNixApp.Core.Settings.DisplayOrderSummary && printButton != null)
+                            if (!DiLandApp.Core.Settings.DisplayOrderSummary && printButton != null)
                             {
                                 printButton.Content = LocManager.GetString("S_Texts_Print").ToLowerInvariant();
                                 printButton.Visibility = Visibility.Visible;
@@ -466,7 +466,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
 
                     if (orderLine.FlexyCompositionXml.HasContent())
                     {
-                        if (ZenmeNixApp.Core.LicensedFeatures.CreativeDesign)
+                        if (DiLandApp.Core.LicensedFeatures.CreativeDesign)
                         {
                             lanrenexCommandsPanel.Children.Add(new LanrenexButton
                             {
@@ -504,7 +504,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
                     gridContainer.Background = null;
                 }
 
-                if (ZenmeNixApp.Core.SystemSettings.IsIxvonoQuickLab)
+                if (DiLandApp.Core.SystemSettings.IsIxvonoQuickLab)
                 {
                     gridContainer.Background = null;
                 }
@@ -522,7 +522,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
             catch (Exception ex)
             {
                 // Any load failure is only logged, so the view may stay partly built.
-                ZenmeNixApp.Core.Logger.Error(ex);
+                DiLandApp.Core.Logger.Error(ex);
             }
         }
 
@@ -662,9 +662,9 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
 
             if (viewNavigator != null)
             {
-                if (viewNavigator.ViewState.ArchiveType == ArchiveType.ArchivePassportPhotosOnUsb)
+                if (viewNavigator.ViewState.ArchiveType == (int)ArchiveTypeNativeEnum.Usb)
                 {
-                    viewNavigator.ViewState.ArchiveType = ArchiveType.None;
+                    viewNavigator.ViewState.ArchiveType = (int)ArchiveTypeNativeEnum.NoArchive;
                     orderLine.ArchivePassportPhotosOnUsb = false;
                     UpdateOptionButtons();
                     return;
@@ -672,7 +672,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
 
                 // The archive option is cleared before the dialog opens, so the state is off
                 // unless the user accepts.
-                viewNavigator.ViewState.ArchiveType = ArchiveType.None;
+                viewNavigator.ViewState.ArchiveType = (int)ArchiveTypeNativeEnum.NoArchive;
                 orderLine.ArchivePassportPhotosOnUsb = false;
 
                 var s = Settings.GetSettings(viewNavigator.ViewState.UnitOfWork);
@@ -685,7 +685,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
                 ViewUtils.OpenDialog(this, "", control,
                     () =>
                     {
-                        viewNavigator.ViewState.ArchiveType = ArchiveType.ArchivePassportPhotosOnUsb;
+                        viewNavigator.ViewState.ArchiveType = (int)ArchiveTypeNativeEnum.Usb;
                         orderLine.ArchivePassportPhotosOnUsb = true;
                         UpdateOptionButtons();
                     },
@@ -938,7 +938,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
 
                 // On these IXVONO products the minimum and the step both equal prints per sheet, so
                 // quantities stay whole sheets.
-                if (ZenmeNixApp.Core.SystemSettings.IsIxvonoPrintToolFamilyProduct && product.SupportsAutoMinQuantityAndIncrement)
+                if (DiLandApp.Core.SystemSettings.IsIxvonoPrintToolFamilyProduct && product.SupportsAutoMinQuantityAndIncrement)
                 {
                     minimumQuantity = product.DefaultOutputProfileChannel.PrintsPerSheet;
                     quantityIncrementationStep = minimumQuantity;
@@ -990,7 +990,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
             {
                 // On IxvonoQuickLab the editing steps are placed before the current step, so the task
                 // returns to this preview without adding a new preview step.
-                if (ZenmeNixApp.Core.SystemSettings.IsIxvonoQuickLab)
+                if (DiLandApp.Core.SystemSettings.IsIxvonoQuickLab)
                 {
                     viewNavigator.StartTask(
                         new SimpleViewTask(ViewStepPosition.BeforeCurrent,
@@ -1041,7 +1041,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
             if (orderLine.InternationalPassportPhotosParams.HasContent())
             {
                 var pair = DomainHelper.GetInternationalPassportPhotoPair(orderLine.InternationalPassportPhotosParams,
-                    ZenmeNixApp.Core.FileSystemEntries.PassportPhotosFile.FullName);
+                    DiLandApp.Core.FileSystemEntries.PassportPhotosFile.FullName);
                 if (pair != null)
                 {
                     return pair.Country.DisplayName + " - " + pair.Document.DisplayName;
@@ -1069,7 +1069,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
             }
 
             var acceptGiftTemplateView = false;
-            if (ZenmeNixApp.Core.Features.GiftPosition)
+            if (DiLandApp.Core.Features.GiftPosition)
             {
                 acceptGiftTemplateView = true;
                 // One page without gift data is enough to fall back to the gadget preview.
@@ -1102,7 +1102,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
             switch (command)
             {
                 case "ArchivePassportPhotosOnUsb":
-                    return state.ArchiveType == ArchiveType.ArchivePassportPhotosOnUsb;
+                    return state.ArchiveType == (int)ArchiveTypeNativeEnum.Usb;
                 case "ANTS":
                     return state.Order.ANTS;
                 case "UKePassport":
@@ -1168,7 +1168,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
                 // Each call builds a new control and subscribes to its events. The container then
                 // holds only the newest control.
                 previewCompositionControl = GetViewPagesControl(orderLine,
-                    TemplateCompositionModeStep.BeforeAutoCropPreview);
+                    TemplateCompositionModeStep.Preview);
 
                 previewCompositionControl.CurrentPageTextChanged +=
                     new EventHandler(previewCompositionControl_CurrentPageTextChanged);
@@ -1242,7 +1242,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
             // that has not passed.
             if (!DomainGlobal.IsIxvonoPrintToolFamilyProduct)
             {
-                if (ZenmeNixApp.Core.Features.UpdatesExpirationDate < DateTime.Today)
+                if (DiLandApp.Core.Features.UpdatesExpirationDate < DateTime.Today)
                 {
                     ViewUtils.ShowMessage(this, "S_Messages_ActiveUpdatesExpirationDateIsRequired", MessageBoxButton.OK, null);
                     return;
@@ -1329,7 +1329,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
             // images, and the confirmation text shows that number.
             var imagesNumber = 4;
 
-            var template = ZenmeNixApp.Core.Settings.UKePassportTemplate.OrDefault("").ToUpperInvariant();
+            var template = DiLandApp.Core.Settings.UKePassportTemplate.OrDefault("").ToUpperInvariant();
 
             if (template.Contains("_2P"))
             {
@@ -1483,7 +1483,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
         void UpdatePrice()
         {
             // The price label exists only in AlviVik mode.
-            if (!ZenmeNixApp.Core.SystemSettings.IsAlviVik)
+            if (!DiLandApp.Core.SystemSettings.IsAlviVik)
                 return;
 
             var viewNavigator = NavigationUtils.GetViewNavigator<OrderViewState>(this);

@@ -8,14 +8,13 @@ using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Workers;
 using ValnoRa.Base.WindowsApp;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.OrderCreation.Media;
-using ValnoRa.ZenmeNix.OrderCreation.MediaLoading;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.Views.Stuff;
-using ValnoRa.ZenmeNix.WindowsApp;
-using ValnoRa.ZenmeNix.WindowsApp.BluetoothReceivers;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.OrderCreation.MediaLoading;
+using ValnoRa.DiLand.OrderCreation.Navigation.Views.Stuff;
+using ValnoRa.DiLand.WindowsApp;
+using ValnoRa.DiLand.WindowsApp.BluetoothReceivers;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
+namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
     /// <summary>
     /// Use this view when you need to receive photos via bluetooth.
@@ -68,7 +67,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
             // The receive folder is emptied on construction so that the count and previews only
             // reflect files received by this screen; anything left from an earlier session would
             // otherwise become part of the order.
-            ZenmeNixApp.Core.FileSystemEntries.BluetoothDirectory.SafeDeleteContent();
+            DiLandApp.Core.FileSystemEntries.BluetoothDirectory.SafeDeleteContent();
             timer.Tick += WhenTimerTick;
             // One-second refresh of the previews, used only in shutter kiosk mode where the timer
             // is started on load.
@@ -149,7 +148,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
             // when at least one file has arrived.
             if (NumberOfReceivedPhotos > 0)
             {
-                string folderLocation = ZenmeNixApp.Core.FileSystemEntries.BluetoothDirectory.FullName;
+                string folderLocation = DiLandApp.Core.FileSystemEntries.BluetoothDirectory.FullName;
 
                 var viewState = ViewState;
 
@@ -157,7 +156,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
                 // only those counted by the receiver.
                 string docFilePath = folderLocation;
 
-                DocProduct docProduct = viewState.Doc2PrintProduct;
+                Doc2PrintProduct docProduct = viewState.Doc2PrintProduct;
 
                 // A document product selects the document media group; otherwise the folder is
                 // treated as photos.
@@ -207,7 +206,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
             // The preview controller is created here because it needs the templated panel; it
             // reads the same folder the receiver writes to and the order later uses.
             receivePhotosPreviewController = new ReceivePhotosPreviewController(receivedImagesPanel,
-                                                                                ZenmeNixApp.Core.FileSystemEntries.BluetoothDirectory);
+                                                                                DiLandApp.Core.FileSystemEntries.BluetoothDirectory);
         }
 
         /// <summary>
@@ -217,7 +216,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
         {
             base.OnLoaded();
 
-            bluetoothReceiver = ZenmeNixApp.Core.CreateBluetoothReceiver();
+            bluetoothReceiver = DiLandApp.Core.CreateBluetoothReceiver();
 
             // The receiver is created fresh on every load and disposed on unload, so name and pin
             // are read again each time.
@@ -247,7 +246,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
             }
 
             // These settings swap the picture and text instructions for the steps grid.
-            if (ZenmeNixApp.Core.SystemSettings.IsSLPro || ZenmeNixApp.Core.SystemSettings.IsIxvonoQuickLabButNotSLPro)
+            if (DiLandApp.Core.SystemSettings.IsSLPro || DiLandApp.Core.SystemSettings.IsIxvonoQuickLabButNotSLPro)
             {
                 if (backgroundImage != null)
                 {
@@ -265,7 +264,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
                 }
             }
 
-            if (ZenmeNixApp.Core.Settings.KioskMode == KioskMode.Shutter)
+            if (DiLandApp.Core.Settings.KioskMode == KioskMode.Shutter)
             {
                 timer.Start();
             }

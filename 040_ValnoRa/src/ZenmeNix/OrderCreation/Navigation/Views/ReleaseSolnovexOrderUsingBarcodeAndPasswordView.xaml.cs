@@ -4,13 +4,13 @@ using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.WindowsApp;
 using System.Windows.Controls;
 
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.Library;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library;
 using System.Windows;
 using DevExpress.Xpo;
 using ValnoRa.Base;
-using ValnoRa.ZenmeNix.WindowsApp;
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
+using ValnoRa.DiLand.WindowsApp;
+namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
     public class ReleaseSolnovexOrderUsingBarcodeAndPasswordView : OrderViewBase, IConfirmable
     {
@@ -87,7 +87,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
             }
             catch (Exception ex)
             {
-                ZenmeNixApp.Core.Logger.Error(ex);
+                DiLandApp.Core.Logger.Error(ex);
             }
         }
 

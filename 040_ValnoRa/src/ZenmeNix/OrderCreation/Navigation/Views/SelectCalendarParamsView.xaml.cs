@@ -10,18 +10,16 @@ using System.Windows.Media.Animation;
 using ValnoRa.Base;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.Commanding;
-using ValnoRa.Base.Resources;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation;
+using ValnoRa.DiLand.OrderCreation.Navigation;
 using System.Globalization;
 using System.Collections;
-using ValnoRa.ZenmeNix.OrderCreation.ProcessView;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.WindowsApp.ZenmeNixApp;
-using ValnoRa.ZenmeNix.WindowsApp.ZenmeNixApp.Core;
+using ValnoRa.DiLand.OrderCreation.ProcessView;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.WindowsApp;
 
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
+namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
     /// <summary>
     /// Interaction logic for SelectCalendarParamsView.xaml
@@ -252,7 +250,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
                 // language code wins and overrides the match on the saved or current region,
                 // because it is checked after it on every pass and does not test selectedRegion ==
                 // null.
-                if (SystemSettings.IsIxvonoQuickLab && Settings.CurrentCulture.IsNullOrEmpty() && String.Equals(ri.TwoLetterISORegionName, language, StringComparison.OrdinalIgnoreCase))
+                if (DiLandApp.Core.SystemSettings.IsIxvonoQuickLab && DiLandApp.Core.Settings.CurrentCulture.IsNullOrEmpty() && String.Equals(ri.TwoLetterISORegionName, language, StringComparison.OrdinalIgnoreCase))
                 {
                     selectedRegion = calendarCulture;
                 }

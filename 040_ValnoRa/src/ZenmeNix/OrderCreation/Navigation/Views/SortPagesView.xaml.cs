@@ -2,9 +2,9 @@ using System.Windows;
 using System.Windows.Controls;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.ZenmeNix.OrderCreation.MediaLoading;
+using ValnoRa.DiLand.OrderCreation.MediaLoading;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
+namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
 	public partial class SortPagesView : UserControl, IConfirmable
 	{

@@ -1,11 +1,11 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.WindowsApp.Navigation;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
+namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
     public partial class TutorialView : UserControl
     {
@@ -14,7 +14,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
             InitializeComponent();
             this.MouseDown += WhenMouseDown;
 
-            TutorialImage.Source = ImagingUtils.GetBitmapImageOrNull(ZenmeNixApp.Core.FileSystemEntries.TutorialFile.FullName, enableReducing: true);
+            TutorialImage.Source = ImagingUtils.GetBitmapImageOrNull(DiLandApp.Core.FileSystemEntries.TutorialFile.FullName);
         }
         
         /// <summary>

@@ -9,15 +9,16 @@ using ValnoRa.Base;
 using ValnoRa.Base.ComponentModel;
 using ValnoRa.Base.IO;
 using ValnoRa.Base.Jobs;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Libraries.PortableDeviceLib;
 using ValnoRa.Base.Logging;
-using ValnoRa.ZenmeNix.OrderCreation.Helpers;
-using ValnoRa.ZenmeNix.OrderCreation.MediaLoading;
-using ValnoRa.ZenmeNix.OrderCreation.Navigation.PhotoSources;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.OrderCreation.Helpers;
+using ValnoRa.DiLand.OrderCreation.MediaLoading;
+using ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources;
+using ValnoRa.DiLand.WindowsApp;
+using Helper = ValnoRa.DiLand.OrderCreation.Helpers.Helper;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
+namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 {
     /// <summary>
     /// Waits for a portable device to be plugged in (isInserting true) or removed (false), then
@@ -50,7 +51,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
             this.checkTimer.Start();
 
             this.suggestionTimer = new DispatcherTimer();
-            this.suggestionTimer.Interval = TimeSpan.FromSeconds(ZenmeNixApp.Core.Settings.SmartphoneSuggestionTimeout);
+            this.suggestionTimer.Interval = TimeSpan.FromSeconds(DiLandApp.Core.Settings.SmartphoneSuggestionTimeout);
             if (isInserting)
             {
                 this.suggestionTimer.Tick += this.WhenSuggestionTimerTick;
@@ -72,7 +73,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
             {
                 // Nel caso si lavori in "IXVONO QuickLab" non viene considerata/verificata la connessione da USB (poiché la
                 // si usa come cassetto di "output" per la stampante).
-                if (ZenmeNixApp.Core.SystemSettings.IsIxvonoQuickLab)
+                if (DiLandApp.Core.SystemSettings.IsIxvonoQuickLab)
                 {
                     return false;
                 }
@@ -121,7 +122,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
                 bool hasToWait = true;
                 if (!isInserting)
                 {
-                    if (ZenmeNixApp.Core.SystemSettings.IsIxvonoQuickLab)
+                    if (DiLandApp.Core.SystemSettings.IsIxvonoQuickLab)
                     {
                         // In "IXVONO QuickLab" anche nel caso di rimozione è necessario attendere.
                         hasToWait = true;
@@ -193,12 +194,12 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
                 return;
             }
 
-            // The background and overlay pictures are used only with a card reader other than a
-            // keyboard or with KIS support, and never on AlviVik. The message text is set in every
+            // The background and overlay pictures are used only with a card reader other than none
+            // (a keyboard) or with KIS support, and never on AlviVik. The message text is set in every
             // case.
             bool checkImage;
-            if ((ZenmeNixApp.Core.Settings.CardReaderModel != CardReaderModel.Keyboard) 
-                || ZenmeNixApp.Core.SystemSettings.SupportsLanleDor)
+            if ((DiLandApp.Core.Settings.CardReaderModel != CardReaderModel.None) 
+                || DiLandApp.Core.SystemSettings.SupportsLanleDor)
             {
                 checkImage = true;
             }
@@ -206,7 +207,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
             {
                 checkImage = false;
             }
-            if (ZenmeNixApp.Core.SystemSettings.IsAlviVik)
+            if (DiLandApp.Core.SystemSettings.IsAlviVik)
             {
                 checkImage = false;
             }
@@ -380,13 +381,13 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
         {
             string prefix = this.GetPrefix();
 
-            switch (ZenmeNixApp.Core.Settings.CardReaderModel)
+            switch (DiLandApp.Core.Settings.CardReaderModel)
             {
-                case CardReaderModel.AtechDR7:
+                case CardReaderModel.AtechDr7:
                     return string.Format("AtechDR-7{0}Device.png", prefix);
-                case CardReaderModel.AtechEXS3:
+                case CardReaderModel.AtechExS3:
                     return string.Format("AtechEX-S3{0}Device.png", prefix);
-                case CardReaderModel.AtechEXS3C:
+                case CardReaderModel.AtechExS3C:
                     return string.Format("AtechEX-S3C{0}Device.png", prefix);
                 default:
                     return string.Format("{0}Device.png", prefix);
@@ -401,12 +402,12 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views
         {
             string senseOfUse = this.isInserting ? "S_Views_WpdDeviceConnection_ConnectionMessage" : "S_RemoveYourDevice";
 
-            if (ZenmeNixApp.Core.SystemSettings.IsAlviVik)
+            if (DiLandApp.Core.SystemSettings.IsAlviVik)
             {
                 return ViewState.LocManager.GetString(senseOfUse);
             }
 
-            if (this.isInserting && ZenmeNixApp.Core.SystemSettings.IsIxvonoQuickLab)
+            if (this.isInserting && DiLandApp.Core.SystemSettings.IsIxvonoQuickLab)
             {
                 if (IsAndroid || IsWP8)
                 {

@@ -10,7 +10,7 @@ namespace ValnoRa.DiLand.WindowsApp.Jobs
     /// events. The COM manager is held until Dispose is called; this class does not implement
     /// IDisposable, so callers must call Dispose themselves.
     /// </summary>
-    class WiaManager : IDisposable
+    public class WiaManager : IDisposable
     {
         private readonly DeviceManager manager;
 
@@ -21,6 +21,11 @@ namespace ValnoRa.DiLand.WindowsApp.Jobs
             public WiaDeviceEventArgs(Device Dvc)
             {
                 this.Dvc = Dvc;
+            }
+
+            public string DeviceID
+            {
+                get { return Dvc.DeviceID; }
             }
         }
         public class WiaItemEventArgs : EventArgs
@@ -154,6 +159,34 @@ namespace ValnoRa.DiLand.WindowsApp.Jobs
                 result.Add(info.Connect());
             }
             return result;
+        }
+
+        /// <summary>
+        /// The devices the manager lists, not connected.
+        /// </summary>
+        public List<DeviceInfo> GetDeviceInfos()
+        {
+            List<DeviceInfo> result = new List<DeviceInfo>();
+            foreach (DeviceInfo info in this.manager.DeviceInfos)
+            {
+                result.Add(info);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// The device with this id among those the manager lists, or null.
+        /// </summary>
+        public DeviceInfo GetDeviceInfo(string deviceId)
+        {
+            foreach (DeviceInfo info in this.manager.DeviceInfos)
+            {
+                if (info.DeviceID == deviceId)
+                {
+                    return info;
+                }
+            }
+            return null;
         }
 
         public void Dispose()

@@ -1,12 +1,9 @@
 namespace ValnoRa.DiLand.OrderCreation.Navigation.Views.PreviewCompositionControls
 {
-	using DevExpress.Xpf.Controls;
-	using DevExpress.Utils.Commands;
 	using ValnoRa.Base;
-	using ValnoRa.Base.Lang;
-	using ValnoRa.DiLand.Flexy;
+	using static ValnoRa.Base.Lang;
+	using ValnoRa.ZenmeNix.Flexy;
 	using ValnoRa.DiLand.Library.Domain;
-	using ValnoRa.DiLand.Library.Domain.OrderCreation;
 	using ValnoRa.DiLand.OrderCreation.MediaLoading;
 	using ValnoRa.Base.WindowsApp.Navigation;
 	using System;
@@ -19,7 +16,8 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views.PreviewCompositionContro
 	using System.Windows.Input;
 	using System.Windows.Media;
 	using System.Windows.Media.Effects;
-    using ValnoRa.DiLand.OrderCreation.Navigation.Controls;
+	using DevExpress.Utils.Commands;
+	using DevExpress.Xpf.Controls;
     using ValnoRa.DiLand.Library.Domain.Products;
 
 

@@ -1,13 +1,11 @@
 namespace ValnoRa.DiLand.OrderCreation.Navigation.Views.PreviewCompositionControls
 {
 	using ValnoRa.Base;
-	using ValnoRa.Base.Lang;
+	using static ValnoRa.Base.Lang;
 	using ValnoRa.Base.WindowsApp;
 	using ValnoRa.Base.WindowsApp.Navigation;
-	using ValnoRa.Base.WindowsApp.Navigation.Gestures;
-	using ValnoRa.DiLand.Flexy;
+	using ValnoRa.ZenmeNix.Flexy;
 	using ValnoRa.DiLand.Library.Domain;
-	using ValnoRa.DiLand.Library.Domain.OrderCreation;
 	using ValnoRa.DiLand.OrderCreation.MediaLoading;
 	using System;
 	using System.Collections.Generic;

@@ -4,10 +4,10 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views.PreviewCompositionContro
     using ValnoRa.Base.Controls;
     using ValnoRa.Base.Imaging;
     using ValnoRa.Base.IO;
-    using ValnoRa.Base.Lang;
+    using static ValnoRa.Base.Lang;
     using ValnoRa.Base.Utils;
     using ValnoRa.Base.WindowsApp.Navigation;
-    using ValnoRa.DiLand.Flexy;
+    using ValnoRa.ZenmeNix.Flexy;
     using ValnoRa.DiLand.Library.Domain;
     using ValnoRa.DiLand.OrderCreation.MediaLoading;
     using ValnoRa.DiLand.OrderCreation.ProcessView;
@@ -178,7 +178,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views.PreviewCompositionContro
 
                     using (var tempCtx = new TemporaryContext())
                     {
-                        string targetPath = tempCtx.GetFile();
+                        string targetPath = tempCtx.GetFile().FullName;
                         Size contentSize = new Size(page.Width, page.Height);
                         element =
                             page.RenderToPreviewElement(pageEffectiveSize);

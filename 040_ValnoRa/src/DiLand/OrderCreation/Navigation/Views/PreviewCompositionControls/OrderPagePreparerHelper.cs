@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
 using ValnoRa.Base;
-using ValnoRa.DiLand.Flexy;
+using ValnoRa.ZenmeNix.Flexy;
 using ValnoRa.DiLand.Library;
 using ValnoRa.DiLand.Library.Controls;
 using ValnoRa.DiLand.Library.Domain;
@@ -78,7 +78,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views.PreviewCompositionContro
 
                         foreach (var im in imageControls)
                         {
-                            if (im.PageImageSource == PageImageSource.Image)
+                            if (im.PageImageSource == PageImageSource.Default)
                             {
                                 imagesGlobalUniqueIds.Add(im.ImageRefId);
                             }

@@ -10,7 +10,7 @@ using ValnoRa.Base;
 using ValnoRa.Base.Commanding;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Logging;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library.Domain;

@@ -10,7 +10,7 @@ using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.Base.Utils;
 using System.Windows.Media;
 using System.Windows.Threading;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.Views.ViewPagesControls
 {

@@ -46,7 +46,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views.ViewPagesControls
 					{
 						// Only photo-sourced image controls map to an OrderLineImage; other
 						// sources are skipped.
-						if (imageControl.PageImageSource == PageImageSource.Photo)
+						if (imageControl.PageImageSource == PageImageSource.Default)
 						{
 							OrderLineImage image =
 								(OrderLineImage)

@@ -8,14 +8,14 @@ using System.Windows;
 using System.Windows.Media;
 using ValnoRa.Base;
 using ValnoRa.Base.IO;
-using ValnoRa.ZenmeNix.Library.Components;
-using ValnoRa.ZenmeNix.Library.Jobs;
-using ValnoRa.ZenmeNix.WindowsApp;
+using ValnoRa.DiLand.Library.Components;
+using ValnoRa.DiLand.Library.Jobs;
+using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.Base.Imaging;
 using DevExpress.Xpo;
-using ValnoRa.ZenmeNix.Library.Domain;
+using ValnoRa.DiLand.Library.Domain;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views.Stuff
+namespace ValnoRa.DiLand.OrderCreation.Navigation.Views.Stuff
 {
     /// <summary>
     /// Watches a drop folder, shows each new picture as a tilted thumbnail and, in send-and-print
@@ -130,14 +130,14 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views.Stuff
             //
             // Kiosk-Modus erfordert weniger Interaktion
             //
-            if (ZenmeNixApp.Core.Settings.KioskMode == KioskMode.SendAndPrint)
+            if (DiLandApp.Core.Settings.KioskMode == KioskMode.SendAndPrint)
             {
                 // Runs before new files are added, so freshly added thumbnails are not checked
                 // against old orders.
                 RemovePrintedImages();
             }
 
-            IEnumerable<string> extensions = ImageExtensionHelper.GetExtensions(false).Union(new string[] { ".pdf" });
+            IEnumerable<string> extensions = ImageExtensionHelper.GetExtensions(false, false).Union(new string[] { ".pdf" });
             List<FileInfoEx> files = new List<FileInfoEx>();
 
             foreach (FileInfoEx file in DirectoryToMonitor.GetFiles("*"))
@@ -203,11 +203,11 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views.Stuff
                     if (isCorruptedImage)
                     {
                         string ext = file.Extension.Replace(".", String.Empty);
-                        FileInfoEx extFile = new FileInfoEx(Path.Combine(ZenmeNixApp.Core.FileSystemEntries.ResourcesDirectory.FullName, "Images", "Media", "Extensions", ext + ".png"));
+                        FileInfoEx extFile = new FileInfoEx(Path.Combine(DiLandApp.Core.FileSystemEntries.ResourcesDirectory.FullName, "Images", "Media", "Extensions", ext + ".png"));
 
                         if (extFile.Exists)
                         {
-                            image.Source = (ImageSource)ImagingUtils.GetBitmapImageOrNull(extFile.FullName, enableReducing: true);
+                            image.Source = (ImageSource)ImagingUtils.GetBitmapImageOrNull(extFile.FullName);
                         }
                     }
                     else
@@ -221,7 +221,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views.Stuff
                     while (Panel.Children.Count > 18)
                         Panel.Children.RemoveAt(0);
 
-                    if (ZenmeNixApp.Core.SystemSettings.SupportsAnimations)
+                    if (DiLandApp.Core.SystemSettings.SupportsAnimations)
                     {
                         DoubleAnimation da = new DoubleAnimation(1, new Duration(TimeSpan.FromMilliseconds(500)));
                         image.BeginAnimation(Image.OpacityProperty, da);
@@ -235,13 +235,13 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views.Stuff
                 }
                 catch (Exception ex)
                 {
-                    ZenmeNixApp.Core.Logger.Error(ex);
+                    DiLandApp.Core.Logger.Error(ex);
                 }
             }
 
-            if (ZenmeNixApp.Core.Settings.KioskMode == KioskMode.SendAndPrint && files.Count > 0)
+            if (DiLandApp.Core.Settings.KioskMode == KioskMode.SendAndPrint && files.Count > 0)
             {
-                if (ZenmeNixApp.Core.Settings.SendAndPrintWithOrderConfirmation)
+                if (DiLandApp.Core.Settings.SendAndPrintWithOrderConfirmation)
                 {
                     sendAndPrintDelayedProcessFiles.AddRange(files);
                 }
@@ -275,19 +275,19 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views.Stuff
 
                 foreach (string orderKey in orderKeys.ToList())
                 {
-                    Order order = session.FindByReplicationId<Order>(orderKey);
+                    Order order = DomainHelper.FindByReplicationId<Order>(session, orderKey);
                     order.RefreshDryLabStatus(false);
                     // everythingPrinted stays true only if every tracked order has this status.
-                    everythingPrinted &= (order.DryLabStatus == DryLabStatus.NotChangedYet);
+                    everythingPrinted &= (order.DryLabStatus == OrderDryLabStatus.Completed);
 
-                    if (order.DryLabStatus == DryLabStatus.HavingNoJobs ||
-                        order.DryLabStatus == DryLabStatus.NotChangedYet)
+                    if (order.DryLabStatus == OrderDryLabStatus.NotFound ||
+                        order.DryLabStatus == OrderDryLabStatus.Completed)
                     {
                         ICollection<PrinterQueueDocument> queue = PrinterQueueDocument.GetDocumentsToPrint(session, null);
                         // Image keys of this order that are still waiting in the print queue.
                         List<string> printingImages = queue.Where(x => x.OrderLine.Order.Oid == order.Oid).SelectMany(x => x.GetPagesToPrint()).Select(x => x.OrderPage.SingleOrderLineImageKeyInThisPage).ToList();
 
-                        if (order.DryLabStatus == DryLabStatus.NotChangedYet || printingImages.Count != 0)
+                        if (order.DryLabStatus == OrderDryLabStatus.Completed || printingImages.Count != 0)
                         {
                             foreach (Image image in Panel.Children.OfType<Image>().ToList())
                             {
@@ -308,7 +308,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views.Stuff
                                 if (printingImages.Contains(refId))
                                     continue;
 
-                                if (ZenmeNixApp.Core.SystemSettings.SupportsAnimations)
+                                if (DiLandApp.Core.SystemSettings.SupportsAnimations)
                                 {
                                     DoubleAnimation da = new DoubleAnimation(0, new Duration(TimeSpan.FromMilliseconds(500)));
                                     // Removal waits until the fade-out ends; the image is captured
@@ -355,7 +355,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views.Stuff
             if (files.Count == 0)
                 return;
 
-            AppSettings settings = ZenmeNixApp.Core.Settings;
+            AppSettings settings = DiLandApp.Core.Settings;
 
             using (UnitOfWork unitOfWork = new UnitOfWork())
             {
@@ -363,7 +363,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views.Stuff
                 Order order = new Order(unitOfWork)
                 {
                     PriceList = appSettings.DefaultPriceList,
-                    Status = OrderStatus.Open,
+                    Status = OrderStatus.Created,
                     Number = DomainHelper.GenerateNewOrderNumber(),
                     EndUserName = "SendAndPrint",
                     PartialMattePaperType = settings.SendAndPrintModePartialMattePaperType.ConvertPartialMattePaperTypeToPaperType(),
@@ -373,7 +373,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views.Stuff
                 // Images are copied into this directory below, so it must exist first.
                 order.FullImagesDirectory.Require();
 
-                Product product = DomainHelper.GetProductByKeyAsString(unitOfWork, ZenmeNixApp.Core.Settings.SendAndPrintModeProduct);
+                Product product = DomainHelper.GetProductByKeyAsString(unitOfWork, DiLandApp.Core.Settings.SendAndPrintModeProduct);
                 PaperType paperType;
 
                 // A paper type setting that does not parse falls back to the product's first paper
@@ -425,7 +425,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views.Stuff
                     Size size = ImagingUtils.GetImageSizeInPixel(fileCopy.FullName);
                     // Default crop fitted inside the full image, e.g. a 4000x3000 picture gets a
                     // centred crop of the product's ratio.
-                    Rect cropRect = new Rect(0, 0, size.Width, size.Height).GetInnerRect(product.GetDefaultCropSize(size), doCrop: true);
+                    Rect cropRect = SizeUtils.GetInnerRect(new Rect(0, 0, size.Width, size.Height), product.GetDefaultCropSize(size), true);
 
                     OrderImageOrderLineImage image = new OrderImageOrderLineImage(unitOfWork)
                     {
@@ -457,21 +457,21 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views.Stuff
 
                 order.Lines.Add(line);
 
-                product.CreatePages(line, 1, null, CompositionPreparationMode.SendAndPrint);
+                product.CreatePages(line, 1, null, CompositionPreparationMode.Auto);
                 order.Process();
 
                 unitOfWork.CommitChanges();
 
-                ZenmeNixApp.Core.Server.WakeUpOrderProcessor();
+                DiLandApp.Core.Server.WakeUpOrderProcessor();
                 PrinterQueue.Instance.WakeUp();
 
                 // Tracked only after commit, so RemovePrintedImages can find the order in a new
                 // session.
                 orderKeys.Add(order.ReplicationId.ToString());
 
-                if (ZenmeNixApp.Core.Settings.SendAndPrintWithOrderConfirmation)
+                if (DiLandApp.Core.Settings.SendAndPrintWithOrderConfirmation)
                 {
-                    ZenmeNixApp.Core.PrintOrderSummaryReceipt(order);
+                    DiLandApp.Core.PrintOrderSummaryReceipt(order);
                 }
             }
         }

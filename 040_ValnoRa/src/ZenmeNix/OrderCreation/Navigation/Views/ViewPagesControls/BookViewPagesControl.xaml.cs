@@ -10,14 +10,13 @@ using System.Windows.Media.Effects;
 using DevExpress.Xpf.Controls;
 using ValnoRa.Base;
 using ValnoRa.Base.Commanding;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
-using ValnoRa.Base.WindowsApp.Extensibility;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.OrderCreation.MediaLoading;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.OrderCreation.MediaLoading;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views.ViewPagesControls
+namespace ValnoRa.DiLand.OrderCreation.Navigation.Views.ViewPagesControls
 {
 	/// <summary>
 	/// Interaction logic for BookViewPagesControl.xaml

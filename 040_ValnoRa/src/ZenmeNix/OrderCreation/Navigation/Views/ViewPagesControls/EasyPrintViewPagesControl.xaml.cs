@@ -7,20 +7,17 @@ using System.Windows.Media.Effects;
 using System.Windows.Threading;
 using ValnoRa.Base;
 using ValnoRa.Base.Commanding;
-using ValnoRa.Base.DigitalSignage.Exceptions;
-using ValnoRa.Base.DigitalSignage.Utils;
-using ValnoRa.Base.Lang;
+using static ValnoRa.Base.Lang;
 using ValnoRa.Base.Utils;
 using ValnoRa.Base.Workers;
 using ValnoRa.Base.WindowsApp;
 using ValnoRa.Base.WindowsApp.Navigation;
-using ValnoRa.ZenmeNix.Library.Domain;
-using ValnoRa.ZenmeNix.Library.Domain.Products;
-using ValnoRa.ZenmeNix.Library.Utils;
-using ValnoRa.ZenmeNix.OrderCreation.MediaLoading;
-using ValnoRa.Base.WindowsApp.TouchScreen;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Domain.Products;
+using ValnoRa.DiLand.Library.Utils;
+using ValnoRa.DiLand.OrderCreation.MediaLoading;
 
-namespace ValnoRa.ZenmeNix.OrderCreation.Navigation.Views.ViewPagesControls
+namespace ValnoRa.DiLand.OrderCreation.Navigation.Views.ViewPagesControls
 {
     public partial class EasyPrintViewPagesControl : IViewPagesControl
     {

@@ -1,0 +1,29 @@
+using DevExpress.Xpo;
+using ValnoRa.Base.IO;
+using ValnoRa.DiLand.Library.Domain;
+
+namespace ValnoRa.DiLand.Library.Jobs
+{
+    /// <summary>
+    /// Prepares the passport photos of an order to send by e-mail: the archive of its passport
+    /// photos goes into the order's PassportPhotosViaEmail folder.
+    /// </summary>
+    public class PrepareSendPassportPhotosViaEmailJob : ArchivePassportPhotosOnUsbJob
+    {
+        public PrepareSendPassportPhotosViaEmailJob(object orderKey)
+            : base(orderKey, GetDirectory(orderKey), null)
+        {
+        }
+
+        /// <summary>
+        /// The folder of the order whose files SendPassportPhotosViaEmailJob sends.
+        /// </summary>
+        public static DirectoryInfoEx GetDirectory(object orderKey)
+        {
+            using (var session = new Session())
+            {
+                return session.GetObjectByKey<Order>(orderKey).Directory.GetChildDirectory("PassportPhotosViaEmail");
+            }
+        }
+    }
+}

@@ -1,0 +1,56 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace ValnoRa.DiLand.OrderCreation.MediaLoading
+{
+    /// <summary>
+    /// The order's loader of photos, with two threads for thumbnails.
+    /// </summary>
+    public class PhotoLoader : MediaLoader
+    {
+        public PhotoLoader(bool autoRedEyes)
+            : base(2)
+        {
+            this.AutoRedEyes = autoRedEyes;
+        }
+
+        /// <summary>
+        /// True corrects red eyes of the photos when they are loaded.
+        /// </summary>
+        public bool AutoRedEyes { get; private set; }
+
+        /// <summary>
+        /// True leaves the photos not chosen for the order unloaded.
+        /// </summary>
+        public bool OnlySelectedPhotos { get; set; }
+
+        protected override void AddLoadActions(Action<Action<MediaItem>> add)
+        {
+            base.AddLoadActions(load => add(item =>
+                {
+                    var photo = item as PhotoItem;
+                    if (!this.OnlySelectedPhotos || photo == null || photo.Selected)
+                    {
+                        load(item);
+                    }
+                }));
+        }
+
+        /// <summary>
+        /// How many different photos (by file) are chosen: an index print shows each once.
+        /// </summary>
+        public int GetNoOfDistinctPhotosForIndexPrint()
+        {
+            return this.GetSelectedItems().Select(x => x.ComparisionId + "|" + x.GroupComparisionId).Distinct().Count();
+        }
+
+        /// <summary>
+        /// The photos chosen for the order, in the order they were read.
+        /// </summary>
+        public List<PhotoItem> GetSelectedItems()
+        {
+            return this.Items.OfType<PhotoItem>().Where(x => x.Selected).ToList();
+        }
+    }
+}

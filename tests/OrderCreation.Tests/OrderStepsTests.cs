@@ -1,0 +1,256 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using DevExpress.Xpo;
+using ValnoRa.Base.Jobs;
+using ValnoRa.Base;
+using ValnoRa.DiLand.Interfaces.Simulators;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.PdfDocument;
+using ValnoRa.DiLand.Library.Domain.Products;
+using ValnoRa.DiLand.OrderCreation.Navigation;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
+using ValnoRa.DiLand.WindowsApp;
+using Xunit;
+
+// Every test class of this assembly shares one DiLandApp.Core and its settings: they run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace OrderCreation.Tests
+{
+	/// <summary>
+	/// The order steps of issue 29 (view steps E to R) below their WPF screens: an order from its
+	/// photos to the summary, processing and receipt, the payment, the import of event photos and
+	/// the reopening of an interrupted order.
+	/// </summary>
+	public class OrderStepsTests
+	{
+		static OrderStepsTests()
+		{
+			WpfStandIn.Install();
+		}
+
+		/// <summary>
+		/// The core, with the application services the order steps call (server, order processor)
+		/// made as the start-up makes them, not started.
+		/// </summary>
+		private static DiLandAppCoreBase Core()
+		{
+			var core = TestKiosk.Core;
+			lock (typeof(OrderStepsTests))
+			{
+				if (core.Server == null)
+				{
+					typeof(DiLandAppCoreBase).GetMethod("CreateApplicationServices", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(core, null);
+					ServiceManager.AddService(new ValnoRa.Base.AtalasoftTools.AtalasoftDotImageImagingService());
+				}
+			}
+			return core;
+		}
+
+		private static void DrawPhoto(string file, int width, int height)
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			using (var bitmap = new Bitmap(width, height))
+			using (var graphics = Graphics.FromImage(bitmap))
+			{
+				graphics.Clear(Color.SteelBlue);
+				bitmap.Save(file, ImageFormat.Jpeg);
+			}
+		}
+
+		/// <summary>
+		/// An order of the view state for the end user: one print line of the photos drawn in its
+		/// folder, sent to a PDF output profile's channel, priced 2 a print.
+		/// </summary>
+		private static Order NewOrder(OrderViewState state, string endUser, params string[] photos)
+		{
+			var uow = state.UnitOfWork;
+			var channel = new PdfDocumentOutputProfileChannel(uow, 150.0, 100.0) { Name = "10x15", OutputProfile = new PdfDocumentOutputProfile(uow) { Name = "Pdf" } };
+			var product = new PrintProduct(uow) { Name = "10x15", DefaultOutputProfileChannel = channel };
+			var order = new Order(uow) { EndUserName = endUser, PriceList = Settings.GetSettings(uow).DefaultPriceList };
+			var line = new OrderLine(uow) { Order = order, Product = product, OutputProfileChannel = channel, Quantity = photos.Length };
+			foreach (var name in photos)
+			{
+				new OrderImageOrderLineImage(uow) { OrderLine = line, FileName = name, OriginalFileName = name, Position = line.Images.Count };
+				DrawPhoto(order.FullImagesDirectory.GetChildFile(name).FullName, 60, 40);
+			}
+			new OrderProductPrice(uow) { Order = order, Product = product, CurrentOrderLineGuid = line.CurrentOrderLineGuid, Quantity = photos.Length, UnitPrice = 2, Price = 2 * photos.Length };
+			uow.CommitChanges();
+			state.Order = order;
+			return order;
+		}
+
+		private static void Run(ExecuteJobViewStep step)
+		{
+			var execution = step.GetJobInternal().Execute();
+			Assert.Null(execution.ThrownException);
+		}
+
+		private static void Cancel(OrderViewState state)
+		{
+			var cancelling = new OrderCancellingViewStep();
+			TestKiosk.Navigate(state, cancelling);
+			Run(cancelling);
+		}
+
+		[Fact]
+		public void AnOrderOfItsPhotosIsSummarisedProcessedIntoAnEnvelopeAndItsReceiptPrinted()
+		{
+			var core = Core();
+			// The 80 mm receipt printer on this machine: a summary template printing the end user.
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var skin = core.FileSystemEntries.ReceiptsDirectory.GetChildDirectory("80EN");
+			skin.Require();
+			File.WriteAllText(skin.GetChildFile("OrderSummary.txt").FullName, "Receipt of {{EndUserName}}");
+			core.Settings.ReceiptPrinter = "80 Thermal Printer";
+			core.Settings.ReceiptNetworkPrinterHost = "127.0.0.1";
+			core.Settings.ReceiptNetworkPrinterPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+			core.Settings.PrintReceipt = true;
+			core.Settings.DisplayOrderSummary = true;
+			try
+			{
+				var state = new OrderViewState();
+				var order = NewOrder(state, "Rossi", "a.jpg", "b.jpg");
+				var summary = new OrderSummaryViewStep(true);
+				var processing = new OrderProcessingViewStep();
+				var processed = new OrderProcessedViewStep();
+				TestKiosk.Navigate(state, summary, processing, processed);
+
+				Assert.True(summary.DisplayGoingForward());
+				var receipt = listener.AcceptTcpClientAsync();
+				Run(processing);
+
+				Assert.Equal(OrderStatus.Completed, order.Status);
+				Assert.True(order.Number > 0);
+				var envelope = Assert.Single(order.Envelopes);
+				Assert.Equal(order.Lines.Single(), envelope.OrderLinesInThisEnvelope.Single());
+				Assert.Equal(new[] { envelope.Number }, state.ProcessedEnvelopeNumbers);
+				using (var reader = new StreamReader(receipt.Result.GetStream()))
+					Assert.Contains("Receipt of Rossi", reader.ReadToEnd());
+				Assert.Equal("S_Views_FinalMessage_Message", TestKiosk.Call(processed, "GetMessage"));
+
+				// Saving for later passes the summary over.
+				state.IsSavingForLater = true;
+				Assert.False(summary.DisplayGoingForward());
+			}
+			finally
+			{
+				listener.Stop();
+				core.Settings.PrintReceipt = false;
+			}
+		}
+
+		[Fact]
+		public void APaymentLeftUnpaidByTheStandInLeavesTheOrderWaitingAndAPaidOneIsProcessed()
+		{
+			var core = Core();
+			var payment = new SimulatorPaymentSystem();
+			core.PaymentSystem = payment;
+			var mode = core.Settings.OrderConfirmationMode;
+			core.Settings.OrderConfirmationMode = OrderConfirmationMode.SimulatePayment;
+			try
+			{
+				foreach (var pays in new[] { false, true })
+				{
+					var state = new OrderViewState();
+					var order = NewOrder(state, "Bianchi", "c.jpg");
+					var pay = new PaymentViewStep();
+					var processing = new OrderProcessingViewStep();
+					TestKiosk.Navigate(state, pay, processing);
+
+					Assert.True(pay.DisplayGoingForward());
+					pay.Initialize();
+					Assert.Equal(ValnoRa.DiLand.Interfaces.PaymentSystemStatus.Opened, payment.Status);
+					Assert.Equal(0m, payment.Paid);
+					if (pays)
+					{
+						// The test's own call: the customer pays the amount and the terminal confirms it.
+						payment.Paid = 2m;
+						state.PaidByCreditCard = true;
+					}
+					Run(processing);
+
+					Assert.Equal(pays ? 1 : 0, order.Envelopes.Count);
+					Assert.Equal(pays, state.ProcessOrderAtEnd);
+					payment.Reset();
+				}
+			}
+			finally
+			{
+				core.PaymentSystem = null;
+				core.Settings.OrderConfirmationMode = mode;
+			}
+		}
+
+		[Fact]
+		public void PhotosOfAFolderAreImportedIntoTheCurrentEvent()
+		{
+			Core();
+			var folder = Path.Combine(TestKiosk.Root, Guid.NewGuid().ToString("N"));
+			DrawPhoto(Path.Combine(folder, "start.jpg"), 60, 40);
+			DrawPhoto(Path.Combine(folder, "finish.jpg"), 40, 60);
+			var state = new OrderViewState();
+			var race = new Event(state.UnitOfWork) { Name = "Race" };
+			Settings.GetSettings(state.UnitOfWork).CurrentEvent = race;
+			state.ImportEventPhotosParams.SourceDirectory = folder;
+			state.ImportEventPhotosParams.Name = "Arrival";
+			var importing = new ImportingPhotosViewStep();
+			TestKiosk.Navigate(state, importing);
+
+			Run(importing);
+
+			using (var uow = new UnitOfWork())
+			{
+				var photos = new XPCollection<EventPhoto>(uow).Where(x => x.Event.Oid == race.Oid).ToList();
+				Assert.Equal(new[] { "finish.jpg", "start.jpg" }, photos.Select(x => x.OriginalFileName).OrderBy(x => x));
+				Assert.All(photos, x => Assert.Equal("Arrival", x.PhotoAcquisition.Name));
+			}
+			Assert.Equal(2, state.LastCreatedPhotoAcquisitionPhotos.Count);
+		}
+
+		[Fact]
+		public void AnInterruptedOrderIsReopenedAsItIsAndAProcessedOneAsACopy()
+		{
+			Core();
+			var saved = new OrderViewState();
+			int interrupted = NewOrder(saved, "Verdi", "d.jpg").Oid;
+			var processedOrder = NewOrder(saved, "Neri", "e.jpg");
+			processedOrder.Process();
+			saved.UnitOfWork.CommitChanges();
+
+			var state = new OrderViewState();
+			var open = new InitializeOpenOrderSessionViewStep(interrupted);
+			TestKiosk.Navigate(state, open);
+			Run(open);
+			Assert.Equal(interrupted, state.Order.Oid);
+			Assert.False(state.DeleteOrderFolderOnCancelOrder);
+			// Cancelled, the reopened order and its photos stay; a new order is trashed with them.
+			Cancel(state);
+			Assert.NotEqual(OrderStatus.Trashed, state.Order.Status);
+			Assert.True(state.Order.FullImagesDirectory.GetChildFile("d.jpg").Exists);
+			var fresh = new OrderViewState();
+			var dropped = NewOrder(fresh, "Gialli", "f.jpg");
+			Cancel(fresh);
+			Assert.Equal(OrderStatus.Trashed, dropped.Status);
+			Assert.False(dropped.Directory.Exists);
+
+			var again = new OrderViewState();
+			open = new InitializeOpenOrderSessionViewStep(processedOrder.Oid);
+			TestKiosk.Navigate(again, open);
+			Run(open);
+			var copy = again.Order;
+			Assert.NotEqual(processedOrder.Oid, copy.Oid);
+			Assert.Equal(OrderStatus.Created, copy.Status);
+			Assert.Equal("e.jpg", ((OrderImageOrderLineImage)copy.Lines.Single().Images.Single()).FileName);
+			Assert.True(copy.FullImagesDirectory.GetChildFile("e.jpg").Exists);
+			Assert.NotEqual(processedOrder.Directory.FullName, copy.Directory.FullName);
+		}
+	}
+}

@@ -1,0 +1,202 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using ValnoRa.Base;
+using ValnoRa.Base.Utils;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono;
+using ValnoRa.DiLand.Library.Domain.Products;
+using ValnoRa.DiLand.OrderCreation.MediaLoading;
+using ValnoRa.DiLand.OrderCreation.Navigation;
+using ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
+using ValnoRa.DiLand.OrderCreation.Navigation.Views;
+using ValnoRa.DiLand.WindowsApp;
+using ValnoRa.DiLand.WindowsApp.Licensing;
+using Xunit;
+
+namespace OrderCreation.Tests
+{
+	/// <summary>
+	/// The folder photo source, product selection, activation verification, the updates-expiry
+	/// warning and the marketing details kept from orders (issue 30).
+	/// </summary>
+	public class PhotoSourcesAndProductStepsTests
+	{
+		static PhotoSourcesAndProductStepsTests()
+		{
+			WpfStandIn.Install();
+		}
+
+		[Fact]
+		public void TheFolderPhotoSourceLoadsThePhotosOfTheTreeAndTheyAreAllSelected()
+		{
+			TestKiosk.Core.ToString();
+			var root = Directory.CreateDirectory(Path.Combine(TestKiosk.Root, "Photos" + Guid.NewGuid().ToString("N")));
+			Draw(Path.Combine(root.FullName, "a.jpg"));
+			Draw(Path.Combine(root.CreateSubdirectory("Sub").FullName, "b.jpg"));
+			File.WriteAllText(Path.Combine(root.FullName, "notes.txt"), "not a photo");
+
+			var source = new DirectoryPhotoSource(root.FullName);
+			Assert.True(source.IsValid());
+			var steps = source.GetViewSteps().ToList();
+			var state = new OrderViewState();
+			var begin = new BeginPhotoSourceSessionViewStep();
+			var selectAll = new SelectAllPhotosViewStep();
+			TestKiosk.Navigate(state, steps.Concat(new OrderViewStep[] { begin, selectAll }).ToArray());
+			try
+			{
+				((ExecuteJobViewStep)steps[0]).GetJobInternal().Execute();
+				Assert.False(steps[1].DisplayGoingForward());
+				Assert.False(steps[2].DisplayGoingForward());
+				Assert.Null(((ExecuteJobViewStep)steps[3]).GetJobInternal().Execute().ThrownException);
+				Assert.Null(begin.GetJobInternal().Execute().ThrownException);
+				Assert.Null(selectAll.GetJobInternal().Execute().ThrownException);
+
+				Assert.Equal(new[] { "a.jpg", "b.jpg" }, state.SelectedPhotos.Select(x => Path.GetFileName(x.FullFile.FullName)).OrderBy(x => x));
+			}
+			finally
+			{
+				state.ResetPhotoSource();
+			}
+
+			// A folder that is gone: the source is invalid and the not-found step is shown.
+			var missing = new DirectoryPhotoSource(Path.Combine(root.FullName, "Gone"));
+			Assert.False(missing.IsValid());
+			var missingSteps = missing.GetViewSteps().ToList();
+			TestKiosk.Navigate(new OrderViewState(), missingSteps.ToArray());
+			((ExecuteJobViewStep)missingSteps[0]).GetJobInternal().Execute();
+			Assert.True(missingSteps[1].DisplayGoingForward());
+		}
+
+		[Fact]
+		public void ProductSelectionHidesCreativeProductsWithoutTheirLicenceAndShowsThemInTheCreativeDemo()
+		{
+			var core = TestKiosk.Core;
+			var licensedFeatures = core.LicensedFeatures;
+			try
+			{
+				var state = new OrderViewState();
+				var settings = Settings.GetSettings(state.UnitOfWork);
+				state.Order = new Order(state.UnitOfWork) { PriceList = settings.DefaultPriceList, PhotoSource = ValnoRa.DiLand.Library.Domain.PhotoSource.EndUserPhotos };
+				var ixvono = new IxvonoOutputProfile(state.UnitOfWork) { Name = "Ixvono" };
+				ixvono.GenerateChannels(null);
+				var channel = ixvono.GetChannelByName("10x15");
+				var print = new PrintProduct(state.UnitOfWork) { Name = "Print", DefaultOutputProfileChannel = channel, Visible = true };
+				var card = new SingleSidePhotoCardProduct(state.UnitOfWork) { Name = "Card", DefaultOutputProfileChannel = channel, Visible = true };
+				var book = new QuickBookProduct(state.UnitOfWork) { Name = "Book", DefaultOutputProfileChannel = channel, Visible = true };
+
+				var noLicence = core.CreateLicenseManager();
+				Assert.False(noLicence.VerifyActivation());
+				core.LicensedFeatures = new AppLicensedFeatures(noLicence);
+				Assert.True(SelectProductViewStep.IsProductVisible(print, state));
+				Assert.False(SelectProductViewStep.IsProductVisible(card, state));
+				Assert.False(SelectProductViewStep.IsProductVisible(book, state));
+
+				// The product's own demo mode, as the activation step adds it when the customer chooses it.
+				var demo = core.CreateLicenseManager();
+				demo.LicenseProviders.Add(new DiLandDemoLicenseProvider(true, DemoType.Creative));
+				Assert.True(demo.VerifyActivation());
+				core.LicensedFeatures = new AppLicensedFeatures(demo);
+				Assert.True(SelectProductViewStep.IsProductVisible(card, state));
+				Assert.True(SelectProductViewStep.IsProductVisible(book, state));
+			}
+			finally
+			{
+				core.LicensedFeatures = licensedFeatures;
+			}
+		}
+
+		[Fact]
+		public void TheActivationVerificationRefusesWithoutALicence()
+		{
+			var core = TestKiosk.Core;
+			core.LicenseSettings.ActivationCode = null;
+			var licensedFeatures = core.LicensedFeatures;
+			var state = new OrderViewState { EnterInDemoMode = false };
+			var step = new VerifyAndInitializeApplicationActivationViewStep();
+			TestKiosk.Navigate(state, step);
+
+			Assert.True(step.DisplayGoingForward());
+			step.GetJobInternal().Execute();
+
+			Assert.False(state.IsSoftwareActivated);
+			Assert.Same(licensedFeatures, core.LicensedFeatures);
+			// The print order web service still gets its settings file.
+			var file = File.ReadAllText(core.FileSystemEntries.PrintOrderWebServiceFile.FullName);
+			Assert.Contains("MaxNumberOfConcurrentWebClients", file.DecompressString());
+		}
+
+		[Fact]
+		public void TheUpdatesExpiryWarningShowsForAPastDateUntilPostponed()
+		{
+			var core = TestKiosk.Core;
+			var step = new UpdatesExpirationDateWarningViewStep(TimeSpan.Zero);
+			TestKiosk.Navigate(new OrderViewState(), step);
+			core.SystemSettings.DisplayUpdatesExpirationDateWarning = true;
+			core.LocalSettings.DoNotDisplayUpdatesExpirationDateWarning = false;
+			core.LocalSettings.DisplayUpdatesExpirationDateWarningNextDate = DateTime.MinValue;
+			try
+			{
+				core.Features.Initialize(DateTime.Today.AddDays(-3), new string[0]);
+				Assert.True(step.DisplayGoingForward());
+				Assert.Equal(Lang.LocManager.GetString("S_Views_UpdatesExpirationDateWarning_LicenseExpiredWarning", DateTime.Today.AddDays(-3).ToShortDateString()), TestKiosk.Call(step, "GetMessage"));
+
+				// "Continue" postpones the warning to tomorrow.
+				var operations = ((IEnumerable<NextOperationItem>)TestKiosk.Call(step, "GetNextOperationItems")).ToList();
+				operations.Last().Action();
+				Assert.Equal(DateTime.Today.AddDays(1), core.LocalSettings.DisplayUpdatesExpirationDateWarningNextDate);
+				Assert.False(step.DisplayGoingForward());
+
+				core.LocalSettings.DisplayUpdatesExpirationDateWarningNextDate = DateTime.MinValue;
+				core.Features.Initialize(DateTime.Today.AddDays(60), new string[0]);
+				Assert.False(step.DisplayGoingForward());
+			}
+			finally
+			{
+				core.Features.Initialize(DateTime.MinValue, new string[0]);
+				core.SystemSettings.DisplayUpdatesExpirationDateWarning = false;
+				core.LocalSettings.DisplayUpdatesExpirationDateWarningNextDate = DateTime.MinValue;
+				core.LocalSettings.Save();
+			}
+		}
+
+		[Fact]
+		public void TheMarketingAddressesOfTheOrdersAreKeptOnceAndOnlyWithConsent()
+		{
+			TestKiosk.Core.ToString();
+			string email = Guid.NewGuid().ToString("N") + "@example.com", other = Guid.NewGuid().ToString("N") + "@example.com";
+			foreach (var (address, consent) in new[] { (email, true), (email, true), (other, false) })
+			{
+				var state = new OrderViewState();
+				state.Order = new Order(state.UnitOfWork) { EndUserEmail = address, AgreeToReceiveEmailMarketing = consent };
+				state.UnitOfWork.CommitChanges();
+				var step = new SaveMarketingEndUserDetailsViewStep();
+				TestKiosk.Navigate(state, step);
+				Assert.True(step.DisplayGoingForward());
+				step.GetJobInternal().Execute();
+			}
+
+			using (var session = new DevExpress.Xpo.Session())
+			{
+				var kept = new DevExpress.Xpo.XPCollection<MarketingEndUserDetails>(session).Select(x => x.Email).ToList();
+				Assert.Equal(1, kept.Count(x => x == email));
+				Assert.DoesNotContain(other, kept);
+			}
+		}
+
+		private static void Draw(string path)
+		{
+			using (var bitmap = new Bitmap(640, 480))
+			using (var graphics = Graphics.FromImage(bitmap))
+			{
+				graphics.Clear(Color.SteelBlue);
+				graphics.FillEllipse(Brushes.Orange, 10, 10, 300, 200);
+				bitmap.Save(path, ImageFormat.Jpeg);
+			}
+		}
+	}
+}
