@@ -71,7 +71,7 @@ namespace KioskPrograms.Tests
 			Environment.SetEnvironmentVariable("XDG_DATA_HOME", Root);
 			Set(typeof(DiLandAppCoreBase), core, "StartupSettings", new AppStartupSettings(Path.Combine(Folder, "StartupSettings.txt")));
 			Set(typeof(DiLandAppCoreBase), core, "SystemSettings", new AppSystemSettings(ReadWpfResource("applicationconfigurations/" + core.StartupSettings.ApplicationId.ToLowerInvariant() + ".xml")));
-			DiLandApp.Core = kiosk = core;
+			DiLandApp.Core = core;
 			string fileSystem = new StreamReader(ReadWpfResource("filesystem.xml")).ReadToEnd().Replace("Type=\"Program\" Path=\"\"", "Type=\"Program\" Path=\"" + Folder + "\"");
 			Set(typeof(AppCoreBase), core, "FileSystem", FileSystem.Load(new MemoryStream(Encoding.UTF8.GetBytes(fileSystem))));
 			Set(typeof(AppCoreBase), core, "DefaultJobProcessor", new JobProcessor());
@@ -85,7 +85,7 @@ namespace KioskPrograms.Tests
 			Set(typeof(DiLandAppCoreBase), core, "LicenseSettings", new AppLicenseSettings(core.FileSystemEntries.LicenseFile.FullName));
 			typeof(DiLandAppCoreBase).GetMethod("CreateDataLayer", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(core, null);
 			typeof(DiLandAppCoreBase).GetMethod("CreateApplicationServices", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(core, null);
-			return core;
+			return kiosk = core;
 		}
 
 		/// <summary>The names of the steps a task adds, then the name of the task that follows it.</summary>
