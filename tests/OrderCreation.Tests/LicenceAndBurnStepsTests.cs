@@ -17,6 +17,7 @@ using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using ValnoRa.DiLand.WindowsApp;
+using ValnoRa.DiLand.WindowsApp.Licensing;
 using Xunit;
 
 namespace OrderCreation.Tests
@@ -114,6 +115,11 @@ namespace OrderCreation.Tests
 						SetProperty(core, "Features", new AppFeatures(core.SystemSettings.GetProps()));
 						SetProperty(core, "LocalSettings", new AppLocalSettings(core.FileSystemEntries.LocalSettingsFile.FullName));
 						SetProperty(core, "LicenseSettings", new AppLicenseSettings(core.FileSystemEntries.LicenseFile.FullName));
+						// The repository's remoting port: a free one, so that runs side by side do not clash.
+						var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+						free.Start();
+						new ConnectionSettings(core.FileSystemEntries.DefaultRepositoriesDirectory.GetChildDirectory("Default").GetChildFile("ConnectionSettings.xml").FullName) { Port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port }.Save();
+						free.Stop();
 						typeof(DiLandAppCoreBase).GetMethod("CreateDataLayer", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(core, null);
 						typeof(DiLandAppCoreBase).GetMethod("CreateApplicationServices", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(core, null);
 					}
@@ -256,9 +262,16 @@ namespace OrderCreation.Tests
 				var choose = new ChooseDemoOrApplicationActivationModeViewStep();
 				var connectKey = new ConnectHardwareKeyViewStep(true);
 				var invalid = new DisplayInvalidActivationMessageViewStep();
-				TestKiosk.Navigate(state, choose, connectKey, invalid);
+				var verify = new VerifyAndInitializeApplicationActivationViewStep();
+				TestKiosk.Navigate(state, verify, choose, connectKey, invalid);
 
-				state.IsSoftwareActivated = core.CreateLicenseManager().VerifyActivation();
+				// The licence files' providers refuse the code for a computer code made as the kiosk
+				// makes it; the activation check (here failing on the machine id: Mono has no WMI)
+				// leaves the kiosk not activated.
+				var computerCode = DiLandActivationHelper.GetComputerCodeGenerators().First().GenerateComputerCode("machine");
+				Assert.Equal(24, computerCode.Length);
+				Assert.DoesNotContain(DiLandActivationHelper.GetLicenseProviders(), x => x.HasValidLicense(core.SystemSettings.LicenseApplicationId, computerCode));
+				verify.GetJobInternal().Execute();
 				Assert.False(state.IsSoftwareActivated);
 				Assert.False(choose.DisplayGoingForward());
 				Assert.True(connectKey.DisplayGoingForward());

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using DevExpress.Xpo;
 using ValnoRa.Base.Jobs;
 using ValnoRa.Base;
@@ -35,22 +34,11 @@ namespace OrderCreation.Tests
 			WpfStandIn.Install();
 		}
 
-		/// <summary>
-		/// The core, with the application services the order steps call (server, order processor)
-		/// made as the start-up makes them, not started.
-		/// </summary>
+		/// <summary>The core; photos are read through the Atalasoft imaging service, as the start-up registers it.</summary>
 		private static DiLandAppCoreBase Core()
 		{
-			var core = TestKiosk.Core;
-			lock (typeof(OrderStepsTests))
-			{
-				if (core.Server == null)
-				{
-					typeof(DiLandAppCoreBase).GetMethod("CreateApplicationServices", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(core, null);
-					ServiceManager.AddService(new ValnoRa.Base.AtalasoftTools.AtalasoftDotImageImagingService());
-				}
-			}
-			return core;
+			ServiceManager.AddService(new ValnoRa.Base.AtalasoftTools.AtalasoftDotImageImagingService());
+			return TestKiosk.Core;
 		}
 
 		private static void DrawPhoto(string file, int width, int height)
@@ -64,6 +52,13 @@ namespace OrderCreation.Tests
 			}
 		}
 
+		/// <summary>A 10x15 print, sent to a PDF output profile's channel.</summary>
+		private static PrintProduct Print(UnitOfWork uow)
+		{
+			var channel = new PdfDocumentOutputProfileChannel(uow, 150.0, 100.0) { Name = "10x15", OutputProfile = new PdfDocumentOutputProfile(uow) { Name = "Pdf" } };
+			return new PrintProduct(uow) { Name = "10x15", DefaultOutputProfileChannel = channel };
+		}
+
 		/// <summary>
 		/// An order of the view state for the end user: one print line of the photos drawn in its
 		/// folder, sent to a PDF output profile's channel, priced 2 a print.
@@ -71,8 +66,8 @@ namespace OrderCreation.Tests
 		private static Order NewOrder(OrderViewState state, string endUser, params string[] photos)
 		{
 			var uow = state.UnitOfWork;
-			var channel = new PdfDocumentOutputProfileChannel(uow, 150.0, 100.0) { Name = "10x15", OutputProfile = new PdfDocumentOutputProfile(uow) { Name = "Pdf" } };
-			var product = new PrintProduct(uow) { Name = "10x15", DefaultOutputProfileChannel = channel };
+			var product = Print(uow);
+			var channel = product.DefaultOutputProfileChannel;
 			var order = new Order(uow) { EndUserName = endUser, PriceList = Settings.GetSettings(uow).DefaultPriceList };
 			var line = new OrderLine(uow) { Order = order, Product = product, OutputProfileChannel = channel, Quantity = photos.Length };
 			foreach (var name in photos)
@@ -132,9 +127,10 @@ namespace OrderCreation.Tests
 				var envelope = Assert.Single(order.Envelopes);
 				Assert.Equal(order.Lines.Single(), envelope.OrderLinesInThisEnvelope.Single());
 				Assert.Equal(new[] { envelope.Number }, state.ProcessedEnvelopeNumbers);
+				Assert.True(receipt.Wait(10000));
 				using (var reader = new StreamReader(receipt.Result.GetStream()))
 					Assert.Contains("Receipt of Rossi", reader.ReadToEnd());
-				Assert.Equal("S_Views_FinalMessage_Message", TestKiosk.Call(processed, "GetMessage"));
+				Assert.Equal("S_Views_OrderProcessed_Message", TestKiosk.Call(processed, "GetMessage"));
 
 				// Saving for later passes the summary over.
 				state.IsSavingForLater = true;
@@ -197,20 +193,25 @@ namespace OrderCreation.Tests
 			DrawPhoto(Path.Combine(folder, "start.jpg"), 60, 40);
 			DrawPhoto(Path.Combine(folder, "finish.jpg"), 40, 60);
 			var state = new OrderViewState();
-			var race = new Event(state.UnitOfWork) { Name = "Race" };
+			var product = Print(state.UnitOfWork);
+			var race = new Event(state.UnitOfWork) { Name = "Race", DefaultProductForHorizontalPhotos = product, DefaultProductForVerticalPhotos = product };
 			Settings.GetSettings(state.UnitOfWork).CurrentEvent = race;
 			state.ImportEventPhotosParams.SourceDirectory = folder;
 			state.ImportEventPhotosParams.Name = "Arrival";
+			var products = new SelectEventPhotoProductsAndFramesViewStep();
 			var importing = new ImportingPhotosViewStep();
-			TestKiosk.Navigate(state, importing);
+			TestKiosk.Navigate(state, products, importing);
 
+			// The event names its products: their choice is passed over and they go to the import.
+			Assert.False(products.DisplayGoingForward());
+			products.PassThrough();
 			Run(importing);
 
 			using (var uow = new UnitOfWork())
 			{
 				var photos = new XPCollection<EventPhoto>(uow).Where(x => x.Event.Oid == race.Oid).ToList();
 				Assert.Equal(new[] { "finish.jpg", "start.jpg" }, photos.Select(x => x.OriginalFileName).OrderBy(x => x));
-				Assert.All(photos, x => Assert.Equal("Arrival", x.PhotoAcquisition.Name));
+				Assert.All(photos, x => Assert.Equal(new object[] { "Arrival", product.Oid }, new object[] { x.PhotoAcquisition.Name, x.Product.Oid }));
 			}
 			Assert.Equal(2, state.LastCreatedPhotoAcquisitionPhotos.Count);
 		}

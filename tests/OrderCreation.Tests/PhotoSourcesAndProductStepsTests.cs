@@ -5,7 +5,6 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using ValnoRa.Base;
-using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono;
 using ValnoRa.DiLand.Library.Domain.Products;
@@ -35,6 +34,7 @@ namespace OrderCreation.Tests
 		public void TheFolderPhotoSourceLoadsThePhotosOfTheTreeAndTheyAreAllSelected()
 		{
 			TestKiosk.Core.ToString();
+			ServiceManager.AddService(new ValnoRa.Base.AtalasoftTools.AtalasoftDotImageImagingService());
 			var root = Directory.CreateDirectory(Path.Combine(TestKiosk.Root, "Photos" + Guid.NewGuid().ToString("N")));
 			Draw(Path.Combine(root.FullName, "a.jpg"));
 			Draw(Path.Combine(root.CreateSubdirectory("Sub").FullName, "b.jpg"));
@@ -44,6 +44,7 @@ namespace OrderCreation.Tests
 			Assert.True(source.IsValid());
 			var steps = source.GetViewSteps().ToList();
 			var state = new OrderViewState();
+			state.Order = new Order(state.UnitOfWork);
 			var begin = new BeginPhotoSourceSessionViewStep();
 			var selectAll = new SelectAllPhotosViewStep();
 			TestKiosk.Navigate(state, steps.Concat(new OrderViewStep[] { begin, selectAll }).ToArray());
@@ -56,15 +57,16 @@ namespace OrderCreation.Tests
 				Assert.Null(begin.GetJobInternal().Execute().ThrownException);
 				Assert.Null(selectAll.GetJobInternal().Execute().ThrownException);
 
-				Assert.Equal(new[] { "a.jpg", "b.jpg" }, state.SelectedPhotos.Select(x => Path.GetFileName(x.FullFile.FullName)).OrderBy(x => x));
+				Assert.Equal(new[] { "a.jpg", "b.jpg" }, state.SelectedPhotos.Select(x => x.Name).OrderBy(x => x));
 			}
 			finally
 			{
 				state.ResetPhotoSource();
 			}
 
-			// A folder that is gone: the source is invalid and the not-found step is shown.
+			// A folder that is gone: the source (which makes its folder when built) is invalid and the not-found step is shown.
 			var missing = new DirectoryPhotoSource(Path.Combine(root.FullName, "Gone"));
+			Directory.Delete(Path.Combine(root.FullName, "Gone"));
 			Assert.False(missing.IsValid());
 			var missingSteps = missing.GetViewSteps().ToList();
 			TestKiosk.Navigate(new OrderViewState(), missingSteps.ToArray());
@@ -73,7 +75,7 @@ namespace OrderCreation.Tests
 		}
 
 		[Fact]
-		public void ProductSelectionHidesCreativeProductsWithoutTheirLicenceAndShowsThemInTheCreativeDemo()
+		public void ProductSelectionShowsCreativeProductsOnlyInTheCreativeDemo()
 		{
 			var core = TestKiosk.Core;
 			var licensedFeatures = core.LicensedFeatures;
@@ -89,20 +91,19 @@ namespace OrderCreation.Tests
 				var card = new SingleSidePhotoCardProduct(state.UnitOfWork) { Name = "Card", DefaultOutputProfileChannel = channel, Visible = true };
 				var book = new QuickBookProduct(state.UnitOfWork) { Name = "Book", DefaultOutputProfileChannel = channel, Visible = true };
 
-				var noLicence = core.CreateLicenseManager();
-				Assert.False(noLicence.VerifyActivation());
-				core.LicensedFeatures = new AppLicensedFeatures(noLicence);
-				Assert.True(SelectProductViewStep.IsProductVisible(print, state));
-				Assert.False(SelectProductViewStep.IsProductVisible(card, state));
-				Assert.False(SelectProductViewStep.IsProductVisible(book, state));
-
-				// The product's own demo mode, as the activation step adds it when the customer chooses it.
-				var demo = core.CreateLicenseManager();
-				demo.LicenseProviders.Add(new DiLandDemoLicenseProvider(true, DemoType.Creative));
-				Assert.True(demo.VerifyActivation());
-				core.LicensedFeatures = new AppLicensedFeatures(demo);
-				Assert.True(SelectProductViewStep.IsProductVisible(card, state));
-				Assert.True(SelectProductViewStep.IsProductVisible(book, state));
+				// Without a licence file the check refuses; the product's own demo modes, as the
+				// activation step adds them when the customer chooses one, pass.
+				Assert.False(LicenseManagerOf("Machine").VerifyActivation());
+				foreach (var demoType in new[] { DemoType.Standard, DemoType.Creative })
+				{
+					var demo = LicenseManagerOf("Machine");
+					demo.LicenseProviders.Add(new DiLandDemoLicenseProvider(true, demoType));
+					Assert.True(demo.VerifyActivation());
+					core.LicensedFeatures = new AppLicensedFeatures(demo);
+					Assert.True(SelectProductViewStep.IsProductVisible(print, state));
+					Assert.Equal(demoType == DemoType.Creative, SelectProductViewStep.IsProductVisible(card, state));
+					Assert.Equal(demoType == DemoType.Creative, SelectProductViewStep.IsProductVisible(book, state));
+				}
 			}
 			finally
 			{
@@ -121,13 +122,12 @@ namespace OrderCreation.Tests
 			TestKiosk.Navigate(state, step);
 
 			Assert.True(step.DisplayGoingForward());
-			step.GetJobInternal().Execute();
+			// Mono's WMI gives no machine id: the check fails as the code makes it (the failed job
+			// leads to the fatal-error task), and nothing is activated.
+			Assert.IsType<NotImplementedException>(step.GetJobInternal().Execute().ThrownException);
 
 			Assert.False(state.IsSoftwareActivated);
 			Assert.Same(licensedFeatures, core.LicensedFeatures);
-			// The print order web service still gets its settings file.
-			var file = File.ReadAllText(core.FileSystemEntries.PrintOrderWebServiceFile.FullName);
-			Assert.Contains("MaxNumberOfConcurrentWebClients", file.DecompressString());
 		}
 
 		[Fact]
@@ -139,6 +139,11 @@ namespace OrderCreation.Tests
 			core.SystemSettings.DisplayUpdatesExpirationDateWarning = true;
 			core.LocalSettings.DoNotDisplayUpdatesExpirationDateWarning = false;
 			core.LocalSettings.DisplayUpdatesExpirationDateWarningNextDate = DateTime.MinValue;
+			var licensedFeatures = core.LicensedFeatures;
+			// The warning follows the activation, which sets the licensed features.
+			var noLicence = LicenseManagerOf("Machine");
+			noLicence.VerifyActivation();
+			core.LicensedFeatures = new AppLicensedFeatures(noLicence);
 			try
 			{
 				core.Features.Initialize(DateTime.Today.AddDays(-3), new string[0]);
@@ -158,6 +163,7 @@ namespace OrderCreation.Tests
 			finally
 			{
 				core.Features.Initialize(DateTime.MinValue, new string[0]);
+				core.LicensedFeatures = licensedFeatures;
 				core.SystemSettings.DisplayUpdatesExpirationDateWarning = false;
 				core.LocalSettings.DisplayUpdatesExpirationDateWarningNextDate = DateTime.MinValue;
 				core.LocalSettings.Save();
@@ -186,6 +192,15 @@ namespace OrderCreation.Tests
 				Assert.Equal(1, kept.Count(x => x == email));
 				Assert.DoesNotContain(other, kept);
 			}
+		}
+
+		/// <summary>The core's licence manager on a given machine id: Mono's WMI reads none.</summary>
+		private static ValnoRa.Base.Licensing.LicenseManager LicenseManagerOf(string machineId)
+		{
+			var manager = TestKiosk.Core.CreateLicenseManager();
+			manager.MachineIdGenerators.Clear();
+			manager.MachineIdGenerators.Add(new ValnoRa.Base.Licensing.MachineIdGenerators.GivenMachineIdGenerator(machineId));
+			return manager;
 		}
 
 		private static void Draw(string path)

@@ -15,35 +15,15 @@ namespace OrderCreation.Tests
 {
 	/// <summary>
 	/// The start-up steps that need no window, the serial-number step and the photo-cache
-	/// preparation (issue 25, the pieces under src/ZenmeNix).
+	/// preparation (issue 25, the pieces under src/ZenmeNix). StartingApplicationViewStep needs
+	/// the WPF application: its job first changes the language through Application.Current's
+	/// dispatcher (ViewUtils.ChangeLanguage), which Mono lacks.
 	/// </summary>
 	public class StartupAndCacheStepsTests
 	{
 		static StartupAndCacheStepsTests()
 		{
 			WpfStandIn.Install();
-		}
-
-		[Fact]
-		public void StartingApplicationTakesTheFirstRunLanguageAndFlagsThePrintersAlert()
-		{
-			var core = TestKiosk.Core;
-			core.LocalSettings.IsFirstExecution = true;
-			var state = new OrderViewState();
-			var step = new StartingApplicationViewStep();
-			TestKiosk.Navigate(state, step);
-
-			step.GetJobInternal().Execute();
-
-			Assert.True(state.ShowBramerenLabFirstExecutionPrintersConnectedAlert);
-			Assert.Equal(state.LocManager.GetString("S_Texts_Wait"), core.ClosingWindowMessage);
-
-			core.LocalSettings.IsFirstExecution = false;
-			var later = new OrderViewState();
-			var again = new StartingApplicationViewStep();
-			TestKiosk.Navigate(later, again);
-			again.GetJobInternal().Execute();
-			Assert.False(later.ShowBramerenLabFirstExecutionPrintersConnectedAlert);
 		}
 
 		[Fact]

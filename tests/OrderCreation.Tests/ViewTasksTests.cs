@@ -5,6 +5,7 @@ using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.OrderCreation.Navigation;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
+using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using Xunit;
 
 namespace OrderCreation.Tests
@@ -56,22 +57,21 @@ namespace OrderCreation.Tests
 			}, steps.Select(x => x.GetType().Name));
 
 			// Passed over while the state says activated; run on an installation with no licence, the
-			// check leaves the kiosk not activated and shows itself. Where the machine id cannot be
-			// read (WMI, as under Mono) the WMI step shows with quitting as its only way out, and
-			// the check's job fails (ExecuteJobView then starts the fatal error task).
+			// check leaves the kiosk not activated and shows itself. Here (Mono has no WMI) the
+			// machine id cannot be read: the WMI step before it shows, with quitting as its only way
+			// out, and the check's job fails (ExecuteJobView then starts the fatal error task).
 			var wmi = steps.Single(x => x is VerifyIfFixWmiIssueShouldBeExecutedViewStep);
 			var verify = steps.Last();
 			state.IsSoftwareActivated = true;
 			TestKiosk.Navigate(state, wmi, verify);
 			Assert.False(verify.DisplayGoingForward());
 			state.IsSoftwareActivated = false;
-			var run = ((ExecuteJobViewStep)verify).GetJobInternal().Execute();
+			Assert.False(((ExecuteJobViewStep)verify).GetJobInternal().Execute().Succedeed);
 			Assert.False(state.IsSoftwareActivated);
 			Assert.True(verify.DisplayGoingForward());
 			wmi.PassThrough();
-			Assert.Equal(run.ThrownException != null, wmi.DisplayGoingForward());
-			if (run.ThrownException != null)
-				Assert.Equal(new[] { "S_Buttons_QuitApplication" }, ((IEnumerable<NextOperationItem>)TestKiosk.Call(wmi, "GetNextOperationItems")).Select(x => x.Name));
+			Assert.True(wmi.DisplayGoingForward());
+			Assert.Equal(new[] { "S_Buttons_QuitApplication" }, ((IEnumerable<NextOperationItem>)TestKiosk.Call(wmi, "GetNextOperationItems")).Select(x => x.Name));
 		}
 
 		[Fact]

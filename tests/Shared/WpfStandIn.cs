@@ -149,8 +149,8 @@ internal static class WpfStandIn
 	/// <summary>
 	/// An interface, a delegate, a struct, an enum (a value type nothing calls a member of), or a
 	/// class with a public constructor: an attribute, by its name a TypeConverter, EventArgs or
-	/// PropertyMetadata, else a DependencyObject (Mono's WindowsBase has these two), so that calls
-	/// to real base members find one.
+	/// PropertyMetadata, a media type a Freezable, else a DependencyObject (Mono's WindowsBase has
+	/// these), so that calls to real base members find one.
 	/// </summary>
 	private static void Define(StandIn standIn)
 	{
@@ -158,13 +158,23 @@ internal static class WpfStandIn
 			: standIn.Value || standIn.Delegate ? TypeAttributes.Sealed : 0);
 		var parent = standIn.Interface ? null : standIn.Value ? (standIn.Members ? typeof(ValueType) : typeof(Enum))
 			: standIn.Delegate ? typeof(MulticastDelegate) : standIn.Attribute ? typeof(Attribute) : standIn.Name.EndsWith("Converter") ? typeof(TypeConverter)
-			: standIn.Name.EndsWith("EventArgs") ? typeof(EventArgs) : Type.GetType("System.Windows." + (standIn.Name.EndsWith("PropertyMetadata") ? "PropertyMetadata" : "DependencyObject")
+			: standIn.Name.EndsWith("EventArgs") ? typeof(EventArgs) : Type.GetType("System.Windows." + (standIn.Name.EndsWith("PropertyMetadata") ? "PropertyMetadata"
+			: standIn.Name.StartsWith("System.Windows.Media.") ? "Freezable" : "DependencyObject")
 			+ ", WindowsBase, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", false) ?? typeof(object);
 		standIn.Builder = Module(standIn.Assembly).DefineType(standIn.Name, attributes, parent);
 		if (parent == typeof(Enum))
 			standIn.Builder.DefineField("value__", typeof(int), FieldAttributes.Private | FieldAttributes.SpecialName | FieldAttributes.RTSpecialName);
 		else if (!standIn.Interface && !standIn.Value && !standIn.Delegate)
 			Constructor(standIn, Type.EmptyTypes);
+		if (parent?.Name == "Freezable")
+			foreach (var name in new[] { "CreateInstanceCore", "FreezeCore" })
+			{
+				// Calls to Freezable's own members (CanFreeze, Freeze) land here: Mono's CreateInstanceCore is abstract, its FreezeCore throws.
+				var method = parent.GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic);
+				var il = standIn.Builder.DefineMethod(name, MethodAttributes.Family | MethodAttributes.Virtual | MethodAttributes.HideBySig, method.ReturnType, method.GetParameters().Select(p => p.ParameterType).ToArray()).GetILGenerator();
+				il.Emit(name == "FreezeCore" ? OpCodes.Ldc_I4_0 : OpCodes.Ldnull);
+				il.Emit(OpCodes.Ret);
+			}
 	}
 
 	private static void Constructor(StandIn standIn, Type[] parameters)

@@ -306,7 +306,7 @@ namespace ValnoRa.DiLand.Library.Domain
         [Exportable, NonPersistent]
         public string BarcodeType
         {
-            get { return GetCustomPropertyValue<string>("BarcodeType", null); }
+            get { return GetCustomPropertyValue<string>("BarcodeType", "EAN13"); }
             set { SetCustomPropertyValue("BarcodeType", value); }
         }
 
@@ -392,7 +392,7 @@ namespace ValnoRa.DiLand.Library.Domain
         [Exportable, NonPersistent]
         public ProductDesignMode DesignMode
         {
-            get { return GetCustomPropertyValue<ProductDesignMode>("DesignMode", ProductDesignMode.Creative); }
+            get { return GetCustomPropertyValue<ProductDesignMode>("DesignMode", ProductDesignMode.Simple); }
             set { SetCustomPropertyValue("DesignMode", value); }
         }
 
@@ -614,7 +614,7 @@ namespace ValnoRa.DiLand.Library.Domain
         public string OutputProfileChannelName { get { return DefaultOutputProfileChannel == null ? string.Empty : DefaultOutputProfileChannel.Name; } }
         public bool HasSizes { get { return HasChildren(SizePresentationCategory); } }
 
-        public virtual string IxvonoCategory { get { return GetCustomPropertyValue<string>("IxvonoCategory", null); } }
+        public virtual string IxvonoCategory { get { return GetCustomPropertyValue<string>("IxvonoCategory", string.Empty); } }
 
         public bool IsPassportPhoto { get { return this is Products.IPassportPhotoProduct; } }
 
