@@ -1,8 +1,10 @@
 using System;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Xml.Linq;
 using IXVONO.Launchpad;
 using Xunit;
 
@@ -10,6 +12,49 @@ namespace Launchpad.Tests
 {
 	public class LaunchpadTests
 	{
+		static LaunchpadTests()
+		{
+			WpfStandIn.Install();
+		}
+
+		[Fact]
+		public void ALanguageChoiceRewritesTheDefaultAndPartyPrintCopiesItsConfiguration()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")), res = Path.Combine(dir, "Res");
+			Directory.CreateDirectory(Path.Combine(res, "Configurations", "PartyPrint"));
+			File.WriteAllText(Path.Combine(res, "app_supported_langs.xml"), "<supported_langs>"
+				+ "<lang><default>True</default><langincluded>False</langincluded><iso_name>fr-FR</iso_name></lang>"
+				+ "<lang><default>False</default><langincluded>False</langincluded><iso_name>en-US</iso_name></lang>"
+				+ "</supported_langs>");
+			File.WriteAllText(Path.Combine(res, "Configurations", "PartyPrint", "AppSettings.xml"), "<settings />");
+			string cwd = Environment.CurrentDirectory;
+			Environment.CurrentDirectory = dir;
+			try
+			{
+				// The windows' handlers work on ./Res; they are run without their windows (no WPF here).
+				// With no entry assembly (the test's domain) the restart after the rewrite refuses
+				// instead of starting the test host again.
+				Assert.Null(Assembly.GetEntryAssembly());
+				var restart = Assert.Throws<TargetInvocationException>(() => Run("Language", "btnEnglish_Click", null, null));
+				Assert.IsType<NotSupportedException>(restart.InnerException);
+				Run("PartyPrintMode", "applyPartyPrint");
+			}
+			finally
+			{
+				Environment.CurrentDirectory = cwd;
+			}
+			var langs = XDocument.Load(Path.Combine(res, "app_supported_langs.xml")).Root.Elements("lang");
+			Assert.Equal(new[] { "fr-FR:False:True", "en-US:True:True" },
+				langs.Select(l => l.Element("iso_name").Value + ":" + l.Element("default").Value + ":" + l.Element("langincluded").Value));
+			Assert.Equal("<settings />", File.ReadAllText(Path.Combine(res, "AppSettings.xml")));
+		}
+
+		private static void Run(string window, string method, params object[] args)
+		{
+			Type type = typeof(Settings).Assembly.GetType("IXVONO.Launchpad." + window);
+			type.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(FormatterServices.GetUninitializedObject(type), args);
+		}
+
 		[Fact]
 		public void AppSettingsGiveTheAdministratorPasswordThatTheDialogChecks()
 		{
