@@ -9,6 +9,7 @@ using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono;
 using ValnoRa.DiLand.Library.Domain.Products;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
+using ValnoRa.DiLand.OrderCreation.Misc;
 using ValnoRa.DiLand.OrderCreation.Navigation;
 using ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
@@ -21,7 +22,7 @@ namespace OrderCreation.Tests
 {
 	/// <summary>
 	/// The folder photo source, product selection, activation verification, the updates-expiry
-	/// warning and the marketing details kept from orders (issue 30).
+	/// warning, the marketing details kept from orders and the statistics (issue 30).
 	/// </summary>
 	public class PhotoSourcesAndProductStepsTests
 	{
@@ -192,6 +193,34 @@ namespace OrderCreation.Tests
 				Assert.Equal(1, kept.Count(x => x == email));
 				Assert.DoesNotContain(other, kept);
 			}
+		}
+
+		[Fact]
+		public void TheStatisticsCountAndTotalTheSoldOrdersPerProduct()
+		{
+			TestKiosk.Core.ToString();
+			Stats.Reset();
+			using (var uow = new DevExpress.Xpo.UnitOfWork())
+			{
+				new Stats(uow) { Product = "13x18", Quantity = 2, Price = 4m };
+				new Stats(uow) { Product = "10x15", Quantity = 3, Price = 1.5m };
+				new Stats(uow) { Product = "10x15", Quantity = 1, Price = 0.5m };
+				uow.CommitChanges();
+			}
+			// The query as StatsViewControl makes it with the product chosen in a group-by box.
+			var controller = new StatsViewController();
+			var product = controller.GetSelectFields().Single(x => x.FieldName == "Product");
+			var fields = new[] { product }.Concat(controller.GetGroupByFields()).ToList();
+			var query = string.Format(controller.GetQuery(), string.Join(", ", fields.Select(x => x.Select)), " GROUP BY " + product.GroupBy) + " ORDER BY " + product.OrderBy;
+			var view = new DevExpress.Xpo.XPDataView();
+			fields.ForEach(x => view.AddProperty(x.Binding, x.FieldType));
+			using (var session = new DevExpress.Xpo.Session())
+				view.LoadData(session.ExecuteQuery(query));
+
+			var rows = view.Cast<System.Data.DataRowView>().Select(x => x.Row.ItemArray).ToList();
+			Assert.Equal(new object[] { "10x15", 2, 4, 2m, 2m, 1m }, rows[0]);
+			Assert.Equal(new object[] { "13x18", 1, 2, 2m, 4m, 4m }, rows[1]);
+			Assert.Equal(2, rows.Count);
 		}
 
 		/// <summary>The core's licence manager on a given machine id: Mono's WMI reads none.</summary>

@@ -5,19 +5,24 @@ using System.IO;
 using System.Linq;
 using ValnoRa.Base;
 using ValnoRa.Base.Imaging;
+using DevExpress.Xpo;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.PrinterDriver;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.OrderCreation.Navigation;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 using ValnoRa.DiLand.WindowsApp;
+using ValnoRa.DiLand.WindowsApp.Kis;
 using Xunit;
 
 namespace OrderCreation.Tests
 {
 	/// <summary>
 	/// The start-up steps that need no window, the serial-number step and the photo-cache
-	/// preparation (issue 25, the pieces under src/ZenmeNix). StartingApplicationViewStep needs
-	/// the WPF application: its job first changes the language through Application.Current's
-	/// dispatcher (ViewUtils.ChangeLanguage), which Mono lacks.
+	/// preparation (issue 25, the pieces under src/ZenmeNix). StartingApplicationViewStep's job
+	/// first changes the language (ViewUtils.ChangeLanguage): Mono's WindowsBase lacks the
+	/// Dispatcher.Invoke(Action) it calls, so Mono refuses to compile that method at all (even its
+	/// early return for no view) and the job stops there; its Kis update is run on its own.
 	/// </summary>
 	public class StartupAndCacheStepsTests
 	{
@@ -52,6 +57,38 @@ namespace OrderCreation.Tests
 			finally
 			{
 				core.Settings.KioskMode = KioskMode.Standard;
+			}
+		}
+
+		[Fact]
+		public void StartingTheApplicationAppliesTheKisDefaultsOnceToTheKisProfiles()
+		{
+			TestKiosk.Core.ToString();
+			// The Kis driver as the core registers it on a Kis kiosk, here without its device.
+			PrinterDriverRegistry.Register(typeof(KisPrinterDriver), (KisPrinterDriver)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(KisPrinterDriver)));
+			int old, stamped;
+			using (var uow = new UnitOfWork())
+			{
+				var kis = new PrinterDriverOutputProfile(uow) { Name = "Kis", PrinterDriverTypeFullName = typeof(KisPrinterDriver).AssemblyQualifiedName, JpegQuality = 80 };
+				var done = new PrinterDriverOutputProfile(uow) { Name = "Kis 2", PrinterDriverTypeFullName = kis.PrinterDriverTypeFullName, JpegQuality = 80, DefaultValuesVersion = 20170310 };
+				uow.CommitChanges();
+				old = kis.Oid;
+				stamped = done.Oid;
+			}
+			var step = new StartingApplicationViewStep();
+			TestKiosk.Navigate(new OrderViewState(), step);
+
+			TestKiosk.Call(step, "UpdateKisKioskConfiguration");
+
+			using (var uow = new UnitOfWork())
+			{
+				PrinterDriverOutputProfile profile = uow.GetObjectByKey<PrinterDriverOutputProfile>(old), other = uow.GetObjectByKey<PrinterDriverOutputProfile>(stamped);
+				var values = new[] { profile.JpegQuality, profile.DpiX, profile.DefaultValuesVersion, other.JpegQuality };
+				// Gone again: the later steps ask every profile's driver, and this one has no device.
+				profile.Delete();
+				other.Delete();
+				uow.CommitChanges();
+				Assert.Equal(new[] { 100, 300, 20170310, 80 }, values);
 			}
 		}
 

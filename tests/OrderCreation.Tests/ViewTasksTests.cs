@@ -1,7 +1,17 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using ValnoRa.Base;
+using ValnoRa.Base.Commanding;
+using ValnoRa.Base.Imaging;
 using ValnoRa.Base.WindowsApp.Navigation;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.OrderCreation.Navigation;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
@@ -12,7 +22,7 @@ namespace OrderCreation.Tests
 {
 	/// <summary>
 	/// The view tasks (issue 27): the kiosk's start-up flow and a product order flow, as the
-	/// navigator gets their steps.
+	/// navigator gets their steps; the edit-photos commands applied to a photo.
 	/// </summary>
 	public class ViewTasksTests
 	{
@@ -94,6 +104,58 @@ namespace OrderCreation.Tests
 			Assert.Equal(core.SystemSettings.IsLanrenex ? "LanrenexEditPhotosViewStep" : "EditPhotosViewStep", steps[9]);
 			Assert.Equal(new[] { "SelectShippingMethodViewStep", "UpdateOrderProductPricesViewStep", "OrderSummaryViewStep" },
 				steps.Skip(10).Where(x => x == "SelectShippingMethodViewStep" || x == "UpdateOrderProductPricesViewStep" || x == "OrderSummaryViewStep"));
+		}
+
+		[Fact]
+		public void TheEditPhotosCommandsByNameApplyEffectsToAPhotoAndItsHistoryUndoesThem()
+		{
+			var core = TestKiosk.Core;
+			ServiceManager.AddService(new ValnoRa.Base.AtalasoftTools.AtalasoftDotImageImagingService());
+
+			// The view gives its registry its commands when built, the registry takes them in when the
+			// view is loaded and runs one by the name a key or button sends. WPF does not run here: the
+			// registry is made without its WPF owner and the view without its window.
+			var registry = (CommandRegistry)FormatterServices.GetUninitializedObject(typeof(CommandRegistry));
+			var onLoaded = new List<Action>();
+			var commands = new Dictionary<string, Command>();
+			typeof(CommandRegistry).GetField("registerCommandActions", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(registry, onLoaded);
+			typeof(CommandRegistry).GetField("registeredCommands", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(registry, commands);
+			typeof(EditPhotosView).GetMethod("RegisterCommands", BindingFlags.Instance | BindingFlags.NonPublic)
+				.Invoke(FormatterServices.GetUninitializedObject(typeof(EditPhotosView)), new object[] { registry });
+			onLoaded.ForEach(x => x());
+			// The names the view's keys and its photo control send are all there.
+			Assert.Empty(new[] { "IncrementBrightness", "DecrementBrightness", "IncrementR", "DecrementB", "BlackAndWhite", "Sepia",
+				"ReloadChangesFromHistory", "RotateLeft", "ApplyCrop", "MoveToNextPhoto" }.Except(commands.Keys));
+
+			// The command bodies find the selected photos through the window's navigator (WPF's
+			// visual tree): what they call on each photo is called here on a photo of an order.
+			string file = Path.Combine(TestKiosk.Root, Guid.NewGuid().ToString("N") + ".jpg");
+			using (var bitmap = new Bitmap(64, 48))
+				bitmap.Save(file, ImageFormat.Jpeg);
+			var photo = new FilePhotoItem(new Order(new OrderViewState().UnitOfWork), file, null);
+			int brightnessStep = core.Settings.BrightnessCorrectionStep;
+			core.Settings.BrightnessCorrectionStep = 3;
+			try
+			{
+				// "IncrementBrightness" twice adds two steps of the configured size; "Sepia" toggles.
+				for (int i = 0; i < 2; i++)
+					photo.EnqueueCommand(new ImageCommand(ImageEffect.Brightness, core.Settings.GetCorrectionStep(ImageEffect.Brightness, 1)));
+				photo.ToggleCommand(new ImageCommand(ImageEffect.Sepia, 1));
+				Assert.Equal(new[] { "Brightness 3", "Brightness 3", "Sepia 1" }, photo.Commands.Select(x => x.Effect + " " + x.Value));
+				photo.ToggleCommand(new ImageCommand(ImageEffect.Sepia, 1));
+				Assert.DoesNotContain(photo.Commands, x => x.Effect == ImageEffect.Sepia);
+
+				// "ReloadChangesFromHistory" goes back one change at a time, to the photo as loaded.
+				photo.ReloadChangesFromHistory();
+				Assert.Equal(ImageEffect.Sepia, photo.Commands.Last().Effect);
+				for (int i = 0; i < 4; i++)
+					photo.ReloadChangesFromHistory();
+				Assert.Empty(photo.Commands);
+			}
+			finally
+			{
+				core.Settings.BrightnessCorrectionStep = brightnessStep;
+			}
 		}
 	}
 }
