@@ -4,9 +4,6 @@ using System.Windows.Controls;
 namespace ValnoRa.DiLand.Library.Controls
 {
     /// <summary>
-    /// The area of a page its layout is drawn in.
-    /// </summary>
-    /// <summary>
     /// A page shown for editing: it tells its owner when the page must be drawn again, laid out
     /// again, freed from its layout, or dragged out.
     /// </summary>

@@ -3,7 +3,6 @@ using System.IO;
 using ValnoRa.Base.DigitalSignage;
 using static ValnoRa.Base.Lang;
 using DevExpress.Xpo;
-using static ValnoRa.Base.Lang;
 
 namespace ValnoRa.DiLand.Library.Domain
 {

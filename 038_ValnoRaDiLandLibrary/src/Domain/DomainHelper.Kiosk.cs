@@ -36,10 +36,7 @@ namespace ValnoRa.DiLand.Library.Domain
 
         public static bool AnyOutputProfile<T>() where T : OutputProfile
         {
-            using (var session = new Session())
-            {
-                return GetOutputProfiles(session).OfType<T>().Any();
-            }
+            return ExistsOutputProfile<T>();
         }
 
         /// <summary>

@@ -276,15 +276,15 @@ namespace ValnoRa.DiLand.Library.Domain
         }
 
         /// <summary>
-        /// The translations of the object's fields.
-        /// </summary>
-        /// <summary>
         /// Translations are read from the session each time, so no cache is kept to clear.
         /// </summary>
         public static void ResetCachedTranslations()
         {
         }
 
+        /// <summary>
+        /// The translations of the object's fields.
+        /// </summary>
         public ICollection<Translation> GetTranslations()
         {
             return new XPCollection<Translation>(Session, new BinaryOperator("ReferencedObjectGlobalUniqueId", GlobalUniqueId)).ToList();

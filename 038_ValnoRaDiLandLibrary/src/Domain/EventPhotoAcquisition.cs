@@ -1,4 +1,3 @@
-using System;
 using DevExpress.Xpo;
 using ValnoRa.Base.IO;
 
@@ -13,12 +12,6 @@ namespace ValnoRa.DiLand.Library.Domain
         public EventPhotoAcquisition(Session session)
             : base(session)
         { }
-
-        public DateTime CreatedOn
-        {
-            get { return GetPropertyValue<DateTime>("CreatedOn"); }
-            set { SetPropertyValue("CreatedOn", value); }
-        }
 
         public string DirectoryName
         {
@@ -77,7 +70,6 @@ namespace ValnoRa.DiLand.Library.Domain
         public override void AfterConstruction()
         {
             base.AfterConstruction();
-            CreatedOn = DateTime.Now;
             DirectoryName = PathUtils.CreateDirectoryName();
         }
     }

@@ -1054,9 +1054,6 @@ namespace ValnoRa.DiLand.Library.Domain
         }
 
         /// <summary>
-        /// The fixed fees the output profiles add to the envelopes.
-        /// </summary>
-        /// <summary>
         /// The fix fees of the output profiles the channels print on, each fee once.
         /// </summary>
         public static decimal GetOutputProfilesFee(Order order, IEnumerable<OutputProfileChannel> channels)
@@ -1065,6 +1062,9 @@ namespace ValnoRa.DiLand.Library.Domain
             return OutputProfileFixFee.GetTotalFixFeeByCodes(codes);
         }
 
+        /// <summary>
+        /// The fixed fees the output profiles add to the envelopes.
+        /// </summary>
         public decimal GetOutputProfilesFee()
         {
             return Envelopes.Sum(x => x.FixFee);
@@ -1139,10 +1139,6 @@ namespace ValnoRa.DiLand.Library.Domain
         }
 
         /// <summary>
-        /// Puts every line that is not yet in an envelope into one, then brings the totals up to
-        /// date and marks the order completed.
-        /// </summary>
-        /// <summary>
         /// Raised when an order has been processed, with the order.
         /// </summary>
         public static event EventHandler<DomainObjectEventArgs> OrderProcessed;
@@ -1173,6 +1169,10 @@ namespace ValnoRa.DiLand.Library.Domain
                 new XAttribute("Price", Price.ToString(CultureInfo.InvariantCulture)));
         }
 
+        /// <summary>
+        /// Puts every line that is not yet in an envelope into one, then brings the totals up to
+        /// date and marks the order completed.
+        /// </summary>
         public void Process()
         {
             foreach (var line in Lines.OrderBy(x => x.Position).ToList())

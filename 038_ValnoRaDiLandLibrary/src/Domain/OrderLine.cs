@@ -1193,12 +1193,6 @@ namespace ValnoRa.DiLand.Library.Domain
         }
 
         /// <summary>
-        /// Crea le pagine (se non ha già delle pagine).
-        /// </summary>
-        /// <param name="numberOfPages">The number of pages.</param>
-        /// <param name="fixedLayout">Fixed layout.</param>
-        /// <param name="preparationMode">Mode.</param>
-        /// <summary>
         /// Makes the pages as the product makes them by itself: its fewest pages, no fixed layout.
         /// </summary>
         public void CreatePages()
@@ -1206,6 +1200,12 @@ namespace ValnoRa.DiLand.Library.Domain
             this.CreatePages(this.Product.GetRangeOfAvailablePagesPerOrderLine().Minimum, null, CompositionPreparationMode.Auto);
         }
 
+        /// <summary>
+        /// Crea le pagine (se non ha già delle pagine).
+        /// </summary>
+        /// <param name="numberOfPages">The number of pages.</param>
+        /// <param name="fixedLayout">Fixed layout.</param>
+        /// <param name="preparationMode">Mode.</param>
         public void CreatePages(int numberOfPages, IProductPageLayout fixedLayout, CompositionPreparationMode preparationMode)
         {
             // The pagesCreated flag is in-memory and not persisted, so pages are built at most

@@ -1415,7 +1415,7 @@ namespace ValnoRa.DiLand.Library.Domain
         public bool HasThemes { get { return HasChildren(ThemePresentationCategory); } }
 
         public virtual bool IsDuplex { get { return false; } }
-        public bool IsPerforated { get { return DefaultOutputProfileChannel != null && DefaultOutputProfileChannel.IsPaperMediaTypePerforated; } }
+        public virtual bool IsPerforated { get { return DefaultOutputProfileChannel != null && DefaultOutputProfileChannel.IsPaperMediaTypePerforated; } }
         public bool IsPhotoAlbum { get { return this is Products.PhotoAlbumProduct; } }
         public virtual bool SupportsCoverBackgrounds { get { return false; } }
         public virtual bool SupportsDefaultBackgrounds { get { return false; } }

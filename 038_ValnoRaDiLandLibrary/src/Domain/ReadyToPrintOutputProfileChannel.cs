@@ -21,11 +21,6 @@ namespace ValnoRa.DiLand.Library.Domain
 
         public string Name { get; private set; }
 
-        public OutputProfileChannel OutputProfileChannel
-        {
-            get { return Channel; }
-        }
-
         public string Parameter { get; private set; }
 
         public string PrinterName { get; private set; }

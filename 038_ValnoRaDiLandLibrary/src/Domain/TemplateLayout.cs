@@ -62,15 +62,15 @@ namespace ValnoRa.DiLand.Library.Domain
             }
         }
 
-        /// <summary>
-        /// Total image slots, e.g. 2 horizontal plus 3 vertical gives 5.
-        /// </summary>
         [XmlIgnore]
         public string ServerSideCode
         {
             get { return null; }
         }
 
+        /// <summary>
+        /// Total image slots, e.g. 2 horizontal plus 3 vertical gives 5.
+        /// </summary>
         public int NumberOfImages
         {
             get

@@ -23,7 +23,7 @@ namespace ValnoRa.DiLand.Library.Jobs
         protected override void ExecuteIntoUnitOfWork(UnitOfWork uow)
         {
             var category = uow.GetObjectByKey<PresentationCategory>(this.categoryKey);
-            int position = category.Children.Count > 0 ? category.Children.Max(x => x.Position) + 1 : 0;
+            int position = category.GetNextChildPosition();
             foreach (var file in this.sourceDirectory.GetFiles("*.*").Where(x => x.Extension.ToLowerInvariant() == ".png" || x.Extension.ToLowerInvariant() == ".jpg"))
             {
                 var destination = DiLandRepository.Current.BackgroundsDirectory.GetExistingOrUniqueChildFile(file);

@@ -24,13 +24,6 @@ namespace ValnoRa.DiLand.Library.Domain.Products
 
         #region Public Properties
 
-        [Exportable]
-        public PresentationCategory IDPhotoCardGraphicPresentationCategory
-        {
-            get { return GetPropertyValue<PresentationCategory>("IDPhotoCardGraphicPresentationCategory"); }
-            set { SetPropertyValue("IDPhotoCardGraphicPresentationCategory", value); }
-        }
-
         /// <summary>
         /// Hidden unless its ID photo card category is valid and holds at least one graphic this
         /// product accepts; only then does the base visibility rule apply.

@@ -16,7 +16,7 @@ namespace ValnoRa.DiLand.Library.Domain.Products
 	{
 		public IDPhotoCardProduct(Session session) : base(session) { }
 
-		public bool IsDuplex
+		public override bool IsDuplex
 		{
 			get { return DefaultOutputProfileChannel != null && DefaultOutputProfileChannel.IsDuplex; }
 		}

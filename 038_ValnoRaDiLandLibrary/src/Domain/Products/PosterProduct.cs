@@ -21,7 +21,7 @@ namespace ValnoRa.DiLand.Library.Domain.Products
 		/// <summary>
 		/// Printed on a perforated paper.
 		/// </summary>
-		public bool IsPerforated
+		public override bool IsPerforated
 		{
 			get { return PaperMediaType == PaperMediaType.Perfo1 || PaperMediaType == PaperMediaType.Perfo2 || PaperMediaType == PaperMediaType.Perfo3; }
 		}

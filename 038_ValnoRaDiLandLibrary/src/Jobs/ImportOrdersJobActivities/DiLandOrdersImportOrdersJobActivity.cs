@@ -41,10 +41,11 @@ namespace ValnoRa.DiLand.Library.Jobs.ImportOrdersJobActivities
             var order = new Order(session) { PriceList = Settings.GetSettings(session).DefaultPriceList, Status = OrderStatus.Completed };
 
             // The number written is the envelope's: one that is no integer is kept as RawNumber.
+            var rawNumber = xOrder.GetAttributeValueOrDefault("Number", string.Empty);
             int number;
-            if (!int.TryParse(xOrder.GetAttributeValueOrDefault("Number", string.Empty), out number))
+            if (!int.TryParse(rawNumber, out number))
             {
-                order.RawNumber = xOrder.GetAttributeValueOrDefault("Number", string.Empty);
+                order.RawNumber = rawNumber;
                 xOrder.SetAttributeValue("Number", DomainHelper.GenerateNewOrderNumber());
             }
             order.SetPropertiesFromXElement(xOrder);

@@ -91,7 +91,7 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.MitsubishiCPUSBXPM
                     nativeMethods.CPU9CheckPrinter(ref status, ref idInfo);
                     nativeMethods.CPU9CheckPaperRemain(ref remain, ref idInfo);
                     nativeMethods.CPU9GetTotalPrintCount2(ref count, ref idInfo);
-                    string serialNo = new string(idInfo.serialNo ?? new char[0]).Trim('\0', ' ');
+                    string serialNo = GetSerialNo(idInfo);
                     var printer = new PrinterDriverPrinter(((SdkModels)idInfo.printerID).ToString(), serialNo, serialNo)
                     {
                         InstalledMedia = MitsubishiCPUSBXPMApi.GetMediaTypeStringFromHex(idInfo.mediaType),
@@ -127,7 +127,7 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.MitsubishiCPUSBXPM
             CPDIDinfo printer;
             lock (SyncObject)
             {
-                printer = api.GetPrinters().FirstOrDefault(x => new string(x.serialNo ?? new char[0]).Trim('\0', ' ') == next.PrinterId);
+                printer = api.GetPrinters().FirstOrDefault(x => GetSerialNo(x) == next.PrinterId);
             }
             if (printer.serialNo == null)
                 return;
@@ -145,6 +145,14 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.MitsubishiCPUSBXPM
         protected virtual MitsubishiCPUSBXPMNativeMethodsBase GetNativeMethods()
         {
             return new MitsubishiCPUSBXPMNativeMethods();
+        }
+
+        /// <summary>
+        /// The serial number the SDK reports, which is also the printer's id.
+        /// </summary>
+        private static string GetSerialNo(CPDIDinfo info)
+        {
+            return new string(info.serialNo ?? new char[0]).Trim('\0', ' ');
         }
 
         /// <summary>

@@ -111,9 +111,9 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Alvovex {
                             DomainHelper.FindByReplicationId<Order>(workingSession, newOrder.ReplicationId.ToString());
                             newOrder.RefreshDryLabStatus(true);
 
-                            Logger.Info("DryLabStatus", LogParams.Add("Order", newOrder.NumberOrEnvelope).And("Status", newOrder.Lines.All(l => l.DryLabStatus == DryLabStatus.Processed)));
+                            Logger.Info("DryLabStatus", LogParams.Add("Order", newOrder.NumberOrEnvelope).And("Status", newOrder.DryLabStatus));
 
-                            if (newOrder.Lines.All(l => l.DryLabStatus == DryLabStatus.Processed)) {
+                            if (newOrder.DryLabStatus == OrderDryLabStatus.Completed) {
                                 readyToPrint = true;
                                 break;
                             }
