@@ -13,15 +13,11 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
         private static readonly Dictionary<string, List<FileInfo>> Cache = new Dictionary<string, List<FileInfo>>();
 
         private readonly string eventDirectory;
-        private readonly Order order;
-        private readonly DrariNooryMediaGroupAcceptor acceptor;
 
         public CachedDrariNooryMediaGroup(Order order, string eventDirectory, string path, DrariNooryMediaGroupAcceptor acceptor, MediaGroup parent = null)
             : base(order, path, acceptor, parent)
         {
-            this.order = order;
             this.eventDirectory = eventDirectory;
-            this.acceptor = acceptor;
         }
 
         protected override MediaGroup CreateGroup(string path, int position)

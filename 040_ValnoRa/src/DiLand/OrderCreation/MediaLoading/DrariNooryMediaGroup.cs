@@ -14,9 +14,9 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
     /// </summary>
     public class DrariNooryMediaGroup : MediaGroup
     {
-        private readonly DrariNooryMediaGroupAcceptor acceptor;
+        protected readonly DrariNooryMediaGroupAcceptor acceptor;
         private readonly DirectoryInfo directory;
-        private readonly Order order;
+        protected readonly Order order;
 
         public DrariNooryMediaGroup(Order order, string path, DrariNooryMediaGroupAcceptor acceptor, MediaGroup parent = null)
             : base(parent)

@@ -65,9 +65,7 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
                 }
             }
 
-            var loadActions = new List<Action<MediaItem>>();
-            this.AddLoadActions(loadActions.Add);
-            this.Generate(newItems, x => loadActions.ForEach(load => load(x)));
+            this.Load(newItems);
         }
 
         /// <summary>
@@ -80,9 +78,7 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
                 this.items.Add(item);
             }
 
-            var loadActions = new List<Action<MediaItem>>();
-            this.AddLoadActions(loadActions.Add);
-            this.Generate(new[] { item }, x => loadActions.ForEach(load => load(x)));
+            this.Load(new[] { item });
         }
 
         public void Clear()
@@ -152,6 +148,16 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
             {
                 this.Enqueue(actions);
             }
+        }
+
+        /// <summary>
+        /// Runs the load actions on each item, in the loader's threads.
+        /// </summary>
+        private void Load(ICollection<MediaItem> itemsToLoad)
+        {
+            var loadActions = new List<Action<MediaItem>>();
+            this.AddLoadActions(loadActions.Add);
+            this.Generate(itemsToLoad, x => loadActions.ForEach(load => load(x)));
         }
 
         private void SafeGenerate(MediaItem item, Action<MediaItem> generate)

@@ -197,20 +197,6 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
         public int Version { get; set; }
 
         /// <summary>
-        /// Uses the product of the given width and type (for example 10 and "Prints") among those
-        /// of the photo's source, when there is one.
-        /// </summary>
-        public void ApplyProductByWith(int width, string type)
-        {
-            var product = DomainHelper.GetAllProducts(this.order.Session)
-                .FirstOrDefault(x => !x.IsDeleted && string.Equals(x.GetType().Name, type + "Product", StringComparison.OrdinalIgnoreCase) && (int)Math.Round(x.DefaultOutputProfileChannel == null ? 0 : x.DefaultOutputProfileChannel.MaxWidth / 10.0) == width);
-            if (product != null)
-            {
-                this.SelectWith(product, this.PreviewMode);
-            }
-        }
-
-        /// <summary>
         /// Turns the order's copy of the photo by its angle and sets the angle back to zero.
         /// </summary>
         public void ApplyRotationOnFullFile()
@@ -414,8 +400,7 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
         /// </summary>
         public FrameworkElement GetPreviewControl(string kind, Size maxSize)
         {
-            BitmapSource source = kind == "Tiny" ? this.Tiny : this.Reduced;
-            return new Image { Source = source, MaxWidth = maxSize.Width, MaxHeight = maxSize.Height, Stretch = Stretch.Uniform };
+            return new Image { Source = this.GetImage(kind), MaxWidth = maxSize.Width, MaxHeight = maxSize.Height, Stretch = Stretch.Uniform };
         }
 
         public void IncrementPercMargin()

@@ -7,14 +7,9 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
     /// </summary>
     public class Product3dDirectoryMediaGroup : DrariNooryMediaGroup
     {
-        private readonly DrariNooryMediaGroupAcceptor acceptor;
-        private readonly Order order;
-
         public Product3dDirectoryMediaGroup(Order order, string path, DrariNooryMediaGroupAcceptor acceptor, MediaGroup parent = null)
             : base(order, path, acceptor, parent)
         {
-            this.order = order;
-            this.acceptor = acceptor;
         }
 
         protected override MediaGroup CreateGroup(string path, int position)

@@ -1,25 +1,15 @@
-using System;
-using System.Net;
+using ValnoRa.Base.Utils;
 
 namespace ValnoRa.DiLand.OrderCreation.MediaLoading
 {
     /// <summary>
     /// A web client whose requests give up after the given milliseconds.
     /// </summary>
-    public class WebDownload : WebClient
+    public class WebDownload : WebClientWithTimeout
     {
-        private readonly int timeout;
-
         public WebDownload(int timeout)
+            : base(timeout)
         {
-            this.timeout = timeout;
-        }
-
-        protected override WebRequest GetWebRequest(Uri address)
-        {
-            WebRequest request = base.GetWebRequest(address);
-            request.Timeout = this.timeout;
-            return request;
         }
     }
 }

@@ -15,13 +15,16 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var enumValue = value as Enum;
-            if (enumValue == null)
-            {
-                return value;
-            }
+            return enumValue == null ? value : GetText(enumValue);
+        }
 
-            string key = enumValue.GetStringValue();
-            return string.IsNullOrEmpty(key) ? enumValue.ToString() : LocManager.GetString(key);
+        /// <summary>
+        /// The value's localised StringValue text, else its name.
+        /// </summary>
+        internal static string GetText(Enum value)
+        {
+            string key = value.GetStringValue();
+            return string.IsNullOrEmpty(key) ? value.ToString() : LocManager.GetString(key);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -4,8 +4,6 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
     using System.Globalization;
     using System.Windows.Data;
     using System.Linq;
-    using ValnoRa.Base.Utils;
-    using static ValnoRa.Base.Lang;
 
     /// <summary>
     /// Shows a list of enum values, stored as their numbers joined by ';', as their localised texts.
@@ -28,8 +26,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             }
 
             return string.Join(", ", text.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
-                .Select(x => (Enum)Enum.ToObject(this.enumType, int.Parse(x, CultureInfo.InvariantCulture)))
-                .Select(x => string.IsNullOrEmpty(x.GetStringValue()) ? x.ToString() : LocManager.GetString(x.GetStringValue())));
+                .Select(x => MyEnumConverter.GetText((Enum)Enum.ToObject(this.enumType, int.Parse(x, CultureInfo.InvariantCulture)))));
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -267,7 +267,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                             string[] pair = ((string)parameter).Split('_');
                             int width = int.Parse(pair[0]);
                             string type = pair[1];
-                            this.ExecuteActionOnPhotos(PhotoItemActionDestination.SelectedPhotos, true, x => x.ApplyProductByWith(width, type));
+                            this.ExecuteActionOnPhotos(PhotoItemActionDestination.SelectedPhotos, true, x => this.ApplyProductByWidth(x, width, type == "LC"));
                             break;
                         }
 

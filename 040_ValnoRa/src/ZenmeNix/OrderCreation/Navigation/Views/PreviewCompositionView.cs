@@ -662,7 +662,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
             if (viewNavigator != null)
             {
-                if (viewNavigator.ViewState.ArchiveType == (int)ArchiveTypeNativeEnum.Usb)
+                if (viewNavigator.ViewState.ArchiveType == (int)ArchiveTypeNativeEnum.PassportPhotos)
                 {
                     viewNavigator.ViewState.ArchiveType = (int)ArchiveTypeNativeEnum.NoArchive;
                     orderLine.ArchivePassportPhotosOnUsb = false;
@@ -685,7 +685,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                 ViewUtils.OpenDialog(this, "", control,
                     () =>
                     {
-                        viewNavigator.ViewState.ArchiveType = (int)ArchiveTypeNativeEnum.Usb;
+                        viewNavigator.ViewState.ArchiveType = (int)ArchiveTypeNativeEnum.PassportPhotos;
                         orderLine.ArchivePassportPhotosOnUsb = true;
                         UpdateOptionButtons();
                     },
@@ -1102,7 +1102,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             switch (command)
             {
                 case "ArchivePassportPhotosOnUsb":
-                    return state.ArchiveType == (int)ArchiveTypeNativeEnum.Usb;
+                    return state.ArchiveType == (int)ArchiveTypeNativeEnum.PassportPhotos;
                 case "ANTS":
                     return state.Order.ANTS;
                 case "UKePassport":
