@@ -1,25 +1,15 @@
 namespace ValnoRa.Base
 {
-    using System;
-    using System.Net;
+    using ValnoRa.Base.Utils;
 
     /// <summary>
     /// A WebClient whose requests give up after the given number of milliseconds.
     /// </summary>
-    public class WebClientEx : WebClient
+    public class WebClientEx : WebClientWithTimeout
     {
-        private readonly int timeout;
-
         public WebClientEx(int timeout)
+            : base(timeout)
         {
-            this.timeout = timeout;
-        }
-
-        protected override WebRequest GetWebRequest(Uri address)
-        {
-            var request = base.GetWebRequest(address);
-            request.Timeout = timeout;
-            return request;
         }
     }
 }

@@ -1,5 +1,4 @@
-using System;
-using System.IO;
+using Org.Mentalis.Files;
 
 namespace LanleDor
 {
@@ -11,19 +10,7 @@ namespace LanleDor
     {
         public static string IniReadValue(string section, string key, string path)
         {
-            if (!File.Exists(path))
-                return string.Empty;
-
-            bool inSection = false;
-            foreach (string fileLine in File.ReadAllLines(path))
-            {
-                string line = fileLine.Trim();
-                if (line.StartsWith("["))
-                    inSection = string.Equals(line.Trim('[', ']'), section, StringComparison.OrdinalIgnoreCase);
-                else if (inSection && line.Contains("=") && string.Equals(line.Substring(0, line.IndexOf('=')).Trim(), key, StringComparison.OrdinalIgnoreCase))
-                    return line.Substring(line.IndexOf('=') + 1).Trim();
-            }
-            return string.Empty;
+            return new IniReader(path).ReadString(section, key);
         }
     }
 }

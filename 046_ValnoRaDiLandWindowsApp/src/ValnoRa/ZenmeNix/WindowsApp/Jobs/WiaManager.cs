@@ -7,8 +7,7 @@ namespace ValnoRa.DiLand.WindowsApp.Jobs
 {
     /// <summary>
     /// Wraps the WIA device manager and surfaces connect, disconnect and item events as .NET
-    /// events. The COM manager is held until Dispose is called; this class does not implement
-    /// IDisposable, so callers must call Dispose themselves.
+    /// events. The COM manager is held until Dispose is called.
     /// </summary>
     public class WiaManager : IDisposable
     {
@@ -153,12 +152,7 @@ namespace ValnoRa.DiLand.WindowsApp.Jobs
         /// </summary>
         public List<Device> GetDevices()
         {
-            List<Device> result = new List<Device>();
-            foreach (DeviceInfo info in this.manager.DeviceInfos)
-            {
-                result.Add(info.Connect());
-            }
-            return result;
+            return GetDeviceInfos().ConvertAll(info => info.Connect());
         }
 
         /// <summary>
@@ -179,14 +173,7 @@ namespace ValnoRa.DiLand.WindowsApp.Jobs
         /// </summary>
         public DeviceInfo GetDeviceInfo(string deviceId)
         {
-            foreach (DeviceInfo info in this.manager.DeviceInfos)
-            {
-                if (info.DeviceID == deviceId)
-                {
-                    return info;
-                }
-            }
-            return null;
+            return GetDeviceInfos().Find(info => info.DeviceID == deviceId);
         }
 
         public void Dispose()
