@@ -39,7 +39,7 @@ namespace DiLandLibrary.Tests
 	[Collection("DiLand domain")]
 	public class ComponentsTests
 	{
-		private readonly string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+		private readonly string root = TestRepository.NewFolder();
 
 		public ComponentsTests()
 		{

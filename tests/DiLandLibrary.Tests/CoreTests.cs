@@ -24,19 +24,11 @@ namespace DiLandLibrary.Tests
 	[Collection("DiLand domain")]
 	public class RepositoryTests
 	{
-		private readonly string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+		private readonly string folder = TestRepository.NewFolder();
 
 		static RepositoryTests()
 		{
 			WpfStandIn.Install();
-		}
-
-		private DiLandRepository Connect()
-		{
-			var repository = new DiLandRepository(Path.Combine(folder, "Data"), Path.Combine(folder, "Cache"));
-			DiLandRepository.Current = repository;
-			repository.Connect(true, true, false);
-			return repository;
 		}
 
 		/// <summary>An order of one print line with two photos drawn here and a page.</summary>
@@ -70,7 +62,7 @@ namespace DiLandLibrary.Tests
 		[Fact]
 		public void OrderIsSavedFoundByCriteriaDeletedAndPurged()
 		{
-			var repository = Connect();
+			var repository = TestRepository.Connect(folder);
 			// No connection string: the repository chose SQLite and remembers it.
 			Assert.True(repository.Directory.GetChildFile("Database.db").Exists);
 			Assert.Equal("SQLITE", new ConnectionSettings(repository.Directory.GetChildFile("ConnectionSettings.xml").FullName).DataEngine);
@@ -104,7 +96,7 @@ namespace DiLandLibrary.Tests
 		[Fact]
 		public void BackupIsRestoredAutomaticallyFromDatabaseDbRestore()
 		{
-			var repository = Connect();
+			var repository = TestRepository.Connect(folder);
 			CreateOrder("Kept");
 			string backup = Path.Combine(folder, "backup.db");
 			repository.Backup(backup);
@@ -113,7 +105,7 @@ namespace DiLandLibrary.Tests
 
 			// A backup put beside the database as Database.db.restore replaces it at the next start.
 			File.Copy(backup, Path.Combine(folder, "Data", "Database.db.restore"));
-			Connect();
+			TestRepository.Connect(folder);
 			Assert.False(File.Exists(Path.Combine(folder, "Data", "Database.db.restore")));
 			using (var uow = new UnitOfWork())
 				Assert.Equal(new[] { "Kept" }, new XPCollection<Order>(uow).Select(x => x.EndUserName));
@@ -135,7 +127,7 @@ namespace DiLandLibrary.Tests
 		[Fact]
 		public void ProductsSizeTheirPagesFromTheirSettings()
 		{
-			var root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+			var root = TestRepository.NewFolder();
 			DiLandRepository.Current = new DiLandRepository(Path.Combine(root, "Data"), Path.Combine(root, "Cache"));
 			XpoDefault.DataLayer = XpoDefault.GetDataLayer(DevExpress.Xpo.DB.SQLiteConnectionProvider.GetConnectionString(Path.Combine(root, "db.sqlite")), DevExpress.Xpo.DB.AutoCreateOption.DatabaseAndSchema);
 			using (var uow = new UnitOfWork())

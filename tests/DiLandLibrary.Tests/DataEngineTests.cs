@@ -42,11 +42,6 @@ namespace DiLandLibrary.Tests
 			WpfStandIn.Install();
 		}
 
-		private static string NewFolder()
-		{
-			return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
-		}
-
 		private static void AddNote(IDataStore store, string text)
 		{
 			using (UnitOfWork uow = new UnitOfWork(new SimpleDataLayer(store)))
@@ -65,7 +60,7 @@ namespace DiLandLibrary.Tests
 		[Fact]
 		public void SQLiteEngineCreatesTheDatabaseFileOnFirstUse()
 		{
-			string file = Path.Combine(NewFolder(), "DiLand.sqlite");
+			string file = Path.Combine(TestRepository.NewFolder(), "DiLand.sqlite");
 			SQLiteDataEngine engine = new SQLiteDataEngine(file);
 			Assert.True(engine.SupportsBackupAndRestore);
 			// Nothing to maintain before the file exists.
@@ -82,7 +77,7 @@ namespace DiLandLibrary.Tests
 		[Fact]
 		public void SQLiteBackupAndRestoreBringBackTheSavedContent()
 		{
-			string folder = NewFolder();
+			string folder = TestRepository.NewFolder();
 			string file = Path.Combine(folder, "DiLand.sqlite"), backup = Path.Combine(folder, "DiLand.bak");
 			SQLiteDataEngine engine = new SQLiteDataEngine(file);
 			AddNote(engine.GetDataStore(), "kept");
@@ -99,7 +94,7 @@ namespace DiLandLibrary.Tests
 		[Fact]
 		public void SQLiteStartupMaintenancePurgesDeletedObjectsAndBecomesTheDefaultLayer()
 		{
-			string file = Path.Combine(NewFolder(), "DiLand.sqlite");
+			string file = Path.Combine(TestRepository.NewFolder(), "DiLand.sqlite");
 			SQLiteDataEngine engine = new SQLiteDataEngine(file);
 			IDataStore store = engine.GetDataStore();
 			AddNote(store, "a");
@@ -146,7 +141,7 @@ namespace DiLandLibrary.Tests
 		[Fact]
 		public void ServerEngineReachesAStorePublishedOverRemoting()
 		{
-			string file = Path.Combine(NewFolder(), "DiLand.sqlite");
+			string file = Path.Combine(TestRepository.NewFolder(), "DiLand.sqlite");
 			IDataStore local = new SQLiteDataEngine(file).GetDataStore();
 			AddNote(local, "from server");
 

@@ -31,22 +31,9 @@ namespace DiLandLibrary.Tests
 			WpfStandIn.Install();
 		}
 
-		private static string NewFolder()
-		{
-			return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
-		}
-
 		private static void UseNewDatabase()
 		{
-			XpoDefault.DataLayer = new SimpleDataLayer(new SQLiteDataEngine(Path.Combine(NewFolder(), "Database.db")).GetDataStore());
-		}
-
-		/// <summary>A repository in a new temp folder, made the current one.</summary>
-		private static DiLandRepository Connect(string folder)
-		{
-			DiLandRepository.Current = new DiLandRepository(Path.Combine(folder, "Data"), Path.Combine(folder, "Cache"));
-			DiLandRepository.Current.Connect(true, true, false);
-			return DiLandRepository.Current;
+			XpoDefault.DataLayer = new SimpleDataLayer(new SQLiteDataEngine(Path.Combine(TestRepository.NewFolder(), "Database.db")).GetDataStore());
 		}
 
 		private static void DrawPhoto(string path, int width, int height)
@@ -65,7 +52,7 @@ namespace DiLandLibrary.Tests
 		[Fact]
 		public void ExecuteBackupJobCopiesNewAndChangedFilesOnly()
 		{
-			string repository = NewFolder(), backup = Path.Combine(NewFolder(), "Backup");
+			string repository = TestRepository.NewFolder(), backup = Path.Combine(TestRepository.NewFolder(), "Backup");
 			Directory.CreateDirectory(Path.Combine(repository, "Orders", "1"));
 			File.WriteAllText(Path.Combine(repository, "Database.db"), "db1");
 			File.WriteAllText(Path.Combine(repository, "Orders", "1", "photo.jpg"), "photo");
@@ -128,7 +115,7 @@ namespace DiLandLibrary.Tests
 				new Stats(uow) { Product = "13x18", Quantity = 1, RegisteredOn = threeDaysAgo.AddHours(9) };
 				uow.CommitChanges();
 			}
-			string folder = NewFolder();
+			string folder = TestRepository.NewFolder();
 			// A workbook already there is not written again.
 			Directory.CreateDirectory(Path.Combine(folder, "Daily"));
 			string existing = Path.Combine(folder, "Daily", "Statistics_Shop_" + DateTime.Today.AddDays(-2).ToString("yyyyMMdd") + ".xlsx");
@@ -155,8 +142,8 @@ namespace DiLandLibrary.Tests
 		[Fact]
 		public void FullExportThenImportBringsBackTheDataAndTheFiles()
 		{
-			string folder = NewFolder(), zip = Path.Combine(NewFolder(), "Full.zip");
-			var repository = Connect(folder);
+			string folder = TestRepository.NewFolder(), zip = Path.Combine(TestRepository.NewFolder(), "Full.zip");
+			var repository = TestRepository.Connect(folder);
 			string allUsersData = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "AllUsersData");
 			Directory.CreateDirectory(allUsersData);
 			File.WriteAllText(Path.Combine(allUsersData, "Jobs.ini"), "exported");
@@ -180,7 +167,7 @@ namespace DiLandLibrary.Tests
 
 			Run(new FullImportDataJob(new FileInfoEx(zip)));
 			// The database comes back as Database.db.restore, which the next start puts in place.
-			Connect(folder);
+			TestRepository.Connect(folder);
 			using (var uow = new UnitOfWork())
 				Assert.Equal(new[] { "Kept" }, new XPCollection<Order>(uow).Select(x => x.EndUserName));
 			Assert.Equal("logo", File.ReadAllText(DiLandRepository.Current.ImagesDirectory.GetChildFile("logo.png").FullName));
@@ -191,8 +178,8 @@ namespace DiLandLibrary.Tests
 		[Fact]
 		public void ImportOrdersJobImportsADpofFolderAndAGenericXmlOrder()
 		{
-			string folder = NewFolder(), incoming = Path.Combine(folder, "Incoming");
-			Connect(folder);
+			string folder = TestRepository.NewFolder(), incoming = Path.Combine(folder, "Incoming");
+			TestRepository.Connect(folder);
 			ServiceManager.AddService(new AtalasoftDotImageImagingService());
 			using (var uow = new UnitOfWork())
 			{
@@ -247,14 +234,14 @@ namespace DiLandLibrary.Tests
 		[Fact]
 		public void ExportProductPricesJobWritesEachProductWithItsPrices()
 		{
-			Connect(NewFolder());
+			TestRepository.Connect();
 			using (var uow = new UnitOfWork())
 			{
 				new ShippingMethod(uow) { Name = "Courier" };
 				new PrintProduct(uow) { Name = "10x15", ProductCode = "P10" }.SetPrice(Settings.GetSettings(uow).DefaultPriceList, 1.25m, 0, PhotoSource.EndUserPhotos, false);
 				uow.CommitChanges();
 			}
-			string file = Path.Combine(NewFolder(), "Prices.txt");
+			string file = Path.Combine(TestRepository.NewFolder(), "Prices.txt");
 
 			Run(new ExportProductPricesJob(new FileInfoEx(file)));
 
@@ -269,8 +256,8 @@ namespace DiLandLibrary.Tests
 		[Fact]
 		public void ScanWatchFoldersJobImportsTheWatchedPhotosIntoTheCurrentEvent()
 		{
-			string folder = NewFolder(), watched = Path.Combine(folder, "Watched"), copyOfA = Path.Combine(folder, "a.jpg");
-			Connect(folder);
+			string folder = TestRepository.NewFolder(), watched = Path.Combine(folder, "Watched"), copyOfA = Path.Combine(folder, "a.jpg");
+			TestRepository.Connect(folder);
 			ServiceManager.AddService(new AtalasoftDotImageImagingService());
 			DrawPhoto(Path.Combine(watched, "a.jpg"), 60, 40);
 			DrawPhoto(Path.Combine(watched, "Day2", "b.jpg"), 40, 60);

@@ -3,12 +3,9 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Xml.Linq;
 using DevExpress.Xpo;
 using iTextSharp.text.pdf;
-using ValnoRa.Base;
-using ValnoRa.Base.AtalasoftTools;
 using ValnoRa.DiLand.Interfaces.Simulators;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.PdfDocument;
@@ -28,7 +25,7 @@ namespace DiLandLibrary.Tests
 	[Collection("DiLand domain")]
 	public class LabOutputProfilesTests
 	{
-		private readonly string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+		private readonly string root = TestRepository.NewFolder();
 
 		static LabOutputProfilesTests()
 		{
@@ -39,15 +36,7 @@ namespace DiLandLibrary.Tests
 		{
 			// In a method of its own: Mono loads the types a method names when it compiles it,
 			// and the stand-ins are only there once the static constructor has run.
-			Connect();
-		}
-
-		private void Connect()
-		{
-			DiLandRepository.Current = new DiLandRepository(Path.Combine(root, "Data"), Path.Combine(root, "Cache"));
-			DiLandRepository.Current.Connect(true, true, false);
-			// The program reads image sizes through this service.
-			ServiceManager.AddService(new AtalasoftDotImageImagingService());
+			OutputProfilesTests.Connect(root);
 		}
 
 		/// <summary>An order of one glossy line of two composed 600x900 pages, in an envelope of the profile.</summary>
@@ -74,12 +63,6 @@ namespace DiLandLibrary.Tests
 			return order.Envelopes.Single();
 		}
 
-		private static void Export(OrderEnvelope envelope)
-		{
-			var job = envelope.OutputProfile.GetProcessJob(envelope.Oid);
-			typeof(ProcessOrderEnvelopeJob).GetMethod("ProcessOrderEnvelope", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(job, new object[] { envelope });
-		}
-
 		[Fact]
 		public void PdfDocumentProfileWritesOnePdfPagePerOrderPageAtThePrintSize()
 		{
@@ -88,7 +71,7 @@ namespace DiLandLibrary.Tests
 				var profile = new PdfDocumentOutputProfile(uow) { Destination = Path.Combine(root, "Out") };
 				var envelope = CreateEnvelope(uow, profile, new PdfDocumentOutputProfileChannel(uow, 150.0, 100.0) { Name = "10x15" });
 
-				Export(envelope);
+				OutputProfilesTests.Export(envelope);
 
 				var pdf = Directory.GetFiles(Path.Combine(profile.Destination, DateTime.Today.ToString("yyyy-MM-dd")), "*.pdf", SearchOption.AllDirectories).Single();
 				Assert.Equal("Ln1_Prints_Qty2.pdf", Path.GetFileName(pdf));
@@ -108,7 +91,7 @@ namespace DiLandLibrary.Tests
 				var profile = new ServicePhotoOutputProfile(uow) { Destination = Path.Combine(root, "Out") };
 				var envelope = CreateEnvelope(uow, profile, new ServicePhotoOutputProfileChannel(uow, 150, 100) { Name = "10x15" });
 
-				Export(envelope);
+				OutputProfilesTests.Export(envelope);
 
 				var folder = Path.Combine(profile.Destination, envelope.Number + "-" + envelope.Order.PurgedEndUserName, "10x15");
 				Assert.Equal(new[] { "000001.jpg", "000002.jpg" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(x => x));
@@ -123,7 +106,7 @@ namespace DiLandLibrary.Tests
 				var profile = new PMILabOutputProfile(uow) { ShopCode = "S7" };
 				var envelope = CreateEnvelope(uow, profile, new PMILabOutputProfileChannel(uow) { Name = "10x15", Pcode = "P1015" });
 
-				Export(envelope);
+				OutputProfilesTests.Export(envelope);
 
 				var transferOrder = new XPCollection<TransferOrder>(uow).Single();
 				var package = transferOrder.Directory.GetDirectories().Single();
@@ -143,7 +126,7 @@ namespace DiLandLibrary.Tests
 				var profile = new PrinterDriverOutputProfile(uow, "Simulator", typeof(SimulatorPrinterDriver));
 				var envelope = CreateEnvelope(uow, profile, profile.Channels.Single(x => x.Name == "10x15"));
 
-				Export(envelope);
+				OutputProfilesTests.Export(envelope);
 				uow.CommitChanges();
 
 				var document = new XPCollection<PrinterQueueDocument>(uow).Single();

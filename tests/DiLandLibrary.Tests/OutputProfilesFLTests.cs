@@ -15,11 +15,6 @@ namespace DiLandLibrary.Tests
 	/// </summary>
 	public class OutputProfilesFLTests
 	{
-		private static string NewFolder()
-		{
-			return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
-		}
-
 		[Fact]
 		public void IxvonoCardPrinterAsksTheFargoToolAndIsOfflineOnItsNoPrinterAnswer()
 		{
@@ -46,7 +41,7 @@ namespace DiLandLibrary.Tests
 		[Fact]
 		public void IxvonoChoosesAmongItsSimulatedPrintersByTheirRolls()
 		{
-			string desktop = NewFolder();
+			string desktop = TestRepository.NewFolder();
 			Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", desktop);
 			File.WriteAllText(Path.Combine(desktop, "CspStat.ini"),
 				"[DS620A1]\nDeviceID=DS620_DEF\nMediaSize=CSP_6x8\nPrints=50\n[DS820B2]\nDeviceID=DS820\nMediaSize=CSP_8x12\nPrints=40\n[DS820C3]\nDeviceID=DS820\nMediaSize=CSP_8x12\nPrints=10\nIsAvailable=false\n");

@@ -31,7 +31,7 @@ namespace DiLandLibrary.Tests
 	[Collection("DiLand domain")]
 	public class OutputProfilesTests
 	{
-		private readonly string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+		private readonly string root = TestRepository.NewFolder();
 
 		static OutputProfilesTests()
 		{
@@ -41,13 +41,13 @@ namespace DiLandLibrary.Tests
 		public OutputProfilesTests()
 		{
 			// In a method of its own, compiled once the stand-ins are there.
-			Connect();
+			Connect(root);
 		}
 
-		private void Connect()
+		/// <summary>A repository in the folder (also for LabOutputProfilesTests).</summary>
+		internal static void Connect(string root)
 		{
-			DiLandRepository.Current = new DiLandRepository(Path.Combine(root, "Data"), Path.Combine(root, "Cache"));
-			DiLandRepository.Current.Connect(true, true, false);
+			TestRepository.Connect(root);
 			// The program reads image sizes through this service.
 			ServiceManager.AddService(new AtalasoftDotImageImagingService());
 		}
@@ -80,7 +80,7 @@ namespace DiLandLibrary.Tests
 			return order.Envelopes.Single();
 		}
 
-		private static void Export(OrderEnvelope envelope)
+		internal static void Export(OrderEnvelope envelope)
 		{
 			var job = envelope.OutputProfile.GetProcessJob(envelope.Oid);
 			typeof(ProcessOrderEnvelopeJob).GetMethod("ProcessOrderEnvelope", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(job, new object[] { envelope });

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using DevExpress.Xpo;
@@ -55,17 +53,6 @@ namespace OrderCreation.Tests
 			public override System.Windows.FrameworkElement GetContent() { shown.Add(this); return null; }
 		}
 
-		private static void DrawPhoto(string file, int width, int height)
-		{
-			Directory.CreateDirectory(Path.GetDirectoryName(file));
-			using (var bitmap = new Bitmap(width, height))
-			using (var graphics = Graphics.FromImage(bitmap))
-			{
-				graphics.Clear(Color.OrangeRed);
-				bitmap.Save(file, ImageFormat.Jpeg);
-			}
-		}
-
 		[Fact]
 		public void TheNavigatorMovesOverTheOrderStepsAndSkipsTheOnesThatRefuse()
 		{
@@ -110,11 +97,10 @@ namespace OrderCreation.Tests
 		public void TheLoaderListsTheFolderPhotosIntoGroupsAndTheFiltersShowThem()
 		{
 			var core = TestKiosk.Core;
-			ServiceManager.AddService(new ValnoRa.Base.AtalasoftTools.AtalasoftDotImageImagingService());
 			string folder = Path.Combine(TestKiosk.Root, "Card" + Guid.NewGuid().ToString("N"));
-			DrawPhoto(Path.Combine(folder, "b.jpg"), 60, 40);
-			DrawPhoto(Path.Combine(folder, "a.JPG"), 40, 60);
-			DrawPhoto(Path.Combine(folder, "DCIM", "c.jpg"), 60, 40);
+			TestKiosk.DrawPhoto(Path.Combine(folder, "b.jpg"), 60, 40);
+			TestKiosk.DrawPhoto(Path.Combine(folder, "a.JPG"), 40, 60);
+			TestKiosk.DrawPhoto(Path.Combine(folder, "DCIM", "c.jpg"), 60, 40);
 			File.WriteAllText(Path.Combine(folder, "notes.txt"), "not a photo");
 			File.WriteAllBytes(Path.Combine(folder, "tiny.jpg"), new byte[10]);
 			Directory.CreateDirectory(Path.Combine(folder, "Empty"));

@@ -1,6 +1,4 @@
 using System;
-using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -34,24 +32,6 @@ namespace OrderCreation.Tests
 			WpfStandIn.Install();
 		}
 
-		/// <summary>The core; photos are read through the Atalasoft imaging service, as the start-up registers it.</summary>
-		private static DiLandAppCoreBase Core()
-		{
-			ServiceManager.AddService(new ValnoRa.Base.AtalasoftTools.AtalasoftDotImageImagingService());
-			return TestKiosk.Core;
-		}
-
-		private static void DrawPhoto(string file, int width, int height)
-		{
-			Directory.CreateDirectory(Path.GetDirectoryName(file));
-			using (var bitmap = new Bitmap(width, height))
-			using (var graphics = Graphics.FromImage(bitmap))
-			{
-				graphics.Clear(Color.SteelBlue);
-				bitmap.Save(file, ImageFormat.Jpeg);
-			}
-		}
-
 		/// <summary>A 10x15 print, sent to a PDF output profile's channel.</summary>
 		private static PrintProduct Print(UnitOfWork uow)
 		{
@@ -73,7 +53,7 @@ namespace OrderCreation.Tests
 			foreach (var name in photos)
 			{
 				new OrderImageOrderLineImage(uow) { OrderLine = line, FileName = name, OriginalFileName = name, Position = line.Images.Count };
-				DrawPhoto(order.FullImagesDirectory.GetChildFile(name).FullName, 60, 40);
+				TestKiosk.DrawPhoto(order.FullImagesDirectory.GetChildFile(name).FullName, 60, 40);
 			}
 			new OrderProductPrice(uow) { Order = order, Product = product, CurrentOrderLineGuid = line.CurrentOrderLineGuid, Quantity = photos.Length, UnitPrice = 2, Price = 2 * photos.Length };
 			uow.CommitChanges();
@@ -97,7 +77,7 @@ namespace OrderCreation.Tests
 		[Fact]
 		public void AnOrderOfItsPhotosIsSummarisedProcessedIntoAnEnvelopeAndItsReceiptPrinted()
 		{
-			var core = Core();
+			var core = TestKiosk.Core;
 			// The 80 mm receipt printer on this machine: a summary template printing the end user.
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
@@ -146,7 +126,7 @@ namespace OrderCreation.Tests
 		[Fact]
 		public void APaymentLeftUnpaidByTheStandInLeavesTheOrderWaitingAndAPaidOneIsProcessed()
 		{
-			var core = Core();
+			var core = TestKiosk.Core;
 			var payment = new SimulatorPaymentSystem();
 			core.PaymentSystem = payment;
 			var mode = core.Settings.OrderConfirmationMode;
@@ -188,10 +168,10 @@ namespace OrderCreation.Tests
 		[Fact]
 		public void PhotosOfAFolderAreImportedIntoTheCurrentEvent()
 		{
-			Core();
+			TestKiosk.Core.ToString();
 			var folder = Path.Combine(TestKiosk.Root, Guid.NewGuid().ToString("N"));
-			DrawPhoto(Path.Combine(folder, "start.jpg"), 60, 40);
-			DrawPhoto(Path.Combine(folder, "finish.jpg"), 40, 60);
+			TestKiosk.DrawPhoto(Path.Combine(folder, "start.jpg"), 60, 40);
+			TestKiosk.DrawPhoto(Path.Combine(folder, "finish.jpg"), 40, 60);
 			var state = new OrderViewState();
 			var product = Print(state.UnitOfWork);
 			var race = new Event(state.UnitOfWork) { Name = "Race", DefaultProductForHorizontalPhotos = product, DefaultProductForVerticalPhotos = product };
@@ -219,7 +199,7 @@ namespace OrderCreation.Tests
 		[Fact]
 		public void AnInterruptedOrderIsReopenedAsItIsAndAProcessedOneAsACopy()
 		{
-			Core();
+			TestKiosk.Core.ToString();
 			var saved = new OrderViewState();
 			int interrupted = NewOrder(saved, "Verdi", "d.jpg").Oid;
 			var processedOrder = NewOrder(saved, "Neri", "e.jpg");

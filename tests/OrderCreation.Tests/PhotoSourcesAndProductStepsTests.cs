@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using ValnoRa.Base;
@@ -35,10 +33,9 @@ namespace OrderCreation.Tests
 		public void TheFolderPhotoSourceLoadsThePhotosOfTheTreeAndTheyAreAllSelected()
 		{
 			TestKiosk.Core.ToString();
-			ServiceManager.AddService(new ValnoRa.Base.AtalasoftTools.AtalasoftDotImageImagingService());
 			var root = Directory.CreateDirectory(Path.Combine(TestKiosk.Root, "Photos" + Guid.NewGuid().ToString("N")));
-			Draw(Path.Combine(root.FullName, "a.jpg"));
-			Draw(Path.Combine(root.CreateSubdirectory("Sub").FullName, "b.jpg"));
+			TestKiosk.DrawPhoto(Path.Combine(root.FullName, "a.jpg"), 640, 480);
+			TestKiosk.DrawPhoto(Path.Combine(root.FullName, "Sub", "b.jpg"), 640, 480);
 			File.WriteAllText(Path.Combine(root.FullName, "notes.txt"), "not a photo");
 
 			var source = new DirectoryPhotoSource(root.FullName);
@@ -110,25 +107,6 @@ namespace OrderCreation.Tests
 			{
 				core.LicensedFeatures = licensedFeatures;
 			}
-		}
-
-		[Fact]
-		public void TheActivationVerificationRefusesWithoutALicence()
-		{
-			var core = TestKiosk.Core;
-			core.LicenseSettings.ActivationCode = null;
-			var licensedFeatures = core.LicensedFeatures;
-			var state = new OrderViewState { EnterInDemoMode = false };
-			var step = new VerifyAndInitializeApplicationActivationViewStep();
-			TestKiosk.Navigate(state, step);
-
-			Assert.True(step.DisplayGoingForward());
-			// Mono's WMI gives no machine id: the check fails as the code makes it (the failed job
-			// leads to the fatal-error task), and nothing is activated.
-			Assert.IsType<NotImplementedException>(step.GetJobInternal().Execute().ThrownException);
-
-			Assert.False(state.IsSoftwareActivated);
-			Assert.Same(licensedFeatures, core.LicensedFeatures);
 		}
 
 		[Fact]
@@ -230,17 +208,6 @@ namespace OrderCreation.Tests
 			manager.MachineIdGenerators.Clear();
 			manager.MachineIdGenerators.Add(new ValnoRa.Base.Licensing.MachineIdGenerators.GivenMachineIdGenerator(machineId));
 			return manager;
-		}
-
-		private static void Draw(string path)
-		{
-			using (var bitmap = new Bitmap(640, 480))
-			using (var graphics = Graphics.FromImage(bitmap))
-			{
-				graphics.Clear(Color.SteelBlue);
-				graphics.FillEllipse(Brushes.Orange, 10, 10, 300, 200);
-				bitmap.Save(path, ImageFormat.Jpeg);
-			}
 		}
 	}
 }

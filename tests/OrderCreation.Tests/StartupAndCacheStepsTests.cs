@@ -109,12 +109,10 @@ namespace OrderCreation.Tests
 		public void PreparingTheCacheWritesATinyOfEachPhotoOnce()
 		{
 			TestKiosk.Core.ToString();
-			// The kiosk core's own imaging service (DiLandAppCoreBase.CreateBaseApplicationServices).
-			ServiceManager.AddService(new ValnoRa.Base.AtalasoftTools.AtalasoftDotImageImagingService());
 			var folder = Directory.CreateDirectory(Path.Combine(TestKiosk.Root, "Gallery" + Guid.NewGuid().ToString("N")));
 			var sub = folder.CreateSubdirectory("Sub");
-			Draw(Path.Combine(folder.FullName, "a.jpg"), 1600, 1200, ImageFormat.Jpeg);
-			Draw(Path.Combine(sub.FullName, "b.png"), 300, 200, ImageFormat.Png);
+			TestKiosk.DrawPhoto(Path.Combine(folder.FullName, "a.jpg"), 1600, 1200);
+			TestKiosk.DrawPhoto(Path.Combine(sub.FullName, "b.png"), 300, 200, ImageFormat.Png);
 			File.WriteAllText(Path.Combine(folder.FullName, "notes.txt"), "not a photo");
 
 			var step = new PrepareCacheOfPhotosViewStep(folder.FullName);
@@ -132,17 +130,6 @@ namespace OrderCreation.Tests
 			Assert.True(File.Exists(Path.Combine(sub.FullName, "b.tiny")));
 			Assert.False(File.Exists(Path.Combine(folder.FullName, "notes.tiny")));
 			Assert.False(step.DisplayGoingForward());
-		}
-
-		private static void Draw(string path, int width, int height, ImageFormat format)
-		{
-			using (var bitmap = new Bitmap(width, height))
-			using (var graphics = Graphics.FromImage(bitmap))
-			{
-				graphics.Clear(Color.SteelBlue);
-				graphics.FillEllipse(Brushes.Orange, 10, 10, width / 2, height / 2);
-				bitmap.Save(path, format);
-			}
 		}
 	}
 }

@@ -76,8 +76,12 @@ namespace OrderCreation.Tests
 			TestKiosk.Navigate(state, wmi, verify);
 			Assert.False(verify.DisplayGoingForward());
 			state.IsSoftwareActivated = false;
-			Assert.False(((ExecuteJobViewStep)verify).GetJobInternal().Execute().Succedeed);
+			var licensedFeatures = core.LicensedFeatures;
+			var execution = ((ExecuteJobViewStep)verify).GetJobInternal().Execute();
+			Assert.False(execution.Succedeed);
+			Assert.IsType<NotImplementedException>(execution.ThrownException);
 			Assert.False(state.IsSoftwareActivated);
+			Assert.Same(licensedFeatures, core.LicensedFeatures);
 			Assert.True(verify.DisplayGoingForward());
 			wmi.PassThrough();
 			Assert.True(wmi.DisplayGoingForward());
@@ -110,7 +114,6 @@ namespace OrderCreation.Tests
 		public void TheEditPhotosCommandsByNameApplyEffectsToAPhotoAndItsHistoryUndoesThem()
 		{
 			var core = TestKiosk.Core;
-			ServiceManager.AddService(new ValnoRa.Base.AtalasoftTools.AtalasoftDotImageImagingService());
 
 			// The view gives its registry its commands when built, the registry takes them in when the
 			// view is loaded and runs one by the name a key or button sends. WPF does not run here: the

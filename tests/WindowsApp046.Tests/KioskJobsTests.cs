@@ -24,7 +24,7 @@ namespace WindowsApp046.Tests
 {
 	/// <summary>
 	/// The kiosk's receipts, web sites, purge jobs and data export (#23), on a repository in a
-	/// temp folder and the core of KioskCoreTests.
+	/// temp folder and the core of tests/Shared/TestKiosk.cs.
 	/// </summary>
 	[Collection("Kiosk core")]
 	public class KioskJobsTests
@@ -32,18 +32,6 @@ namespace WindowsApp046.Tests
 		static KioskJobsTests()
 		{
 			WpfStandIn.Install();
-		}
-
-		private static string NewFolder()
-		{
-			return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
-		}
-
-		private static void Connect()
-		{
-			string folder = NewFolder();
-			DiLandRepository.Current = new DiLandRepository(Path.Combine(folder, "Data"), Path.Combine(folder, "Cache"));
-			DiLandRepository.Current.Connect(true, true, false);
 		}
 
 		private static int NewOrder(string endUserName)
@@ -89,11 +77,11 @@ namespace WindowsApp046.Tests
 		[Fact]
 		public void AnOrderSummaryReceiptIsFormattedForEscPosAndWrittenByTheFileTextPrinter()
 		{
-			Connect();
+			TestRepository.Connect();
 			string element;
 			using (var uow = new UnitOfWork())
 				element = uow.GetObjectByKey<Order>(NewOrder("Rossi")).ToReceiptElement("it");
-			string skin = NewFolder(), output = NewFolder();
+			string skin = TestRepository.NewFolder(), output = TestRepository.NewFolder();
 			File.WriteAllText(Path.Combine(skin, "OrderSummary.txt"), "[INIT][CENTER][BOLD]{{Shop1}}[NORMAL]\n{{EndUserName}} €\n{{Unknown}}[CUT]");
 			var printer = (IReceiptPrinter)New("Receipts.ReceiptPrinters.TextPrinterReceiptPrinter",
 				New("Receipts.TextPrinters.FileTextPrinter", output), New("Receipts.TextFormatters.EscPosTextFormatter"), skin, 0, "it");
@@ -109,8 +97,8 @@ namespace WindowsApp046.Tests
 		[Fact]
 		public void TheWiFiPhotoUploadSiteStoresAMultipartUploadAndAnswersWithItsPage()
 		{
-			_ = KioskCoreTests.Core;
-			string storage = NewFolder();
+			_ = TestKiosk.Core;
+			string storage = TestRepository.NewFolder();
 			var photo = new MemoryStream();
 			using (var bitmap = new Bitmap(8, 6))
 				bitmap.Save(photo, ImageFormat.Jpeg);
@@ -131,8 +119,8 @@ namespace WindowsApp046.Tests
 		[Fact]
 		public void TheOrdersConfirmationSiteListsAnOrderAndDeletesIt()
 		{
-			_ = KioskCoreTests.Core;
-			Connect();
+			_ = TestKiosk.Core;
+			TestRepository.Connect();
 			int oid = NewOrder("Bianchi");
 
 			Serve((WebSite)New("WebSites.OrdersConfirmationWebSite"), (client, url) =>
@@ -148,7 +136,7 @@ namespace WindowsApp046.Tests
 		[Fact]
 		public void ThePurgeJobsKeepTheLastFilesAndLogFolders()
 		{
-			string backups = NewFolder(), logs = NewFolder();
+			string backups = TestRepository.NewFolder(), logs = TestRepository.NewFolder();
 			foreach (var name in new[] { "2024-01-01.zip", "2024-01-03.zip", "2024-01-02.zip" })
 				File.WriteAllText(Path.Combine(backups, name), name);
 			foreach (var name in new[] { "20240101", "20240103", "20240102" })
@@ -169,15 +157,15 @@ namespace WindowsApp046.Tests
 		[Fact]
 		public void DataExportedWithThePasswordIsImportedBackAndNotWithAnother()
 		{
-			var core = KioskCoreTests.Core;
-			Connect();
+			var core = TestKiosk.Core;
+			TestRepository.Connect();
 			core.SystemSettings.ExportDataPassword = "kiosk";
 			// The database settings as the start-up makes them.
 			typeof(DiLandAppCoreBase).GetMethod("UpdateDbSettings", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(core, null);
 			var settings = Settings.GetSettings(null);
 			settings.AdvertisingMinNoOfPhotos = 7;
 			settings.Save();
-			var zip = new FileInfoEx(Path.Combine(NewFolder(), "DiLand.zip"));
+			var zip = new FileInfoEx(Path.Combine(TestRepository.NewFolder(), "DiLand.zip"));
 
 			// As ExportDataCommand and ImportDataCommand make them.
 			Run(new ExportDataJob(zip) { Password = core.SystemSettings.ExportDataPassword });
