@@ -132,6 +132,19 @@ namespace OrderCreation.Tests
 				var a = photos.Single(x => x.Name == "a.JPG");
 				a.Initialize();
 				Assert.Equal(new System.Windows.Size(40, 60), a.PixelSize);
+
+				// The crop follows the crop size, but a crop already of its proportions (the bio
+				// check's face crop) is kept.
+				a.FixedCropSize = new System.Windows.Size(20, 40);
+				a.UpdateCrop();
+				Assert.Equal(0.5, a.CropRect.Width / a.CropRect.Height, 2);
+				var face = new System.Windows.Rect(10, 10, 10, 20);
+				a.CropRect = face;
+				a.UpdateCrop();
+				Assert.Equal(face, a.CropRect);
+				a.FixedCropSize = new System.Windows.Size(40, 20);
+				a.UpdateCrop();
+				Assert.Equal(2, a.CropRect.Width / a.CropRect.Height, 2);
 			}
 		}
 

@@ -600,7 +600,8 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
 
         /// <summary>
         /// The crop size follows the product (its fixed size first), and the crop follows it
-        /// unless the customer changed it.
+        /// unless the customer changed it or it already has the crop size's proportions (a crop
+        /// set by the caller, such as the face crop of the bio check, is kept).
         /// </summary>
         public void UpdateCrop()
         {
@@ -616,7 +617,9 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
                 this.CropSize = photoIsVertical == size.Height > size.Width ? size : size.GetInvertedSize();
             }
 
-            if (!this.IsDefaultCropChanged)
+            bool cropFitsSize = !this.CropRect.IsEmpty && !this.CropSize.IsEmpty && this.CropRect.Height > 0 && this.CropSize.Height > 0
+                && Math.Abs(this.CropRect.Width / this.CropRect.Height - this.CropSize.Width / this.CropSize.Height) < 0.01;
+            if (!this.IsDefaultCropChanged && !cropFitsSize)
             {
                 this.ResetCrop();
                 this.defaultCropRect = this.CropRect;
