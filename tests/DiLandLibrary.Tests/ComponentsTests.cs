@@ -202,8 +202,17 @@ namespace DiLandLibrary.Tests
 			}
 		}
 
+		/// <summary>
+		/// A new database file. The earlier tests' connections are closed and finalized first:
+		/// composing forces a garbage collection, and a left connection finalized then, whose
+		/// file's inode the new file reused, made SQLite fail the other composer's read.
+		/// </summary>
 		private void NewRepository()
 		{
+			if (XpoDefault.DataLayer != null && XpoDefault.DataLayer.Connection != null)
+				XpoDefault.DataLayer.Connection.Close();
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
 			DiLandRepository.Current = new DiLandRepository(Path.Combine(root, "Data"), Path.Combine(root, "Cache"));
 			XpoDefault.DataLayer = XpoDefault.GetDataLayer(SQLiteConnectionProvider.GetConnectionString(Path.Combine(root, "db.sqlite")), AutoCreateOption.DatabaseAndSchema);
 		}
