@@ -203,21 +203,6 @@ namespace DiLandLibrary.Tests
 		}
 
 		/// <summary>
-		/// A new database file. The earlier tests' connections are closed and finalized first:
-		/// composing forces a garbage collection, and a left connection finalized then, whose
-		/// file's inode the new file reused, made SQLite fail the other composer's read.
-		/// </summary>
-		private void NewRepository()
-		{
-			if (XpoDefault.DataLayer != null && XpoDefault.DataLayer.Connection != null)
-				XpoDefault.DataLayer.Connection.Close();
-			GC.Collect();
-			GC.WaitForPendingFinalizers();
-			DiLandRepository.Current = new DiLandRepository(Path.Combine(root, "Data"), Path.Combine(root, "Cache"));
-			XpoDefault.DataLayer = XpoDefault.GetDataLayer(SQLiteConnectionProvider.GetConnectionString(Path.Combine(root, "db.sqlite")), AutoCreateOption.DatabaseAndSchema);
-		}
-
-		/// <summary>
 		/// A completed order with one page queued for each of two printers; the second printer's page
 		/// is composed already. Composing renders WPF, which Mono cannot run: there the first
 		/// printer's composer reaches OrderPage.Compose and fails inside it.
@@ -225,7 +210,7 @@ namespace DiLandLibrary.Tests
 		[Fact]
 		public void OrderComposerComposesEachPrintersQueuedPagesNotComposedYet()
 		{
-			NewRepository();
+			TestRepository.NewDatabase(root);
 			OrderPage toCompose, composed;
 			using (var uow = new UnitOfWork())
 			{
@@ -270,7 +255,7 @@ namespace DiLandLibrary.Tests
 		[Fact]
 		public void BackupCopiesTheRepositoryTreeIntoTheConfiguredDirectory()
 		{
-			NewRepository();
+			TestRepository.NewDatabase(root);
 			string destination = Path.Combine(root, "Backup");
 			using (var uow = new UnitOfWork())
 			{

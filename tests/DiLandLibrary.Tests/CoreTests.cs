@@ -127,9 +127,7 @@ namespace DiLandLibrary.Tests
 		[Fact]
 		public void ProductsSizeTheirPagesFromTheirSettings()
 		{
-			var root = TestRepository.NewFolder();
-			DiLandRepository.Current = new DiLandRepository(Path.Combine(root, "Data"), Path.Combine(root, "Cache"));
-			XpoDefault.DataLayer = XpoDefault.GetDataLayer(DevExpress.Xpo.DB.SQLiteConnectionProvider.GetConnectionString(Path.Combine(root, "db.sqlite")), DevExpress.Xpo.DB.AutoCreateOption.DatabaseAndSchema);
+			TestRepository.NewDatabase(TestRepository.NewFolder());
 			using (var uow = new UnitOfWork())
 			{
 				// A photo book of 20x20 cm double pages: its cover adds the spine (1 mm + 0.1 mm a

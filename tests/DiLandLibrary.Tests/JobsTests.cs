@@ -33,6 +33,7 @@ namespace DiLandLibrary.Tests
 
 		private static void UseNewDatabase()
 		{
+			TestRepository.ReleaseDatabases();
 			XpoDefault.DataLayer = new SimpleDataLayer(new SQLiteDataEngine(Path.Combine(TestRepository.NewFolder(), "Database.db")).GetDataStore());
 		}
 
