@@ -15,15 +15,20 @@ namespace ValnoRa.DiLand.Library.Jobs
         {
         }
 
-        /// <summary>
-        /// The folder of the order whose files SendPassportPhotosViaEmailJob sends.
-        /// </summary>
         public static DirectoryInfoEx GetDirectory(object orderKey)
         {
             using (var session = new Session())
             {
-                return session.GetObjectByKey<Order>(orderKey).Directory.GetChildDirectory("PassportPhotosViaEmail");
+                return GetDirectory(session.GetObjectByKey<Order>(orderKey));
             }
+        }
+
+        /// <summary>
+        /// The folder of the order whose files SendPassportPhotosViaEmailJob sends.
+        /// </summary>
+        public static DirectoryInfoEx GetDirectory(Order order)
+        {
+            return order.Directory.GetChildDirectory("PassportPhotosViaEmail");
         }
     }
 }

@@ -41,7 +41,7 @@ namespace ValnoRa.DiLand.Library.Jobs
             using (var session = new Session())
             {
                 var order = session.GetObjectByKey<Order>(orderKey);
-                var files = PrepareSendPassportPhotosViaEmailJob.GetDirectory(orderKey);
+                var files = PrepareSendPassportPhotosViaEmailJob.GetDirectory(order);
                 var data = new XElement("Data",
                     new XAttribute("From", from),
                     new XAttribute("To", order.EndUserEmail ?? string.Empty),

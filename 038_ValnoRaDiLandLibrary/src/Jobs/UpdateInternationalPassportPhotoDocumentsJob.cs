@@ -25,11 +25,12 @@ namespace ValnoRa.DiLand.Library.Jobs
         {
             if (!File.Exists(passportPhotosFile))
                 return;
+            var documents = new XPCollection<InternationalPassportPhotoDocument>(uow).ToList();
             foreach (var element in XElement.Load(passportPhotosFile).Elements().Where(x => x.Attribute("Country") != null && x.Attribute("Document") != null))
             {
                 var country = element.Attribute("Country").Value;
                 var name = element.Attribute("Document").Value;
-                var document = new XPCollection<InternationalPassportPhotoDocument>(uow).FirstOrDefault(x => x.Country == country && x.Document == name)
+                var document = documents.FirstOrDefault(x => x.Country == country && x.Document == name)
                     ?? new InternationalPassportPhotoDocument(uow) { Country = country, Document = name };
                 if (!document.Customized)
                 {

@@ -18,14 +18,11 @@ namespace ValnoRa.DiLand.Library.Jobs
         }
 
         /// <summary>
-        /// Removes every item; with DeleteObjectOnRemove set, each removed item is deleted too.
+        /// Deletes every item from the database, as XpoHelper.ClearCollection.
         /// </summary>
         public static void ClearCollection<T>(this XPCollection<T> collection)
         {
-            foreach (var item in collection.ToList())
-            {
-                collection.Remove(item);
-            }
+            XpoHelper.ClearCollection(collection);
         }
     }
 }
