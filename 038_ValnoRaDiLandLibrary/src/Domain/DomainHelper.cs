@@ -408,14 +408,14 @@ namespace ValnoRa.DiLand.Library.Domain
         /// <summary>
         /// The slideshow with the code, else the default one.
         /// </summary>
-        public static EventPhotoSearchSchema GetSlideshowByCodeOrDefault(UnitOfWork unitOfWork, string code)
+        public static EventPhotoSearchSchema GetSlideshowByCodeOrDefault(Session session, string code)
         {
             EventPhotoSearchSchema result = null;
             if (code.HasContent())
             {
-                result = unitOfWork.FindObject<EventPhotoSearchSchema>(new BinaryOperator("Code", code));
+                result = session.FindObject<EventPhotoSearchSchema>(new BinaryOperator("Code", code));
             }
-            return result ?? Settings.GetSettings(unitOfWork).DefaultSlideshowPhotoSearchSchema;
+            return result ?? Settings.GetSettings(session).DefaultSlideshowPhotoSearchSchema;
         }
 
         public static ICollection<Order> GetSolnovexOrders(Session session)
@@ -445,10 +445,6 @@ namespace ValnoRa.DiLand.Library.Domain
         }
 
         /// <summary>
-        /// The name with its sizes in inches turned into centimetres, for example "Print 4x6"
-        /// gives "Print 10x15".
-        /// </summary>
-        /// <summary>
         /// Removes from the database the objects that were deleted (XPO keeps them marked until purged).
         /// </summary>
         public static void Purge()
@@ -475,6 +471,10 @@ namespace ValnoRa.DiLand.Library.Domain
             }
         }
 
+        /// <summary>
+        /// The name with its sizes in inches turned into centimetres, for example "Print 4x6"
+        /// gives "Print 10x15".
+        /// </summary>
         public static string RenameToCentimeters(string name)
         {
             return ReplaceSizes(name, 1, 0);

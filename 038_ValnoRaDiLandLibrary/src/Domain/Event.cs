@@ -232,7 +232,7 @@ namespace ValnoRa.DiLand.Library.Domain
 
         public ICollection<OrderableEventPhoto> GetSlideshowPhotos()
         {
-            var schema = DomainHelper.GetSlideshowByCodeOrDefault((UnitOfWork)Session, null);
+            var schema = DomainHelper.GetSlideshowByCodeOrDefault(Session, null);
             if (schema == null)
             {
                 return new List<OrderableEventPhoto>();

@@ -1422,7 +1422,7 @@ namespace ValnoRa.DiLand.Library.Domain
 
         private void RenderTicketOrderPageToFile(string ticketXamlFile, Components.ReceiptParameters parameters, string receiptLanguage, string file, OutputProfileChannel channel)
         {
-            var size = new System.Windows.Size(channel.PageWidthInMm / 25.4 * 96, channel.PageHeightInMm / 25.4 * 96);
+            var size = new System.Windows.Size(channel.PageWidth, channel.PageHeight);
             var visual = new Utils.OrderPageTicketCreator(this, ticketXamlFile, size, parameters, receiptLanguage).GetResult();
             visual.Measure(size);
             visual.Arrange(new System.Windows.Rect(size));

@@ -102,7 +102,8 @@ namespace ValnoRa.DiLand.Library.Domain
         }
 
         /// <summary>
-        /// A photo of the order by its id, a frame or a file of the repository by its name.
+        /// A photo of the order by its id, or a file by its name in the folder of its source, as
+        /// OrderPageCompositionHelper.GetPreloadedImage opens them; cliparts have no file.
         /// </summary>
         private FileInfoEx GetFile(PageImageControl control, Size pixelSize)
         {
@@ -120,10 +121,20 @@ namespace ValnoRa.DiLand.Library.Domain
                     return image == null ? null : image.GetImageFilePub(pixelSize);
                 case PageImageSource.Frame:
                     return DiLandRepository.Current.FramesDirectory.GetChildFile(control.ImageRefId);
+                case PageImageSource.Background:
+                    return DiLandRepository.Current.BackgroundsDirectory.GetChildFile(control.ImageRefId);
+                case PageImageSource.Foreground:
+                    return DiLandRepository.Current.ForegroundsDirectory.GetChildFile(control.ImageRefId);
+                case PageImageSource.SpecialGraphic:
+                    return DiLandRepository.Current.SpecialGraphicsDirectory.GetChildFile(control.ImageRefId);
+                case PageImageSource.EasyPrint:
+                    return DiLandRepository.Current.EasyPrintDirectory.GetChildFile(control.ImageRefId);
                 case PageImageSource.File:
-                    return new FileInfoEx(control.ImageRefId);
-                default:
+                    return System.IO.Path.IsPathRooted(control.ImageRefId) ? new FileInfoEx(control.ImageRefId) : page.OrderLine.Order.FullImagesDirectory.GetChildFile(control.ImageRefId);
+                case PageImageSource.RepositoryImage:
                     return DiLandRepository.Current.ImagesDirectory.GetChildFile(control.ImageRefId);
+                default:
+                    return null;
             }
         }
     }

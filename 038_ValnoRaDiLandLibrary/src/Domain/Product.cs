@@ -117,13 +117,11 @@ namespace ValnoRa.DiLand.Library.Domain
         }
 
         /// <summary>
-        /// The product's EAN code, printed on receipts.
+        /// The product's EAN code (Ean), printed on receipts.
         /// </summary>
-        [Exportable]
         public string EanCode
         {
-            get { return GetPropertyValue<string>("EanCode"); }
-            set { SetPropertyValue("EanCode", value); }
+            get { return Ean; }
         }
 
         /// <summary>
@@ -160,12 +158,6 @@ namespace ValnoRa.DiLand.Library.Domain
         public XPCollection<Product3DView> Product3DViews
         {
             get { return GetCollection<Product3DView>("Product3DViews"); }
-        }
-
-        [Association, Aggregated]
-        public XPCollection<ProductProperty> Properties
-        {
-            get { return GetCollection<ProductProperty>("Properties"); }
         }
 
         [Exportable]
@@ -1011,9 +1003,6 @@ namespace ValnoRa.DiLand.Library.Domain
         }
 
         /// <summary>
-        /// The product's frames category, made when missing.
-        /// </summary>
-        /// <summary>
         /// Copies the shipping method prices of the source product onto this one.
         /// </summary>
         public void CopyShippingMethodPricesFrom(Product source)
@@ -1047,6 +1036,9 @@ namespace ValnoRa.DiLand.Library.Domain
             return frame != null && SupportsFrames;
         }
 
+        /// <summary>
+        /// The product's frames category, made when missing.
+        /// </summary>
         public PresentationCategory GetFramePresentationCategory()
         {
             if (FramePresentationCategory == null)
@@ -1103,10 +1095,6 @@ namespace ValnoRa.DiLand.Library.Domain
         }
 
         /// <summary>
-        /// How many index prints a line of the product gets for the given number of photos, as
-        /// the settings decide.
-        /// </summary>
-        /// <summary>
         /// The channels of the product's default channel ready for the prints; none without a
         /// default channel.
         /// </summary>
@@ -1116,6 +1104,10 @@ namespace ValnoRa.DiLand.Library.Domain
                 : DefaultOutputProfileChannel.GetReadyToPrintOutputProfileChannels(noOfRequiredPrints, paperType);
         }
 
+        /// <summary>
+        /// How many index prints a line of the product gets for the given number of photos, as
+        /// the settings decide.
+        /// </summary>
         public int GetNoOfIndexPrints(int noOfImages)
         {
             var settings = Settings.GetSettings(Session);
@@ -1272,8 +1264,6 @@ namespace ValnoRa.DiLand.Library.Domain
         public virtual PresentationCategory GetThemePresentationCategoryByProductType() { return null; }
 
         public virtual int GetTotalBookPages(OrderLine orderLine) { return orderLine.Pages.Count; }
-
-        public override string GetTranslatedFieldHeader(string fieldName) { return null; }
 
         public virtual FrameworkElement GetUpsellPreviewElement(FrameworkElement pageElement) { return pageElement; }
 
