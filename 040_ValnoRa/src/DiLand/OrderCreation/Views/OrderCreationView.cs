@@ -26,8 +26,6 @@ namespace ValnoRa.DiLand.OrderCreation.Views
         private FrameworkElement messageLayer;
         private FrameworkElement popupLayer;
         private Action<object> onPopupClosed;
-        private Action onDialogConfirm;
-        private Action onDialogCancel;
         private ViewNavigator<OrderViewState> viewNavigator;
 
         public OrderCreationView(OrderViewTask viewTask, OrderViewState viewState)
@@ -101,8 +99,6 @@ namespace ValnoRa.DiLand.OrderCreation.Views
         /// </summary>
         public void OpenDialog(string title, string helpMessage, FrameworkElement content, Action onConfirm = null, Action onCancel = null, TimeSpan? timeout = null)
         {
-            this.onDialogConfirm = onConfirm;
-            this.onDialogCancel = onCancel;
             var ok = new Button { Content = "OK", MinWidth = 120, Height = 50 };
             var cancel = new Button { Content = this.viewState.LocManager.GetString("S_Buttons_Cancel"), MinWidth = 120, Height = 50 };
             ok.Click += (sender, e) =>
@@ -114,17 +110,17 @@ namespace ValnoRa.DiLand.OrderCreation.Views
                     }
 
                     this.CloseDialog();
-                    if (this.onDialogConfirm != null)
+                    if (onConfirm != null)
                     {
-                        this.onDialogConfirm();
+                        onConfirm();
                     }
                 };
             cancel.Click += (sender, e) =>
                 {
                     this.CloseDialog();
-                    if (this.onDialogCancel != null)
+                    if (onCancel != null)
                     {
-                        this.onDialogCancel();
+                        onCancel();
                     }
                 };
             var buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
@@ -139,7 +135,7 @@ namespace ValnoRa.DiLand.OrderCreation.Views
             panel.Children.Add(header);
             panel.Children.Add(buttons);
             panel.Children.Add(content);
-            this.dialogLayer = this.AddLayer(panel, timeout, () => this.CloseDialog());
+            this.AddLayer(ref this.dialogLayer, panel, timeout, () => this.CloseDialog());
         }
 
         public void OpenFloatingWindow(string title, FrameworkElement element, FrameworkElement control, bool showClose = false, TimeSpan? timeout = null)
@@ -158,13 +154,13 @@ namespace ValnoRa.DiLand.OrderCreation.Views
             DockPanel.SetDock(header, Dock.Top);
             panel.Children.Add(header);
             panel.Children.Add(control);
-            this.floatingWindowLayer = this.AddLayer(panel, timeout, this.CloseFloatingWindow);
+            this.AddLayer(ref this.floatingWindowLayer, panel, timeout, this.CloseFloatingWindow);
         }
 
         public void OpenPopup(FrameworkElement element, Action<object> onClosed = null, TimeSpan? timeout = null)
         {
             this.onPopupClosed = onClosed;
-            this.popupLayer = this.AddLayer(element, timeout, () => this.ClosePopup());
+            this.AddLayer(ref this.popupLayer, element, timeout, () => this.ClosePopup());
         }
 
         #endregion
@@ -174,7 +170,7 @@ namespace ValnoRa.DiLand.OrderCreation.Views
         public void DisplayMessage(object message, TimeSpan duration, Action onClose)
         {
             var content = message as FrameworkElement ?? new TextBlock { Text = Convert.ToString(message), FontSize = 22, TextWrapping = TextWrapping.Wrap };
-            this.messageLayer = this.AddLayer(content, duration, () =>
+            this.AddLayer(ref this.messageLayer, content, duration, () =>
                 {
                     this.HideMessage();
                     if (onClose != null)
@@ -192,10 +188,12 @@ namespace ValnoRa.DiLand.OrderCreation.Views
         #endregion
 
         /// <summary>
-        /// Lays the content, centred on a dimmed background, over everything shown.
+        /// Lays the content, centred on a dimmed background, over everything shown, in place of the
+        /// layer shown before in the same place (whose timer then finds it gone).
         /// </summary>
-        private FrameworkElement AddLayer(FrameworkElement content, TimeSpan? timeout, Action onTimeout)
+        private void AddLayer(ref FrameworkElement shown, FrameworkElement content, TimeSpan? timeout, Action onTimeout)
         {
+            this.RemoveLayer(ref shown);
             var layer = new Border
                 {
                     Background = new SolidColorBrush(Color.FromArgb(0x80, 0, 0, 0)),
@@ -216,7 +214,7 @@ namespace ValnoRa.DiLand.OrderCreation.Views
                 timer.Start();
             }
 
-            return layer;
+            shown = layer;
         }
 
         private void RemoveLayer(ref FrameworkElement layer)
