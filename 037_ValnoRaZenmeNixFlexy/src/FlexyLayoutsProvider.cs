@@ -50,11 +50,6 @@ namespace ValnoRa.ZenmeNix.Flexy {
         }
 
         /// <summary>
-        /// Tries the exact horizontal and vertical split first. If nothing matches, it falls back
-        /// to any layout with the same total, so 2 horizontal plus 1 vertical can match a 3-image
-        /// layout with another mix.
-        /// </summary>
-        /// <summary>
         /// The layouts made for the given page or for any page.
         /// </summary>
         public static ICollection<FlexyPageLayout> FilterLayoutsByPage(ICollection<FlexyPageLayout> layouts, int page) {
@@ -65,8 +60,13 @@ namespace ValnoRa.ZenmeNix.Flexy {
             return GetPageLayoutsByGroup(layoutGroup).Where(x => x.HorizontalImages == noOfHorizontalPhotos && x.VerticalImages == noOfVerticalPhotos).ToList();
         }
 
+        /// <summary>
+        /// Tries the exact horizontal and vertical split first. If nothing matches, it falls back
+        /// to any layout with the same total, so 2 horizontal plus 1 vertical can match a 3-image
+        /// layout with another mix.
+        /// </summary>
         public ICollection<FlexyPageLayout> GetPageLayoutsByNoOfImages(string layoutGroup, int noOfHorizontalPhotos, int noOfVerticalPhotos) {
-            var layouts = (from x in GetPageLayoutsByGroup(layoutGroup) where x.HorizontalImages == noOfHorizontalPhotos && x.VerticalImages == noOfVerticalPhotos select x).ToList();
+            var layouts = GetPageLayoutsByNoOfImagesExact(layoutGroup, noOfHorizontalPhotos, noOfVerticalPhotos);
             if (layouts.Count == 0) {
                 return GetPageLayoutsByGroup(layoutGroup).Where(x => x.NumberOfImages == noOfHorizontalPhotos + noOfVerticalPhotos).ToList();
             }
