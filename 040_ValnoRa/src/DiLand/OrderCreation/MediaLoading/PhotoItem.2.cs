@@ -211,9 +211,11 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
             {
                 image.Rotate(this.Angle);
                 image.Save(this.FullFile.FullName, ImageFileFormat.Jpeg, 95);
+                // The turned file's own size: Rotate and the EXIF angle at loading turned
+                // PixelSize already, AlviVikSelectPhotosView's angle step did not.
+                this.PixelSize = new Size(image.PixelWidth, image.PixelHeight);
             }
 
-            this.PixelSize = this.Angle % 180 == 0 ? this.PixelSize : this.PixelSize.GetInvertedSize();
             this.Angle = 0;
             this.ResetCrop();
             this.RaiseThumbnailChanged(null);
