@@ -1,9 +1,8 @@
 using System;
 using System.Drawing;
 using System.IO;
-using System.Windows.Forms;
-using AxBARCODELib;
 using BARCODELib;
+using ValnoRa.DiLand.WindowsApp.Receipts.ReceiptPrinters;
 using Xunit;
 using ZXing;
 
@@ -11,22 +10,13 @@ namespace Barcode.Tests
 {
 	public class BarcodeTests
 	{
-		// The steps of 046's ActiveBarcodeForm: the designer's host on a form, then ExportBarcode.
+		// 046's ActiveBarcodeForm, as the receipt printers' GS1 Data Matrix export runs it.
 		static Result Export(TypeConstants type, string text)
 		{
 			string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
-			using (var form = new Form())
+			using (var form = new ActiveBarcodeForm())
 			{
-				var axBarcode = new AxBarcode();
-				((System.ComponentModel.ISupportInitialize)axBarcode).BeginInit();
-				axBarcode.Size = new Size(400, 400);
-				form.Controls.Add(axBarcode);
-				((System.ComponentModel.ISupportInitialize)axBarcode).EndInit();
-				axBarcode.BackColor = Color.White;
-				axBarcode.Type = type;
-				axBarcode.Text = text;
-				axBarcode.ShowText = false;
-				axBarcode.SaveAsPNGBySize(path, 400, 400);
+				form.ExportBarcode(type, text, path, 400, 400);
 			}
 			using (var bitmap = (Bitmap)Image.FromFile(path))
 			{
@@ -36,7 +26,7 @@ namespace Barcode.Tests
 		}
 
 		[Fact]
-		public void SaveAsPngBySizeWritesADataMatrixThatDecodesToTheText()
+		public void ExportBarcodeWritesADataMatrixThatDecodesToTheText()
 		{
 			// GS1: AIs lose their brackets, <FNC1> separates, and a leading FNC1 marks the symbol GS1 (]d2).
 			var gs1 = Export(TypeConstants.CODEGS1DATAMATRIX, "(91)4711<FNC1>(240)A-12<FNC1>(30)5");

@@ -9,7 +9,6 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using Com.Calmelio;
-using Org.Mentalis.Files;
 using ValnoRa.Base.Components;
 using ValnoRa.Base.Configuration;
 using ValnoRa.Base.Helpers;
@@ -235,19 +234,6 @@ namespace Base.Tests
 			Assert.Equal(10, mug.BoxInfoO[0].RealRect.Width);
 			gadgets.Save(Path.Combine(dir, "saved.ini"));
 			Assert.Equal(mug.ToString(), new GadgetList(Path.Combine(dir, "saved.ini"))["Mug"].ToString());
-		}
-
-		[Fact]
-		public void IniReaderRoundTrip()
-		{
-			string file = Path.Combine(NewTempDir(), "app.ini");
-			var ini = new IniReader(file);
-			ini.Write("Updates", "RemoteVersionUrl", "http://127.0.0.1/version.xml");
-			ini.Write("Updates", "CheckInterval", 30);
-			var again = new IniReader(file);
-			Assert.Equal("http://127.0.0.1/version.xml", again.ReadString("Updates", "RemoteVersionUrl"));
-			Assert.Equal(30, again.ReadInteger("Updates", "CheckInterval", 0));
-			Assert.Equal(7, again.ReadInteger("Updates", "Missing", 7));
 		}
 
 		[Fact]

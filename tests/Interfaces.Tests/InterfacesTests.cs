@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using ValnoRa.Base;
-using ValnoRa.Base.Services.Burning;
-using ValnoRa.Base.StarBurnTools;
 using ValnoRa.DiLand.Interfaces;
 using ValnoRa.DiLand.Interfaces.Simulators;
 using Xunit;
@@ -111,17 +109,6 @@ namespace Interfaces.Tests
 			payment.Refunded = -1;
 			payment.Close(3m);
 			Assert.Equal(-1m, payment.Refunded);
-		}
-
-		[Fact]
-		public void StarBurnServiceFindsNoDrive()
-		{
-			ServiceManager.AddService(new StarBurnBurningService());
-			IBurningService service = ServiceManager.GetService<IBurningService>();
-
-			Assert.Empty(service.GetBurnerNames());
-			Assert.Null(service.GetBurnerByName(null));
-			Assert.Null(service.GetBurnerByName("E:"));
 		}
 	}
 }

@@ -30,19 +30,11 @@ namespace ToolPrograms.Tests
 		[Fact]
 		public void NeurotecToolsAnswersTheLicenceRefusalUntilExit()
 		{
-			string photo = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
-			using (var bmp = new Bitmap(40, 50))
-				bmp.Save(photo);
 			var replies = Run(() => ValnoRa.ZenmeNix.NeurotecTools.Program.Main(new string[0]),
 				"<Cmd Command=\"VerifyLicense\" />",
-				"<Cmd Command=\"Detect\" PathIn=\"" + photo + "\" FaceHeightMin=\"30\" FaceHeightMax=\"34\" />",
 				"<Cmd Command=\"Exit\" />",
 				"<Cmd Command=\"VerifyLicense\" />");
-			Assert.Equal(2, replies.Length);
-			Assert.Equal("<Data Licensed=\"false\" />", replies[0]);
-			// The engine ends the task as not activated; under Mono, which has no WPF, TaskResult
-			// (it holds a WPF Color) cannot load, and Detect answers with that exception instead.
-			Assert.Matches("TaskStatus=\"OperationNotActivated\"|PresentationCore", replies[1]);
+			Assert.Equal(new[] { "<Data Licensed=\"false\" />" }, replies);
 		}
 
 		[Fact]

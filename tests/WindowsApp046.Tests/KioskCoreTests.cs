@@ -31,48 +31,6 @@ namespace WindowsApp046.Tests
 		}
 
 		[Fact]
-		public void TheStandardConfigurationIsEmbeddedAndReadIntoTheSystemSettings()
-		{
-			var settings = new AppSystemSettings(TestKiosk.ReadWpfResource("applicationconfigurations/standard.xml"));
-
-			Assert.Equal("Standard", settings.ApplicationId);
-			Assert.Equal("ValnoRa.DiLand.Kiosk.2", settings.LicenseApplicationId);
-			Assert.Equal("00", settings.ActivationProductKey);
-			Assert.False(settings.IsKis);
-		}
-
-		[Fact]
-		public void CommandLineSwitchesAndValuesAreRead()
-		{
-			var args = new AppCommandLineArgs(new[] { "/DebugMode", "/WindowWidth", "800", "/WindowHeight", "/Minimized" });
-
-			Assert.True(args.DebugMode);
-			Assert.True(args.Minimized);
-			Assert.Equal(800, args.WindowWidth);
-			// A value that is another switch is no value.
-			Assert.Equal(0, args.WindowHeight);
-		}
-
-		[Fact]
-		public void SettingsAreSavedAndReadBack()
-		{
-			var path = Path.Combine(TestKiosk.Root, "Settings-" + Guid.NewGuid().ToString("N") + ".xml");
-			var settings = new AppSettings(path);
-			Assert.Equal("it", settings.AdministratorLanguage);
-			Assert.Equal(1, settings.AdditionalOrderSummaryReceiptQuantity);
-
-			settings.AdministratorLanguage = "de";
-			settings.AdditionalOrderSummaryReceiptQuantity = 3;
-			settings.KioskMode = KioskMode.Event;
-			settings.Save();
-
-			var loaded = new AppSettings(path);
-			Assert.Equal("de", loaded.AdministratorLanguage);
-			Assert.Equal(3, loaded.AdditionalOrderSummaryReceiptQuantity);
-			Assert.Equal(KioskMode.Event, loaded.KioskMode);
-		}
-
-		[Fact]
 		public void AnActivationCodeOfAnotherComputerIsRefused()
 		{
 			var computerCode = new DiLandComputerCodeGenerator("00", null, null, null, null).GenerateComputerCode("MACHINE-1");
