@@ -162,6 +162,7 @@ namespace ValnoRa.DiLand.WindowsApp
 			FontHelper.FontsDirectories.Add(FileSystemEntries.FontsToUseDirectory.FullName);
 			FontHelper.FontsDirectories.Add(FileSystemEntries.FontsDirectory.FullName);
 
+			ServiceManager.AddService(new ValnoRa.Base.Services.SymmetricEncryption.AesSymmetricEncryptionService());
 			ServiceManager.AddService(new ValnoRa.Base.AtalasoftTools.AtalasoftDotImageImageEffectService(FileSystemEntries.FiltersDirectory.FullName));
 			ServiceManager.AddService(new ValnoRa.Base.AtalasoftTools.AtalasoftDotImageImagingService());
 			ServiceManager.AddService(new ValnoRa.Base.StarBurnTools.StarBurnBurningService());

@@ -1258,7 +1258,8 @@ namespace ValnoRa.DiLand.Library.Domain
         }
 
         /// <summary>
-        /// The order's receipt: its numbers, end user, totals and, per envelope, its lines.
+        /// The order's receipt: its numbers, end user, totals, unlock barcode and code and, per envelope,
+        /// its lines.
         /// </summary>
         public string ToReceiptElement(string language)
         {
@@ -1287,6 +1288,9 @@ namespace ValnoRa.DiLand.Library.Domain
                 new XAttribute("HomePaymentMethod", HomePaymentMethod != HomePaymentMethod.None ? HomePaymentMethod.ToString() : string.Empty),
                 new XAttribute("Address", AddressElement.OrDefault("")),
                 new XAttribute("ShopCode", ShopCode.OrDefault("")),
+                new XAttribute("Barcode", Barcode.OrDefault("")),
+                new XAttribute("UnlockCode", UnlockCode.OrDefault("")),
+                new XAttribute("SolnovexBarcode", SolnovexBarcode.OrDefault("")),
                 new XElement("VatRates", vatRates.Select(x => new XElement("VatRate", new XAttribute("VatRate", x.Key), new XAttribute("VatAmount", x.Value)))),
                 new XElement("Envelopes", Envelopes.OrderBy(x => x.Position).Select(x => x.ToReceiptElement(language))));
             return result.ToString();

@@ -66,6 +66,17 @@ namespace ValnoRa.DiLand.WindowsApp.Utils
             // True only when both the SumUp client id and the client secret have content. The
             // secret's value itself is never written.
             stats.SetAttributeValue("SumUpEnabled", new[] {settings.SumUpClientId, settings.SumUpClientSecret}.All(x=> x.HasContent()));
+            stats.SetAttributeValue("CustomerCode", DiLandApp.Core.CreateLicenseManager().GetComputerCode());
+            stats.SetAttributeValue("ActivationCode", DiLandApp.Core.LicenseSettings.ActivationCode.OrDefault(""));
+            stats.SetAttributeValue("ActivationSticker", DiLandApp.Core.LicenseSettings.ActivationSticker.OrDefault(""));
+            stats.SetAttributeValue("ShopName", appSettings.ShopName.OrDefault(""));
+            stats.SetAttributeValue("ShopAddressLine1", appSettings.ShopAddressLine1.OrDefault(""));
+            stats.SetAttributeValue("ShopAddressLine2", appSettings.ShopAddressLine2.OrDefault(""));
+            stats.SetAttributeValue("ShopPostalCode", appSettings.ShopPostalCode.OrDefault(""));
+            stats.SetAttributeValue("ShopCity", appSettings.ShopCity.OrDefault(""));
+            stats.SetAttributeValue("ShopEmail", appSettings.ShopEmail.OrDefault(""));
+            stats.SetAttributeValue("ShopPhone", appSettings.ShopPhone.OrDefault(""));
+            stats.SetAttributeValue("GetRenewalInfoFlags", appSettings.GetRenewalInfoFlags.OrDefault(""));
 
             AddManagementObjectValues(stats, "BaseBoard", "select Model, Manufacturer, Name, Product, SerialNumber from Win32_BaseBoard");
             AddManagementObjectValues(stats, "Processor", "select ProcessorId, UniqueId, Name, Manufacturer from Win32_Processor");

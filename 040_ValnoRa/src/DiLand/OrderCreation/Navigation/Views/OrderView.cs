@@ -30,6 +30,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
         private readonly TextBlock statusTextBlock = new TextBlock { Margin = new Thickness(10, 0, 10, 0), VerticalAlignment = VerticalAlignment.Center };
         private readonly Image statusImage = new Image { Height = 32 };
+        private readonly TextBlock priceTextBlock = new TextBlock { FontSize = 24, Margin = new Thickness(10, 0, 10, 0), VerticalAlignment = VerticalAlignment.Center, Visibility = Visibility.Collapsed };
         private readonly Border waitLayer = new Border { Visibility = Visibility.Collapsed, Background = System.Windows.Media.Brushes.Transparent, Cursor = Cursors.Wait };
         private readonly StackPanel headerBar = new StackPanel { Orientation = Orientation.Horizontal };
         private readonly StackPanel buttonBar = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
@@ -51,6 +52,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             this.headerBar.Children.Add(this.TitleTextBlock);
             this.headerBar.Children.Add(this.statusImage);
             this.headerBar.Children.Add(this.statusTextBlock);
+            this.headerBar.Children.Add(this.priceTextBlock);
             this.buttonBar.Children.Add(this.CancelOrderButton);
             this.buttonBar.Children.Add(this.ActivatePreviousViewButton);
             this.buttonBar.Children.Add(this.ActivateNextViewButton);
@@ -163,8 +165,22 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             this.CancelOrderButton.Content = lm.GetString("S_Buttons_CancelOrder");
         }
 
+        /// <summary>
+        /// Shows the order's total as its envelopes and lines compute it, in the kiosk's currency;
+        /// nothing while there is no order.
+        /// </summary>
         public void UpdatePrice()
         {
+            var order = this.ViewState == null ? null : this.ViewState.Order;
+            if (order == null)
+            {
+                this.priceTextBlock.Visibility = Visibility.Collapsed;
+                return;
+            }
+
+            order.UpdatePrice();
+            this.priceTextBlock.Text = order.Price.ToString("C");
+            this.priceTextBlock.Visibility = Visibility.Visible;
         }
 
         public void UpdateStatus(BitmapSource image, string text)
@@ -207,6 +223,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
         {
             base.OnLoaded();
             this.StartTimeout();
+            this.UpdatePrice();
             this.viewStep.OnFocused();
             string message = this.viewStep.GetInitialDisplayMessage();
             if (!string.IsNullOrEmpty(message))

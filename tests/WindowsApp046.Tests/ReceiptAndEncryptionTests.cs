@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
+using DevExpress.Xpo;
+using ValnoRa.Base.Services.SymmetricEncryption;
+using ValnoRa.DiLand.Library.Components;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.WindowsApp;
+using ValnoRa.DiLand.WindowsApp.Receipts.ReceiptPrinters;
+using Xunit;
+
+namespace WindowsApp046.Tests
+{
+	/// <summary>
+	/// The shipped receipt templates and the e-mail photo source's encryption (#39), on the core of
+	/// tests/Shared/TestKiosk.cs.
+	/// </summary>
+	[Collection("Kiosk core")]
+	public class ReceiptAndEncryptionTests
+	{
+		static ReceiptAndEncryptionTests()
+		{
+			WpfStandIn.Install();
+		}
+
+		[Fact]
+		public void AThermalPrinterReceivesTheUnlockCodeReceiptFromTheShippedTemplate()
+		{
+			var core = TestKiosk.Core;
+			TestRepository.Connect();
+			string element;
+			using (var uow = new UnitOfWork())
+				element = new Order(uow) { EndUserName = "Rossi", UnlockCode = "4711", Barcode = "123456789012" }.ToReceiptElement("en");
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var received = Task.Run(() =>
+			{
+				using (var client = listener.AcceptTcpClient())
+				using (var reader = new StreamReader(client.GetStream(), Encoding.UTF8))
+					return reader.ReadToEnd();
+			});
+			var settings = new FullReceiptPrinter(string.Empty) { ReceiptPrinter = "80 Thermal Printer", ReceiptNetworkPrinterHost = "127.0.0.1", ReceiptNetworkPrinterPort = ((IPEndPoint)listener.LocalEndpoint).Port };
+			var printer = (IReceiptPrinter)typeof(DiLandAppCoreBase).GetMethod("CreateReceiptPrinter", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(FullReceiptPrinter) }, null).Invoke(core, new object[] { settings });
+
+			printer.PrintOrderProcessUnlockCodeReceipt(new ReceiptParameters { Shop1 = "Foto Roma" }, element, 12.5m);
+
+			Assert.True(received.Wait(TimeSpan.FromSeconds(10)));
+			listener.Stop();
+			foreach (var value in new[] { "Foto Roma", "Customer: Rossi", "Total: " + 12.5m.ToString("N2"), "\u001bE\u00014711", "\u001dk\u0002123456789012\0", "\u001bm" })
+				Assert.Contains(value, received.Result);
+		}
+
+		[Fact]
+		public void AStoredEmailPhotoReadsBackByteForByteWithItsKeyOnly()
+		{
+			string storage = TestRepository.NewFolder(), destination = TestRepository.NewFolder();
+			var photo = new byte[1000];
+			new Random(39).NextBytes(photo);
+			var manager = new EmailPhotoSourceManager(storage, new AesSymmetricEncryptionService());
+
+			manager.StoreAttachments("mail-1", "secret", new Dictionary<string, byte[]> { { "photo.jpg", photo } });
+
+			Assert.NotEqual(photo, File.ReadAllBytes(Directory.GetFiles(Directory.GetDirectories(storage)[0], "*-*")[0]));
+			manager.ExtractAttachmentsTo("mail-1", "secret", destination);
+			Assert.Equal(photo, File.ReadAllBytes(Path.Combine(destination, "photo.jpg")));
+			Assert.ThrowsAny<Exception>(() => manager.ExtractAttachmentsTo("mail-1", "other", TestRepository.NewFolder()));
+		}
+	}
+}
