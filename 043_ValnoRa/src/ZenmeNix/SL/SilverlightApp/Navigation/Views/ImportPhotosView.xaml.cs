@@ -120,19 +120,19 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 		protected override void OnDrop(DragEventArgs e)
 		{
 			base.OnDrop(e);
-			// Only the array type the drop data actually has is used; the other cast yields null
-			// and is skipped.
-			var fileData = e.Data.GetData(DataFormats.FileDrop) as FileInfo[];
+			// WPF hands the drop over as one array of paths: the files are read first, then the
+			// folders, whose photos Add takes.
+			var fileData = e.Data.GetData(DataFormats.FileDrop) as string[];
 			if (fileData != null)
 			{
-				this.Add(fileData.Select(x => x.FullName));
+				this.Add(fileData.Where(File.Exists));
 			}
 
 			var dirData =
-				e.Data.GetData(DataFormats.FileDrop) as DirectoryInfo[];
+				e.Data.GetData(DataFormats.FileDrop) as string[];
 			if (dirData != null)
 			{
-				this.Add(dirData.Select(x => x.FullName));
+				this.Add(dirData.Where(Directory.Exists));
 			}
 		}
 
