@@ -30,7 +30,8 @@ namespace SLApp.Tests
 		[Fact]
 		public void HelperAnswersTheClientWithWhatItComputesUntilQuit()
 		{
-			var helper = new Thread(PhotoBookHelper.Program.Main) { IsBackground = true };
+			Exception failure = null;
+			var helper = new Thread(() => { try { PhotoBookHelper.Program.Main(); } catch (Exception ex) { failure = ex; } }) { IsBackground = true };
 			helper.Start();
 			var server = new Server();
 			var dir = Path.Combine(Path.GetTempPath(), "SLApp.Tests-" + Guid.NewGuid().ToString("N"));
@@ -41,6 +42,7 @@ namespace SLApp.Tests
 				Settings settings = null;
 				for (int i = 0; i < 50 && string.IsNullOrEmpty(settings?.AppBasePath); i++, Thread.Sleep(100))
 					settings = Call(() => server.GetSettings());
+				Assert.Null(failure);
 				Assert.Equal(Path.Combine(Path.GetDirectoryName(typeof(PhotoBookHelper.Program).Assembly.Location), "PhotoBookPLUS"), settings.AppBasePath);
 				Assert.True(new DiLandRepository(settings.AppBasePath).OrdersDirectory.Exists);
 
