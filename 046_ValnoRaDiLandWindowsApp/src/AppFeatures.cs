@@ -133,6 +133,18 @@ namespace ValnoRa.DiLand.WindowsApp
 
         public bool EpsonD500 { get; set; }
 
+        public bool EpsonD800 { get; set; }
+
+        public bool FujiDE100 { get; set; }
+
+        public bool FujiASK400 { get; set; }
+
+        public bool Citizen { get; set; }
+
+        public bool SupportsAgfa { get; set; }
+
+        public bool SupportsDLogicPrintrlabOutputProfile { get; set; }
+
         public bool FoldedBookProduct { get; set; }
 
         public bool IxvonoQW410 { get; set; }

@@ -224,6 +224,8 @@ namespace ValnoRa.DiLand.WindowsApp
 
 		public bool IsBramerenLab { get { return GetLicenseOrApplicationId().Equals("BramerenLab.2"); } }
 
+		public bool IsBrinera { get { return GetLicenseOrApplicationId().Contains("Brinera"); } }
+
 		public bool IsFL { get { return GetLicenseOrApplicationId().Equals("ValnoRa.DiLand.Studio.FL.2"); } }
 
 		[DefaultValue(false)]

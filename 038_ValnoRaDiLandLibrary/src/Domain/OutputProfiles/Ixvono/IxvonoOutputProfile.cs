@@ -203,5 +203,14 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
             return IxvonoHelper.GetPrinters(IxvonoPrinterType.All)
                 .Where(x => x.SerialNumber.HasContent() && (x.IsSupported || !onlySupported)).ToList();
         }
+
+        /// <summary>
+        /// Deletes the stored colour corrections of this profile type, so the next generation
+        /// starts from none.
+        /// </summary>
+        public void ResetColorCorrections()
+        {
+            Session.Delete(new XPCollection<PrinterColorCorrection>(Session, new DevExpress.Data.Filtering.BinaryOperator("OutputProfileType", GetType().Name)));
+        }
     }
 }

@@ -257,7 +257,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
 			menu.IsOpen = true;
 		}
 
-		public static void OpenDialog(this DependencyObject owner, string title, FrameworkElement content, Action onConfirm, Action onCancel = null, TimeSpan? timeout = default(TimeSpan?))
+		public static void OpenDialog(this DependencyObject owner, string title, FrameworkElement content, Action onConfirm = null, Action onCancel = null, TimeSpan? timeout = default(TimeSpan?))
 		{
 			var viewNavigator = owner.GetViewNavigator<OrderViewState>();
 			if (viewNavigator == null)

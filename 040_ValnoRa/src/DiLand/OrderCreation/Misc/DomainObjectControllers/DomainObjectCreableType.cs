@@ -20,6 +20,11 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers
         {
         }
 
+        public DomainObjectCreableType(string name, Func<Session, DomainObject> value, DomainObjectCreableTypeCategory category)
+            : this(name, value, (int)category)
+        {
+        }
+
         public DomainObjectCreableType(string name, Type type, int? groupPosition = null)
             : this(name, session => (DomainObject)Activator.CreateInstance(type, session), groupPosition)
         {
@@ -29,6 +34,11 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers
         /// The name comes from CreableTypeAttribute when present, otherwise from the type name. The
         /// type needs a public constructor taking a Session, or creation fails at run time.
         /// </summary>
+        public static DomainObjectCreableType FromType(Type type, DomainObjectCreableTypeCategory category)
+        {
+            return FromType(type, (int)category);
+        }
+
         public static DomainObjectCreableType FromType(Type type, int? groupPosition = null)
         {
             CreableTypeAttribute attr = Attribute.GetCustomAttribute(type, typeof(CreableTypeAttribute)) as CreableTypeAttribute;

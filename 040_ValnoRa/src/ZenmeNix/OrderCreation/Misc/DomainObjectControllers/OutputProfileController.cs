@@ -207,8 +207,8 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers {
                             var job = outputProfile.GetLocalSynchronizationJob(true, true);
                             ExecuteJobWindow.ExecuteJob(owner, new RelayJob(() => {
                                 DiLandApp.Core.OutputProfileLocalSynchronizer.Stop();
-                            }), foreground: false);
-                            ExecuteJobWindow.ExecuteJob(owner, job, foreground: true);
+                            }));
+                            ExecuteJobWindow.ExecuteJob(owner, job);
                         } finally {
                             DiLandApp.Core.OutputProfileLocalSynchronizer.Start();
                         }
@@ -223,7 +223,7 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers {
             var licensedFeatures = DiLandApp.Core.LicensedFeatures;
             bool canCreateWindowsPrinters = this.canCreate && DiLandApp.Core.SystemSettings.CanCreateWindowsPrinterOutputProfile;
             // This edition never registers Windows printers, whatever the settings say.
-            if (DiLandApp.Core.IsQuaritiaLimited) {
+            if (DiLandApp.Core.IsRikordaLimited) {
                 canCreateWindowsPrinters = false;
             }
 
@@ -304,11 +304,10 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers {
                 types.Add(new DomainObjectCreableType("Ixvono", (s) => new IxvonoOutputProfile(s, "Ixvono")));
                 types.Add(DomainObjectCreableType.FromType(typeof(WindowsPrinterOutputProfile)));
                 types.Add(DomainObjectCreableType.FromType(typeof(FolderOutputProfile)));
-                types.Add(DomainObjectCreableType.FromType(typeof(KonicaOutputProfile)));
                 types.Add(DomainObjectCreableType.FromType(typeof(NoritsuOutputProfile)));
                 types.Add(DomainObjectCreableType.FromType(typeof(DKSOutputProfile)));
                 types.Add(DomainObjectCreableType.FromType(typeof(FujiOutputProfile)));
-                types.Add(new DomainObjectCreableType("SureLab OrderController", (s) => new NoritsuOutputProfile(s, NoritsuOutputProfileDialect.SureLabOrderController)));
+                types.Add(new DomainObjectCreableType("SureLab OrderController", (s) => new NoritsuOutputProfile(s, NoritsuOutputProfileDialect.SurelabOrderController)));
                 if (DiLandApp.Core.SupportsEpsonAndFujiPrinters || forceNormalInstaller) {
                     types.Add(new DomainObjectCreableType("Epson SL-D700", (s) => new PrinterDriverOutputProfile(s, "Epson SL-D700", typeof(Epson_A.SLD700PrinterDriver))));
                     types.Add(new DomainObjectCreableType("Epson SL-D800", (s) => new PrinterDriverOutputProfile(s, "Epson SL-D800", typeof(Epson_A.SLD800PrinterDriver))));
@@ -340,7 +339,7 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers {
 
             // This edition gets only Ixvono and the optional lab profiles. The Windows printer
             // registration action is also withheld from it in AddActions.
-            if (DiLandApp.Core.IsQuaritiaLimited) {
+            if (DiLandApp.Core.IsRikordaLimited) {
                 types.Add(new DomainObjectCreableType("Ixvono", (s) => new IxvonoOutputProfile(s, "Ixvono")));
                 if (DiLandApp.Core.SystemSettings.ShowUnicolorOutputProfile) {
                     types.Add(new DomainObjectCreableType("Unicolor", (s) => new LuminSysOutputProfile(s, LuminSysKnownLab.Unicolor)));
@@ -395,15 +394,14 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers {
                 types.Add(DomainObjectCreableType.FromType(typeof(WindowsPrinterOutputProfile), DomainObjectCreableTypeCategory.MiniLab));
             }
             if (DiLandApp.Core.SystemSettings.CanCreateMinilabOutputProfiles) {
-                types.Add(DomainObjectCreableType.FromType(typeof(KonicaOutputProfile), DomainObjectCreableTypeCategory.Old));
                 types.Add(DomainObjectCreableType.FromType(typeof(NoritsuOutputProfile), DomainObjectCreableTypeCategory.Old));
                 types.Add(DomainObjectCreableType.FromType(typeof(DKSOutputProfile), DomainObjectCreableTypeCategory.Old));
                 types.Add(DomainObjectCreableType.FromType(typeof(FujiOutputProfile), DomainObjectCreableTypeCategory.Old));
-                types.Add(new DomainObjectCreableType("SureLab OrderController", (s) => new NoritsuOutputProfile(s, NoritsuOutputProfileDialect.SureLabOrderController), DomainObjectCreableTypeCategory.WIP));
+                types.Add(new DomainObjectCreableType("SureLab OrderController", (s) => new NoritsuOutputProfile(s, NoritsuOutputProfileDialect.SurelabOrderController), DomainObjectCreableTypeCategory.WIP));
                 types.Add(DomainObjectCreableType.FromType(typeof(OrderManagerLanrenexOutputProfile), DomainObjectCreableTypeCategory.WIP));
             }
             if (DiLandApp.Core.SystemSettings.ShowFolderOutputProfile) { 
-                types.Add(DomainObjectCreableType.FromType(typeof(FolderOutputProfile), 0));
+                types.Add(DomainObjectCreableType.FromType(typeof(FolderOutputProfile), (int?)0));
             }
 
             if (DiLandApp.Core.SystemSettings.ShowFotoevolutionOutputProfile) {
@@ -499,12 +497,6 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers {
             if (DiLandApp.Core.Features.MitsubishiCPW5000DW) {
                 types.Add(new DomainObjectCreableType("Mitsubishi CP-W5000DW", (s) => new PrinterDriverOutputProfile(s, "Mitsubishi CP-W5000DW", typeof(MitsubishiCPW5000DWPrinterDriver)), DomainObjectCreableTypeCategory.MiniLab));
             }
-            if (DiLandApp.Core.SystemSettings.IsQualanex && DiLandApp.Core.Features.CitizenCX2) {
-                types.Add(new DomainObjectCreableType("CITIZEN CX-02", (s) => new PrinterDriverOutputProfile(s, "CITIZEN CX-02", typeof(CsjCx2StsPrinterDriver)), DomainObjectCreableTypeCategory.MiniLab));
-            }
-            if (DiLandApp.Core.Features.MitsubishiCPUSBM1) {
-                types.Add(new DomainObjectCreableType("Mitsubishi CP-M1", (s) => new PrinterDriverOutputProfile(s, "Mitsubishi CP-M1", typeof(MitsubishiCPUSBM1PrinterDriver)), DomainObjectCreableTypeCategory.MiniLab));
-            }
             if (DiLandApp.Core.Features.MitsubishiCPUSBXPM) {
                 types.Add(new DomainObjectCreableType("Mitsubishi", (s) => new PrinterDriverOutputProfile(s, "Mitsubishi", typeof(MitsubishiCPUSBXPMPrinterDriver)), DomainObjectCreableTypeCategory.MiniLab));
                 if (DiLandApp.Core.SystemSettings.IsQualanex || forceNormalInstaller) {
@@ -564,7 +556,7 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers {
                 var fileInfo = Base.Utils.DialogUtils.SelectFileToSave("ExportDataDirectory", fileName, null, ".zip");
                 if (fileInfo != null) {
                     // The export runs as a background job keyed by the profile's Oid.
-                    ExecuteJobWindow.ExecuteJob(owner, new ExportDataJob(fileInfo) { OutputProfileKey = outputProfile.Oid }, foreground: false);
+                    ExecuteJobWindow.ExecuteJob(owner, new ExportDataJob(fileInfo) { OutputProfileKey = outputProfile.Oid });
                 }
             }
         }

@@ -1,0 +1,14 @@
+namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers
+{
+    /// <summary>
+    /// The group a creatable type is listed in, as its group position: after the positions 0 and
+    /// 1 given one by one, mini-labs first and older types last.
+    /// </summary>
+    public enum DomainObjectCreableTypeCategory
+    {
+        MiniLab = 2,
+        Custom = 3,
+        WIP = 4,
+        Old = 5,
+    }
+}
