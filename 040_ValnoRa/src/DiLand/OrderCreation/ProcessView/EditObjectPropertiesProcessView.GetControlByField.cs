@@ -6,10 +6,14 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
     using System.Windows;
     using System.Windows.Controls.Primitives;
     using System.Windows.Data;
+    using DevExpress.Xpo;
     using ValnoRa.Base;
     using ValnoRa.DiLand.Library;
     using ValnoRa.DiLand.Library.Domain;
+    using ValnoRa.DiLand.Library.Domain.Products;
     using ValnoRa.DiLand.OrderCreation.Helpers;
+    using ValnoRa.DiLand.OrderCreation.Navigation;
+    using ValnoRa.DiLand.WindowsApp.ProcessViews;
 
     public partial class EditObjectPropertiesProcessView
     {
@@ -44,6 +48,11 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             // The builders return a button whose click edits result: result's click raises it.
             Action<IValueConverter, PropertyButton> setBuilt = (converter, editor) => set(converter, (sender, e) => editor.RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent)));
             Action<List<NameValue<string, string>>, bool> choose = (values, multiSelection) => setBuilt(new MyNameValueConverter<string>(values), CreatePropertyButtonChooseValue(header, field, result, name, values, multiSelection));
+            // A set of flags: the names kept, ';'-separated, as the readers of the setting split it.
+            Action<string[]> flags = names => choose(names.Select(x => new NameValue<string, string>(x, x)).ToList(), true);
+            // Printer resolutions in dpi (the channel sets its DpiX and DpiY to it).
+            var resolutions = new List<NameValue<string, int>> { new NameValue<string, int>("300 x 300 dpi", 300), new NameValue<string, int>("300 x 600 dpi", 600) };
+            RoutedEventHandler chooseResolution = (sender, e) => ChooseKeyValueValues<int>(field, result, (int)result.Value, false, resolutions.ToArray());
 
             switch (field.FieldType)
             {
@@ -74,6 +83,14 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                 case DomainFieldType.Time: setBuilt(null, CreatePropertyButtonInputTimeSpan(header, field, result, name)); break;
                 case DomainFieldType.Color: set(new MyColorConverter(), ctx.gzq); break;
                 case DomainFieldType.FontFamily: set(null, ctx.gwe); break;
+                case DomainFieldType.Font:
+                    set(null, (sender, e) =>
+                    {
+                        // The description is the font's Props (family, size, bold, italic, alignment).
+                        var content = new FontSelectionView { FontDescription = result.Value as string };
+                        ViewUtils.OpenDialog(this, header, field.HelpMessage, content, () => result.Value = content.FontDescription);
+                    });
+                    break;
                 case DomainFieldType.Directory: setBuilt(null, CreatePropertyButtonInputTextOrOpenFolder(header, field, result, name)); break;
                 case DomainFieldType.Program: setBuilt(null, CreatePropertyButtonInputFileProgram(header, field, result, name)); break;
                 case DomainFieldType.ColorProfile: set(null, ctx.hab); break;
@@ -100,6 +117,22 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                 case DomainFieldType.PrinterDriverFormat: set(null, ctx.result_StringButtonClicked10); break;
                 case DomainFieldType.Burner: set(null, ctx.gzi); break;
                 case DomainFieldType.StripeTerminalReaderId: set(null, ctx.gzr); break;
+                case DomainFieldType.SinglePrintProduct:
+                    // The product's Oid, as the readers of the setting parse it.
+                    choose(new XPCollection<PrintProduct>(new Session()).Where(x => !x.IsSystem && !x.IsDeleted).OrderBy(x => x.Name).Select(x => new NameValue<string, string>(x.Name, x.Oid.ToString())).ToList(), false); break;
+                case DomainFieldType.SimplifiedPhotoSources:
+                    flags(new[] { "MemoryCard", "Usb", "Disc", "Apple", "AirPrint", "Android", "WindowsPhone", "WiFi", "OnlineFileTransfer", "WiFiWithAppAndroid", "WiFiWithAppApple", "Bluetooth", "QR", "Facebook", "Instagram", "FlashAir", "Scanner", "Events", "MuseumModeQRCode", "MuseumModeUserId", "NoImage" }); break;
+                case DomainFieldType.KISKioskDevices: flags(new[] { "SD", "MicroSD", "CompactFlash", "MiniSD", "MSDuo", "xD", "m2" }); break;
+                case DomainFieldType.SocialNetworks: flags(new[] { "Dropbox", "Facebook", "GoogleDrive", "GooglePhotos", "Instagram", "OneDrive", "Picasa", "Twitter" }); break;
+                case DomainFieldType.PassportPhotosDefault:
+                    // The countries of the passport photo documents, which the setting filters.
+                    flags(new XPCollection<InternationalPassportPhotoDocument>(new Session()).Select(x => x.Country).Where(x => x.HasContent()).Distinct().OrderBy(x => x).ToArray()); break;
+                case DomainFieldType.StripeAdditionalPaymentMethods:
+                    choose(new List<NameValue<string, string>> { new NameValue<string, string>("Afterpay/Clearpay", "afterpay_clearpay"), new NameValue<string, string>("GrabPay", "grabpay"), new NameValue<string, string>("PayPal", "paypal") }, true); break;
+                case DomainFieldType.DKSPaperSize:
+                    // The channel's paper size keys, "0" to "10" in increasing width.
+                    choose(new[] { "3,5 in / 89 mm", "4 in / 102 mm", "4,5 in / 114 mm", "5 in / 127 mm", "6 in / 152 mm", "7 in / 178 mm", "8 in / 203 mm", "8,5 in / 210 mm", "9,5 in / 240 mm", "10 in / 254 mm", "12 in / 305 mm" }.Select((x, i) => new NameValue<string, string>(x, i.ToString())).ToList(), false); break;
+                case DomainFieldType.IxvonoResolution: case DomainFieldType.IxvonoChannelResolution: set(new MyNameValueConverter<int>(resolutions), chooseResolution); break;
                 case DomainFieldType.StripeCurrency: choose(StripeHelper.Currencies.Select(x => new NameValue<string, string>(x.ToString(), x.Code)).ToList(), false); break;
                 case DomainFieldType.ANTSFNPv2_StationCode: set(null, ctx.gwy); break;
                 case DomainFieldType.BarcodeType: set(null, ctx.gxa); break;

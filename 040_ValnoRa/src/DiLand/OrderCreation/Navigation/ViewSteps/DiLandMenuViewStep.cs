@@ -22,7 +22,8 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
                     // The kiosk service restart shows only while the control panel is open.
                     return ViewNavigator.ViewState.IsControlPanelOpened;
                 default:
-                    return CommandVisibilityHelper.IsMenuCommandVisible(command);
+                    // A command that nothing runs is not offered.
+                    return MenuCommands.IsHandled(command) && CommandVisibilityHelper.IsMenuCommandVisible(command);
             }
         }
 

@@ -130,7 +130,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 
         /// <summary>
         /// Adds an option for every visible item of the menu with this id in SinglePageOptionMenus.xml;
-        /// the argument of each is its command.
+        /// the argument of each is its command (null for an item without one).
         /// </summary>
         protected void AddOptionsFromMenu(Action<Option> add, string menuId)
         {
@@ -147,7 +147,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             foreach (XElement item in items)
             {
                 string command = (string)item.Attribute("Command");
-                if (command == null || !this.IsMenuCommandVisible(command))
+                if (command != null && !this.IsMenuCommandVisible(command))
                 {
                     continue;
                 }

@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using ValnoRa.Base.Commanding;
+using ValnoRa.Base.WindowsApp.Navigation;
+using ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
+using ValnoRa.DiLand.WindowsApp.Commands;
+
+namespace ValnoRa.DiLand.OrderCreation.Navigation
+{
+    /// <summary>
+    /// The menu commands by name (the names of CommandVisibilityHelper), each joined to the task,
+    /// step or command that does its job. The kiosk's main view runs them when a menu or view
+    /// raises ApplicationCommands.New with the name; a name not here is not handled, and the menus
+    /// do not offer it.
+    /// </summary>
+    public static class MenuCommands
+    {
+        private static readonly Dictionary<string, Func<object>> commands = new Dictionary<string, Func<object>>
+        {
+            { "OrderEnvelopes", () => new OrderEnvelopesViewStep() },
+            { "Orders", () => new OrdersViewStep() },
+            { "TransferOrders", () => new TransferOrdersViewTask() },
+            { "LannelixTransferOrders", () => new LannelixTransferOrdersViewStep() },
+            { "SolnovexOrders", () => new SolnovexOrdersViewStep() },
+            { "ProcessEventCalmeLiondexPrint", () => new ProcessEventCalmeLiondexPrintViewTask() },
+            { "SetUpDigitalSignage", () => new EditDigitalSignageSequenceViewStep() },
+            { "SetUpOutputProfiles", () => new EditDomainObjectsViewStep("S_Menus_SetUpOutputProfiles", new OutputProfileController()) },
+            { "TestConnectivity", () => new VerifyConnectivityCommand() },
+            { "ExportData", () => new ExportDataCommand() },
+            { "ImportData", () => new ImportDataCommand() },
+            { "ExportDefaultData", () => new ExportDefaultDataCommand() },
+            { "FullExportData", () => new FullExportDataCommand() },
+            { "FullImportData", () => new FullImportDataCommand() },
+            { "ExportLogs", () => new ExportLogsCommand() },
+            { "ImportDataFromPrevVersion", () => new ImportDataFromPrevVersionCommand() },
+            { "ImportDataFromLanrenexZero", () => new ImportDataFromLanrenexZeroCommand() },
+        };
+
+        public static bool IsHandled(string name)
+        {
+            return name != null && commands.ContainsKey(name);
+        }
+
+        /// <summary>
+        /// What the name runs, made new: an order task, a view step or a command; null for a name
+        /// not handled.
+        /// </summary>
+        public static object Get(string name)
+        {
+            return IsHandled(name) ? commands[name]() : null;
+        }
+
+        /// <summary>
+        /// Runs the named command from source: a task, or a step as a task of its own, starts in the
+        /// navigator of source (going back returns there); a command executes on source. False for a
+        /// name not handled.
+        /// </summary>
+        public static bool Execute(string name, DependencyObject source)
+        {
+            object command = Get(name);
+            var step = command as ViewStep<OrderViewState>;
+            var task = step != null ? new SimpleViewTask(step) : command as OrderViewTask;
+            if (task != null)
+            {
+                source.GetViewNavigator<OrderViewState>().StartTask(task, false, true);
+                return true;
+            }
+
+            var relay = command as Command;
+            if (relay != null)
+            {
+                relay.Execute(source);
+                return true;
+            }
+
+            return false;
+        }
+    }
+}
