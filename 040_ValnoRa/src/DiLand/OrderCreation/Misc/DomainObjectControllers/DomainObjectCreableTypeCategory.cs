@@ -1,8 +1,8 @@
 namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers
 {
     /// <summary>
-    /// The group a creatable type is listed in, as its group position: after the positions 0 and
-    /// 1 given one by one, mini-labs first and older types last.
+    /// The group a creatable type is listed under, as its group position: after the types given
+    /// positions 0 and 1 themselves, mini-labs first and older types last.
     /// </summary>
     public enum DomainObjectCreableTypeCategory
     {
