@@ -92,6 +92,7 @@ namespace ValnoRa.DiLand.WindowsApp
 			OrderComposer = new OrderComposer { Logger = LogManager.GetLogger("OrderComposer") };
 			Downloader = new Downloader { Logger = LogManager.GetLogger("Downloader") };
 			BarcodeScanner = new BarcodeScanner();
+			ServiceManager.AddService(new ValnoRa.Base.Services.UsedDirectory.FileBasedUsedDirectoryService(FileSystemEntries.UsedDirsFile.FullName));
 			EventPhotosFileCreator = new EventPhotosFileCreator(new MultiVersionFileDirectory(DiLandRepository.Current.PublicDirectory.GetChildDirectory("Events").FullName)) { Logger = LogManager.GetLogger("EventPhotosFileCreator") };
 			EventPhotosFileCreator.Executed += (sender, e) => { OnNewFilesImported(); UpdateLastSynchronizationKey(); };
 

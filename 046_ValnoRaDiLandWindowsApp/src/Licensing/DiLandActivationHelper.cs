@@ -96,7 +96,7 @@ namespace ValnoRa.DiLand.WindowsApp.Licensing
 			{
 				for (int diskNumber = 0; diskNumber <= 1; diskNumber++)
 				{
-					string volume = HardwareKeyUtils.GetUSBSerialNumber(hardwareKey);
+					string volume = HardwareKeyUtils.GetUSBSerialNumber(hardwareKey, diskNumber);
 					if (StringUtils.HasContent(volume))
 					{
 						yield return new DiLandComputerCodeGenerator(productKey, serialNumber, ixvonoSerialNumber, volume, null);

@@ -47,6 +47,17 @@ namespace ValnoRa.DiLand.WindowsApp.Utils
             return usbSerial.getSerialNumberFromDriveLetter(drive.RootDirectory.FullName.Substring(0,2));
         }
 
+        /// <summary>
+        /// The key's serial number as its disk gives it in one of two forms: 0 the serial carried in
+        /// the disk's PNP device id (as GetUSBSerialNumber(drive)), 1 the SerialNumber WMI reports
+        /// for the disk drive. Null where that form is not read.
+        /// </summary>
+        public static string GetUSBSerialNumber(DriveInfo drive, int diskNumber)
+        {
+            var usbSerial = new USBSerialNumber { ReadsDiskSerialNumber = diskNumber == 1 };
+            return usbSerial.getSerialNumberFromDriveLetter(drive.RootDirectory.FullName.Substring(0,2));
+        }
+
         public static Boolean IsHardwareKey(DriveInfo drive)
         {
             try
@@ -116,6 +127,7 @@ namespace ValnoRa.DiLand.WindowsApp.Utils
             private string _driveLetter;
             private string _serialNumber;
 
+            public bool ReadsDiskSerialNumber { get; set; }
 
             public string getSerialNumberFromDriveLetter(string driveLetter)
             {
@@ -181,6 +193,7 @@ namespace ValnoRa.DiLand.WindowsApp.Utils
                                                 (deviceObj["InterfaceType"].ToString() == "USB"))
                                             {
                                                 _serialNumber = parseSerialFromDeviceID(deviceObj["PNPDeviceID"].ToString());
+                                                if (ReadsDiskSerialNumber) _serialNumber = deviceObj["SerialNumber"].ToString().Trim();
                                             }
                                         }
                                         catch

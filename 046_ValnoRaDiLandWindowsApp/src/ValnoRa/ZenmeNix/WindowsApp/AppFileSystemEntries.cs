@@ -176,6 +176,7 @@ namespace ValnoRa.DiLand.WindowsApp
         public FileInfoEx TutorialFile { get; private set; }
 
         public DirectoryInfoEx UpdateWorkingDirectory { get; private set; }
+        public FileInfoEx UsedDirsFile { get; private set; }
 
         public DirectoryInfoEx WebSitesDirectory { get; private set; }
         public FileInfoEx WhiteImageFile { get; private set; }

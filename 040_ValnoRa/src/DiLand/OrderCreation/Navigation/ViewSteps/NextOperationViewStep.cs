@@ -53,6 +53,18 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             return Enumerable.Empty<NextOperationItem>();
         }
 
+        /// <summary>
+        /// The operations shown are the ways on: beside them the shell offers no Next button.
+        /// </summary>
+        public override void Initialize()
+        {
+            base.Initialize();
+            if (this.ShowCommonOperations || this.GetNextOperationItems().Any())
+            {
+                this.ForceHideActivateNextViewButton = true;
+            }
+        }
+
         protected override FrameworkElement GetOrderContent()
         {
             var operations = this.GetNextOperationItems().ToList();

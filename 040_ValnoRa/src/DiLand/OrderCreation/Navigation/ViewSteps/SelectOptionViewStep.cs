@@ -28,7 +28,8 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
         public string CustomizedViewTitle { get; set; }
 
         /// <summary>
-        /// False lets an option with no argument do nothing when chosen.
+        /// False keeps a single option with no argument from being chosen without showing the
+        /// step; chosen on screen, it reaches SelectOption as any other.
         /// </summary>
         protected virtual bool SupportsNullArgument
         {
@@ -43,6 +44,8 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
         public override void Initialize()
         {
             base.Initialize();
+            // Choosing an option is what moves on: the shell offers no Next button of its own.
+            this.ForceHideActivateNextViewButton = true;
             this.parentOptions.Clear();
             this.CustomizedViewTitle = null;
             var list = new List<Option>();
@@ -246,11 +249,6 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 
         private void OnSelect(object argument)
         {
-            if (argument == null && !this.SupportsNullArgument)
-            {
-                return;
-            }
-
             this.SelectOption(argument);
         }
     }

@@ -30,7 +30,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
 		}
 
 		/// <summary>
-		/// Going back leaves this task entirely instead of returning into an earlier task's steps.
+		/// When it ends, the composition editor that started it is shown again, with the added photos.
 		/// </summary>
 		public override ViewStepPosition GetPreviousViewTaskPosition ()
 		{
