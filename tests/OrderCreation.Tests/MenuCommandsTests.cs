@@ -76,10 +76,7 @@ namespace OrderCreation.Tests
 			{
 				{ "OrderEnvelopes", "OrderEnvelopesViewStep" }, { "Orders", "OrdersViewStep" }, { "TransferOrders", "TransferOrdersViewTask" },
 				{ "SetUpDigitalSignage", "EditDigitalSignageSequenceViewStep" }, { "SetUpOutputProfiles", "EditDomainObjectsViewStep" },
-				{ "TestConnectivity", "VerifyConnectivityCommand" }, { "ExportData", "ExportDataCommand" }, { "ImportData", "ImportDataCommand" },
-				{ "ExportDefaultData", "ExportDefaultDataCommand" }, { "FullExportData", "FullExportDataCommand" }, { "FullImportData", "FullImportDataCommand" },
-				{ "ExportLogs", "ExportLogsCommand" }, { "ImportDataFromPrevVersion", "ImportDataFromPrevVersionCommand" },
-				{ "ImportDataFromLanrenexZero", "ImportDataFromLanrenexZeroCommand" },
+				{ "TestConnectivity", "VerifyConnectivityCommand" }, { "ExportDefaultData", "ExportDefaultDataCommand" },
 			};
 			Assert.Equal(joined.Values, joined.Keys.Select(x => MenuCommands.Get(x).GetType().Name));
 			Assert.Null(MenuCommands.Get("ShowSoftwareUpdates"));

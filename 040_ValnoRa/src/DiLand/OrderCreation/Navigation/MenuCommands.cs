@@ -29,14 +29,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
             { "SetUpDigitalSignage", () => new EditDigitalSignageSequenceViewStep() },
             { "SetUpOutputProfiles", () => new EditDomainObjectsViewStep("S_Menus_SetUpOutputProfiles", new OutputProfileController()) },
             { "TestConnectivity", () => new VerifyConnectivityCommand() },
-            { "ExportData", () => new ExportDataCommand() },
-            { "ImportData", () => new ImportDataCommand() },
             { "ExportDefaultData", () => new ExportDefaultDataCommand() },
-            { "FullExportData", () => new FullExportDataCommand() },
-            { "FullImportData", () => new FullImportDataCommand() },
-            { "ExportLogs", () => new ExportLogsCommand() },
-            { "ImportDataFromPrevVersion", () => new ImportDataFromPrevVersionCommand() },
-            { "ImportDataFromLanrenexZero", () => new ImportDataFromLanrenexZeroCommand() },
         };
 
         public static bool IsHandled(string name)
