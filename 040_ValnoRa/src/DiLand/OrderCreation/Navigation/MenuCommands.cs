@@ -48,14 +48,14 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
 
         /// <summary>
         /// Runs the named command from source: a task, or a step as a task of its own, starts in the
-        /// navigator of source (going back returns there); a command executes on source. False for a
-        /// name not handled.
+        /// navigator of source (going back, or on past its end, returns there); a command executes
+        /// on source. False for a name not handled.
         /// </summary>
         public static bool Execute(string name, DependencyObject source)
         {
             object command = Get(name);
             var step = command as ViewStep<OrderViewState>;
-            var task = step != null ? new SimpleViewTask(step) : command as OrderViewTask;
+            var task = step != null ? new SimpleViewTask(ViewStepPosition.Current, step) : command as OrderViewTask;
             if (task != null)
             {
                 source.GetViewNavigator<OrderViewState>().StartTask(task, false, true);
