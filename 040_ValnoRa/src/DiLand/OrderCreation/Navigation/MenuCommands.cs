@@ -29,14 +29,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
             { "SetUpDigitalSignage", () => new EditDigitalSignageSequenceViewStep() },
             { "SetUpOutputProfiles", () => new EditDomainObjectsViewStep("S_Menus_SetUpOutputProfiles", new OutputProfileController()) },
             { "TestConnectivity", () => new VerifyConnectivityCommand() },
-            { "ExportData", () => new ExportDataCommand() },
-            { "ImportData", () => new ImportDataCommand() },
             { "ExportDefaultData", () => new ExportDefaultDataCommand() },
-            { "FullExportData", () => new FullExportDataCommand() },
-            { "FullImportData", () => new FullImportDataCommand() },
-            { "ExportLogs", () => new ExportLogsCommand() },
-            { "ImportDataFromPrevVersion", () => new ImportDataFromPrevVersionCommand() },
-            { "ImportDataFromLanrenexZero", () => new ImportDataFromLanrenexZeroCommand() },
         };
 
         public static bool IsHandled(string name)
@@ -55,14 +48,14 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
 
         /// <summary>
         /// Runs the named command from source: a task, or a step as a task of its own, starts in the
-        /// navigator of source (going back returns there); a command executes on source. False for a
-        /// name not handled.
+        /// navigator of source (going back, or on past its end, returns there); a command executes
+        /// on source. False for a name not handled.
         /// </summary>
         public static bool Execute(string name, DependencyObject source)
         {
             object command = Get(name);
             var step = command as ViewStep<OrderViewState>;
-            var task = step != null ? new SimpleViewTask(step) : command as OrderViewTask;
+            var task = step != null ? new SimpleViewTask(ViewStepPosition.Current, step) : command as OrderViewTask;
             if (task != null)
             {
                 source.GetViewNavigator<OrderViewState>().StartTask(task, false, true);
