@@ -76,5 +76,7 @@ namespace ValnoRa.Base.Imaging
         LanrenexMaticJadeEnableSkinReductionLevel,
         LanrenexMaticJadeSkinReductionLevel,
         LanrenexMaticJadeFaceEnhancement,
+        LanrenexMaticJadeTransferEnhancementIntensity,
+        LanrenexMaticJadeContrastEnhancementIntensity,
     }
 }

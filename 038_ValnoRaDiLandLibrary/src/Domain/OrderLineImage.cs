@@ -364,12 +364,18 @@ namespace ValnoRa.DiLand.Library.Domain
         }
 
         /// <summary>
-        /// The photo as the end user edited it (crop, rotation), saved as a JPEG.
+        /// The photo as the end user edited it (crop, rotation), saved as a JPEG. The crop is kept
+        /// on the turned photo (as FinalSize reads it), so it is cut after the turn.
         /// </summary>
         public void ExportTo(string fileName)
         {
             using (IImage image = GetImageSourceAsImage(false, Size.Empty))
             {
+                if (ApplyCrop && CropWidth > 0 && CropHeight > 0)
+                {
+                    double scale = Width > 0 ? (double)image.PixelWidth / Width : 1;
+                    image.Crop((int)(CropX * scale), (int)(CropY * scale), (int)(CropWidth * scale), (int)(CropHeight * scale));
+                }
                 image.Save(fileName);
             }
         }

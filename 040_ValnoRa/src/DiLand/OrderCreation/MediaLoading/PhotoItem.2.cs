@@ -32,6 +32,8 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
 
         private Rect defaultCropRect = Rect.Empty;
 
+        private string colorProfileToUse;
+
         static PhotoItem()
         {
             DefaultBoxQuantity = 1;
@@ -68,9 +70,89 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
 
         public int BoxQuantity { get; set; }
 
-        public string ColorProfileToUse { get; set; }
+        public string ColorProfileToUse
+        {
+            get { return this.colorProfileToUse; }
+            set
+            {
+                this.colorProfileToUse = value;
+                this.OnPropertyChanged("CorrectionValueColorProfileToUse");
+            }
+        }
 
         public List<ImageCommand> Commands { get; } = new List<ImageCommand>();
+
+        // The values the correction rows of EditPhotosCorrectionsControl show: each effect's steps
+        // added up (0: not applied), the colour profile's file name.
+        public double CorrectionValueAutoColor
+        {
+            get { return this.GetCorrectionValue(ImageEffect.AutoColor); }
+        }
+
+        public double CorrectionValueAutoContrast
+        {
+            get { return this.GetCorrectionValue(ImageEffect.AutoContrast); }
+        }
+
+        public double CorrectionValueAutoLevels
+        {
+            get { return this.GetCorrectionValue(ImageEffect.AutoLevels); }
+        }
+
+        public double CorrectionValueB
+        {
+            get { return this.GetCorrectionValue(ImageEffect.Blue); }
+        }
+
+        public double CorrectionValueBrightness
+        {
+            get { return this.GetCorrectionValue(ImageEffect.Brightness); }
+        }
+
+        public string CorrectionValueColorProfileToUse
+        {
+            get { return this.ColorProfileToUse; }
+        }
+
+        public double CorrectionValueContrast
+        {
+            get { return this.GetCorrectionValue(ImageEffect.Contrast); }
+        }
+
+        public double CorrectionValueG
+        {
+            get { return this.GetCorrectionValue(ImageEffect.Green); }
+        }
+
+        public double CorrectionValueLanrenexMaticJadeContrastEnhancementIntensity
+        {
+            get { return this.GetCorrectionValue(ImageEffect.LanrenexMaticJadeContrastEnhancementIntensity); }
+        }
+
+        public double CorrectionValueLanrenexMaticJadeTransferEnhancementIntensity
+        {
+            get { return this.GetCorrectionValue(ImageEffect.LanrenexMaticJadeTransferEnhancementIntensity); }
+        }
+
+        public double CorrectionValueLanrenexMaticRedEye
+        {
+            get { return this.GetCorrectionValue(ImageEffect.LanrenexMaticRedEye); }
+        }
+
+        public double CorrectionValueR
+        {
+            get { return this.GetCorrectionValue(ImageEffect.Red); }
+        }
+
+        public double CorrectionValueSaturation
+        {
+            get { return this.GetCorrectionValue(ImageEffect.Saturation); }
+        }
+
+        public double CorrectionValueSharpen
+        {
+            get { return this.GetCorrectionValue(ImageEffect.Sharpen); }
+        }
 
         public bool CreateLargeThumbnail { get; set; }
 
@@ -443,7 +525,7 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
         }
 
         /// <summary>
-        /// Tells the boxes and previews bound to the photo that its image changed.
+        /// Tells the boxes, previews and correction values bound to the photo that its image changed.
         /// </summary>
         public void RaiseThumbnailChanged(object sender)
         {
@@ -451,6 +533,13 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
             this.OnPropertyChanged("Thumbnail");
             this.OnPropertyChanged("Reduced");
             this.OnPropertyChanged("PreviewControl");
+            foreach (var property in typeof(PhotoItem).GetProperties())
+            {
+                if (property.Name.StartsWith("CorrectionValue"))
+                {
+                    this.OnPropertyChanged(property.Name);
+                }
+            }
         }
 
         /// <summary>
@@ -669,6 +758,11 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
         public void ZoomOut()
         {
             this.ScaleCrop(1 + CropStep);
+        }
+
+        private double GetCorrectionValue(ImageEffect effect)
+        {
+            return this.Commands.Where(x => x.Effect == effect).Sum(x => x.Value);
         }
 
         private BitmapSource GetPreview(IEnumerable<ImageCommand> commands)

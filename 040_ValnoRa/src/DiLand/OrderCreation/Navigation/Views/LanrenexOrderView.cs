@@ -318,6 +318,11 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             r.Register("Disability", Disability);
             // The command always uses the default, so CurrentFilter is kept.
             r.Register("AddToCart", () => AddToCart());
+            // The button bar's commands, as OrderView registers them: forward and back ask the
+            // content through Confirm and Cancel.
+            r.Register("ActivateNextView", () => { if (this.Confirm()) this.ViewNavigator.ActivateNextView(); });
+            r.Register("ActivatePreviousView", () => { if (this.Cancel()) this.ViewNavigator.ActivatePreviousView(); });
+            r.Register("CancelOrder", () => OrderView.CancelOrder(this));
         }
 
         #endregion

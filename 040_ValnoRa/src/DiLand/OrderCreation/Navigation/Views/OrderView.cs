@@ -250,7 +250,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             base.RegisterCommands(registry);
             registry.Register("ActivateNextView", this.ActivateNextView);
             registry.Register("ActivatePreviousView", this.ActivatePreviousView);
-            registry.Register("CancelOrder", this.CancelOrder);
+            registry.Register("CancelOrder", () => CancelOrder(this));
         }
 
         private void ActivateNextView()
@@ -276,17 +276,17 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
         }
 
         /// <summary>
-        /// Follows the view state's cancel strategy.
+        /// Follows the view state's cancel strategy (LanrenexOrderView's too).
         /// </summary>
-        private void CancelOrder()
+        internal static void CancelOrder(OrderViewBase view)
         {
-            switch (this.ViewState.CancelStrategy)
+            switch (view.ViewState.CancelStrategy)
             {
                 case CancelStrategy.CancelOrder:
-                    this.ViewNavigator.StartTask(new CancelOrderViewTask(CancelOrderReason.Cancelled));
+                    view.ViewNavigator.StartTask(new CancelOrderViewTask(CancelOrderReason.Cancelled));
                     break;
                 case CancelStrategy.RestartViewTask:
-                    this.ViewNavigator.RestartTask();
+                    view.ViewNavigator.RestartTask();
                     break;
                 case CancelStrategy.QuitApplication:
                     DiLandApp.Core.QuitApplication();
