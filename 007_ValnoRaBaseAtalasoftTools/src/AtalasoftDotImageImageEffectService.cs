@@ -14,7 +14,7 @@ namespace ValnoRa.Base.AtalasoftTools
     /// method on images opened by AtalasoftDotImageImagingService. A Filter command names a Filter
     /// element of Filters.xml in the filters directory, whose children are run in turn.
     /// </summary>
-    public class AtalasoftDotImageImageEffectService : IImageEffectService
+    public class AtalasoftDotImageImageEffectService : IImageEffectService, IImageFiltersProvider
     {
         private readonly string filtersDirectory;
 
@@ -67,6 +67,22 @@ namespace ValnoRa.Base.AtalasoftTools
             ImageEffectSupport support;
 
             return effects.TryGetValue(effect, out support) ? support : null;
+        }
+
+        /// <summary>
+        /// The Filter elements of Filters.xml with an Id of 0 or more, unless Visible="false".
+        /// </summary>
+        public ICollection<ImageFilter> GetImageFilters()
+        {
+            var file = Path.Combine(filtersDirectory, "Filters.xml");
+
+            if (!File.Exists(file))
+                return new List<ImageFilter>();
+
+            return XElement.Load(file).Descendants("Filter")
+                .Where(x => ((int?)x.Attribute("Id") ?? -1) >= 0 && ((bool?)x.Attribute("Visible") ?? true))
+                .Select(x => new ImageFilter((int)x.Attribute("Id"), (string)x.Attribute("Name") ?? string.Empty))
+                .ToList();
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ using Atalasoft.Imaging;
 using Atalasoft.Imaging.Codec;
 using Atalasoft.Imaging.ImageProcessing;
 using Atalasoft.Imaging.Metadata;
+using ImageMagick;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.Imaging.ImagingServices;
 
@@ -18,11 +19,19 @@ namespace ValnoRa.Base.AtalasoftTools
     public class AtalasoftDotImageImagingService : IImagingService
     {
         /// <summary>
-        /// No colour management is done here: the file is left as it is, as the Windows service
-        /// leaves it.
+        /// Converts the file from its embedded profile (else the sourceColorContextUri profile, or
+        /// sRGB where that file is missing, as off Windows) to the uri profile and saves it again
+        /// as JPEG at jpegQuality, through Magick.NET.
         /// </summary>
         public void ApplyColorProfile(string path, Uri sourceColorContextUri, Uri uri, int jpegQuality)
         {
+            using (var image = new MagickImage(path))
+            {
+                var source = File.Exists(sourceColorContextUri.LocalPath) ? new ColorProfile(sourceColorContextUri.LocalPath) : ColorProfiles.SRGB;
+                image.TransformColorSpace(source, new ColorProfile(uri.LocalPath));
+                image.Quality = (uint)jpegQuality;
+                image.Write(path, MagickFormat.Jpeg);
+            }
         }
 
         /// <summary>

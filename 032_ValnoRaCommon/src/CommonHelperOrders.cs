@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Text;
 using System.Xml;
+using ValnoRa.Base.Imaging.ImageEncryptors;
 
 namespace ValnoRa.Common
 {
@@ -253,18 +254,71 @@ namespace ValnoRa.Common
 			File.WriteAllLines(iniPath, lines, Encoding.Default);
 		}
 
+		private static readonly IImageEncryptor imageEncryptor = new BytesInversionImageEncryptor();
+
+		private static readonly string[] imageExtensions = { ".jpg", ".jpeg", ".png", ".bmp", ".tif", ".tiff", ".gif" };
+
 		/// <summary>
-		/// Leaves the folder as it is: the product's own image hiding is not part of this build.
+		/// Encrypts the images of the folder and its subfolders; images already encrypted (no
+		/// longer readable as images) are left as they are, so the folder can be encrypted again.
 		/// </summary>
 		public static void EncryptImagesDirectory(string path)
 		{
+			foreach (string file in GetImageFiles(path))
+			{
+				byte[] data = File.ReadAllBytes(file);
+				if (HasImageSignature(data))
+				{
+					File.WriteAllBytes(file, imageEncryptor.Encrypt(data));
+				}
+			}
 		}
 
 		/// <summary>
-		/// Leaves the folder as it is: the product's own image hiding is not part of this build.
+		/// Decrypts the encrypted images of the folder and its subfolders; plain images are left
+		/// as they are.
 		/// </summary>
 		public static void DecryptImagesDirectory(string path)
 		{
+			foreach (string file in GetImageFiles(path))
+			{
+				byte[] data = File.ReadAllBytes(file);
+				if (!HasImageSignature(data))
+				{
+					byte[] decrypted = imageEncryptor.Decrypt(data);
+					if (HasImageSignature(decrypted))
+					{
+						File.WriteAllBytes(file, decrypted);
+					}
+				}
+			}
+		}
+
+		private static string[] GetImageFiles(string path)
+		{
+			if (!Directory.Exists(path))
+			{
+				return new string[0];
+			}
+			return Array.FindAll(Directory.GetFiles(path, "*", SearchOption.AllDirectories),
+				x => Array.IndexOf(imageExtensions, Path.GetExtension(x).ToLower()) >= 0);
+		}
+
+		/// <summary>
+		/// JPEG, PNG, BMP, TIFF or GIF by the first bytes.
+		/// </summary>
+		private static bool HasImageSignature(byte[] data)
+		{
+			if (data.Length < 4)
+			{
+				return false;
+			}
+			return (data[0] == 0xFF && data[1] == 0xD8)
+				|| (data[0] == 0x89 && data[1] == 'P' && data[2] == 'N' && data[3] == 'G')
+				|| (data[0] == 'B' && data[1] == 'M')
+				|| (data[0] == 'I' && data[1] == 'I' && data[2] == 42 && data[3] == 0)
+				|| (data[0] == 'M' && data[1] == 'M' && data[2] == 0 && data[3] == 42)
+				|| (data[0] == 'G' && data[1] == 'I' && data[2] == 'F');
 		}
 
 		public static object DeserializeFromXmlFile(Type type, string path)

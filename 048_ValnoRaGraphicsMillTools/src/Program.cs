@@ -49,8 +49,7 @@ namespace ValnoRa.GraphicsMillTools
 			iptc = reader.Iptc ?? new IptcDictionary();
 			adobe = reader.AdobeResources ?? new AdobeResourceDictionary();
 			xmp = new XmpData();
-			// The key is an opaque numeric tag; its meaning is not established here, so it is
-			// written as given and applies to every output.
+			// EXIF tag 0x0112 (Orientation) reset to 1, top-left: the output is written upright.
 			exif[4026532114L] = 1;
 			if (reader.Xmp != null)
 			{
@@ -95,14 +94,15 @@ namespace ValnoRa.GraphicsMillTools
 
 			// When the output extension is not a JPEG format the cast yields null, and quality and
 			// metadata are not applied.
-			JpegWriter writer = ImageWriter.Create(output) as JpegWriter;
-			if (writer != null)
+			ImageWriter writer = ImageWriter.Create(output);
+			JpegWriter jpegWriter = writer as JpegWriter;
+			if (jpegWriter != null)
 			{
-				writer.Setup(new JpegSettings(quality));
-				writer.Exif = exif;
-				writer.Iptc = iptc;
-				writer.AdobeResources = adobe;
-				writer.Xmp = xmp.Save();
+				jpegWriter.Setup(new JpegSettings(quality));
+				jpegWriter.Exif = exif;
+				jpegWriter.Iptc = iptc;
+				jpegWriter.AdobeResources = adobe;
+				jpegWriter.Xmp = xmp.Save();
 
 			}
 

@@ -54,8 +54,11 @@ namespace Aurigma.GraphicsMill.Codecs
 			return extension == ".jpg" || extension == ".jpeg" ? new JpegWriter(path) : new ImageWriter(path);
 		}
 
+		// Like Graphics Mill's writers, writes no metadata that the caller did not hand to it.
 		internal override MagickImage Process(MagickImage image)
 		{
+			foreach (string profile in new[] { "exif", "iptc", "xmp", "8bim" })
+				image.RemoveProfile(profile);
 			image.Write(path);
 			return image;
 		}
@@ -86,7 +89,7 @@ namespace Aurigma.GraphicsMill.Codecs
 		internal override MagickImage Process(MagickImage image)
 		{
 			image.Quality = (uint)quality;
-			foreach (IImageProfile profile in new IImageProfile[] { Exif?.Profile, Iptc?.Profile, AdobeResources?.Profile })
+			foreach (IImageProfile profile in new IImageProfile[] { Exif?.GetProfile(), Iptc?.Profile, AdobeResources?.Profile })
 				if (profile != null)
 					image.SetProfile(profile);
 			if (Xmp != null)
@@ -110,10 +113,22 @@ namespace Aurigma.GraphicsMill.Codecs
 	{
 	}
 
-	// Tags set by the caller are held here; the writer writes the image's own EXIF profile.
+	// The image's EXIF profile with the tags the caller sets, keyed 0xF000xxxx by their EXIF tag
+	// number xxxx; a tag the image does not carry yet is left out.
 	public class ExifDictionary : Dictionary<long, object>
 	{
 		internal IExifProfile Profile;
+
+		internal IExifProfile GetProfile()
+		{
+			if (Profile == null && Count > 0)
+				Profile = new ExifProfile();
+			foreach (KeyValuePair<long, object> tag in this)
+				foreach (IExifValue value in Profile.Values)
+					if ((ushort)value.Tag == (ushort)(tag.Key & 0xFFFF))
+						value.SetValue(tag.Value);
+			return Profile;
+		}
 	}
 
 	public class IptcDictionary

@@ -88,10 +88,18 @@ namespace ValnoRa.DiLand.Library.Domain
         }
 
         /// <summary>
-        /// Kept as the program sets them: the parameters a start corrects are not known here.
+        /// Each output profile corrects the parameters it knows at start (OutputProfile.FixSomeParameters).
         /// </summary>
         public static void FixSomeParameters()
         {
+            using (var uow = new UnitOfWork())
+            {
+                foreach (var outputProfile in uow.GetOutputProfiles())
+                {
+                    outputProfile.FixSomeParameters();
+                }
+                uow.CommitChanges();
+            }
         }
 
         public static ICollection<TransferOrder> GetAllTransferOrdersByStatus(Session session, TransferOrderStatus status)

@@ -783,8 +783,9 @@ namespace ValnoRa.DiLand.Library.Domain
 
         /// <summary>
         /// The layout area of a page when the order line decides it; null leaves the template's.
+        /// By default the product's own layout area of that page (GetLayoutArea).
         /// </summary>
-        public virtual FlexyRect? GetLayoutAreaByOrderLine(OrderLine orderLine, int page, double width, double height) { return null; }
+        public virtual FlexyRect? GetLayoutAreaByOrderLine(OrderLine orderLine, int page, double width, double height) { return GetLayoutArea(page, width, height); }
 
         /// <summary>
         /// The partial matte image of the photo's orientation.
@@ -1194,9 +1195,14 @@ namespace ValnoRa.DiLand.Library.Domain
         public virtual Range<int> GetRangeOfAvailablePagesPerOrderLine() { return new Range<int>(1, 1); }
 
         /// <summary>
-        /// The stencils a composition editor shows around a page; none by default.
+        /// The stencils a composition editor shows around a page (0 is the first): those of the
+        /// product's multi-page gift page of that number (1 is the first); null when it has none.
         /// </summary>
-        public virtual FlexyCompositionPreviewData GetFlexyCompositionPreviewData(OrderLine orderLine, int page, int numberOfPages) { return null; }
+        public virtual FlexyCompositionPreviewData GetFlexyCompositionPreviewData(OrderLine orderLine, int page, int numberOfPages)
+        {
+            var giftPage = MultiPageGiftProductPages.FirstOrDefault(x => x.Page == page + 1);
+            return giftPage != null ? giftPage.GetFlexyCompositionPreviewData(orderLine) : null;
+        }
 
         /// <summary>
         /// Whether the composition editor warns about pages left empty.
@@ -1415,7 +1421,10 @@ namespace ValnoRa.DiLand.Library.Domain
         /// </summary>
         public bool SupportsNoImage { get { return GetRangeOfAcceptedPhotos(null).Minimum == 0; } }
 
-        public virtual bool CanSelectLayout() { return false; }
+        /// <summary>
+        /// A layout is chosen for all the selected photos together only where they go on one page.
+        /// </summary>
+        public virtual bool CanSelectLayout() { return GetRangeOfAvailablePagesPerOrderLine().Maximum == 1; }
 
         public bool GetDefaultApplyCrop() { return ApplyCropByDefault; }
 

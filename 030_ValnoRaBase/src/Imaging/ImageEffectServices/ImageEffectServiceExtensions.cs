@@ -5,12 +5,13 @@ namespace ValnoRa.Base.Imaging.ImageEffectServices
     public static class ImageEffectServiceExtensions
     {
         /// <summary>
-        /// The filters a service applies through ImageEffect.DiLandFilter, by id. None of the
-        /// services here carries a filter set, so the list is empty.
+        /// The filters a service applies through ImageEffect.Filter, by id; none for a service
+        /// that carries no filter set.
         /// </summary>
         public static ICollection<ImageFilter> GetImageFilters(this IImageEffectService service)
         {
-            return new List<ImageFilter>();
+            var provider = service as IImageFiltersProvider;
+            return provider != null ? provider.GetImageFilters() : new List<ImageFilter>();
         }
     }
 }

@@ -92,6 +92,15 @@ namespace ValnoRa.DiLand.Library.Domain.Products
             return new Range<int>(MinNoOfAcceptedPhotos, MaxNoOfAcceptedPhotos);
         }
 
+        /// <summary>
+        /// The Pictureplix product whose photo range holds that number, when this one's does not.
+        /// </summary>
+        public override Product SuggestProductByNumberOfSelectedPhotos(int numberOfPhotos) {
+            if (numberOfPhotos >= MinNoOfAcceptedPhotos && numberOfPhotos <= MaxNoOfAcceptedPhotos)
+                return null;
+            return GetPictureplixProductByNumberOfPhotos(Session, numberOfPhotos);
+        }
+
         public override Range<int> GetRangeOfAvailablePagesPerOrderLine() {
             // Pages per order line follow the same range as accepted photos, one page per photo.
             return new Range<int>(MinNoOfAcceptedPhotos, MaxNoOfAcceptedPhotos);
