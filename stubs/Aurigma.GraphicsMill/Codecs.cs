@@ -89,9 +89,14 @@ namespace Aurigma.GraphicsMill.Codecs
 		internal override MagickImage Process(MagickImage image)
 		{
 			image.Quality = (uint)quality;
-			foreach (IImageProfile profile in new IImageProfile[] { Exif?.GetProfile(), Iptc?.Profile, AdobeResources?.Profile })
+			IExifProfile exif = Exif?.GetProfile();
+			foreach (IImageProfile profile in new IImageProfile[] { exif, Iptc?.Profile, AdobeResources?.Profile })
 				if (profile != null)
 					image.SetProfile(profile);
+			// ImageMagick writes the image's orientation over the EXIF one.
+			IExifValue<ushort> orientation = exif?.GetValue(ExifTag.Orientation);
+			if (orientation != null)
+				image.Orientation = (ImageMagick.Orientation)orientation.Value;
 			if (Xmp != null)
 				image.SetProfile(new XmpProfile(Encoding.UTF8.GetBytes(Xmp)));
 			image.Write(path, MagickFormat.Jpeg);
@@ -126,7 +131,7 @@ namespace Aurigma.GraphicsMill.Codecs
 			foreach (KeyValuePair<long, object> tag in this)
 				foreach (IExifValue value in Profile.Values)
 					if ((ushort)value.Tag == (ushort)(tag.Key & 0xFFFF))
-						value.SetValue(tag.Value);
+						value.SetValue(value.IsArray ? tag.Value : System.Convert.ChangeType(tag.Value, value.GetValue().GetType()));
 			return Profile;
 		}
 	}
