@@ -1,0 +1,42 @@
+using System;
+using System.IO;
+using ImageMagick;
+using ValnoRa.Base;
+using ValnoRa.Base.AtalasoftTools;
+using ValnoRa.Base.Imaging;
+using Xunit;
+
+namespace ImageTools.Tests
+{
+	public class ColorProfileTests
+	{
+		static ColorProfileTests()
+		{
+			// The imaging classes name WPF's BitmapSource.
+			WpfStandIn.Install();
+		}
+
+		[Fact]
+		public void ColorProfileConvertsThePhotoToThePrinterProfile()
+		{
+			string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+			string path = Path.Combine(dir, "photo.jpg"), printer = Path.Combine(dir, "printer.icc");
+			File.WriteAllBytes(printer, ColorProfiles.AdobeRGB1998.ToByteArray());
+			using (var image = new MagickImage(new MagickColor(0, 255, 0), 20, 20))
+				image.Write(path, MagickFormat.Jpeg);
+			ServiceManager.AddService(new AtalasoftDotImageImagingService());
+
+			// The source profile, a Windows colour folder's sRGB, is not on this machine: sRGB stands in.
+			ImagingUtils.ApplyColorProfile(path, new Uri(Path.Combine(dir, "sRGB Color Space Profile.icm")), new Uri(printer), 80);
+
+			using (var image = new MagickImage(path))
+			{
+				Assert.Equal(MagickFormat.Jpeg, image.Format);
+				Assert.NotNull(image.GetColorProfile());
+				// Pure sRGB green lies inside Adobe RGB's wider green: some red and blue join it.
+				var pixel = image.GetPixels().GetPixel(10, 10).ToColor();
+				Assert.True(pixel.R > 100 && pixel.B > 30, pixel.ToString());
+			}
+		}
+	}
+}
