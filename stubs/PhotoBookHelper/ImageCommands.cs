@@ -1,8 +1,8 @@
 // Part of the replacement of PhotoBook PLUS's helper program: the image commands that 043's
 // ImageCorrection writes (<Commands> of Crop, Resize, Correction, Blackwhite, Sepia, Retro, Mirror and a
-// filter's elements of those kinds), applied in their order through System.Drawing, and the resize.
-// A Correction value counts the steps of the editor's buttons, one step being 5 %. Resizing fits the
-// image within the size given, never enlarging it. The result keeps the source's format (PNG stays
+// filter's elements of those kinds), applied in their order through System.Drawing. A Correction
+// value counts the steps of the editor's buttons, one step being 5 %. Resize fits the image within
+// the size given, never enlarging it. The result keeps the source's format (PNG stays
 // PNG, anything else is written as JPEG). Red-eye removal (Redeye) needs an eye finder that is not
 // rebuilt here: that command, like any element not listed, leaves the image as it is.
 using System;
@@ -57,14 +57,6 @@ namespace PhotoBookHelper
 				}
 			}
 			Save(bitmap, destination, format);
-			return true;
-		}
-
-		public static bool Resize(int width, int height, string source, string destination)
-		{
-			ImageFormat format;
-			var bitmap = Load(source, out format);
-			Save(Replace(bitmap, Fit(bitmap, width, height)), destination, format);
 			return true;
 		}
 

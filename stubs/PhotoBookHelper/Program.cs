@@ -1,8 +1,8 @@
 // Replacement of PhotoBook PLUS's local helper program (a separate program that is not to be had): the
-// HTTP server at http://127.0.0.1:1500 that 042's Server calls. It answers only those calls, in the
+// HTTP server at http://127.0.0.1:1500 that 042's Server calls. It answers the calls the program makes, in the
 // form Server parses, doing the work on this machine: the settings from this program's config file,
-// the installed printers and the print through System.Drawing.Printing, the image commands and
-// resizing (ImageCommands.cs), the folder dialog, the removable drives, a zip of a folder. The
+// the installed printers and the print through System.Drawing.Printing, the image commands
+// (ImageCommands.cs), the folder dialog, the removable drives, a zip of a folder. The
 // licensing call answers the USB storage devices really connected. /quit ends the program.
 using System;
 using System.Collections.Generic;
@@ -91,8 +91,6 @@ namespace PhotoBookHelper
 					return json.Serialize(Print(body));
 				case "/applyimagecommands":
 					return ImageCommands.Apply(body, q["p1"], q["p2"]) ? "ok" : "error";
-				case "/resizeimage":
-					return ImageCommands.Resize(int.Parse(q["w"]), int.Parse(q["h"]), q["p1"], q["p2"]) ? "ok" : "error";
 				case "/getimagesize":
 					using (var image = Image.FromFile(q["path"]))
 					{
