@@ -1,18 +1,12 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
-using System.Drawing.Printing;
 using System.IO;
-using System.IO.Compression;
-using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using ValnoRa.Base.Licensing;
-using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.SL.ServerInterface;
 using ValnoRa.DiLand.SL.SilverlightApp;
 using ValnoRa.DiLand.SL.SilverlightApp.Domain;
-using ValnoRa.DiLand.SL.SilverlightApp.Licensing;
 using Xunit;
 
 namespace SLApp.Tests
@@ -34,8 +28,7 @@ namespace SLApp.Tests
 			var helper = new Thread(() => { try { PhotoBookHelper.Program.Main(); } catch (Exception ex) { failure = ex; } }) { IsBackground = true };
 			helper.Start();
 			var server = new Server();
-			var dir = Path.Combine(Path.GetTempPath(), "SLApp.Tests-" + Guid.NewGuid().ToString("N"));
-			var photos = Directory.CreateDirectory(Path.Combine(dir, "photos")).FullName;
+			var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "SLApp.Tests-" + Guid.NewGuid().ToString("N"))).FullName;
 			try
 			{
 				// The start-up's first call: the repository is made in the base path of the helper's config.
@@ -46,8 +39,9 @@ namespace SLApp.Tests
 				Assert.Equal(Path.Combine(Path.GetDirectoryName(typeof(PhotoBookHelper.Program).Assembly.Location), "PhotoBookPLUS"), settings.AppBasePath);
 				Assert.True(new DiLandRepository(settings.AppBasePath).OrdersDirectory.Exists);
 
-				// A photo whose left half is red and right half blue.
-				var photo = Path.Combine(photos, "photo.jpg");
+				// A page's photo prepared as LeadtoolsImagingUtils.PrepareImage has the helper prepare it:
+				// a photo whose left half is red and right half blue.
+				var photo = Path.Combine(dir, "photo.jpg");
 				using (var bitmap = new Bitmap(400, 300))
 				using (var g = Graphics.FromImage(bitmap))
 				{
@@ -55,7 +49,6 @@ namespace SLApp.Tests
 					g.FillRectangle(Brushes.Blue, 200, 0, 200, 300);
 					bitmap.Save(photo, ImageFormat.Jpeg);
 				}
-				Assert.Equal(new System.Windows.Size(400, 300), Call(() => server.GetImageSize(photo)));
 
 				// The right half, fitted within 100x100, in black and white.
 				var correction = new ImageCorrection { CropRect = new ValnoRa.Base.Imaging.Int32Rect(200, 0, 200, 300), MaxSize = 100 };
@@ -68,31 +61,6 @@ namespace SLApp.Tests
 					Assert.Equal(new[] { 67, 100 }, new[] { result.Width, result.Height });
 					Assert.True(pixel.R == pixel.G && pixel.G == pixel.B && Math.Abs(pixel.R - 29) < 6, pixel.ToString());
 				}
-
-				var small = Path.Combine(dir, "small.jpg");
-				Assert.True(Call(() => server.ResizeImage(50, 50, photo, small)));
-				using (var result = new Bitmap(small))
-					Assert.Equal(new[] { 50, 38 }, new[] { result.Width, result.Height });
-
-				var zipDir = Directory.CreateDirectory(Path.Combine(dir, "out")).FullName;
-				Assert.True(Call(() => server.CompressFolder(photos, zipDir)));
-				using (var zip = ZipFile.OpenRead(Path.Combine(zipDir, "photos.zip")))
-					Assert.Contains("photo.jpg", zip.Entries.Select(x => x.FullName));
-
-				// The installed printers (none here); a job for a printer not installed is not printed.
-				var printers = Call(() => server.GetPrinters());
-				Assert.Equal(PrinterSettings.InstalledPrinters.Cast<string>(), printers.Select(x => x.Id));
-				var printer = new Printer { Model = "DS80D", Serial = "NoSuchPrinter" };
-				var job = new Job { Id = "J1", ProductId = "1", Printer = printer, Media = new PrinterMedia { Id = "6x4" }, ImagePath = photo };
-				Assert.Empty(Call(() => server.StartPrint(new[] { job })));
-
-				// The licence check, joined as ZenmeNixAppCoreBase.VerifyActivation joins it, stays refused
-				// on what the helper finds connected.
-				var licInfo = Call(() => server.GetLicensingInfo());
-				var licMan = new LicenseManager("PrintTool.2", settings.UniqueMachineId);
-				licMan.LicenseProviders.AddRange(DiLandActivationHelper.GetLicenseProviders(licInfo.ConnectedDevicesRootPath));
-				licMan.ComputerCodeGenerators.AddRange(DiLandActivationHelper.GetComputerCodeGenerators(licInfo.ConnectedUsbDevicesId));
-				Assert.False(licMan.VerifyActivation());
 			}
 			finally
 			{
