@@ -318,6 +318,10 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             r.Register("Disability", Disability);
             // The command always uses the default, so CurrentFilter is kept.
             r.Register("AddToCart", () => AddToCart());
+            // The button bar's Next, Back and Cancel order: a Lanrenex step sits in this view, not in OrderView.
+            r.Register("ActivateNextView", () => { if (Confirm()) ViewNavigator.ActivateNextView(); });
+            r.Register("ActivatePreviousView", () => { if (Cancel()) ViewNavigator.ActivatePreviousView(); });
+            r.Register("CancelOrder", () => ViewNavigator.StartTask(new CancelOrderViewTask(CancelOrderReason.Cancelled)));
         }
 
         #endregion
