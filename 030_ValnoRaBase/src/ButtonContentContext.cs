@@ -230,15 +230,15 @@ namespace ValnoRa.Base {
         /// </summary>
         /// <returns>The name of the style.</returns>
         public string GetStyleName() {
-            // The checks run in priority order: image, then icons, then preview control, then
-            // plain text. For example, an Image with two icons still gives
-            // FullImageOptionButtonStyle. Any non-null Image wins, including an empty string.
+            // The checks run in priority order: image, then icon (or icons), then preview control,
+            // then plain text. For example, an Image with an Icon still gives
+            // FullImageOptionButtonStyle. Any non-null Image wins.
             if (Image != null) {
                 // These names are resource keys in the OptionButton resources, so renaming one
                 // here means renaming the matching style.
                 return "FullImageOptionButtonStyle";
             }
-            if (Icons.Count() > 0) {
+            if (Icon != null || Icons.Count() > 0) {
                 return "IconOptionButtonStyle";
             }
             return PreviewControl != null ? "PreviewControlOptionButtonStyle" : "TextOptionButtonStyle";

@@ -777,9 +777,14 @@ namespace ValnoRa.DiLand.Library.Domain
         public virtual bool AcceptIDPhotoCardGraphic(IDPhotoCardGraphic graphic) { return false; }
 
         /// <summary>
-        /// Where the photo of the page lies on the gift's preview; null when the product has none.
+        /// Where the photo of the page (0 is the first) lies on the gift's preview: that of the
+        /// product's multi-page gift page of that number (1 is the first); null when it has none.
         /// </summary>
-        public virtual GiftPositionData GetGiftPositionData(OrderLine orderLine, int page) { return null; }
+        public virtual GiftPositionData GetGiftPositionData(OrderLine orderLine, int page)
+        {
+            var giftPage = MultiPageGiftProductPages.FirstOrDefault(x => x.Page == page + 1);
+            return giftPage != null ? giftPage.GetGiftPositionData(orderLine, page) : null;
+        }
 
         /// <summary>
         /// The layout area of a page when the order line decides it; null leaves the template's.

@@ -167,6 +167,23 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
         /// </summary>
         public string CurrentPhotoPosition { get; set; }
 
+        // The level buttons of EditPhotosCorrectionsControl: the level the photo is at (the one its
+        // Toggle...Level command would switch off) is marked green, the others transparent.
+        public Brush FaceCorrectionOnOffLevel2Background
+        {
+            get { return this.GetLevelBackground(ImageEffect.LanrenexMaticJadeFaceEnhancement, 2); }
+        }
+
+        public Brush FaceCorrectionOnOffLevel3Background
+        {
+            get { return this.GetLevelBackground(ImageEffect.LanrenexMaticJadeFaceEnhancement, 3); }
+        }
+
+        public Brush FaceCorrectionOnOffLevel4Background
+        {
+            get { return this.GetLevelBackground(ImageEffect.LanrenexMaticJadeFaceEnhancement, 4); }
+        }
+
         /// <summary>
         /// The preview with the current commands, for the filters list.
         /// </summary>
@@ -208,6 +225,36 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
         /// True when the frame lets the photo be placed freely inside it.
         /// </summary>
         public bool IsProductFrameFreeLayout { get; set; }
+
+        public Brush LanrenexMaticJadeEnableSkinReductionLevel0Background
+        {
+            get { return this.GetLevelBackground(ImageEffect.LanrenexMaticJadeSkinReductionLevel, 0); }
+        }
+
+        public Brush LanrenexMaticJadeEnableSkinReductionLevel1Background
+        {
+            get { return this.GetLevelBackground(ImageEffect.LanrenexMaticJadeSkinReductionLevel, 1); }
+        }
+
+        public Brush LanrenexMaticJadeEnableSkinReductionLevel2Background
+        {
+            get { return this.GetLevelBackground(ImageEffect.LanrenexMaticJadeSkinReductionLevel, 2); }
+        }
+
+        public Brush LanrenexMaticJadeLevel0Background
+        {
+            get { return this.GetLevelBackground(ImageEffect.LanrenexMaticJadeLevel, 0); }
+        }
+
+        public Brush LanrenexMaticJadeLevel1Background
+        {
+            get { return this.GetLevelBackground(ImageEffect.LanrenexMaticJadeLevel, 1); }
+        }
+
+        public Brush LanrenexMaticJadeLevel2Background
+        {
+            get { return this.GetLevelBackground(ImageEffect.LanrenexMaticJadeLevel, 2); }
+        }
 
         public int MeasurePrintDestinationSizeInPx { get; set; }
 
@@ -525,7 +572,8 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
         }
 
         /// <summary>
-        /// Tells the boxes, previews and correction values bound to the photo that its image changed.
+        /// Tells the boxes, previews, correction values and level buttons bound to the photo that
+        /// its image changed.
         /// </summary>
         public void RaiseThumbnailChanged(object sender)
         {
@@ -535,7 +583,7 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
             this.OnPropertyChanged("PreviewControl");
             foreach (var property in typeof(PhotoItem).GetProperties())
             {
-                if (property.Name.StartsWith("CorrectionValue"))
+                if (property.Name.StartsWith("CorrectionValue") || property.Name.EndsWith("Background"))
                 {
                     this.OnPropertyChanged(property.Name);
                 }
@@ -763,6 +811,12 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
         private double GetCorrectionValue(ImageEffect effect)
         {
             return this.Commands.Where(x => x.Effect == effect).Sum(x => x.Value);
+        }
+
+        private Brush GetLevelBackground(ImageEffect effect, int level)
+        {
+            var values = this.Commands.Where(x => x.Effect == effect).Select(x => (int)x.Value).Distinct().ToList();
+            return values.Count == 1 && values.Single() == level ? Brushes.Green : Brushes.Transparent;
         }
 
         private BitmapSource GetPreview(IEnumerable<ImageCommand> commands)

@@ -502,12 +502,13 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             
         }
         /// <summary>
-        /// The list is lazy. The installed printers' names and the serial numbers of the IXVONO
-        /// devices are merged, without removing duplicates.
+        /// The list is lazy. The printer kinds (none, the ESC/POS printers, the installed printers,
+        /// Server, TicketPrint) and the serial numbers of the IXVONO devices are merged, without
+        /// removing duplicates.
         /// </summary>
         private IEnumerable<string> GetReceiptPrinters()
         {
-            foreach (string str in System.Drawing.Printing.PrinterSettings.InstalledPrinters)
+            foreach (string str in this.GetPrinterKinds())
             {
                 yield return str;
             }
