@@ -35,7 +35,7 @@ namespace OrderCreation.Tests
 		}
 
 		/// <summary>The items (their Command, null for none) of a menu of SinglePageOptionMenus.xml, as 040 ships it.</summary>
-		private static List<string> MenuItems(string menuId)
+		internal static List<string> MenuItems(string menuId)
 		{
 			var assembly = typeof(MenuCommands).Assembly;
 			using (var reader = new ResourceReader(assembly.GetManifestResourceStream(assembly.GetName().Name + ".g.resources")))
@@ -90,7 +90,6 @@ namespace OrderCreation.Tests
 				if ((bool)TestKiosk.Call(menu, "IsMenuCommandVisible", command))
 					Assert.True(MenuCommands.IsHandled(command), command);
 			}
-			Assert.False((bool)TestKiosk.Call(menu, "IsMenuCommandVisible", "OpenOrdersByOperator"));
 		}
 
 		[Fact]

@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
+using ValnoRa.Base;
 using ValnoRa.Base.Commanding;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers;
+using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
+using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.DiLand.WindowsApp.Commands;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation
@@ -30,6 +33,9 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
             { "SetUpOutputProfiles", () => new EditDomainObjectsViewStep("S_Menus_SetUpOutputProfiles", new OutputProfileController()) },
             { "TestConnectivity", () => new VerifyConnectivityCommand() },
             { "ExportDefaultData", () => new ExportDefaultDataCommand() },
+            { "OpenOrdersByOperator", () => new OrdersToBeProcessedViewStep() },
+            { "SetUpProductPricesByOperator", () => new EditProductPricesViewStep() },
+            { "SetUpSettingsByOperator", () => new RelayCommand(source => source.FindAncestor<OrderView>().SetUpParameters("S_Menus_SetUpSettingsByOperator", DiLandApp.Core.SystemSettings.SettingsForTheOperator, null, string.Empty)) },
         };
 
         public static bool IsHandled(string name)
