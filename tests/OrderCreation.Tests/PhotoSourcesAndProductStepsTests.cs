@@ -202,7 +202,7 @@ namespace OrderCreation.Tests
 		}
 
 		/// <summary>The core's licence manager on a given machine id: Mono's WMI reads none.</summary>
-		private static ValnoRa.Base.Licensing.LicenseManager LicenseManagerOf(string machineId)
+		internal static ValnoRa.Base.Licensing.LicenseManager LicenseManagerOf(string machineId)
 		{
 			var manager = TestKiosk.Core.CreateLicenseManager();
 			manager.MachineIdGenerators.Clear();

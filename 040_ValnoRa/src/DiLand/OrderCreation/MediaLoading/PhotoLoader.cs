@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ValnoRa.DiLand.WindowsApp;
 
 namespace ValnoRa.DiLand.OrderCreation.MediaLoading
 {
@@ -25,8 +26,25 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
         /// </summary>
         public bool OnlySelectedPhotos { get; set; }
 
+        /// <summary>
+        /// With AutoRedEyes, a photo not yet corrected gets the kiosk's automatic corrections shown
+        /// in the preview (red eyes, auto correction, face correction, default curves) before its
+        /// thumbnail is made.
+        /// </summary>
         protected override void AddLoadActions(Action<Action<MediaItem>> add)
         {
+            if (this.AutoRedEyes)
+            {
+                add(item =>
+                    {
+                        var photo = item as PhotoItem;
+                        if (photo != null && photo.Commands.Count == 0)
+                        {
+                            photo.Commands.AddRange(DiLandApp.Core.GetDefaultFixedImageCommands().Concat(DiLandApp.Core.GetDefaultImageCommands()));
+                        }
+                    });
+            }
+
             base.AddLoadActions(load => add(item =>
                 {
                     var photo = item as PhotoItem;

@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+using System.Linq;
+using DevExpress.Xpo;
+using ValnoRa.Base.Imaging;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.OrderCreation.MediaLoading;
+using ValnoRa.DiLand.OrderCreation.Navigation;
+using ValnoRa.DiLand.WindowsApp;
+using Xunit;
+
+namespace OrderCreation.Tests
+{
+	/// <summary>The kiosk's automatic corrections, put on the photos as the order's loader reads them.</summary>
+	public class PhotoLoaderCorrectionsTests
+	{
+		static PhotoLoaderCorrectionsTests()
+		{
+			WpfStandIn.Install();
+		}
+
+		/// <summary>The commands of the photo of a card read by the order's loader, once it has loaded it.</summary>
+		private static System.Collections.Generic.List<ImageCommand> Load(Order order)
+		{
+			string folder = Path.Combine(TestKiosk.Root, "Card" + Guid.NewGuid().ToString("N"));
+			TestKiosk.DrawPhoto(Path.Combine(folder, "a.jpg"), 60, 40);
+			var state = new OrderViewState();
+			state.CreatePhotoLoader();
+			state.PhotoLoader.BeginSession(new DrariNooryMediaGroup(order, folder, new DrariNooryMediaGroupAcceptor(new[] { ".jpg" }, 100)), true);
+			var done = new System.Threading.ManualResetEvent(false);
+			state.PhotoLoader.Start();
+			state.PhotoLoader.Enqueue(() => done.Set());
+			Assert.True(done.WaitOne(10000));
+			var commands = state.PhotoLoader.Items.OfType<PhotoItem>().Single().Commands;
+			state.ResetPhotoSource();
+			return commands;
+		}
+
+		[Fact]
+		public void WithAutoCorrectionOnThePhotosLoadedGetTheCorrectionsShownInThePreview()
+		{
+			var core = TestKiosk.Core;
+			using (var uow = new UnitOfWork())
+			{
+				var order = new Order(uow);
+				var licensedFeatures = core.LicensedFeatures;
+				// The features of an activation (here refused: no LanrenexMatic engine).
+				var licence = PhotoSourcesAndProductStepsTests.LicenseManagerOf("Machine");
+				licence.VerifyActivation();
+				core.LicensedFeatures = new AppLicensedFeatures(licence);
+				try
+				{
+					core.Settings.AutoCorrectionMode = AutoRedEyeCorrectionMode.EnabledWithPreview;
+					core.Settings.DefaultCurveShadowCorrectionValue = 2;
+					var commands = Load(order);
+					Assert.Equal(new[] { "AutoCorrection", "Curve_Shadow" }, commands.Select(x => x.Effect.ToString()));
+					Assert.Equal(2, commands[1].Value);
+				}
+				finally
+				{
+					core.Settings.AutoCorrectionMode = AutoRedEyeCorrectionMode.Disabled;
+					core.Settings.DefaultCurveShadowCorrectionValue = 0;
+					core.LicensedFeatures = licensedFeatures;
+				}
+
+				// Switched off, the photos are read as they are.
+				Assert.Empty(Load(order));
+			}
+		}
+	}
+}
