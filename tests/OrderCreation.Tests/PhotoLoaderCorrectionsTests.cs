@@ -19,8 +19,11 @@ namespace OrderCreation.Tests
 			WpfStandIn.Install();
 		}
 
-		/// <summary>The commands of the photo of a card read by the order's loader, once it has loaded it.</summary>
-		private static System.Collections.Generic.List<ImageCommand> Load(Order order)
+		/// <summary>
+		/// The commands of the photo of a card read by the order's loader, once it has loaded it, and
+		/// those of the order's image made from it.
+		/// </summary>
+		private static System.Collections.Generic.List<ImageCommand> Load(Order order, out string orderImageCommands)
 		{
 			string folder = Path.Combine(TestKiosk.Root, "Card" + Guid.NewGuid().ToString("N"));
 			TestKiosk.DrawPhoto(Path.Combine(folder, "a.jpg"), 60, 40);
@@ -31,13 +34,14 @@ namespace OrderCreation.Tests
 			state.PhotoLoader.Start();
 			state.PhotoLoader.Enqueue(() => done.Set());
 			Assert.True(done.WaitOne(10000));
-			var commands = state.PhotoLoader.Items.OfType<PhotoItem>().Single().Commands;
+			var photo = state.PhotoLoader.Items.OfType<PhotoItem>().Single();
 			state.ResetPhotoSource();
-			return commands;
+			orderImageCommands = photo.GetOrderLineImage().Commands;
+			return photo.Commands;
 		}
 
 		[Fact]
-		public void WithAutoCorrectionOnThePhotosLoadedGetTheCorrectionsShownInThePreview()
+		public void AutoCorrectionWithPreviewGoesOnThePhotosLoadedAndWithoutPreviewOnlyOnTheOrdersImages()
 		{
 			var core = TestKiosk.Core;
 			using (var uow = new UnitOfWork())
@@ -52,9 +56,17 @@ namespace OrderCreation.Tests
 				{
 					core.Settings.AutoCorrectionMode = AutoRedEyeCorrectionMode.EnabledWithPreview;
 					core.Settings.DefaultCurveShadowCorrectionValue = 2;
-					var commands = Load(order);
+					string orderImage;
+					var commands = Load(order, out orderImage);
 					Assert.Equal(new[] { "AutoCorrection", "Curve_Shadow" }, commands.Select(x => x.Effect.ToString()));
 					Assert.Equal(2, commands[1].Value);
+					Assert.Equal(ImageCommandUtils.ConvertCommandsToString(commands), orderImage);
+
+					// Without preview: the photo shows as it is, the order's image is corrected.
+					core.Settings.AutoCorrectionMode = AutoRedEyeCorrectionMode.EnabledWithoutPreview;
+					core.Settings.DefaultCurveShadowCorrectionValue = 0;
+					Assert.Empty(Load(order, out orderImage));
+					Assert.Equal(new[] { "AutoCorrection" }, ImageCommandUtils.ConvertStringToCommands(orderImage).Select(x => x.Effect.ToString()));
 				}
 				finally
 				{
@@ -64,7 +76,9 @@ namespace OrderCreation.Tests
 				}
 
 				// Switched off, the photos are read as they are.
-				Assert.Empty(Load(order));
+				string none;
+				Assert.Empty(Load(order, out none));
+				Assert.Empty(ImageCommandUtils.ConvertStringToCommands(none));
 			}
 		}
 	}

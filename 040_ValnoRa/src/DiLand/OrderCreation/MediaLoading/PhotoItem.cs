@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using ValnoRa.Base;
@@ -8,6 +9,7 @@ using ValnoRa.Base.IO;
 using ValnoRa.Base.Logging;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.OrderCreation.Controls;
+using ValnoRa.DiLand.WindowsApp;
 
 namespace ValnoRa.DiLand.OrderCreation.MediaLoading
 {
@@ -275,7 +277,9 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
         }
 
         /// <summary>
-        /// Writes the photo's crop, rotation, commands, product frame and quantity into the image.
+        /// Writes the photo's crop, rotation, commands, product frame and quantity into the image;
+        /// the image's commands add the kiosk's automatic corrections not shown in the preview
+        /// (those of the modes EnabledWithoutPreview) whose effect the photo has not.
         /// </summary>
         protected void CopyInto(OrderLineImage image)
         {
@@ -293,7 +297,7 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
             image.FlexyImageRefId = this.FlexyImageRefId;
             image.IDPhotoCardGraphicFrameName = this.IDPhotoCardGraphicFrameName;
             image.ColorProfileToUse = this.ColorProfileToUse;
-            image.Commands = ImageCommandUtils.ConvertCommandsToString(this.Commands);
+            image.Commands = ImageCommandUtils.ConvertCommandsToString(this.Commands.Concat(DiLandApp.Core.GetDefaultFixedImageCommandsWithoutPreview().Where(x => this.Commands.All(y => y.Effect != x.Effect))));
             image.Width = (int)this.PixelSize.Width;
             image.Height = (int)this.PixelSize.Height;
             if (!this.CropRect.IsEmpty)
