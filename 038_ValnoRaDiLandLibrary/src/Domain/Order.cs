@@ -535,9 +535,13 @@ namespace ValnoRa.DiLand.Library.Domain
             set { SetCustomPropertyValue("IndexPrintTitle", value); }
         }
 
+        /// <summary>
+        /// Whether Process has put the order's lines into envelopes; an imported order is Completed
+        /// before that.
+        /// </summary>
         public bool IsProcessed
         {
-            get { return Status == OrderStatus.Completed; }
+            get { return Envelopes.Count > 0; }
         }
 
         public bool IsSolnovexStatusUpdatedOnTheServer

@@ -282,6 +282,15 @@ namespace ValnoRa.DiLand.Library.Domain
             set { SetCustomPropertyValue("Printed", value); }
         }
 
+        /// <summary>
+        /// Whether the page printed from the image bears the date the photo was taken.
+        /// </summary>
+        public bool PrintDateStamp
+        {
+            get { return GetCustomPropertyValue<bool>("PrintDateStamp"); }
+            set { SetCustomPropertyValue("PrintDateStamp", value); }
+        }
+
         public bool IsNoImage
         {
             get { return GetCustomPropertyValue<bool>("IsNoImage"); }

@@ -67,6 +67,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                                     UniformToFill = orderLineImage.ApplyCrop,
                                     Position = posizione,
                                     Texts = orderLineImage.Texts,
+                                    PrintDateStamp = orderLineImage.PrintDateStamp,
                                     RawLayers = orderLineImage.RawLayers,
                                     PercMargin = orderLineImage.ApplyCrop ? 0 : orderLineImage.PercMargin,
                                     SingleOrderLineImageKeyInThisPage = orderLineImage.FlexyImageRefId,

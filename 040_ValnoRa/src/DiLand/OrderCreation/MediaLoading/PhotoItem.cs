@@ -294,6 +294,7 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
             image.PercMargin = this.PercMargin;
             image.SingleText = this.SingleText;
             image.Texts = this.Texts;
+            image.PrintDateStamp = this.PrintDateStamp;
             image.FlexyImageRefId = this.FlexyImageRefId;
             image.IDPhotoCardGraphicFrameName = this.IDPhotoCardGraphicFrameName;
             image.ColorProfileToUse = this.ColorProfileToUse;

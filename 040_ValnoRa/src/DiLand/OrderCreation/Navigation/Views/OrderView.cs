@@ -211,12 +211,12 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
         public void VerifyAndProcessDiLandWebOrder(Order order)
         {
-            this.VerifyAndProcessOrder(order, false);
+            this.VerifyAndProcessOnlineOrder(order, order.PaymentStatus == OrderPaymentStatus.TotallyPaid);
         }
 
         public void VerifyAndProcessSolnovexOrder(Order order)
         {
-            this.VerifyAndProcessOrder(order, false);
+            this.VerifyAndProcessOnlineOrder(order, order.SolnovexPaid);
         }
 
         protected override void OnLoaded()
@@ -305,6 +305,22 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             }
 
             ViewUtils.ShowMessage(this, "S_Messages_OperationCompleted", MessageBoxButton.OK, result => this.ViewNavigator.ActivateNextView());
+        }
+
+        /// <summary>
+        /// An order paid online is processed (or reported) as any other; one still to pay goes by
+        /// its key to the payment choice, whose card payment loads, pays and only then processes it.
+        /// </summary>
+        private void VerifyAndProcessOnlineOrder(Order order, bool isPaid)
+        {
+            if (isPaid || order.IsProcessed)
+            {
+                this.VerifyAndProcessOrder(order, false);
+                return;
+            }
+
+            this.ViewState.OrderKey = order.Oid;
+            this.ViewNavigator.StartTask(new SimpleViewTask(new SelectProcessConfirmationModeViewStep()), false, true);
         }
 
         private void RestartTimeout()
