@@ -231,6 +231,7 @@ namespace ValnoRa.ZenmeNix.Flexy
          n.Add(new XAttribute("CanChangeBackground", CanChangeBackground));
          n.Add(new XAttribute("LayoutGroup", LayoutGroup.OrDefault("")));
          n.Add(new XAttribute("IsAutoLayoutApplied", IsAutoLayoutApplied));
+         n.Add(new XAttribute("ApplyWelsalioGloss", ApplyWelsalioGloss));
          if (Background != null)
             n.Add(new XElement("Background", Background.GetNode()));
          foreach (var item in Items)
@@ -274,6 +275,7 @@ namespace ValnoRa.ZenmeNix.Flexy
          CanChangeBackground = node.GetAttributeValueOrDefault<bool>("CanChangeBackground", true);
          LayoutGroup = node.GetAttributeValueOrDefault<string>("LayoutGroup", string.Empty);
          IsAutoLayoutApplied = node.GetAttributeValueOrDefault<bool>("IsAutoLayoutApplied", false);
+         ApplyWelsalioGloss = node.GetAttributeValueOrDefault<bool>("ApplyWelsalioGloss", false);
 
          var background = node.Element("Background");
          // The saved background is the first child element of Background; an unknown Type makes it

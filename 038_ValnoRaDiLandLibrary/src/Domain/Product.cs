@@ -919,7 +919,20 @@ namespace ValnoRa.DiLand.Library.Domain
             GetCreatePagesJob(orderLine, numberOfPages, fixedLayout, compositionMode).Execute();
         }
 
-        public virtual List<OrderPage> CreatePagesFromFlexy(FlexyComposition composition) { return new List<OrderPage>(); }
+        /// <summary>
+        /// The line's order pages from its edited composition: one for each page, at its position
+        /// (composed from that page), with the page's Welsalio gloss.
+        /// </summary>
+        public virtual List<OrderPage> CreatePagesFromFlexy(FlexyComposition composition)
+        {
+            return composition.Pages.Select((page, position) => new OrderPage(Session)
+            {
+                FileName = position.ToString("0000") + ".jpg",
+                Position = position,
+                Layout = XamlUtils.ConvertObjectToString(new System.Windows.Controls.Viewbox { Child = new System.Windows.Controls.Canvas { Background = System.Windows.Media.Brushes.White, Width = page.Width, Height = page.Height } }),
+                ApplyWelsalioGloss = page.ApplyWelsalioGloss
+            }).ToList();
+        }
 
         /// <summary>
         /// Links the product into the category, after its last item.

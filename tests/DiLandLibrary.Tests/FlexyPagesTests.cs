@@ -1,0 +1,58 @@
+using System.Linq;
+using System.Xml.Linq;
+using DevExpress.Xpo;
+using ValnoRa.Base;
+using ValnoRa.Base.Services.ResourceProvider;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen;
+using ValnoRa.DiLand.Library.Domain.Products;
+using Xunit;
+
+namespace DiLandLibrary.Tests
+{
+	/// <summary>
+	/// An edited composition becomes the order line's pages, as the editor and the compose steps ask.
+	/// </summary>
+	[Collection("DiLand domain")]
+	public class FlexyPagesTests
+	{
+		static FlexyPagesTests()
+		{
+			WpfStandIn.Install();
+		}
+
+		public FlexyPagesTests()
+		{
+			var root = TestRepository.NewFolder();
+			OutputProfilesTests.Connect(root);
+			// The product's layouts come from the repository's index of them (empty here) or the program's resources.
+			ServiceManager.AddService(new DefaultResourceProviderService(root));
+		}
+
+		[Fact]
+		public void EachPageOfTheEditedCompositionBecomesAnOrderPage()
+		{
+			System.IO.Directory.CreateDirectory(DiLandRepository.Current.DalvoVikDirectory.FullName);
+			System.IO.File.WriteAllText(DiLandRepository.Current.DalvoVikDirectory.GetChildFile("Lanrenex.xml").FullName, "<Lanrenex />");
+			using (var uow = new UnitOfWork())
+			{
+				var order = new Order(uow) { PriceList = Settings.GetSettings(uow).DefaultPriceList };
+				var line = new OrderLine(uow) { Order = order, Product = new CollageProduct(uow) { Name = "Collage", DefaultOutputProfileChannel = new CitizenOutputProfileChannel(uow) { WidthInMm = 150, HeightInMm = 100 } }, Quantity = 1 };
+				new OrderPage(uow) { OrderLine = line, Position = 0, FileName = "old.jpg" };
+				line.FlexyCompositionXml = "<C><P Width=\"400\" Height=\"300\" /><P Width=\"400\" Height=\"300\" /><P Width=\"400\" Height=\"300\" /></C>";
+
+				// The editor flags a page for the Welsalio gloss and saves the composition (its pages'
+				// nodes: the composition's own attributes name WPF fonts, which have no stand-in value).
+				var composition = line.GetFlexyComposition();
+				composition.Pages[1].ApplyWelsalioGloss = true;
+				line.FlexyCompositionXml = new XElement("C", composition.Pages.Select(x => x.GetNode())).ToString();
+				line.CreatePagesFromFlexyComposition();
+
+				var pages = line.Pages.OrderBy(x => x.Position).ToList();
+				Assert.Equal(new[] { 0, 1, 2 }, pages.Select(x => x.Position));
+				Assert.Equal(new[] { "0000.jpg", "0001.jpg", "0002.jpg" }, pages.Select(x => x.FileName));
+				Assert.Equal(new[] { false, true, false }, pages.Select(x => x.ApplyWelsalioGloss));
+			}
+		}
+	}
+}
