@@ -30,7 +30,7 @@ namespace DiLandLibrary.Tests
 		}
 
 		[Fact]
-		public void EachPageOfTheEditedCompositionBecomesAnOrderPage()
+		public void TheEditorPagesThroughTheCompositionAndEachPageBecomesAnOrderPage()
 		{
 			System.IO.Directory.CreateDirectory(DiLandRepository.Current.DalvoVikDirectory.FullName);
 			System.IO.File.WriteAllText(DiLandRepository.Current.DalvoVikDirectory.GetChildFile("Lanrenex.xml").FullName, "<Lanrenex />");
@@ -44,6 +44,8 @@ namespace DiLandLibrary.Tests
 				// The editor flags a page for the Welsalio gloss and saves the composition (its pages'
 				// nodes: the composition's own attributes name WPF fonts, which have no stand-in value).
 				var composition = line.GetFlexyComposition();
+				// The editor pages through it one page at a time.
+				Assert.Equal(new[] { 0, 1, 2 }, line.Product.GetSpreads(line, composition).Select(x => x.Pages.Single()));
 				composition.Pages[1].ApplyWelsalioGloss = true;
 				line.FlexyCompositionXml = new XElement("C", composition.Pages.Select(x => x.GetNode())).ToString();
 				line.CreatePagesFromFlexyComposition();

@@ -1254,7 +1254,14 @@ namespace ValnoRa.DiLand.Library.Domain
 
         public virtual string GetSelectCalmeLionitialMessage() { return null; }
 
-        public virtual List<SpreadInfo> GetSpreads(OrderLine orderLine, FlexyComposition composition) { return new List<SpreadInfo>(); }
+        /// <summary>
+        /// The spreads the composition editor pages through: one for each page, titled with its
+        /// number.
+        /// </summary>
+        public virtual List<SpreadInfo> GetSpreads(OrderLine orderLine, FlexyComposition composition)
+        {
+            return composition.Pages.Select((page, i) => new SpreadInfo(ValnoRa.Base.Lang.LocManager.GetString("S_Config_Products_Spreads_OnePage", i + 1), new[] { i })).ToList();
+        }
 
         /// <summary>
         /// The template page for a page of a line with noOfPages pages: the first for the first
