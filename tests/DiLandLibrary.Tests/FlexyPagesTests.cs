@@ -56,5 +56,25 @@ namespace DiLandLibrary.Tests
 				Assert.Equal(new[] { false, true, false }, pages.Select(x => x.ApplyWelsalioGloss));
 			}
 		}
+
+		[Fact]
+		public void TemplatePagesFollowTheProductsPageRules()
+		{
+			System.IO.Directory.CreateDirectory(DiLandRepository.Current.DalvoVikDirectory.FullName);
+			System.IO.File.WriteAllText(DiLandRepository.Current.DalvoVikDirectory.GetChildFile("Lanrenex.xml").FullName, "<Lanrenex />");
+			using (var uow = new UnitOfWork())
+			{
+				// A folded card's four pages: the inner two share layout 410.
+				var card = new FoldedCardProduct(uow) { DefaultOutputProfileChannel = new CitizenOutputProfileChannel(uow) { WidthInMm = 150, HeightInMm = 100 } };
+				Assert.Equal(new[] { "", "410", "410", "" }, card.GetTemplatePages().Select(x => x.DefaultLayoutId));
+
+				// A double-page calendar's month pages (even, after the cover) take no photos.
+				var calendar = new DalvoVikDoublePageCalendarProduct(uow) { DefaultOutputProfileChannel = new CitizenOutputProfileChannel(uow) { WidthInMm = 150, HeightInMm = 100 } };
+				var pages = calendar.GetTemplatePages();
+				Assert.Equal(26, pages.Length);
+				Assert.Equal(new[] { 2, 4, 24 }.Select(x => PageImagesFillType.Empty), new[] { 2, 4, 24 }.Select(x => pages[x].Images));
+				Assert.Equal(PageImagesFillType.Auto, pages[3].Images);
+			}
+		}
 	}
 }

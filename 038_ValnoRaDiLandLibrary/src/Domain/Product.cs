@@ -1285,7 +1285,33 @@ namespace ValnoRa.DiLand.Library.Domain
             return pages[Math.Min(1, pages.Length - 1)];
         }
 
-        public virtual TemplatePage[] GetTemplatePages() { return new TemplatePage[0]; }
+        /// <summary>
+        /// The templates of the product's pages, one for each page of a line (its fewest): sized,
+        /// laid out and typed by the product's page rules, with the layouts that fit the layout
+        /// area, then adjusted by SetTemplatePageProperties.
+        /// </summary>
+        public virtual TemplatePage[] GetTemplatePages()
+        {
+            var pages = new List<TemplatePage>();
+            for (int i = 0; i < Math.Max(1, GetRangeOfAvailablePagesPerOrderLine().Minimum); i++)
+            {
+                Size size = GetDalvoVikPageSize(i);
+                FlexyRect layoutArea = GetLayoutArea(i, size.Width, size.Height);
+                var page = new TemplatePage
+                {
+                    Width = size.Width,
+                    Height = size.Height,
+                    DalvoVikLayoutType = GetDalvoVikLayoutType(i),
+                    DalvoVikBackgroundType = DalvoVikBackgroundType.FlexyBookPage,
+                    LayoutArea = layoutArea,
+                    BackgroundArea = GetBackgroundArea(i, size.Width, size.Height),
+                    LayoutsProvider = GetFlexyLayoutsProviderBySize(layoutArea.Width, layoutArea.Height)
+                };
+                SetTemplatePageProperties(page, i);
+                pages.Add(page);
+            }
+            return pages.ToArray();
+        }
 
         public virtual PresentationCategory GetThemePresentationCategoryByProductType() { return null; }
 
