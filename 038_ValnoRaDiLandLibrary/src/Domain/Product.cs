@@ -995,7 +995,11 @@ namespace ValnoRa.DiLand.Library.Domain
 
         public virtual Rect GetFaceRectToApply(double pixelWidth, double pixelHeight, Rect faceRect, Props passportPhotoParams) { return faceRect; }
 
-        public virtual string GetFilterGroupName() { return null; }
+        /// <summary>
+        /// The group the product is listed under in the product filters and the price list: its
+        /// kind of product.
+        /// </summary>
+        public virtual string GetFilterGroupName() { return CreableTypeName; }
 
         public virtual FrameworkElement GetFixedElementByBookPosition(OrderLine orderLine, int position) { return null; }
 

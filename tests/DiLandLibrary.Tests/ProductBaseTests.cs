@@ -11,17 +11,18 @@ using Xunit;
 namespace DiLandLibrary.Tests
 {
 	/// <summary>
-	/// An edited composition becomes the order line's pages, as the editor and the compose steps ask.
+	/// What every kind of product takes from Product unless it has its own rule: an edited
+	/// composition's spreads and pages, the page templates, the group it is listed under.
 	/// </summary>
 	[Collection("DiLand domain")]
-	public class FlexyPagesTests
+	public class ProductBaseTests
 	{
-		static FlexyPagesTests()
+		static ProductBaseTests()
 		{
 			WpfStandIn.Install();
 		}
 
-		public FlexyPagesTests()
+		public ProductBaseTests()
 		{
 			var root = TestRepository.NewFolder();
 			OutputProfilesTests.Connect(root);
@@ -74,6 +75,17 @@ namespace DiLandLibrary.Tests
 				Assert.Equal(26, pages.Length);
 				Assert.Equal(new[] { 2, 4, 24 }.Select(x => PageImagesFillType.Empty), new[] { 2, 4, 24 }.Select(x => pages[x].Images));
 				Assert.Equal(PageImagesFillType.Auto, pages[3].Images);
+			}
+		}
+
+		[Fact]
+		public void ProductsAreListedUnderTheirKind()
+		{
+			using (var uow = new UnitOfWork())
+			{
+				// A retailer's product without its account is listed with the other products of its kind.
+				Assert.Equal("RetailerProduct", new RetailerProduct(uow).GetFilterGroupName());
+				Assert.Equal("S_Config_Products_Print_SingularName", new PrintProduct(uow).GetFilterGroupName());
 			}
 		}
 	}
