@@ -1,6 +1,8 @@
 namespace ValnoRa.Base.Utils
 {
+	using System;
 	using System.Collections.Generic;
+	using System.Linq;
 	using System.Windows.Media;
 
 	public static class FontHelper
@@ -15,9 +17,14 @@ namespace ValnoRa.Base.Utils
 			return GetFontFamily("Arial");
 		}
 
+		/// <summary>
+		/// The family of that name from the program's font folders when one holds it (a saved
+		/// text keeps only the name), else the installed one.
+		/// </summary>
 		public static FontFamily GetFontFamily(this string name)
 		{
-			return new FontFamily(name);
+			return FontsDirectories.SelectMany(x => Fonts.GetFontFamilies(new Uri(x.EnsureSuffix("\\")).AbsoluteUri))
+				.FirstOrDefault(x => x.FamilyNames.Values.Contains(name)) ?? new FontFamily(name);
 		}
 	}
 }
