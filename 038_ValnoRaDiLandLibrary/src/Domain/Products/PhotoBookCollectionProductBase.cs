@@ -28,6 +28,15 @@ namespace ValnoRa.DiLand.Library.Domain.Products
         }
 
         /// <summary>
+        /// The customer chooses the cover's background (the line's DefaultCoverBackground the
+        /// cover is drawn with) among the product's cover backgrounds.
+        /// </summary>
+        public override bool SupportsCoverBackgrounds
+        {
+            get { return true; }
+        }
+
+        /// <summary>
         /// The cover spread: 4204 x 1570 pixels.
         /// </summary>
         public virtual double CoverPageHeight
