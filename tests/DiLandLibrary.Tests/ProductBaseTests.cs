@@ -69,12 +69,11 @@ namespace DiLandLibrary.Tests
 				var card = new FoldedCardProduct(uow) { DefaultOutputProfileChannel = new CitizenOutputProfileChannel(uow) { WidthInMm = 150, HeightInMm = 100 } };
 				Assert.Equal(new[] { "", "410", "410", "" }, card.GetTemplatePages().Select(x => x.DefaultLayoutId));
 
-				// A double-page calendar's month pages (even, after the cover) take no photos.
+				// A double-page calendar's 26 pages: its month pages (even, after the cover) take no
+				// photos, as the page job asks them page by page.
 				var calendar = new DalvoVikDoublePageCalendarProduct(uow) { DefaultOutputProfileChannel = new CitizenOutputProfileChannel(uow) { WidthInMm = 150, HeightInMm = 100 } };
-				var pages = calendar.GetTemplatePages();
-				Assert.Equal(26, pages.Length);
-				Assert.Equal(new[] { 2, 4, 24 }.Select(x => PageImagesFillType.Empty), new[] { 2, 4, 24 }.Select(x => pages[x].Images));
-				Assert.Equal(PageImagesFillType.Auto, pages[3].Images);
+				Assert.Equal(26, calendar.GetTemplatePages().Length);
+				Assert.Equal("Auto Auto Empty Auto Empty", string.Join(" ", Enumerable.Range(0, 5).Select(i => calendar.GetTemplatePageByPosition(i, 26).Images)));
 			}
 		}
 

@@ -1268,25 +1268,13 @@ namespace ValnoRa.DiLand.Library.Domain
         }
 
         /// <summary>
-        /// The template page for a page of a line with noOfPages pages: the first for the first
-        /// page, the last for the last, one of the middle ones otherwise.
+        /// The template page for a page of a line: the one at its position; past them (or before
+        /// them) the last one, as the variable pages of a book repeat it.
         /// </summary>
         public TemplatePage GetTemplatePageByPosition(int position, int noOfPages)
         {
             TemplatePage[] pages = GetTemplatePages();
-            if (pages.Length == 0)
-            {
-                return null;
-            }
-            if (position == 0 || pages.Length == 1)
-            {
-                return pages[0];
-            }
-            if (position == noOfPages - 1 && pages.Length > 2)
-            {
-                return pages[pages.Length - 1];
-            }
-            return pages[Math.Min(1, pages.Length - 1)];
+            return position >= 0 && position < pages.Length ? pages[position] : pages.LastOrDefault();
         }
 
         /// <summary>
