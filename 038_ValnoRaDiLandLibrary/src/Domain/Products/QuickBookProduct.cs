@@ -320,6 +320,15 @@ namespace ValnoRa.DiLand.Library.Domain.Products
             return (SpineFixSizeInMm + SpineSizePerPageInMm * numberOfPages).ConvertMmToPx();
         }
 
+        /// <summary>
+        /// The book is laid out by its own job: its pages, cover and spine from the photos (or
+        /// the theme's model), as the line's composition.
+        /// </summary>
+        public override ValnoRa.Base.Jobs.Job GetCreatePagesJob(OrderLine orderLine, int numberOfPages, IProductPageLayout fixedLayout, Jobs.CompositionPreparationMode compositionMode)
+        {
+            return new Jobs.PrepareQuickBookOrderPagesJob(this, orderLine);
+        }
+
         public override Range<int> GetRangeOfAvailablePagesPerOrderLine()
         {
             return new Range<int>(System.Math.Max(1, MinNumberOfPages), MaxNumberOfPages > 0 ? MaxNumberOfPages : int.MaxValue);
