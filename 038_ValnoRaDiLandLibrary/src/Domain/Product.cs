@@ -952,8 +952,17 @@ namespace ValnoRa.DiLand.Library.Domain
 
         public virtual ICollection<int> GetBookPagesByOrderLinePagePosition(OrderLine orderLine, int position) { return new[] { position }; }
 
+        /// <summary>
+        /// The job that makes a line's pages: a composition of DalvoVik Flexy pages for the products
+        /// laid out in that mode, else pages of the theme's layouts.
+        /// </summary>
         public virtual Job GetCreatePagesJob(OrderLine orderLine, int numberOfPages, IProductPageLayout fixedLayout, CompositionPreparationMode compositionMode)
         {
+            if (GetProductFlexyLayoutMode() == ProductFlexyLayoutMode.DalvoVikFlexy)
+            {
+                Size size = GetDalvoVikPageSize(0, orderLine);
+                return new PrepareDalvoVikFlexyProductOrderPagesJob(this, orderLine, numberOfPages, size.Width, size.Height);
+            }
             return new PrepareOrderPagesJob(this, orderLine.GetLayoutsProvider(), orderLine, compositionMode, fixedLayout, numberOfPages);
         }
 
