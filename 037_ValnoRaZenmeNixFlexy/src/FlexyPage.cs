@@ -232,6 +232,7 @@ namespace ValnoRa.ZenmeNix.Flexy
          n.Add(new XAttribute("LayoutGroup", LayoutGroup.OrDefault("")));
          n.Add(new XAttribute("IsAutoLayoutApplied", IsAutoLayoutApplied));
          n.Add(new XAttribute("ApplyWelsalioGloss", ApplyWelsalioGloss));
+         n.Add(new XAttribute("IsDummy", IsDummy));
          if (Background != null)
             n.Add(new XElement("Background", Background.GetNode()));
          foreach (var item in Items)
@@ -276,6 +277,7 @@ namespace ValnoRa.ZenmeNix.Flexy
          LayoutGroup = node.GetAttributeValueOrDefault<string>("LayoutGroup", string.Empty);
          IsAutoLayoutApplied = node.GetAttributeValueOrDefault<bool>("IsAutoLayoutApplied", false);
          ApplyWelsalioGloss = node.GetAttributeValueOrDefault<bool>("ApplyWelsalioGloss", false);
+         IsDummy = node.GetAttributeValueOrDefault<bool>("IsDummy", false);
 
          var background = node.Element("Background");
          // The saved background is the first child element of Background; an unknown Type makes it

@@ -912,11 +912,18 @@ namespace ValnoRa.DiLand.Library.Domain
         public virtual int ConvertCurrentFlexyPageToSpread(int currentFlexyPage) { return currentFlexyPage; }
 
         /// <summary>
-        /// Makes the line's pages through the product's page preparation job.
+        /// Makes the line's pages through the product's page preparation job; a composition it
+        /// made then gets the product's default items (a calendar's months, a card's text).
         /// </summary>
         public virtual void CreatePages(OrderLine orderLine, int numberOfPages, IProductPageLayout fixedLayout, CompositionPreparationMode compositionMode)
         {
             GetCreatePagesJob(orderLine, numberOfPages, fixedLayout, compositionMode).Execute();
+            if (orderLine.FlexyCompositionXml.HasContent())
+            {
+                var composition = orderLine.GetFlexyComposition();
+                ApplyDefaultItemsOnComposition(orderLine, composition);
+                orderLine.FlexyCompositionXml = composition.GetNode().ToString();
+            }
         }
 
         /// <summary>
