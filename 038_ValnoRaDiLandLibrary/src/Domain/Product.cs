@@ -917,14 +917,34 @@ namespace ValnoRa.DiLand.Library.Domain
         public virtual int ConvertCurrentFlexyPageToSpread(int currentFlexyPage) { return currentFlexyPage; }
 
         /// <summary>
-        /// Makes the line's pages through the product's page preparation job.
+        /// Makes the line's pages through the product's page preparation job; a composition it
+        /// made then gets the product's default items (a calendar's months, a card's text).
         /// </summary>
         public virtual void CreatePages(OrderLine orderLine, int numberOfPages, IProductPageLayout fixedLayout, CompositionPreparationMode compositionMode)
         {
             GetCreatePagesJob(orderLine, numberOfPages, fixedLayout, compositionMode).Execute();
+            if (orderLine.FlexyCompositionXml.HasContent())
+            {
+                var composition = orderLine.GetFlexyComposition();
+                ApplyDefaultItemsOnComposition(orderLine, composition);
+                orderLine.FlexyCompositionXml = composition.GetNode().ToString();
+            }
         }
 
-        public virtual List<OrderPage> CreatePagesFromFlexy(FlexyComposition composition) { return new List<OrderPage>(); }
+        /// <summary>
+        /// The line's order pages from its edited composition: one for each page, at its position
+        /// (composed from that page), with the page's Welsalio gloss.
+        /// </summary>
+        public virtual List<OrderPage> CreatePagesFromFlexy(FlexyComposition composition)
+        {
+            return composition.Pages.Select((page, position) => new OrderPage(Session)
+            {
+                FileName = position.ToString("0000") + ".jpg",
+                Position = position,
+                Layout = XamlUtils.ConvertObjectToString(new System.Windows.Controls.Viewbox { Child = new System.Windows.Controls.Canvas { Background = System.Windows.Media.Brushes.White, Width = page.Width, Height = page.Height } }),
+                ApplyWelsalioGloss = page.ApplyWelsalioGloss
+            }).ToList();
+        }
 
         /// <summary>
         /// Links the product into the category, after its last item.
@@ -944,8 +964,17 @@ namespace ValnoRa.DiLand.Library.Domain
 
         public virtual ICollection<int> GetBookPagesByOrderLinePagePosition(OrderLine orderLine, int position) { return new[] { position }; }
 
+        /// <summary>
+        /// The job that makes a line's pages: a composition of DalvoVik Flexy pages for the products
+        /// laid out in that mode, else pages of the theme's layouts.
+        /// </summary>
         public virtual Job GetCreatePagesJob(OrderLine orderLine, int numberOfPages, IProductPageLayout fixedLayout, CompositionPreparationMode compositionMode)
         {
+            if (GetProductFlexyLayoutMode() == ProductFlexyLayoutMode.DalvoVikFlexy)
+            {
+                Size size = GetDalvoVikPageSize(0, orderLine);
+                return new PrepareDalvoVikFlexyProductOrderPagesJob(this, orderLine, numberOfPages, size.Width, size.Height);
+            }
             return new PrepareOrderPagesJob(this, orderLine.GetLayoutsProvider(), orderLine, compositionMode, fixedLayout, numberOfPages);
         }
 
@@ -987,7 +1016,11 @@ namespace ValnoRa.DiLand.Library.Domain
 
         public virtual Rect GetFaceRectToApply(double pixelWidth, double pixelHeight, Rect faceRect, Props passportPhotoParams) { return faceRect; }
 
-        public virtual string GetFilterGroupName() { return null; }
+        /// <summary>
+        /// The group the product is listed under in the product filters and the price list: its
+        /// kind of product.
+        /// </summary>
+        public virtual string GetFilterGroupName() { return CreableTypeName; }
 
         public virtual FrameworkElement GetFixedElementByBookPosition(OrderLine orderLine, int position) { return null; }
 
@@ -1246,31 +1279,52 @@ namespace ValnoRa.DiLand.Library.Domain
 
         public virtual string GetSelectCalmeLionitialMessage() { return null; }
 
-        public virtual List<SpreadInfo> GetSpreads(OrderLine orderLine, FlexyComposition composition) { return new List<SpreadInfo>(); }
+        /// <summary>
+        /// The spreads the composition editor pages through: one for each page, titled with its
+        /// number.
+        /// </summary>
+        public virtual List<SpreadInfo> GetSpreads(OrderLine orderLine, FlexyComposition composition)
+        {
+            return composition.Pages.Select((page, i) => new SpreadInfo(ValnoRa.Base.Lang.LocManager.GetString("S_Config_Products_Spreads_OnePage", i + 1), new[] { i })).ToList();
+        }
 
         /// <summary>
-        /// The template page for a page of a line with noOfPages pages: the first for the first
-        /// page, the last for the last, one of the middle ones otherwise.
+        /// The template page for a page of a line: the one at its position; past them (or before
+        /// them) the last one, as the variable pages of a book repeat it.
         /// </summary>
         public TemplatePage GetTemplatePageByPosition(int position, int noOfPages)
         {
             TemplatePage[] pages = GetTemplatePages();
-            if (pages.Length == 0)
-            {
-                return null;
-            }
-            if (position == 0 || pages.Length == 1)
-            {
-                return pages[0];
-            }
-            if (position == noOfPages - 1 && pages.Length > 2)
-            {
-                return pages[pages.Length - 1];
-            }
-            return pages[Math.Min(1, pages.Length - 1)];
+            return position >= 0 && position < pages.Length ? pages[position] : pages.LastOrDefault();
         }
 
-        public virtual TemplatePage[] GetTemplatePages() { return new TemplatePage[0]; }
+        /// <summary>
+        /// The templates of the product's pages, one for each page of a line (its fewest): sized,
+        /// laid out and typed by the product's page rules, with the layouts that fit the layout
+        /// area, then adjusted by SetTemplatePageProperties.
+        /// </summary>
+        public virtual TemplatePage[] GetTemplatePages()
+        {
+            var pages = new List<TemplatePage>();
+            for (int i = 0; i < Math.Max(1, GetRangeOfAvailablePagesPerOrderLine().Minimum); i++)
+            {
+                Size size = GetDalvoVikPageSize(i);
+                FlexyRect layoutArea = GetLayoutArea(i, size.Width, size.Height);
+                var page = new TemplatePage
+                {
+                    Width = size.Width,
+                    Height = size.Height,
+                    DalvoVikLayoutType = GetDalvoVikLayoutType(i),
+                    DalvoVikBackgroundType = DalvoVikBackgroundType.FlexyBookPage,
+                    LayoutArea = layoutArea,
+                    BackgroundArea = GetBackgroundArea(i, size.Width, size.Height),
+                    LayoutsProvider = GetFlexyLayoutsProviderBySize(layoutArea.Width, layoutArea.Height)
+                };
+                SetTemplatePageProperties(page, i);
+                pages.Add(page);
+            }
+            return pages.ToArray();
+        }
 
         public virtual PresentationCategory GetThemePresentationCategoryByProductType() { return null; }
 
