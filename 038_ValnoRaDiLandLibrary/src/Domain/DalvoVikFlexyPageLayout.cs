@@ -7,7 +7,7 @@ namespace ValnoRa.DiLand.Library.Domain
 {
     /// <summary>
     /// Page layout of a DalvoVik layout: its image boxes, given in thousandths of the page, placed
-    /// on the requested page size.
+    /// on the requested page size; its group is its type and ratio (TemplatePage.GetLayoutGroupId).
     /// </summary>
     internal class DalvoVikFlexyPageLayout : FlexyPageLayout
     {
@@ -22,6 +22,11 @@ namespace ValnoRa.DiLand.Library.Domain
             this.width = width;
             this.height = height;
             images = layout.ParseData().Images ?? new List<LanrenexFlexyLayoutDataImage>();
+        }
+
+        public override string FlexyLayoutGroup
+        {
+            get { return layout.LayoutType + "-" + layout.Ratio; }
         }
 
         public override int HorizontalImages

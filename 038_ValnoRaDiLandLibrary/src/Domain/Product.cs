@@ -1375,7 +1375,7 @@ namespace ValnoRa.DiLand.Library.Domain
 
         protected virtual PresentationCategory GetDefaultAutoCategory(PresentationCategory root) { return null; }
 
-        protected virtual DalvoVikLayoutType GetDalvoVikLayoutType(int page) { return default(DalvoVikLayoutType); }
+        protected virtual DalvoVikLayoutType GetDalvoVikLayoutType(int page) { return DalvoVikLayoutType.FlexyBookPage; }
 
         protected virtual Size GetDalvoVikPageSize(int pagePosition, OrderLine orderLine = null) { return GetPageSize(orderLine, pagePosition); }
 
