@@ -1,12 +1,12 @@
-using System;
 using System.Windows;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 
 namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     /// <summary>
-    /// Moves the crop of each selected photo, keeping its size, so that it is centred on the faces
-    /// ReadFacesViewStep found, as far as the photo allows. Photos with no face keep their crop.
+    /// Crops each selected photo round the faces ReadFacesViewStep found, by the product's rule
+    /// (Product.GetFaceRectToApply: a passport photo's crop of the print's proportions with the
+    /// face at its height). Photos with no face, or none the rule fits in, keep their crop.
     /// </summary>
     internal class ApplyCropUsingFaceMaticViewStep : ExecuteRelayJobViewStep
     {
@@ -20,16 +20,15 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             foreach (PhotoItem item in ViewNavigator.ViewState.PhotoLoader.GetSelectedItems())
             {
                 Rect face = item.FaceRect;
-                Rect crop = item.CropRect;
-                if (face.IsEmpty || crop.IsEmpty)
+                if (face.IsEmpty)
                 {
                     continue;
                 }
-                double x = face.X + (face.Width - crop.Width) / 2;
-                double y = face.Y + (face.Height - crop.Height) / 2;
-                x = Math.Max(0, Math.Min(x, item.PixelSize.Width - crop.Width));
-                y = Math.Max(0, Math.Min(y, item.PixelSize.Height - crop.Height));
-                item.CropRect = new Rect(x, y, crop.Width, crop.Height);
+                Rect crop = ViewNavigator.ViewState.Product.GetFaceRectToApply(item.PixelSize.Width, item.PixelSize.Height, face, ViewNavigator.ViewState.InternationalPassportPhotosParams);
+                if (!crop.IsEmpty)
+                {
+                    item.CropRect = crop;
+                }
             }
         }
     }

@@ -6,8 +6,8 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 {
     /// <summary>
     /// Finds the face in each selected photo (the face detection on its reduced copy) and keeps the
-    /// box round its feature points, in the photo's pixels, as its FaceRect, on which
-    /// ApplyCropUsingFaceMaticViewStep centres the crop. No face found gives an empty box.
+    /// box round its feature points, in the photo's pixels, as its FaceRect, round which
+    /// ApplyCropUsingFaceMaticViewStep crops the photo. No face found gives an empty box.
     /// </summary>
     internal class ReadFacesViewStep : ExecuteRelayJobViewStep
     {

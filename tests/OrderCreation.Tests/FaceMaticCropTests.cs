@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Domain.Products;
+using ValnoRa.DiLand.OrderCreation.MediaLoading;
+using ValnoRa.DiLand.OrderCreation.Navigation;
+using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
+using Xunit;
+
+namespace OrderCreation.Tests
+{
+	/// <summary>FaceMatic crops a passport photo round the face it found, by the product's rule.</summary>
+	public class FaceMaticCropTests
+	{
+		static FaceMaticCropTests()
+		{
+			WpfStandIn.Install();
+		}
+
+		[Fact]
+		public void APassportPhotoIsCroppedAtThePrintsProportionsWithTheFaceAtItsHeight()
+		{
+			TestKiosk.Core.ToString();
+			var state = new OrderViewState();
+			string folder = Path.Combine(TestKiosk.Root, "Face" + Guid.NewGuid().ToString("N"));
+			TestKiosk.DrawPhoto(Path.Combine(folder, "a.jpg"), 60, 80);
+			state.CreatePhotoLoader();
+			state.PhotoLoader.BeginSession(new DrariNooryMediaGroup(new Order(state.UnitOfWork), folder, new DrariNooryMediaGroupAcceptor(new[] { ".jpg" }, 100)), true);
+			var done = new System.Threading.ManualResetEvent(false);
+			state.PhotoLoader.Start();
+			state.PhotoLoader.Enqueue(() => done.Set());
+			Assert.True(done.WaitOne(10000));
+			var photo = state.PhotoLoader.Items.OfType<PhotoItem>().Single();
+			// A 35x45 mm photo whose face is 30 to 36 mm high: a face 132 px high gives 4 px a mm.
+			state.Product = new PassportPhotoProduct(state.UnitOfWork) { FaceHeightInMm = 30, MaxFaceHeightInMm = 36 };
+			photo.Selected = true;
+			photo.PixelSize = new Size(600, 800);
+			photo.CropRect = new Rect(0, 0, 600, 771);
+			photo.FaceRect = new Rect(250, 300, 100, 132);
+			var step = new ApplyCropUsingFaceMaticViewStep();
+			TestKiosk.Navigate(state, step);
+
+			Assert.Null(step.GetJobInternal().Execute().ThrownException);
+			var crop = photo.CropRect;
+			Assert.Equal(new[] { 230.0, 276, 140, 180 }, new[] { crop.X, crop.Y, crop.Width, crop.Height }.Select(x => Math.Round(x, 6)));
+			state.ResetPhotoSource();
+		}
+	}
+}
