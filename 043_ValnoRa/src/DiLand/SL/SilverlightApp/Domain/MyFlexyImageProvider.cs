@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using ValnoRa.Base;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.IO;
 using ValnoRa.ZenmeNix.Flexy;
@@ -35,9 +38,19 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Domain
             return file.Exists ? ImagingUtils.GetBitmapImage(file.FullName, angle) : null;
         }
 
+        /// <summary>
+        /// The frame of that id (a file of the frames directory, as the editor lists them) drawn
+        /// over the image, which shows in the frame's window; null when the file is missing.
+        /// </summary>
         public override FlexyImageDecorator GetDecorator(string decoratorId)
         {
-            return null;
+            var frame = new ProductFrame { Id = decoratorId };
+            if (!frame.FullFile.Exists)
+            {
+                return null;
+            }
+            frame.Prepare();
+            return new FrameDecorator(frame);
         }
 
         public override FileInfoEx GetFileToExport(string imageRefId, FlexyImageSource imageSource)
@@ -72,6 +85,39 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Domain
                 }
             }
             return new FileInfoEx(basePath + "-F.jpg");
+        }
+
+        private class FrameDecorator : FlexyImageDecorator
+        {
+            private readonly ProductFrame frame;
+
+            public FrameDecorator(ProductFrame frame)
+            {
+                this.frame = frame;
+            }
+
+            public override bool CanChangeDefaultProportion()
+            {
+                return false;
+            }
+
+            public override FrameworkElement GetForeground()
+            {
+                return new Image { Source = ImagingUtils.GetBitmapImage(frame.FullFile.FullName, 0), Stretch = Stretch.Fill };
+            }
+
+            /// <summary>
+            /// The frame's window, measured in the frame's pixels, scaled to the control.
+            /// </summary>
+            public override Rect GetImagePosition(Rect controlRect)
+            {
+                return SizeUtils.GetReducedRect(new Size(frame.FrameWidth, frame.FrameHeight), new Rect(frame.ImageX, frame.ImageY, frame.ImageWidth, frame.ImageHeight), controlRect.Size);
+            }
+
+            public override Size GetRequiredControlSize()
+            {
+                return new Size(frame.FrameWidth, frame.FrameHeight);
+            }
         }
     }
 }
