@@ -922,8 +922,9 @@ namespace ValnoRa.DiLand.Library.Domain
         /// </summary>
         public virtual void CreatePages(OrderLine orderLine, int numberOfPages, IProductPageLayout fixedLayout, CompositionPreparationMode compositionMode)
         {
+            string previousXml = orderLine.FlexyCompositionXml;
             GetCreatePagesJob(orderLine, numberOfPages, fixedLayout, compositionMode).Execute();
-            if (orderLine.FlexyCompositionXml.HasContent())
+            if (orderLine.FlexyCompositionXml.HasContent() && orderLine.FlexyCompositionXml != previousXml)
             {
                 var composition = orderLine.GetFlexyComposition();
                 ApplyDefaultItemsOnComposition(orderLine, composition);
