@@ -6,6 +6,7 @@ using System.Runtime.Serialization;
 using DevExpress.Xpo;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.PdfDocument;
 using ValnoRa.DiLand.Library.Jobs;
 using ValnoRa.DiLand.OrderCreation.MediaLoading;
 using ValnoRa.DiLand.OrderCreation.Navigation;
@@ -29,8 +30,9 @@ namespace OrderCreation.Tests
 			int key;
 			using (var uow = new UnitOfWork())
 			{
-				// As the Solnovex import makes it: completed, not yet processed.
+				// As the Solnovex import makes it: completed, its line not yet in an envelope.
 				var order = new Order(uow) { FromSolnovex = true, SolnovexPaid = false, SolnovexBarcode = "PG1", Status = OrderStatus.Completed };
+				order.Lines.Add(new OrderLine(uow) { OutputProfileChannel = new PdfDocumentOutputProfileChannel(uow, 150.0, 100.0) { OutputProfile = new PdfDocumentOutputProfile(uow) } });
 				uow.CommitChanges();
 				key = order.Oid;
 			}

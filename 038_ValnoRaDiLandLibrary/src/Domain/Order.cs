@@ -536,12 +536,13 @@ namespace ValnoRa.DiLand.Library.Domain
         }
 
         /// <summary>
-        /// Whether Process has put the order's lines into envelopes; an imported order is Completed
-        /// before that.
+        /// Whether Process has run: the order is Completed and each line with an output channel is
+        /// in an envelope (an imported order, or one left to pay at the counter, is Completed
+        /// before that; a line without a channel gets no envelope).
         /// </summary>
         public bool IsProcessed
         {
-            get { return Envelopes.Count > 0; }
+            get { return Status == OrderStatus.Completed && Lines.All(x => x.OrderEnvelope != null || x.OutputProfileChannel == null); }
         }
 
         public bool IsSolnovexStatusUpdatedOnTheServer
