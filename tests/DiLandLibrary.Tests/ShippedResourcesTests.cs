@@ -26,14 +26,13 @@ namespace DiLandLibrary.Tests
 		}
 
 		[Fact]
-		public void DynamicCalendarStepsOfferTheShippedStylesAndMonthStyles()
+		public void CalendarHelperLoadsTheShippedCalendarStylesWhichOfferNone()
 		{
 			UseProgramResources();
 
-			// A portrait page takes the vertical style, a square one either; each offers its month styles.
-			Assert.Equal(new[] { "Vertical" }, CalendarHelper.GetCalendarStyles(600, 800, 1, PaperMediaType.Normal));
-			Assert.Equal(new[] { "Vertical", "Horizontal" }, CalendarHelper.GetCalendarStyles(800, 800, 12, PaperMediaType.Normal));
-			Assert.Equal(new[] { "Default" }, CalendarHelper.GetCalendarMonthStyles("Horizontal"));
+			// CalendarHelper loads both files; without styles the style and month style steps are not shown.
+			Assert.Empty(CalendarHelper.GetCalendarStyles(600, 800, 1, PaperMediaType.Normal));
+			Assert.Empty(CalendarHelper.GetCalendarMonthStyles(null));
 		}
 
 		[Fact]
