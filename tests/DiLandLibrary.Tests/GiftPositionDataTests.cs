@@ -9,7 +9,7 @@ using Xunit;
 namespace DiLandLibrary.Tests
 {
 	/// <summary>
-	/// The gift preview's photo position, which the order preview asks the product for page by page.
+	/// The gift's page previews, which the order preview and the editor ask the product for page by page.
 	/// </summary>
 	[Collection("DiLand domain")]
 	public class GiftPositionDataTests
@@ -25,7 +25,7 @@ namespace DiLandLibrary.Tests
 		}
 
 		[Fact]
-		public void AGiftPagesPhotoLiesInTheHoleOfItsPositionMask()
+		public void AGiftPagesPreviewsComeFromItsPage()
 		{
 			using (var uow = new UnitOfWork())
 			{
@@ -38,7 +38,7 @@ namespace DiLandLibrary.Tests
 					mask.Save(DiLandRepository.Current.ImagesDirectory.GetChildFile("position.png").FullName, ImageFormat.Png);
 				}
 				var gift = new MultiPageGiftProduct(uow) { NumberOfPages = 2 };
-				gift.MultiPageGiftProductPages.Add(new MultiPageGiftProductPage(uow) { Page = 2, PreviewImage = "preview.png", ImagePositionOpacityMask = "position.png", ApplyOpacityMask = true });
+				gift.MultiPageGiftProductPages.Add(new MultiPageGiftProductPage(uow) { Page = 2, PreviewImage = "preview.png", ImagePositionOpacityMask = "position.png", ApplyOpacityMask = true, FlexyPreviewOverlay = "position.png" });
 				var line = new OrderLine(uow) { Product = gift };
 				new OrderImageOrderLineImage(uow) { OrderLine = line, Position = 0, ApplyCrop = true };
 				new OrderImageOrderLineImage(uow) { OrderLine = line, Position = 1, ApplyCrop = true };
@@ -47,6 +47,11 @@ namespace DiLandLibrary.Tests
 				var hole = gift.GetGiftPositionData(line, 1).HolePositionBasedOnBackgroundImage;
 				Assert.Equal(10, hole.X);
 				Assert.Equal(5, hole.Y);
+
+				// The editor's preview of that page takes its overlay's size; the first page has none.
+				Assert.Null(gift.GetFlexyCompositionPreviewData(null, 0, 2));
+				var preview = gift.GetFlexyCompositionPreviewData(null, 1, 2).PageSizeBasedOnBackgroundImage;
+				Assert.Equal(new[] { 80.0, 60 }, new[] { (double)preview.Width, preview.Height });
 			}
 		}
 	}

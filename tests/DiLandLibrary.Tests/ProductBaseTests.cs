@@ -12,7 +12,7 @@ namespace DiLandLibrary.Tests
 {
 	/// <summary>
 	/// What every kind of product takes from Product unless it has its own rule: an edited
-	/// composition's spreads and pages, the page templates, the group it is listed under.
+	/// composition's spreads and pages, and the page templates.
 	/// </summary>
 	[Collection("DiLand domain")]
 	public class ProductBaseTests
@@ -74,17 +74,6 @@ namespace DiLandLibrary.Tests
 				var calendar = new DalvoVikDoublePageCalendarProduct(uow) { DefaultOutputProfileChannel = new CitizenOutputProfileChannel(uow) { WidthInMm = 150, HeightInMm = 100 } };
 				Assert.Equal(26, calendar.GetTemplatePages().Length);
 				Assert.Equal("Auto Auto Empty Auto Empty", string.Join(" ", Enumerable.Range(0, 5).Select(i => calendar.GetTemplatePageByPosition(i, 26).Images)));
-			}
-		}
-
-		[Fact]
-		public void ProductsAreListedUnderTheirKind()
-		{
-			using (var uow = new UnitOfWork())
-			{
-				// A retailer's product without its account is listed with the other products of its kind.
-				Assert.Equal("RetailerProduct", new RetailerProduct(uow).GetFilterGroupName());
-				Assert.Equal("S_Config_Products_Print_SingularName", new PrintProduct(uow).GetFilterGroupName());
 			}
 		}
 	}

@@ -1,5 +1,3 @@
-using System.Drawing;
-using System.Drawing.Imaging;
 using System.Linq;
 using DevExpress.Xpo;
 using ValnoRa.DiLand.Library.Domain;
@@ -62,7 +60,7 @@ namespace DiLandLibrary.Tests
 		}
 
 		[Fact]
-		public void PagesTakeTheirLayoutAreaAndPreviewFromTheProduct()
+		public void PagesTakeTheirLayoutAreaFromTheProduct()
 		{
 			using (var uow = new UnitOfWork())
 			{
@@ -72,19 +70,6 @@ namespace DiLandLibrary.Tests
 				// One page holds all the photos: a layout is chosen for them.
 				Assert.True(canvas.CanSelectLayout());
 				Assert.False(new MultiPageGiftProduct(uow) { NumberOfPages = 2 }.CanSelectLayout());
-
-				// The gift's second page has its own preview overlay; the first has none.
-				var gift = new MultiPageGiftProduct(uow) { NumberOfPages = 2 };
-				var overlay = DiLandRepository.Current.ImagesDirectory.GetChildFile("overlay.png");
-				System.IO.Directory.CreateDirectory(DiLandRepository.Current.ImagesDirectory.FullName);
-				using (var bitmap = new Bitmap(80, 60))
-					bitmap.Save(overlay.FullName, ImageFormat.Png);
-				gift.MultiPageGiftProductPages.Add(new MultiPageGiftProductPage(uow) { Page = 2, FlexyPreviewOverlay = "overlay.png" });
-
-				Assert.Null(gift.GetFlexyCompositionPreviewData(null, 0, 2));
-				var preview = gift.GetFlexyCompositionPreviewData(null, 1, 2);
-				Assert.Equal(80, preview.PageSizeBasedOnBackgroundImage.Width);
-				Assert.Equal(60, preview.PageSizeBasedOnBackgroundImage.Height);
 			}
 		}
 	}

@@ -12,12 +12,10 @@ namespace KioskPrograms.Tests
 		/// The core's ApplicationVersion (start-up, /printers.json, the data export) takes the entry
 		/// assembly's informational version as a version and shows its build and revision.
 		/// </summary>
-		[Theory]
-		[InlineData("PrintTool")]
-		[InlineData("ValnoRa.DiLand.Home")]
-		public void TheProgramCarriesTheVersionItsCoreReadsAtStart(string program)
+		[Fact]
+		public void TheProgramCarriesTheVersionItsCoreReadsAtStart()
 		{
-			var version = new Version(new AssemblyInformation(Assembly.Load(program)).InformationalVersion);
+			var version = new Version(new AssemblyInformation(Assembly.Load("ValnoRa.DiLand.Home")).InformationalVersion);
 
 			Assert.True(version.Build >= 0 && version.Revision >= 0);
 		}

@@ -179,5 +179,20 @@ namespace OrderCreation.Tests
 				Assert.Equal("Big print", saved.Aliases.Single().Alias);
 			}
 		}
+
+		[Fact]
+		public void TheProductListsFiltersListEachProductUnderItsKind()
+		{
+			TestKiosk.Core.ToString();
+			using (var uow = new UnitOfWork())
+			{
+				// Retailers' products without their account are listed together, apart from the prints.
+				var products = new Product[] { new PrintProduct(uow) { Name = "10x15" }, new RetailerProduct(uow) { Name = "Mug" }, new RetailerProduct(uow) { Name = "Book" } };
+				uow.CommitChanges();
+
+				var listed = new ProductController().GetFilterItems().Select(x => x.Value(products).Cast<Product>().ToList()).Where(x => x.Count > 0);
+				Assert.Equal(new[] { "10x15", "Mug Book" }, listed.Select(x => string.Join(" ", x.Select(p => p.Name))).OrderBy(x => x));
+			}
+		}
 	}
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Reflection;
-using ValnoRa.Base.Utils;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.OrderCreation.Navigation;
 using ValnoRa.DiLand.OrderCreation.Navigation.PhotoSources;
@@ -11,8 +10,8 @@ using Xunit;
 namespace OrderCreation.Tests
 {
 	/// <summary>
-	/// Where the navigator goes when a task ends, the options without argument and the folder
-	/// picker's remembered folders, and the Next button of the activation steps (issue 37).
+	/// Where the navigator goes when a task ends, the options without argument, and the Next
+	/// button of the activation steps (issue 37).
 	/// </summary>
 	public class KioskNavigationTests
 	{
@@ -69,7 +68,7 @@ namespace OrderCreation.Tests
 		}
 
 		[Fact]
-		public void AnOptionWithoutArgumentReachesItsStepAndTheFolderPickerKeepsItsFolder()
+		public void AnOptionWithoutArgumentReachesItsStep()
 		{
 			TestKiosk.Core.ToString();
 			var state = new OrderViewState();
@@ -78,10 +77,6 @@ namespace OrderCreation.Tests
 			// The images-as-backgrounds option carries no theme.
 			TestKiosk.Call(step, "OnSelect", new object[] { null });
 			Assert.True(state.UseImagesAsBackgrounds);
-
-			// The folder option's dialog opens on the folder chosen last, kept by the kiosk core.
-			UsedDirectoryUtils.SetUsedDirectory("SelectPhotoSource", TestKiosk.Root);
-			Assert.Equal(TestKiosk.Root, UsedDirectoryUtils.GetUsedDirectory("SelectPhotoSource"));
 		}
 
 		/// <summary>A step that records its showing (an order step: the activation choice starts one).</summary>

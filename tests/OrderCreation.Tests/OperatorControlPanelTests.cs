@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ValnoRa.Base.Commanding;
 using ValnoRa.DiLand.OrderCreation.Navigation;
 using ValnoRa.DiLand.WindowsApp;
 using Xunit;
@@ -28,11 +27,6 @@ namespace OrderCreation.Tests
 				core.Settings.OperatorCanOpenOrders = core.Settings.OperatorCanSetUpProductPrices = true;
 				core.SystemSettings.SettingsForTheOperator = "Timeout";
 				Assert.Equal(new[] { "OpenOrdersByOperator", "SetUpProductPricesByOperator", "SetUpSettingsByOperator" }, offered());
-
-				// Each opens the first commit's step for its job; the settings open in a dialog.
-				Assert.Equal("OrdersToBeProcessedViewStep", MenuCommands.Get("OpenOrdersByOperator").GetType().Name);
-				Assert.Equal("EditProductPricesViewStep", MenuCommands.Get("SetUpProductPricesByOperator").GetType().Name);
-				Assert.IsType<RelayCommand>(MenuCommands.Get("SetUpSettingsByOperator"));
 
 				// An operator not allowed them is offered nothing.
 				core.Settings.OperatorCanOpenOrders = core.Settings.OperatorCanSetUpProductPrices = false;

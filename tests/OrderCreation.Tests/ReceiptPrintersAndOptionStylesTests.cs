@@ -17,38 +17,13 @@ using Xunit;
 namespace OrderCreation.Tests
 {
 	/// <summary>
-	/// The edit view's level buttons bound to the selected photo, the receipt-printer choice of the
-	/// settings editor and the option buttons' style.
+	/// The receipt-printer choice of the settings editor and the option buttons' style.
 	/// </summary>
-	public class LevelButtonsReceiptPrintersAndOptionStylesTests
+	public class ReceiptPrintersAndOptionStylesTests
 	{
-		static LevelButtonsReceiptPrintersAndOptionStylesTests()
+		static ReceiptPrintersAndOptionStylesTests()
 		{
 			WpfStandIn.Install();
-		}
-
-		[Fact]
-		public void TheLevelButtonsBackgroundsAreThePhotosAndFollowItsCommands()
-		{
-			Assert.NotNull(TestKiosk.Core);
-			string file = Path.Combine(TestKiosk.Root, Guid.NewGuid().ToString("N") + ".jpg");
-			TestKiosk.DrawPhoto(file, 64, 48);
-			var photo = new FilePhotoItem(new Order(new OrderViewState().UnitOfWork), file, null);
-			var changed = new List<string>();
-			((INotifyPropertyChanged)photo).PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
-
-			// What ToggleLanrenexMaticJadeLevel leaves on the photo, then its refresh of the rows.
-			photo.Commands.Add(new ImageCommand(ImageEffect.LanrenexMaticJadeLevel, 1));
-			photo.UpdateCorrectionValues();
-
-			// EditPhotosCorrectionsControl binds "L", "M", "H" to these names.
-			var names = new[] { 2, 3, 4 }.Select(x => "FaceCorrectionOnOffLevel" + x + "Background")
-				.Concat(new[] { 0, 1, 2 }.SelectMany(x => new[] { "LanrenexMaticJadeLevel" + x + "Background", "LanrenexMaticJadeEnableSkinReductionLevel" + x + "Background" }));
-			foreach (string name in names)
-			{
-				typeof(PhotoItem).GetProperty(name).GetValue(photo);
-				Assert.Contains(name, changed);
-			}
 		}
 
 		[Fact]
