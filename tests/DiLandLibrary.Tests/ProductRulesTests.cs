@@ -54,8 +54,9 @@ namespace DiLandLibrary.Tests
 				uow.CommitChanges();
 
 				Assert.Same(small, large.SuggestProductByNumberOfSelectedPhotos(10));
+				// None holds them, or the product chosen holds them already: no other is suggested.
 				Assert.Null(large.SuggestProductByNumberOfSelectedPhotos(30));
-				Assert.Null(small.SuggestProductByNumberOfSelectedPhotos(400));
+				Assert.Null(small.SuggestProductByNumberOfSelectedPhotos(10));
 			}
 		}
 

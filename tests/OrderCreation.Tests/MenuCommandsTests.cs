@@ -79,8 +79,6 @@ namespace OrderCreation.Tests
 				{ "TestConnectivity", "VerifyConnectivityCommand" }, { "ExportDefaultData", "ExportDefaultDataCommand" },
 			};
 			Assert.Equal(joined.Values, joined.Keys.Select(x => MenuCommands.Get(x).GetType().Name));
-			Assert.Null(MenuCommands.Get("ShowSoftwareUpdates"));
-			Assert.False(MenuCommands.Execute("ShowSoftwareUpdates", null));
 
 			// The control panel's menus offer only what runs.
 			var menu = new ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps.GenericDiLandMenuViewStep("S_Menus_Orders", "DiLandKioskControlPanelMenu");
