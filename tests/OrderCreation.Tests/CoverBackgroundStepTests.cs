@@ -17,16 +17,19 @@ namespace OrderCreation.Tests
 		}
 
 		[Fact]
-		public void ACollectionPhotoBookOffersItsCoverBackgrounds()
+		public void ACollectionPhotoBookOffersItsCoverBackgroundsAndTakesTheOneChosen()
 		{
 			TestKiosk.Core.ToString();
 			var state = new OrderViewState();
 			var book = new PhotoBookCollection52Product(state.UnitOfWork) { Name = "Book", CoverBackgroundPresentationCategory = new PresentationCategory(state.UnitOfWork) };
-			book.CoverBackgroundPresentationCategory.AddChild(new ProductColorBackground(state.UnitOfWork) { Name = "Blue" });
+			var blue = new ProductColorBackground(state.UnitOfWork) { Name = "Blue" };
+			book.CoverBackgroundPresentationCategory.AddChild(blue);
 			state.Product = book;
 			var step = new SelectCoverBackgroundViewStep { ViewNavigator = TestKiosk.Navigate(state) };
 
 			Assert.True((bool)TestKiosk.Call(step, "Display"));
+			TestKiosk.Call(step, "SelectOption", blue);
+			Assert.Same(blue, state.ProductCoverBackground);
 		}
 	}
 }

@@ -28,10 +28,12 @@ namespace OrderCreation.Tests
 			TestKiosk.DrawPhoto(Path.Combine(folder, "a.jpg"), 60, 80);
 			state.CreatePhotoLoader();
 			state.PhotoLoader.BeginSession(new DrariNooryMediaGroup(new Order(state.UnitOfWork), folder, new DrariNooryMediaGroupAcceptor(new[] { ".jpg" }, 100)), true);
-			var done = new System.Threading.ManualResetEvent(false);
+			// Both of the loader's threads past the photo's reading.
+			var done = new System.Threading.CountdownEvent(2);
 			state.PhotoLoader.Start();
-			state.PhotoLoader.Enqueue(() => done.Set());
-			Assert.True(done.WaitOne(10000));
+			for (int i = 0; i < 2; i++)
+				state.PhotoLoader.Enqueue(() => { done.Signal(); done.Wait(); });
+			Assert.True(done.Wait(10000));
 			var photo = state.PhotoLoader.Items.OfType<PhotoItem>().Single();
 			// A 35x45 mm photo whose face is 30 to 36 mm high: a face 132 px high gives 4 px a mm.
 			state.Product = new PassportPhotoProduct(state.UnitOfWork) { FaceHeightInMm = 30, MaxFaceHeightInMm = 36 };

@@ -30,10 +30,12 @@ namespace OrderCreation.Tests
 			var state = new OrderViewState();
 			state.CreatePhotoLoader();
 			state.PhotoLoader.BeginSession(new DrariNooryMediaGroup(order, folder, new DrariNooryMediaGroupAcceptor(new[] { ".jpg" }, 100)), true);
-			var done = new System.Threading.ManualResetEvent(false);
+			// Both of the loader's threads past the photo's reading.
+			var done = new System.Threading.CountdownEvent(2);
 			state.PhotoLoader.Start();
-			state.PhotoLoader.Enqueue(() => done.Set());
-			Assert.True(done.WaitOne(10000));
+			for (int i = 0; i < 2; i++)
+				state.PhotoLoader.Enqueue(() => { done.Signal(); done.Wait(); });
+			Assert.True(done.Wait(10000));
 			var photo = state.PhotoLoader.Items.OfType<PhotoItem>().Single();
 			state.ResetPhotoSource();
 			orderImageCommands = photo.GetOrderLineImage().Commands;
