@@ -34,6 +34,10 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
 
         private string colorProfileToUse;
 
+        // The correction values and level buttons that RaiseThumbnailChanged refreshes.
+        private static readonly string[] CorrectionPropertyNames = typeof(PhotoItem).GetProperties()
+            .Select(x => x.Name).Where(x => x.StartsWith("CorrectionValue") || x.EndsWith("Background")).ToArray();
+
         static PhotoItem()
         {
             DefaultBoxQuantity = 1;
@@ -534,6 +538,16 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
             return new Image { Source = this.GetImage(kind), MaxWidth = maxSize.Width, MaxHeight = maxSize.Height, Stretch = Stretch.Uniform };
         }
 
+        /// <summary>
+        /// Whether the photo is at that level of a toggled effect: all its commands for the effect
+        /// share that one value (a photo with none is at no level).
+        /// </summary>
+        public bool IsAtLevel(ImageEffect effect, int level)
+        {
+            var values = this.Commands.Where(x => x.Effect == effect).Select(x => (int)x.Value).Distinct().ToList();
+            return values.Count == 1 && values.Single() == level;
+        }
+
         public void IncrementPercMargin()
         {
             this.PercMargin++;
@@ -581,12 +595,9 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
             this.OnPropertyChanged("Thumbnail");
             this.OnPropertyChanged("Reduced");
             this.OnPropertyChanged("PreviewControl");
-            foreach (var property in typeof(PhotoItem).GetProperties())
+            foreach (string name in CorrectionPropertyNames)
             {
-                if (property.Name.StartsWith("CorrectionValue") || property.Name.EndsWith("Background"))
-                {
-                    this.OnPropertyChanged(property.Name);
-                }
+                this.OnPropertyChanged(name);
             }
         }
 
@@ -815,8 +826,7 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
 
         private Brush GetLevelBackground(ImageEffect effect, int level)
         {
-            var values = this.Commands.Where(x => x.Effect == effect).Select(x => (int)x.Value).Distinct().ToList();
-            return values.Count == 1 && values.Single() == level ? Brushes.Green : Brushes.Transparent;
+            return this.IsAtLevel(effect, level) ? Brushes.Green : Brushes.Transparent;
         }
 
         private BitmapSource GetPreview(IEnumerable<ImageCommand> commands)

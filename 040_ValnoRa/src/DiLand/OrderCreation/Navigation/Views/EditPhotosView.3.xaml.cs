@@ -151,14 +151,9 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
         {
             foreach (var photo in this.GetSelectedPhotos())
             {
-                // A photo with no commands for the effect gives an empty list, so it never stops
-                // the level from being applied.
-                var commandsWithEffect = photo.Commands.Where(x => x.Effect == effect).ToList();
-                var valuesForEffect = commandsWithEffect.Select(x => (int)x.Value).Distinct().ToList();
-                // A photo counts as already at the level only when all its commands for the effect
-                // share one value equal to level; one such photo among the selection is enough to
-                // skip applying it to all.
-                if ((valuesForEffect.Count == 1) && (valuesForEffect.Single() == level))
+                // One photo already at the level among the selection is enough to skip applying it
+                // to all.
+                if (photo.IsAtLevel(effect, level))
                 {
                     return false;
                 }
