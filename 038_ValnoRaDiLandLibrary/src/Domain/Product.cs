@@ -782,7 +782,7 @@ namespace ValnoRa.DiLand.Library.Domain
         /// </summary>
         public virtual GiftPositionData GetGiftPositionData(OrderLine orderLine, int page)
         {
-            var giftPage = MultiPageGiftProductPages.FirstOrDefault(x => x.Page == page + 1);
+            var giftPage = GetMultiPageGiftProductPage(page);
             return giftPage != null ? giftPage.GetGiftPositionData(orderLine, page) : null;
         }
 
@@ -1239,8 +1239,16 @@ namespace ValnoRa.DiLand.Library.Domain
         /// </summary>
         public virtual FlexyCompositionPreviewData GetFlexyCompositionPreviewData(OrderLine orderLine, int page, int numberOfPages)
         {
-            var giftPage = MultiPageGiftProductPages.FirstOrDefault(x => x.Page == page + 1);
+            var giftPage = GetMultiPageGiftProductPage(page);
             return giftPage != null ? giftPage.GetFlexyCompositionPreviewData(orderLine) : null;
+        }
+
+        /// <summary>
+        /// The multi-page gift page of an editor's page (0 is the first; the gift pages count from 1).
+        /// </summary>
+        private MultiPageGiftProductPage GetMultiPageGiftProductPage(int page)
+        {
+            return MultiPageGiftProductPages.FirstOrDefault(x => x.Page == page + 1);
         }
 
         /// <summary>
