@@ -42,9 +42,7 @@ namespace ValnoRa.DiLand.WindowsApp.Utils
 
         public static string GetUSBSerialNumber(DriveInfo drive)
         {
-            var usbSerial = new USBSerialNumber();
-            // Passes only the "X:" part of a root path such as "E:\".
-            return usbSerial.getSerialNumberFromDriveLetter(drive.RootDirectory.FullName.Substring(0,2));
+            return GetUSBSerialNumber(drive, 0);
         }
 
         /// <summary>
@@ -55,6 +53,7 @@ namespace ValnoRa.DiLand.WindowsApp.Utils
         public static string GetUSBSerialNumber(DriveInfo drive, int diskNumber)
         {
             var usbSerial = new USBSerialNumber { ReadsDiskSerialNumber = diskNumber == 1 };
+            // Passes only the "X:" part of a root path such as "E:\".
             return usbSerial.getSerialNumberFromDriveLetter(drive.RootDirectory.FullName.Substring(0,2));
         }
 
