@@ -36,8 +36,13 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls {
         /// </summary>
         readonly RotateTransform rotateTransform = new RotateTransform();
 
+        static FlexyPageItemControl() {
+            // In the metadata rather than set on each instance, so the keys that the derived image,
+            // clipart and month controls register for themselves take effect.
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(FlexyPageItemControl), new FrameworkPropertyMetadata(typeof(FlexyPageItemControl)));
+        }
+
         public FlexyPageItemControl() {
-            DefaultStyleKey = typeof(FlexyPageItemControl);
             // Rotation pivots on the element's centre.
             RenderTransformOrigin = new Point(0.5, 0.5);
             RenderTransform = rotateTransform;
