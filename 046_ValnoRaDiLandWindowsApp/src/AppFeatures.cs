@@ -139,6 +139,8 @@ namespace ValnoRa.DiLand.WindowsApp
 
         public bool FujiASK400 { get; set; }
 
+        public bool MitsubishiCPUSBM1 { get; set; }
+
         public bool Citizen { get; set; }
 
         public bool SupportsAgfa { get; set; }

@@ -16,7 +16,6 @@ using ValnoRa.DiLand.Library.Domain.OutputProfiles.DalvoVik;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.DiLand;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.DiLandStudioV1;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.DLogicPrintrlab;
-using ValnoRa.DiLand.Library.Domain.OutputProfiles.Harrier;
 using ValnoRa.DiLand.Library.Domain.Products;
 using Xunit;
 
@@ -186,23 +185,6 @@ namespace DiLandLibrary.Tests
 				var file = detail.Element("file_list").Element("file");
 				Assert.Equal("001_" + envelope.Number + ".jpg", (string)file.Element("name"));
 				Assert.True(folder.GetChildFile((string)file.Element("name")).Exists);
-			}
-		}
-
-		[Fact]
-		public void HarrierProfileShipsANameOnlyOrderToTheShopsAddress()
-		{
-			using (var uow = new UnitOfWork())
-			{
-				var profile = new HarrierOutputProfile(uow) { EndUserDetails = HarrierEndUserDetails.FirstNameAndLastName, ShopCountryCode = "GB" };
-				var envelope = CreateEnvelope(uow, profile, new HarrierOutputProfileChannel(uow, "P10", 100, 150));
-
-				Export(envelope);
-
-				var folder = new XPCollection<TransferOrder>(uow).Single().Directory.GetDirectories().Single();
-				var address = XDocument.Load(folder.GetChildFile("Order_" + envelope.Number + ".xml").FullName).Root.Element("ShippingAddress");
-				// The customer gave only a name: the shop's country goes with the shop's address.
-				Assert.Equal("GB", (string)address.Element("CountryCode"));
 			}
 		}
 

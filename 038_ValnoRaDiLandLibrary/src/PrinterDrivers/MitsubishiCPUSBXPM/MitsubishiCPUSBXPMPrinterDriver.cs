@@ -55,10 +55,16 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.MitsubishiCPUSBXPM
             return "SupportsGlossy+SupportsMatte";
         }
 
-        /// <summary>
-        /// One format per roll, named as the SDK names the media (GetMediaTypeStringFromHex).
-        /// </summary>
         public override ICollection<PrinterDriverFormat> GetFormats()
+        {
+            return GetSheetFormats();
+        }
+
+        /// <summary>
+        /// One format per roll, named as the SDK names the media (GetMediaTypeStringFromHex); the
+        /// CP-M1's SDK names the same rolls.
+        /// </summary>
+        internal static ICollection<PrinterDriverFormat> GetSheetFormats()
         {
             var formats = new List<PrinterDriverFormat>();
             foreach (var size in FormatSizesInMm)
@@ -168,18 +174,45 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.MitsubishiCPUSBXPM
         };
 
         /// <summary>
-        /// The composed photo is drawn over the whole sheet (portrait, 300 dpi) and handed to the SDK
-        /// as one RGB band.
+        /// The composed photo, drawn over the whole sheet (DrawSheet), is handed to the SDK as one
+        /// RGB band.
         /// </summary>
         private bool SendToPrinter(PrinterDriverJob job, CPDIDinfo printer, int nJid)
         {
-            Size mm;
-            if (!FormatSizesInMm.TryGetValue(job.FormatId, out mm))
+            int width, height, stride;
+            byte[] buffer = DrawSheet(job, out width, out height, out stride);
+            if (buffer == null)
                 return false;
-            int width = (int)Math.Round(mm.Width / 25.4 * Dpi);
-            int height = (int)Math.Round(mm.Height / 25.4 * Dpi);
             MitsubishiCPUSBXPMPrintFinish finish;
             Enum.TryParse(job.MitsubishiCPUSBXPMPrintFinish, out finish);
+            GCHandle handle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+            try
+            {
+                var printerParams = new CPAPrinterParams { printPixel = new POINTS { x = (short)width, y = (short)height }, printCount = 1, overCoat = (short)(job.PaperType == PrinterDriverPaperType.Matte ? 2 : 0) };
+                var band = new CPDBandImageParams { baseAddr = handle.AddrOfPinnedObject(), rowBytes = stride, bounds = new RECT { right = width, bottom = height } };
+                var effect = new CPAImageEffectParams { printMode = (short)finish };
+                int ret = nativeMethods.CPUASendImagePrint(ref printerParams, ref band, ref effect, true, printCallback, nJid, ref printer);
+                logger.Info("CPUASendImagePrint", LogParams.Add("ret", ret).And("nJid", nJid));
+                return ret == (int)Result.Error_NoError;
+            }
+            finally
+            {
+                handle.Free();
+            }
+        }
+
+        /// <summary>
+        /// The job's photo over the whole sheet of its format (portrait, 300 dpi) as the SDKs take
+        /// it, one band of red, green, blue rows; null for a format of no roll.
+        /// </summary>
+        internal static byte[] DrawSheet(PrinterDriverJob job, out int width, out int height, out int stride)
+        {
+            Size mm;
+            width = height = stride = 0;
+            if (!FormatSizesInMm.TryGetValue(job.FormatId, out mm))
+                return null;
+            width = (int)Math.Round(mm.Width / 25.4 * Dpi);
+            height = (int)Math.Round(mm.Height / 25.4 * Dpi);
             using (var sheet = new Bitmap(width, height, PixelFormat.Format24bppRgb))
             {
                 using (var graphics = Graphics.FromImage(sheet))
@@ -193,29 +226,17 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.MitsubishiCPUSBXPM
                 var buffer = new byte[data.Stride * height];
                 Marshal.Copy(data.Scan0, buffer, 0, buffer.Length);
                 sheet.UnlockBits(data);
+                stride = data.Stride;
                 // GDI+ keeps the pixels as blue, green, red: the SDK takes red, green, blue.
                 for (int y = 0; y < height; y++)
                     for (int x = 0; x < width; x++)
                     {
-                        int i = y * data.Stride + x * 3;
+                        int i = y * stride + x * 3;
                         byte b = buffer[i];
                         buffer[i] = buffer[i + 2];
                         buffer[i + 2] = b;
                     }
-                GCHandle handle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
-                try
-                {
-                    var printerParams = new CPAPrinterParams { printPixel = new POINTS { x = (short)width, y = (short)height }, printCount = 1, overCoat = (short)(job.PaperType == PrinterDriverPaperType.Matte ? 2 : 0) };
-                    var band = new CPDBandImageParams { baseAddr = handle.AddrOfPinnedObject(), rowBytes = data.Stride, bounds = new RECT { right = width, bottom = height } };
-                    var effect = new CPAImageEffectParams { printMode = (short)finish };
-                    int ret = nativeMethods.CPUASendImagePrint(ref printerParams, ref band, ref effect, true, printCallback, nJid, ref printer);
-                    logger.Info("CPUASendImagePrint", LogParams.Add("ret", ret).And("nJid", nJid));
-                    return ret == (int)Result.Error_NoError;
-                }
-                finally
-                {
-                    handle.Free();
-                }
+                return buffer;
             }
         }
     }

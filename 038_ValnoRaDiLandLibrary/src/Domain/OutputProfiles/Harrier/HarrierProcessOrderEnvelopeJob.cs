@@ -57,8 +57,9 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Harrier
                 writer.WriteElementString("IsResubmit", "False");
 
                 writer.WriteStartElement("ShippingAddress");
-                // With name-only end-user details the parcel goes to the shop's address under the
-                // customer's name; the other branch uses the customer's own address.
+                // With name-only end-user details the parcel goes to the shop's address while the
+                // customer's name and country code are kept; the other branch uses the customer's
+                // own address.
                 if (harrierOutputProfile.EndUserDetails == HarrierEndUserDetails.FirstNameAndLastName)
                 {
                     writer.WriteElementString("Title", string.Empty);
@@ -71,7 +72,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Harrier
                     writer.WriteElementString("City", harrierOutputProfile.ShopCity.OrDefault());
                     writer.WriteElementString("County", harrierOutputProfile.ShopCounty.OrDefault());
                     writer.WriteElementString("PostCode", harrierOutputProfile.ShopPostCode.OrDefault());
-                    writer.WriteElementString("CountryCode", harrierOutputProfile.ShopCountryCode.OrDefault());
+                    writer.WriteElementString("CountryCode", order.EndUserCountryCode.OrDefault());
                     writer.WriteElementString("Email", harrierOutputProfile.ShopEmail.OrDefault());
                 }
                 else

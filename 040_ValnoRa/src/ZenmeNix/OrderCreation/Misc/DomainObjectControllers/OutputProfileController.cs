@@ -497,6 +497,12 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers {
             if (DiLandApp.Core.Features.MitsubishiCPW5000DW) {
                 types.Add(new DomainObjectCreableType("Mitsubishi CP-W5000DW", (s) => new PrinterDriverOutputProfile(s, "Mitsubishi CP-W5000DW", typeof(MitsubishiCPW5000DWPrinterDriver)), DomainObjectCreableTypeCategory.MiniLab));
             }
+            if (DiLandApp.Core.SystemSettings.IsQualanex && DiLandApp.Core.Features.CitizenCX2) {
+                types.Add(new DomainObjectCreableType("CITIZEN CX-02", (s) => new PrinterDriverOutputProfile(s, "CITIZEN CX-02", typeof(CsjCx2StsPrinterDriver)), DomainObjectCreableTypeCategory.MiniLab));
+            }
+            if (DiLandApp.Core.Features.MitsubishiCPUSBM1) {
+                types.Add(new DomainObjectCreableType("Mitsubishi CP-M1", (s) => new PrinterDriverOutputProfile(s, "Mitsubishi CP-M1", typeof(MitsubishiCPUSBM1PrinterDriver)), DomainObjectCreableTypeCategory.MiniLab));
+            }
             if (DiLandApp.Core.Features.MitsubishiCPUSBXPM) {
                 types.Add(new DomainObjectCreableType("Mitsubishi", (s) => new PrinterDriverOutputProfile(s, "Mitsubishi", typeof(MitsubishiCPUSBXPMPrinterDriver)), DomainObjectCreableTypeCategory.MiniLab));
                 if (DiLandApp.Core.SystemSettings.IsQualanex || forceNormalInstaller) {
