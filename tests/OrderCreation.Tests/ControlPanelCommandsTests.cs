@@ -45,6 +45,25 @@ namespace OrderCreation.Tests
 		}
 
 		[Fact]
+		public void WithReleaseNotesTheSoftwareUpdatesAreOfferedAndTheKioskRunsThem()
+		{
+			var settings = TestKiosk.Core.SystemSettings;
+			string url = settings.ReleaseNotesUrl;
+			settings.DisplayUpdatesExpirationDateWarning = true;
+			settings.ReleaseNotesUrl = "http://localhost/release-notes";
+			try
+			{
+				Assert.True(Offered("ShowSoftwareUpdates"));
+				Assert.True(MenuCommands.IsHandled("ShowSoftwareUpdates"));
+			}
+			finally
+			{
+				settings.DisplayUpdatesExpirationDateWarning = false;
+				settings.ReleaseNotesUrl = url;
+			}
+		}
+
+		[Fact]
 		public void WithTheWebOrdersProcessConfirmationTheWebOrdersAreOfferedAndOpenTheirList()
 		{
 			var core = TestKiosk.Core;

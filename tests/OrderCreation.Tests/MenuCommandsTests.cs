@@ -3,11 +3,16 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Resources;
 using System.Xml.Linq;
 using DevExpress.Xpo;
+using ValnoRa.Base.Jobs;
 using ValnoRa.Base.WindowsApp.Navigation;
+using ValnoRa.Base.Workers;
+using ValnoRa.DiLand.Library.Jobs;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.SelvaLor;
 using ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers;
 using ValnoRa.DiLand.OrderCreation.Navigation;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
@@ -55,8 +60,8 @@ namespace OrderCreation.Tests
 			var home = steps.Single(x => x.GetType().Name == "HomeMainMenuViewStep");
 			Assert.Equal(new[] { "InitializeOrderViewStep", "SelectProductViewStep" }, steps.Skip(steps.IndexOf(home) + 1).Select(x => x.GetType().Name));
 
-			// Standard: the new order first, then the order envelopes; the software updates (no class
-			// runs them) are not offered.
+			// Standard: the new order first, then the order envelopes; the software updates (no
+			// release notes are set) are not offered.
 			var next = new Shown();
 			home.ViewNavigator = TestKiosk.Navigate(state, next);
 			var offered = MenuItems("DiLandHomeMainMenu").Where(x => x == null || (bool)TestKiosk.Call(home, "IsMenuCommandVisible", x)).ToList();
@@ -87,6 +92,34 @@ namespace OrderCreation.Tests
 			{
 				if ((bool)TestKiosk.Call(menu, "IsMenuCommandVisible", command))
 					Assert.True(MenuCommands.IsHandled(command), command);
+			}
+		}
+
+		[Fact]
+		public void DownloadOrdersQueuesTheSelvaLorOrdersDownload()
+		{
+			var processor = TestKiosk.Core.DownloadOrdersJobProcessor;
+			int key;
+			using (var uow = new UnitOfWork())
+			{
+				var profile = new SelvaLorOutputProfile(uow) { Name = "SelvaLor" };
+				uow.CommitChanges();
+				key = profile.Oid;
+			}
+			try
+			{
+				Assert.True(MenuCommands.Execute("DownloadSelvaLorOrders", null));
+				var queues = (Dictionary<int, Queue<Job>>)typeof(AsyncProcessor<Job>).GetField("queues", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(processor);
+				Assert.IsType<DownloadOrdersJob>(queues.Values.SelectMany(x => x).Single());
+			}
+			finally
+			{
+				processor.ClearPendingOperations();
+				using (var uow = new UnitOfWork())
+				{
+					uow.GetObjectByKey<SelvaLorOutputProfile>(key).Delete();
+					uow.CommitChanges();
+				}
 			}
 		}
 

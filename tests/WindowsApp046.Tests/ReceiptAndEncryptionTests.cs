@@ -1,15 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using DevExpress.Xpo;
+using ValnoRa.Base.IO;
 using ValnoRa.Base.Services.SymmetricEncryption;
 using ValnoRa.DiLand.Library.Components;
 using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen;
 using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.DiLand.WindowsApp.Receipts.ReceiptPrinters;
 using Xunit;
@@ -53,6 +57,41 @@ namespace WindowsApp046.Tests
 			listener.Stop();
 			foreach (var value in new[] { "Foto Roma", "Customer: Rossi", "Total: " + 12.5m.ToString("N2"), "\u001bE\u00014711", "\u001dk\u0002123456789012\0", "\u001bm" })
 				Assert.Contains(value, received.Result);
+		}
+
+		[Fact]
+		public void TheTicketChannelsReceiptPrinterFindsItsGridLayoutsWithTheElementsItFills()
+		{
+			// A QuickLab with a DS620 prints its receipts on the ticket product's channel.
+			var core = TestKiosk.Core;
+			TestRepository.Connect();
+			Action<bool> quickLab = on =>
+			{
+				core.SystemSettings.IsIxvonoQuickLab = on;
+				using (var uow = new UnitOfWork())
+				{
+					Settings.GetSettings(uow).TicketProduct.DefaultOutputProfileChannel = on ? new CitizenOutputProfileChannel(uow) : null;
+					uow.CommitChanges();
+				}
+			};
+			quickLab(true);
+			object printer;
+			try
+			{
+				printer = typeof(DiLandAppCoreBase).GetMethod("CreateReceiptPrinter", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(FullReceiptPrinter) }, null).Invoke(core, new object[] { new FullReceiptPrinter(string.Empty) { ReceiptPrinter = "DS620" } });
+			}
+			finally
+			{
+				quickLab(false);
+			}
+
+			var folder = (DirectoryInfoEx)printer.GetType().GetField("receiptsDirectory", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(printer);
+			Assert.Equal("Grid", XDocument.Load(folder.GetChildFile("Test.xaml").FullName).Root.Name.LocalName);
+			var generic = XDocument.Load(folder.GetChildFile("Generic.xaml").FullName).Root;
+			Assert.Equal("Grid", generic.Name.LocalName);
+			var names = generic.Descendants().Select(x => (string)x.Attribute(XNamespace.Get("http://schemas.microsoft.com/winfx/2006/xaml") + "Name")).ToList();
+			Assert.Subset(new HashSet<string>(names), new HashSet<string> { "PART_ReceiptParameters", "PART_Grid", "PART_Details", "PART_Totals", "PART_ProductEanCodes", "QRCodeImage", "BarcodeImage",
+				"LogoImage", "Footer", "UnlockByBarcodeContainer", "UnlockByCodeContainer", "UnlockCode", "SumUpTransactionCodeContainer", "SumUpTransactionCode" });
 		}
 
 		[Fact]

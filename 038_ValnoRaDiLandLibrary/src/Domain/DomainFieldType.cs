@@ -186,6 +186,7 @@ namespace ValnoRa.DiLand.Library.Domain
         SLTheme,
         SaveAsPdfWatermark,
         ReadOnlyBoolean,
+        TextualProductSelection,
         // Other names 046's settings use for the members above.
         Bool = Boolean, LogicValue = Boolean,
         Int = Integer, Int32 = Integer, IntegerNumber = Integer, NumericValue = Integer, Seconds = Integer, Real = Integer,
@@ -198,7 +199,7 @@ namespace ValnoRa.DiLand.Library.Domain
         AutoRedEyeCorrectionModeComboBox = AutoRedEyeCorrectionMode, ComboBoxEnum = CardReader, DiscReaderModel = DiscReader,
         ComboBoxString = ReceiptPrinter, ComboEditableWithAutoComplete = ReceiptPrinter, Printer = ReceiptPrinter, ReceiptPrinterAvailablePrinters = ReceiptPrinter,
         ComboEditable = Language, LanguageSelection = Language, Option_Language = Language, LanguageList = Languages, UiLanguageSelection = ReceiptLanguage, Culture = CultureInfo,
-        DefaultPrintProduct = SinglePrintProduct, Product = SinglePrintProduct, TextualProductSelection = SinglePrintProduct,
+        DefaultPrintProduct = SinglePrintProduct, Product = SinglePrintProduct,
         ImportEventPhotosStrategyComboBox = ImportEventPhotosStrategy, IssuesOnPrintingPrintersBehaviorComboBox = IssuesOnPrintingPrintersBehavior, KioskModeComboBox = KioskMode,
         MultipleCheckBoxList = SimplifiedPhotoSources, MultipleChoice = SimplifiedPhotoSources, PhotoGridCheckBox = SimplifiedPhotoSources, PhotoSources = SimplifiedPhotoSources,
         NetworkConnectionTypeComboBox = KisNetworkConnectionType, Option_AppRunMode = AppRunMode,

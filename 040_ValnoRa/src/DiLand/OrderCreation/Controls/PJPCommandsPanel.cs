@@ -13,7 +13,7 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
 		public PJPCommandsPanel()
 		{
 			var panel = new StackPanel();
-			foreach (string command in new[] { "PrevPhoto", "NextPhoto", "RotateLeft", "RotateRight", "ActivateNextView" })
+			foreach (string command in new[] { "MoveToPrevPhoto", "MoveToNextPhoto", "RotateLeft", "RotateRight", "ActivateNextView" })
 			{
 				panel.Children.Add(new Button { Content = LocManager.GetString("S_Commands_" + command), Command = ApplicationCommands.New, CommandParameter = command, MinHeight = 60 });
 			}

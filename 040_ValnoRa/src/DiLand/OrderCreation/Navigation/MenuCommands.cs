@@ -16,8 +16,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
     /// <summary>
     /// The menu commands by name (the names of CommandVisibilityHelper), each joined to the task,
     /// step or command that does its job. The kiosk's main view runs them when a menu or view
-    /// raises ApplicationCommands.New with the name; a name not here is not handled, and the menus
-    /// do not offer it.
+    /// raises ApplicationCommands.New with the name; a name not here is not handled.
     /// </summary>
     public static class MenuCommands
     {
@@ -38,6 +37,8 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
             { "SetUpProductPricesByOperator", () => new EditProductPricesViewStep() },
             { "SetUpSettingsByOperator", () => new RelayCommand(source => source.FindAncestor<OrderView>().SetUpParameters("S_Menus_SetUpSettingsByOperator", DiLandApp.Core.SystemSettings.SettingsForTheOperator, null, string.Empty)) },
             { "UpdateBios", () => new BiosUpdateViewTask() },
+            { "ShowSoftwareUpdates", () => new RelayCommand(source => System.Diagnostics.Process.Start(DiLandApp.Core.SystemSettings.ReleaseNotesUrl)) },
+            { "DownloadSelvaLorOrders", () => new RelayCommand(source => DiLandApp.Core.EnqueueDownloadOrdersJob()) },
         };
 
         public static bool IsHandled(string name)

@@ -117,11 +117,12 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                 case DomainFieldType.PrinterDriverFormat: set(null, ctx.result_StringButtonClicked10); break;
                 case DomainFieldType.Burner: set(null, ctx.gzi); break;
                 case DomainFieldType.StripeTerminalReaderId: set(null, ctx.gzr); break;
-                case DomainFieldType.SinglePrintProduct:
-                    // The product's Oid, as the readers of the setting parse it.
-                    choose(new XPCollection<PrintProduct>(new Session()).Where(x => !x.IsSystem && !x.IsDeleted).OrderBy(x => x.Name).Select(x => new NameValue<string, string>(x.Name, x.Oid.ToString())).ToList(), false); break;
+                case DomainFieldType.SinglePrintProduct: case DomainFieldType.TextualProductSelection:
+                    // The product's Oid, as the readers of the setting parse it; a textual selection (the
+                    // event mode's products) keeps several, ';'-separated.
+                    choose(new XPCollection<PrintProduct>(new Session()).Where(x => !x.IsSystem && !x.IsDeleted).OrderBy(x => x.Name).Select(x => new NameValue<string, string>(x.Name, x.Oid.ToString())).ToList(), field.FieldType == DomainFieldType.TextualProductSelection); break;
                 case DomainFieldType.SimplifiedPhotoSources:
-                    flags(new[] { "MemoryCard", "Usb", "Disc", "Apple", "AirPrint", "Android", "WindowsPhone", "WiFi", "OnlineFileTransfer", "WiFiWithAppAndroid", "WiFiWithAppApple", "Bluetooth", "QR", "Facebook", "Instagram", "FlashAir", "Scanner", "Events", "MuseumModeQRCode", "MuseumModeUserId", "NoImage" }); break;
+                    flags(new[] { "MemoryCard", "Usb", "Disc", "Apple", "AirPrint", "Android", "WindowsPhone", "WiFi", "OnlineFileTransfer", "WiFiWithAppAndroid", "WiFiWithAppApple", "Bluetooth", "QR", "Facebook", "Instagram", "FlashAir", "Scanner", "Events", "MuseumModeQRCode", "MuseumModeUserId", "NoImage", "folders", "fromfolder", "fromphoto" }); break;
                 case DomainFieldType.KISKioskDevices: flags(new[] { "SD", "MicroSD", "CompactFlash", "MiniSD", "MSDuo", "xD", "m2" }); break;
                 case DomainFieldType.SocialNetworks: flags(new[] { "Dropbox", "Facebook", "GoogleDrive", "GooglePhotos", "Instagram", "OneDrive", "Picasa", "Twitter" }); break;
                 case DomainFieldType.PassportPhotosDefault:

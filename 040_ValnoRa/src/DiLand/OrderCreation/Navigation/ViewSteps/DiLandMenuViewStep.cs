@@ -22,8 +22,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
                     // The kiosk service restart shows only while the control panel is open.
                     return ViewNavigator.ViewState.IsControlPanelOpened;
                 default:
-                    // A command that nothing runs is not offered.
-                    return MenuCommands.IsHandled(command) && CommandVisibilityHelper.IsMenuCommandVisible(command);
+                    return CommandVisibilityHelper.IsMenuCommandVisible(command);
             }
         }
 

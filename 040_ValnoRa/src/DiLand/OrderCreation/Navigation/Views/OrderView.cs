@@ -12,6 +12,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
     using ValnoRa.Base.Commanding;
     using ValnoRa.Base.ComponentModel;
     using ValnoRa.DiLand.Library.Domain;
+    using ValnoRa.DiLand.OrderCreation.Helpers;
     using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
     using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
     using ValnoRa.DiLand.OrderCreation.ProcessView;
@@ -176,8 +177,8 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
         }
 
         /// <summary>
-        /// Shows the order's total as its envelopes and lines compute it, in the kiosk's currency;
-        /// nothing while there is no order.
+        /// Shows the order's total as the order summary computes it (also for photos not yet in
+        /// order lines), in the kiosk's currency; nothing while there is no order.
         /// </summary>
         public void UpdatePrice()
         {
@@ -188,8 +189,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                 return;
             }
 
-            order.UpdatePrice();
-            this.priceTextBlock.Text = order.Price.ToString("C");
+            this.priceTextBlock.Text = OrderSummaryHelper.GetOrderSummary(this.ViewState).Price.ToString("C");
             this.priceTextBlock.Visibility = Visibility.Visible;
         }
 
