@@ -2,6 +2,7 @@
 // Adobe resources and XMP through Magick.NET.
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using ImageMagick;
 
@@ -54,11 +55,15 @@ namespace Aurigma.GraphicsMill.Codecs
 			return extension == ".jpg" || extension == ".jpeg" ? new JpegWriter(path) : new ImageWriter(path);
 		}
 
-		// Like Graphics Mill's writers, writes no metadata that the caller did not hand to it.
+		// Like Graphics Mill's writers, writes no metadata that the caller did not hand to it: no profiles,
+		// none of the EXIF values ImageMagick keeps as exif:* attributes (PNG text chunks), no orientation.
 		internal override MagickImage Process(MagickImage image)
 		{
 			foreach (string profile in new[] { "exif", "iptc", "xmp", "8bim" })
 				image.RemoveProfile(profile);
+			foreach (string name in image.AttributeNames.Where(x => x.StartsWith("exif:")).ToList())
+				image.RemoveAttribute(name);
+			image.Orientation = ImageMagick.Orientation.Undefined;
 			image.Write(path);
 			return image;
 		}

@@ -127,9 +127,9 @@ namespace PhotoBookHelper
 			});
 		}
 
-		// Each installed printer under its name (id, model and serial number); its papers as
-		// "<long side>x<short side>" in inches, as the products name their media. The spooler tells
-		// no remaining prints.
+		// Each installed printer under its name (id, model and serial number); its papers in inches as
+		// "<long side>x<short side>" and "<short side>x<long side>", as the products name their media
+		// either way round. The spooler tells no remaining prints.
 		private static List<object> GetPrinters()
 		{
 			var printers = new List<object>();
@@ -143,7 +143,7 @@ namespace PhotoBookHelper
 					{ "serial_number", name },
 					{ "state", settings.IsValid ? 0 : 2 },
 					{ "remaining_prints", 0 },
-					{ "available_media", settings.PaperSizes.Cast<PaperSize>().Select(MediaName).Distinct().ToList() },
+					{ "available_media", settings.PaperSizes.Cast<PaperSize>().Select(MediaName).SelectMany(x => new[] { x, string.Join("x", x.Split('x').Reverse()) }).Distinct().ToList() },
 					{ "installed_media", MediaName(settings.DefaultPageSettings.PaperSize) },
 				});
 			}

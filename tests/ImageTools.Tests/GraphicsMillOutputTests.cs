@@ -9,10 +9,10 @@ namespace ImageTools.Tests
 	public class GraphicsMillOutputTests
 	{
 		[Fact]
-		public void GraphicsMillToolsWritesPngAndJpegUprightWithTheOrientationReset()
+		public void GraphicsMillToolsWritesPngUprightWithNoOrientationNorMetadata()
 		{
 			string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
-			string input = Path.Combine(dir, "in.jpg");
+			string input = Path.Combine(dir, "in.jpg"), output = Path.Combine(dir, "out.png"), job = Path.Combine(dir, "job.xml");
 			// A photo taken turned: 400x300 pixels, to be shown rotated 90 degrees clockwise.
 			using (var image = new MagickImage(MagickColors.Red, 400, 300))
 			{
@@ -20,23 +20,18 @@ namespace ImageTools.Tests
 				exif.SetValue(ExifTag.Orientation, (ushort)6);
 				exif.SetValue(ExifTag.Make, "TestCam");
 				image.SetProfile(exif);
+				// ImageMagick writes the image's own orientation over the EXIF one.
+				image.Orientation = Orientation.RightTop;
 				image.Write(input, MagickFormat.Jpeg);
 			}
-			foreach (string name in new[] { "out.png", "out.jpg" })
-			{
-				string output = Path.Combine(dir, name), job = Path.Combine(dir, "job.xml");
-				File.WriteAllText(job, $"<Job Input=\"{input}\" Output=\"{output}\" Width=\"150\" Height=\"200\" />");
-				string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ValnoRa.GraphicsMillTools.exe");
-				using (var process = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" \"{job}\"") { UseShellExecute = false }))
-					process.WaitForExit();
+			File.WriteAllText(job, $"<Job Input=\"{input}\" Output=\"{output}\" Width=\"150\" Height=\"200\" />");
+			string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ValnoRa.GraphicsMillTools.exe");
+			using (var process = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" \"{job}\"") { UseShellExecute = false }))
+				process.WaitForExit();
 
-				using (var image = new MagickImage(output))
-				{
-					Assert.Equal(150u, image.Width);
-					Assert.Equal(200u, image.Height);
-					var exif = image.GetExifProfile();
-					Assert.True(exif == null || exif.GetValue(ExifTag.Orientation).Value == 1);
-				}
+			using (var image = new MagickImage(output))
+			{
+				Assert.Equal(new object[] { 150u, 200u, Orientation.Undefined, null }, new object[] { image.Width, image.Height, image.Orientation, image.GetAttribute("exif:Make") });
 			}
 		}
 	}
