@@ -92,9 +92,9 @@ namespace Common.Tests
 			var activator = new LicenseActivator(lic, "ValnoRa", "Test");
 			File.WriteAllText(lic, "not a licence");
 			Assert.Equal(-1, activator.GetActivation());
-			// A well-formed code still needs the native check, which is not on this machine.
+			// A well-formed licence is read; checking its code is the native library's (not here).
 			CommonHelper.SerializeToXmlFile(new LicenseInfo { RegistrationCode = "0123456789ABCDEF" }, lic);
-			Assert.ThrowsAny<Exception>(() => activator.GetActivation());
+			Assert.Equal("0123456789ABCDEF", activator.GetActivationCode());
 			File.Delete(lic);
 
 			// A demo enables options 1 to 16; not activated enables none.

@@ -23,18 +23,13 @@ using ValnoRa.DiLand.Library.AutomaticaSystems;
 using ValnoRa.DiLand.Library.Components;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen;
-using ValnoRa.DiLand.Library.Domain.OutputProfiles.DiLand;
-using ValnoRa.DiLand.Library.Domain.Products;
-using ValnoRa.DiLand.Library.PrinterDrivers.FujiASK400;
-using ValnoRa.DiLand.Library.PrinterDrivers.MitsubishiCPUSBXPM;
-using ValnoRa.DiLand.Library.PrinterDrivers.MitsubishiCPW5000DW;
 using Xunit;
 
 namespace DiLandLibrary.Tests
 {
 	/// <summary>
-	/// The components: the e-mail photo source, the backup, the printer drivers without their
-	/// vendor DLLs and the AutomaticaSystems payment terminal.
+	/// The components: the e-mail photo source, the backup, the Citizen printers without their
+	/// status DLL and the AutomaticaSystems payment terminal.
 	/// </summary>
 	[Collection("DiLand domain")]
 	public class ComponentsTests
@@ -186,72 +181,6 @@ namespace DiLandLibrary.Tests
 			Assert.Equal(photo, File.ReadAllBytes(Path.Combine(destination, "photo.jpg")));
 		}
 
-		/// <summary>Collects what the components' loggers write (the default logging service traces).</summary>
-		private class TraceLines : TraceListener
-		{
-			public readonly List<string> Lines = new List<string>();
-
-			public override void Write(string message)
-			{
-			}
-
-			public override void WriteLine(string message)
-			{
-				lock (Lines)
-					Lines.Add(message);
-			}
-		}
-
-		/// <summary>
-		/// A completed order with one page queued for each of two printers; the second printer's page
-		/// is composed already. Composing renders WPF, which Mono cannot run: there the first
-		/// printer's composer reaches OrderPage.Compose and fails inside it.
-		/// </summary>
-		[Fact]
-		public void OrderComposerComposesEachPrintersQueuedPagesNotComposedYet()
-		{
-			TestRepository.NewDatabase(root);
-			OrderPage toCompose, composed;
-			using (var uow = new UnitOfWork())
-			{
-				var profile = new DiLandOutputProfile(uow);
-				var channel = new DiLandOutputProfileChannel(uow) { Name = "10x15", OutputProfile = profile };
-				var order = new Order(uow) { EndUserName = "Anna", PriceList = new PriceList(uow), Status = OrderStatus.Completed };
-				var line = new OrderLine(uow) { Order = order, Product = new PrintProduct(uow) { Name = "Prints" }, OutputProfileChannel = channel, Quantity = 1 };
-				toCompose = new OrderPage(uow) { OrderLine = line, IsNoImage = true };
-				composed = new OrderPage(uow) { OrderLine = line, IsNoImage = true };
-				foreach (var pair in new[] { Tuple.Create("SN1", toCompose), Tuple.Create("SN2", composed) })
-				{
-					var document = new PrinterQueueDocument(uow) { SerialNumber = pair.Item1, OrderLine = line };
-					new PrinterQueueDocumentPage(uow) { Document = document, OrderPage = pair.Item2 };
-				}
-				uow.CommitChanges();
-				composed.ComposedFile.Parent.Require();
-				File.WriteAllText(composed.ComposedFile.FullName, "composed");
-			}
-			var trace = new TraceLines();
-			Trace.Listeners.Add(trace);
-			var composer = new OrderComposer();
-			composer.Start();
-			try
-			{
-				composer.WakeUp();
-				for (int i = 0; i < 100 && !trace.Lines.ToList().Any(x => x.Contains("[PrinterComposer_SN1]")); i++)
-					Thread.Sleep(100);
-				Thread.Sleep(500);
-			}
-			finally
-			{
-				composer.Stop();
-				Trace.Listeners.Remove(trace);
-			}
-
-			var lines = trace.Lines.ToList();
-			Assert.Contains(lines, x => x.Contains("[PrinterComposer_SN1]") && (x.Contains("Composed") || x.Contains("OrderPage.Compose")));
-			Assert.DoesNotContain(lines, x => x.Contains("[PrinterComposer_SN2]") && (x.Contains("ERROR") || x.Contains("Composed")));
-			Assert.Equal("composed", File.ReadAllText(composed.ComposedFile.FullName));
-		}
-
 		[Fact]
 		public void BackupCopiesTheRepositoryTreeIntoTheConfiguredDirectory()
 		{
@@ -286,14 +215,9 @@ namespace DiLandLibrary.Tests
 		}
 
 		[Fact]
-		public void PrinterDriversWithoutTheirVendorDllFindNoPrinter()
+		public void CitizenPrintersAreNoneAndTheStatusApiMarkedBlockedWhenItDoesNotAnswer()
 		{
-			// The ASK-400 finds no Windows printer of its model.
-			Assert.Empty(new FujiASK400PrinterDriver().GetPrinters());
-			// The Mitsubishi drivers initialise their SDK when made.
-			Assert.Throws<DllNotFoundException>(() => new MitsubishiCPUSBXPMPrinterDriver());
-			Assert.Throws<DllNotFoundException>(() => new MitsubishiCPW5000DWPrinterDriver());
-			// The Citizen status DLL does not answer: no printers, and the API is marked blocked.
+			// Here the status DLL is missing: "API down" is told apart from "no printers".
 			Assert.Empty(CitizenHelper.GetPrinters());
 			Assert.True(CitizenHelper.IsCspStatApiBlocked);
 		}

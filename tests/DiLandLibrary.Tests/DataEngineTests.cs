@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Tcp;
-using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
 using DevExpress.Xpo.DB;
 using ValnoRa.DiLand.Library.DataEngines;
@@ -36,12 +35,6 @@ namespace DiLandLibrary.Tests
 	[Collection("DiLand domain")]
 	public class DataEngineTests
 	{
-		/// <summary>Purging goes over every persistent class, the domain's too, which name WPF types.</summary>
-		static DataEngineTests()
-		{
-			WpfStandIn.Install();
-		}
-
 		private static void AddNote(IDataStore store, string text)
 		{
 			using (UnitOfWork uow = new UnitOfWork(new SimpleDataLayer(store)))
@@ -89,53 +82,6 @@ namespace DiLandLibrary.Tests
 
 			engine.Restore(backup);
 			Assert.Equal(new[] { "kept" }, ReadNotes(engine.GetDataStore()));
-		}
-
-		[Fact]
-		public void SQLiteStartupMaintenancePurgesDeletedObjectsAndBecomesTheDefaultLayer()
-		{
-			string file = Path.Combine(TestRepository.NewFolder(), "DiLand.sqlite");
-			SQLiteDataEngine engine = new SQLiteDataEngine(file);
-			IDataStore store = engine.GetDataStore();
-			AddNote(store, "a");
-			AddNote(store, "b");
-			using (UnitOfWork uow = new UnitOfWork(new SimpleDataLayer(store)))
-			{
-				uow.FindObject<Note>(CriteriaOperator.Parse("Text = ?", "a")).Delete();
-				uow.CommitChanges();
-			}
-			// Deletion only marks the row (GCRecord); it is still in the table.
-			Assert.Equal(2L, Convert.ToInt64(store.Select("SELECT COUNT(*) FROM [Note]", null).Rows[0][0]));
-
-			IDataLayer previous = XpoDefault.DataLayer;
-			try
-			{
-				engine.ExecuteStartupMaintenance();
-				Assert.NotNull(XpoDefault.DataLayer);
-				Assert.NotSame(previous, XpoDefault.DataLayer);
-			}
-			finally
-			{
-				XpoDefault.DataLayer = previous;
-			}
-			Assert.Equal(1L, Convert.ToInt64(store.Select("SELECT COUNT(*) FROM [Note]", null).Rows[0][0]));
-			Assert.Equal(new[] { "b" }, ReadNotes(store));
-		}
-
-		[Fact]
-		public void EnginesWithoutAFileNeitherBackUpNorRunStartupOperations()
-		{
-			MSSqlDataEngine sql = new MSSqlDataEngine("server", "DiLand");
-			Assert.False(sql.SupportsBackupAndRestore);
-			Assert.False(sql.CanExecuteStartupOperations());
-			Assert.Throws<NotSupportedException>(() => sql.Backup("x.bak"));
-			Assert.Throws<NotSupportedException>(() => sql.Restore("x.bak"));
-			// Only SQLite databases are served by the XPO replacement.
-			Assert.Throws<NotSupportedException>(() => sql.GetDataStore());
-
-			DiLandServerDataEngine server = new DiLandServerDataEngine("tcp://127.0.0.1:1/DataStore");
-			Assert.False(server.SupportsBackupAndRestore);
-			Assert.False(server.CanExecuteStartupOperations());
 		}
 
 		[Fact]

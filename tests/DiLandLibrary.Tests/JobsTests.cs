@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
-using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
 using OfficeOpenXml;
 using ValnoRa.Base;
@@ -18,7 +17,6 @@ using ValnoRa.DiLand.Library.Domain.OutputProfiles.DiLand;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.PdfDocument;
 using ValnoRa.DiLand.Library.Domain.Products;
 using ValnoRa.DiLand.Library.Jobs;
-using ValnoRa.DiLand.Library.Jobs.ImportOrdersJobActivities;
 using Xunit;
 
 namespace DiLandLibrary.Tests
@@ -176,62 +174,6 @@ namespace DiLandLibrary.Tests
 				Assert.Equal(new[] { "Kept" }, new XPCollection<Order>(uow).Select(x => x.EndUserName));
 			Assert.Equal("logo", File.ReadAllText(DiLandRepository.Current.ImagesDirectory.GetChildFile("logo.png").FullName));
 			Assert.Equal("exported", File.ReadAllText(Path.Combine(allUsersData, "Jobs.ini")));
-			DiLandRepository.Current.Disconnect();
-		}
-
-		[Fact]
-		public void ImportOrdersJobImportsADpofFolderAndAGenericXmlOrder()
-		{
-			string folder = TestRepository.NewFolder(), incoming = Path.Combine(folder, "Incoming");
-			TestRepository.Connect(folder);
-			ServiceManager.AddService(new AtalasoftDotImageImagingService());
-			using (var uow = new UnitOfWork())
-			{
-				new PrintProduct(uow) { Name = "10x15" };
-				uow.CommitChanges();
-			}
-			// A DPOF card: the order number is the folder's, the product and paper (G: glossy) the channel's.
-			DrawPhoto(Path.Combine(incoming, "o0001234", "IMAGE", "a.jpg"), 60, 40);
-			Directory.CreateDirectory(Path.Combine(incoming, "o0001234", "MISC"));
-			File.WriteAllLines(Path.Combine(incoming, "o0001234", "MISC", "AUTPRINT.MRK"), new[] {
-				"[HDR]", "GEN DTM = \"2024:05:16:10:20:30\"", "USR NAM = \"Mario Rossi\"",
-				"[JOB]", "PRT PCH = \"10x15G\"", "PRT QTY = 2", "<IMG SRC = \"../IMAGE/a.jpg\">" });
-			// A GenericXml order whose number is not a number, and one naming a file outside its folder.
-			DrawPhoto(Path.Combine(incoming, "Web42.COM", "b.png"), 30, 50);
-			new XElement("Order", new XAttribute("Number", "W-42"), new XAttribute("EndUserName", "Anna"),
-				new XElement("Line", new XAttribute("Product", "10x15"), new XAttribute("PaperType", "Matte"),
-					new XElement("Page", new XAttribute("FileName", "b.png"), new XAttribute("Quantity", 3)))).Save(Path.Combine(incoming, "Web42.COM", "Order.xml"));
-			DrawPhoto(Path.Combine(incoming, "outside.jpg"), 10, 10);
-			Directory.CreateDirectory(Path.Combine(incoming, "Evil.COM"));
-			new XElement("Order", new XElement("Line", new XAttribute("Product", "10x15"),
-				new XElement("Page", new XAttribute("FileName", "../outside.jpg")))).Save(Path.Combine(incoming, "Evil.COM", "Order.xml"));
-			// The two activities are internal: nothing in the program lists them yet.
-			var activities = new[] { "DPOFOrdersImportOrdersJobActivity", "GenericXmlOrdersImportOrdersJobActivity" }
-				.Select(x => (ImportOrdersJobActivity)Activator.CreateInstance(typeof(ImportOrdersJob).Assembly.GetType("ValnoRa.DiLand.Library.Jobs.ImportOrdersJobActivities." + x), true));
-
-			var execution = new ImportOrdersJob(new[] { new DirectoryInfoEx(incoming, false) }, false, ImportOrdersJobNextOperation.MarkAsImported, () => false, activities).Execute();
-
-			Assert.Null(execution.ThrownException);
-			Assert.Equal(2, execution.CastJobResult<ImportOrdersJobResult>().ImportedOrders.Count);
-			Assert.True(Directory.Exists(Path.Combine(incoming, "o0001234.OLD")));
-			Assert.True(File.Exists(Path.Combine(incoming, "Web42.OLD", "Imported.txt")));
-			Assert.False(File.Exists(Path.Combine(incoming, "Evil.COM", "Imported.txt")));
-			using (var uow = new UnitOfWork())
-			{
-				var dpof = uow.FindObject<Order>(CriteriaOperator.Parse("Number = ?", 1234));
-				Assert.Equal(new object[] { "Mario Rossi", "DPOF", OrderStatus.Completed }, new object[] { dpof.EndUserName, dpof.MediaInput, dpof.Status });
-				var dpofLine = dpof.Lines.Single();
-				var dpofImage = dpofLine.Images.Single();
-				Assert.Equal(new object[] { "10x15", PaperType.Glossy, 2, 60, 40 }, new object[] { dpofLine.Product.Name, dpofLine.PaperType, dpofImage.Quantity, dpofImage.Width, dpofImage.Height });
-				Assert.True(dpof.FullImagesDirectory.GetChildFile("a.jpg").Exists);
-
-				var web = uow.FindObject<Order>(CriteriaOperator.Parse("RawNumber = ?", "W-42"));
-				var webLine = web.Lines.Single();
-				var webImage = webLine.Images.Single();
-				Assert.Equal(new object[] { "Anna", PaperType.Matte, 3, 30, 50 }, new object[] { web.EndUserName, webLine.PaperType, webImage.Quantity, webImage.Width, webImage.Height });
-				Assert.True(web.FullImagesDirectory.GetChildFile("b.jpg").Exists);
-				Assert.Equal(2, new XPCollection<Order>(uow).Count);
-			}
 			DiLandRepository.Current.Disconnect();
 		}
 

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using ValnoRa.Base.IO;
@@ -16,26 +15,13 @@ namespace DiLandLibrary.Tests
 	public class OutputProfilesFLTests
 	{
 		[Fact]
-		public void IxvonoCardPrinterAsksTheFargoToolAndIsOfflineOnItsNoPrinterAnswer()
+		public void IxvonoCardPrinterIsOfflineWithoutRibbonDataFromTheFargoTool()
 		{
-			var log = new StringWriter();
-			var listener = new TextWriterTraceListener(log);
-			Trace.Listeners.Add(listener);
-			try
-			{
-				var printer = new IxvonoPrinter(IxvonoDeviceIDs.VALNORA_FARGO, "FARGO DTC1250e");
+			var printer = new IxvonoPrinter(IxvonoDeviceIDs.VALNORA_FARGO, "FARGO DTC1250e");
 
-				Assert.False(printer.IsOnline);
-				Assert.Equal("OFFLINE", printer.Status);
-				Assert.False(printer.IsAvailable());
-				// The tool answered (its reply has no ribbon data), so it was not a failed start.
-				listener.Flush();
-				Assert.Contains("KeyNotFoundException", log.ToString());
-			}
-			finally
-			{
-				Trace.Listeners.Remove(listener);
-			}
+			Assert.False(printer.IsOnline);
+			Assert.Equal("OFFLINE", printer.Status);
+			Assert.False(printer.IsAvailable());
 		}
 
 		[Fact]

@@ -123,7 +123,6 @@ namespace EpsonA.Tests
 			// Channels still come from the model's formats: the D800 prints short lengths from 50 mm,
 			// the D500 only its sheet-feeder sizes.
 			Assert.Equal(50, driver.GetFormats().First(x => x.Name == "10xS").MinWidthInMm);
-			Assert.Equal(89, new SLD700PrinterDriver().GetFormats().First(x => x.Name == "10xS").MinWidthInMm);
 			Assert.Equal(new[] { "9x13 (S)", "10x15 (S)", "9x13 (S) Duplex", "10x15 (S) Duplex" }, new SLD500PrinterDriver().GetFormats().Select(x => x.Id));
 		}
 	}

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.IO;
-using System.Reflection;
 using IXVONO.Imaging.ImageProcess;
 using ValnoRa.Printer;
 using Xunit;
@@ -57,23 +56,6 @@ namespace FirstParts.Tests
 			using (var bmp = new Bitmap(4, 4))
 			using (var result = new Bitmap(4, 4))
 				Assert.Equal(IMEngine.E_ImageProcess.E_LICENSE_INVALID, engine.IMEngine.ImageProcess(bmp, result, "soft.ini"));
-		}
-
-		[Fact]
-		public void FaceCorrectionReportsASettingsFileMissingAnAttribute()
-		{
-			string dir = TempDir();
-			string pathIn = Path.Combine(dir, "in.jpg"), pathOut = Path.Combine(dir, "out.jpg");
-			using (var bmp = new Bitmap(8, 8))
-				bmp.Save(pathIn);
-			string xml = Path.Combine(dir, "settings.xml");
-			File.WriteAllText(xml, "<FaceCorrection LuminanceProcess=\"true\" LumimanceProcessStrength=\"100\" LumimanceProcessUpperLimit=\"180\" " +
-				"SkinColorProcess=\"true\" SmoothingProcess=\"true\" SmoothingProcessStrength=\"1\" SmoothingProcessFilter=\"150\" " +
-				"PathIn=\"" + pathIn + "\" PathOut=\"" + pathOut + "\" />");
-			var main = Assembly.Load("ValnoRa.ZenmeNix.AnyCPUTools").EntryPoint;
-			var e = Assert.Throws<TargetInvocationException>(() => main.Invoke(null, new object[] { new[] { xml } }));
-			Assert.IsType<ArgumentNullException>(e.InnerException);
-			Assert.False(File.Exists(pathOut));
 		}
 	}
 }

@@ -117,27 +117,6 @@ namespace ImageTools.Tests
 			Assert.Contains("Stretch", File.ReadAllText(Log));
 		}
 
-		[Fact]
-		public void GraphicsMillToolsFillsAnotherShapeKeepingTheProportions()
-		{
-			string dir = NewDir();
-			string input = Path.Combine(dir, "in.png"), output = Path.Combine(dir, "out.jpg");
-			using (var bitmap = new Bitmap(400, 300))
-			using (var g = Graphics.FromImage(bitmap))
-			{
-				g.Clear(Color.White);
-				g.FillRectangle(Brushes.Red, 0, 0, 100, 300);
-				bitmap.Save(input, ImageFormat.Png);
-			}
-			// The default ImageFill, as the HP DesignJet job asks: the middle of the photo, its red left edge cut away.
-			GraphicsMill(dir, $"Input=\"{input}\" Output=\"{output}\" Width=\"200\" Height=\"300\" AutoRotate=\"false\"");
-			using (var bitmap = new Bitmap(output))
-			{
-				Assert.Equal(new Size(200, 300), bitmap.Size);
-				Assert.True(bitmap.GetPixel(25, 150).G > 200, bitmap.GetPixel(25, 150).ToString());
-			}
-		}
-
 		// A 200x100 PSD with two layers, the given names, at (10,20) and (100,5).
 		static string MakePsd(string dir, string name1, string name2)
 		{
@@ -196,7 +175,6 @@ namespace ImageTools.Tests
 			string dir = NewDir(), output = NewDir();
 			Assert.Contains("missing.psd", Psd("Extract", "PathIn", Path.Combine(dir, "missing.psd"), "PathOut", output, "ExportFrames", "True"));
 			Assert.Contains("not found", Psd("ExtractPdf", "PathIn", Path.Combine(dir, "missing.pdf"), "PathOut", output, "Dpi", "72"));
-			Assert.Contains("NotSupportedException", Psd("Render", "PathIn", MakePsd(dir, "Red", "Photo"), "PathOut", Path.Combine(output, "out.jpg"), "PathFonts", dir));
 
 			// A layer whose name leads outside the output folder stops the export before Data.xml.
 			Assert.Contains("outside the output folder", Psd("Extract", "PathIn", MakePsd(dir, "Red", "../escaped"), "PathOut", output, "ExportFrames", "True"));

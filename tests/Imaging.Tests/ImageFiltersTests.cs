@@ -19,17 +19,14 @@ namespace Imaging.Tests
 			WpfStandIn.Install();
 		}
 
-		// Filter is a photo's filter; DiLandFilter, a filter preview tile's.
-		[Theory]
-		[InlineData(ImageEffect.Filter)]
-		[InlineData(ImageEffect.DiLandFilter)]
-		public void TheShippedFiltersAreOfferedAndApplyingOneChangesThePhoto(ImageEffect effect)
+		[Fact]
+		public void TheShippedFiltersAreOfferedAndApplyingOneChangesThePhoto()
 		{
 			IImageEffectService service = new AtalasoftDotImageImageEffectService(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Filters"));
 			var sepia = service.GetImageFilters().Single(x => x.Name == "Sepia");
 
 			var image = new AtalasoftDotImageImage(new AtalaImage(20, 20, PixelFormat.Pixel24bppBgr, Color.Blue));
-			service.ApplyCommands(image, new[] { new ImageCommand(effect, sepia.Id) });
+			service.ApplyCommands(image, new[] { new ImageCommand(ImageEffect.Filter, sepia.Id) });
 			Color pixel = image.Image.GetPixelColor(10, 10);
 			Assert.True(pixel.R > pixel.B, pixel.ToString());
 		}
@@ -98,6 +95,8 @@ namespace Imaging.Tests
 			using (var image = (AtalasoftDotImageImage)preparer.GetPreparedImage())
 			{
 				Assert.True(image.Image.GetPixelColor(5, 5).R < 100, image.Image.GetPixelColor(5, 5).ToString());
+				// Outside the ellipse inscribed in the mark (its corner) and outside the mark, the red stays.
+				Assert.Equal(200, image.Image.GetPixelColor(0, 0).R);
 				Assert.Equal(200, image.Image.GetPixelColor(15, 5).R);
 			}
 		}

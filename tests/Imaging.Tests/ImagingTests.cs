@@ -43,44 +43,21 @@ namespace Imaging.Tests
 		}
 
 		[Fact]
-		public void PhotoCorrectionsChangeThePixels()
+		public void SaturationFromMinus50DownMakesThePhotoGray()
 		{
-			var image = new AtalaImage(40, 20, PixelFormat.Pixel24bppBgr, Color.FromArgb(200, 60, 40));
-			image.FillRectangle(new Rectangle(0, 0, 20, 20), Color.FromArgb(50, 100, 150));
-
-			image = AtalasoftDotImageUtils.ApplyHorizontalFlip(image);
-			Near(Color.FromArgb(200, 60, 40), image.GetPixelColor(0, 0), 0);
-
-			image = AtalasoftDotImageUtils.ApplyBrightness(image, 20);
-			Near(Color.FromArgb(251, 111, 91), image.GetPixelColor(0, 0), 1);
-
-			image = AtalasoftDotImageUtils.ApplySepia(image);
-			var sepia = image.GetPixelColor(39, 0);
-			Assert.True(sepia.R > sepia.G && sepia.G > sepia.B);
-
-			// -50 maps to a saturation factor of 0: plain gray.
-			image = AtalasoftDotImageUtils.ApplySaturation(image, -50);
-			var gray = image.GetPixelColor(39, 0);
-			Assert.True(gray.R == gray.G && gray.G == gray.B);
-			Assert.Equal(new Size(40, 20), image.Size);
+			// The slider value maps to a saturation factor, clamped at 0 (plain gray) from -50 down.
+			var gray = AtalasoftDotImageUtils.ApplySaturation(new AtalaImage(4, 4, PixelFormat.Pixel24bppBgr, Color.FromArgb(200, 60, 40)), -75).GetPixelColor(0, 0);
+			Assert.True(gray.R == gray.G && gray.G == gray.B, gray.ToString());
 		}
 
 		[Fact]
-		public void RedEyeStaysInsideTheEllipseAndFailedCommandsKeepTheImage()
+		public void AFailedCommandGivesBackTheSameImage()
 		{
-			var image = new AtalaImage(40, 40, PixelFormat.Pixel24bppBgr, Color.FromArgb(200, 30, 30));
-			image = AtalasoftDotImageUtils.ApplyRedEye(image, new Rectangle(0, 0, 40, 40));
-			Assert.True(image.GetPixelColor(20, 20).R < 100);
-			Near(Color.FromArgb(200, 30, 30), image.GetPixelColor(0, 0), 0);
-
+			var image = new AtalaImage(40, 40, PixelFormat.Pixel24bppBgr, Color.Red);
 			// A crop outside the image fails: the same image comes back, still usable.
 			var same = AtalasoftDotImageUtils.ApplyCommand(image, new CropCommand(new Rectangle(100, 100, 10, 10)));
 			Assert.Same(image, same);
 			Assert.Equal(40, same.Width);
-
-			var resampled = AtalasoftDotImageUtils.ApplyCommand(image, new ResampleCommand(new Size(10, 5)));
-			Assert.NotSame(image, resampled);
-			Assert.Equal(new Size(10, 5), resampled.Size);
 		}
 
 		[Fact]

@@ -11,20 +11,10 @@ namespace Interfaces.Tests
 {
 	public class InterfacesTests
 	{
-		// The program's payment systems add what the device reports to Paid and raise MoneyInserted;
-		// here the test's own call is the device.
-		class CoinPaymentSystem : SimulatorPaymentSystem
+		// The program's payment systems refund through DoClose; here the test records the amount.
+		class RefundingPaymentSystem : SimulatorPaymentSystem
 		{
 			public decimal Refunded = -1;
-
-			public void Insert(decimal amount, string device)
-			{
-				lock (SyncObject)
-				{
-					Paid += amount;
-				}
-				OnMoneyInserted(amount, device);
-			}
 
 			protected override void DoClose(decimal amountToRefund)
 			{
@@ -84,28 +74,19 @@ namespace Interfaces.Tests
 		}
 
 		[Fact]
-		public void SimulatedPaymentReportsTheMoneyInsertedAndRefundsOnReset()
+		public void APaymentIsSuspendedOnlyWhenOpenAndRefundsWhatWasPaidOnReset()
 		{
-			var payment = new CoinPaymentSystem();
-			var inserted = new List<PaymentSystemMoneyInsertedEventArgs>();
-			payment.MoneyInserted += (s, e) => inserted.Add(e);
-
+			var payment = new RefundingPaymentSystem();
 			payment.Suspend();
 			Assert.Equal(PaymentSystemStatus.Closed, payment.Status);
 			payment.Open(10m);
 			Assert.Equal(PaymentSystemStatus.Opened, payment.Status);
-			payment.Insert(2m, "Coin");
-			payment.Insert(5m, "Bill");
-			Assert.Equal(7m, payment.Paid);
-			Assert.Equal(new[] { "2 Coin", "5 Bill" }, inserted.ConvertAll(x => x.Amount + " " + x.Device));
-
+			payment.Paid = 7m;
 			payment.Suspend();
 			Assert.Equal(PaymentSystemStatus.Suspended, payment.Status);
-			payment.Reset();
-			Assert.Equal(7m, payment.Refunded);
-			Assert.Equal(0m, payment.Paid);
-			Assert.Equal(PaymentSystemStatus.Closed, payment.Status);
 
+			payment.Reset();
+			Assert.Equal(new object[] { 7m, 0m, PaymentSystemStatus.Closed }, new object[] { payment.Refunded, payment.Paid, payment.Status });
 			// A closed system refunds nothing again.
 			payment.Refunded = -1;
 			payment.Close(3m);

@@ -5,7 +5,6 @@ using System.Xml.Linq;
 using ValnoRa.Base.Imaging;
 using ValnoRa.DiLand.SL.SilverlightApp;
 using ValnoRa.DiLand.SL.SilverlightApp.Domain;
-using ValnoRa.DiLand.SL.SilverlightApp.Popups.ProcessView;
 using ValnoRa.ZenmeNix.Flexy;
 using Xunit;
 
@@ -62,21 +61,22 @@ namespace SLApp.Tests
 			Directory.Delete(root, true);
 		}
 
-		// A print with a frame (FullEditImageProcessView's one-page composition) gets the corrections
-		// made to its photo: EditPhotosView copies them in with PhotoItem.CopyImageCommandToComposition.
+		// A print with a frame (FullEditImageProcessView's one-page composition, the photo its user
+		// image) gets the corrections made to its photo: EditPhotosView copies them in with
+		// PhotoItem.CopyImageCommandToComposition.
 		[Fact]
 		public void AFramedPrintsPhotoTakesThePhotosCorrections()
 		{
-			var photo = new PhotoItem(null, new ValnoRa.Base.IO.DirectoryInfoEx(Path.Combine(Path.GetTempPath(), "Order1"), false)) { Product = new Product(null, "P", "10x15", 1000, 1500, null) };
-			var view = new FullEditImageProcessView(photo);
-			// The view builds the composition, then its editor, which needs the WPF that Mono lacks.
-			try { view.PrepareComposition(); } catch (NullReferenceException) { }
-			photo.CompositionOrderItem = view.CompositionOrderItem;
+			var composition = new FlexyComposition();
+			var page = new FlexyPage(composition);
+			page.Items.Add(new FlexyImage(page) { ImageSource = FlexyImageSource.UserImage });
+			composition.Pages.Add(page);
+			var photo = new PhotoItem(null, new ValnoRa.Base.IO.DirectoryInfoEx(Path.Combine(Path.GetTempPath(), "Order1"), false)) { CompositionOrderItem = new CompositionOrderItem { Composition = composition } };
 			photo.Commands.Add(new ImageCommand(ImageEffect.Sepia, 1));
 
 			photo.CopyImageCommandToComposition();
 
-			Assert.Equal(ImageEffect.Sepia, photo.CompositionOrderItem.Composition.Pages[0].Items.OfType<FlexyImage>().Single().Commands.Single().Effect);
+			Assert.Equal(ImageEffect.Sepia, page.Items.OfType<FlexyImage>().Single().Commands.Single().Effect);
 		}
 	}
 }

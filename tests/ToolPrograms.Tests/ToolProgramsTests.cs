@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace ToolPrograms.Tests
@@ -38,15 +39,12 @@ namespace ToolPrograms.Tests
 		}
 
 		[Fact]
-		public void FargoToolsAnswersEachCommandWithNoPrinter()
+		public void FargoToolsAnswersItsErrorAndNothingForAnUnknownCommand()
 		{
-			foreach (var command in new[] { "GetData", "Print\" FrontImagePath=\"front.png\" RearImagePath=\"", "WakeUp" })
-			{
-				var replies = Run(() => ValnoRa.Base.FargoNetAPITools.Program.Main(new string[0]),
-					"<Cmd Command=\"" + command + "\" PrinterName=\"Card\" />");
-				Assert.Single(replies);
-				Assert.StartsWith("<Data Exception=\"System.InvalidOperationException: No Fargo printer named 'Card' was found.", replies[0]);
-			}
+			// A print without its image paths fails in the tool, before any printer is asked.
+			Assert.StartsWith("<Data Exception=\"System.Collections.Generic.KeyNotFoundException",
+				Run(() => ValnoRa.Base.FargoNetAPITools.Program.Main(new string[0]), "<Cmd Command=\"Print\" PrinterName=\"Card\" />").Single());
+			Assert.Equal(new[] { "<Data />" }, Run(() => ValnoRa.Base.FargoNetAPITools.Program.Main(new string[0]), "<Cmd Command=\"Status\" />"));
 		}
 
 		[Fact]
