@@ -13,7 +13,6 @@ using ValnoRa.Base.WindowsApp;
 using ValnoRa.Base.WindowsApp.IO;
 using ValnoRa.Base.WindowsApp.Navigation;
 using ValnoRa.DiLand.OrderCreation.Navigation;
-using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
 using ValnoRa.DiLand.WindowsApp;
 using Xunit;
@@ -38,7 +37,7 @@ namespace KioskPrograms.Tests
 		}
 
 		/// <summary>A file of 046's WPF resources.</summary>
-		private static Stream ReadWpfResource(string name)
+		internal static Stream ReadWpfResource(string name)
 		{
 			var assembly = typeof(DiLandAppCoreBase).Assembly;
 			using (var reader = new ResourceReader(assembly.GetManifestResourceStream(assembly.GetName().Name + ".g.resources")))
@@ -99,8 +98,9 @@ namespace KioskPrograms.Tests
 		}
 
 		/// <summary>
-		/// The application task starts the kiosk, and its first activation check, run on an
-		/// installation with no licence, leaves the kiosk not activated and shows itself.
+		/// The application task starts the kiosk, and its first activation check shows itself: on an
+		/// installation with no licence the program's licence manager that the check runs refuses
+		/// (on a given machine id: Mono's WMI reads none).
 		/// </summary>
 		private static void StartsAndRefusesWithoutLicence(ViewTask<OrderViewState> task, OrderViewState state)
 		{
@@ -111,12 +111,11 @@ namespace KioskPrograms.Tests
 			var verify = steps.First(x => x.GetType().Name == "VerifyAndInitializeApplicationActivationViewStep");
 			Assert.Equal("StartingApplicationViewStep", steps[0].GetType().Name);
 
+			var licenseManager = DiLandApp.Core.CreateLicenseManager();
+			licenseManager.MachineIdGenerators.Clear();
+			licenseManager.MachineIdGenerators.Add(new ValnoRa.Base.Licensing.MachineIdGenerators.GivenMachineIdGenerator("Machine"));
+			Assert.False(licenseManager.VerifyActivation());
 			verify.ViewNavigator = new ViewNavigator<OrderViewState>(null, state, new NoSteps());
-			// Its job run as its view runs it (under Mono the machine id, read through WMI, is not
-			// to be had: the job ends in that error, before the licence is looked at).
-			var getJob = typeof(ExecuteJobViewStep).GetMethod("GetJob", BindingFlags.Instance | BindingFlags.NonPublic);
-			((Job)getJob.Invoke(verify, null)).Execute();
-			Assert.False(state.IsSoftwareActivated);
 			Assert.True(verify.DisplayGoingForward());
 		}
 

@@ -32,11 +32,10 @@ namespace Launchpad.Tests
 			try
 			{
 				// The windows' handlers work on ./Res; they are run without their windows (no WPF here).
-				// With no entry assembly (the test's domain) the restart after the rewrite refuses
-				// instead of starting the test host again.
-				Assert.Null(Assembly.GetEntryAssembly());
+				// The language handler rewrites the file, then restarts the program: it stops there,
+				// the restart not run (the test's domain has no program to start again).
 				var restart = Assert.Throws<TargetInvocationException>(() => Run("Language", "btnEnglish_Click", null, null));
-				Assert.IsType<NotSupportedException>(restart.InnerException);
+				Assert.Equal("Restart", restart.InnerException.TargetSite.Name);
 				Run("PartyPrintMode", "applyPartyPrint");
 			}
 			finally
@@ -56,21 +55,12 @@ namespace Launchpad.Tests
 		}
 
 		[Fact]
-		public void AppSettingsGiveTheAdministratorPasswordThatTheDialogChecks()
+		public void ThePasswordDialogChecksTheAdministratorPasswordOfTheShippedSettings()
 		{
-			string res = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Res");
-			Directory.CreateDirectory(res);
-			File.WriteAllText(Path.Combine(res, "AppSettings.xml"),
-				"<settings><AdministratorPassword>4321</AdministratorPassword><LoginTimeout>30</LoginTimeout><EnableDailyReboot>TRUE</EnableDailyReboot></settings>");
-			Settings.Instance.Reload();
-			Assert.Equal(30, Settings.Instance.GetInt(Settings.LoginTimeout));
-			Assert.True(Settings.Instance.GetBool(Settings.EnableDailyReboot));
-			Assert.Equal(-1, Settings.Instance.GetInt(Settings.SessionTimeout));
-			// dPassword accepts the input only when it equals this value (OKButton_Click).
-			Assert.True(Settings.Instance.ContainsKey(Settings.AdministratorPassword));
-			string systemPassword = Settings.Instance[Settings.AdministratorPassword].ToString();
-			Assert.True("4321" == systemPassword);
-			Assert.False("1234" == systemPassword);
+			// As dPassword reads it when made (here without its window), from Res/AppSettings.xml beside the program.
+			object dialog = FormatterServices.GetUninitializedObject(typeof(dPassword));
+			typeof(dPassword).GetMethod("getSystemPassword", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, null);
+			Assert.Equal("1234", typeof(dPassword).GetField("SystemPassword", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog));
 		}
 
 		[Fact]

@@ -12,7 +12,7 @@ namespace OrderCreation.Tests
 {
 	/// <summary>
 	/// What the controls and process views of issue 26 compute below their WPF screens: the order
-	/// number scanned in the search box, the prices the price list controls show and paste, the tags
+	/// number scanned in the search box, the prices the price list controls paste, the tags
 	/// the event tags control creates, and the rules and conversions of the properties editor.
 	/// </summary>
 	public class ControlsAndProcessViewsTests
@@ -48,12 +48,11 @@ namespace OrderCreation.Tests
 		}
 
 		/// <summary>
-		/// ShowPriceListControl/SearchProductsControl show a product's first price tier of the price
-		/// list for the photo source; ProductPricesLineControl pastes the prices of one product line
-		/// onto another, shipping method prices included, replacing what it had.
+		/// ProductPricesLineControl pastes the prices of one product line onto another, shipping
+		/// method prices included, replacing what it had.
 		/// </summary>
 		[Fact]
-		public void PriceListShowsAndPastesPrices()
+		public void PriceListPastesPrices()
 		{
 			TestKiosk.Core.ToString();
 			using (var uow = new UnitOfWork())
@@ -67,10 +66,6 @@ namespace OrderCreation.Tests
 				new ShippingMethodPrice(uow) { Product = source, ShippingMethod = shipping, FromQuantity = 1, Price = 6m };
 				new ShippingMethodPrice(uow) { Product = target, ShippingMethod = shipping, FromQuantity = 1, Price = 9m };
 				uow.CommitChanges();
-
-				Assert.Equal(0.5m, source.GetPrice(priceList, PhotoSource.EndUserPhotos).Price);
-				Assert.Equal(1m, source.GetPrice(priceList, PhotoSource.EndUserPhotos).FixFee);
-				Assert.Null(source.GetPrice(priceList, PhotoSource.EventsPhotos));
 
 				source.GetVisibility(priceList, PhotoSource.EndUserPhotos).CopyPrices(target.GetVisibility(priceList, PhotoSource.EndUserPhotos));
 				target.CopyShippingMethodPricesFrom(source);

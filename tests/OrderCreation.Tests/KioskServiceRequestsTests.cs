@@ -39,12 +39,18 @@ namespace OrderCreation.Tests
 		}
 
 		/// <summary>
-		/// Calls the view's handler. Mono cannot build the WPF view of a started task's first step:
-		/// the navigator is on that task by then.
+		/// Calls the view's handler. A task it starts shows its first step at once, once the
+		/// navigator is on it: Mono cannot build that step's WPF view, the one failure let through.
 		/// </summary>
 		private static void Raise(object view, string handler, EventArgs e)
 		{
-			Record.Exception(() => TestKiosk.Call(view, handler, null, e));
+			try
+			{
+				TestKiosk.Call(view, handler, null, e);
+			}
+			catch (TargetInvocationException x) when (x.InnerException.StackTrace.Contains("Views.ExecuteJobView..ctor"))
+			{
+			}
 		}
 
 		[Fact]

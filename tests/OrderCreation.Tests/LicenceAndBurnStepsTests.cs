@@ -11,7 +11,6 @@ using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
 using ValnoRa.DiLand.WindowsApp;
-using ValnoRa.DiLand.WindowsApp.Licensing;
 using Xunit;
 
 namespace OrderCreation.Tests
@@ -93,17 +92,11 @@ namespace OrderCreation.Tests
 				var choose = new ChooseDemoOrApplicationActivationModeViewStep();
 				var connectKey = new ConnectHardwareKeyViewStep(true);
 				var invalid = new DisplayInvalidActivationMessageViewStep();
-				var verify = new VerifyAndInitializeApplicationActivationViewStep();
-				TestKiosk.Navigate(state, verify, choose, connectKey, invalid);
+				TestKiosk.Navigate(state, choose, connectKey, invalid);
 
-				// The licence files' providers refuse the code for a computer code made as the kiosk
-				// makes it; the activation check (here failing on the machine id: Mono has no WMI)
-				// leaves the kiosk not activated.
-				var computerCode = DiLandActivationHelper.GetComputerCodeGenerators().First().GenerateComputerCode("machine");
-				Assert.Equal(24, computerCode.Length);
-				Assert.DoesNotContain(DiLandActivationHelper.GetLicenseProviders(), x => x.HasValidLicense(core.SystemSettings.LicenseApplicationId, computerCode));
-				verify.GetJobInternal().Execute();
-				Assert.False(state.IsSoftwareActivated);
+				// The licence manager the activation check runs refuses the code, which leaves the
+				// kiosk not activated.
+				Assert.False(TestKiosk.LicenseManagerOf("machine").VerifyActivation());
 				Assert.False(choose.DisplayGoingForward());
 				Assert.True(connectKey.DisplayGoingForward());
 				Assert.False(invalid.DisplayGoingForward());

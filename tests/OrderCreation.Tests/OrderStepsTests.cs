@@ -78,12 +78,9 @@ namespace OrderCreation.Tests
 		public void AnOrderOfItsPhotosIsSummarisedProcessedIntoAnEnvelopeAndItsReceiptPrinted()
 		{
 			var core = TestKiosk.Core;
-			// The 80 mm receipt printer on this machine: a summary template printing the end user.
+			// The 80 mm receipt printer on this machine, with the summary template the program ships.
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
-			var skin = core.FileSystemEntries.ReceiptsDirectory.GetChildDirectory("80EN");
-			skin.Require();
-			File.WriteAllText(skin.GetChildFile("OrderSummary.txt").FullName, "Receipt of {{EndUserName}}");
 			core.Settings.ReceiptPrinter = "80 Thermal Printer";
 			core.Settings.ReceiptNetworkPrinterHost = "127.0.0.1";
 			core.Settings.ReceiptNetworkPrinterPort = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -109,7 +106,7 @@ namespace OrderCreation.Tests
 				Assert.Equal(new[] { envelope.Number }, state.ProcessedEnvelopeNumbers);
 				Assert.True(receipt.Wait(10000));
 				using (var reader = new StreamReader(receipt.Result.GetStream()))
-					Assert.Contains("Receipt of Rossi", reader.ReadToEnd());
+					Assert.Contains("Customer: Rossi", reader.ReadToEnd());
 				Assert.Equal("S_Views_OrderProcessed_Message", TestKiosk.Call(processed, "GetMessage"));
 
 				// Saving for later passes the summary over.

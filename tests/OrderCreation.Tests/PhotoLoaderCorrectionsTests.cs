@@ -51,7 +51,7 @@ namespace OrderCreation.Tests
 				var order = new Order(uow);
 				var licensedFeatures = core.LicensedFeatures;
 				// The features of an activation (here refused: no LanrenexMatic engine).
-				var licence = PhotoSourcesAndProductStepsTests.LicenseManagerOf("Machine");
+				var licence = TestKiosk.LicenseManagerOf("Machine");
 				licence.VerifyActivation();
 				core.LicensedFeatures = new AppLicensedFeatures(licence);
 				try

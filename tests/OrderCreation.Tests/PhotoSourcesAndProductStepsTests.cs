@@ -89,12 +89,11 @@ namespace OrderCreation.Tests
 				var card = new SingleSidePhotoCardProduct(state.UnitOfWork) { Name = "Card", DefaultOutputProfileChannel = channel, Visible = true };
 				var book = new QuickBookProduct(state.UnitOfWork) { Name = "Book", DefaultOutputProfileChannel = channel, Visible = true };
 
-				// Without a licence file the check refuses; the product's own demo modes, as the
-				// activation step adds them when the customer chooses one, pass.
-				Assert.False(LicenseManagerOf("Machine").VerifyActivation());
+				// The product's own demo modes, as the activation step adds them when the customer
+				// chooses one, pass the check.
 				foreach (var demoType in new[] { DemoType.Standard, DemoType.Creative })
 				{
-					var demo = LicenseManagerOf("Machine");
+					var demo = TestKiosk.LicenseManagerOf("Machine");
 					demo.LicenseProviders.Add(new DiLandDemoLicenseProvider(true, demoType));
 					Assert.True(demo.VerifyActivation());
 					core.LicensedFeatures = new AppLicensedFeatures(demo);
@@ -132,7 +131,7 @@ namespace OrderCreation.Tests
 			core.LocalSettings.DisplayUpdatesExpirationDateWarningNextDate = DateTime.MinValue;
 			var licensedFeatures = core.LicensedFeatures;
 			// The warning follows the activation, which sets the licensed features.
-			var noLicence = LicenseManagerOf("Machine");
+			var noLicence = TestKiosk.LicenseManagerOf("Machine");
 			noLicence.VerifyActivation();
 			core.LicensedFeatures = new AppLicensedFeatures(noLicence);
 			try
@@ -211,15 +210,6 @@ namespace OrderCreation.Tests
 			Assert.Equal(new object[] { "10x15", 2, 4, 2m, 2m, 1m }, rows[0]);
 			Assert.Equal(new object[] { "13x18", 1, 2, 2m, 4m, 4m }, rows[1]);
 			Assert.Equal(2, rows.Count);
-		}
-
-		/// <summary>The core's licence manager on a given machine id: Mono's WMI reads none.</summary>
-		internal static ValnoRa.Base.Licensing.LicenseManager LicenseManagerOf(string machineId)
-		{
-			var manager = TestKiosk.Core.CreateLicenseManager();
-			manager.MachineIdGenerators.Clear();
-			manager.MachineIdGenerators.Add(new ValnoRa.Base.Licensing.MachineIdGenerators.GivenMachineIdGenerator(machineId));
-			return manager;
 		}
 	}
 }

@@ -49,6 +49,15 @@ public static partial class TestKiosk
 		return navigator;
 	}
 
+	/// <summary>The core's licence manager on a given machine id: Mono's WMI reads none.</summary>
+	public static ValnoRa.Base.Licensing.LicenseManager LicenseManagerOf(string machineId)
+	{
+		var manager = Core.CreateLicenseManager();
+		manager.MachineIdGenerators.Clear();
+		manager.MachineIdGenerators.Add(new ValnoRa.Base.Licensing.MachineIdGenerators.GivenMachineIdGenerator(machineId));
+		return manager;
+	}
+
 	/// <summary>Calls a protected member of a step.</summary>
 	public static object Call(object step, string name, params object[] args)
 	{

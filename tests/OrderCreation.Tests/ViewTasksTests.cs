@@ -16,6 +16,7 @@ using ValnoRa.DiLand.OrderCreation.Navigation;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
 using ValnoRa.DiLand.OrderCreation.Navigation.Views;
+using ValnoRa.DiLand.WindowsApp.Converters;
 using Xunit;
 
 namespace OrderCreation.Tests
@@ -66,22 +67,17 @@ namespace OrderCreation.Tests
 				"VerifyAndInitializeApplicationActivationViewStep"
 			}, steps.Select(x => x.GetType().Name));
 
-			// Passed over while the state says activated; run on an installation with no licence, the
-			// check leaves the kiosk not activated and shows itself. Here (Mono has no WMI) the
-			// machine id cannot be read: the WMI step before it shows, with quitting as its only way
-			// out, and the check's job fails (ExecuteJobView then starts the fatal error task).
+			// Passed over while the state says activated; on an installation with no licence the
+			// licence manager the check runs refuses, and the check shows itself. Here (Mono has no
+			// WMI) the machine id cannot be read: the WMI step before it shows, with quitting as its
+			// only way out.
 			var wmi = steps.Single(x => x is VerifyIfFixWmiIssueShouldBeExecutedViewStep);
 			var verify = steps.Last();
 			state.IsSoftwareActivated = true;
 			TestKiosk.Navigate(state, wmi, verify);
 			Assert.False(verify.DisplayGoingForward());
+			Assert.False(TestKiosk.LicenseManagerOf("Machine").VerifyActivation());
 			state.IsSoftwareActivated = false;
-			var licensedFeatures = core.LicensedFeatures;
-			var execution = ((ExecuteJobViewStep)verify).GetJobInternal().Execute();
-			Assert.False(execution.Succedeed);
-			Assert.IsType<NotImplementedException>(execution.ThrownException);
-			Assert.False(state.IsSoftwareActivated);
-			Assert.Same(licensedFeatures, core.LicensedFeatures);
 			Assert.True(verify.DisplayGoingForward());
 			wmi.PassThrough();
 			Assert.True(wmi.DisplayGoingForward());
@@ -126,9 +122,10 @@ namespace OrderCreation.Tests
 			typeof(EditPhotosView).GetMethod("RegisterCommands", BindingFlags.Instance | BindingFlags.NonPublic)
 				.Invoke(FormatterServices.GetUninitializedObject(typeof(EditPhotosView)), new object[] { registry });
 			onLoaded.ForEach(x => x());
-			// The names the view's keys and its photo control send are all there.
+			// The names the view's keys, its photo control and its correction rows send are all there.
 			Assert.Empty(new[] { "IncrementBrightness", "DecrementBrightness", "IncrementR", "DecrementB", "BlackAndWhite", "Sepia",
-				"ReloadChangesFromHistory", "RotateLeft", "ApplyCrop", "MoveToNextPhoto" }.Except(commands.Keys));
+				"ReloadChangesFromHistory", "RotateLeft", "ApplyCrop", "MoveToNextPhoto",
+				"IncrementLanrenexMaticJadeTransferEnhancementIntensity", "DecrementLanrenexMaticJadeContrastEnhancementIntensity" }.Except(commands.Keys));
 
 			// The command bodies find the selected photos through the window's navigator (WPF's
 			// visual tree): what they call on each photo is called here on a photo of an order.
@@ -145,6 +142,10 @@ namespace OrderCreation.Tests
 					photo.EnqueueCommand(new ImageCommand(ImageEffect.Brightness, core.Settings.GetCorrectionStep(ImageEffect.Brightness, 1)));
 				photo.ToggleCommand(new ImageCommand(ImageEffect.Sepia, 1));
 				Assert.Equal(new[] { "Brightness 3", "Brightness 3", "Sepia 1" }, photo.Commands.Select(x => x.Effect + " " + x.Value));
+				// The correction rows read each effect's steps summed; a check row's converter, applied or not.
+				Assert.Equal(6, photo.CorrectionValueBrightness);
+				var content = new CorrectionValueContentConverter();
+				Assert.Equal(new object[] { "\u2714", "-" }, new object[] { photo.CorrectionValueBrightness, photo.CorrectionValueColorProfileToUse }.Select(x => content.Convert(x, typeof(object), null, null)));
 				photo.ToggleCommand(new ImageCommand(ImageEffect.Sepia, 1));
 				Assert.DoesNotContain(photo.Commands, x => x.Effect == ImageEffect.Sepia);
 

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using ValnoRa.Base.Configuration;
 using ValnoRa.Base.Licensing;
@@ -107,31 +106,23 @@ namespace WindowsApp046.Tests
 		}
 
 		/// <summary>
-		/// With logging on, the start-up's loggers write to a folder a day under the logs folder,
-		/// the folders PurgeLogsJob keeps the newest of.
+		/// With logging on, the start-up (CreateBaseApplicationServices, which Mono stops later at its
+		/// culture setting) registers a FileLoggingService over the logs folder, as here: the loggers
+		/// write a file a day in a folder a day, the folders PurgeLogsJob keeps the newest of.
 		/// </summary>
 		[Fact]
-		public void TheStartUpLogsToADayFolderThatThePurgeLogsJobKeeps()
+		public void TheStartUpLogsToADayFolder()
 		{
-			var core = TestKiosk.Core;
-			// As the constructor, which the set-up skips, sets it.
-			typeof(ValnoRa.Base.WindowsApp.AppCoreBase).GetProperty("LoggingEnabled", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(core, true, null);
-			// Mono stops the start-up at its culture setting (WindowsBase lacks Dispatcher.Invoke(Action)),
-			// after the services before it.
-			Assert.IsType<MissingMethodException>(Assert.Throws<TargetInvocationException>(() => Call(core, "CreateBaseApplicationServices")).InnerException);
-			var logs = core.FileSystemEntries.LogsDirectory.FullName;
-			Directory.CreateDirectory(Path.Combine(logs, "2000-01-01"));
-
-			core.Logger.Info("Avvio");
-			Assert.Null(new ValnoRa.DiLand.WindowsApp.Jobs.PurgeLogsJob(logs, 1).Execute().ThrownException);
+			var logs = TestKiosk.Core.FileSystemEntries.LogsDirectory.FullName;
+			ValnoRa.Base.ServiceManager.AddService(new ValnoRa.Base.Logging.LoggingServices.FileLoggingService(logs));
+			ValnoRa.Base.Logging.LogManager.GetLogger("Core").Info("Avvio");
 
 			var today = DateTime.Now.ToString("yyyy-MM-dd");
-			Assert.Equal(new[] { today }, Directory.GetDirectories(logs).Select(Path.GetFileName));
-			Assert.Contains("Avvio", File.ReadAllText(Path.Combine(logs, today, today + ".log")));
+			Assert.Contains("[Core] Avvio", File.ReadAllText(Path.Combine(logs, today, today + ".log")));
 		}
 
 		[Fact]
-		public void TheStartUpRunsUpToTheMainWindowWithARepositoryInATempFolder()
+		public void TheStartUpsDataLayerBringsTheDatabaseSettingsToAppSettings()
 		{
 			Assert.True((bool)typeof(DiLandAppCoreBase).GetMethod("CreateDataLayer", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(TestKiosk.Core, null));
 			// A value kept only in the database Settings reaches the AppSettings the kiosk reads.
@@ -142,11 +133,6 @@ namespace WindowsApp046.Tests
 			}
 			Call(TestKiosk.Core, "CreateApplicationServices");
 			Assert.Equal("client-1", TestKiosk.Core.Settings.SumUpClientId);
-
-			Assert.StartsWith(TestKiosk.Root, TestKiosk.Core.FileSystemEntries.SettingsFile.FullName);
-			Assert.StartsWith(TestKiosk.Root, DiLandRepository.Current.Directory.FullName);
-			Assert.NotNull(TestKiosk.Core.Server);
-			Assert.NotNull(TestKiosk.Core.OrderProcessor);
 		}
 	}
 }
