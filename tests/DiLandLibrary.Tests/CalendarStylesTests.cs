@@ -4,6 +4,8 @@ using ValnoRa.Base.Services.ResourceProvider;
 using ValnoRa.DiLand.Library.Domain;
 using Xunit;
 
+[assembly: Xunit.TestFramework("WpfStandInFramework", "DiLandLibrary.Tests")]
+
 namespace DiLandLibrary.Tests
 {
 	/// <summary>

@@ -6,6 +6,8 @@ using ValnoRa.Base.AtalasoftTools;
 using ValnoRa.Base.Imaging;
 using Xunit;
 
+[assembly: Xunit.TestFramework("WpfStandInFramework", "ImageTools.Tests")]
+
 namespace ImageTools.Tests
 {
 	public class ColorProfileTests

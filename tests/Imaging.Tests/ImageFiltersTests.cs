@@ -9,6 +9,8 @@ using ValnoRa.Base.Imaging;
 using ValnoRa.Base.Imaging.ImageEffectServices;
 using Xunit;
 
+[assembly: Xunit.TestFramework("WpfStandInFramework", "Imaging.Tests")]
+
 namespace Imaging.Tests
 {
 	public class ImageFiltersTests

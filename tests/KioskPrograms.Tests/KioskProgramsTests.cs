@@ -17,6 +17,8 @@ using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
 using ValnoRa.DiLand.WindowsApp;
 using Xunit;
 
+[assembly: Xunit.TestFramework("WpfStandInFramework", "KioskPrograms.Tests")]
+
 namespace KioskPrograms.Tests
 {
 	/// <summary>

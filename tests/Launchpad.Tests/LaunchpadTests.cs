@@ -8,6 +8,8 @@ using System.Xml.Linq;
 using IXVONO.Launchpad;
 using Xunit;
 
+[assembly: Xunit.TestFramework("WpfStandInFramework", "Launchpad.Tests")]
+
 namespace Launchpad.Tests
 {
 	public class LaunchpadTests

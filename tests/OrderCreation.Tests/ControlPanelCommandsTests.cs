@@ -8,6 +8,8 @@ using ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps;
 using ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks;
 using Xunit;
 
+[assembly: Xunit.TestFramework("WpfStandInFramework", "OrderCreation.Tests")]
+
 namespace OrderCreation.Tests
 {
 	/// <summary>Control-panel commands that CommandVisibilityHelper names, joined to the first commit's task or step for them.</summary>

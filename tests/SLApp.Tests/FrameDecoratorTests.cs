@@ -7,6 +7,8 @@ using ValnoRa.Base.AtalasoftTools;
 using ValnoRa.DiLand.SL.SilverlightApp.Domain;
 using Xunit;
 
+[assembly: Xunit.TestFramework("WpfStandInFramework", "SLApp.Tests")]
+
 namespace SLApp.Tests
 {
 	// One collection with ImageCorrectionTests: both set DiLandRepository.Current.

@@ -15,6 +15,12 @@ using System.Reflection.Metadata;
 using System.Reflection.Metadata.Ecma335;
 using System.Reflection.PortableExecutable;
 
+/// <summary>xunit's framework, but the stand-ins are installed first ([assembly: Xunit.TestFramework] in each project).</summary>
+public class WpfStandInFramework : Xunit.Sdk.XunitTestFramework
+{
+	public WpfStandInFramework(Xunit.Abstractions.IMessageSink sink) : base(sink) { WpfStandIn.Install(); }
+}
+
 internal static class WpfStandIn
 {
 	private class StandIn
@@ -31,9 +37,9 @@ internal static class WpfStandIn
 	private static readonly Dictionary<string, StandIn> standIns = new Dictionary<string, StandIn>();
 
 	/// <summary>
-	/// Call from the static constructor of each test class whose tests reach WPF-naming code. Mono
-	/// remembers a failed assembly load, so it must run before anything loads such a type (keep WPF
-	/// types out of the test class's fields and test method signatures).
+	/// Mono remembers a failed assembly load, so this must run before anything loads a WPF-naming
+	/// type or reads the attributes of an assembly that names WPF (ThemeInfo): WpfStandInFramework
+	/// runs it before xunit discovers the tests; test classes call it too.
 	/// </summary>
 	public static void Install()
 	{

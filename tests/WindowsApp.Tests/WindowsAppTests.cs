@@ -8,6 +8,8 @@ using ValnoRa.Base.WindowsApp.IO;
 using ValnoRa.Base.WindowsApp.Navigation;
 using Xunit;
 
+[assembly: Xunit.TestFramework("WpfStandInFramework", "WindowsApp.Tests")]
+
 namespace WindowsApp.Tests
 {
 	public class WindowsAppTests

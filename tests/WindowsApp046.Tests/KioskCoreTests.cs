@@ -9,6 +9,8 @@ using ValnoRa.DiLand.WindowsApp;
 using ValnoRa.DiLand.WindowsApp.Licensing;
 using Xunit;
 
+[assembly: Xunit.TestFramework("WpfStandInFramework", "WindowsApp046.Tests")]
+
 namespace WindowsApp046.Tests
 {
 	/// <summary>
