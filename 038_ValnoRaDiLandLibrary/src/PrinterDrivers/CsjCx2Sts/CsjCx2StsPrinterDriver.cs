@@ -65,11 +65,7 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.CsjCx2Sts
                         Status = (status & (uint)PrinterStatus.STATUS_ERROR) != 0 || (status & (uint)PrinterStatus.GROUP_USUALLY) == 0 ? PrinterDriverPrinterStatus.Error
                             : (status & 0x1) != 0 ? PrinterDriverPrinterStatus.Ready : (status & 0x2) != 0 ? PrinterDriverPrinterStatus.Printing : PrinterDriverPrinterStatus.Busy
                     };
-                    foreach (var format in GetFormats())
-                    {
-                        format.IsAvailable = format.Id == printer.InstalledMedia;
-                        printer.Formats.Add(format);
-                    }
+                    MitsubishiCPUSBXPM.MitsubishiCPUSBXPMPrinterDriver.AddSheetFormats(printer);
                     printers.Add(printer);
                 }
                 return printers;

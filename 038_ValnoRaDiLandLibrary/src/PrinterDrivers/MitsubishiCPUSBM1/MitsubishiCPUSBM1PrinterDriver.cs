@@ -82,11 +82,7 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.MitsubishiCPUSBM1
                         Status = status.printerStatus == (int)PrinterStatus.PStatus_Ready ? PrinterDriverPrinterStatus.Ready
                             : status.printerStatus == (int)PrinterStatus.PStatus_Printing ? PrinterDriverPrinterStatus.Printing : PrinterDriverPrinterStatus.Busy
                     };
-                    foreach (var format in GetFormats())
-                    {
-                        format.IsAvailable = format.Id == printer.InstalledMedia;
-                        printer.Formats.Add(format);
-                    }
+                    MitsubishiCPUSBXPM.MitsubishiCPUSBXPMPrinterDriver.AddSheetFormats(printer);
                     printers.Add(printer);
                 }
                 return printers;

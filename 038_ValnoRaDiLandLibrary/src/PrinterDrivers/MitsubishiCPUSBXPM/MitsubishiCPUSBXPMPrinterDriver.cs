@@ -78,6 +78,18 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.MitsubishiCPUSBXPM
         }
 
         /// <summary>
+        /// Gives the printer the sheet formats, the one of its installed medium available.
+        /// </summary>
+        internal static void AddSheetFormats(PrinterDriverPrinter printer)
+        {
+            foreach (var format in GetSheetFormats())
+            {
+                format.IsAvailable = format.Id == printer.InstalledMedia;
+                printer.Formats.Add(format);
+            }
+        }
+
+        /// <summary>
         /// The connected printers of the models this variant supports; a format is available when
         /// its roll is installed.
         /// </summary>
@@ -106,11 +118,7 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.MitsubishiCPUSBXPM
                         Status = status.printerStatus == (int)PrinterStatus.PStatus_Ready ? PrinterDriverPrinterStatus.Ready
                             : status.printerStatus == (int)PrinterStatus.PStatus_Printing ? PrinterDriverPrinterStatus.Printing : PrinterDriverPrinterStatus.Busy
                     };
-                    foreach (var format in GetFormats())
-                    {
-                        format.IsAvailable = format.Id == printer.InstalledMedia;
-                        printer.Formats.Add(format);
-                    }
+                    AddSheetFormats(printer);
                     printers.Add(printer);
                 }
                 return printers;
