@@ -121,6 +121,32 @@ namespace OrderCreation.Tests
 		}
 
 		[Fact]
+		public void TheReceiptEmailBodyIsTheShippedTemplateFilledWithTheShopTheCustomerAndTheOrderLines()
+		{
+			var core = TestKiosk.Core;
+			var shop = core.Settings.ShopName;
+			core.Settings.ShopName = "Photo Corner";
+			try
+			{
+				var state = new OrderViewState();
+				var order = NewOrder(state, "Verdi", "d.jpg");
+				var body = new SaveEmailBodyForSendReceiptByEmailViewStep();
+				TestKiosk.Navigate(state, body);
+				Run(body);
+
+				// The template of the program's EmailTemplates folder (no language folder ships).
+				Assert.Contains("<p>Photo Corner<br />", order.SendReceiptByEmailBody);
+				Assert.Contains("Dear Verdi,", order.SendReceiptByEmailBody);
+				Assert.Contains("</th></tr>\n<tr><td>", order.SendReceiptByEmailBody.Replace("\r\n", "\n"));
+				Assert.DoesNotContain("%", order.SendReceiptByEmailBody);
+			}
+			finally
+			{
+				core.Settings.ShopName = shop;
+			}
+		}
+
+		[Fact]
 		public void APaymentLeftUnpaidByTheStandInLeavesTheOrderWaitingAndAPaidOneIsProcessed()
 		{
 			var core = TestKiosk.Core;
