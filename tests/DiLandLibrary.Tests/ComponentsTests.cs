@@ -23,13 +23,14 @@ using ValnoRa.DiLand.Library.AutomaticaSystems;
 using ValnoRa.DiLand.Library.Components;
 using ValnoRa.DiLand.Library.Domain;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen;
+using ValnoRa.DiLand.Library.PrinterDrivers.CsjCx2Sts;
 using Xunit;
 
 namespace DiLandLibrary.Tests
 {
 	/// <summary>
-	/// The components: the e-mail photo source, the backup, the Citizen printers without their
-	/// status DLL and the AutomaticaSystems payment terminal.
+	/// The components: the e-mail photo source, the backup, the Citizen printers (and the CX-02's
+	/// rolls) without their status DLL and the AutomaticaSystems payment terminal.
 	/// </summary>
 	[Collection("DiLand domain")]
 	public class ComponentsTests
@@ -220,6 +221,15 @@ namespace DiLandLibrary.Tests
 			// Here the status DLL is missing: "API down" is told apart from "no printers".
 			Assert.Empty(CitizenHelper.GetPrinters());
 			Assert.True(CitizenHelper.IsCspStatApiBlocked);
+		}
+
+		[Fact]
+		public void ACx02RollServesEachFormatOfItsWidthNoLongerThanIt()
+		{
+			// Below GetPrinters, which reads the printer and its roll through the missing DLL.
+			var printer = new PrinterDriverPrinter("CX-02") { InstalledMedia = "15x20" };
+			typeof(CsjCx2StsPrinterDriver).GetMethod("AddFormats", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { printer });
+			Assert.Equal(new[] { "10x15", "15x20" }, printer.Formats.Where(x => x.IsAvailable).Select(x => x.Id));
 		}
 
 		[DllImport("libc")]

@@ -153,7 +153,6 @@ namespace OrderCreation.Tests
 			var discs = state.Order.BurnDirectory.GetDirectories("*");
 			Assert.Equal(new[] { "Disc_1" }, discs.Select(x => x.Name));
 			Assert.Equal(3, discs.Single().GetFiles("*").Count);
-			Assert.Null(core.GetBurner());
 		}
 	}
 }

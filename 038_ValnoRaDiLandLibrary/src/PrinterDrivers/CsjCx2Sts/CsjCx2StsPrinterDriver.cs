@@ -38,8 +38,8 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.CsjCx2Sts
         }
 
         /// <summary>
-        /// The installed CX-02 Windows printers, by serial number; a format is available when its
-        /// medium is loaded. The port number is kept as the printer's SDK object.
+        /// The installed CX-02 Windows printers, by serial number, with their formats (AddFormats).
+        /// The port number is kept as the printer's SDK object.
         /// </summary>
         public override ICollection<PrinterDriverPrinter> GetPrinters()
         {
@@ -65,7 +65,7 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.CsjCx2Sts
                         Status = (status & (uint)PrinterStatus.STATUS_ERROR) != 0 || (status & (uint)PrinterStatus.GROUP_USUALLY) == 0 ? PrinterDriverPrinterStatus.Error
                             : (status & 0x1) != 0 ? PrinterDriverPrinterStatus.Ready : (status & 0x2) != 0 ? PrinterDriverPrinterStatus.Printing : PrinterDriverPrinterStatus.Busy
                     };
-                    MitsubishiCPUSBXPM.MitsubishiCPUSBXPMPrinterDriver.AddSheetFormats(printer);
+                    AddFormats(printer);
                     printers.Add(printer);
                 }
                 return printers;
@@ -73,8 +73,21 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.CsjCx2Sts
         }
 
         /// <summary>
-        /// Prints the first new job on its printer once that printer is ready with the job's medium
-        /// loaded; otherwise it waits.
+        /// Gives the printer the sheet formats, available those the loaded roll serves: each with a
+        /// side of the roll's width and no longer than the roll (the 15x20 roll gives 10x15 and
+        /// 15x20), as the ASK400's rolls do.
+        /// </summary>
+        private static void AddFormats(PrinterDriverPrinter printer)
+        {
+            MitsubishiCPUSBXPM.MitsubishiCPUSBXPMPrinterDriver.AddSheetFormats(printer);
+            PrinterDriverFormat roll = printer.Formats.FirstOrDefault(x => x.IsAvailable);
+            foreach (var format in printer.Formats.Where(x => roll != null && (x.MinWidthInMm == roll.HeightInMm || x.HeightInMm == roll.HeightInMm && x.MinWidthInMm <= roll.MinWidthInMm)))
+                format.IsAvailable = true;
+        }
+
+        /// <summary>
+        /// Prints the first new job on its printer once that printer is ready with a roll loaded that
+        /// serves the job's format; otherwise it waits.
         /// </summary>
         public override void Print(IList<PrinterDriverJob> jobs)
         {
