@@ -137,7 +137,7 @@ namespace OrderCreation.Tests
 		}
 
 		[Fact]
-		public void TheFilesToBurnAreSharedIntoDiscFoldersAndTheBurnerStandInHasNoDrive()
+		public void TheFilesToBurnAreSharedIntoDiscFolders()
 		{
 			var core = TestKiosk.Core;
 			var state = new OrderViewState();
