@@ -1,8 +1,8 @@
 // Replacement of PhotoBook PLUS's local helper program (a separate program that is not to be had): the
 // HTTP server at http://127.0.0.1:1500 that 042's Server calls. It answers the calls the program makes, in the
 // form Server parses, doing the work on this machine: the settings from this program's config file,
-// the installed printers and the print through System.Drawing.Printing, the image commands
-// (ImageCommands.cs), the folder dialog, the removable drives, a zip of a folder. The
+// the installed printers and the print through System.Drawing.Printing (under Mono, the papers from
+// CUPS), the image commands (ImageCommands.cs), the folder dialog, the removable drives, a zip of a folder. The
 // licensing call answers the USB storage devices really connected. /quit ends the program.
 using System;
 using System.Collections.Generic;
@@ -16,6 +16,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Management;
 using System.Net;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Web.Script.Serialization;
@@ -136,6 +137,7 @@ namespace PhotoBookHelper
 			foreach (string name in PrinterSettings.InstalledPrinters)
 			{
 				var settings = new PrinterSettings { PrinterName = name };
+				var papers = GetPapers(settings, out var installed);
 				printers.Add(new Dictionary<string, object>
 				{
 					{ "id", name },
@@ -143,12 +145,38 @@ namespace PhotoBookHelper
 					{ "serial_number", name },
 					{ "state", settings.IsValid ? 0 : 2 },
 					{ "remaining_prints", 0 },
-					{ "available_media", settings.PaperSizes.Cast<PaperSize>().Select(MediaName).SelectMany(x => new[] { x, string.Join("x", x.Split('x').Reverse()) }).Distinct().ToList() },
-					{ "installed_media", MediaName(settings.DefaultPageSettings.PaperSize) },
+					{ "available_media", papers.Select(MediaName).SelectMany(x => new[] { x, string.Join("x", x.Split('x').Reverse()) }).Distinct().ToList() },
+					{ "installed_media", MediaName(installed) },
 				});
 			}
 			return printers;
 		}
+
+		// A printer's papers and its installed (default) one. Under Mono, a new PrinterSettings shares the
+		// paper list kept for the default printer, and naming a printer not read yet refills that list (so
+		// one printer answers another's papers); its default page is A4 unless the default paper has a
+		// standard name. There both come from the printer's PPD through CUPS (*PaperDimension in points,
+		// *DefaultPageSize).
+		private static List<PaperSize> GetPapers(PrinterSettings settings, out PaperSize installed)
+		{
+			if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+			{
+				installed = settings.DefaultPageSettings.PaperSize;
+				return settings.PaperSizes.Cast<PaperSize>().ToList();
+			}
+			var ppd = File.ReadAllLines(Marshal.PtrToStringAnsi(cupsGetPPD(settings.PrinterName)));
+			var papers = ppd.Where(x => x.StartsWith("*PaperDimension ")).Select(x => x.Substring(16).Split('"')).Select(x =>
+			{
+				var points = x[1].Split(' ').Select(y => (int)(double.Parse(y, CultureInfo.InvariantCulture) * 100 / 72)).ToArray();
+				return new PaperSize(x[0].Split('/', ':')[0], points[0], points[1]);
+			}).ToList();
+			var installedName = ppd.First(x => x.StartsWith("*DefaultPageSize:")).Substring(17).Trim();
+			installed = papers.First(x => x.PaperName == installedName);
+			return papers;
+		}
+
+		[DllImport("libcups")]
+		private static extern IntPtr cupsGetPPD(string printer);
 
 		private static string MediaName(PaperSize size)
 		{
@@ -171,7 +199,7 @@ namespace PhotoBookHelper
 					using (var document = new PrintDocument())
 					{
 						document.PrinterSettings.PrinterName = (string)job["printer_serial_number"];
-						var paper = document.PrinterSettings.PaperSizes.Cast<PaperSize>().FirstOrDefault(x => MediaName(x) == MediaName((string)job["media"]));
+						var paper = GetPapers(document.PrinterSettings, out _).FirstOrDefault(x => MediaName(x) == MediaName((string)job["media"]));
 						if (paper != null)
 						{
 							document.DefaultPageSettings.PaperSize = paper;
