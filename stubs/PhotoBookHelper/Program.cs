@@ -156,15 +156,16 @@ namespace PhotoBookHelper
 		// paper list kept for the default printer, and naming a printer not read yet refills that list (so
 		// one printer answers another's papers); its default page is A4 unless the default paper has a
 		// standard name. There both come from the printer's PPD through CUPS (*PaperDimension in points,
-		// *DefaultPageSize).
+		// *DefaultPageSize); a queue without a PPD keeps the printer settings' answer.
 		private static List<PaperSize> GetPapers(PrinterSettings settings, out PaperSize installed)
 		{
-			if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+			var ppdFile = Environment.OSVersion.Platform == PlatformID.Win32NT ? null : Marshal.PtrToStringAnsi(cupsGetPPD(settings.PrinterName));
+			if (ppdFile == null)
 			{
 				installed = settings.DefaultPageSettings.PaperSize;
 				return settings.PaperSizes.Cast<PaperSize>().ToList();
 			}
-			var ppd = File.ReadAllLines(Marshal.PtrToStringAnsi(cupsGetPPD(settings.PrinterName)));
+			var ppd = File.ReadAllLines(ppdFile);
 			var papers = ppd.Where(x => x.StartsWith("*PaperDimension ")).Select(x => x.Substring(16).Split('"')).Select(x =>
 			{
 				var points = x[1].Split(' ').Select(y => (int)(double.Parse(y, CultureInfo.InvariantCulture) * 100 / 72)).ToArray();
