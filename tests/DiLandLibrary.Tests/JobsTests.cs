@@ -341,5 +341,16 @@ namespace DiLandLibrary.Tests
 			Assert.True(File.Exists(Path.Combine(watched, "c.jpg")));
 			DiLandRepository.Current.Disconnect();
 		}
+
+		[Fact]
+		public void ThePassportPhotoDocumentsTakeTheFilesMeasuresInMillimetres()
+		{
+			UseNewDatabase();
+			string file = Path.Combine(TestRepository.NewFolder(), "PassportPhotos.xml");
+			File.WriteAllText(file, "<PassportPhotos><Document Country=\"Italy\" Document=\"Passport\" Width=\"35\" Height=\"45\" FaceHeight=\"32\" /></PassportPhotos>");
+			Run(new UpdateInternationalPassportPhotoDocumentsJob(file));
+			var document = new XPCollection<InternationalPassportPhotoDocument>(new UnitOfWork()).Single();
+			Assert.Equal(new[] { 35.0, 45.0, 32.0 }, new[] { document.WidthInMm, document.HeightInMm, document.FaceHeightInMm }.Select(x => Math.Round(x, 1)));
+		}
 	}
 }

@@ -9,7 +9,7 @@ namespace ValnoRa.DiLand.Library.Jobs
     /// <summary>
     /// Brings the international passport photo documents in line with the passport photos file:
     /// each element of its root with a Country and a Document is that country's document, its
-    /// attributes the document's values. Documents the operator customized keep their values; a
+    /// attributes the document's values (measures in millimetres). Documents the operator customized keep their values; a
     /// missing file changes nothing.
     /// </summary>
     public class UpdateInternationalPassportPhotoDocumentsJob : UnitOfWorkJob
@@ -34,7 +34,9 @@ namespace ValnoRa.DiLand.Library.Jobs
                     ?? new InternationalPassportPhotoDocument(uow) { Country = country, Document = name };
                 if (!document.Customized)
                 {
-                    document.SetPropertiesFromXElement(element);
+                    // The file's measures are in millimetres, as the product templates read them: they go to
+                    // the document's ...InMm properties.
+                    document.SetPropertiesFromXElement(new XElement(element.Name, element.Attributes().Select(x => document.GetType().GetProperty(x.Name.LocalName + "InMm") != null ? new XAttribute(x.Name.LocalName + "InMm", x.Value) : x)));
                 }
             }
         }
