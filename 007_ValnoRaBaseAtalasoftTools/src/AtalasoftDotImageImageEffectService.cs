@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -58,6 +59,8 @@ namespace ValnoRa.Base.AtalasoftTools
             {
                 atalasoftImage.Image = command.Effect == ImageEffect.RedEyeCorrect
                     ? ApplyRedEye(atalasoftImage.Image, command)
+                    : command.Effect == ImageEffect.FaceCorrectionOnOff
+                    ? ApplyFaceCorrection(atalasoftImage.Image, command)
                     : Apply(atalasoftImage.Image, command.Effect, command.Value);
             }
         }
@@ -74,6 +77,50 @@ namespace ValnoRa.Base.AtalasoftTools
             var area = command.Area;
 
             return AtalasoftDotImageUtils.ApplyRedEye(image, new System.Drawing.Rectangle((int)(area.X * x), (int)(area.Y * y), (int)(area.Width * x), (int)(area.Height * y)));
+        }
+
+        /// <summary>
+        /// 034's program, beside this one, retouches the image through temporary files: its one
+        /// argument is a file holding the command's Parameters element (the core's eight settings)
+        /// with PathIn and PathOut added. The image stays as it is where there are no Parameters,
+        /// or the program is missing or writes nothing.
+        /// </summary>
+        private static AtalaImage ApplyFaceCorrection(AtalaImage image, ImageCommand command)
+        {
+            if (command.Value <= 0 || string.IsNullOrEmpty(command.Parameters))
+                return image;
+
+            string pathIn = Path.GetTempFileName(), pathOut = pathIn + ".out", commandFile = Path.GetTempFileName();
+            try
+            {
+                image.Save(pathIn, ImageType.Bmp, null);
+                var parameters = XElement.Parse(command.Parameters);
+                parameters.SetAttributeValue("PathIn", pathIn);
+                parameters.SetAttributeValue("PathOut", pathOut);
+                File.WriteAllText(commandFile, parameters.ToString());
+                using (var process = Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ValnoRa.ZenmeNix.AnyCPUTools.exe"), "\"" + commandFile + "\""))
+                {
+                    process.WaitForExit();
+                }
+
+                if (!File.Exists(pathOut))
+                    return image;
+
+                var corrected = new AtalaImage(pathOut);
+                image.Dispose();
+                return corrected;
+            }
+            catch (System.ComponentModel.Win32Exception)
+            {
+                // The program is not installed beside this one.
+                return image;
+            }
+            finally
+            {
+                File.Delete(pathIn);
+                File.Delete(pathOut);
+                File.Delete(commandFile);
+            }
         }
 
         /// <summary>

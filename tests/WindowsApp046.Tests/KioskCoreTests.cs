@@ -1,7 +1,11 @@
 using System;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Reflection;
+using ValnoRa.Base.AtalasoftTools;
 using ValnoRa.Base.Configuration;
+using ValnoRa.Base.Imaging;
 using ValnoRa.Base.Licensing;
 using ValnoRa.Base.Utils;
 using ValnoRa.DiLand.Library.Domain;
@@ -135,6 +139,47 @@ namespace WindowsApp046.Tests
 			}
 			Call(TestKiosk.Core, "CreateApplicationServices");
 			Assert.Equal("client-1", TestKiosk.Core.Settings.SumUpClientId);
+		}
+
+		/// <summary>
+		/// With face correction on without preview, the core's command goes through the kiosk's
+		/// effect service to 034's program beside the program, and the photo is the one the program
+		/// writes (the retouch engine is stubs/FaceCorrection, which leaves the pixels).
+		/// </summary>
+		[Fact]
+		public void FaceCorrectionRunsTheFaceCorrectionProgramOnThePhoto()
+		{
+			TestKiosk.Core.Settings.FaceCorrectionMode = AutoRedEyeCorrectionMode.EnabledWithoutPreview;
+			var command = Assert.Single(TestKiosk.Core.GetDefaultFixedImageCommandsWithoutPreview(), x => x.Effect == ImageEffect.FaceCorrectionOnOff);
+			string photo = Path.Combine(TestKiosk.Root, Guid.NewGuid().ToString("N") + ".jpg");
+			using (var bitmap = new Bitmap(40, 20))
+			using (var g = Graphics.FromImage(bitmap))
+			{
+				g.Clear(Color.Blue);
+				g.FillRectangle(Brushes.Red, 0, 0, 20, 10);
+				bitmap.Save(photo, ImageFormat.Jpeg);
+			}
+
+			// The program is looked for beside the program: the tests' folder is the base of a
+			// domain of its own here (the tests run in the test host's domain).
+			var program = AppDomain.CreateDomain("Program", null, new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(typeof(KioskCoreTests).Assembly.Location) });
+			program.SetData("Command", new object[] { photo, command.Value, command.Parameters });
+			program.DoCallBack(CorrectPhoto);
+			// The photo read back from the program's PathOut, with the same pixels.
+			Assert.Equal(new[] { true, true }, (bool[])program.GetData("Read back, same pixel"));
+			AppDomain.Unload(program);
+		}
+
+		private static void CorrectPhoto()
+		{
+			var command = (object[])AppDomain.CurrentDomain.GetData("Command");
+			using (var image = (AtalasoftDotImageImage)new AtalasoftDotImageImagingService().OpenImage((string)command[0]))
+			{
+				var opened = image.Image;
+				var pixel = opened.GetPixelColor(5, 5);
+				new AtalasoftDotImageImageEffectService(null).ApplyCommands(image, new[] { new ImageCommand(ImageEffect.FaceCorrectionOnOff, (double)command[1]) { Parameters = (string)command[2] } });
+				AppDomain.CurrentDomain.SetData("Read back, same pixel", new[] { image.Image != opened, image.Image.GetPixelColor(5, 5) == pixel });
+			}
 		}
 	}
 }
