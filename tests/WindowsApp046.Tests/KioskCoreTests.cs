@@ -142,15 +142,18 @@ namespace WindowsApp046.Tests
 		}
 
 		/// <summary>
-		/// With face correction on without preview, the core's command goes through the kiosk's
-		/// effect service to 034's program beside the program, and the photo is the one the program
-		/// writes (the retouch engine is stubs/FaceCorrection, which leaves the pixels).
+		/// With face correction on without preview, the core's command, kept with the order's photo,
+		/// goes through the kiosk's effect service to 034's program beside the program, and the
+		/// photo is the one the program writes (the retouch engine is stubs/FaceCorrection, which
+		/// leaves the pixels).
 		/// </summary>
 		[Fact]
 		public void FaceCorrectionRunsTheFaceCorrectionProgramOnThePhoto()
 		{
 			TestKiosk.Core.Settings.FaceCorrectionMode = AutoRedEyeCorrectionMode.EnabledWithoutPreview;
-			var command = Assert.Single(TestKiosk.Core.GetDefaultFixedImageCommandsWithoutPreview(), x => x.Effect == ImageEffect.FaceCorrectionOnOff);
+			// Stored in the order image and read back by the order page, as the photo's print is made.
+			var stored = ImageCommandUtils.ConvertCommandsToString(TestKiosk.Core.GetDefaultFixedImageCommandsWithoutPreview());
+			var command = Assert.Single(ImageCommandUtils.ConvertStringToCommands(stored), x => x.Effect == ImageEffect.FaceCorrectionOnOff);
 			string photo = Path.Combine(TestKiosk.Root, Guid.NewGuid().ToString("N") + ".jpg");
 			using (var bitmap = new Bitmap(40, 20))
 			using (var g = Graphics.FromImage(bitmap))
