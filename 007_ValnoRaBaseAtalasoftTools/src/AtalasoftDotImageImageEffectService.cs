@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Atalasoft.Imaging;
 using ValnoRa.Base.Imaging;
 using ValnoRa.Base.Imaging.ImageEffectServices;
+using ValnoRa.Base.Utils;
 
 namespace ValnoRa.Base.AtalasoftTools
 {
@@ -90,18 +90,14 @@ namespace ValnoRa.Base.AtalasoftTools
             if (command.Value <= 0 || string.IsNullOrEmpty(command.Parameters))
                 return image;
 
-            string pathIn = Path.GetTempFileName(), pathOut = pathIn + ".out", commandFile = Path.GetTempFileName();
+            string pathIn = Path.GetTempFileName(), pathOut = pathIn + ".out";
             try
             {
                 image.Save(pathIn, ImageType.Bmp, null);
                 var parameters = XElement.Parse(command.Parameters);
                 parameters.SetAttributeValue("PathIn", pathIn);
                 parameters.SetAttributeValue("PathOut", pathOut);
-                File.WriteAllText(commandFile, parameters.ToString());
-                using (var process = Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ValnoRa.ZenmeNix.AnyCPUTools.exe"), "\"" + commandFile + "\""))
-                {
-                    process.WaitForExit();
-                }
+                CommonUtils.RunCommandFileTool("ValnoRa.ZenmeNix.AnyCPUTools.exe", parameters);
 
                 if (!File.Exists(pathOut))
                     return image;
@@ -110,16 +106,10 @@ namespace ValnoRa.Base.AtalasoftTools
                 image.Dispose();
                 return corrected;
             }
-            catch (System.ComponentModel.Win32Exception)
-            {
-                // The program is not installed beside this one.
-                return image;
-            }
             finally
             {
                 File.Delete(pathIn);
                 File.Delete(pathOut);
-                File.Delete(commandFile);
             }
         }
 
