@@ -208,15 +208,18 @@ namespace ValnoRa.Base.AtalasoftTools.MakeupEngine
                         {
                             var bytesPerPixel = imageBuffer.ColorDepth / 8;
 
-                            // Single-byte formats are returned untouched, because the copy below
-                            // assumes at least three bytes per pixel.
+                            // Single-byte formats are returned untouched.
                             if (bytesPerPixel == 1)
                             {
                                 return source;
                             }
 
-                            // Only the first three bytes of each pixel are copied, so any fourth
-                            // byte, such as alpha, keeps the source's value.
+                            // Only the colour bytes of each pixel are copied, so any alpha bytes
+                            // keep the source's value.
+                            var channelBytes = source.PixelFormat == PixelFormat.Pixel32bppBgra || source.PixelFormat == PixelFormat.Pixel64bppBgra
+                                ? bytesPerPixel * 3 / 4
+                                : source.PixelFormat == PixelFormat.Pixel16bppGrayscaleAlpha ? bytesPerPixel / 2 : bytesPerPixel;
+
                             var bytePixelArray = new byte[source.Width * source.Height * bytesPerPixel];
                             var bytePixelIndex = 0;
 
@@ -228,9 +231,10 @@ namespace ValnoRa.Base.AtalasoftTools.MakeupEngine
                                 {
                                     var pixelIndex = x * bytesPerPixel;
 
-                                    bytePixelArray[bytePixelIndex++] = imageBufferScanLine[pixelIndex + 0];
-                                    bytePixelArray[bytePixelIndex++] = imageBufferScanLine[pixelIndex + 1];
-                                    bytePixelArray[bytePixelIndex++] = imageBufferScanLine[pixelIndex + 2];
+                                    for (int c = 0; c < channelBytes; c++)
+                                    {
+                                        bytePixelArray[bytePixelIndex++] = imageBufferScanLine[pixelIndex + c];
+                                    }
                                 }
                             }
 
@@ -248,9 +252,10 @@ namespace ValnoRa.Base.AtalasoftTools.MakeupEngine
                                     {
                                         var pixelIndex = x * bytesPerPixel;
 
-                                        sourceScanLine[pixelIndex + 0] = bytePixelArray[bytePixelIndex++];
-                                        sourceScanLine[pixelIndex + 1] = bytePixelArray[bytePixelIndex++];
-                                        sourceScanLine[pixelIndex + 2] = bytePixelArray[bytePixelIndex++];
+                                        for (int c = 0; c < channelBytes; c++)
+                                        {
+                                            sourceScanLine[pixelIndex + c] = bytePixelArray[bytePixelIndex++];
+                                        }
                                     }
 
                                     // Each scanline is released after writing so the changes are
