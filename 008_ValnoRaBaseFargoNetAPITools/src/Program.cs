@@ -97,7 +97,7 @@ namespace ValnoRa.Base.FargoNetAPITools
         {
             String mPrinterName = (string)(ppIn["PrinterName"]);
             String mFrontImagePath = (string)ppIn["FrontImagePath"];
-            String mRearImagePath = (string)ppIn["RearImagePath"];
+            String mRearImagePath = ppIn.ContainsKey("RearImagePath") ? (string)ppIn["RearImagePath"] : null;
 
             using (PrintJob pj = new PrintJob(mPrinterName))
             {
