@@ -120,7 +120,10 @@ namespace ValnoRa.Base.WindowsApp.Components
 				currentDownKeys.Add(e.Key);
 			}
 			PerformActions(Key.System, onKeyDownActions);
-			PerformActions(e.Key, onKeyDownActions);
+			if (e.Key != Key.System)
+			{
+				PerformActions(e.Key, onKeyDownActions);
+			}
 		}
 
 		private void WhenPreviewKeyUp(object sender, KeyEventArgs e)
@@ -139,7 +142,10 @@ namespace ValnoRa.Base.WindowsApp.Components
 				}
 			}
 			PerformActions(Key.System, onKeyUpActions);
-			PerformActions(e.Key, onKeyUpActions);
+			if (e.Key != Key.System)
+			{
+				PerformActions(e.Key, onKeyUpActions);
+			}
 		}
 
 		private void WhenUnloaded(object sender, RoutedEventArgs e)
