@@ -13,6 +13,7 @@ namespace ValnoRa.Base.Collections
 	public class StoredList<T> : List<T>
 	{
 		private readonly string path;
+		private bool loaded;
 		public StoredList(string path)
 		{
 			this.path = path;
@@ -29,6 +30,7 @@ namespace ValnoRa.Base.Collections
 					list = SerializationUtils.DeserializeFromXmlFile<List<T>>(path);
 				Clear();
 				AddRange(list);
+				loaded = true;
 			}
 			catch (Exception ex)
 			{
@@ -38,9 +40,13 @@ namespace ValnoRa.Base.Collections
 
 		public void Save()
 		{
+			// A stored file that could not be read is kept aside rather than lost.
+			if (!loaded && File.Exists(path))
+				File.Copy(path, path + ".bak", true);
 			// A plain List copy is serialized, so the file holds a List<T> that Reload can read
 			// back.
 			SerializationUtils.SerializeToXmlFile(new List<T>(this), path);
+			loaded = true;
 		}
 	}
 }
