@@ -100,9 +100,9 @@ namespace Com.Calmelio
 			// The invariant culture keeps decimal points as '.', so the output can be read back by
 			// the invariant parse in Rect.
 			var ci = new System.Globalization.CultureInfo("");
-			// AntRect uses the current-culture ToString without a format, so on a culture with a
-			// comma decimal separator the written line no longer parses.
-			var str = "[" + RealRect.ToString(ci) + ", " + AntRect.ToString() + ", ";
+			// AntRect is written with the same invariant culture as RealRect, so the line parses
+			// back on any culture.
+			var str = "[" + RealRect.ToString(ci) + ", " + AntRect.ToString(ci) + ", ";
 			str += "\"" + OrrAllin + "\", ";
 			str += "\"" + VertAllin + "\", ";
 			str += "\"" + TipoFit + "\", ";
