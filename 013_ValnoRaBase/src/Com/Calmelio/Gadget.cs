@@ -237,9 +237,9 @@ namespace Com.Calmelio
 			{
 				var ci = new System.Globalization.CultureInfo("");
 				var str = "[#o: [" + AreaStampaOR.ToString(ci) + ", ";
-				str += AreaStampaOA.ToString() + "], #v: [";
+				str += AreaStampaOA.ToString(ci) + "], #v: [";
 				str += AreaStampaVR.ToString(ci) + ", ";
-				str += AreaStampaVA.ToString() + "]]";
+				str += AreaStampaVA.ToString(ci) + "]]";
 				return str;
 			}
 		}
