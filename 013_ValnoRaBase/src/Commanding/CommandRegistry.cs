@@ -12,6 +12,10 @@ namespace ValnoRa.Base.Commanding
 			this.owner = owner;
 			owner.Loaded += (sender, e) =>
 				{
+					var window = WindowsUtils.FindAncestor<Window>(owner) ?? Application.Current.MainWindow;
+					foreach (var binding in thisElementKeyGestureBindings)
+						if (!window.CommandBindings.Contains(binding))
+							window.CommandBindings.Add(binding);
 					foreach (var action in registerCommandActions)
 						action();
 					CommandManager.InvalidateRequerySuggested();
@@ -95,8 +99,8 @@ namespace ValnoRa.Base.Commanding
 
 		private bool IsKeyGestureCommandRegistered(FrameworkElement element)
 		{
-			foreach (var binding in element.CommandBindings)
-				if (((CommandBinding)binding).Command == mainWindowKeyGestureCommand)
+			foreach (var binding in thisElementKeyGestureBindings)
+				if (element.CommandBindings.Contains(binding))
 					return true;
 			return false;
 		}
@@ -104,6 +108,7 @@ namespace ValnoRa.Base.Commanding
 		private void RegisterKeyGestureCommand(FrameworkElement element)
 		{
 			var binding = new CommandBinding(mainWindowKeyGestureCommand);
+			binding.CanExecute += (sender, e) => e.CanExecute = registeredCommands.ContainsKey(Convert.ToString(e.Parameter));
 			binding.Executed += (sender, e) =>
 			{
 				uniqueCommand.Execute(Convert.ToString(e.Parameter), owner);
