@@ -1110,7 +1110,7 @@ namespace ValnoRa.Base.Controls
                 return;
             }
             var testRect = photo.CropRect;
-            if (testRect.Width == 0)
+            if (testRect.IsEmpty)
             {
                 return;
             }
