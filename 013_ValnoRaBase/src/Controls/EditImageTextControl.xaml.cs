@@ -113,16 +113,15 @@ namespace ValnoRa.Base.Controls
             this.image = image;
 
             var xml = image.Texts;
-            // With no saved XML, the method returns before clearing the canvas, so any existing
-            // captions stay, although the image reference has already been swapped.
+            // The canvas is cleared first, so captions of a previously loaded image never carry
+            // over, even when the new image has no saved XML. Malformed XML leaves an empty
+            // surface and throws.
+            canvas.Children.Clear();
             if (string.IsNullOrEmpty(xml))
             {
                 return;
             }
 
-            // Clearing happens before parsing, so malformed XML leaves an empty surface and
-            // throws.
-            canvas.Children.Clear();
             var doc = XElement.Parse(xml);
 
             var imgW = XmlConvert.ToDouble(doc.GetAttributeValueOrDefault("Width", "0"));
