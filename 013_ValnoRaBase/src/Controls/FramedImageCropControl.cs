@@ -104,6 +104,7 @@ namespace ValnoRa.Base.Controls {
 			double incrementAmont = Math.Max( image.PixelWidth, image.PixelHeight ) / 20d;
 			double w = img.Width;
 			double h = img.Height;
+			if( w - incrementAmont <= 0 ) return;
 			img.Width -= incrementAmont;
 			img.Height = img.Height * img.Width / w;
 			Canvas.SetLeft( img, Canvas.GetLeft( img ) + ( w - img.Width ) / 2 );
