@@ -226,7 +226,10 @@ namespace ValnoRa.Base.Controls
         {
             base.OnPreviewKeyDown(e);
 
-            Reset();
+            if (e.Key == Key.Escape)
+            {
+                Reset();
+            }
         }
 
         /// <summary>
