@@ -80,7 +80,7 @@ namespace ValnoRa.Base.IO
 
         public void CopyTo(string destinationFullName, bool overwrite)
         {
-            File.Copy(this.FullName, destinationFullName, true);
+            File.Copy(this.FullName, destinationFullName, overwrite);
         }
 
         public bool EqualsByContent(string fileToCompareFullPath)
