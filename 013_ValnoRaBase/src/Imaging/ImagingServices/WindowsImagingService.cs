@@ -26,7 +26,7 @@ namespace ValnoRa.Base.Imaging.ImagingServices
                 bitmapFrame = BitmapFrame.Create(stream, BitmapCreateOptions.DelayCreation, BitmapCacheOption.Default);
 
                 if (bitmapFrame.Thumbnail != null)
-                    return new WindowsImage(bitmapFrame.Thumbnail);
+                    return new WindowsImage(new WriteableBitmap(bitmapFrame.Thumbnail));
 
                 return null;
             }
