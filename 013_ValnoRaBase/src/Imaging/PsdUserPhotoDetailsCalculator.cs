@@ -257,6 +257,14 @@ namespace ValnoRa.Base.Imaging
             // pixels for a 1000-pixel image.
             int maxOffsetPoints = Convert.ToInt32(Math.Max(originalImgWidth, originalImgHeight) * 0.03);
 
+            // Contacts and sizes are expressed relative to the content rectangle.
+            originalImgWidth = rect.Width;
+            originalImgHeight = rect.Height;
+            pointsLeft = pointsLeft.Select(p => new System.Drawing.Point(p.X - rect.X, p.Y - rect.Y)).ToList();
+            pointsTop = pointsTop.Select(p => new System.Drawing.Point(p.X - rect.X, p.Y - rect.Y)).ToList();
+            pointsRight = pointsRight.Select(p => new System.Drawing.Point(p.X - rect.X, p.Y - rect.Y)).ToList();
+            pointsBottom = pointsBottom.Select(p => new System.Drawing.Point(p.X - rect.X, p.Y - rect.Y)).ToList();
+
             foreach (var pointTop in pointsTop)
             {
                 foreach (var pointLeft in pointsLeft)
