@@ -62,9 +62,8 @@ namespace ValnoRa.Base.Libraries
                         string imageSource = line.Substring(startIndex, endIndex - startIndex).TrimStart('.');
                         string imageUri = string.Format("http://{0}{1}", flashAirCardName, imageSource);
                         var flashAirObj = GetImageDetails(imageSource);
-                        // Only the image's date is compared. A startDateTime later than midnight
-                        // therefore excludes images from that same day.
-                        bool isValid = flashAirObj != null && flashAirObj.Timestamp.Date >= startDateTime;
+                        // The image's full timestamp is compared against startDateTime.
+                        bool isValid = flashAirObj != null && flashAirObj.Timestamp >= startDateTime;
                         // Repeated references to one image are listed once, and the first
                         // occurrence is kept.
                         if (!images.Any(x => x.Uri == imageUri))
@@ -94,8 +93,8 @@ namespace ValnoRa.Base.Libraries
             bool configFileExists = File.Exists(configFilePath);
             string config = string.Format(CONFIG, ssid, networkKey, flashAirCardName);
 
-            // FileMode.Open requires the file to exist and throws FileNotFoundException otherwise.
-            using (var fs = new FileStream(configFilePath, FileMode.Open))
+            // FileMode.OpenOrCreate opens the file, or creates it when it does not exist yet.
+            using (var fs = new FileStream(configFilePath, FileMode.OpenOrCreate))
             using (TextWriter writer = new StreamWriter(fs))
             {
                 writer.Write(config);
