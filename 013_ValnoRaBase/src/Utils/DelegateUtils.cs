@@ -54,8 +54,8 @@ namespace ValnoRa.Base.Utils
                     //excecute handler
                     try
                     {
-                        // Static handlers, whose Target is null, are skipped.
-                        if (handler.Target != null)
+                        // Static handlers, whose Target is null, run as handlers with no thread affinity.
+                        if (handler != null)
                         {
                             var synch = handler.Target as ISynchronizeInvoke;
 
