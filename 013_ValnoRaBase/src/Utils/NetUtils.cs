@@ -46,7 +46,7 @@ namespace ValnoRa.Base.Utils {
 		/// </summary>
 		public static void DownloadFile(string url, string outputFile, Action<long, long, int> onProgress) {
 			string directory = Path.GetDirectoryName(outputFile);
-			if (!Directory.Exists(directory)) {
+			if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory)) {
 				Directory.CreateDirectory(directory);
 			}
 
