@@ -54,11 +54,16 @@ namespace ValnoRa.Base.Utils {
 		/// </summary>
 		public static IEnumerable<string> GetResourceNames(Assembly assembly) {
 			string resourceName = assembly.GetName().Name + ".g.resources";
-			using (var stream = assembly.GetManifestResourceStream(resourceName))
-			using (var resourceReader = new ResourceReader(stream))
-				return resourceReader.Cast<DictionaryEntry>()
-					.Select(entry => (string)entry.Key)
-					.ToArray();
+			using (var stream = assembly.GetManifestResourceStream(resourceName)) {
+				if (stream == null) {
+					return new string[0];
+				}
+
+				using (var resourceReader = new ResourceReader(stream))
+					return resourceReader.Cast<DictionaryEntry>()
+						.Select(entry => (string)entry.Key)
+						.ToArray();
+			}
 		}
 
 		#endregion
