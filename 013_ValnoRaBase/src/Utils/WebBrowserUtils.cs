@@ -181,7 +181,7 @@ namespace ValnoRa.Base.Utils
             Enumerator = FindFirstUrlCacheGroup(0, 0, IntPtr.Zero, 0, ref GroupId, IntPtr.Zero);
             int lastErrorNo = Marshal.GetLastWin32Error();
             // 259 is the Win32 "no more items" code, so there are no groups to delete.
-            if ((Enumerator != IntPtr.Zero) && (259 == lastErrorNo))
+            if ((Enumerator == IntPtr.Zero) && (259 == lastErrorNo))
             {
                 return;
             }
@@ -192,7 +192,7 @@ namespace ValnoRa.Base.Utils
                 lastErrorNo = Marshal.GetLastWin32Error();
                 // Error 2 means the group was not found, so the enumeration stops instead of
                 // advancing.
-                if (Next && (lastErrorNo != 2))
+                if (Next || (lastErrorNo != 2))
                 {
                     Next = FindNextUrlCacheGroup(Enumerator, ref GroupId, IntPtr.Zero);
                     lastErrorNo = Marshal.GetLastWin32Error();
