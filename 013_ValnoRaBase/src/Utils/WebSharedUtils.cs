@@ -131,9 +131,15 @@ namespace ValnoRa.Base.Utils
                 memoryStream.Position = 0;
                 using (var gZipStream = new GZipStream(memoryStream, CompressionMode.Decompress))
                 {
-                    // A single Read call is trusted to fill the buffer. If it returns fewer bytes,
+                    // Read is called until the buffer is full or the stream ends. If it ends early,
                     // the tail stays zero.
-                    gZipStream.Read(decompressedBuffer, 0, decompressedBuffer.Length);
+                    int totalRead = 0;
+                    int read;
+                    while (totalRead < decompressedBuffer.Length &&
+                           (read = gZipStream.Read(decompressedBuffer, totalRead, decompressedBuffer.Length - totalRead)) > 0)
+                    {
+                        totalRead += read;
+                    }
                 }
 
                 return decompressedBuffer;
