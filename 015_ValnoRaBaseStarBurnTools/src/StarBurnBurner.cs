@@ -179,8 +179,8 @@ namespace ValnoRa.Base.StarBurnTools
 		{
 			try
 			{
-				// True if the drive supports writing any one of these CD or DVD formats; this
-				// reads the drive's capabilities, not the inserted disc's.
+				// True if the drive supports writing any one of these CD or DVD formats and the
+				// inserted disc still has space available for writing.
 				bool writeable = ((int)this.drive.DriveInfo.SupportedMediaWrite & ((int)STARBURN_MEDIA_WRITE.STARBURN_MEDIA_CD_R
 					| (int)STARBURN_MEDIA_WRITE.STARBURN_MEDIA_CD_RW
 					| (int)STARBURN_MEDIA_WRITE.STARBURN_MEDIA_DVD_R
@@ -188,6 +188,8 @@ namespace ValnoRa.Base.StarBurnTools
 					| (int)STARBURN_MEDIA_WRITE.STARBURN_MEDIA_DVD_RW
 					| (int)STARBURN_MEDIA_WRITE.STARBURN_MEDIA_DVD_PLUS_RW
 					)) != 0;
+
+				writeable = writeable && this.drive.DiscInfo.AvailableSize > 0;
 
 				return writeable;
 			}
