@@ -206,10 +206,11 @@ namespace ValnoRa.SDSystem.Library
 
                 isDownloading = false;
 
-                var programDir = SDSystemUtils.GetDirectory("Programs").GetChildDirectory(program);
+                var programDir = string.IsNullOrEmpty(program) ? null : SDSystemUtils.GetDirectory("Programs").GetChildDirectory(program);
                 // The program's index folder is cleared and rebuilt from this package's list, so
                 // files from an older package do not remain.
-                programDir.SafeDeleteContent();
+                if (programDir != null)
+                    programDir.SafeDeleteContent();
 
                 foreach (var file in list)
                 {
@@ -224,7 +225,7 @@ namespace ValnoRa.SDSystem.Library
                     var decompressedFile = decompressedDir.GetChildFile(hash);
                     // Files whose tag is neither "Programs" nor "Tools" are downloaded and
                     // unpacked but not placed in either folder.
-                    if (tag.Equals("Programs"))
+                    if (tag.Equals("Programs") && programDir != null)
                     {
                         var destinationFile = programDir.GetChildFile(name);
                         decompressedFile.CopyTo(destinationFile.FullName, true);
