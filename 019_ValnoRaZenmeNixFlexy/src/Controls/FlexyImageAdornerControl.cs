@@ -95,7 +95,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
                 // Registered so a crop drag clears snap indicators when it ends.
                 RegisterThumbs(cropThumb);
             }
-            // This class only ever hides the crop handle. Nothing here makes it visible again.
+            // The crop handle is hidden while the image has no content; the content handler shows it again.
             if (!item.HasContent() && cropThumb != null)
                 cropThumb.Visibility = Visibility.Hidden;
 
@@ -104,19 +104,23 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
             FlexyPageControl page = WindowsUtils.FindAncestor<FlexyPageControl>(item);
             if (page != null)
             {  
-                page.PreviewMouseLeftButtonUp += delegate(object sender, MouseButtonEventArgs e)
-                {
-                    if (controlGrid != null)
-                        controlGrid.IsHitTestVisible = true;
-                };   
+                page.PreviewMouseLeftButtonUp -= WhenPageMouseLeftButtonUp;
+                page.PreviewMouseLeftButtonUp += WhenPageMouseLeftButtonUp;
             }
+        }
+
+        void WhenPageMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            ((UIElement)sender).PreviewMouseLeftButtonUp -= WhenPageMouseLeftButtonUp;
+            if (controlGrid != null)
+                controlGrid.IsHitTestVisible = true;
         }
 
         void WhenElementContentChanged(object sender, EventArgs e)
         {
             FlexyImageControl flexyImage = DataContext as FlexyImageControl;
-            if (!flexyImage.HasContent() && cropThumb != null)
-                cropThumb.Visibility = Visibility.Hidden;
+            if (cropThumb != null)
+                cropThumb.Visibility = flexyImage.HasContent() ? Visibility.Visible : Visibility.Hidden;
         }
 
         void WhenUnloaded(object sender, RoutedEventArgs e)
