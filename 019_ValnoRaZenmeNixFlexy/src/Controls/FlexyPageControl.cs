@@ -1322,6 +1322,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
 
                         safeMarginElement.Width = safeArea.Width;
                         safeMarginElement.Height = safeArea.Height;
+                        safeMarginElement.Visibility = Visibility.Visible;
                     }
                 }
 
