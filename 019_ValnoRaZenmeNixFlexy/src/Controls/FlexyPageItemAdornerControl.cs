@@ -495,7 +495,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
             FlexyPageItemControl item = DataContext as FlexyPageItemControl;
             if (item != null)
             {
-                if (!item.CanMoveAndResize)
+                if (editPageMode != FlexyEditPageMode.Creative || !item.CanMoveAndResize)
                 {
                     return;
                 }
