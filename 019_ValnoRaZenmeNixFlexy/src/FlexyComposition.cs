@@ -217,16 +217,20 @@ namespace ValnoRa.ZenmeNix.Flexy {
         /// <summary>
         /// Shifts the contents of the following variable pages back by one and clears the last
         /// variable page. The page count changes only through EnsurePages in EndInit. If the page
-        /// is not variable, IndexOf returns -1 and the loop then reads variablePages[-1].
+        /// is not variable, nothing is shifted or cleared.
         /// </summary>
         public void RemovePage(int position) {
             BeginInit();
             try {
                 FlexyPage p = Pages[position];
                 List<FlexyPage> variablePages = GetVariablePages();
+                int index = variablePages.IndexOf(p);
+                if (index < 0) {
+                    return;
+                }
                 // Moves forward, so each page copies its successor before that successor is
                 // overwritten.
-                for (int i = variablePages.IndexOf(p); i < variablePages.Count-1; i++) {
+                for (int i = index; i < variablePages.Count-1; i++) {
                     FlexyPage fromPage = variablePages[i];
                     FlexyPage nextPage = variablePages[i + 1];
                     var x = nextPage.GetNode();
@@ -353,7 +357,7 @@ namespace ValnoRa.ZenmeNix.Flexy {
         /// Order matters. Parity is fixed first, empty trailing pairs are purged next, then the
         /// minimum is topped up in pairs so the parity stays the same. Layout areas are refreshed
         /// last. If there are no variable pages, AppendVariablePages adds nothing and the while
-        /// loop never ends when Pages.Count is below MinNoOfPages.
+        /// loop stops, leaving Pages.Count below MinNoOfPages.
         /// </summary>
         private void EnsurePages() {
 
@@ -368,7 +372,7 @@ namespace ValnoRa.ZenmeNix.Flexy {
             PurgeVariablePages();
 
             if (Pages.Count < MinNoOfPages) {
-                while (Pages.Count < MinNoOfPages) {
+                while (Pages.Count < MinNoOfPages && GetVariablePages().Count > 0) {
                     AppendVariablePages(2);
                 }
             }
