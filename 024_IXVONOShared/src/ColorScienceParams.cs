@@ -195,12 +195,18 @@ namespace IXVONO.Shared
           }
 
 
-          // A LNR_Parameters element in the file is never read, so that property stays at its
-          // previous value.
+          // A LNR_Parameters element in the file is read after LNR_Activation, like the other
+          // parameters.
           xpni = xpn.Select("settings/LNR_Activation");
           if (xpni.MoveNext())
           {
             this.LNR_Activation = xpni.Current.ValueAsInt;
+          }
+
+          xpni = xpn.Select("settings/LNR_Parameters");
+          if (xpni.MoveNext())
+          {
+            this.LNR_Parameters = (float)xpni.Current.ValueAsDouble;
           }
 
           xpni = xpn.Select("settings/RER_Activation");
