@@ -78,8 +78,8 @@ namespace IXVONO.Shared
 
         try
         {
-          // Open or create the subkey
-          oKey = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(sKeyName);
+          // Open the subkey for reading
+          oKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(sKeyName);
 
           if (oKey != null)
           {
