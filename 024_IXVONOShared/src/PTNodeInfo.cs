@@ -32,7 +32,11 @@ namespace IXVONO.Shared
     {
       // The path is fixed when the singleton is built; a later change to CommonsDirectory does not
       // move it.
-      this.ControlFile = new FileInfo(CommonsDirectory.Instance.Directory.FullName + "/" +"PrintTurbine.xml");
+      if (CommonsDirectory.Instance.Directory != null)
+      {
+        this.ControlFile = new FileInfo(CommonsDirectory.Instance.Directory.FullName + "/" +"PrintTurbine.xml");
+      }
+
       this.Load();
     }
     #endregion
