@@ -30,9 +30,17 @@ namespace ValnoRa.ZenmeNix.Flexy.Calendars
 
         public List<string> DayOfWeeks { get; set; }
 
-        public string GregorianMonth { get; private set; }
+        public string GregorianMonth
+        {
+            get { return (string)GetValue(GregorianMonthProperty); }
+            private set { SetValue(GregorianMonthProperty, value); }
+        }
 
-        public string HebrewMonth { get; private set; }
+        public string HebrewMonth
+        {
+            get { return (string)GetValue(HebrewMonthProperty); }
+            private set { SetValue(HebrewMonthProperty, value); }
+        }
 
         public int Month
         {
@@ -183,6 +191,12 @@ namespace ValnoRa.ZenmeNix.Flexy.Calendars
 
         public static readonly DependencyProperty YearProperty =
             DependencyProperty.Register("Year", typeof(int), typeof(HebrewCal), new PropertyMetadata(2014));
+
+        private static readonly DependencyProperty GregorianMonthProperty =
+            DependencyProperty.Register("GregorianMonth", typeof(string), typeof(HebrewCal), new PropertyMetadata(null));
+
+        private static readonly DependencyProperty HebrewMonthProperty =
+            DependencyProperty.Register("HebrewMonth", typeof(string), typeof(HebrewCal), new PropertyMetadata(null));
 
     }
 
