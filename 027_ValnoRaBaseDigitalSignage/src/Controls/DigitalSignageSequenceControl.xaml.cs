@@ -84,8 +84,8 @@ namespace ValnoRa.Base.DigitalSignage.Controls
 			// in. It is removed after that.
 			this.DisplayThroughOpacity(this.ResourcesContainer, element, false);
 			var resourceControl = element as IResourcePresentationController;
-			// Completion events take priority over MinimumDuration. A zero MinimumDuration starts
-			// no timer.
+			// Completion events take priority over MinimumDuration. A zero MinimumDuration moves
+			// on at the next timer tick.
 			if (resourceControl != null && resourceControl.SupportsPresentationCompleted)
 			{
 				resourceControl.PresentationCompleted += (sender, args) => this.ExecuteNextAction();
@@ -95,6 +95,11 @@ namespace ValnoRa.Base.DigitalSignage.Controls
 				if (resource.MinimumDuration > TimeSpan.Zero)
 				{
 					this.timer.Interval = resource.MinimumDuration;
+					this.timer.Start();
+				}
+				else
+				{
+					this.timer.Interval = TimeSpan.Zero;
 					this.timer.Start();
 				}
 			}
