@@ -206,7 +206,7 @@ namespace ValnoRa.Bio
 		/// <summary>
 		/// Clamps a rectangle to the image area. It clips only the right and bottom by shrinking,
 		/// so after the left or top is moved to zero the size is kept, and a rectangle fully
-		/// outside can end with a negative width or height.
+		/// outside ends with a zero width or height.
 		/// </summary>
 		private Rect NormalizeBounds(Rect rect, double maxWidth, double maxHeight)
 		{
@@ -215,10 +215,14 @@ namespace ValnoRa.Bio
 			if(rect.Y < 0)
 				rect.Y = 0;
 			if(rect.Right > maxWidth)
-				rect.Width = maxWidth - rect.X;
+				rect.Width = Math.Max(0, maxWidth - rect.X);
 			if(rect.Bottom > maxHeight)
-				rect.Height = maxHeight - rect.Y;
+				rect.Height = Math.Max(0, maxHeight - rect.Y);
 			return rect;
+		}
+		private static bool HasArea(Rect rect)
+		{
+			return Math.Floor(rect.Width) >= 1 && Math.Floor(rect.Height) >= 1;
 		}
 		/// <summary>
 		/// Any exception, including a missing second face or an empty object list, is turned into
@@ -343,15 +347,21 @@ namespace ValnoRa.Bio
 						var rightRect = new Rect(CropRect.Right-width3-1, CropRect.Y, width3,width3);
 						BackgroundAverageSampleArea1 = NormalizeBounds(leftRect, fullFrontalFace.Image.Width, fullFrontalFace.Image.Height);
 						BackgroundAverageSampleArea2 = NormalizeBounds(rightRect, fullFrontalFace.Image.Width, fullFrontalFace.Image.Height);
-						// Flooring the clamped rectangles; a negative width or height from
-						// NormalizeBounds would wrap when cast to UInt32.
-						var left = fullFrontalFace.Image.Crop((UInt32)Math.Floor(BackgroundAverageSampleArea1.X),(UInt32)Math.Floor(BackgroundAverageSampleArea1.Y), (UInt32)Math.Floor(BackgroundAverageSampleArea1.Width), (UInt32)Math.Floor(BackgroundAverageSampleArea1.Height));
-						var right = fullFrontalFace.Image.Crop((UInt32)Math.Floor(BackgroundAverageSampleArea2.X), (UInt32)Math.Floor(BackgroundAverageSampleArea2.Y), (UInt32)Math.Floor(BackgroundAverageSampleArea2.Width), (UInt32)Math.Floor(BackgroundAverageSampleArea2.Height));
+						// Flooring the clamped rectangles; a sample with no area inside the image
+						// is skipped.
+						var samples = new List<Bitmap>();
+						if(HasArea(BackgroundAverageSampleArea1))
+							samples.Add(fullFrontalFace.Image.Crop((UInt32)Math.Floor(BackgroundAverageSampleArea1.X),(UInt32)Math.Floor(BackgroundAverageSampleArea1.Y), (UInt32)Math.Floor(BackgroundAverageSampleArea1.Width), (UInt32)Math.Floor(BackgroundAverageSampleArea1.Height)).ToBitmap());
+						if(HasArea(BackgroundAverageSampleArea2))
+							samples.Add(fullFrontalFace.Image.Crop((UInt32)Math.Floor(BackgroundAverageSampleArea2.X), (UInt32)Math.Floor(BackgroundAverageSampleArea2.Y), (UInt32)Math.Floor(BackgroundAverageSampleArea2.Width), (UInt32)Math.Floor(BackgroundAverageSampleArea2.Height)).ToBitmap());
 						// Both samples are placed side by side so a single downscale averages them
 						// together.
-						using(var merged = Utils.MergeImages(new []{left.ToBitmap(), right.ToBitmap()}))
+						if(samples.Count > 0)
 						{
-							BackgroundAverageColor = Utils.GetAverageColor(merged);
+							using(var merged = Utils.MergeImages(samples.ToArray()))
+							{
+								BackgroundAverageColor = Utils.GetAverageColor(merged);
+							}
 						}
 						#endregion
 					}
