@@ -56,9 +56,15 @@ namespace ValnoRa.Base.GeckoTools.UserControls
         {
             if (webBrowser.CoreWebView2 != null)
             {
-
-                await webBrowser.CoreWebView2.Profile.ClearBrowsingDataAsync();
                 webBrowser.CoreWebView2.CookieManager.DeleteAllCookies();
+                try
+                {
+                    await webBrowser.CoreWebView2.Profile.ClearBrowsingDataAsync();
+                }
+                catch (Exception ex)
+                {
+                    Log(ex.ToString());
+                }
             }
         }
 
