@@ -361,8 +361,8 @@ namespace ValnoRa.Base.IO
 
         public void CopyTo(String destinationFullName, Boolean overwrite)
         {
-            // The overwrite parameter is not used; File.Copy is always called with true.
-            File.Copy(this.FullName, destinationFullName, true);
+            // The overwrite parameter is passed on to File.Copy.
+            File.Copy(this.FullName, destinationFullName, overwrite);
         }
 
         #endregion Copy
