@@ -43,7 +43,8 @@ namespace ValnoRa.Base.IO
         {
             // The newest version is taken as the greatest full path in string order. The fixed
             // eight-digit padding keeps that order the same as numeric order.
-            var latestFile = Directory.EnumerateFiles(FullName, Path.GetFileNameWithoutExtension(name) + "*").OrderByDescending(x => x).FirstOrDefault();
+            var baseName = Path.GetFileNameWithoutExtension(name);
+            var latestFile = Directory.EnumerateFiles(FullName, baseName + "*").Where(x => IsVersionedName(baseName, x)).OrderByDescending(x => x).FirstOrDefault();
 
             var version = 1;
             if (latestFile != null)
@@ -60,6 +61,13 @@ namespace ValnoRa.Base.IO
             var fileNameFormat = PathUtils.AppendSuffixToFileName(name, "_{0:00000000}");
             var fileName = Path.Combine(FullName, string.Format(fileNameFormat, version));
             return new FileInfoEx(fileName);
+        }
+
+        private static bool IsVersionedName(string baseName, string path)
+        {
+            var fileName = Path.GetFileNameWithoutExtension(path);
+            return fileName.Length == baseName.Length + 9 && fileName[baseName.Length] == '_'
+                && fileName.Substring(baseName.Length + 1).All(c => c >= '0' && c <= '9');
         }
     }
 }
