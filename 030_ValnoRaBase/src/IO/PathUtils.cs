@@ -111,7 +111,7 @@ namespace ValnoRa.Base.IO
                 return nameTruncated;
             }
             
-            return Path.ChangeExtension(nameTruncated, extension);
+            return nameTruncated + extension;
         }
 
         /// <summary>
