@@ -40,8 +40,7 @@ namespace ValnoRa.Base.Imaging
 
                 if (height <= maxImageSize && width <= maxImageSize)
                 {
-                    var bitmap = new WriteableBitmap((int)originalSize.Width, (int)originalSize.Height);
-                    bitmap.SetSource(stream);
+                    var bitmap = new WriteableBitmap(sourceImage);
                     bitmap.Invalidate();
                     pixelData = bitmap.Pixels;
                     newSize = new Size((int)originalSize.Width, (int)originalSize.Height);
