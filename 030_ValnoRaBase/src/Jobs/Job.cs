@@ -373,6 +373,7 @@ namespace ValnoRa.Base.Jobs
                 }
 
                 this.isRunning = true;
+                this.terminateWaitHandle.Reset();
             }
         }
 
