@@ -25,7 +25,12 @@ namespace ValnoRa.Base.SL.Compatibility
                 // part of the text.
                 return ((SolidColorBrush)value).Color.ToString(culture);
             }
-            // Only SolidColorBrush is handled; a string value also throws here.
+            if (value is String)
+            {
+                // A colour string is read as AARRGGBB and returned as the same colour text.
+                return Parse((String)value).ToString(culture);
+            }
+            // Only SolidColorBrush and String are handled; any other value throws here.
             throw new NotSupportedException("BrushConverter only supports converting from SolidColorBrush and String");
         }
 
