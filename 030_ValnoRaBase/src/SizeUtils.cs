@@ -64,8 +64,8 @@ namespace ValnoRa.Base
                 double validDiff, 
                 bool adjust)
         {
-            Size minSize = new Size(minHeight, minWidth);
-            Size maxSize = new Size(maxHeight, maxWidth);
+            Size minSize = new Size(minWidth, minHeight);
+            Size maxSize = new Size(maxWidth, maxHeight);
 
             if (adjust)
             {
@@ -122,8 +122,8 @@ namespace ValnoRa.Base
                 return size;
             }
 
-            Size minSize = new Size(minHeight, minWidth);
-            Size maxSize = new Size(maxHeight, maxWidth);
+            Size minSize = new Size(minWidth, minHeight);
+            Size maxSize = new Size(maxWidth, maxHeight);
 
             if (adjust)
             {
