@@ -90,7 +90,7 @@ namespace ValnoRa.Base.Utils
           {
             try
             {
-              if (callback.Target != null)
+              if (callback.Target != null || callback.Method.IsStatic)
               {
                 // Handlers bound to a DependencyObject are marshalled to that object's Dispatcher,
                 // since its members may only be touched from the thread that owns it.
