@@ -14,6 +14,7 @@ namespace ValnoRa.Base.Workers
         private object itemsStatusSyncObject = new object();
         private IList<Action<T>> operations = new List<Action<T>>();
         private IDictionary<T, bool> resetItemsStatus = new Dictionary<T, bool>();
+        private IDictionary<T, object> itemLocks = new Dictionary<T, object>();
 
         public ActionPipeline(int noOfThreads = 1)
             : base(noOfThreads)
@@ -46,29 +47,43 @@ namespace ValnoRa.Base.Workers
 
         protected override void Process(T item)
         {
-            // The step index comes from a per-item counter. Once the counter passes the number of
-            // actions, nothing runs.
-            int index = int.MaxValue;
+            object itemLock;
             lock (itemsStatusSyncObject)
             {
-                if (this.resetItemsStatus[item])
+                if (!this.itemLocks.TryGetValue(item, out itemLock))
                 {
-                    index = 0;
-                    this.resetItemsStatus[item] = false;
+                    itemLock = new object();
+                    this.itemLocks[item] = itemLock;
                 }
-                else
-                {
-                    index = this.itemsStatus[item];
-                }
-
-                // The counter is advanced under the lock so that concurrent threads take distinct
-                // steps.
-                this.itemsStatus[item] = index + 1;
             }
 
-            if (index < this.operations.Count)
+            // Steps of the same item run one at a time and in order under the item's lock.
+            lock (itemLock)
             {
-                this.operations[index].Invoke(item);
+                // The step index comes from a per-item counter. Once the counter passes the number of
+                // actions, nothing runs.
+                int index = int.MaxValue;
+                lock (itemsStatusSyncObject)
+                {
+                    if (this.resetItemsStatus[item])
+                    {
+                        index = 0;
+                        this.resetItemsStatus[item] = false;
+                    }
+                    else
+                    {
+                        index = this.itemsStatus[item];
+                    }
+
+                    // The counter is advanced under the lock so that concurrent threads take distinct
+                    // steps.
+                    this.itemsStatus[item] = index + 1;
+                }
+
+                if (index < this.operations.Count)
+                {
+                    this.operations[index].Invoke(item);
+                }
             }
         }
     }
