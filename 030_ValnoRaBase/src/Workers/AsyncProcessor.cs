@@ -149,9 +149,9 @@ namespace ValnoRa.Base.Workers
         {
             lock (itemsSyncObject)
             {
-                // Scans keys in reverse of the dictionary's enumeration order and takes from the
+                // Scans keys from the highest priority down and takes from the
                 // first non-empty queue.
-                foreach (var priority in queues.Keys.Reverse())
+                foreach (var priority in queues.Keys.OrderByDescending(p => p))
                 {
                     var queue = queues[priority];
                     if (queue.Count > 0)
