@@ -39,11 +39,17 @@ namespace ValnoRa.Base.SL.SilverlightApp.Navigation
 
             foreach (FrameworkElement e in this.G.Children)
             {
-                existingViews.Add(e);
-                e.Visibility = Visibility.Collapsed;
+                if (e != view)
+                {
+                    existingViews.Add(e);
+                    e.Visibility = Visibility.Collapsed;
+                }
             }
 
-            this.G.Children.Add(view);
+            if (!this.G.Children.Contains(view))
+            {
+                this.G.Children.Add(view);
+            }
             // Each call raises the counter, so the newest view sits on top.
             Canvas.SetZIndex(view, ++this.zIndex);
             
