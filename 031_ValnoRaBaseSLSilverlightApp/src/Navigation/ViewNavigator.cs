@@ -157,7 +157,8 @@ namespace ValnoRa.Base.SL.SilverlightApp.Navigation {
         #region Private Methods
 
         private ViewStep<TViewState> ActivatePreviousViewTask(ViewStepPosition position) {
-            if (stepsStack.Count > 0) {
+            // Only a stacked task with steps can be returned to; empty ones alone leave nothing.
+            if (stepsStack.Any(steps => steps.Count > 0)) {
                 LoadPreviousView();
                 return GetView(position);
             }
