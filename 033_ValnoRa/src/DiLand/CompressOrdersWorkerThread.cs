@@ -136,10 +136,13 @@ namespace ValnoRa.DiLand
 				bool canCompress = CanCompressFile(filePath);
 				if (canCompress)
 				{
-					// dpi is passed by reference to the field, so once an image with W/H is found,
-					// dpi stays 0 for every later file and order handled by this instance.
-					GetImageCompressionSize(orderFolder, filePath, ref origMinSize, ref origMaxSize, ref dpi);
-					string compressedFilePath = DotImageHelper.CompressImage(filePath, jpegQuality, origMinSize, origMaxSize, dpi);
+					// Sizes and dpi are copied per file, so W/H values of one image do not carry
+					// over to later files or orders handled by this instance.
+					int minSize = origMinSize;
+					int maxSize = origMaxSize;
+					int fileDpi = dpi;
+					GetImageCompressionSize(orderFolder, filePath, ref minSize, ref maxSize, ref fileDpi);
+					string compressedFilePath = DotImageHelper.CompressImage(filePath, jpegQuality, minSize, maxSize, fileDpi);
 					// A different path means the image was written to a new file, so the .job
 					// entry must follow it.
 					bool modified = String.Compare(filePath, compressedFilePath, true) != 0;
