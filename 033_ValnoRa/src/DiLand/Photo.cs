@@ -334,6 +334,7 @@ namespace ValnoRa.DiLand
 			}
 			this.originalPhoto = new Photo(PhotoType.File, this.folder, path, this.tinyImageSize, this.thumbImageSize);
 			this.originalPhoto.Angle = this.angle;
+			this.originalPhoto.angleRead = true;
 
 			this.originalPhoto.CropRegion = this.cropRegion;
 			this.originalPhoto.Commands = new PhotoCommandList(this.commands);
@@ -350,6 +351,7 @@ namespace ValnoRa.DiLand
 		{
 			Photo newPhoto = new Photo(PhotoType.File, this.folder, this.OriginalImagePath, this.tinyImageSize, this.thumbImageSize);
 			newPhoto.Angle = this.angle;
+			newPhoto.angleRead = true;
 			newPhoto.CropRegion = this.cropRegion;
 			newPhoto.Commands = new PhotoCommandList(this.commands);
 			newPhoto.Load(false, false, false);
@@ -406,10 +408,10 @@ namespace ValnoRa.DiLand
 				{
 					this.RotateImage(this.tinyImagePath, jpegQuality, angle);
 				}
-				this.GenerateThumb();
 				// Reset only after the files themselves are rotated, so the rotation is not
 				// applied twice.
 				angle = 0;
+				this.GenerateThumb();
 				CommonHelper.CollectGC();
 			}
 		}
@@ -492,7 +494,10 @@ namespace ValnoRa.DiLand
 					if ((img.Size.Height <= size.Height) 
 						&& (img.Size.Width <= size.Width))
 					{
-						File.Copy(sourcePath, destPath, true);
+						if (sourcePath != destPath)
+						{
+							File.Copy(sourcePath, destPath, true);
+						}
 						return File.Exists(destPath);
 					}
 
@@ -568,7 +573,10 @@ namespace ValnoRa.DiLand
 					if ((img.Size.Height <= size.Height) 
 						&& (img.Size.Width <= size.Width))
 					{
-						File.Copy(sourcePath, destPath, true);
+						if (sourcePath != destPath)
+						{
+							File.Copy(sourcePath, destPath, true);
+						}
 					}
 					else
 					{
