@@ -94,6 +94,8 @@ namespace ValnoRa.DiLand
 						{
 							File.Copy(backupPath, path, true);
 						}
+						CommonHelper.ForceDeleteFile(backupPath);
+						throw;
 					}
 					CommonHelper.ForceDeleteFile(backupPath);
 				}
