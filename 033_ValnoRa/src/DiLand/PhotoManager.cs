@@ -740,6 +740,7 @@ namespace ValnoRa.DiLand
 								{
 									bool allLoaded = true;
 
+									lock(this)
 									foreach(Photo img in photosToLoad)
 									{
 										if (photosToChange.Contains(img))
