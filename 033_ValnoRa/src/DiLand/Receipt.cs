@@ -49,6 +49,8 @@ namespace ValnoRa.DiLand {
             const string expr1 = @"<%{0}%(?<content>[^>]*)>";
             const string expr2 = @"{0${content}}";
 
+            if (tagValue is string) tagValue = this.ReplaceSpecialChars((string)tagValue, false);
+
             string newExpr = System.Text.RegularExpressions.Regex.Replace(
                  str,
                  string.Format(expr1, tagName),
