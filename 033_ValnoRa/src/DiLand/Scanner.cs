@@ -301,7 +301,7 @@ namespace ValnoRa.DiLand {
                     case "Manufacturer":
                         _manufacturer = property.get_Value().ToString();
                         break;
-                    case "Descritpion":
+                    case "Description":
                         _description = property.get_Value().ToString();
                         break;
                     case "Type":
