@@ -445,6 +445,7 @@ namespace ValnoRa.DiLand {
 
     private Range GetPageImageRange(string styleName, string group) {
       int min = 0;
+      bool hasMin = false;
       int max = 0;
       foreach (PageTemplate template in GetPageTemplates(styleName, group)) {
         int counter = 0;
@@ -454,10 +455,11 @@ namespace ValnoRa.DiLand {
               counter++;
             }
           }
-          // Zero doubles as "unset", so a page template with no changeable images never pins min
-          // at 0. A later template with more images overwrites it.
-          if(min == 0 || min > counter) {
+          // The first counted page template sets min, including 0 when it has no changeable
+          // images. Later templates can only lower it.
+          if(!hasMin || min > counter) {
             min = counter;
+            hasMin = true;
           }
           if(max == 0 || max < counter) {
             max = counter;
