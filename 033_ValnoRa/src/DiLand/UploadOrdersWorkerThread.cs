@@ -199,8 +199,8 @@ namespace ValnoRa.DiLand
 				CheckForCancel();
 				string ext = dir.Extension;
 				// Replace changes every occurrence of the extension in the name, not only the
-				// trailing one. An empty extension makes Replace throw.
-				string tempDir = dir.Name.Replace(ext, ".TMP");
+				// trailing one. An empty extension appends .TMP to the name instead.
+				string tempDir = ext.Length > 0 ? dir.Name.Replace(ext, ".TMP") : dir.Name + ".TMP";
 				bool directoryAlreadyExists = FtpHelper.ContainsDirectory(ftpFiles, tempDir);
 				
 				// Creo la directory temporanea se non già esistente
@@ -217,7 +217,7 @@ namespace ValnoRa.DiLand
 				foreach (string fileName in Directory.GetFiles(dir.FullName))
 				{
 					CheckForCancel();
-					// The check uses the full local path while the remote list holds bare names.
+					// ContainsFile compares only the file-name part of the full local path.
 					if (!FtpHelper.ContainsFile(tempDirFtpFiles, fileName))
 					{
 						string remoteFilename = Path.GetFileName(fileName);
