@@ -96,7 +96,7 @@ namespace ValnoRa.DiLand
 		public static void CreateVideo(string videoFileName, string definitionFileName, string mediaPath, int imageDuration, string transition,
 			int soundDuration, VideoCreatorInterop.MY_PROGRESS deleg)
 		{
-			// Exceptions from either step are caught and dropped, and the native result code is
+			// Exceptions from either step are passed on to the caller, but the native result code is
 			// not passed back to the caller.
 			try
 			{
@@ -109,6 +109,7 @@ namespace ValnoRa.DiLand
 			}
 			catch(Exception)
 			{
+				throw;
 			}
 		}
 
@@ -130,6 +131,7 @@ namespace ValnoRa.DiLand
 			}
 			catch(Exception)
 			{
+				throw;
 			}
 		}
 	}
