@@ -189,13 +189,15 @@ namespace ValnoRa.DiLand
 					{
 						if (theEntry.IsDirectory)
 						{
-							// Directory entries only create folders. File entries need their
-							// parent folders created by earlier entries.
+							// Directory entries only create folders. File entries create their
+							// parent folders when needed.
 							Directory.CreateDirectory(GetEntryPath(outFolder, theEntry.Name));
 						}
 						else
 						{
-							using (FileStream streamWriter = File.Create(GetEntryPath(outFolder, theEntry.Name)))
+							string entryPath = GetEntryPath(outFolder, theEntry.Name);
+							Directory.CreateDirectory(Path.GetDirectoryName(entryPath));
+							using (FileStream streamWriter = File.Create(entryPath))
 							{
 								int size = 2048;
 								byte[] data = new byte[2048];
