@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Runtime.InteropServices;
 
 namespace ValnoRa.ZenmeNix.AnyCPUTools
 {
@@ -100,9 +101,30 @@ namespace ValnoRa.ZenmeNix.AnyCPUTools
                 BitmapData bmpData = bmp.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
 
                 // The size assumes three bytes per pixel with no row padding, e.g. 100x50 gives
-                // 15000; locked 24bpp rows are padded to four bytes, so the stride can exceed
-                // width*3.
-                var result = (FaceCorrectorResult)FaceCorrectionNativeMethods.FaceCorrection(bmp.Width, bmp.Height, width * height * 3, bmpData.Scan0, cp);
+                // 15000; locked 24bpp rows are padded to four bytes, so the rows are copied into a
+                // contiguous buffer for the native call and copied back afterwards.
+                int rowBytes = width * 3;
+                byte[] row = new byte[rowBytes];
+                FaceCorrectorResult result;
+                IntPtr buffer = Marshal.AllocHGlobal(rowBytes * height);
+                try
+                {
+                    for (int y = 0; y < height; y++)
+                    {
+                        Marshal.Copy(IntPtr.Add(bmpData.Scan0, y * bmpData.Stride), row, 0, rowBytes);
+                        Marshal.Copy(row, 0, IntPtr.Add(buffer, y * rowBytes), rowBytes);
+                    }
+                    result = (FaceCorrectorResult)FaceCorrectionNativeMethods.FaceCorrection(bmp.Width, bmp.Height, width * height * 3, buffer, cp);
+                    for (int y = 0; y < height; y++)
+                    {
+                        Marshal.Copy(IntPtr.Add(buffer, y * rowBytes), row, 0, rowBytes);
+                        Marshal.Copy(row, 0, IntPtr.Add(bmpData.Scan0, y * bmpData.Stride), rowBytes);
+                    }
+                }
+                finally
+                {
+                    Marshal.FreeHGlobal(buffer);
+                }
                 // Unlocking copies the native edits back into the bitmap, so it must precede Save.
                 bmp.UnlockBits(bmpData);
                 // Nothing is written on failure, so a stale output file from an earlier run may
