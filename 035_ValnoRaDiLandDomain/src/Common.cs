@@ -48,7 +48,7 @@ namespace ValnoRa.DiLand.Domain
 		/// </summary>
 		public virtual SimpleObject Clone()
 		{
-			SimpleObject clonedObject = XpoHelper.Clone(this, true) as ComplexObject;
+			SimpleObject clonedObject = XpoHelper.Clone(this, true) as SimpleObject;
 			if (clonedObject != null)
 				InitializeClonedObject(clonedObject);
 			return clonedObject;
