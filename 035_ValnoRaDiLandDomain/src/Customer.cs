@@ -55,9 +55,10 @@ namespace ValnoRa.DiLand.Domain
 				{
 					double doubleCode = 0;
 					// NumberStyles.Integer allows surrounding whitespace and a leading sign.
-					// Convert.ToInt32 throws OverflowException when a code is outside the int
-					// range.
-					if (Double.TryParse(customer.Code, System.Globalization.NumberStyles.Integer, null, out doubleCode))
+					// Codes outside the int range are skipped, as Convert.ToInt32 would throw
+					// OverflowException for them.
+					if (Double.TryParse(customer.Code, System.Globalization.NumberStyles.Integer, null, out doubleCode)
+						&& doubleCode >= int.MinValue && doubleCode <= int.MaxValue)
 					{
 						int customerCode = Convert.ToInt32(doubleCode);
 						if (customerCode > lastCode)
