@@ -1151,7 +1151,7 @@ namespace ValnoRa.DiLand.Domain
 		{
 			int totalPrints = CalcTotalPrints();
 			int donePrints = CalcDonePrints();
-			if(totalPrints == donePrints)
+			if(totalPrints == donePrints || totalPrints == 0)
 			{
 				return TotalPrice;
 			}
@@ -3016,8 +3016,8 @@ namespace ValnoRa.DiLand.Domain
 							if(!result.UnknownProducts.Contains(orderLineInfo.Product))
 							{
 								result.UnknownProducts.Add(orderLineInfo.Product);
-								hasUnknown = true;
 							}
+							hasUnknown = true;
 						}
 						if(orderLine.Product != null)
 						{
