@@ -374,7 +374,8 @@ namespace ValnoRa.DiLand.Domain
 													processedImage.Dispose();
 													processedImage = null;
 													CommonHelper.CollectGC();
-													g.DrawImage(pImageBitmap, new Rectangle(destPoint, pImageBitmap.Size));
+													if (phase1)
+														g.DrawImage(pImageBitmap, new Rectangle(destPoint, pImageBitmap.Size));
 												}
 											}
 											finally
@@ -713,6 +714,22 @@ namespace ValnoRa.DiLand.Domain
 			return pts2;
 		}
 
+		private static string GetAvailableFontName(params string[] names)
+		{
+			foreach (string name in names)
+			{
+				try
+				{
+					using (FontFamily ff = new FontFamily(name))
+						return ff.Name;
+				}
+				catch (ArgumentException)
+				{
+				}
+			}
+			return names[names.Length - 1];
+		}
+
 		private void CreatePhotoAlbumText(string line1, string line2, string fileName)
 		{
 			float emSize = 4.5f;
@@ -721,7 +738,7 @@ namespace ValnoRa.DiLand.Domain
 
 			// Font family list with a fallback. Size is in millimetres, so the 254-dpi bitmap
 			// gives 10 px per mm.
-			using (Font font = new Font("ITC Franklin Gothic Std Book, Times New Roman", emSize, GraphicsUnit.Millimeter))
+			using (Font font = new Font(GetAvailableFontName("ITC Franklin Gothic Std Book", "Times New Roman"), emSize, GraphicsUnit.Millimeter))
 			{
 				SizeF sizeF;
 				float lineHeight;
