@@ -463,7 +463,7 @@ namespace ValnoRa.DiLand.Domain
                 }
                 return ((PageTemplate)goodTemplates[idx]).PageTemplateId;
             }
-            else if (noOfAvailableErrors > 0)
+            else if (!useErrors && noOfAvailableErrors > 0)
             {
                 // Called again with useErrors only when no template matched exactly and some error
                 // budget is still left.
