@@ -2573,7 +2573,7 @@ namespace ValnoRa.DiLand.Domain {
 			int productHeight = CommonHelper.CalcPixel(CropHeight, dpiY);
 			int productWidth = CommonHelper.CalcPixel(CropWidth, dpiX);
 			if (Variable) {
-				if (pixelWidth == 0) {
+				if (productWidth == 0) {
 					return new Size((productHeight / 2) * 3, productHeight);
 				}
 				return new Size(productWidth, (productWidth / 3) * 2);
