@@ -22,14 +22,13 @@ namespace ValnoRa.DiLand.Domain {
 		public static Settings Current {
 			get { 
 				if (current == null) {
-					// Loads every Settings record; exactly one is expected, and any other count,
-					// including zero or several, leads to a fresh record being created and saved.
+					// Loads every Settings record; the first one found is used, and only when none
+					// exists is a fresh record created and saved.
 					XPCollection col = new XPCollection(typeof(Settings));
-					if (col.Count == 1)
+					if (col.Count >= 1)
 						current = (Settings) col[0];
 					else {
-						// With several records present this adds yet another, so the count stays
-						// above one and every cold start creates one more.
+						// Reached only when no record is stored yet.
 						current = new Settings();
 						current.SchemaVersion = 0;
 						current.Save();
