@@ -92,8 +92,8 @@ namespace ValnoRa.DiLand.Domain
             int currentSchemaVersion = Settings.Current.SchemaVersion;
             if (SchemaVersion > currentSchemaVersion)
             {
-                // Any failure is swallowed and the version is not raised, so the upgrade is
-                // attempted again on the next start.
+                // On failure the error is passed on and the version is not raised, so the upgrade
+                // is attempted again on the next start.
                 try
                 {
                     UpdateSchemaByVersion(currentSchemaVersion);
@@ -101,7 +101,9 @@ namespace ValnoRa.DiLand.Domain
                     Settings.Current.Save();
                 }
                 catch
-                { }
+                {
+                    throw;
+                }
             }
         }
         #endregion // Public
