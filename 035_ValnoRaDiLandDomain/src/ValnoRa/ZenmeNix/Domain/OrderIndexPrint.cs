@@ -20,7 +20,7 @@ namespace ValnoRa.DiLand.Domain
 
 		public static void AddIndexPrints(Order order, Product indexPrintProd)
 		{
-			// Any failure leaves the order with the pages copied so far and no error.
+			// Any failure leaves the order with the pages copied so far and is passed to the caller.
 			try
 			{
 				IndexPrintBuilder indButilder = new IndexPrintBuilder();
@@ -96,6 +96,7 @@ namespace ValnoRa.DiLand.Domain
 			}
 			catch 
 			{
+				throw;
 			}
 
 		}
