@@ -167,6 +167,7 @@ namespace ValnoRa.DiLand.Domain
                             if (obj == null)
                             {
                                 obj = ci.CreateObject(session) as XPBaseObject;
+                                ci.KeyProperty.SetValue(obj, key);
                             }
                             XpoHelper.FillObjectFromDataRow(obj, dr);
                             obj.Save();
