@@ -33,7 +33,10 @@ namespace ValnoRa.ZenmeNix.Flexy.Calendars
                 return returnDate;
 
             if (returnDate.DayOfWeek == dayOfWeek)
-                return returnDate.AddDays(((int)weekOfMonth) * 7);
+            {
+                returnDate = returnDate.AddDays(((int)weekOfMonth) * 7);
+                return returnDate.Month == firstMonthDate.Month ? returnDate : returnDate.AddDays(-7);
+            }
 
             int requestedDayOfWeek = (int)dayOfWeek;
             int valueDayOfWeek = (int)returnDate.DayOfWeek;
