@@ -48,7 +48,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Calendars
         /// </summary>
         public static readonly DependencyProperty MonthProperty =
             DependencyProperty.Register("Month", typeof(Int32), typeof(HebrewCal),
-            new PropertyMetadata(9));
+            new PropertyMetadata(9, OnDateChanged));
 
         public int Year
         {
@@ -58,15 +58,23 @@ namespace ValnoRa.ZenmeNix.Flexy.Calendars
 
         public static readonly DependencyProperty YearProperty =
             DependencyProperty.Register("Year", typeof(Int32), typeof(HebrewCal),
-            new PropertyMetadata(2014));
+            new PropertyMetadata(2014, OnDateChanged));
+
+        private static void OnDateChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var cal = (HebrewCal)d;
+            cal.UpdateMonths();
+            cal.DataContext = null;
+            cal.DataContext = cal;
+        }
 
         #endregion
 
         #region Ctor
 
         /// <summary>
-        /// The month is built once here; Month and Year have no change callbacks, so setting them
-        /// later does not rebuild the grid.
+        /// The month is built here first; Month and Year change callbacks rebuild the grid when
+        /// they are set later.
         /// </summary>
         public HebrewCal()
         {
@@ -119,7 +127,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Calendars
                     // grows with the size of the data file.
                     var element = doc.Descendants("Date").FirstOrDefault(n =>
                         {
-                            var dt = DateTime.ParseExact(n.Attribute("GregorianDate").Value, "dd/MM/yyyy", null);
+                            var dt = DateTime.ParseExact(n.Attribute("GregorianDate").Value, "dd/MM/yyyy", CultureInfo.InvariantCulture);
                             return dt.Day == firstDay.Day && dt.Month == firstDay.Month && dt.Year == firstDay.Year;
                         });
                     // A date with no entry in the data adds no cell and does not advance firstDay,
