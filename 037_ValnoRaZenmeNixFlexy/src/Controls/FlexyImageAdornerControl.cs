@@ -74,7 +74,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
             }
 
             // The crop handle starts hidden when there is no image content;
-            // WhenElementContentChanged only ever collapses it, never shows it again.
+            // WhenElementContentChanged shows or collapses it as the content changes.
             if (!fileEditor.HasContent())
             {
                 if (cropThumb != null)
@@ -104,6 +104,8 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
                 if (cropThumb != null)
                     cropThumb.Visibility = Visibility.Collapsed;
             }
+            else if (cropThumb != null)
+                cropThumb.Visibility = Visibility.Visible;
         }
 
         void WhenUnloaded(object sender, RoutedEventArgs e)
