@@ -668,21 +668,6 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls {
                 this.fPage.ChangeBackground(imageBg);
             }
             else if (obj.ImageRef.ImageSource == FlexyImageSource.Gallery) {
-                if (this.fPage.IsAutoLayoutApplied) {
-                    this.fPage.AddImage(new FlexyImageRef(obj.ImageRef.ImageRefId, obj.ImageRef.ImageSource));
-                }
-                else {
-                    FlexyImage img = new FlexyImage(this.fPage, null) {
-                        ImageRefId = obj.ImageRef.ImageRefId,
-                        ImageSource = obj.ImageRef.ImageSource
-                    };
-                    FlexyImageControl imageControl = new FlexyImageControl(img, null, 0, 0);
-                    imageControl.Width = this.ActualWidth / 4;
-                    imageControl.Height = this.ActualHeight / 4;
-                    this.AddItem(imageControl, randomPoint);
-                }
-
-
                 {
                     FlexyImageDataObjectInfo info = obj;
                     if (this.fPage.IsAutoLayoutApplied) {
