@@ -252,7 +252,8 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
                            FontWeight = FontWeight,
                            FontStyle = FontStyle,
                            Foreground = Foreground,
-                           Opacity = Opacity
+                           Opacity = Opacity,
+                           ShadowDepth = ShadowDepth
                        };
         }
 
