@@ -373,7 +373,12 @@ namespace ValnoRa.ZenmeNix.Flexy
             {
                 while (this.Pages.Count < this.MinNoOfPages)
                 {
+                    var countBefore = this.Pages.Count;
                     this.AppendVariablePages(2);
+                    if (this.Pages.Count == countBefore)
+                    {
+                        break;
+                    }
                 }
             }
 
