@@ -103,7 +103,10 @@ namespace ValnoRa.ZenmeNix.Flexy {
         public FlexyPageLayout GetRandomLayout(string layoutGroup, int seed) {
             var layouts = GetPageLayoutsByGroup(layoutGroup).ToArray();
             var r = new System.Random(seed);
-            var i = r.Next(layouts.Length - 1);
+            if (layouts.Length == 0) {
+                return null;
+            }
+            var i = r.Next(layouts.Length);
             if (layouts[i] != null) {
                 return layouts[i];
             }
