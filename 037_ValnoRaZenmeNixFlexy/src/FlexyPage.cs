@@ -359,8 +359,8 @@ namespace ValnoRa.ZenmeNix.Flexy
             banner.Children.Add(el);
          }
 
-         // The quality argument is not used here; the JPEG is always saved at 100.
-         var jpegQuality = 100;
+         // The JPEG is saved at the quality passed by the caller.
+         var jpegQuality = quality;
          WindowsUtils.SaveToFileWithWatermark(banner, dpiX, dpiY, path, watermark, jpegQuality);
 
          // Image controls release their resources only after the file has been written.
