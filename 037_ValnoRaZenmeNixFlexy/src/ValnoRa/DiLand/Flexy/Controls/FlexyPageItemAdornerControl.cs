@@ -71,7 +71,7 @@ namespace ValnoRa.DiLand.Flexy.Controls {
             this.DataContextChanged += new DependencyPropertyChangedEventHandler(this.WhenDataContextChanged);
             // Every left button release over the adorner saves the page, so a finished move,
             // resize or rotate is saved without per-thumb save calls.
-            this.MouseLeftButtonUp += new MouseButtonEventHandler(this.WhenPreviewMouseUp);
+            this.AddHandler(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventHandler(this.WhenPreviewMouseUp), true);
 
             // The adorned element is the DataContext, and every handler reads it back from there,
             // so replacing the DataContext retargets all handlers.
@@ -187,7 +187,7 @@ namespace ValnoRa.DiLand.Flexy.Controls {
             // Runs after all thumbs are fetched, so it hides whichever template parts exist;
             // thumbs that are absent are skipped as null.
             if (!moveAndResize) {
-                this.ChangeThumbsVisibility(Visibility.Collapsed, leftResizeThumb, rightResizeThumb, topResizeThumb, bottomResizeThumb, resizeAndRotateThumb);
+                this.ChangeThumbsVisibility(Visibility.Collapsed, leftResizeThumb, rightResizeThumb, topResizeThumb, bottomResizeThumb, resizeAndRotateThumb, moveThumb);
             }
 
             // A non-resizable element keeps its combined resize-and-rotate thumb; only the four
