@@ -57,7 +57,10 @@ namespace ValnoRa.DiLand.Flexy {
         }
 
         public override int GetHashCode() {
-            return base.GetHashCode();
+            unchecked {
+                var hash = this.ImageRefId == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(this.ImageRefId);
+                return hash * 31 + (int)this.ImageSource;
+            }
         }
 
         private void Initialize() {
