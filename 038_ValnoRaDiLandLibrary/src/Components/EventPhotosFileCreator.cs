@@ -43,9 +43,10 @@ namespace ValnoRa.DiLand.Library.Components
 
             using (var uow = new UnitOfWork())
             {
-                // The list holds only the current event; if none exists, the null is passed to the
-                // loop below and the call on it throws.
+                // The list holds only the current event; if none exists, the list is left empty
+                // and each monitor gets no events.
                 var events = new List<Event> { DomainHelper.GetCurrentEvent(uow) };
+                events.Remove(null);
                 foreach (var slideshow in DomainHelper.GetValidSlideshows(uow))
                 {
                     // Slideshows not yet initialized get no monitor entry at all.
