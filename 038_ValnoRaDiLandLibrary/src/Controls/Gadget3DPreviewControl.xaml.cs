@@ -37,6 +37,8 @@ namespace ValnoRa.DiLand.Library.Controls
                     timer.Stop();
                     DisplayNext3DView();
                 };
+                Unloaded += delegate { timer.Stop(); };
+                Loaded += delegate { if (!timer.IsEnabled) timer.Start(); };
                 DisplayNext3DView();
             }
         }
