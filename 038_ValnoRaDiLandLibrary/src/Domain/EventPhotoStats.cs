@@ -174,8 +174,9 @@ namespace ValnoRa.DiLand.Library.Domain
             {
                 // The inner join skips photos with no stats rows, and those keep the zero values
                 // set above.
-                command.CommandText = "SELECT p.Oid, SUM(s.Quantity), SUM(s.ExportedQuantity) "
-                    + "FROM EventPhoto2 AS p INNER JOIN EventPhotoStats AS s ON p.Oid = s.EventPhotoOid "
+                command.CommandText = "SELECT p.Oid, MAX(s.Quantity), MAX(s.ExportedQuantity) "
+                    + "FROM EventPhoto2 AS p INNER JOIN (SELECT EventPhotoOid, EventTagOid, SUM(Quantity) AS Quantity, SUM(ExportedQuantity) AS ExportedQuantity "
+                    + "FROM EventPhotoStats GROUP BY EventPhotoOid, EventTagOid) AS s ON p.Oid = s.EventPhotoOid "
                     + "GROUP BY p.Oid";
 
                 using (IDataReader r = command.ExecuteReader())
