@@ -111,7 +111,14 @@ namespace DevExpress.Xpo.DB
 					for (int i = 0; i < statements.Length; i++)
 						using (IDbCommand command = Command(statements[i].Sql, statements[i].Args, results, transaction))
 						{
-							results[i] = command.ExecuteNonQuery();
+							try
+							{
+								results[i] = command.ExecuteNonQuery();
+							}
+							catch (Mono.Data.Sqlite.SqliteException e) when (e.ErrorCode == Mono.Data.Sqlite.SQLiteErrorCode.Constraint)
+							{
+								throw new ConstraintViolationException(statements[i].Sql, e);
+							}
 							if (statements[i].ReturnsIdentity)
 							{
 								command.CommandText = "SELECT last_insert_rowid()";
@@ -218,6 +225,12 @@ namespace DevExpress.Xpo.DB.Exceptions
 	public class SchemaCorrectionNeededException : Exception
 	{
 		public SchemaCorrectionNeededException(string message) : base(message) { }
+	}
+
+	/// <summary>A statement broke a constraint of the store, such as a unique index.</summary>
+	public class ConstraintViolationException : Exception
+	{
+		public ConstraintViolationException(string sql, Exception innerException) : base(innerException.Message + " (" + sql + ")", innerException) { }
 	}
 }
 

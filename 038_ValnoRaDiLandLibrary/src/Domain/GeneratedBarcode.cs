@@ -31,8 +31,8 @@ namespace ValnoRa.DiLand.Library.Domain
         
         public static string GenerateRandomBarcode(string prefix)
         {
-            // Loops until a commit succeeds; a lookup hit or a failed commit (such as a
-            // unique-index clash) just draws a new barcode.
+            // Loops until a commit succeeds; a lookup hit or a unique-index clash on commit
+            // just draws a new barcode, and any other error is passed to the caller.
             while (true)
             {
                 try
@@ -58,7 +58,7 @@ namespace ValnoRa.DiLand.Library.Domain
                         }
                     }
                 }
-                catch
+                catch (DevExpress.Xpo.DB.Exceptions.ConstraintViolationException)
                 {
                 }
             }
