@@ -1833,7 +1833,7 @@ namespace ValnoRa.DiLand.Library.Domain
                 prodottoDuplex.AddRange(this.GetSortedPages());
 
                 // duplex, gestione in coppia di pagine
-                var firstQuantity = prodottoDuplex.First().Quantity;
+                var firstQuantity = prodottoDuplex.FirstOrDefault()?.Quantity ?? 0;
                 if (prodottoDuplex.All(x => x.Quantity == firstQuantity))
                 {
                     for (int q = 0; q < firstQuantity; q++)
