@@ -452,7 +452,7 @@ namespace ValnoRa.DiLand.Library.Domain
 
         public FileInfoEx Compose()
         {
-            var lockString = "OrderPage." + this.Oid;
+            var lockString = string.Intern("OrderPage." + this.Oid);
             lock (lockString)
             {
                 // A page composed before is handed out here: DoCompose names WPF types, which
