@@ -158,7 +158,7 @@ namespace ValnoRa.DiLand.Library.Domain {
 			var result = new Dictionary<string, ImageSource>();
 			FrameworkElement li = XamlUtils.ConvertStringToObject<FrameworkElement>(layout);
 			foreach (PageImageControl c in li.GetVisualChildren<PageImageControl>()) {
-				if (!result.ContainsKey(c.ItemId)) {
+				if (!string.IsNullOrEmpty(c.ItemId) && !result.ContainsKey(c.ItemId)) {
 					var imageSource = GetPreloadedImageAsBitmapSource(c, orderLine, isPreview, isSample, maxImageSize, dpiX, dpiY);
 					if (imageSource != null) {
 						result.Add(c.ItemId, imageSource);
