@@ -57,6 +57,7 @@ namespace Rebex.Net
 		void Abort();
 		void ChangeDirectory(string path);
 		void CreateDirectory(string path);
+		string GetCurrentDirectory();
 		void Disconnect();
 		long GetFileLength(string path);
 		FileSystemItemCollection GetList();
@@ -110,6 +111,7 @@ namespace Rebex.Net
 		public void Abort() { ftp.Abort(); }
 		public void ChangeDirectory(string path) { ftp.ChangeDirectory(path); }
 		public void CreateDirectory(string path) { ftp.CreateDirectory(path); }
+		public string GetCurrentDirectory() { return ftp.GetCurrentDirectory(); }
 		public void Disconnect() { ftp.Disconnect(); }
 		public void Dispose() { ftp.Dispose(); }
 		public long GetFileLength(string path) { return ftp.GetFileLength(path); }

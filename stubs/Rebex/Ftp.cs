@@ -62,6 +62,7 @@ namespace Rebex.Net
 
 		public void ChangeDirectory(string path) { client.SetWorkingDirectory(path); }
 		public void CreateDirectory(string path) { client.CreateDirectory(path); }
+		public string GetCurrentDirectory() { return client.GetWorkingDirectory(); }
 		public void RemoveDirectory(string path) { client.DeleteDirectory(path); }
 		public void DeleteFile(string path) { client.DeleteFile(path); }
 		public void Rename(string fromPath, string toPath) { client.Rename(fromPath, toPath); }

@@ -887,10 +887,12 @@ namespace ValnoRa.DiLand.Library.Domain
 				{
 					using (var ftp = uploadProfile.ConnectToFtp())
 					{
+						var rootDirectory = ftp.GetCurrentDirectory();
 						foreach (var pendingDirectory in pendingDirectories)
 						{
 							try
 							{
+								ftp.ChangeDirectory(rootDirectory);
 								logger.Info(pendingDirectory.Name);
 								var fileSystemItemCollection = ftp.GetList();
 								// Files are uploaded into a directory with a .TMP name and then
