@@ -18,6 +18,7 @@ namespace ValnoRa.DiLand.Library.Domain
 		public OutputProfileEvent(Serialization.EventInfo eventInfo, string directory)
 		{
 			this.eventInfo = eventInfo;
+			if (this.eventInfo.Photos != null)
 			foreach (Serialization.EventPhotoInfo photo in this.eventInfo.Photos)
 			{
 				// Duplicate Oids in one event throw here, since Dictionary.Add rejects repeated
@@ -34,6 +35,7 @@ namespace ValnoRa.DiLand.Library.Domain
 		public ICollection<OrderableEventPhoto> GetSlideshowPhotos()
 		{
 			var sorted = new List<OrderableEventPhoto>();
+			if (eventInfo.Photos != null)
 			foreach (Serialization.EventPhotoInfo photo in eventInfo.Photos)
 			{
 				sorted.Add(photos[photo.Oid]);
