@@ -57,13 +57,12 @@ namespace ValnoRa.DiLand.Library.Domain {
                 foreach(var item in DomainHelper.GetOutputProfiles(unitOfWork)) {                    
                     foreach(var pair in item.GetOutputProfileFixFees()) {
                         if(!pair.Key.IsNullOrEmpty()) {
-                            // Fees created earlier in this loop are not in the loaded collection.
-                            // If the same code occurs in several profiles, the first one found
-                            // does not stop a second object being created, and the value that wins
-                            // is not settled by this code.
+                            // Fees created earlier in this loop are added to the loaded collection,
+                            // so a code listed by several profiles keeps the first value found.
                             var fee = fees.FirstOrDefault(x => x.Code == pair.Key);
                             if(fee == null) {
                                 fee = new OutputProfileFixFee(unitOfWork) {Code = pair.Key, FixFee = pair.Value};
+                                fees.Add(fee);
                             }
                         }
                     }
