@@ -59,15 +59,19 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Alvovex {
 	[StructLayout(LayoutKind.Explicit, CharSet = CharSet.Unicode)]
 	public struct ALVOVEX_CONTOUR_OPTION {
 		[FieldOffset(0)]
+		[MarshalAs(UnmanagedType.U1)]
 		public bool b_hole;
 
 		[FieldOffset(1)]
+		[MarshalAs(UnmanagedType.U1)]
 		public bool b_inverse;
 
 		[FieldOffset(2)]
+		[MarshalAs(UnmanagedType.U1)]
 		public bool b_extention;
 
 		[FieldOffset(3)]
+		[MarshalAs(UnmanagedType.U1)]
 		public bool b_optimization;
 
 		/// <summary>
