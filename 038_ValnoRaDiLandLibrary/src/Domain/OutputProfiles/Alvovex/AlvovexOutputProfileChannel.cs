@@ -40,11 +40,13 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Alvovex {
         }
 
         /// <summary>
-        /// UpdateMeasures reads LinkedOutputProfileChannel before the null check below, so a
-        /// missing link throws instead of only adding the error.
+        /// UpdateMeasures reads LinkedOutputProfileChannel, so it runs only when a link is set;
+        /// a missing link only adds the error.
         /// </summary>
         protected override void AddValidationErrors(Action<string> add) {
-            UpdateMeasures();
+            if (LinkedOutputProfileChannel != null) {
+                UpdateMeasures();
+            }
             base.AddValidationErrors(add);
             if (LinkedOutputProfileChannel == null) {
                 add("S_Config_OutputProfileChannels_Errors_LinkedChannelIsMandatory");
