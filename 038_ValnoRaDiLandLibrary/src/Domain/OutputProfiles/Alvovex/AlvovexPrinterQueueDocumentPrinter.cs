@@ -50,7 +50,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Alvovex {
                 imageToPrint.CopyThroughtTo(imageToPrintDestination.FullName);
 
                 var product = ol.Product;
-                var productOutputChannel = (AlvovexOutputProfileChannel)product.DefaultOutputProfileChannel;
+                var productOutputChannel = outputChannel;
                 var linkedOutputChannel = productOutputChannel.LinkedOutputProfileChannel;
 
                 // Only the copy is rotated; imageToPrint stays unrotated and is still the file
@@ -187,6 +187,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Alvovex {
                             Application.Current.Dispatcher.BeginInvoke(new Action(() => {
                                 IntPtr h = new WindowInteropHelper(Application.Current.MainWindow).Handle;
                                 printContourResult = AlvovexNativeMethods.AlvovexPrintContour(alvovexHandle, h);
+                                AlvovexNativeMethods.AlvovexDelete(alvovexHandle);
                                 ev.Set();
                             }));
                         });
@@ -194,11 +195,9 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Alvovex {
                         printThread.SetApartmentState(ApartmentState.STA);
                         printThread.Start();
 
-                        // Waits at most 120 seconds; the handle is then deleted even if the queued
-                        // call has not run yet.
+                        // Waits at most 120 seconds; the handle is deleted by the queued call once
+                        // it has run.
                         ev.WaitOne(TimeSpan.FromSeconds(120));
-
-                        AlvovexNativeMethods.AlvovexDelete(alvovexHandle);
 
                         Logger.Info("AlvovexCutParameters", LogParams.Add("PrintContourResult", printContourResult).And("LinkedOutputProfileChannelName", linkedOutputChannel.Name).And("Orientation", orientation).And("Printer", alvovexPrinter).And("Cutter", cutter).And("SetCutterConfigResult", setCutterConfigResult).And("ContourFile", contourFile.FullName).And("ContourFileExists", contourFile.Exists).And("LoadContourResult", loadContourResult));
 
