@@ -20,7 +20,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Calmelio
             StringFormat format = new StringFormat(StringFormat.GenericTypographic);
             format.Alignment = StringAlignment.Near;
 
-            using (Font engineFont = new Font("ITC Franklin Gothic Std Book, Times New Roman", size, GraphicsUnit.Millimeter))
+            using (Font engineFont = CreateEngineFont(size))
             {
                 SizeF measuredSize;
                 float lineHeight;
@@ -33,13 +33,13 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Calmelio
 
                     using (Graphics g = Graphics.FromImage(bitmap))
                     {
-                        measuredSize = g.MeasureString(line1, engineFont, bitmap.Width, format);
+                        measuredSize = g.MeasureString(string.IsNullOrEmpty(line1) ? line2 : line1, engineFont, bitmap.Width, format);
                         lineHeight = engineFont.GetHeight(g);
                     }
                 }
 
 
-                // Width follows line1 only, so a longer line2 is clipped; height is fixed at 107
+                // Width follows line1 (line2 when line1 is empty), so a longer line2 is clipped; height is fixed at 107
                 // pixels at 254 dpi.
                 using (Bitmap bmpResized = new Bitmap((int)measuredSize.Width,107))
                 {
@@ -59,6 +59,15 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Calmelio
                     bmpResized.Save(fileName, ImageFormat.Png);
                 }
             }
+        }
+
+        private static Font CreateEngineFont(float size)
+        {
+            Font font = new Font("ITC Franklin Gothic Std Book", size, GraphicsUnit.Millimeter);
+            if (font.Name == "ITC Franklin Gothic Std Book")
+                return font;
+            font.Dispose();
+            return new Font("Times New Roman", size, GraphicsUnit.Millimeter);
         }
     }
 }
