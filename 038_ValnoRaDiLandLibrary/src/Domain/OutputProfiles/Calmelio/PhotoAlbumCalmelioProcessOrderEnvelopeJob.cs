@@ -144,10 +144,8 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Calmelio
 	            foreach (var image in imagesList)
 	            {
 	                productXmlFile.BeginElement("file");
-	                // "num" is the position in the list, 1..N with no gap, and differs from the
-	                // image number once the list passes 13. Pages reference images by number
-	                // through "local:", not by this position.
-	                productXmlFile.AddAttributeValue("num", i++);
+	                // "num" is the image number, which pages reference through "local:".
+	                productXmlFile.AddAttributeValue("num", image.Number);
 	                productXmlFile.AddElementValue("name", image.FileName);
 	                productXmlFile.AddElementValue("originalName", image.FileName);
 	                productXmlFile.AddElementValue("type", "Reduced");
