@@ -591,7 +591,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen
                 switch (installedMediaSize)
                 {
                     case CitizenMediaSize.CSP_8x10:
-                        return new HashSet<CitizenMediaSize>() { CitizenMediaSize.CSP_8x4, CitizenMediaSize.CSP_8x5, CitizenMediaSize.CSP_6x8, CitizenMediaSize.CSP_8x6, CitizenMediaSize.CSP_8x7, CitizenMediaSize.CSP_8x8, CitizenMediaSize.CSP_8x9, CitizenMediaSize.CSP_8x10 };
+                        return new HashSet<CitizenMediaSize>() { CitizenMediaSize.CSP_5x7, CitizenMediaSize.CSP_8x4, CitizenMediaSize.CSP_8x5, CitizenMediaSize.CSP_6x8, CitizenMediaSize.CSP_8x6, CitizenMediaSize.CSP_8x7, CitizenMediaSize.CSP_8x8, CitizenMediaSize.CSP_8x9, CitizenMediaSize.CSP_8x10 };
                     case CitizenMediaSize.CSP_8x12:
                         return new HashSet<CitizenMediaSize>() { CitizenMediaSize.CSP_5x7, CitizenMediaSize.CSP_8x4, CitizenMediaSize.CSP_8x5, CitizenMediaSize.CSP_6x8, CitizenMediaSize.CSP_8x6, CitizenMediaSize.CSP_8x7, CitizenMediaSize.CSP_8x8, CitizenMediaSize.CSP_8x9, CitizenMediaSize.CSP_8x10, CitizenMediaSize.CSP_8x12 };
                     case CitizenMediaSize.CSP_A4:
