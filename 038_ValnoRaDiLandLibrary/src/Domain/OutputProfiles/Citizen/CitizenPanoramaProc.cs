@@ -96,6 +96,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen {
                 pDstBuf2   = dstAccess2.LoadRawData(dstBitmap2);
             }
 
+            try {
             // Native state is reset before each run so correction parameters from a previous
             // panorama do not carry over.
             int ret = PanoramaProcNativeMethods.PP_Reset();
@@ -187,6 +188,17 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen {
 
             // A NumOfDiv other than 2 or 3 still divides but emits nothing and returns true.
             return true;
+            } finally {
+                srcAccess.Dispose();
+                dstAccess0.Dispose();
+                dstAccess1.Dispose();
+                dstAccess2.Dispose();
+                dstBitmap0.Dispose();
+                dstBitmap1.Dispose();
+                if (dstBitmap2 != null) {
+                    dstBitmap2.Dispose();
+                }
+            }
         }
 
         private Bitmap CreateBuffer() {
@@ -286,14 +298,20 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen {
                 // unlocking it.
                 System.Runtime.InteropServices.Marshal.Copy(this.rawData, 0, this.bitmapData.Scan0, this.rawData.Length);
                 this.targetBmp.UnlockBits(this.bitmapData);
+                this.bitmapData = null;
             }
 
             protected override void DisposeManagedResources() {
                 base.DisposeManagedResources();
+                if (this.bitmapData != null && this.targetBmp != null) {
+                    this.targetBmp.UnlockBits(this.bitmapData);
+                    this.bitmapData = null;
+                }
                 this.rawData = null;
-                // Frees the pin taken in LoadRawData or LoadRawSourceData; disposing without a
-                // prior load would free an unallocated handle.
-                this.handle.Free();
+                // Frees the pin taken in LoadRawData or LoadRawSourceData, if one was taken.
+                if (this.handle.IsAllocated) {
+                    this.handle.Free();
+                }
             }
         }
     }
