@@ -110,7 +110,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen
                             imagesPerPage = 3;
                         }
 
-                        var pagesSubsets = pagesQueue.Chunk(imagesPerPage).ToList();
+                        var pagesSubsets = pagesQueue.Take(qty).Chunk(imagesPerPage).ToList();
                         foreach (var pagesSubset in pagesSubsets.Select(x => x.ToList()))
                         {
                             var page = pagesQueue.FirstOrDefault();
@@ -132,7 +132,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen
                             {
                                 var imagePage = pagesSubset.LastOrDefault();
 
-                                if (pagesQueue.Count > 0)
+                                if (pagesQueue.Count > 0 && j < pagesSubset.Count)
                                 {
                                     imagePage = (OrderPage) pagesQueue.Dequeue();
                                 }
@@ -171,7 +171,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen
                             imagesPerPage = 3;
                         }
 
-                        var pagesSubsets = pagesQueue.Chunk(imagesPerPage).ToList();
+                        var pagesSubsets = pagesQueue.Take(qty).Chunk(imagesPerPage).ToList();
                         foreach (var pagesSubset in pagesSubsets.Select(x => x.ToList()))
                         {
                             var page = pagesQueue.FirstOrDefault();
@@ -190,7 +190,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen
                             {
                                 var imagePage = pagesSubset.LastOrDefault();
 
-                                if (pagesQueue.Count > 0)
+                                if (pagesQueue.Count > 0 && j < pagesSubset.Count)
                                 {
                                     imagePage = (OrderPage) pagesQueue.Dequeue();
                                 }
@@ -223,7 +223,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen
                         // 2x6 stacks two images vertically. Each image takes the full width and
                         // half the height, for example 1240 / 2 = 620.
                         var imagesPerPage = 2;
-                        var pagesSubsets = pagesQueue.Chunk(imagesPerPage).ToList();
+                        var pagesSubsets = pagesQueue.Take(qty).Chunk(imagesPerPage).ToList();
                         foreach (var pagesSubset in pagesSubsets.Select(x => x.ToList()))
                         {
                             var page = pagesQueue.FirstOrDefault();
@@ -243,7 +243,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen
                             {
                                 var imagePage = pagesSubset.LastOrDefault();
 
-                                if (pagesQueue.Count > 0)
+                                if (pagesQueue.Count > 0 && i < pagesSubset.Count)
                                 {
                                     imagePage = (OrderPage) pagesQueue.Dequeue();
                                 }
@@ -280,7 +280,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen
                         var columns = Math.Max(channel.Columns, 1);
                         var imagesPerPage = rows*columns;
 
-                        var pagesSubsets = pagesQueue.Chunk(imagesPerPage).ToList();
+                        var pagesSubsets = pagesQueue.Take(qty).Chunk(imagesPerPage).ToList();
                         var needsRotation = false;
                         foreach (var pagesSubset in pagesSubsets.Select(x => x.ToList()))
                         {
@@ -343,7 +343,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen
                                 {
                                     var page1 = pagesSubset.LastOrDefault();
 
-                                    if (pagesQueue.Count > 0)
+                                    if (pagesQueue.Count > 0 && i*columns + j < pagesSubset.Count)
                                     {
                                         page1 = (OrderPage) pagesQueue.Dequeue();
 
@@ -557,7 +557,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen
             // Hands out prints in chunks of one sheet's image count. On each pass, the printer
             // whose sheet size is closest to the prints still missing is tried first. When total
             // stock is known to be enough, a printer is only given a chunk that still fits in its
-            // remaining media. When stock is not enough, chunks are given regardless of that
+            // remaining media. When stock is not enough, or no printer fits a chunk, chunks are given regardless of that
             // limit.
             if (outputProfile.VerifyRemainingPrints && !isForced)
             {
@@ -566,6 +566,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen
 
                 while (missingPrints > 0)
                 {
+                    var missingBefore = missingPrints;
                     foreach (var printer in filteredPrinters.OrderBy(x => Math.Abs(x.GetImagesPerPageByMediaSize(mediaSize) - missingPrints)))
                     {
                         var remainingPrintsPerMediaSize = printer.GetRemainingPrintsPerMediaSize(mediaSize);
@@ -579,6 +580,10 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen
                             dictionary[printer] += currentQty;
                             missingPrints -= currentQty;
                         }
+                    }
+                    if (missingPrints == missingBefore)
+                    {
+                        willBeSufficient = false;
                     }
                 }
             }
@@ -608,7 +613,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen
             {
                 foreach (var printer in dictionary.Keys.ToList())
                 {
-                    dictionary[printer] = dictionary[printer] - 1;
+                    dictionary[printer] = Math.Max(dictionary[printer] - 1, 0);
                 }
             }
 
