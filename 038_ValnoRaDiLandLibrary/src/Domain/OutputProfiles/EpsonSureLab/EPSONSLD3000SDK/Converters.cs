@@ -24,10 +24,11 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EPSONSLD3000
             public static object ByteToStructure(byte[] in_bytes, Type in_structType, int in_index)
             {
                 object ret = null;
+                System.Runtime.InteropServices.GCHandle handle = default(System.Runtime.InteropServices.GCHandle);
 
                 try
                 {
-                    System.Runtime.InteropServices.GCHandle handle = 
+                    handle = 
                         System.Runtime.InteropServices.GCHandle.Alloc(in_bytes, System.Runtime.InteropServices.GCHandleType.Pinned);
 
                     // The byte offset is in_index * the struct size. For example, index 2 of a
@@ -44,6 +45,10 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EPSONSLD3000
                 {
                     // Any failure, such as a wrong type, gives null, so callers have to check the
                     // result.
+                    if (handle.IsAllocated)
+                    {
+                        handle.Free();
+                    }
                     return null;
                 }
 
