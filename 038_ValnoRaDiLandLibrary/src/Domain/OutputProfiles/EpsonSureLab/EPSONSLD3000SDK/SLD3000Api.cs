@@ -157,8 +157,12 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EPSONSLD3000
             bool flag2;
             lock (this.syncObject)
             {
-                // GetAll returns null on failure; this method then throws when reading Status.
+                // GetAll returns null on failure; the printer then counts as busy.
                 PrinterInfo all = this.GetAll(in_printerID);
+                if (all == null)
+                {
+                    return true;
+                }
                 if (((all.Status == PrinterStatus.OffLine) || (all.Status == PrinterStatus.Busy)) || (all.Status == PrinterStatus.Maintaining))
                 {
                     return true;
