@@ -21,6 +21,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EPSONSLD3000
         /// calling freed code. in_eProgressKind carries EMLApiProgresskind values as a plain int,
         /// so values outside that enum can arrive.
         /// </summary>
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         public delegate void ProgressCallback(/* [in] unsigned long */ uint in_unSerial,
                                                 /* [in] unsigned long */ uint in_unTaskId,
                                                 /* [in] unsigned long */ uint in_unPageId,
@@ -32,6 +33,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EPSONSLD3000
         /// layout of SEMLStatusInfo must match the native struct field for field, or every field
         /// after the first mismatch is misread.
         /// </summary>
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         public delegate void StateChangeCallback(/* [in] unsigned long */ uint in_unSerial,
                                                 /* [in] struct SEMLStatusInfo */ SEMLStatusInfo in_stNewStatus,
                                                 /* [in] struct SEMLStatusInfo */ SEMLStatusInfo in_stOldStatus,
