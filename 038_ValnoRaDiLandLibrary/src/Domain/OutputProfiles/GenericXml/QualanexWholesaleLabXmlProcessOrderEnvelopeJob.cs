@@ -37,7 +37,8 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.GenericXml {
             NumberFormatInfo provider = new NumberFormatInfo()
             {
                 NumberDecimalDigits = 2,
-                NumberDecimalSeparator = "."
+                NumberDecimalSeparator = ".",
+                NumberGroupSeparator = ""
             };
 
             var numSeparator = "-";
