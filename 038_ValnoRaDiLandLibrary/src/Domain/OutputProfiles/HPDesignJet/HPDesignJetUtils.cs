@@ -1,6 +1,7 @@
 using SDK_HP;
 using System;
 using System.Collections.Generic;
+using System.Threading;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.HPDesignJet
 {
@@ -14,11 +15,11 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.HPDesignJet
         static HPDesignJetUtils()
         {
             HpApi api = new HpApi();
-            // Lazy runs the query only once. A query that throws is cached as well.
+            // Lazy keeps the first successful result. A query that throws is retried on next access.
             Printers = new Lazy<ICollection<SDK_HP.HpApi.PrinterInfo>>(() =>
             {
                 return api.GetPrinterInfos();
-            });
+            }, LazyThreadSafetyMode.PublicationOnly);
         }
     }
 }
