@@ -2051,7 +2051,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
         {
             try
             {
-                for (int i = 2; i < firmware.Length; i++)
+                for (int i = firmware.Length; i >= 2; i--)
                 {
                     firmware = firmware.Replace(new string(' ', i), " ");
                 }
