@@ -116,7 +116,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
                         // Printers with no prints get no document and do not advance printerIndex.
                         // printerIndex is therefore the 1-based number among used printers, which
                         // the separator page shows together with printersInUse.
-                        if (qty == 0) continue;
+                        if (qty <= 0) continue;
                         printerIndex++;
                         /* prendo la quantità di pagine da stampare su questa stampante e le utilizzo per eseguire la query */
                         int printedPages = qty;
@@ -1334,6 +1334,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
 
                 while (missingPrints > 0)
                 {
+                    int missingBeforePass = missingPrints;
                     // Tries the printers whose images per page are closest to the prints still
                     // missing first. A printer that fills its cycle exactly is preferred, which
                     // wastes fewer images on the last sheet.
@@ -1352,6 +1353,12 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
                             missingPrints -= printed;
                         }
                     }
+
+                    // No printer could take a cycle in this pass, so stock is no longer checked.
+                    if (missingPrints == missingBeforePass)
+                    {
+                        totalPrintsAvailable = false;
+                    }
                 }
             }
             else
@@ -1365,6 +1372,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
 
                 while (missingPrints > 0)
                 {
+                    int missingBeforePass = missingPrints;
                     int remainingPrinters = availablePrinters.Count;
                     foreach (IxvonoPrinter printer in availablePrinters.ToList())
                     {
@@ -1402,6 +1410,12 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
                             printersAndQuantities[printer] = printersAndQuantities[printer] + printsForThisPrinter;
                         }
                         remainingPrinters--;
+                    }
+
+                    // Remaining stock is used up, so the rest is split without the stock limit.
+                    if (missingPrints == missingBeforePass)
+                    {
+                        ignoreSafetyStock = false;
                     }
                 }
 
