@@ -592,9 +592,9 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Lannelix
                         LannelixUtils.FormatDecimal(vatTotal)));
                 }
 
-                var shipmentPriceWODiscount = result.Order.Pricing.ShipmentPrice - result.Order.Pricing.ShipmentDiscount;
-                var handlingPriceWODiscount = result.Order.Pricing.HandlingPrice - result.Order.Pricing.HandlingDiscount;
-                var startUpPriceWODiscount = result.Order.Pricing.StartupPrice - result.Order.Pricing.StartupDiscount;
+                var shipmentPriceWODiscount = result.Order.Pricing.ShipmentPrice + result.Order.Pricing.ShipmentDiscount;
+                var handlingPriceWODiscount = result.Order.Pricing.HandlingPrice + result.Order.Pricing.HandlingDiscount;
+                var startUpPriceWODiscount = result.Order.Pricing.StartupPrice + result.Order.Pricing.StartupDiscount;
                 var totalPriceWOVat = result.Order.Pricing.TotalPrice - result.Order.Pricing.TotalVAT;
                 // A positive TotalDiscount takes priority; otherwise SubTotalDiscount is used. The
                 // value chosen is added back to TotalPrice to give the pre-discount total.
