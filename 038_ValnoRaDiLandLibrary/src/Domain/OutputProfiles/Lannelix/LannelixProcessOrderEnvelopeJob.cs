@@ -266,14 +266,14 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Lannelix
         }
 
         /// <summary>
-        /// Matches on product and paper type only, so lines sharing both get the same line pricing;
+        /// Matches on product, paper type and line guid, as item pricing does;
         /// PriceWODiscount adds the discount back onto the price.
         /// </summary>
         private XElement GetOrderLinePricing(OrderLine orderLine)
         {
             foreach (OrderProductPrice orderProductPrice in orderLine.Order.OrderProductPrices)
             {
-                if (orderProductPrice.Product == orderLine.Product && orderProductPrice.PaperType == orderLine.PaperType)
+                if (orderProductPrice.Product == orderLine.Product && orderProductPrice.PaperType == orderLine.PaperType && orderLine.CurrentOrderLineGuid == orderProductPrice.CurrentOrderLineGuid)
                 {
                     XElement orderLinePricing = new XElement("OrderLinePricing", "");
                     orderLinePricing.Add(new XAttribute("Party", "Consumer"));
