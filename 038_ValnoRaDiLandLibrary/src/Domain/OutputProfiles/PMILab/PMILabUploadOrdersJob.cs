@@ -89,10 +89,10 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PMILab
                 {
                     var client = new WebClient();
                     var uploadString = outputProfile.GetServerOrdersUrl();
-                    // With no server URL the method returns, leaving this order registered but not
-                    // posted and skipping the remaining folders.
+                    // With no server URL (the upload-only test company) the order is registered
+                    // but not posted, and the remaining folders go on.
                     if (uploadString == null)
-                        return;
+                        continue;
 
                     Logger.Info("Invio cXML",LogParams.Add("Url", uploadString));
                     var responseString = client.UploadString(uploadString, xmlFile.ReadAllText());
