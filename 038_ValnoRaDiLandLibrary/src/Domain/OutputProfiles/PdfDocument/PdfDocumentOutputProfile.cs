@@ -218,7 +218,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PdfDocument
 				{
 					orderLineIndex++;
 					// PDF foreach pdf
-					var pdfFileName = Path.ChangeExtension("Ln"+ orderLineIndex + "_" + StringUtils.PurgeFileName(orderLine.Product.Name, '_')+"_Qty"+orderLine.Quantity, ".pdf");
+					var pdfFileName = "Ln"+ orderLineIndex + "_" + StringUtils.PurgeFileName(orderLine.Product.Name, '_')+"_Qty"+orderLine.Quantity + ".pdf";
 					// GetUniqueChildFile keeps names distinct when two lines purge to the same
 					// product name. The line index prefix already separates them in most cases.
 					var pdfFile = rootDirectory.GetUniqueChildFile(pdfFileName);
@@ -231,11 +231,14 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PdfDocument
 							var extraPdfFile = rootDirectory.GetUniqueChildFile(extraFileName);
 							// With the cover on its own file, the first sorted page goes to the
 							// cover PDF and the rest to the main PDF. A line with a single page
-							// yields a main PDF with no pages added.
+							// yields no main PDF.
 							ConvertToPdf(extraPdfFile.FullName, orderPages.Take(1).ToList(), orderLine, orderLine.OutputProfileChannel);
 							createdFileList.Add(extraPdfFile);
-							ConvertToPdf(pdfFile.FullName, orderPages.Skip(1).ToList(), orderLine, orderLine.OutputProfileChannel);
-							createdFileList.Add(pdfFile);
+							if (orderPages.Count > 1)
+							{
+								ConvertToPdf(pdfFile.FullName, orderPages.Skip(1).ToList(), orderLine, orderLine.OutputProfileChannel);
+								createdFileList.Add(pdfFile);
+							}
 						} else
 						{
 							ConvertToPdf(pdfFile.FullName, orderPages, orderLine, orderLine.OutputProfileChannel);
