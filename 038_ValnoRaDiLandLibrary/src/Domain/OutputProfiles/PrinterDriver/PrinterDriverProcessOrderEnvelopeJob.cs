@@ -54,7 +54,11 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PrinterDriver
             }
             if (includeSeparatorPages)
             {
-                foreach (var printer in supportedPrinters) { quantityPerPrinter[printer] = quantityPerPrinter[printer] - 1; }
+                foreach (var printer in supportedPrinters)
+                {
+                    if (quantityPerPrinter[printer] > 0) { quantityPerPrinter[printer] = quantityPerPrinter[printer] - 1; }
+                    else { quantityPerPrinter.Remove(printer); }
+                }
             }
             return quantityPerPrinter;
         }
