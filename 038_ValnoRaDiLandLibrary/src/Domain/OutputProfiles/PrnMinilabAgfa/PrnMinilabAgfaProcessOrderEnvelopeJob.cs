@@ -152,10 +152,11 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PrnMinilabAgfa
 					RedirectStandardOutput = true,
 				};
 				var proc = Process.Start(startInfo);
-				// The output stream is read only after the tool exits, so very large output could
-				// block the tool before it finishes.
-				proc.WaitForExit();
+				proc.BeginErrorReadLine();
+				// The output stream is read to its end before waiting for the tool to exit, and the
+				// error stream is drained in the background.
 				var processOutputMessage = proc.StandardOutput.ReadToEnd().OrDefault("");
+				proc.WaitForExit();
 				// Success means the output contains "FINISHED *", in any case; any other output is
 				// logged and thrown.
 				if(processOutputMessage.ToUpperInvariant().Contains("FINISHED *"))
