@@ -120,6 +120,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.QualanexWholesaleLab
 
                 ReportProgress(0, remoteFiles.Count);
                 int progress = 0;
+                bool failed = false;
 
                 var localHashesFiles = GetLocalHashes(directory.FullName);
 
@@ -179,6 +180,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.QualanexWholesaleLab
                         // A failed file loses its partial copy and is skipped; the other files go
                         // on.
                         temporaryLocalFile.SafeDelete();
+                        failed = true;
                         Logger.Error("Errore nel download del file", LogParams.Add("Name", fileName), ex);
                         continue;
                     }
@@ -203,13 +205,15 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.QualanexWholesaleLab
                     }
                     catch (Exception ex)
                     {
+                        failed = true;
                         Logger.Error(ex);
                     }
                 }
 
-                // The index is replaced last, so an interrupted run does not match the hash next
-                // time and gets done again.
-                temporaryIndexFile.MoveTo(indexFile.FullName, true);
+                // The index is replaced last and only when every file succeeded, so an interrupted
+                // or incomplete run does not match the hash next time and gets done again.
+                if (!failed)
+                    temporaryIndexFile.MoveTo(indexFile.FullName, true);
             }
         }
 
