@@ -203,7 +203,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.QualanexWholesaleLab {
 			FileInfoEx newOrderFile = dir.GetChildFile(newEnvelopeNumber + ".xml");
 
 			// Changes order number.
-			var xDocument = XElement.Load(orderFile.FullName);
+			var xDocument = XDocument.Load(orderFile.FullName);
 			xDocument.Element("ordersession").Element("order").Element("orderid").Value = newEnvelopeNumber;
 			// The new file is saved before the old one is deleted, so a failed save keeps the
 			// original file.
