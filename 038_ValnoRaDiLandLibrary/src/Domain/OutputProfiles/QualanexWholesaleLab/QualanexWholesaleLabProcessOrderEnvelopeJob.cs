@@ -261,9 +261,8 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.QualanexWholesaleLab
                     {
                         MultiPartPhotoStandProduct mpp = (MultiPartPhotoStandProduct)orderLine.Product;
 
-                        // All the parts of a photo stand are montaged into one jpg. No uri or
-                        // image id is added to the order for it, and fileUriNumber is not
-                        // advanced.
+                        // All the parts of a photo stand are montaged into one jpg, which gets a
+                        // single uri and image id.
                         FileInfoEx sourceMailPhotoLocalFileEx = lab.GetUniqueChildFile(fileUriNumber.ToString("00000000") + ".jpg");
 
                         List<string> montageParameters = new List<string>();
@@ -301,6 +300,12 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.QualanexWholesaleLab
                         }
 
                         ImagingUtils.Magick(sourceMailPhotoLocalFileEx.FullName, sourceMailPhotoLocalFileEx.FullName, additionalConvertParameters);
+
+                        XElement uriNode = new XElement("uri", new XAttribute("id", fileUriNumber), new XAttribute("title", sourceMailPhotoLocalFileEx.Name), sourceMailPhotoLocalFileEx.Name);
+                        imagesNode.Add(uriNode);
+                        imageIds.Add(new XElement("image", new XAttribute("id", fileUriNumber)));
+
+                        fileUriNumber++;
                     }
                     else
                     {
