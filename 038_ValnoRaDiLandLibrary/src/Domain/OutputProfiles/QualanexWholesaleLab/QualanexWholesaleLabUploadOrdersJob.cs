@@ -151,11 +151,12 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.QualanexWholesaleLab {
             form.AttachFile("file", path);
 
             HttpWebResponse response = form.Submit(() => CheckStatus(true));
-            // The response is closed before its status is read; StatusCode stays readable after
-            // Close, and closing first frees the connection even when throwing.
+            // The status is read first, then the response is closed before the check, which
+            // frees the connection even when throwing.
+            HttpStatusCode statusCode = response.StatusCode;
             response.Close();
 
-            if (response.StatusCode != HttpStatusCode.OK)
+            if (statusCode != HttpStatusCode.OK)
                 throw new ApplicationException("Risposta negativa da parte del servizio di storage durante il POST");
         }
 
