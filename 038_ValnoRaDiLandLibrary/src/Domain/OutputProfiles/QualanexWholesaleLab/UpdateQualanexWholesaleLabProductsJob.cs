@@ -521,7 +521,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.QualanexWholesaleLab
 			PresentationCategory root = defaultPresentationCategory.GetOrCreateChildrenSpecialPresentationCategory(SpecialPresentationCategory.SLWholesaleLab);
 
 			// salva l'elenco delle categorie nascoste
-			var hiddenCategories = root.GetAllChildrenByType<PresentationCategory>().Where(x => !x.Visible).Select(x => x.QualanexWholesaleLabCategoryId).Distinct();
+			var hiddenCategories = root.GetAllChildrenByType<PresentationCategory>().Where(x => !x.Visible).Select(x => x.QualanexWholesaleLabCategoryId).Distinct().ToList();
 
 			// elimina tutti i figli
 			foreach (var child in root.Children.ToList())
