@@ -31,11 +31,11 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.QualanexWholesaleLabXml {
             QualanexWholesaleLabXmlOutputProfileChannel outputProfileChannel = (QualanexWholesaleLabXmlOutputProfileChannel)firstOrderLine.OutputProfileChannel;
 
             // This gives a fixed "." decimal separator and two decimals whatever the thread
-            // culture. The "N" format still adds the default "," group separator, so 1234.5 is
-            // written as "1,234.50".
+            // culture. The group separator is empty, so 1234.5 is written as "1234.50".
             NumberFormatInfo nf = new NumberFormatInfo();
             nf.NumberDecimalDigits = 2;
             nf.NumberDecimalSeparator = ".";
+            nf.NumberGroupSeparator = "";
 
             var slash = "-";
             // The name is the order date as yyyyMMdd-HHmm joined to the envelope number with a
