@@ -38,7 +38,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.SelvaLor
 
             // Built under a .TMP name and renamed to .COM only after Order.xml is saved, so a
             // half-written folder is never picked up as complete.
-            var orderDirectory = directory.GetChildDirectory(System.IO.Path.ChangeExtension(orderEnvelopeDirectoryName, ".TMP"));
+            var orderDirectory = directory.GetChildDirectory(orderEnvelopeDirectoryName + ".TMP");
             var orderComEnvelopeDirectoryName = System.IO.Path.ChangeExtension(orderDirectory.Name, ".COM");
 
             var orderXmlFile = orderDirectory.GetChildFile("Order.xml");
