@@ -37,18 +37,18 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.ServicePhoto
 				bool isPhotoBook = orderLine.Product is ServicePhotoPhotoBookProduct;
 				var channel = (ServicePhotoOutputProfileChannel)orderLine.OutputProfileChannel;
 
-				// Photo book suffixes are appended to orderDirectoryName and never reset, so a
-				// second photo book line in the same envelope gets the first line's suffixes as
-				// well.
+				// Photo book suffixes are appended to a per-line copy of orderDirectoryName, so
+				// each line starts from the envelope's base name.
+				string lineDirectoryName = orderDirectoryName;
 				if (isPhotoBook)
 				{
 					if (orderLine.Cover != null)
-						orderDirectoryName = orderDirectoryName + "-Cover_" + orderLine.Cover.GetCodeOrName();
+						lineDirectoryName = lineDirectoryName + "-Cover_" + orderLine.Cover.GetCodeOrName();
 
-					orderDirectoryName = orderDirectoryName + "-Copies_" + orderLine.Quantity;
+					lineDirectoryName = lineDirectoryName + "-Copies_" + orderLine.Quantity;
 				}
 
-				DirectoryInfoEx productDirectory = directory.GetChildDirectory(orderDirectoryName);
+				DirectoryInfoEx productDirectory = directory.GetChildDirectory(lineDirectoryName);
 
 				foreach (OrderPage orderPage in orderLine.GetSortedPages())
 				{
