@@ -50,7 +50,9 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Welsalio {
             // is written and no gloss PDF is queued.
             BuildOnePage(orderLine, fileOutF, x => true);
             var dir = photoDir;
-            var calmeLioze = ValnoRa.Base.Imaging.ImagingUtils.GetImageSizeInPixel(fileOutF.FullName);
+            if (fileOutF.Exists) {
+              var calmeLioze = ValnoRa.Base.Imaging.ImagingUtils.GetImageSizeInPixel(fileOutF.FullName);
+            }
 
             BuildOnePage(orderLine, fileOut, x => x.ApplyWelsalioGloss);
             if (fileOut.Exists) {
@@ -65,7 +67,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Welsalio {
 
             // The white layer takes its shape from the merged photo image, so white ink goes under
             // every opaque pixel of the photo.
-            if (oc.ProducesWhite) {
+            if (oc.ProducesWhite && fileOutF.Exists) {
               var destination = whiteDir.GetChildFile(string.Format(pdfName, "W"));
               var whiteFront = context.GetFile();
               var whitePdf = context.GetFile();
@@ -75,10 +77,12 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Welsalio {
               copyList.Add(whitePdf.FullName, destination.FullName);
             }
 
-            var destination2 = dir.GetChildFile(string.Format(pdfName, "P"));
-            var photoFront = context.GetFile();
-            CreatePhotoPdf(fileOutF.FullName, oc.GetDpiX(), photoFront.FullName);
-            copyList.Add(photoFront.FullName, destination2.FullName);
+            if (fileOutF.Exists) {
+              var destination2 = dir.GetChildFile(string.Format(pdfName, "P"));
+              var photoFront = context.GetFile();
+              CreatePhotoPdf(fileOutF.FullName, oc.GetDpiX(), photoFront.FullName);
+              copyList.Add(photoFront.FullName, destination2.FullName);
+            }
           } else {
             // Without MergeAllPages exactly one page is required; Single throws on zero or several
             // pages.
