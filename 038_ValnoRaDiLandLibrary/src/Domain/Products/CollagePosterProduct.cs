@@ -47,9 +47,9 @@ namespace ValnoRa.DiLand.Library.Domain.Products
 		{
 			OutputProfileChannel channel = DefaultOutputProfileChannel;
 
-			// DefaultOutputProfileChannel is dereferenced without a null check here, unlike in
+			// With no default channel the plain collage category is used, as in
 			// GetDefaultIconName.
-			if (channel.IsPanorama)
+			if (channel != null && channel.IsPanorama)
 				return root.GetOrCreateChildrenSpecialPresentationCategory(SpecialPresentationCategory.PanoramicCollages);
 
 			return root.GetOrCreateChildrenSpecialPresentationCategory(SpecialPresentationCategory.Collages);
