@@ -200,6 +200,9 @@ namespace ValnoRa.DiLand.Library.Domain.Products {
 			var gadgetsNodes = dilandxml.Descendants("Gadget");
 			// Looks up the Gadget node whose Id attribute equals EasyPrintProductId.
 			var thisGadget = gadgetsNodes.FirstOrDefault(x => x.Attribute("Id").Value.Equals(EasyPrintProductId));
+			if (thisGadget == null) {
+				return gadgets;
+			}
 			var stack = new Stack<string>();
 			while (!thisGadget.Parent.Name.ToString().Equals("Categories", StringComparison.OrdinalIgnoreCase)) {
 				stack.Push(thisGadget.Parent.Attribute("Name").Value);
