@@ -125,11 +125,11 @@ namespace ValnoRa.DiLand.Library.Domain.Products
             {
                 //for now we use the original size when we have a custom size
                 var w = MeasureUtils.ConvertPixelToPx(originalSize.Width, DefaultOutputProfileChannel.GetDpiX());
-                // w and h are computed but not used by the sizing below.
+                // w and h hold the source size in output units.
                 var h = MeasureUtils.ConvertPixelToPx(originalSize.Height, DefaultOutputProfileChannel.GetDpiY());
-                // The source size is kept within the channel's min and max bounds, with 0.05
+                // The converted size is kept within the channel's min and max bounds, with 0.05
                 // passed as the tolerance.
-                size  = SizeUtils.GetVariableSize(originalSize, DefaultOutputProfileChannel.MinHeight, DefaultOutputProfileChannel.MaxHeight, DefaultOutputProfileChannel.MinWidth, DefaultOutputProfileChannel.MaxWidth, 0.05, true);
+                size  = SizeUtils.GetVariableSize(new Size(w, h), DefaultOutputProfileChannel.MinHeight, DefaultOutputProfileChannel.MaxHeight, DefaultOutputProfileChannel.MinWidth, DefaultOutputProfileChannel.MaxWidth, 0.05, true);
             }
 
             //check if the size must be oriented horizontally too
