@@ -53,6 +53,11 @@ namespace ValnoRa.DiLand.Library.Domain.Products
             set { SetCustomPropertyValue("Orientation", value); }
         }
 
+        public override bool SupportsIDPhotoCardGraphic
+        {
+            get { return true; }
+        }
+
         public override bool SupportsIDPhotoCardGraphics
         {
             get { return true; }
