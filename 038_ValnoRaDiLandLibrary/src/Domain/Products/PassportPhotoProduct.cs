@@ -784,9 +784,14 @@ namespace ValnoRa.DiLand.Library.Domain.Products
 			    Math.Max(FaceHeightInMm, 0.0),
 			    Math.Max(MaxFaceHeightInMm, 0.0)
 		    };
-            // At least one of FaceHeightInMm or MaxFaceHeightInMm must be positive. Negative
-            // values are clamped to zero and zeros are dropped, so with both at zero Average has
-            // no elements and throws. With 32 and 36 the average is 34; with only 36 set it is 36.
+            // Negative values are clamped to zero and zeros are dropped. With both at zero only
+            // the outer rect of the face is tried. With 32 and 36 the average is 34; with only 36
+            // set it is 36.
+            if (!source.Any((double x) => x > 0.0))
+            {
+                Rect? outerRect = SizeUtils.GetOuterRect(faceRect, printSize);
+                return PassportPhotoHelper.IsCropOutOfBound(outerRect.Value, pixelWidth, pixelHeight) ? Rect.Empty : outerRect.Value;
+            }
             double aVERAGE_HEIGTH = 
                 source.Where(
                                 (double x) => 
