@@ -9,7 +9,7 @@ namespace ValnoRa.DiLand.Library.Domain.Products
     /// Photo-book product stored in the parent table; all its settings live in custom properties
     /// rather than their own columns.
     /// </summary>
-    [MapInheritance(MapInheritanceType.Parent)]
+    [MapInheritance(MapInheritanceType.ParentTable)]
     [CreableType("Fotolibro")]
     public class PhotoBookProduct : CompositionProduct
     {
