@@ -9,7 +9,7 @@ using ValnoRa.Base;
 
 namespace ValnoRa.DiLand.Library.Domain.Products
 {
-    [MapInheritance(MapInheritanceType.Parent)]
+    [MapInheritance(MapInheritanceType.ParentTable)]
     [CreableType("Pictureplix")]
     public class PictureplixProduct : CompositionProduct
     {
