@@ -676,9 +676,9 @@ namespace ValnoRa.DiLand.Library.Domain.Products
 
                                 case ItemHorizontalAlignment.Right:
                                     // Right alignment puts the grid block's right edge at the
-                                    // page's right edge. MarginRight is subtracted only for the
-                                    // last column, so the other columns are not shifted by it.
-                                    x = page.Width - product.PageWidth - (col == product.Columns - 1 ? product.MarginRight : 0) + (col * itemWidth);
+                                    // page's right edge, less MarginRight. Every column is
+                                    // shifted by the same MarginRight.
+                                    x = page.Width - product.PageWidth - product.MarginRight + (col * itemWidth);
                                     break;
 
                                 case ItemHorizontalAlignment.Center:
@@ -699,8 +699,8 @@ namespace ValnoRa.DiLand.Library.Domain.Products
 
                                 case ItemVerticalAlignment.Bottom:
                                     // Bottom alignment mirrors the Right case. MarginBottom is
-                                    // subtracted only for the last row.
-                                    y = page.Height - product.PageHeight - (row == product.Rows - 1 ? product.MarginBottom : 0) + (row * itemHeight);
+                                    // subtracted for every row.
+                                    y = page.Height - product.PageHeight - product.MarginBottom + (row * itemHeight);
                                     break;
 
                                 case ItemVerticalAlignment.Center:
