@@ -95,8 +95,13 @@ namespace ValnoRa.DiLand.Library.Domain
                     DataTable tbl = new DataTable();
                     tbl.TableName = sh.Name;
                     bool hasHeader = true;
-                    // An empty worksheet has a null Dimension and throws here. Two header cells
+                    // An empty worksheet has a null Dimension and is kept as an empty table. Two header cells
                     // with the same text make Columns.Add throw.
+                    if (sh.Dimension == null)
+                    {
+                        d.Tables.Add(tbl);
+                        continue;
+                    }
                     foreach (var firstRowCell in sh.Cells[1, 1, 1, sh.Dimension.End.Column])
                     {
                         tbl.Columns.Add(hasHeader ? firstRowCell.Text : string.Format("Column {0}", firstRowCell.Start.Column));
@@ -164,8 +169,8 @@ namespace ValnoRa.DiLand.Library.Domain
                 try
                 {
                     string prefix = GetValue(dr, "CodePrefix", string.Empty);
-                    // The null default makes code null only when both prefix and Code are empty. A
-                    // prefix alone still produces a non-null code.
+                    // The concatenation is never null: code is empty only when both prefix and Code
+                    // are empty. A prefix alone still produces a code.
                     string code = prefix + GetValue<string>(dr, "Code", null);
                     double height = GetValue(dr, "Height", 0d);
                     // Read as double and then truncated, so "10.9" gives a tier from 10.
@@ -259,7 +264,7 @@ namespace ValnoRa.DiLand.Library.Domain
 
                         // A row with neither code nor tier leaves currentItem unchanged, so its
                         // names and icon overwrite the previous product or option.
-                        if (code != null)
+                        if (!StringUtils.IsNullOrEmpty(code))
                         {
                             if (height == 0)
                             {
