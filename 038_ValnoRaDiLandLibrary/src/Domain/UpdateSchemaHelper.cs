@@ -383,13 +383,13 @@ namespace ValnoRa.DiLand.Library.Domain
                   ApplyOnObject<QuickBookProduct>(session, item =>
                   {
                       // QuickBooks whose name contains "LF Duplex" are kept; every other QuickBook
-                      // on a IXVONO channel is hidden and, where allowed, deleted.
+                      // on a duplex IXVONO channel is hidden and, where allowed, deleted.
                       if (item.Name.OrDefault("").Contains("LF Duplex"))
                           return;
                       else
                       {
                           // ... e se il channel di default è di tipo duplex / fronte-retro ...
-                          if (item.DefaultOutputProfileChannel is IxvonoOutputProfileChannel)
+                          if (item.DefaultOutputProfileChannel is IxvonoOutputProfileChannel && item.DefaultOutputProfileChannel.IsDuplex)
                           {
                               item.Visible = false;
                               item.OrderableObjectVisibility = OrderableObjectVisibility.Hidden;
