@@ -208,8 +208,8 @@ namespace ValnoRa.DiLand.Library.Domain
 			documents.Reload();
 
 			// Filtered in memory after the query: only completed, unpaused orders with at least
-			// one page not really printed. An order line or order of null throws here.
-			var filtered = documents.Where(x => x.OrderLine.Order.Status == OrderStatus.Completed && x.IsPaused == false && x.Pages.Any(y => y.IsReallyPrinted == false)).ToList();
+			// one page not really printed. Documents with no order line or order are skipped.
+			var filtered = documents.Where(x => x.OrderLine != null && x.OrderLine.Order != null && x.OrderLine.Order.Status == OrderStatus.Completed && x.IsPaused == false && x.Pages.Any(y => y.IsReallyPrinted == false)).ToList();
 			return filtered.ToList();
 		}
 		
