@@ -35,9 +35,10 @@ namespace ValnoRa.DiLand.Library.Domain
                     object propertyValue;
                     if (includeAggregated && (property.ReferenceType != null) && property.HasAttribute(typeof(AggregatedAttribute)))
                     {
-                        // A null aggregated reference would fail here, since CloneObject reads
+                        // A null aggregated reference stays null, since CloneObject reads
                         // source.ClassInfo.
-                        propertyValue = CloneObject((IXPSimpleObject) property.GetValue(source), true);
+                        IXPSimpleObject aggregatedSource = (IXPSimpleObject) property.GetValue(source);
+                        propertyValue = (aggregatedSource == null) ? null : CloneObject(aggregatedSource, true);
                     }
                     else
                     {
