@@ -93,6 +93,7 @@ namespace ValnoRa.DiLand.Library.Jobs
 											// sent image overwrites the previous result.
 											var result = client.SendEPhoto(photoFile.FullName, signFile.FullName);
 											order.SetOnlinePassportPhotoResult(result.EPhotoCode);
+											unitOfWork.CommitChanges();
 											if (accountInfo != null)
 											{
 												// Account details are requested only when the caller
