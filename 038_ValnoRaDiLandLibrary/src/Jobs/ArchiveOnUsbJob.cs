@@ -104,7 +104,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                                 // Zero means the passport copy keeps the size it was exported
                                 // with; only product families that supply a limit get resized.
                                 int exportPassportPhotosMaxSize = 0;
-                                if (DomainGlobal.IsIxvonoPrintToolFamilyProduct)
+                                if (DomainGlobal.IsIxvonoPrintToolFamilyProduct && orderLine.Product != null)
                                 {
                                     exportPassportPhotosMaxSize = orderLine.Product.GetArchiveOnUsbMaxSize(orderLine);
                                 }
@@ -186,10 +186,9 @@ namespace ValnoRa.DiLand.Library.Jobs
         /// </summary>
         private DirectoryInfoEx GetDirectory(OrderLine orderLine)
         {
-            // This line requires the order line to have a product, because Product.Name is read
-            // without a null check.
-            var directoryName = DateTime.Today.ToString("yyyy-MM-dd") + "_" + orderLine.Order.DisplayedNumber + "_" + StringUtils.OrDefault(orderLine.Product.Name);
-            if (ExportPassportPhotos)
+            // A line without a product is named after its description instead.
+            var directoryName = DateTime.Today.ToString("yyyy-MM-dd") + "_" + orderLine.Order.DisplayedNumber + "_" + StringUtils.OrDefault(orderLine.Product != null ? orderLine.Product.Name : orderLine.Description);
+            if (ExportPassportPhotos && orderLine.Product != null)
             {
                 directoryName = DateTime.Today.ToString("yyyy-MM-dd") + "_" + orderLine.Order.DisplayedNumber + "_" + StringUtils.OrDefault(orderLine.Product.GetExportPassportPhotosProductNameByOrderLine(orderLine));
             }
