@@ -16,8 +16,12 @@ namespace ValnoRa.DiLand.Library.Jobs
             ExportPassportPhotos = true;
             FilterOrderLines = lines =>
             {
-                // Takes the order from the first line, so the filter fails on an order with no
-                // lines.
+                // Takes the order from the first line; an order with no lines yields an empty
+                // list.
+                if (!lines.Any())
+                {
+                    return lines.ToList();
+                }
                 var order = lines.First().Order;
                 // For these orders all lines are exported; otherwise only passport photo lines
                 // flagged for USB archiving are kept.
