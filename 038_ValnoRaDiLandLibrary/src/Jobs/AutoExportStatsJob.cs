@@ -126,7 +126,7 @@ namespace ValnoRa.DiLand.Library.Jobs
             }
             // An empty machine description is dropped, so the name has no double underscore.
             var fileName = String.Join("_", new[] { "Statistics", machineDescription, dateSuffix}.Where(x => StringUtils.HasContent(x)));
-            var f = d.GetChildFile(Path.ChangeExtension(fileName, ".xlsx"));
+            var f = d.GetChildFile(fileName + ".xlsx");
             if (f.Exists)
             {
                 return;
