@@ -682,6 +682,7 @@ namespace ValnoRa.DiLand.Library.Jobs
             catch (Exception ex)
             {
                 this.Logger.Error(ex);
+                throw;
             }
         }
 
