@@ -308,9 +308,11 @@ namespace ValnoRa.DiLand.Library.Jobs
                                         // receives the image name.
                                         String fileUrl = String.Format(url, printImage) + "&web=0";
                                         
-                                        // Downloaded straight to the final name with no temporary
-                                        // file.
-                                        NetUtils.DownloadFile(fileUrl, logo.FullName, delegate(long thisFileReadBytes, long thisFileTotalBytes, int thisFileProgressPercent) { });
+                                        // Downloaded to a temporary file that is moved into place
+                                        // afterwards.
+                                        var logoTemporaryFile = logo.GetTemporary(true);
+                                        NetUtils.DownloadFile(fileUrl, logoTemporaryFile.FullName, delegate(long thisFileReadBytes, long thisFileTotalBytes, int thisFileProgressPercent) { });
+                                        logoTemporaryFile.MoveTo(logo.FullName, true);
                                     }
 
                                     int p = int.Parse(pageNumber);
