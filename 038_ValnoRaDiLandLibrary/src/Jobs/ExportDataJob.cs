@@ -666,7 +666,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                                 var defaultDigitalSignageSequence2 = uow.GetObjectByKey<DigitalSignageSequence>(remoteConfiguration.DefaultDigitalSignageSequence.Oid);
                                 if (defaultDigitalSignageSequence2.Children.Count > 0)
                                 {
-                                    defaultDigitalSignageSequence2.GetExpNode(externalFiles, true);
+                                    defaultDigitalSignageSequence2.GetExpNode(externalFiles, useTinies);
                                     remoteConfigurationNode.Add(new XElement("DigitalSignageSequence", defaultDigitalSignageSequence2.GetExpNode(externalFiles, useTinies)));
                                 }
                             }
