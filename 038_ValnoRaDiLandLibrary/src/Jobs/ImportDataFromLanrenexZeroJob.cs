@@ -276,7 +276,7 @@ namespace ValnoRa.DiLand.Library.Jobs
 						Columns = formatsIni.ReadInteger(formatName, "NumImagesPassport", 6) / 2,
 						FaceHeightInMm = formatsIni.ReadInteger(formatName, "DimHovale1", 0),
 						HeightInMm = formatsIni.ReadInteger(formatName, "DimHpassport", 0),
-						WidthInMm = formatsIni.ReadInteger(formatName, "DimHpassport", 0),
+						WidthInMm = formatsIni.ReadInteger(formatName, "DimWpassport", 0),
 						Orientation = ProductOrientation.Horizontally
 					};
 
