@@ -498,7 +498,8 @@ namespace ValnoRa.DiLand.Library.Jobs
                 }
                 if (objImportStrategy == ObjectImportStrategy.Delete)
                 {
-                    obj.Delete();
+                    if (obj != null)
+                        obj.Delete();
                     continue;
                 }
 
@@ -1293,7 +1294,7 @@ namespace ValnoRa.DiLand.Library.Jobs
 
                                     var existingColors = g.ColorPresentationCategory.GetAllChildrenByType<ProductColor>(false);
 
-                                    var color = existingColors.FirstOrDefault(x => x.Name == colorDir.Name);
+                                    var color = existingColors.FirstOrDefault(x => x.Name == iniReader2.ReadString("Data", "Name", colorDir.Name));
                                     if (color == null)
                                     {
                                         color = new ProductColor(uow) { Name = iniReader2.ReadString("Data", "Name", colorDir.Name) };
@@ -1450,7 +1451,8 @@ namespace ValnoRa.DiLand.Library.Jobs
                                 if (oldValue != null)
                                 {
                                     var oldPropValue = prop.GetValue(obj, null);
-                                    if (value != oldPropValue)
+                                    object expectedOldValue = converter.ConvertFromInvariantString(oldValue);
+                                    if (!Equals(expectedOldValue, oldPropValue))
                                         continue;
                                 }
 
