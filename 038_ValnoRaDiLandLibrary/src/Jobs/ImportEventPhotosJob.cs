@@ -82,6 +82,7 @@ namespace ValnoRa.DiLand.Library.Jobs
 					newPhoto.HasToApplyExifRotation = false;
 
 					acquisition.Photos.Add(newPhoto);
+					this.justImportedFiles.Add(filePath);
 				}
 				catch (Exception exc)
 				{
@@ -103,10 +104,10 @@ namespace ValnoRa.DiLand.Library.Jobs
 		protected override void OnAfterAcquisition()
 		{
 			base.OnAfterAcquisition();
-			// Every listed file is deleted, including any that failed to import.
+			// Only files that were imported successfully are deleted.
 			if (this.Strategy == ImportEventPhotosStrategy.ImportAndDelete)
 			{
-				foreach (string file in this.filesToImport)
+				foreach (string file in this.justImportedFiles)
 				{
 					try
 					{
