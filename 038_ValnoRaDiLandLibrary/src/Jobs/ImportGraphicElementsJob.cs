@@ -37,7 +37,7 @@ namespace ValnoRa.DiLand.Library.Jobs
 			{
 				this.CheckStatus(true);
 
-				// Any failure on one file is swallowed so the batch continues; progress is still
+				// Any failure on one file is passed on and stops the batch; progress is still
 				// advanced in finally, keeping the bar in step with the count.
 				try
 				{
@@ -63,6 +63,7 @@ namespace ValnoRa.DiLand.Library.Jobs
 				}
 				catch (Exception)
 				{
+					throw;
 				}
 				finally
 				{
