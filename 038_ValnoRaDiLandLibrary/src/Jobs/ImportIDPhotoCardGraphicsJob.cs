@@ -76,8 +76,8 @@ namespace ValnoRa.DiLand.Library.Jobs {
                 }
             }
 
-            // Fonts are copied after the commit, so a font that already exists, which makes CopyTo
-            // throw since overwrite is false, fails the job after the graphics are saved.
+            // Fonts are copied after the commit; a font that already exists in the fonts directory
+            // is left as it is.
             InstallFonts();
 
             if (deleteAfterImport) {
@@ -115,7 +115,10 @@ namespace ValnoRa.DiLand.Library.Jobs {
 
             foreach (FileInfoEx file in Directory.GetFiles(sourceDir.FullName, "*.ttf", SearchOption.AllDirectories).Select(x => new FileInfoEx(x))) {
                 DirectoryInfoEx destDir = DiLandRepository.Current.FontsDirectory;
-                file.CopyTo(destDir.GetChildFile(file.Name).FullName, false);
+                FileInfoEx destFile = destDir.GetChildFile(file.Name);
+                if (!destFile.Exists) {
+                    file.CopyTo(destFile.FullName, false);
+                }
             }
         }
 
