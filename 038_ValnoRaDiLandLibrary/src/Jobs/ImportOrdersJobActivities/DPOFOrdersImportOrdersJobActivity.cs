@@ -149,6 +149,7 @@ namespace ValnoRa.DiLand.Library.Jobs.ImportOrdersJobActivities
                 {
                     paperType = paperTypesMap[key];
                     alias = alias.Substring(0, alias.Length - key.Length);
+                    break;
                 }
         }
 
