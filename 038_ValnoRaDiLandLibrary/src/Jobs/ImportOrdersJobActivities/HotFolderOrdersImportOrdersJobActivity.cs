@@ -63,7 +63,7 @@ namespace ValnoRa.DiLand.Library.Jobs.ImportOrdersJobActivities
 
 				// One order per immediate parent folder; that folder name becomes the end user
 				// name.
-				var groups = items.GroupBy(x => new FileInfo(x.FullName).Directory.Name);
+				var groups = items.GroupBy(x => new FileInfo(x.FullName).Directory.FullName);
 				foreach (var group in groups)
 				{
 					FixQuantities(uow, group.ToList());
@@ -82,7 +82,7 @@ namespace ValnoRa.DiLand.Library.Jobs.ImportOrdersJobActivities
 							{
 								order = new Order(uow)
 								{
-									EndUserName = group.Key,
+									EndUserName = Path.GetFileName(group.Key),
 									Date = DateTime.Now,
 									PriceList = Settings.GetSettings(uow).DefaultPriceList,
 									Status = OrderStatus.Completed,
@@ -369,11 +369,15 @@ namespace ValnoRa.DiLand.Library.Jobs.ImportOrdersJobActivities
 				if (itemsToFix.Count > 0)
 				{
 					int multiple = channel.HotFolderQuantityMultiple;
+					if (multiple <= 0)
+					{
+						continue;
+					}
 					int sq = itemsToFix.Sum(x => x.Quantity);
 					int modulo = sq % multiple;
 					if (modulo > 0)
 					{
-						itemsToFix.LastOrDefault().Quantity += modulo;
+						itemsToFix.LastOrDefault().Quantity += multiple - modulo;
 					}
 				}
 			}
