@@ -54,7 +54,7 @@ namespace ValnoRa.DiLand.Library.Jobs
             }
 
             // In list mode sourceDir is never set, so this only works in folder mode.
-            if (deleteAfterImport)
+            if (deleteAfterImport && sourceDir != null)
             {
                 sourceDir.SafeDeleteContent();
             }
