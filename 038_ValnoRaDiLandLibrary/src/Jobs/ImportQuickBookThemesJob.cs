@@ -22,6 +22,7 @@ namespace ValnoRa.DiLand.Library.Jobs
     public class ImportQuickBookThemesJob : ValnoRa.Base.Jobs.Job
     {
         private readonly bool deleteAfterImport;
+        private bool fileImportFailed;
         private readonly object parentCategoryKey;
         private readonly DirectoryInfoEx sourceDir;
 
@@ -43,6 +44,7 @@ namespace ValnoRa.DiLand.Library.Jobs
 
         protected override void OnExecute()
         {
+            fileImportFailed = false;
             using (var unitOfWork = new UnitOfWork())
             {
                 // Everything is loaded and created in this one unit of work and committed once at
@@ -100,7 +102,7 @@ namespace ValnoRa.DiLand.Library.Jobs
 
             // Runs only after a successful commit, so a failed import leaves the source folders in
             // place.
-            if (deleteAfterImport)
+            if (deleteAfterImport && !fileImportFailed)
             {
                 sourceDir.SafeDeleteContent();
             }
@@ -210,6 +212,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                 }
                 catch (Exception ex)
                 {
+                    fileImportFailed = true;
                     Logger.Error(ex);
                 }
                 finally
