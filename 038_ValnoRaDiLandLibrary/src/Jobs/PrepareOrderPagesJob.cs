@@ -123,7 +123,10 @@ namespace ValnoRa.DiLand.Library.Jobs
                         if (pageImages.Count > 0)
                         {
                             if (Double.IsNaN(current.Width) || Double.IsNaN(current.Height))
+                            {
                                 image = (OrderLineImage)pageImages[0];
+                                pageImages.RemoveAt(0);
+                            }
                             else
                                 image = FindImageBySize(pageImages, (Int32)current.Width, (Int32)current.Height);
 
