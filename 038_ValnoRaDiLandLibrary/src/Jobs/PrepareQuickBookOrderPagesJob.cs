@@ -285,7 +285,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                             Width = (int)t.Width,
                             Height = (int)(int)this.product.TitleSize,
                             Value = t.Text,
-                            FontFamily = new System.Windows.Media.FontFamily(this.GetThemeValue(x => x.FontName, DefaultFontFamilyName)),
+                            FontFamily = new System.Windows.Media.FontFamily(this.GetThemeValue(x => x.FontName, DefaultFontFamilyName) ?? DefaultFontFamilyName),
                             Foreground = this.GetTextBrush(Brushes.Gray)
                         };
 
@@ -300,7 +300,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                 // it is thickness of middle dashed line of PDF.
                 if (this.product.TitleOnSpine)
                 {
-                    double spineWidth = this.product.GetSpineSizeByNumberOfPages(composition.Pages.Count);
+                    double spineWidth = this.product.GetSpineSizeByNumberOfPages(pages.Count);
                     // isCoverPage == true : cover page
                     // product.IsCoverPageDouble == true : middle dashed line exists. The actuall spine is the middle black space of the line.
                     if (isCoverPage && this.product.IsCoverPageDouble && this.orderLine.PhotoBookTitle.HasContent())
@@ -508,7 +508,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                 var imageRects = this.GetImageRectsPerPage(tPage, pageRect.Width, pageRect.Height, horizontalImagesQueue.Count, verticalImagesQueue.Count);
                 if (imageRects.Count == 0)
                 {
-                    imageRects = this.GetImageRectsPerPageUsingLayoutCalculator(verticalImagesQueue.Union(horizontalImagesQueue).ToList(), tPage.LayoutArea.ToWindowsRect());
+                    imageRects = this.GetImageRectsPerPageUsingLayoutCalculator(verticalImagesQueue.Union(horizontalImagesQueue).ToList(), tPage.LayoutArea.ToWindowsRect()) ?? new List<ImageRect>();
                 }
 
                 foreach (var imageRect in imageRects)
