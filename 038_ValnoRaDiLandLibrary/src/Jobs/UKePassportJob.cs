@@ -51,7 +51,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                     var tmpDir = tmp.GetDirectory();
 
                     // Changes made through SetOnlinePassportPhotoResult and SetOnlinePassportData
-                    // are not committed in this unit of work.
+                    // are committed in this unit of work.
                     using (var uow = new UnitOfWork())
                     {
                         var order = uow.GetObjectByKey<Order>(orderKey);
@@ -90,6 +90,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                                 }
                             }
                         }
+                        uow.CommitChanges();
                     }
                 }
 
