@@ -123,7 +123,8 @@ namespace ValnoRa.DiLand.WindowsApp.Components
 
       // prima le qualsiasi key, poi la key specifica
       PerformActions(Key.System, onKeyDownActions);
-      PerformActions(e.Key, onKeyDownActions);
+      if (e.Key != Key.System)
+        PerformActions(e.Key, onKeyDownActions);
     }
 
     private void WhenPreviewKeyUp(object sender, KeyEventArgs e)
@@ -142,7 +143,8 @@ namespace ValnoRa.DiLand.WindowsApp.Components
 
       // prima le qualsiasi key, poi la key specifica
       PerformActions(Key.System, onKeyUpActions);
-      PerformActions(e.Key, onKeyUpActions);
+      if (e.Key != Key.System)
+        PerformActions(e.Key, onKeyUpActions);
     }
 
     private void WhenUnloaded(object sender, RoutedEventArgs e)
