@@ -78,7 +78,10 @@ namespace ValnoRa.DiLand.WindowsApp.Jobs
                 memoryStream.Position = 0;
                 using (var gZipStream = new GZipStream(memoryStream, CompressionMode.Decompress))
                 {
-                    gZipStream.Read(buffer, 0, buffer.Length);
+                    var offset = 0;
+                    int read;
+                    while (offset < buffer.Length && (read = gZipStream.Read(buffer, offset, buffer.Length - offset)) > 0)
+                        offset += read;
                 }
 
                 return Encoding.UTF8.GetString(buffer);
