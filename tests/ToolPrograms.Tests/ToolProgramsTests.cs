@@ -48,6 +48,14 @@ namespace ToolPrograms.Tests
 		}
 
 		[Fact]
+		public void FargoToolsTakesAPrintWithoutARearImageToThePrinter()
+		{
+			// A one-sided job has no RearImagePath; it gets as far as opening the printer.
+			Assert.StartsWith("<Data Exception=\"System.InvalidOperationException: No Fargo printer named 'Card'",
+				Run(() => ValnoRa.Base.FargoNetAPITools.Program.Main(new string[0]), "<Cmd Command=\"Print\" PrinterName=\"Card\" FrontImagePath=\"front.png\" />").Single());
+		}
+
+		[Fact]
 		public void HeadTopAndBackgroundUniformityAreFoundByColourDelta()
 		{
 			// A light grey background with a dark head from row 20, and a slightly bluer right half.
