@@ -1111,7 +1111,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls {
         }
 
         /// <summary>
-        /// Collapsed first. Creative mode only updates its position and size.
+        /// Collapsed first. Creative mode positions, sizes and shows it for a non-empty safe area.
         /// </summary>
         private void UpdateSafePaddingElement() {
             if (this.safeMarginElement != null) {
@@ -1125,6 +1125,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls {
 
                         this.safeMarginElement.Width = rect.Width;
                         this.safeMarginElement.Height = rect.Height;
+                        this.safeMarginElement.Visibility = Visibility.Visible;
                     }
                 }
             }
