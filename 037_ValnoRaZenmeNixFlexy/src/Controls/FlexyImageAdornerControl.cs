@@ -88,12 +88,16 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
             {
                 // Releasing the mouse anywhere on the page makes the control grid accept clicks
                 // again.
-                pageControl.MouseLeftButtonUp += (param0, param1) =>
-                {
-                    if (controlGrid != null)
-                        controlGrid.IsHitTestVisible = true;
-                };
+                pageControl.MouseLeftButtonUp -= WhenPageMouseLeftButtonUp;
+                pageControl.MouseLeftButtonUp += WhenPageMouseLeftButtonUp;
             }
+        }
+
+        void WhenPageMouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            ((UIElement)sender).MouseLeftButtonUp -= WhenPageMouseLeftButtonUp;
+            if (controlGrid != null)
+                controlGrid.IsHitTestVisible = true;
         }
 
         void WhenElementContentChanged(object sender, EventArgs e)
