@@ -198,6 +198,8 @@ namespace ValnoRa.ZenmeNix.Flexy
                 {
                     var page = this.Pages[position];
                     var variablePages = this.GetVariablePages();
+                    if (variablePages.IndexOf(page) < 0)
+                        return;
                     for (int i = variablePages.IndexOf(page); i < variablePages.Count - 1; i++)
                     {
                         var removedPage = variablePages[i];
