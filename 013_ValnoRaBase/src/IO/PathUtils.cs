@@ -178,7 +178,7 @@ namespace ValnoRa.Base.IO
             }
             else
             {
-                return Path.ChangeExtension(result.ToString(), fileExtension);
+                return result.ToString() + fileExtension;
             }
         }
 
