@@ -16,6 +16,8 @@ namespace ValnoRa.Base.Workers
 
         private IDictionary<T, bool> resetItemsStatus = new Dictionary<T, bool>();
 
+        private IDictionary<T, object> itemLocks = new Dictionary<T, object>();
+
         public ActionPipeline( int noOfThreads = 1 ) 
             : base( noOfThreads )
         {
@@ -51,27 +53,41 @@ namespace ValnoRa.Base.Workers
 
         protected override void Process( T item )
         {
-            int currentIndex = int.MaxValue;
+            object itemLock;
             lock ( itemsStatusSyncObject )
             {
-                if ( resetItemsStatus[ item ] ) // reset
+                if ( !itemLocks.TryGetValue( item, out itemLock ) )
                 {
-                    currentIndex = 0;
-                    resetItemsStatus[ item ] = false;
+                    itemLock = new object();
+                    itemLocks[ item ] = itemLock;
                 }
-                else
-                {
-                    currentIndex = itemsStatus[ item ];
-                }
-
-                // The stored index tells the next pass of the same item which action to run.
-                itemsStatus[ item ] = currentIndex + 1;
             }
 
-            if ( currentIndex < operations.Count )
+            // Steps of the same item run one at a time and in order under the item's lock.
+            lock ( itemLock )
             {
-                operations[ currentIndex ]
-                    .Invoke( item );
+                int currentIndex = int.MaxValue;
+                lock ( itemsStatusSyncObject )
+                {
+                    if ( resetItemsStatus[ item ] ) // reset
+                    {
+                        currentIndex = 0;
+                        resetItemsStatus[ item ] = false;
+                    }
+                    else
+                    {
+                        currentIndex = itemsStatus[ item ];
+                    }
+
+                    // The stored index tells the next pass of the same item which action to run.
+                    itemsStatus[ item ] = currentIndex + 1;
+                }
+
+                if ( currentIndex < operations.Count )
+                {
+                    operations[ currentIndex ]
+                        .Invoke( item );
+                }
             }
         }
     }
