@@ -81,6 +81,27 @@ namespace Base.Tests
 		}
 
 		[Fact]
+		public void MultiVersionFileDirectoryNumbersVersionsBesideTheOriginal()
+		{
+			string dir = NewTempDir();
+			string source = Path.Combine(NewTempDir(), "photo.jpg");
+			File.WriteAllText(source, "v");
+			// The unversioned original and another photo whose name begins alike lie in the folder.
+			File.WriteAllText(Path.Combine(dir, "photo.jpg"), "original");
+			File.WriteAllText(Path.Combine(dir, "photos.jpg"), "other");
+			var versions = new MultiVersionFileDirectory(dir);
+			Assert.Equal("photo_00000001.jpg", versions.UpdateFile(source, "photo.jpg").Name);
+			Assert.Equal("photo_00000002.jpg", versions.UpdateFile(source, "photo.jpg").Name);
+		}
+
+		[Fact]
+		public void TruncatedFileNameKeepsTheDotsOfTheName()
+		{
+			Assert.Equal("IMG.2020.jpg", PathUtils.GetTruncatedFileName("IMG.2020.jpg", 80));
+			Assert.Equal("IMG.2.jpg", PathUtils.GetTruncatedFileName("IMG.2020.jpg", 5));
+		}
+
+		[Fact]
 		public void PsdUserPhotoDetailsMeasureTheOpaqueArea()
 		{
 			string path = Path.Combine(NewTempDir(), "photo.png");

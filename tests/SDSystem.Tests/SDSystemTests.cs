@@ -190,6 +190,36 @@ namespace SDSystem.Tests
 		}
 
 		[Fact]
+		public void DownloadUpdateJobOfATestConfigurationPlacesItsToolsWithoutAProgram()
+		{
+			// The worker's "testdownload" action: a configuration and no program name.
+			string tool = "sdstest" + Guid.NewGuid().ToString("N") + ".exe";
+			byte[] content = Encoding.UTF8.GetBytes("tool " + tool);
+			byte[] compressed = CompressionUtils.CompressBytes(content);
+			string hash = HashOf(compressed);
+			using (var service = new SoapListener())
+			{
+				service.Answers["GetStorageContent"] = new XElement("Storage", new XElement("File", new XAttribute("Name", tool),
+					new XAttribute("Hash", hash), new XAttribute("Length", compressed.Length), new XAttribute("Tag", "Tools"))).ToString();
+				service.Answers["GetDownloadFileFromStorageUriPattern"] = SoapListener.Root + "files/{0}";
+				service.Files[hash] = compressed;
+				var placed = SDSystemUtils.GetDirectory("Tools").GetChildFile(tool);
+				try
+				{
+					var execution = new DownloadUpdateJob("test_1.0.0.0").Execute();
+					Assert.Null(execution.ThrownException);
+					Assert.Equal(content, File.ReadAllBytes(placed.FullName));
+				}
+				finally
+				{
+					File.Delete(placed.FullName);
+					File.Delete(SDSystemUtils.GetDirectory("Files").GetChildFile(hash).FullName);
+					File.Delete(SDSystemUtils.GetDirectory("Decompressed").GetChildFile(hash).FullName);
+				}
+			}
+		}
+
+		[Fact]
 		public void DownloadUpdateJobRejectsAFileWhoseHashDiffers()
 		{
 			string program = "sdstest" + Guid.NewGuid().ToString("N");
