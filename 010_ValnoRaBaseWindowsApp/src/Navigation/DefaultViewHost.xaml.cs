@@ -37,11 +37,17 @@ namespace ValnoRa.Base.WindowsApp.Navigation
 			List<FrameworkElement> prevChildren = new List<FrameworkElement>();
 			foreach (FrameworkElement child in G.Children)
 			{
-				prevChildren.Add(child);
-				child.Visibility = System.Windows.Visibility.Hidden;
+				if (child != view)
+				{
+					prevChildren.Add(child);
+					child.Visibility = System.Windows.Visibility.Hidden;
+				}
 			}
 
-			G.Children.Add(view);
+			if (!G.Children.Contains(view))
+			{
+				G.Children.Add(view);
+			}
 			// Each new view gets a higher z-index, so it draws above the old ones until they are
 			// removed.
 			Panel.SetZIndex(view, ++zIndex);
