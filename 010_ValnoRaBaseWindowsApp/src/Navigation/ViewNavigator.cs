@@ -131,10 +131,11 @@ namespace ValnoRa.Base.WindowsApp.Navigation
 
 		/// <summary>
 		/// Back to the stacked task, skipping empty step lists, then the step at position there.
+		/// Only a stacked task with steps can be returned to; empty ones alone leave nothing.
 		/// </summary>
 		private ViewStep<TViewState> ActivatePreviousViewTask(ViewStepPosition position)
 		{
-			if (stepsStack.Count == 0)
+			if (!stepsStack.Any(steps => steps.Count > 0))
 			{
 				return null;
 			}
