@@ -27,16 +27,17 @@ namespace ValnoRa.ZenmeNix.Flexy {
         }
 
         /// <summary>
-        /// An empty group gives 0..0. Zero also means "not yet set", so counts 3, 1 and 5 give
-        /// 1..5.
+        /// An empty group gives 0..0; counts 3, 1 and 5 give 1..5, and counts 0 and 5 give 0..5.
         /// </summary>
         public Range<int> GetPageImageRange(string layoutGroup) {
             var minValue = 0;
+            var hasMin = false;
             var maxValue = 0;
             foreach (var l in GetPageLayoutsByGroup(layoutGroup)) {
                 var num = l.NumberOfImages;
-                if (minValue == 0 || minValue > num)
+                if (!hasMin || minValue > num)
                     minValue = num;
+                hasMin = true;
                 if (maxValue == 0 || maxValue < num)
                     maxValue = num;
             }
