@@ -28,14 +28,16 @@ namespace ValnoRa.DiLand.Library.Domain
 		public Range<int> GetPageImageRange(string layoutGroupId)
 		{
 			int min = 0;
+			bool hasMin = false;
 			int max = 0;
 
 			foreach (var layout in FilterLayouts(null, layoutGroupId))
 			{
 				var numberOfImages = layout.NumberOfImages;
 
-				// Zero doubles as "no value yet", so an empty layout list gives the range 0 to 0.
-				if (min == 0 || min > numberOfImages) min = numberOfImages;
+				// An empty layout list gives the range 0 to 0; a layout with no images pins min at 0.
+				if (!hasMin || min > numberOfImages) min = numberOfImages;
+				hasMin = true;
 				if (max == 0 || max < numberOfImages) max = numberOfImages;
 			}
 
