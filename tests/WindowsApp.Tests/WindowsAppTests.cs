@@ -103,6 +103,26 @@ namespace WindowsApp.Tests
 			Assert.False(navigator.CanActivateNextView());
 		}
 
+		class ChainingTask : Task
+		{
+			private readonly Task next;
+			public ChainingTask(Task next) { this.next = next; }
+			public override ViewTask<State> GetNextViewTask() { return next; }
+		}
+
+		[Fact]
+		public void GoingBackFromATaskChainedByAStepLessMainTaskStaysOnItsStep()
+		{
+			var state = new State();
+			var navigator = new ViewNavigator<State>(state.Host, state, new ChainingTask(new Task(new Step("x"), new Step("y"))));
+			Assert.Equal(new[] { "x" }, state.Host.Shown);
+
+			// The main task has no step to go back to (issue 64).
+			navigator.ActivatePreviousView();
+			navigator.ActivateNextView();
+			Assert.Equal(new[] { "x", "y" }, state.Host.Shown);
+		}
+
 		class Entries : FileSystemEntriesBase
 		{
 			public Entries(FileSystem fileSystem) : base(fileSystem) { }
