@@ -30,7 +30,10 @@ namespace ValnoRa.ZenmeNix.Flexy.Calendars
                 return candidate;
 
             if (candidate.DayOfWeek == dayOfWeek)
-                return candidate.AddDays((int)weekOfMonth * 7);
+            {
+                candidate = candidate.AddDays((int)weekOfMonth * 7);
+                return candidate.Month == firstOfMonth.Month ? candidate : candidate.AddDays(-7);
+            }
 
             var wantedDayOfWeek = (int)dayOfWeek;
             var existingDayOfWeek = (int)candidate.DayOfWeek;
