@@ -112,7 +112,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Calendars
                     var date = calendar.Descendants("Date").FirstOrDefault(n =>
                         {
                             // Data dates must be exactly "dd/MM/yyyy", or ParseExact throws.
-                            DateTime gregDate = DateTime.ParseExact(n.Attribute("GregorianDate").Value, "dd/MM/yyyy", null);
+                            DateTime gregDate = DateTime.ParseExact(n.Attribute("GregorianDate").Value, "dd/MM/yyyy", CultureInfo.InvariantCulture);
                             return gregDate.Day == firstDay.Day && gregDate.Month == firstDay.Month && gregDate.Year == firstDay.Year;
                         });
 
