@@ -79,6 +79,13 @@ namespace ValnoRa.ZenmeNix.Flexy {
 			return true;
 		}
 
+		public override int GetHashCode() {
+			unchecked {
+				var hash = this.ImageRefId == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(this.ImageRefId);
+				return hash * 31 + (int)this.ImageSource;
+			}
+		}
+
 		private void Initialize() {
 			this.ImageRefId = null;
 			this.ImageSource = FlexyImageSource.Image;
