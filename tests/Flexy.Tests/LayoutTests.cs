@@ -63,4 +63,12 @@ public class LayoutTests
         Assert.Equal(2, p.GetPageImageRange("G").Minimum);
         Assert.Equal(4, p.GetPageImageRange("G").Maximum);
     }
+
+    [Fact]
+    public void LayoutsProvider_RandomLayoutCanBeAnyOfTheGroupAndNoneOfAnEmptyOne()
+    {
+        var p = new Layouts();
+        Assert.Equal(p.All.Count, Enumerable.Range(0, 100).Select(seed => p.GetRandomLayout("G", seed)).Distinct().Count());
+        Assert.Null(p.GetRandomLayout("X", 0));
+    }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -144,6 +145,37 @@ namespace OrderLibrary.Tests
 			Assert.Empty(result.ImportedOrders);
 			Assert.Equal(new object[] { "13x18" }, result.UnknownProducts.Cast<object>());
 			Assert.False(File.Exists(Path.Combine(folder, "IMPORTED")));
+		}
+
+		[Fact]
+		public void OrdersOfOneRunWithTheSameUnknownProductAreAllLeftForLater()
+		{
+			string first = db.MakeOrderFolder("Neri", "20x30"), second = db.MakeOrderFolder("Gialli", "20x30");
+			GetOrdersResult result = new GetOrdersResult();
+			Order.LoadFromFolder(first, LoadFromFolderPostOperation.SetAsImported, result);
+			Order.LoadFromFolder(second, LoadFromFolderPostOperation.SetAsImported, result);
+
+			Assert.Empty(result.ImportedOrders);
+			Assert.Equal(new object[] { "20x30" }, result.UnknownProducts.Cast<object>());
+			Assert.False(File.Exists(Path.Combine(second, "IMPORTED")));
+		}
+
+		[Fact]
+		public void RowWrittenTwiceIsStoredOnceUnderItsOid()
+		{
+			Guid oid = Guid.NewGuid();
+			DataSet ds = new DataSet();
+			DataTable table = ds.Tables.Add(Session.DefaultSession.Dictionary.GetClassInfo(typeof(Customer)).TableName);
+			table.Columns.Add("OID", typeof(Guid));
+			table.Columns.Add("Code", typeof(string));
+			table.Rows.Add(oid, "W-1");
+
+			XpoHelper.WriteDataSetToSession(Session.DefaultSession, ds, false);
+			XpoHelper.WriteDataSetToSession(Session.DefaultSession, ds, false);
+
+			Customer stored = Assert.IsType<Customer>(Session.DefaultSession.GetObjectByKey(typeof(Customer), oid));
+			Assert.Equal("W-1", stored.Code);
+			Assert.Single(new XPCollection(typeof(Customer)).Cast<Customer>(), c => c.Code == "W-1");
 		}
 
 		[Fact]
