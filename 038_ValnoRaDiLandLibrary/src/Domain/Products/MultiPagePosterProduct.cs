@@ -153,9 +153,9 @@ namespace ValnoRa.DiLand.Library.Domain.Products
         protected override PresentationCategory GetDefaultAutoCategory(PresentationCategory root)
         {
             var channel = this.DefaultOutputProfileChannel;
-            // Unlike GetDefaultIconName, this reads IsPanorama without a null check on the
-            // channel.
-            if (channel.IsPanorama)
+            // With no default channel the plain collage category is used, as in
+            // GetDefaultIconName.
+            if (channel != null && channel.IsPanorama)
             {
                 return root.GetOrCreateChildrenSpecialPresentationCategory(SpecialPresentationCategory.PanoramicCollages);
             }
