@@ -155,7 +155,7 @@ namespace ValnoRa.DiLand.Library.Domain.Products {
 
 			// Variable channel: the size is fitted between the channel's min and max bounds with a
 			// 0.05 tolerance.
-			return SizeUtils.GetVariableSize(originalSize, DefaultOutputProfileChannel.MinHeight, DefaultOutputProfileChannel.MaxHeight, DefaultOutputProfileChannel.MinWidth, DefaultOutputProfileChannel.MaxWidth, 0.05, true);
+			return SizeUtils.GetVariableSize(originalSizeInPx, DefaultOutputProfileChannel.MinHeight, DefaultOutputProfileChannel.MaxHeight, DefaultOutputProfileChannel.MinWidth, DefaultOutputProfileChannel.MaxWidth, 0.05, true);
 		}
 
 		/// <summary>
