@@ -218,7 +218,7 @@ namespace ValnoRa.DiLand.Library.Domain.Products
             // Variable channels fit the original size within the channel's minimum and maximum
             // bounds. Validation rejects a variable channel, so this path is reached only for
             // products that fail validation.
-            return SizeUtils.GetVariableSize(originalSize, DefaultOutputProfileChannel.MinHeight, DefaultOutputProfileChannel.MaxHeight, DefaultOutputProfileChannel.MinWidth, DefaultOutputProfileChannel.MaxWidth, 0.05, true);
+            return SizeUtils.GetVariableSize(new Size(originalWidth, originalHeight), DefaultOutputProfileChannel.MinHeight, DefaultOutputProfileChannel.MaxHeight, DefaultOutputProfileChannel.MinWidth, DefaultOutputProfileChannel.MaxWidth, 0.05, true);
         }
 
         public override FrameworkElement GetGadgetPreviewElement(OrderLine orderLine, FrameworkElement pageElement, double width, double height)
