@@ -350,7 +350,7 @@ namespace ValnoRa.DiLand.Library.Domain.Products {
 
                 // A variable-size channel fits the original size within the channel's minimum and
                 // maximum, with a 0.05 tolerance.
-                retVal = SizeUtils.GetVariableSize(originalSize, this.DefaultOutputProfileChannel.MinHeight, this.DefaultOutputProfileChannel.MaxHeight, this.DefaultOutputProfileChannel.MinWidth, this.DefaultOutputProfileChannel.MaxWidth, 0.05, true);
+                retVal = SizeUtils.GetVariableSize(new Size(calcWidth, calcHeight), this.DefaultOutputProfileChannel.MinHeight, this.DefaultOutputProfileChannel.MaxHeight, this.DefaultOutputProfileChannel.MinWidth, this.DefaultOutputProfileChannel.MaxWidth, 0.05, true);
             }
             // The forced orientation swaps the sides when needed. For example, 10x15 becomes 15x10
             // for Horizontally, and 15x10 becomes 10x15 for Vertically. Free leaves the size as it
