@@ -6,7 +6,7 @@ using DigitalSignageSdk = ValnoRa.Base.DigitalSignage;
 
 namespace ValnoRa.DiLand.Library.Domain
 {
-    [MapInheritance(MapInheritanceType.Parent)]
+    [MapInheritance(MapInheritanceType.ParentTable)]
     [DomainObject("S_Config_DigitalSignageImage_SingularName", "", "")]
     [CreableType("S_Config_DigitalSignageImage_SingularName")]
     public class DigitalSignageImage : DigitalSignageResource
