@@ -5,7 +5,7 @@ using DigitalSignageSdk = ValnoRa.Base.DigitalSignage;
 
 namespace ValnoRa.DiLand.Library.Domain
 {
-    [MapInheritance(MapInheritanceType.Parent)]
+    [MapInheritance(MapInheritanceType.ParentTable)]
     [CreableType("S_Config_DigitalSignageAnimation_SingularName")]
     [DomainObject("S_Config_DigitalSignageAnimation_SingularName", "", "")]
     public class DigitalSignageAnimation : DigitalSignageMultiResourcePresenter
