@@ -6,7 +6,7 @@ using System.Windows;
 using ValnoRa.Base.Utils;
 
 namespace ValnoRa.DiLand.Library.Domain.Products {
-    [MapInheritance(MapInheritanceType.Parent)]
+    [MapInheritance(MapInheritanceType.ParentTable)]
 	[CreableType("S_Config_Products_PassportPhotoPackagePrint_SingularName")]
 	public class PassportPhotoPackagePrintProduct : PassportPhotoProduct {
         public PassportPhotoPackagePrintProduct(Session session)
