@@ -5,7 +5,7 @@ using DigitalSignageSdk = ValnoRa.Base.DigitalSignage;
 namespace ValnoRa.DiLand.Library.Domain
 {
     [DomainObject("S_Config_DigitalSignageVideo_SingularName", "", "")]
-    [MapInheritance(MapInheritanceType.Parent)]
+    [MapInheritance(MapInheritanceType.ParentTable)]
     [CreableType("S_Config_DigitalSignageVideo_SingularName")]
     public class DigitalSignageMedia : DigitalSignageResource
     {
