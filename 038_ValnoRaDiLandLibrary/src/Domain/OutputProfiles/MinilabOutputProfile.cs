@@ -9,7 +9,7 @@ using ValnoRa.Base.IO;
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles
 {
     [NonPersistent]
-    [MapInheritance(MapInheritanceType.Parent)]
+    [MapInheritance(MapInheritanceType.ParentTable)]
     public abstract class MinilabOutputProfile : TransferOrderOutputProfile
     {
         /// <summary>
