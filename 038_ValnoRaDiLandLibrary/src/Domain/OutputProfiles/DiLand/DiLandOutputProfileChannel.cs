@@ -17,7 +17,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.DiLand
     /// Channel of a product taken from the remote server; most values are copied from the source
     /// output profile and read back through custom properties.
     /// </summary>
-    [MapInheritance(MapInheritanceType.Parent)]
+    [MapInheritance(MapInheritanceType.ParentTable)]
     public class DiLandOutputProfileChannel : OutputProfileChannel
     {
         /// <summary>
