@@ -21,7 +21,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.DiLand
     /// Output target that hands orders to a remote print server over .NET Remoting.
     /// </summary>
     [CreableType("DiLand")]
-    [MapInheritance(MapInheritanceType.Parent)]
+    [MapInheritance(MapInheritanceType.ParentTable)]
     public class DiLandOutputProfile : TransferOrderOutputProfile
     {
         /// <summary>
