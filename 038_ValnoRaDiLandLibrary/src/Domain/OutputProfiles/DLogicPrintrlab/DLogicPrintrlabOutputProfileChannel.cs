@@ -5,7 +5,7 @@ using ValnoRa.Base.IO;
 
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.DLogicPrintrlab
 {
-	[MapInheritance(MapInheritanceType.Parent)]
+	[MapInheritance(MapInheritanceType.ParentTable)]
 	public class DLogicPrintrlabOutputProfileChannel : OutputProfileChannel
 	{
 		public DLogicPrintrlabOutputProfileChannel(Session session) : base(session) { }
