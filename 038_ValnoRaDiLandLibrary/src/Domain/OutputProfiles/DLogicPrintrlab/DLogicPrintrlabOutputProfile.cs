@@ -9,7 +9,7 @@ using ValnoRa.Base.IO;
 namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.DLogicPrintrlab
 {
     [CreableType("Printrlab")]
-    [MapInheritance(MapInheritanceType.Parent)]
+    [MapInheritance(MapInheritanceType.ParentTable)]
     public class DLogicPrintrlabOutputProfile : MinilabOutputProfile
     {
         public DLogicPrintrlabOutputProfile(Session session)
