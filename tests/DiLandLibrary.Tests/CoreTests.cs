@@ -181,5 +181,39 @@ namespace DiLandLibrary.Tests
 			// Without a face height there is no crop, and an empty crop never fits.
 			Assert.True(PassportPhotoHelper.IsCropOutOfBound(PassportPhotoHelper.GetCropRect(new Size(35, 45), face, 0, 0, false).Value, 1000, 1000));
 		}
+
+		[Fact]
+		public void ANewPassportPhotoProductCropsRoundTheFaceAtThePrintsProportions()
+		{
+			TestRepository.NewDatabase(TestRepository.NewFolder());
+			using (var uow = new UnitOfWork())
+			{
+				// A new 35x45 mm product has no face heights yet: the crop is the face widened to 35:45.
+				Rect crop = new PassportPhotoProduct(uow).GetFaceRectToApply(600, 800, new Rect(250, 300, 100, 132), null);
+				Assert.Equal(new[] { 248.666667, 300, 102.666667, 132 }, new[] { crop.X, crop.Y, crop.Width, crop.Height }.Select(x => Math.Round(x, 6)));
+			}
+		}
+
+		[Fact]
+		public void RecalculatedPrintTotalsCountAPhotoWithTwoTagsOnce()
+		{
+			TestRepository.NewDatabase(TestRepository.NewFolder());
+			using (var uow = new UnitOfWork())
+			{
+				var photo = new EventPhoto(uow) { OriginalFileName = "a.jpg" };
+				uow.CommitChanges();
+				// One order of 2 prints, exported by one profile: RegisterOrder writes its rows once per tag.
+				foreach (int tag in new[] { 1, 2 })
+				{
+					new EventPhotoStats(uow) { EventPhotoOid = photo.Oid, EventTagOid = tag, Quantity = 2 };
+					new EventPhotoStats(uow) { EventPhotoOid = photo.Oid, EventTagOid = tag, ExportedQuantity = 1 };
+				}
+				uow.CommitChanges();
+				EventPhotoStats.RecalcPrintedQuantity(uow);
+				photo = uow.GetObjectByKey<EventPhoto>(photo.Oid);
+				Assert.Equal(2, photo.PrintedQuantity);
+				Assert.Equal(1, photo.ExportedQuantity);
+			}
+		}
 	}
 }
