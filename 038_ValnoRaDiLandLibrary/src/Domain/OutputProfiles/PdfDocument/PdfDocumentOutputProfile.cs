@@ -251,7 +251,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PdfDocument
 						{
 							pageIndex++;
 							// PDF foreach page
-							var pdfPageFileName = Path.ChangeExtension("Ln"+ orderLineIndex + "_" + "Pg" + pageIndex.ToString("00") + "_" + StringUtils.PurgeFileName(orderLine.Product.Name, '_') + "_Qty" + orderPage.Quantity, ".pdf");
+							var pdfPageFileName = "Ln"+ orderLineIndex + "_" + "Pg" + pageIndex.ToString("00") + "_" + StringUtils.PurgeFileName(orderLine.Product.Name, '_') + "_Qty" + orderPage.Quantity + ".pdf";
 							var pdfPageFile = rootDirectory.GetUniqueChildFile(pdfPageFileName);
 							ConvertToPdf(pdfPageFile.FullName, new OrderPage[] { orderPage }, orderLine, orderLine.OutputProfileChannel);
 							createdFileList.Add(pdfPageFile);
