@@ -83,6 +83,24 @@ namespace DiLandLibrary.Tests
 			}
 		}
 
+		[Theory]
+		[InlineData(false, new[] { "Ln1_Prints 10.2x15_Qty2.pdf" })]
+		[InlineData(true, new[] { "Ln1_Pg01_Prints 10.2x15_Qty1.pdf", "Ln1_Pg02_Prints 10.2x15_Qty1.pdf" })]
+		public void PdfDocumentProfileKeepsTheQuantityInTheNameWhenTheProductNameHasADot(bool oneFilePerPage, string[] names)
+		{
+			using (var uow = new UnitOfWork())
+			{
+				var profile = new PdfDocumentOutputProfile(uow) { Destination = Path.Combine(root, "Out"), OneFilePerPage = oneFilePerPage };
+				var envelope = CreateEnvelope(uow, profile, new PdfDocumentOutputProfileChannel(uow, 150.0, 100.0) { Name = "10x15" });
+				envelope.Order.Lines.Single().Product.Name = "Prints 10.2x15";
+
+				OutputProfilesTests.Export(envelope);
+
+				var pdfs = Directory.GetFiles(Path.Combine(profile.Destination, DateTime.Today.ToString("yyyy-MM-dd")), "*.pdf", SearchOption.AllDirectories);
+				Assert.Equal(names, pdfs.Select(Path.GetFileName).OrderBy(x => x));
+			}
+		}
+
 		[Fact]
 		public void ServicePhotoProfileWritesThePagesInTheChannelFolderOfTheOrder()
 		{

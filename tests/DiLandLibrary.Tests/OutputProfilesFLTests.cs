@@ -1,8 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using ValnoRa.Base.IO;
 using ValnoRa.DiLand.Library.Domain;
+using ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen;
 using ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono;
 using Xunit;
 
@@ -22,6 +24,25 @@ namespace DiLandLibrary.Tests
 			Assert.False(printer.IsOnline);
 			Assert.Equal("OFFLINE", printer.Status);
 			Assert.False(printer.IsAvailable());
+		}
+
+		[Fact]
+		public void IxvonoReadsTheFirmwareVersionAcrossARunOfSpaces()
+		{
+			var printer = new IxvonoPrinter(IxvonoDeviceIDs.VALNORA_FARGO, "FARGO DTC1250e");
+			var parse = typeof(IxvonoPrinter).GetMethod("ParseFirmwareVersion", BindingFlags.Instance | BindingFlags.NonPublic);
+
+			// A line break with spaces around it, turned into spaces, leaves four in a row.
+			Assert.Equal(1.05m, (decimal)parse.Invoke(printer, new object[] { "DS620    V1.05" }));
+			Assert.Equal(9.00m, (decimal)parse.Invoke(printer, new object[] { "DS-TEST   09.00" }));
+		}
+
+		[Fact]
+		public void CitizenDS820With8x10PaperPrints5x7()
+		{
+			var printer = new CitizenPrinter(0, CitizenDeviceIDs.DS820, CitizenMediaSize.CSP_8x10, "DS820A1", 50);
+
+			Assert.True(printer.IsSupportedMediaSize(CitizenMediaSize.CSP_5x7));
 		}
 
 		[Fact]
