@@ -314,6 +314,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                 }
                 catch (Exception ex)
                 {
+                    fileImportFailed = true;
                     Logger.Error(ex);
                 }
                 finally
