@@ -330,7 +330,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                                 Width = page.Height,
                                 Height = (int)spineTextSize,
                                 Value = this.orderLine.PhotoBookTitle,
-                                FontFamily = new System.Windows.Media.FontFamily(this.GetThemeValue(x => x.FontName, DefaultFontFamilyName)),
+                                FontFamily = new System.Windows.Media.FontFamily(this.GetThemeValue(x => x.FontName, DefaultFontFamilyName) ?? DefaultFontFamilyName),
                                 Foreground = this.GetTextBrush(Brushes.Gray),
                                 Angle = 90,
                                 CanMoveAndResize = false
@@ -637,7 +637,7 @@ namespace ValnoRa.DiLand.Library.Jobs
             TextBlock t = new TextBlock()
             {
                 Text = this.orderLine.PhotoBookTitle,
-                FontFamily = new System.Windows.Media.FontFamily(this.GetThemeValue(x => x.FontName, DefaultFontFamilyName)),
+                FontFamily = new System.Windows.Media.FontFamily(this.GetThemeValue(x => x.FontName, DefaultFontFamilyName) ?? DefaultFontFamilyName),
                 Foreground = this.GetTextBrush(Brushes.Black),
                 FontSize = 12,
                 TextAlignment = System.Windows.TextAlignment.Center,
