@@ -111,9 +111,8 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             }
             fileName.Add(DateTime.Now.ToString("yyyyMMdd"));
             fileName.Add(DateTime.Now.ToString("HHmmss"));
-            // The last part holds no dot, so ChangeExtension appends .xlsx and gives a name like
-            // Statistics_<machine>_yyyyMMdd_HHmmss.xlsx.
-            string opFileName = Path.ChangeExtension(String.Join("_", fileName.ToArray()), ".xlsx");
+            // Gives a name like Statistics_<machine>_yyyyMMdd_HHmmss.xlsx.
+            string opFileName = String.Join("_", fileName.ToArray()) + ".xlsx";
             var file = DialogUtils.SelectFileToSave("ExportStatsToExcel", opFileName);
             if (file != null)
             {
