@@ -142,6 +142,18 @@ namespace DiLandLibrary.Tests
 		}
 
 		[Fact]
+		public void AutoExportStatsJobWritesAWorkbookPerDayWhenTheMachineNameHasADot()
+		{
+			UseNewDatabase();
+			string folder = TestRepository.NewFolder();
+
+			Run(new AutoExportStatsJob("Shop.1", new DirectoryInfoEx(folder), true, false, false));
+
+			Assert.Equal(7, Directory.GetFiles(Path.Combine(folder, "Daily"), "*.xlsx").Length);
+			Assert.True(File.Exists(Path.Combine(folder, "Daily", "Statistics_Shop.1_" + DateTime.Today.AddDays(-1).ToString("yyyyMMdd") + ".xlsx")));
+		}
+
+		[Fact]
 		public void FullExportThenImportBringsBackTheDataAndTheFiles()
 		{
 			string folder = TestRepository.NewFolder(), zip = Path.Combine(TestRepository.NewFolder(), "Full.zip");
@@ -339,6 +351,31 @@ namespace DiLandLibrary.Tests
 			Run(new ScanWatchFoldersJob());
 			Assert.Equal(new[] { "a.jpg 60x40", "b.jpg 40x60", "c.jpg 20x20" }, photos());
 			Assert.True(File.Exists(Path.Combine(watched, "c.jpg")));
+			DiLandRepository.Current.Disconnect();
+		}
+
+		[Fact]
+		public void ScanWatchFoldersJobDeletesOnlyThePhotosItImported()
+		{
+			string folder = TestRepository.NewFolder(), watched = Path.Combine(folder, "Watched");
+			TestRepository.Connect(folder);
+			ServiceManager.AddService(new AtalasoftDotImageImagingService());
+			DrawPhoto(Path.Combine(watched, "a.jpg"), 60, 40);
+			// Not an image: its import fails.
+			File.WriteAllText(Path.Combine(watched, "broken.jpg"), "not a photo");
+			using (var uow = new UnitOfWork())
+			{
+				var product = new PrintProduct(uow) { Name = "10x15", DefaultOutputProfileChannel = new PdfDocumentOutputProfileChannel(uow, 150.0, 100.0) { Name = "10x15" } };
+				Settings.GetSettings(uow).CurrentEvent = new Event(uow) { Name = "Party", DefaultProductForHorizontalPhotos = product, DefaultProductForVerticalPhotos = product };
+				new WatchFolder(uow) { Directory = watched, DeletePhotosAfterAcquisition = true };
+				uow.CommitChanges();
+			}
+
+			Run(new ScanWatchFoldersJob());
+
+			using (var uow = new UnitOfWork())
+				Assert.Equal(new[] { "a.jpg" }, new XPCollection<EventPhoto>(uow).Where(x => x.Event != null && x.Event.Name == "Party").Select(x => x.OriginalFileName).ToArray());
+			Assert.Equal(new[] { "broken.jpg" }, Directory.GetFiles(watched).Select(Path.GetFileName).ToArray());
 			DiLandRepository.Current.Disconnect();
 		}
 

@@ -54,5 +54,33 @@ namespace DiLandLibrary.Tests
 				Assert.Equal(new Size(140, 180), passport.Size);
 			DiLandRepository.Current.Disconnect();
 		}
+
+		[Fact]
+		public void ArchiveOnUsbJobsArchiveALineWithoutProductAndAnOrderWithoutLines()
+		{
+			TestRepository.Connect(TestRepository.NewFolder());
+			string destination = TestRepository.NewFolder();
+			object key, emptyKey;
+			using (var uow = new UnitOfWork())
+			{
+				var order = new Order(uow) { Number = DomainHelper.GenerateNewOrderNumber(), PriceList = Settings.GetSettings(uow).DefaultPriceList };
+				var line = new OrderLine(uow) { Order = order, Description = "Prints", Quantity = 1 };
+				new OrderImageOrderLineImage(uow) { OrderLine = line, FileName = "a.jpg", OriginalFileName = "a.jpg", Width = 30, Height = 20 };
+				using (var bitmap = new Bitmap(30, 20))
+					bitmap.Save(order.FullImagesDirectory.GetChildFile("a.jpg").FullName, ImageFormat.Jpeg);
+				var emptyOrder = new Order(uow) { Number = DomainHelper.GenerateNewOrderNumber(), PriceList = Settings.GetSettings(uow).DefaultPriceList };
+				uow.CommitChanges();
+				key = order.Oid;
+				emptyKey = emptyOrder.Oid;
+			}
+
+			var execution = new ArchiveOnUsbJob(key, new DirectoryInfoEx(destination, false), null).Execute();
+			var emptyExecution = new ArchivePassportPhotosOnUsbJob(emptyKey, new DirectoryInfoEx(destination, false), null).Execute();
+
+			Assert.Null(execution.ThrownException);
+			Assert.Null(emptyExecution.ThrownException);
+			Assert.EndsWith("_Prints", Path.GetDirectoryName(Directory.GetFiles(destination, "a.jpg", SearchOption.AllDirectories).Single()));
+			DiLandRepository.Current.Disconnect();
+		}
 	}
 }
