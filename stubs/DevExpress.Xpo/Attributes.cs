@@ -7,9 +7,7 @@ namespace DevExpress.Xpo
 	public enum MapInheritanceType
 	{
 		OwnTable,
-		ParentTable,
-		/// <summary>Callers write Parent for ParentTable (their comments say "stored in the parent table").</summary>
-		Parent = ParentTable
+		ParentTable
 	}
 
 	/// <summary>The class or member is not stored.</summary>
