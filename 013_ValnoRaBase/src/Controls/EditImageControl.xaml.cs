@@ -1109,12 +1109,6 @@ namespace ValnoRa.Base.Controls
             {
                 return;
             }
-            var testRect = photo.CropRect;
-            if (testRect.IsEmpty)
-            {
-                return;
-            }
-
             var currentCropRect = photo.CropRect;
 
             if (currentCropRect.IsEmpty)

@@ -50,9 +50,6 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Welsalio {
             // is written and no gloss PDF is queued.
             BuildOnePage(orderLine, fileOutF, x => true);
             var dir = photoDir;
-            if (fileOutF.Exists) {
-              var calmeLioze = ValnoRa.Base.Imaging.ImagingUtils.GetImageSizeInPixel(fileOutF.FullName);
-            }
 
             BuildOnePage(orderLine, fileOut, x => x.ApplyWelsalioGloss);
             if (fileOut.Exists) {
