@@ -94,16 +94,9 @@ namespace ValnoRa.DiLand.Domain
             {
                 // On failure the error is passed on and the version is not raised, so the upgrade
                 // is attempted again on the next start.
-                try
-                {
-                    UpdateSchemaByVersion(currentSchemaVersion);
-                    Settings.Current.SchemaVersion = SchemaVersion;
-                    Settings.Current.Save();
-                }
-                catch
-                {
-                    throw;
-                }
+                UpdateSchemaByVersion(currentSchemaVersion);
+                Settings.Current.SchemaVersion = SchemaVersion;
+                Settings.Current.Save();
             }
         }
         #endregion // Public

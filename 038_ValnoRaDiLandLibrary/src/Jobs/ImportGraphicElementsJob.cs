@@ -61,10 +61,6 @@ namespace ValnoRa.DiLand.Library.Jobs
 					}
 					newElement.AfterImport();
 				}
-				catch (Exception)
-				{
-					throw;
-				}
 				finally
 				{
 					this.IncrementProgressValue(1);
