@@ -285,7 +285,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                             Width = (int)t.Width,
                             Height = (int)(int)this.product.TitleSize,
                             Value = t.Text,
-                            FontFamily = new System.Windows.Media.FontFamily(this.GetThemeValue(x => x.FontName, DefaultFontFamilyName) ?? DefaultFontFamilyName),
+                            FontFamily = new System.Windows.Media.FontFamily(this.GetThemeValue(x => x.FontName, DefaultFontFamilyName)),
                             Foreground = this.GetTextBrush(Brushes.Gray)
                         };
 
@@ -330,7 +330,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                                 Width = page.Height,
                                 Height = (int)spineTextSize,
                                 Value = this.orderLine.PhotoBookTitle,
-                                FontFamily = new System.Windows.Media.FontFamily(this.GetThemeValue(x => x.FontName, DefaultFontFamilyName) ?? DefaultFontFamilyName),
+                                FontFamily = new System.Windows.Media.FontFamily(this.GetThemeValue(x => x.FontName, DefaultFontFamilyName)),
                                 Foreground = this.GetTextBrush(Brushes.Gray),
                                 Angle = 90,
                                 CanMoveAndResize = false
@@ -637,7 +637,7 @@ namespace ValnoRa.DiLand.Library.Jobs
             TextBlock t = new TextBlock()
             {
                 Text = this.orderLine.PhotoBookTitle,
-                FontFamily = new System.Windows.Media.FontFamily(this.GetThemeValue(x => x.FontName, DefaultFontFamilyName) ?? DefaultFontFamilyName),
+                FontFamily = new System.Windows.Media.FontFamily(this.GetThemeValue(x => x.FontName, DefaultFontFamilyName)),
                 Foreground = this.GetTextBrush(Brushes.Black),
                 FontSize = 12,
                 TextAlignment = System.Windows.TextAlignment.Center,
@@ -886,9 +886,12 @@ namespace ValnoRa.DiLand.Library.Jobs
 
         private T GetThemeValue<T>(Func<QuickBookTheme, T> getValue, T defaultValue)
         {
+            // A theme that leaves the value unset (a null font name) gets the default too.
             if (this.orderLine.QuickBookTheme != null)
             {
-                return getValue(this.orderLine.QuickBookTheme);
+                T value = getValue(this.orderLine.QuickBookTheme);
+                if (value != null)
+                    return value;
             }
 
             return defaultValue;
