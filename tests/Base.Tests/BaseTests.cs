@@ -237,29 +237,38 @@ namespace Base.Tests
 			Assert.Equal(new[] { "IMG_0001.JPG:2", "IMG_0002.JPG:1" }, order.Jobs.Select(j => j.ImageSource + ":" + j.Quantity));
 		}
 
-		/// <summary>A mug's catalogue line whose second rects (AntRect, AreaStampaOA/VA) are the given one.</summary>
-		private static string GadgetLine(string secondRect)
-		{
-			string box = "[rect(0, 0, 10, 10), " + secondRect + ", \"C\", \"C\", \"fill\", 1]";
-			return "[#categoria: \"Mugs\", #nome: \"Mug\", #label: \"Mug\", #min: 1, #prezzo: 9.90, #foto: 1, #pagine: 1, #buchiFissi: 0, "
-				+ "#areaStampa: [#o: [rect(0, 0, 10, 10), " + secondRect + "], #v: [rect(0, 0, 10, 10), " + secondRect + "]], "
-				+ "#boxInfoO: [" + box + "], #boxInfoV: [" + box + "], #dpi: 300, #colori: [\"white\"], #taglie: [], #grafiche: [\"g1\"], "
-				+ "#prezziGrafiche: [1.50], #effetti: [], #carte: [\"matte\"], #prezziCarte: [2.00], #usaSfondo: 0, #monta: 1]";
-		}
-
 		[Fact]
 		public void GadgetCatalogueIsParsedAndSaved()
 		{
+			string box = "[rect(0, 0, 10, 10), rect(0, 0, 10.5, 10), \"C\", \"C\", \"fill\", 1]";
+			string line = "[#categoria: \"Mugs\", #nome: \"Mug\", #label: \"Mug\", #min: 1, #prezzo: 9.90, #foto: 1, #pagine: 1, #buchiFissi: 0, "
+				+ "#areaStampa: [#o: [rect(0, 0, 10, 10), rect(0, 0, 10.5, 10)], #v: [rect(0, 0, 10, 10), rect(0, 0, 10.5, 10)]], "
+				+ "#boxInfoO: [" + box + "], #boxInfoV: [" + box + "], #dpi: 300, #colori: [\"white\"], #taglie: [], #grafiche: [\"g1\"], "
+				+ "#prezziGrafiche: [1.50], #effetti: [], #carte: [\"matte\"], #prezziCarte: [2.00], #usaSfondo: 0, #monta: 1]";
 			string dir = NewTempDir();
-			File.WriteAllLines(Path.Combine(dir, "gadget.ini"), new[] { "; catalogue", GadgetLine("rect(0, 0, 10, 10)") });
+			File.WriteAllLines(Path.Combine(dir, "gadget.ini"), new[] { "; catalogue", line });
 			var gadgets = new GadgetList(Path.Combine(dir, "gadget.ini"));
 			var mug = gadgets["Mug"];
 			Assert.Equal(9.90m, mug.Prezzo);
 			Assert.Equal(300, mug.DPI);
 			Assert.Equal(new[] { "matte" }, mug.Carte);
 			Assert.Equal(10, mug.BoxInfoO[0].RealRect.Width);
-			gadgets.Save(Path.Combine(dir, "saved.ini"));
-			Assert.Equal(mug.ToString(), new GadgetList(Path.Combine(dir, "saved.ini"))["Mug"].ToString());
+			// Saved under a culture with a comma decimal separator, the line still loads again.
+			var culture = Thread.CurrentThread.CurrentCulture;
+			try
+			{
+				Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("it-IT");
+				gadgets.Save(Path.Combine(dir, "saved.ini"));
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
+			var saved = new GadgetList(Path.Combine(dir, "saved.ini"))["Mug"];
+			Assert.Equal(mug.ToString(), saved.ToString());
+			Assert.Equal(10.5f, saved.BoxInfoO[0].AntRect.Width);
+			Assert.Equal(10.5f, saved.AreaStampaOA.Width);
+			Assert.Equal(10.5f, saved.AreaStampaVA.Width);
 		}
 
 		[Fact]
@@ -272,27 +281,6 @@ namespace Base.Tests
 			list.Save();
 			Assert.Equal("<ArrayOfString><string>kept</string>", File.ReadAllText(path + ".bak"));
 			Assert.Equal(new[] { "new" }, new ValnoRa.Base.Collections.StoredList<string>(path));
-		}
-
-		[Fact]
-		public void GadgetCatalogueSavedUnderACommaCultureLoadsAgain()
-		{
-			string dir = NewTempDir();
-			File.WriteAllLines(Path.Combine(dir, "gadget.ini"), new[] { GadgetLine("rect(0, 0, 10.5, 10)") });
-			var culture = Thread.CurrentThread.CurrentCulture;
-			try
-			{
-				Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("it-IT");
-				new GadgetList(Path.Combine(dir, "gadget.ini")).Save(Path.Combine(dir, "saved.ini"));
-			}
-			finally
-			{
-				Thread.CurrentThread.CurrentCulture = culture;
-			}
-			var mug = new GadgetList(Path.Combine(dir, "saved.ini"))["Mug"];
-			Assert.Equal(10.5f, mug.BoxInfoO[0].AntRect.Width);
-			Assert.Equal(10.5f, mug.AreaStampaOA.Width);
-			Assert.Equal(10.5f, mug.AreaStampaVA.Width);
 		}
 
 		[Fact]

@@ -138,25 +138,15 @@ namespace OrderLibrary.Tests
 		[Fact]
 		public void OrderWithUnknownProductIsLeftForLater()
 		{
-			string folder = db.MakeOrderFolder("Bianchi", "13x18");
+			string folder = db.MakeOrderFolder("Bianchi", "13x18"), second = db.MakeOrderFolder("Gialli", "13x18");
 			GetOrdersResult result = new GetOrdersResult();
 			Order.LoadFromFolder(folder, LoadFromFolderPostOperation.SetAsImported, result);
+			// A second order of the same run with the same unknown product is left as well.
+			Order.LoadFromFolder(second, LoadFromFolderPostOperation.SetAsImported, result);
 
 			Assert.Empty(result.ImportedOrders);
 			Assert.Equal(new object[] { "13x18" }, result.UnknownProducts.Cast<object>());
 			Assert.False(File.Exists(Path.Combine(folder, "IMPORTED")));
-		}
-
-		[Fact]
-		public void OrdersOfOneRunWithTheSameUnknownProductAreAllLeftForLater()
-		{
-			string first = db.MakeOrderFolder("Neri", "20x30"), second = db.MakeOrderFolder("Gialli", "20x30");
-			GetOrdersResult result = new GetOrdersResult();
-			Order.LoadFromFolder(first, LoadFromFolderPostOperation.SetAsImported, result);
-			Order.LoadFromFolder(second, LoadFromFolderPostOperation.SetAsImported, result);
-
-			Assert.Empty(result.ImportedOrders);
-			Assert.Equal(new object[] { "20x30" }, result.UnknownProducts.Cast<object>());
 			Assert.False(File.Exists(Path.Combine(second, "IMPORTED")));
 		}
 
