@@ -164,6 +164,7 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.FujiASK400
 
                         // Only formats that fit the installed media roll are listed, and every one
                         // of them is marked available.
+                        if (!useCacheOnly)
                         foreach (PrinterDriverFormat format in GetFormatsByMediaInstalled(FujiDeviceIDs.ASK400, printerDriverPrinter.InstalledMedia))
                         {
                             format.IsAvailable = true;
@@ -555,6 +556,8 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.FujiASK400
 
             string mediaType = api.GetReadableInstalledMediaSize(printer.Value.Media);
             List<FormatDetails> formatDetails = GetFormatDetailsByMediaInstalled(printer.Value.DeviceID, mediaType).Where(x => x.FormatId == firstJob.FormatId).OrderBy(x => x.PhotosPerPage).ToList();
+
+            if (formatDetails.Count == 0) return result;
 
             List<FormatDetails> sortedFormatDetails = formatDetails.Where(x => x.PhotosPerPage >= jobsToUse.Count).ToList();
 
