@@ -251,6 +251,8 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.FujiDE100
                     // char with char.Parse, which accepts only one-character strings.
                     var machineId = printerList[i];
                     var pHInfo = IntPtr.Zero;
+                    try
+                    {
                     var setupRet = DE100NativeMethods.PIF_DevGetPrinterInfo(machineId, ref pHInfo);
 
                     var txtLoadingNum = new StringBuilder(256);
@@ -353,6 +355,7 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.FujiDE100
                         // The info handle is released only after every value has been read from
                         // it, and before the setup handle is opened.
                         DE100NativeMethods.PHIF_ReleaseHandle(pHInfo);
+                        pHInfo = IntPtr.Zero;
 
                         var pHSetupInfo = IntPtr.Zero;
                         DE100NativeMethods.PIF_DevGetSetupInfo(machineId, ref pHSetupInfo);
@@ -425,6 +428,14 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.FujiDE100
                         // machine. Finish and cancel reports arrive only for machines registered
                         // this way.
                         DE100NativeMethods.PIF_DevSetCallbackAddress(machineId, null, this.orderCallback);
+                    }
+                    }
+                    finally
+                    {
+                        if (pHInfo != IntPtr.Zero)
+                        {
+                            DE100NativeMethods.PHIF_ReleaseHandle(pHInfo);
+                        }
                     }
                 }
 
@@ -630,7 +641,9 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.FujiDE100
                 return printJobs;
             }
 
-            var firstJob = receivedJobs.FirstOrDefault();
+            var printers = this.GetPrinters();
+            var firstJob = receivedJobs.FirstOrDefault(
+                x => printers.Any(p => p.Id == x.PrinterId && p.Formats.Any(f => f.Id == x.FormatId && f.IsAvailable)));
             if (firstJob == null)
             {
                 return printJobs;
@@ -643,7 +656,6 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.FujiDE100
             
             // The printer list comes from the cached query. A printer missing from it yields an
             // empty batch, and the jobs stay Received.
-            var printers = this.GetPrinters();
             var printer = printers.Where(x => x.Id == firstJob.PrinterId).FirstOrDefault();
             if (printer == null)
             {
