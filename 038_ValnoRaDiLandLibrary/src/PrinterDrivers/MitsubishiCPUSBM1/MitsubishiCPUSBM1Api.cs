@@ -70,14 +70,14 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.MitsubishiCPUSBM1
                 for (int i = 0; i < count; i++)
                 {
                     // populate CPDIDinfo from pointer
-                    CPDIDinfo printer = (CPDIDinfo)Marshal.PtrToStructure(new IntPtr(p.ToInt32() + (i * objSize)), typeof(CPDIDinfo));
+                    CPDIDinfo printer = (CPDIDinfo)Marshal.PtrToStructure(new IntPtr(p.ToInt64() + (i * objSize)), typeof(CPDIDinfo));
                     // These reads always use the first record, and their results are discarded.
                     // Only the PtrToStructure copy above goes into the list.
                     Marshal.ReadInt16(p);
                     // data1
                     Marshal.ReadInt16(p, 2);
                     // data2
-                    IntPtr serialPtr = new IntPtr(p.ToInt32() + 4);
+                    IntPtr serialPtr = new IntPtr(p.ToInt64() + 4);
                     // 4 ~ data3[6]
                     Marshal.PtrToStringAnsi(serialPtr, 6);
                     Marshal.ReadInt16(p, 10);
