@@ -75,11 +75,11 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.MitsubishiCPUSBXPM
                 {
                     // Each record sits at buffer + i * infoSize, so the second printer of a
                     // 12-byte struct starts at offset 12.
-                    CPDIDinfo value = (CPDIDinfo)Marshal.PtrToStructure( new IntPtr( buffer.ToInt32() + i * infoSize ), typeof( CPDIDinfo ) );
+                    CPDIDinfo value = (CPDIDinfo)Marshal.PtrToStructure( new IntPtr( buffer.ToInt64() + i * infoSize ), typeof( CPDIDinfo ) );
 
                     var vid = Marshal.ReadInt16( buffer );
                     var pid = Marshal.ReadInt16( buffer, 2 );
-                    var ptr = new IntPtr( buffer.ToInt32() + 4 );
+                    var ptr = new IntPtr( buffer.ToInt64() + 4 );
                     Marshal.PtrToStringAnsi( ptr, 6 );
                     var size2 = Marshal.ReadInt16( buffer, 10 );
 
