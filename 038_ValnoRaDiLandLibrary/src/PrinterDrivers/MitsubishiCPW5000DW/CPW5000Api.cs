@@ -106,7 +106,7 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.MitsubishiCPW5000DW
         public delegate void FNACBfunc(uint dwErr, short PrintFlag, short PrintUsbNo, int nJid, int CopyNumber);
 
         [DllImport("CPW5000.dll")]
-        public static extern int W5CheckJob(ref W5StatusJobInfo pStJobInfo, long nJid, ref W5IDinfo pIDInfo);
+        public static extern int W5CheckJob(ref W5StatusJobInfo pStJobInfo, int nJid, ref W5IDinfo pIDInfo);
 
         [DllImport("CPW5000.dll")]
         public static extern int W5CheckPrinter(ref W5StatusInfo pStInfo, ref W5MediaInfo pMediaInfo, ref W5IDinfo pIDInfo);
