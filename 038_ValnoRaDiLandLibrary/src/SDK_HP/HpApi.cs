@@ -440,7 +440,7 @@ namespace SDK_HP
 
                 BitmapData data = imgOriginal.LockBits(
                     new Rectangle(0, 0, imageWidthPixel, imageHeightPixel),
-                    ImageLockMode.ReadOnly, imgOriginal.PixelFormat);
+                    ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
                 IntPtr ptr = data.Scan0;
                 // Bytes per pixel come from stride divided by width. Row padding can skew this,
                 // for example a stride of 1808 over width 601 gives 3.
@@ -467,7 +467,7 @@ namespace SDK_HP
 
 
                 // The layout declares 8-bit B, G and R, the byte order of 24bpp GDI+ bitmaps.
-                // Other pixel formats would be read as this layout anyway.
+                // The bitmap is always locked as 24bpp, so other formats are converted to this layout.
                 string rasterFormatStr = X($"<RasterFormat alignment=\"1\"><Plane order=\"0\" hres=\"{job.DpiX}\" vres=\"{job.DpiY}\" layout=\"BBBBBBBBGGGGGGGGRRRRRRRR\"/></RasterFormat>"); // XSD의 RasterFormat type으로 표현
                                                                                                                                                                                    // Print raster data
                 for (int rasterY = 0; rasterY < blockHeight; rasterY += numRowsInBlock)
@@ -490,10 +490,9 @@ namespace SDK_HP
                         {
                             fixed (byte* p = rgbValues)
                             {
-                                // The row offset uses width times bytes per pixel rather than
-                                // data.Stride, so it only matches the copied buffer when rows
-                                // carry no padding.
-                                var index = ((rasterY + bmpY) * blockWidth) * numBytesPerPixel;
+                                // The row offset uses data.Stride, so it matches the copied
+                                // buffer even when rows carry padding.
+                                var index = (rasterY + bmpY) * data.Stride;
                                 HpNativeMethods.Log("index=" + index);
 
                                 rc = HpNativeMethods.HPDRLGL_RasterRow(jobH, new IntPtr(p + index));
