@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml.Linq;
 
 namespace SDK_HP
@@ -13,7 +14,7 @@ namespace SDK_HP
         {
             var attribute = element.Attribute(attributeName);
             if (attribute == null) return defaultValue;
-            return (T)Convert.ChangeType(attribute.Value, typeof(T));
+            return (T)Convert.ChangeType(attribute.Value, typeof(T), CultureInfo.InvariantCulture);
         }
 
         public static string GetAttribute(this XElement element, string attributeName, string defaultValue)
@@ -28,7 +29,7 @@ namespace SDK_HP
         {
             var attribute = element.Element(childElementName);
             if (attribute == null) return defaultValue;
-            return (T)Convert.ChangeType(attribute.Value, typeof(T));
+            return (T)Convert.ChangeType(attribute.Value, typeof(T), CultureInfo.InvariantCulture);
         }
 
         public static string GetChildValue(this XElement element, string attributeName, string defaultValue)
