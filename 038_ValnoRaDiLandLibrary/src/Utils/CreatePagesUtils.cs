@@ -92,7 +92,7 @@ namespace ValnoRa.DiLand.Library.Utils
                     fontSize--;
                 }
             }
-            while ((textSize.Width > area.Width) || (textSize.Height) > area.Height);
+            while (((textSize.Width > area.Width) || (textSize.Height) > area.Height) && (fontSize > 0));
             textBorder = new Border
             {
                 Width = area.Width,
