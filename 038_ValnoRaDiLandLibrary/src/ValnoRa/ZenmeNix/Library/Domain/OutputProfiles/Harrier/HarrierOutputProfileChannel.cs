@@ -20,6 +20,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Harrier
         public HarrierOutputProfileChannel(Session session, string pcode, double widthInMm, double heightInMm) : this(session)
         {
             IsVariable = false;
+            ProductId = pcode;
             HeightInMm = heightInMm;
             WidthInMm = widthInMm;
         }
