@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpo;
@@ -41,9 +42,9 @@ namespace ValnoRa.DiLand.OrderCreation.Controls {
 
 		public bool Confirm() {
 			try {
-				// Parsing uses the current culture, the same one that formatted the fields, and
+				// Parsing uses the current culture and the day-first pattern that formatted the fields, and
 				// any parse failure is shown and leaves the dialog open by returning false.
-				DateTime date = DateTime.Parse(dateTextBox.Text).Date;
+				DateTime date = DateTime.ParseExact(dateTextBox.Text, "d/M/yyyy", CultureInfo.CurrentCulture).Date;
 				if (this.registration == null) {
 					// Fields parsed before a later failure are already written to the
 					// registration, since assignment happens field by field.
