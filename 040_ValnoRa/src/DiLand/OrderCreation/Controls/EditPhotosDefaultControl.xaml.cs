@@ -42,6 +42,7 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
             this.IndexPrintCheckBox.Checked += this.WhenIndexPrintCheckBoxChecked;
             this.IndexPrintCheckBox.Unchecked += this.WhenIndexPrintCheckBoxChecked;
             this.PriorityCheckBox.Checked += this.WhenPriorityCheckBoxChecked;
+            this.PriorityCheckBox.Unchecked += this.WhenPriorityCheckBoxChecked;
             this.SplitBetweenPrintersCheckBox.Checked += this.WhenSplitBetweenPrintersCheckBoxChecked;
             this.SplitBetweenPrintersCheckBox.Unchecked += this.WhenSplitBetweenPrintersCheckBoxChecked;
             this.ExportProfilesListBox.SelectionChanged += this.WhenExportProfilesListBoxSelectionChanged;
