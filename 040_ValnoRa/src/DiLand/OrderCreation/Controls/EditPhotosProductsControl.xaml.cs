@@ -56,7 +56,7 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
                                  Tag = tag
                              };
             button.Click += WhenApplyAutoProductButtonClick;
-            
+            ProductsStackPanel.Children.Add(button);
         }
 
         private void AddAutoProductButtons()
