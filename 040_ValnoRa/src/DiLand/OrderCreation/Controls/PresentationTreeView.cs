@@ -46,6 +46,11 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
 			var selectedNode = this.SelectedItem as TreeViewItem;
 			if (selectedNode != null)
 			{
+				if (currientCuttedNode != null && !this.IsValidDrop(selectedNode, currientCuttedNode))
+				{
+					currientCuttedNode = null;
+				}
+
 				var paramNode = GetPresentationItemFromNode(selectedNode);
 				paramNode.Delete();
 				((ItemsControl)selectedNode.Parent).Items.Remove(selectedNode);
