@@ -152,10 +152,12 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
                 dictionaryStart.Add("K", "10.2.1.");
                 dictionaryStart.Add("L", "10.2.2.");
 
-                address = address.ToUpper();
+                string upperAddress = address.ToUpper();
                 foreach (var kvp in dictionaryStart)
                 {
-                    address = address.Replace(kvp.Key, kvp.Value);
+                    int suffixNumber;
+                    if (upperAddress.StartsWith(kvp.Key) && Int32.TryParse(upperAddress.Substring(kvp.Key.Length), out suffixNumber))
+                        return kvp.Value + upperAddress.Substring(kvp.Key.Length);
                 }
                 return address;
             }
