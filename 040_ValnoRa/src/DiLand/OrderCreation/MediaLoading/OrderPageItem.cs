@@ -167,9 +167,9 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
                 }
             }
 
-            // Both sides of this comparison are PixelWidth, so it is never true and the dropped
-            // image always counts as horizontal.
-            if (image.PixelWidth > image.PixelWidth)
+            // The dropped image counts as vertical when it is taller than wide; square ones count
+            // as horizontal.
+            if (image.PixelHeight > image.PixelWidth)
             {
                 verticalImages++;
             }
