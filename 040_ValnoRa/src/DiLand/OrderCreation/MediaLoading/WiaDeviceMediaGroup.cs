@@ -104,6 +104,12 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
                 }
             }
             
+            // Nessun device connesso: non ci sono foto da restituire
+            if (device == null)
+            {
+                yield break;
+            }
+
             // Si predispone per restituire le foto
             this.name = device.GetName();
 
