@@ -124,10 +124,10 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers
             {
                 var pageMediaSize = dlgPrint.PrintTicket.PageMediaSize;
 
-                // PageMediaSize is in 1/96-inch units, so dividing by 100 and multiplying by 96
-                // scales it down; e.g. 9600 becomes 9216 pixels before rounding.
-                var channelWidth = Convert.ToInt32(pageMediaSize.Width.Value / 100D * 96);
-                var channelHeight = Convert.ToInt32(pageMediaSize.Height.Value / 100D * 96);
+                // PageMediaSize is in 1/96-inch units, so it is used as pixels directly,
+                // rounded to whole pixels.
+                var channelWidth = Convert.ToInt32(pageMediaSize.Width.Value);
+                var channelHeight = Convert.ToInt32(pageMediaSize.Height.Value);
                 // The name lists height first, then width, each rounded to whole centimetres.
                 var channelName = String.Format("{0} x {1} cm",
                     (int)Math.Round(MeasureUtils.ConvertPxToMm(channelHeight) / 10D),
