@@ -765,7 +765,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
             if (lanleDor != null && lanleDor.GetSupportedAmount(out supportedAmount, out maxSupportedAmount))
             {
                 var price = (double)orderSummary.Price;
-                if (price < supportedAmount || price > maxSupportedAmount)
+                if (price < supportedAmount || (maxSupportedAmount != 0 && price > maxSupportedAmount))
                 {
                     if (maxSupportedAmount == 0 || maxSupportedAmount == double.MaxValue) return this.LocManager.GetString("S_KIS_GetSupportedAmount_MinOnly_Error", supportedAmount);
 
