@@ -341,7 +341,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
                                      return a.Position - b.Position;
                                  });
                 //restore previous ordering
-                int position = orderLines.Min(x => x.Position);
+                int position = orderLines.Count > 0 ? orderLines.Min(x => x.Position) : 0;
                 foreach (var orderLine in orderLines) {
                     orderLine.Position = position;
                     position++;
