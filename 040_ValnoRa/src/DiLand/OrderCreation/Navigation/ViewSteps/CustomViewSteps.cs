@@ -165,11 +165,11 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 
                 viewState.QuickBookNumberOfPages = orderLine.QuickBookNumberOfPages;
                 DalvoVikReader reader = DiLandRepository.Current.DalvoVik;
-                // Both the flexy theme and the graphic are looked up by LanrenexFlexyGraphicID, and
-                // only when the reader is available.
+                // The flexy theme and graphic are looked up by their stored IDs, and only when the
+                // reader is available.
                 if (reader != null)
                 {
-                    viewState.LanrenexFlexyTheme = reader.GetFlexyThemeByID(orderLine.LanrenexFlexyGraphicID);
+                    viewState.LanrenexFlexyTheme = reader.GetFlexyThemeByID(orderLine.LanrenexFlexyThemeID);
                     viewState.LanrenexFlexyGraphic = reader.GetFlexyGraphicByID(orderLine.LanrenexFlexyGraphicID);
                 }
 
