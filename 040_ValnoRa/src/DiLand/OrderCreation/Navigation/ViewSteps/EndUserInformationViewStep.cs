@@ -62,7 +62,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 				    return EndUserInformationType.Normal;
                 // Without displayAlways, the normal form is shown only while no end-user name has
                 // been entered.
-                if (string.IsNullOrEmpty(ViewNavigator.ViewState.Order.EndUserName))
+                if (string.IsNullOrEmpty(ViewNavigator.ViewState.Order?.EndUserName))
                     return EndUserInformationType.Normal;
 
 			}
