@@ -64,7 +64,16 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 
                         var burnDirectory = state.Order.BurnDirectory;
 
-                        burnDirectory.CopyTo(destinationDirectory.FullName);
+                        try
+                        {
+                            burnDirectory.CopyTo(destinationDirectory.FullName);
+                        }
+                        catch (Exception ex)
+                        {
+                            WindowsUtils.FindAncestor<IOrderView>(this.View).HideWait();
+                            ViewUtils.ShowMessage(View, ex.Message, MessageBoxButton.OK, result => { });
+                            return;
+                        }
 
                         WindowsUtils.FindAncestor<IOrderView>(this.View).HideWait();
 
