@@ -84,7 +84,14 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
                                           // The short pause gives the wait display time to appear
                                           // before the job takes over.
                                           Thread.Sleep(200);
-                                          job.Execute();
+                                          try
+                                          {
+                                              job.Execute();
+                                          }
+                                          catch (Exception ex)
+                                          {
+                                              DiLandApp.Core.Logger.Error(ex);
+                                          }
                                           View.Dispatcher.Invoke(new Action(delegate
                                                                                      {
                                                                                          ViewNavigator<OrderViewState> viewNavigator = NavigationUtils.GetViewNavigator<OrderViewState>(owner);
