@@ -49,6 +49,8 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             var wasOperating = loader.Status == WorkerStatus.Started;
 
             loader.Suspend();
+            try
+            {
             photos.Clear();
             
             var items =
@@ -119,9 +121,13 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
                 ViewNavigator.ViewState.BioResult[item] = item.BioResult;
             }
 
-            if (wasOperating)
+            }
+            finally
             {
-                loader.Resume();
+                if (wasOperating)
+                {
+                    loader.Resume();
+                }
             }
         }
 
