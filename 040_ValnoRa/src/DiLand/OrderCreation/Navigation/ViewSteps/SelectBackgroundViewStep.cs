@@ -121,7 +121,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             {
                 yield return state.Product.BackgroundPresentationCategory;
             }
-            if (state.LanrenexFlexyTheme == null)
+            if (state.LanrenexFlexyTheme == null && state.Product != null)
             {
                 // This dereferences Product, so it is reached only when Product is set.
                 if (!state.Product.SupportsDalvoVikFlexyLayoutMode && !state.Product.SupportsDefaultBackgrounds)
