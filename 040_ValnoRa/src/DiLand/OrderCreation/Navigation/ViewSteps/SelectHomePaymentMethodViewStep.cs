@@ -36,7 +36,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
                 // and need a loaded account.
                 supportsPayPal = account != null && account.SupportsPayPal && sm.SupportsPayPalPayment;
                 supportsPayNl = account != null && account.SupportsPayNl && sm.SupportsPayNlPayment;
-                supportsCashByDelivery = sm.SupportsCashByDeliveryPayment;
+                supportsCashByDelivery = account != null && sm.SupportsCashByDeliveryPayment;
                 supportsInvoice = sm.SupportsInvoicePayment;
                 supportsPayInTheShop = sm.SupportsPayInTheShopPayment;
             }
