@@ -153,6 +153,9 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             if (viewState.OrderKey != null)
                 order = viewState.UnitOfWork.GetObjectByKey<Order>(viewState.OrderKey);
 
+            if (order == null)
+                return;
+
             order.PaymentType = "CreditCard";
 
             // For example, a Solnovex order priced by its Solnovex total is checked against the
