@@ -21,9 +21,11 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 
         protected override void AddOptions(Action<Option> add)
         {
-            // Product3dMaterial is read without a null check, so a material must be set before
-            // this view.
+            // Product3dMaterial may be null when no material was chosen; then no colours are
+            // offered.
             Product3dMaterial materialSelected = this.ViewNavigator.ViewState.Product3dMaterial;
+            if (materialSelected == null)
+                return;
 
             this.AddOptionsFromPresentationCategory(add, materialSelected.ColorPresentationCategory, null);
         }
