@@ -891,15 +891,16 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
 
         /// <summary>
         /// In Event kiosk mode, EventModeProduct is a semicolon-separated list of product Oids, for
-        /// example "12;15". Every entry must parse as an integer. Oids with no product are dropped,
-        /// and the result is sorted by size name. Any other mode yields an empty list.
+        /// example "12;15". Empty entries are skipped and the others must parse as integers. Oids
+        /// with no product are dropped, and the result is sorted by size name. Any other mode
+        /// yields an empty list.
         /// </summary>
         private List<Product> GetProductsByContext() {
             OrderViewState state = this.ViewNavigator.ViewState;
             if(DiLandApp.Core.Settings.KioskMode==KioskMode.Event) {
                 var eventModeProduct=DiLandApp.Core.Settings.EventModeProduct;
                 if(eventModeProduct.HasContent()) {
-                    var productOIDs = eventModeProduct.Split(';').Select(x => int.Parse(x));
+                    var productOIDs = eventModeProduct.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(x => int.Parse(x));
                     return productOIDs.Select(x => state.UnitOfWork.GetObjectByKey<Product>(x)).Where(x=>x!=null).OrderBy(x => x.NameInCentimetersOrInches).ToList();
                 }
             }
