@@ -37,9 +37,10 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 
             // Polls every 500 ms in a new Session each time, so pages written by other processes
             // are seen.
+            var cts = new System.Threading.CancellationTokenSource();
             var result = Task.Factory.StartNew(() =>
             {
-                while (true)
+                while (!cts.IsCancellationRequested)
                 {
                     Logger.Info("Test");
 
@@ -59,9 +60,9 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
                 }
             });
             Logger.Info("Begin");
-            // Waits at most 120 seconds; on timeout the polling task keeps running in the
-            // background.
+            // Waits at most 120 seconds; on timeout the polling task is told to stop.
             result.Wait(TimeSpan.FromSeconds(120));
+            cts.Cancel();
             Logger.Info("End");
         }
 
