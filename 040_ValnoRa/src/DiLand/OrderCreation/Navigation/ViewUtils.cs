@@ -71,7 +71,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
 																				// added.
 																				if (DiLandApp.Core.SystemSettings.IsGalvorio)
 																					foreach(ResourceDictionary dict in window.Resources.MergedDictionaries)
-				                                                            			foreach(DictionaryEntry keyValuePair in dict)
+				                                                            			foreach(DictionaryEntry keyValuePair in dict.Cast<DictionaryEntry>().ToList())
 				                                                                			if (keyValuePair.Value is string)
 				                                                                    			dict[keyValuePair.Key] = ((string)keyValuePair.Value).ToLowerInvariant();
 			                                                  					
@@ -301,11 +301,21 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
 			System.Threading.ThreadPool.QueueUserWorkItem(state1 =>
 			                                                      {
 			                                                      	System.Threading.Thread.Sleep(150);
-			                                                      	action.Invoke();
-			                                                      	// If the action throws, this line and ev.Set are
-			                                                      	// skipped and WaitOne never returns.
-			                                                      	owner.Dispatcher.Invoke(new Action(() => owner.FindAncestor<IOrderView>().HideWait()));
-			                                                      	ev.Set();
+			                                                      	try
+			                                                      	{
+			                                                      		action.Invoke();
+			                                                      	}
+			                                                      	catch (Exception e)
+			                                                      	{
+			                                                      		DiLandApp.Core.Logger.Error("Errore in RunAsync", e);
+			                                                      	}
+			                                                      	finally
+			                                                      	{
+			                                                      		// Hiding is queued, not awaited, so the blocked
+			                                                      		// caller thread is always released.
+			                                                      		owner.Dispatcher.BeginInvoke(new Action(() => owner.FindAncestor<IOrderView>().HideWait()));
+			                                                      		ev.Set();
+			                                                      	}
 			                                                      });
 			ev.WaitOne();
 		}
