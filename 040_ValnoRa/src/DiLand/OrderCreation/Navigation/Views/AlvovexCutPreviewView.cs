@@ -454,12 +454,17 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
       winFormsHost.Visibility = Visibility.Visible;
 
       // Load the image
+      var handleToLoad = alvovexHandle;
       scheduler.ScheduleAfter(TimeSpan.FromMilliseconds(600), new RelayJob(() =>
       {
-        AlvovexNativeMethods.AlvovexLoadImage(alvovexHandle, imagePath.FullName);
-
         System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
         {
+          // The handle is deleted on the UI thread when the view unloads or the page changes.
+          if (alvovexHandle == IntPtr.Zero || alvovexHandle != handleToLoad)
+            return;
+
+          AlvovexNativeMethods.AlvovexLoadImage(handleToLoad, imagePath.FullName);
+
           UpdatePreview();
 
           isLoadingPreview = false;
