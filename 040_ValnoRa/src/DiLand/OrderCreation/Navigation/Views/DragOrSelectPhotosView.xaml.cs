@@ -147,29 +147,54 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             {
                 Thread.Sleep(150); // As (sometimes) the wait layer doesn't appear fast enough we wait a bit.
 
-                foreach (string fileSystemItem in fileSystemItems)
+                try
                 {
-                    if (PathUtils.IsFilePath(fileSystemItem))
+                    foreach (string fileSystemItem in fileSystemItems)
                     {
-                        // Each file counts as one photo whatever its extension, and adding the
-                        // same path twice counts it twice.
-                        this.numberOfAddedPhotos += 1;
-                        this.addedFiles.Add(fileSystemItem);
-                    }
-                    else
-                    {
-                        // Counts only files matching "*.jp*" in all subfolders, such as .jpg and
-                        // .jpeg. PNG and BMP files inside a folder are not counted.
-                        this.numberOfAddedPhotos += Directory.EnumerateFiles(fileSystemItem, "*.jp*", SearchOption.AllDirectories).Count();
-                        this.addedDirectories.Add(fileSystemItem);
-                    }
+                        try
+                        {
+                            if (PathUtils.IsFilePath(fileSystemItem))
+                            {
+                                // Each file counts as one photo whatever its extension, and adding the
+                                // same path twice counts it twice.
+                                this.Dispatcher.Invoke(new Action(() =>
+                                {
+                                    this.numberOfAddedPhotos += 1;
+                                    this.addedFiles.Add(fileSystemItem);
+                                }));
+                            }
+                            else
+                            {
+                                // Counts only files matching "*.jp*" in all subfolders, such as .jpg and
+                                // .jpeg. PNG and BMP files inside a folder are not counted.
+                                int count = Directory.EnumerateFiles(fileSystemItem, "*.jp*", SearchOption.AllDirectories).Count();
+                                this.Dispatcher.Invoke(new Action(() =>
+                                {
+                                    this.numberOfAddedPhotos += count;
+                                    this.addedDirectories.Add(fileSystemItem);
+                                }));
+                            }
+                        }
+                        catch (UnauthorizedAccessException)
+                        {
+                        }
+                        catch (IOException)
+                        {
+                        }
 
-                    // Touching the UI from the worker thread is not allowed, so the wait layer and
-                    // the text are updated through the dispatcher.
+                        // Touching the UI from the worker thread is not allowed, so the wait layer and
+                        // the text are updated through the dispatcher.
+                        this.Dispatcher.Invoke(new Action(() =>
+                        {
+                            this.UpdateAddedPhotos();
+                        }));
+                    }
+                }
+                finally
+                {
                     this.Dispatcher.Invoke(new Action(() =>
                     {
                         this.FindAncestor<IOrderView>().HideWait();
-                        this.UpdateAddedPhotos();
                     }));
                 }
             });
