@@ -207,12 +207,15 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                 DomainObject objectToEdit = this.controller.CreateObject( this, uow, func );
                 if( objectToEdit != null )
                 {
-                    this.controller.ShowObject( this, objectToEdit, () =>
+                    this.OnProtectedObject( objectToEdit, () =>
                         {
-                            uow.CommitChanges();
-                            this.ReloadFilters();
-                            this.UpdateData();
-                            this.controller.OnObjectChanged( objectToEdit );
+                            this.controller.ShowObject( this, objectToEdit, () =>
+                                {
+                                    uow.CommitChanges();
+                                    this.ReloadFilters();
+                                    this.UpdateData();
+                                    this.controller.OnObjectChanged( objectToEdit );
+                                } );
                         } );
                 }
             }
@@ -516,6 +519,11 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
         /// </summary>
         private void OpenFilterByOid( int oid )
         {
+            if( this.filterListBox == null )
+            {
+                return;
+            }
+
             using( var session = new Session() )
             {
                 var itemsList = this.controller.GetItems( session );
