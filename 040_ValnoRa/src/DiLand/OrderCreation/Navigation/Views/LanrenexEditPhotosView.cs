@@ -336,9 +336,8 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             r.Register("UnselectAll", () => mediaItemsControl.UnselectAll(false));
             r.Register("SelectOrUnselectAll", SelectOrUnselectAll);
             r.Register("ApplyProduct", () => AddProduct(false));
-            // Only photos with a product change quantity. Nothing here stops the quantity from
-            // going below zero, and photos at zero or less are dropped in Continue and in the
-            // totals.
+            // Only photos with a product change quantity. The quantity stops at zero, and photos
+            // at zero are dropped in Continue and add nothing to the totals.
             r.Register("IncQuantity", () => ChangeQuantity(+1));
             r.Register("DecQuantity", () => ChangeQuantity(-1));
             r.Register("ZoomIn", () => mediaItemsControl.AutoZoomIn());
@@ -548,7 +547,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             {
                 if (item.Product != null)
                 {
-                    item.Quantity += diff;
+                    item.Quantity = Math.Max(0, item.Quantity + diff);
                 }
             }
             OnPropertyChanged("QuantityValue");
