@@ -2069,6 +2069,9 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             SaveCompositionState();
 
             spreads = product.GetSpreads(null, composition);
+            SupportsFirstAndLastPages = spreads.Count > 2;
+            SupportsPaging = spreads.Count > 1;
+            AddButtons();
             int p = currentPage;
             currentPage = -1;
             if (currentPage >= spreads.Count)
