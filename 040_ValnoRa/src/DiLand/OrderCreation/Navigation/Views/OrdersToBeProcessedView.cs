@@ -258,6 +258,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                                else
                                {
                                    order.Process();
+                                   UnitOfWork.CommitChanges();
                                    // The order is re-read by key into the navigator's own
                                    // UnitOfWork, which can differ from this view's UnitOfWork.
                                    n.ViewState.Order = n.ViewState.UnitOfWork.GetObjectByKey<Order>(order.Oid);
@@ -348,6 +349,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             Order selectedOrder = GetSelectedOrder();
             if (selectedOrder == null)
             {
+                lastOpenedLine = null;
                 return;
             }
 
@@ -377,6 +379,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             {
                 imagesContainer.Visibility = Visibility.Hidden;
                 CurrentImages.Clear();
+                lastOpenedLine = null;
                 return;
             }
 
