@@ -637,7 +637,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 			// On a duplex channel a sheet has two sides, so an odd index drops to the even one
 			// before it and both sides are printed. For example, index 3 becomes 2, and images 2
 			// and 3 are reprinted.
-			if (singleLine.OutputProfileChannel.IsDuplex)
+			if ((singleLine.OutputProfileChannel != null) && singleLine.OutputProfileChannel.IsDuplex)
 			{
 				if (index % 2 == 1)
 				{
@@ -766,7 +766,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
 			// The same duplex rule as for images: an odd page index drops to the even one before
 			// it, and two pages are printed.
-			if (singleLine.OutputProfileChannel.IsDuplex)
+			if ((singleLine.OutputProfileChannel != null) && singleLine.OutputProfileChannel.IsDuplex)
 			{
 				if (index % 2 == 1)
 				{
@@ -961,7 +961,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 						format = "S_Views_Orders_ProcessConfirmation";
 					}
 
-					if (lines.Any(x => x.OutputProfileChannel.OutputProfile.SupportsOrderTransfer))
+					if (lines.Any(x => (x.OutputProfileChannel != null) && x.OutputProfileChannel.OutputProfile.SupportsOrderTransfer))
 					{
 						format = "S_Views_Orders_ProcessTransferOrdersConfirmation";
 					}
