@@ -145,6 +145,13 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views.PreviewCompositionContro
 		protected override void OnLoaded()
 		{
 			base.OnLoaded();
+			if (book != null && this.bookPages.Count == 0)
+			{
+				for (int bi = 0; bi < orderLine.Product.GetTotalBookPages(orderLine); bi++)
+				{
+					this.bookPages.Add(GetDefaultPage(bi));
+				}
+			}
 			NotifyPage(0);
 			UpdateCurrentPageText();
 		}
