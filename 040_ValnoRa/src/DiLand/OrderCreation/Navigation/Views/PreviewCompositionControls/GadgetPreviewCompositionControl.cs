@@ -48,8 +48,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views.PreviewCompositionContro
 		}
 
 		/// <summary>
-		/// currentPageNumber only takes in-range values in single-page mode, so this index is valid
-		/// there.
+		/// currentPageNumber only takes in-range values, so this index is valid.
 		/// </summary>
 		public override OrderPage GetCurrentOrderPage()
 		{
@@ -222,7 +221,10 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views.PreviewCompositionContro
 				}				
 			}
 
-			this.currentPageNumber = pageNumber;
+			if (!mergeAllPages || (pageNumber >= 0 && pageNumber < pageItems.Count))
+			{
+				this.currentPageNumber = pageNumber;
+			}
 			UpdateCurrentPageText();
 		}
 		
