@@ -251,6 +251,17 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views.PreviewCompositionContro
                             x => x.OrderLineImage != null);
                 }
 
+                if (photoItem == null)
+                {
+                    // No photo is available for this page, so the page is shown without the
+                    // position control.
+                    this.container.Child = element;
+                    element.Effect = shadow;
+                    this.currentPageNumber = pageNumber;
+                    this.UpdateCurrentPageText();
+                    return;
+                }
+
                 if (photoItem.IsNoImage)
                 {
                     this.OperationsOnPhotoVisiblity = Visibility.Collapsed;
