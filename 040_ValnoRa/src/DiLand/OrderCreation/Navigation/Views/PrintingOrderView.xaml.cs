@@ -210,7 +210,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                             description = orderLine.Product.IxvonoCategory + " " + description;
                         }
 
-                        if (settings.TicketProduct != null)
+                        if (settings.TicketProduct != null && description != null)
                         {
                             description = description.Replace(settings.TicketProduct.Name, LocManager.GetString("S_Texts_TicketProduct"));
                         }
@@ -278,6 +278,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             }
 
             timer.Start();
+            remainingTimeTimer.Start();
 
             lastPrintDoneDateTime = DateTime.Now;
 
