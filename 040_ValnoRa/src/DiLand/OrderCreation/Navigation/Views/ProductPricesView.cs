@@ -326,10 +326,10 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             var paperMediaType = GetSelectedPaperMediaType();
             foreach (var product in products)
             {
-                // A product is listed only if its filter group equals the selected group, ignoring
+                // A product is listed only if its localized filter group equals the selected group, ignoring
                 // case, and its paper media type equals the selected one. With no paper type
                 // selected, the enum's default value is used.
-                if (product.GetFilterGroupName().Equals(selectedValue, System.StringComparison.OrdinalIgnoreCase) && product.PaperMediaType == paperMediaType.GetValueOrDefault())
+                if (LocManager.GetString(product.GetFilterGroupName()).Equals(selectedValue, System.StringComparison.OrdinalIgnoreCase) && product.PaperMediaType == paperMediaType.GetValueOrDefault())
                 {
                     if (onlyAvailableProductsCheckBox != null)
                     {
