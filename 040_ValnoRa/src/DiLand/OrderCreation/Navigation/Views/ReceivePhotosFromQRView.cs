@@ -209,6 +209,8 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                     var metadata = this.ExtractMetadataFromSvgContent(content);
                     if (metadata.Count > 0)
                     {
+                        System.Threading.Tasks.Task.Run(() =>
+                        {
                         using (var wc = new System.Net.WebClient())
                         {
                             string[] urls = new string[]
@@ -243,6 +245,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                                 }
                             }
                         }
+                        });
                     }
                 }
                 catch (Exception exc)
