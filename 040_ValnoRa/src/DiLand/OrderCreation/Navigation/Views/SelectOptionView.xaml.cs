@@ -340,6 +340,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             // the panel three times ActualHeight.
             pagesPanel.Height = ActualHeight * pages.Count;
             pagesPanel.Children.Clear();
+            MainScrollViewer.Content = pagesPanel;
             // pages.First() needs at least one option here.
             var optionsColumns = GetColumnsAndRows(pages.First().Count);
             int optionRows = optionsColumns.Count;
@@ -510,7 +511,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                                 {
                                     // The children are only shown when the category callback
                                     // accepts the option. The UI is updated in either case.
-                                    if (onSelectCategory(option))
+                                    if (onSelectCategory(option) && option.Children.Count > 0)
                                     {
                                         LoadOptions(option.Children);
                                     }
