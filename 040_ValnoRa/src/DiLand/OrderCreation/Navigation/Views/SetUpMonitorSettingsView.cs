@@ -48,9 +48,9 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             base.RegisterCommands(r);
          
             r.Register("IdentifyDisplays", () => ValnoRa.DiLand.WindowsApp.Helpers.DisplayHelper.IdentifyDisplays());
-            // This command only refreshes the helper's display data; only the private
-            // UpdateDisplays rebuilds the buttons.
-            r.Register("UpdateDisplays", () => ValnoRa.DiLand.WindowsApp.Helpers.DisplayHelper.UpdateDisplays());
+            // This command refreshes the helper's display data and rebuilds the buttons through
+            // the private UpdateDisplays.
+            r.Register("UpdateDisplays", () => UpdateDisplays());
         }
 
         private void UpdateDisplays()
