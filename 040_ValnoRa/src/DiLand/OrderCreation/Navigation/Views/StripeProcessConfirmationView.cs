@@ -257,10 +257,17 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
         /// </summary>
         private void CloseStripeAndWait()
         {
-            if (process != null)
+            var runningProcess = Interlocked.Exchange(ref process, null);
+            if (runningProcess != null)
             {
-                process.Kill();
-                process = null;
+                try
+                {
+                    runningProcess.Kill();
+                }
+                catch (InvalidOperationException ex)
+                {
+                    Logger.Error("CloseStripeAndWait", ex);
+                }
             }
 
             if (clientPipe != null)
