@@ -614,7 +614,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
 		private void WhenClientPipeReadDataEvent(object sender, PipeEventArgs e)
 		{
-			string s = e.Data.ToString();
+			string s = e.Data?.ToString();
 			// A null payload closes the reader and the pipe.
 			if (s == null)
 			{
