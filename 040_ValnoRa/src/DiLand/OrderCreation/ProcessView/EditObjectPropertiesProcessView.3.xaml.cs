@@ -142,9 +142,13 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                         FontSize = 24,
                         Margin = halfMargin
                     };
-                // subControl1 is dereferenced without a null check. A single hidden field under a
-                // header makes GetControlByFields return null for it.
+                // A single hidden field under a header makes GetControlByFields return null for
+                // it, and then the empty panel is returned.
                 FrameworkElement subControl1 = GetControlByFields(fields2[1]);
+                if (subControl1 == null)
+                {
+                    return panel;
+                }
 
                 // Hidden or filtered fields come back as empty Grids, so the section is shown only
                 // when at least one PropertyButton survives. Otherwise the header would stand
@@ -268,11 +272,12 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                                 FirstOrDefault() as
                             DomainFieldAttribute;
 
-                // ShowError only reports the missing DomainFieldAttribute. Execution continues,
-                // and field.CreativeDesign is read next.
+                // ShowError reports the missing DomainFieldAttribute, and an empty Grid takes the
+                // field's place.
                 if (field == null)
                 {
                     DialogUtils.ShowError(this, property.Name);
+                    return new Grid();
                 }
 
                 if (field.CreativeDesign)
