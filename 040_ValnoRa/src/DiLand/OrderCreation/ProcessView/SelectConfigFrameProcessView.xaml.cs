@@ -92,7 +92,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                                 // that use this frame in either orientation. The same criteria
                                 // serve products and output channels because both have these two
                                 // properties.
-                                var criteria = DevExpress.Data.Filtering.CriteriaOperator.Parse("DefaultHorizontalFrame = ? OR DefaultVerticalFrame = ?",typedItem.Oid);
+                                var criteria = DevExpress.Data.Filtering.CriteriaOperator.Parse("DefaultHorizontalFrame = ? OR DefaultVerticalFrame = ?",typedItem.Oid, typedItem.Oid);
                                 var products = new DevExpress.Xpo.XPCollection<Product>(this.unitOfWork, criteria);
                                 var channels = new DevExpress.Xpo.XPCollection<OutputProfileChannel>(this.unitOfWork, criteria);
                                 foreach (var product in products)
