@@ -110,7 +110,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                 }
                 catch
                 {
-                    return (Color)ItemsListBox.SelectedItem;
+                    return (Color?)ItemsListBox.SelectedItem;
                 }
             }
         }
