@@ -224,7 +224,7 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
         /// Pauses the UI thread for about 100 ms after showing the wait indicator and before
         /// running the action. The caller blocks on the event, so the action always runs on the
         /// calling thread and the wait indicator is hidden afterwards. If the action throws,
-        /// HideWait is skipped.
+        /// HideWait still runs.
         /// </summary>
         private void OnDisplayWait(Action action)
         {
@@ -237,8 +237,14 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
                     ev.Set();
                 });
             ev.WaitOne();
-            action();
-            WindowsUtils.FindAncestor<IOrderView>(this).HideWait();
+            try
+            {
+                action();
+            }
+            finally
+            {
+                WindowsUtils.FindAncestor<IOrderView>(this).HideWait();
+            }
         }
 
         private void PrintOrderEnvelope()
