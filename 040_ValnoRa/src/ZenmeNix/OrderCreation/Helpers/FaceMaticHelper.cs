@@ -27,7 +27,7 @@ namespace ValnoRa.DiLand.OrderCreation.Helpers
                 {
                     var rect = new Rectangle(0, 0, image.Width, image.Height);
 
-                    BitmapData bmpData = image.LockBits(rect, ImageLockMode.ReadOnly, image.PixelFormat);
+                    BitmapData bmpData = image.LockBits(rect, ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
                     // get the address of the first line
                     IntPtr pointer = bmpData.Scan0;
 
@@ -35,7 +35,11 @@ namespace ValnoRa.DiLand.OrderCreation.Helpers
                     int bytes = image.Width * image.Height * 3;
                     byte[] pixels = new byte[bytes];
                     // Copy the RGB values into the array.
-                    System.Runtime.InteropServices.Marshal.Copy(pointer, pixels, 0, bytes);
+                    int rowBytes = image.Width * 3;
+                    for (int y = 0; y < image.Height; y++)
+                    {
+                        System.Runtime.InteropServices.Marshal.Copy(IntPtr.Add(pointer, y * bmpData.Stride), pixels, y * rowBytes, rowBytes);
+                    }
 
                     // rect goes to the native call by ref as an output. It is seeded with the
                     // image size at X,Y and zero extent.
