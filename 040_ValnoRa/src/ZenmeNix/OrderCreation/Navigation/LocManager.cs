@@ -124,6 +124,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation
 				try
 				{
 					this.AddLanguage(language);
+					translate = this.resources.MergedDictionaries[this.resources.MergedDictionaries.Count - 1].Count == 0;
 				}
 				catch
 				{
@@ -134,7 +135,7 @@ namespace ValnoRa.ZenmeNix.OrderCreation.Navigation
 				{
 					try
 					{
-						// If adding the full name throws, the first two letters are tried as the
+						// If the full name yields no texts or adding it throws, the first two letters are tried as the
 						// base language; a name shorter than two characters throws here too, and
 						// that is ignored.
 						this.AddLanguage(language.Substring(0, 2));
