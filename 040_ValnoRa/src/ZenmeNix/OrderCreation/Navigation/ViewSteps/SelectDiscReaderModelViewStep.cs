@@ -31,7 +31,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             else
             {
                 // A preset value narrows the list to that single model, matched without regard to
-                // case. An unrecognised value, or FlyingCD, adds no option at all.
+                // case. An unrecognised value adds no option at all.
                 if (model.Equals("Classic", StringComparison.OrdinalIgnoreCase))
                 {
                     add(new Option(new ButtonContentContext(EnumUtils.GetStringValue(DiscReaderModel.Classic)) { Icon = GetImageHelper.GetImage("Backgrounds", "Disc.png") }, DiscReaderModel.Classic));
@@ -43,6 +43,10 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
                 else if (model.Equals("HorizontalSlotIn", StringComparison.OrdinalIgnoreCase))
                 {
                     add(new Option(new ButtonContentContext(EnumUtils.GetStringValue(DiscReaderModel.HorizontalSlotIn)) { Icon = GetImageHelper.GetImage("Backgrounds", "SlotInHorizontalDisc.png") }, DiscReaderModel.HorizontalSlotIn));
+                }
+                else if (model.Equals("FlyingCD", StringComparison.OrdinalIgnoreCase))
+                {
+                    add(new Option(new ButtonContentContext(EnumUtils.GetStringValue(DiscReaderModel.FlyingCD)) { Icon = GetImageHelper.GetImage("Backgrounds", "Disc.png") }, DiscReaderModel.FlyingCD));
                 }
             }
         }
