@@ -130,6 +130,8 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
         {
             ViewNavigator<OrderViewState> nav = NavigationUtils.GetViewNavigator<OrderViewState>(this);
             
+            if (currentItem == null) return;
+
             // Forces detection to run again on this photo after editing, so results reflect the
             // edited composition.
             currentItem.AlwaysForceDetectBio = true;
@@ -170,7 +172,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             BioResult bioResult;
             // A photo with no stored result falls through to the error message instead of an empty
             // details box.
-            if (!nav.ViewState.BioResult.TryGetValue(this.currentItem, out bioResult))
+            if (this.currentItem == null || !nav.ViewState.BioResult.TryGetValue(this.currentItem, out bioResult))
             {
                 bioResult = null;
             }
