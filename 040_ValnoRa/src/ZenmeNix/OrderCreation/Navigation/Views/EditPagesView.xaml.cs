@@ -297,7 +297,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
         }
 
         /// <summary>
-        /// Removes the selected picture from its canvas. Each current page item is then refreshed
+        /// Removes the selected picture from its canvas. The page item that holds it is then refreshed
         /// and its auto layout reapplied, so the remaining pictures can fill the gap.
         /// </summary>
         void DeleteElement()
@@ -305,10 +305,11 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             if (selectedElement != null)
             {
                 CloseContextMenu();
+                OrderPageItem owner = GetCurrentPageItem();
                 foreach (OrderPageItem item in viewPagesControl.GetCurrentPageItems())
                 {
                     Canvas canvasParent = selectedElement.FindAncestor<Canvas>();
-                    if (canvasParent != null)
+                    if (canvasParent != null && item == owner)
                     {
                         canvasParent.Children.Remove(selectedElement);
                         item.Update();
