@@ -404,6 +404,10 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                     if (!string.IsNullOrEmpty(content.TypedText))
                     {
                         item.Name = content.TypedText;
+                        if (viewManager.OwnsUnitOfWork)
+                        {
+                            viewManager.UnitOfWork.CommitChanges();
+                        }
                         treeView.Focus();
                     }
                 });
