@@ -242,8 +242,16 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
             }
 
-            // The name box receives the stored combined name; the surname box starts empty.
-            endUserNameTextBox.Text = ViewState.Order.EndUserName;
+            // The name box receives the stored combined name. Where a surname is asked for, the
+            // stored "surname name" is split at its first space, so confirming again stores it unchanged.
+            string endUserName = ViewState.Order.EndUserName ?? string.Empty;
+            int space = endUserName.IndexOf(' ');
+            if (endUserSurnameTextBox != null && this.IsEndUserSurnameRequired && space > 0)
+            {
+                endUserSurnameTextBox.Text = endUserName.Substring(0, space);
+                endUserName = endUserName.Substring(space + 1);
+            }
+            endUserNameTextBox.Text = endUserName;
             if (endUserRoomNumberTextBox != null)
             {
                 endUserRoomNumberTextBox.Text = ViewState.Order.EndUserRoomNumber;
