@@ -100,7 +100,16 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             ThreadPool.QueueUserWorkItem(
                 state =>
                 {
-                    var logged = service.IsCustomerValid(selvaLor.AccountCode, userName, password);
+                    bool logged;
+                    try
+                    {
+                        logged = service.IsCustomerValid(selvaLor.AccountCode, userName, password);
+                    }
+                    catch (Exception e)
+                    {
+                        DiLandApp.Core.Logger.Error(e);
+                        logged = false;
+                    }
                     Dispatcher.Invoke((Action)(() =>
                     {
                         if (logged)
