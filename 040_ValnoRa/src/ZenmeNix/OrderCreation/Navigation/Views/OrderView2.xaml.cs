@@ -37,6 +37,8 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
 
         private bool acceptClicks = true;
         private DispatcherTimer closeTimer;
+        private TimeSpan messageDuration;
+        private Action onMessageClose;
       
         public OrderView2(TimeSpan timeout, UIElement viewContent) : base(null) {
             // A zero timeout means no inactivity timer at all, so every use of timeoutTimer checks
@@ -91,6 +93,8 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
             // Clicks stay blocked from here until the hide storyboard completes in
             // closeTimer_Tick, not just while the show animation runs.
             this.acceptClicks = false;
+            this.messageDuration = messageDuration;
+            this.onMessageClose = onClose;
             // Requires the template to be applied already; before OnApplyTemplate messageContainer
             // is null.
             this.messageContainer.Content = message;
@@ -100,9 +104,9 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
         }
 
         private void displayMessageStoryboard_Completed(object sender, EventArgs e) {
-            // The message stays fully shown for a fixed two seconds after the show animation ends.
+            // The message stays fully shown for the requested duration after the show animation ends.
             // A new timer is created on each completion and dropped once it fires.
-            this.closeTimer = new DispatcherTimer() {Interval = TimeSpan.FromSeconds(2)};
+            this.closeTimer = new DispatcherTimer() {Interval = this.messageDuration};
             this.closeTimer.Tick += this.closeTimer_Tick;
             this.closeTimer.Start();
         }
@@ -127,7 +131,14 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
             Storyboard storyboard = this.UseStoryboard("HideMessageStoryboard");
             // Input is re-enabled only when the hide animation finishes, so a click during the
             // fade-out is still swallowed.
-            storyboard.Completed += (param0, param1) => this.acceptClicks = true;
+            Action onClose = this.onMessageClose;
+            this.onMessageClose = null;
+            storyboard.Completed += (param0, param1) => {
+                this.acceptClicks = true;
+                if (onClose != null) {
+                    onClose();
+                }
+            };
             storyboard.Begin(this.animatableContainer);
         }
 
