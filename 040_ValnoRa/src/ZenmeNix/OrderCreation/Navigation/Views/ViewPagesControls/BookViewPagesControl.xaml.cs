@@ -49,7 +49,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views.ViewPagesControls
 		private List<OrderPageItem> currentPageItems = new List<OrderPageItem>();
 		private OrderPageItem currentPageItem;
 
-		private bool hasToUpdateCurrentPageIndexDuringPageIndexChanging;
+		private bool hasToUpdateCurrentPageIndexDuringPageIndexChanging = true;
 
 		private PhotoLoader photoLoader;
 
@@ -452,11 +452,11 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views.ViewPagesControls
 				}
 			}
 
-			// Items whose page is not in pagesNeeded lose their images and cache, so memory is
-			// held only for pages the preparer is working on.
+			// Items outside the preload window lose their images and cache, so memory is
+			// held only for pages near the current one.
 			foreach (var p in pageItems)
 			{
-				if (!pagesNeeded.Contains(p.Page))
+				if (!loadOrder.Contains(pageItems.IndexOf(p)))
 				{
 					if (p.Images != null)
 						p.Images.Clear();
@@ -536,6 +536,16 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views.ViewPagesControls
 					viewNavigator.ViewState.PhotoLoader);
 				this.preparer.PagePrepared += WhenPagePrepared;
 
+				if (bookPages.Count == 0)
+				{
+					var totalPaginas = orderLine.Product.GetTotalBookPages(orderLine);
+					for (int c = 0; c < totalPaginas; c++)
+					{
+						bookPages.Add(GetDefaultPage(c));
+					}
+					this.BookControl.DataSource = this.bookPages;
+				}
+
 				LoadPagesItems();
 
 				preparer.Start();
@@ -601,9 +611,11 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views.ViewPagesControls
 		/// </summary>
 		private void WhenUnloaded(object sender, RoutedEventArgs e)
 		{
-			this.preparer.Stop();
+			if (this.preparer != null)
+				this.preparer.Stop();
 			this.BookControl.DataSource = null;
-			this.preparer.PagePrepared -= this.WhenPagePrepared;
+			if (this.preparer != null)
+				this.preparer.PagePrepared -= this.WhenPagePrepared;
 			this.preparer = null;
 
             ClearPending();
