@@ -184,6 +184,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views.ViewPagesControls
 
         private void LoadPagesItems()
         {
+            pageItems.Clear();
             var pages = orderLine.GetSortedPages();
             var n = 0;
             foreach (var item in pages)
