@@ -50,9 +50,9 @@ namespace ValnoRa.DiLand.OutputProfiles.Durst
 					// prepared file, e.g. "IMG1" with quantity 3 and ".jpg" gives "IMG1.3.jpg"; an
 					// existing file of that name is overwritten.
 					dst = Path.Combine(folder, oFilename + "." + System.Convert.ToString(line.Quantity) + ext);
-					// The copy reads line.FileName while the name comes from the path that Prepare
-					// returned, so the two paths are not the same input.
-					File.Copy(line.FileName, dst, true);
+					// The copy reads the path that Prepare returned, the same path the name
+					// comes from.
+					File.Copy(src, dst, true);
 				}
 			}
 		}
