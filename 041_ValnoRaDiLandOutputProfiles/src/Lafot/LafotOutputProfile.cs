@@ -83,8 +83,14 @@ namespace ValnoRa.DiLand.OutputProfiles.Lafot
                     if (rotate)
                     {
                         RotateCommand rotateCommand = new RotateCommand(90);
-                        // ApplyToImage returns a new image, so only that result is disposed below.
-                        image = rotateCommand.ApplyToImage(image);
+                        // ApplyToImage returns a new image, so the original is disposed here and
+                        // the result below.
+                        AtalaImage rotated = rotateCommand.ApplyToImage(image);
+                        if (!object.ReferenceEquals(rotated, image))
+                        {
+                            image.Dispose();
+                        }
+                        image = rotated;
                     }
                     // The file is always saved as JPEG at the configured quality, whatever the
                     // source format.
