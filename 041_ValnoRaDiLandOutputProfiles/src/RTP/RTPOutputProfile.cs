@@ -508,9 +508,19 @@ namespace ValnoRa.DiLand.OutputProfiles.RTP
 				}
 				else
 				{
-						// For other compositions the line's file is copied as it is, with no
+						// For other compositions each page image file is copied as it is, with no
 						// preparation.
-						preparedImagesPath.Add(ol.FileName);
+						ArrayList orderPageImages = ol.GetPageImages();
+
+						if (orderPageImages.Count > 1) 
+						{
+							orderPageImages.Sort(new OrderPageImagePositionComparer());
+						}
+
+						foreach (OrderPageImage opi in orderPageImages)
+						{
+							preparedImagesPath.Add(opi.FilePath);
+						}
 				}
 			}
 
