@@ -615,6 +615,7 @@ namespace ValnoRa.DiLand.OutputProfiles.Shinko
 		public void Print(string filename, ushort copies)
 		{
 			ushort rResult = 0;
+			_errorCode = kRESULT_NOERROR;
 
 			string appPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
@@ -641,7 +642,8 @@ namespace ValnoRa.DiLand.OutputProfiles.Shinko
 
 			uint pinfLen = 10;
 			IntPtr pinfBuff = IntPtr.Zero;
-			pinfBuff = Marshal.AllocHGlobal(8);
+			pinfBuff = Marshal.AllocHGlobal((int)pinfLen);
+			Marshal.Copy(new byte[pinfLen], 0, pinfBuff, (int)pinfLen);
 			try
 			{
 				// Paper block layout: byte 0 is the paper code, bytes 1-2 are the width and bytes
@@ -802,7 +804,10 @@ namespace ValnoRa.DiLand.OutputProfiles.Shinko
 			try
 			{
 				Print("temp.raw", copies);
+				int printError = _errorCode;
 				Refresh();
+				if (printError != kRESULT_NOERROR)
+					_errorCode = printError;
 			}
 			finally
 			{
