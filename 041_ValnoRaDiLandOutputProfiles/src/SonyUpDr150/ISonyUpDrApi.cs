@@ -19,10 +19,10 @@ namespace ValnoRa.DiLand.OutputProfiles.SonyUpDr150 {
         uint StopPrint(IntPtr pOutputPoint);
         uint Print(IntPtr pOutputPoint);
 
-        uint ColorAdjust(IntPtr pOutputPoint, ref COLORADJUST pColorAdjust, byte pvDst, byte pvSrc, ushort wFormat, ushort wWidth, ushort wHeight);
+        uint ColorAdjust(IntPtr pOutputPoint, ref COLORADJUST pColorAdjust, IntPtr pvDst, IntPtr pvSrc, ushort wFormat, ushort wWidth, ushort wHeight);
         uint ColorSense(IntPtr pOutputPoint, ref COLORADJUST pColorAdjust);
         uint SetQuantity(IntPtr pOutputPoint, byte bPrintQuantity);
-        uint GetPrintingNumber(IntPtr pOutputPoint, ushort pwPrintingNumber);
+        uint GetPrintingNumber(IntPtr pOutputPoint, out ushort pwPrintingNumber);
 
         uint ReservePrinter(IntPtr pOutputPoint);
         uint ReleasePrinter(IntPtr pOutputPoint);

@@ -53,11 +53,7 @@ namespace ValnoRa.DiLand.OutputProfiles.SonyUpDr150
             return ValnoRa.DiLand.OutputProfiles.SonyUpDr150.SonyUpDr150NativeMethods.Print(pOutputPoint);
         }
 
-        /// <summary>
-        /// pvDst and pvSrc are passed as single bytes, not pointers, so only a byte value reaches
-        /// the library.
-        /// </summary>
-        public uint ColorAdjust(IntPtr pOutputPoint, ref SonyUpDr150.COLORADJUST pColorAdjust, byte pvDst, byte pvSrc, 
+        public uint ColorAdjust(IntPtr pOutputPoint, ref SonyUpDr150.COLORADJUST pColorAdjust, IntPtr pvDst, IntPtr pvSrc, 
             ushort wFormat, ushort wWidth, ushort wHeight)
         {
             return ValnoRa.DiLand.OutputProfiles.SonyUpDr150.SonyUpDr150NativeMethods.ColorAdjust(pOutputPoint, ref pColorAdjust, pvDst, pvSrc, wFormat, wWidth, wHeight);
@@ -73,13 +69,9 @@ namespace ValnoRa.DiLand.OutputProfiles.SonyUpDr150
             return ValnoRa.DiLand.OutputProfiles.SonyUpDr150.SonyUpDr150NativeMethods.SetQuantity(pOutputPoint, bPrintQuantity);
         }
 
-        /// <summary>
-        /// pwPrintingNumber is passed by value, so no count written by the library comes back to
-        /// the caller.
-        /// </summary>
-        public uint GetPrintingNumber(IntPtr pOutputPoint, ushort pwPrintingNumber)
+        public uint GetPrintingNumber(IntPtr pOutputPoint, out ushort pwPrintingNumber)
         {
-            return ValnoRa.DiLand.OutputProfiles.SonyUpDr150.SonyUpDr150NativeMethods.GetPrintingNumber(pOutputPoint, pwPrintingNumber);
+            return ValnoRa.DiLand.OutputProfiles.SonyUpDr150.SonyUpDr150NativeMethods.GetPrintingNumber(pOutputPoint, out pwPrintingNumber);
         }
 
         /// <summary>

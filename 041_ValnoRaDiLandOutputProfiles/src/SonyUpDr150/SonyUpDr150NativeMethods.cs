@@ -32,13 +32,13 @@ namespace ValnoRa.DiLand.OutputProfiles.SonyUpDr150
         /// shifts the stack layout of the call.
         /// </summary>
         [DllImport("CTRL150.DLL")]
-        public static extern uint ColorAdjust(IntPtr pOutputPoint, ref SonyUpDr150.COLORADJUST pColorAdjust, byte pvDst, byte pvSrc, ushort wFormat, ushort wWidth, ushort wHeight);
+        public static extern uint ColorAdjust(IntPtr pOutputPoint, ref SonyUpDr150.COLORADJUST pColorAdjust, IntPtr pvDst, IntPtr pvSrc, ushort wFormat, ushort wWidth, ushort wHeight);
         [DllImport("CTRL150.DLL")]
         public static extern uint ColorSense(IntPtr pOutputPoint, ref SonyUpDr150.COLORADJUST pColorAdjust);
         [DllImport("CTRL150.DLL")]
         public static extern uint SetQuantity(IntPtr pOutputPoint, byte bPrintQuantity);
         [DllImport("CTRL150.DLL")]
-        public static extern uint GetPrintingNumber(IntPtr pOutputPoint, ushort pwPrintingNumber);
+        public static extern uint GetPrintingNumber(IntPtr pOutputPoint, out ushort pwPrintingNumber);
         [DllImport("CTRL150.DLL")]
         public static extern uint ReservePrinter(IntPtr pOutputPoint);
         [DllImport("CTRL150.DLL")]
