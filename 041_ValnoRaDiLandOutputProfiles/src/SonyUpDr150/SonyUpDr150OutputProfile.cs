@@ -615,6 +615,8 @@ namespace ValnoRa.DiLand.OutputProfiles.SonyUpDr150
 			eventTerminate=new ManualResetEvent(false);
 			eventRawsTerminated=new ManualResetEvent(false);
 			donePrints=0;
+			ArrayList rawFiles=new ArrayList();
+			bool printThreadStarted=false;
 
 			try
 			{
@@ -640,6 +642,7 @@ namespace ValnoRa.DiLand.OutputProfiles.SonyUpDr150
 					printThread.Priority=ThreadPriority.BelowNormal;
 					printThread.IsBackground=true;
 					printThread.Start();
+					printThreadStarted=true;
 			
 					foreach(OrderLine line in order.GetOrderLines())
 					{
@@ -647,6 +650,7 @@ namespace ValnoRa.DiLand.OutputProfiles.SonyUpDr150
 						string rawPath=GetRawFilePath(imageToPrint,printSize,line.GetPrintType());
 						if(rawPath!=null)
 						{
+							rawFiles.Add(rawPath);
 							for(int i=0;i<line.Quantity;i++)
 							{
 								// Stops queuing as soon as the print thread has ended, for example
@@ -661,19 +665,20 @@ namespace ValnoRa.DiLand.OutputProfiles.SonyUpDr150
 							}
 						}
 					}
-
-					eventRawsTerminated.Set();
-					eventTerminate.WaitOne();
 				}
 			}
 			finally
 			{
+				if(printThreadStarted)
+				{
+					eventRawsTerminated.Set();
+					eventTerminate.WaitOne();
+				}
 				eventTerminate.Close();
 				eventRawsTerminated.Close();
 
-				// Deletes files still queued; with several copies the same path may occur more
-				// than once.
-				foreach(string s in rawsToPrint)
+				// Deletes every raw file created for this order, printed or still queued.
+				foreach(string s in rawFiles)
 					CommonHelper.ForceDeleteFile(s);
 				rawsToPrint.Clear();
 
