@@ -41,7 +41,7 @@ namespace ValnoRa.DiLand.OutputProfiles.SonyUpDr150
 			return SonyUpDr200NativeMethods.Print(pOutputPoint);
 		}
 
-		public uint ColorAdjust(IntPtr pOutputPoint, ref COLORADJUST pColorAdjust, byte pvDst, byte pvSrc, ushort wFormat, ushort wWidth, ushort wHeight)
+		public uint ColorAdjust(IntPtr pOutputPoint, ref COLORADJUST pColorAdjust, IntPtr pvDst, IntPtr pvSrc, ushort wFormat, ushort wWidth, ushort wHeight)
 		{
 			return SonyUpDr200NativeMethods.ColorAdjust(pOutputPoint,ref pColorAdjust,pvDst,pvSrc,wFormat,wWidth,wHeight);
 		}
@@ -56,12 +56,9 @@ namespace ValnoRa.DiLand.OutputProfiles.SonyUpDr150
 			return SonyUpDr200NativeMethods.SetQuantity(pOutputPoint,bPrintQuantity);
 		}
 
-		/// <summary>
-		/// The value is passed by value to the library as it stands.
-		/// </summary>
-		public uint GetPrintingNumber(IntPtr pOutputPoint, ushort pwPrintingNumber)
+		public uint GetPrintingNumber(IntPtr pOutputPoint, out ushort pwPrintingNumber)
 		{
-			return SonyUpDr200NativeMethods.GetPrintingNumber(pOutputPoint,pwPrintingNumber);
+			return SonyUpDr200NativeMethods.GetPrintingNumber(pOutputPoint,out pwPrintingNumber);
 		}
 
 		public uint ReservePrinter(IntPtr pOutputPoint)

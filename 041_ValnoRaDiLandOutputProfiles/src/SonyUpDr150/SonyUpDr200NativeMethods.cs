@@ -27,13 +27,13 @@ namespace ValnoRa.DiLand.OutputProfiles.SonyUpDr150
 		[DllImport("CTRL200.DLL", EntryPoint="Print")]
 		public static extern uint Print(IntPtr pOutputPoint);
 		[DllImport("CTRL200.DLL", EntryPoint="ColorAdjust")]
-		public static extern uint ColorAdjust(IntPtr pOutputPoint,ref COLORADJUST pColorAdjust,byte pvDst,byte pvSrc,ushort wFormat,ushort wWidth,ushort wHeight);
+		public static extern uint ColorAdjust(IntPtr pOutputPoint,ref COLORADJUST pColorAdjust,IntPtr pvDst,IntPtr pvSrc,ushort wFormat,ushort wWidth,ushort wHeight);
 		[DllImport("CTRL200.DLL", EntryPoint="ColorSense")]
 		public static extern uint ColorSense(IntPtr pOutputPoint,ref COLORADJUST pColorAdjust);
 		[DllImport("CTRL200.DLL", EntryPoint="SetQuantity")]
 		public static extern uint SetQuantity(IntPtr pOutputPoint, byte bPrintQuantity);
 		[DllImport("CTRL200.DLL", EntryPoint="GetPrintingNumber")]
-		public static extern uint GetPrintingNumber(IntPtr pOutputPoint, ushort pwPrintingNumber);
+		public static extern uint GetPrintingNumber(IntPtr pOutputPoint, out ushort pwPrintingNumber);
 		[DllImport("CTRL200.DLL", EntryPoint="ReservePrinter")]
 		public static extern uint ReservePrinter(IntPtr pOutputPoint);
 		[DllImport("CTRL200.DLL", EntryPoint="ReleasePrinter")]
