@@ -161,7 +161,7 @@ namespace ValnoRa.DiLand.OutputProfiles.WindowsPrinter
         private void WindowsPrinterExportOrder(XpoSes session, string orderId)
         {
             XpoCri cri = new XpoOpe("Oid", orderId);
-            Order order = (Order)XpoSes.DefaultSession.FindObject(typeof(Order), cri);
+            Order order = (Order)session.FindObject(typeof(Order), cri);
 
             ArrayList images = new ArrayList();
             int intPixelHeight = 0;
@@ -247,14 +247,17 @@ namespace ValnoRa.DiLand.OutputProfiles.WindowsPrinter
 
                 // Pages wider than tall are printed landscape. One flag is queued per image,
                 // matching the order of the pages.
-                foreach (AtalaImage image in images) {
-                    queue.Enqueue(image.Height < image.Width);
-                }
-                printDocument.Images = images;
-                printDocument.Print();
-
-                foreach (AtalaImage tempImage in images) {
-                    tempImage.Dispose();
+                try {
+                    foreach (AtalaImage image in images) {
+                        queue.Enqueue(image.Height < image.Width);
+                    }
+                    printDocument.Images = images;
+                    printDocument.Print();
+                } finally {
+                    queue.Clear();
+                    foreach (AtalaImage tempImage in images) {
+                        tempImage.Dispose();
+                    }
                 }
             }
         }
@@ -375,8 +378,11 @@ namespace ValnoRa.DiLand.OutputProfiles.WindowsPrinter
                                 // A pair is sent as soon as two copies are collected, so pairs can
                                 // span order lines.
                                 if (pendingImages.Count == 2) {
-                                    sum += PrintPendingImages(pendingImages, printSystem);
-                                    pendingImages.Clear();
+                                    try {
+                                        sum += PrintPendingImages(pendingImages, printSystem);
+                                    } finally {
+                                        pendingImages.Clear();
+                                    }
                                 }
                             }
                         } catch {
