@@ -188,9 +188,8 @@ namespace ValnoRa.DiLand.SL.ServerInterface
 
         public bool ApplyImageCommands(string commands, string sourcePath, string destPath)
         {
-            // Paths are put into the query without URL encoding, so a path containing '&', '#' or
-            // '?' changes the query.
-            var query = string.Format("/applyimagecommands?p1={0}&p2={1}", sourcePath, destPath);
+            // Paths are URL-encoded before they are put into the query.
+            var query = string.Format("/applyimagecommands?p1={0}&p2={1}", Uri.EscapeDataString(sourcePath), Uri.EscapeDataString(destPath));
             var resp = RequestPostSync(query, commands);
             // Only a body of exactly "ok" counts as success. A timeout or network error leaves an
             // empty string, which gives false.
@@ -199,7 +198,7 @@ namespace ValnoRa.DiLand.SL.ServerInterface
 
         public Size GetImageSize(string fullpath)
         {
-            var query = string.Format("/getimagesize?path={0}", fullpath);
+            var query = string.Format("/getimagesize?path={0}", Uri.EscapeDataString(fullpath));
             var resp = RequestGetSync(query);
             // An empty response (timeout or error) makes Parse throw, and a missing "w" or "h" key
             // throws as well.
@@ -312,7 +311,7 @@ namespace ValnoRa.DiLand.SL.ServerInterface
 
         public bool ResizeImage(int w, int h, string sourcePath, string destPath)
         {
-            var query = string.Format("/resizeimage?w={0}&h={1}&p1={2}&p2={3}", w, h, sourcePath, destPath);
+            var query = string.Format("/resizeimage?w={0}&h={1}&p1={2}&p2={3}", w, h, Uri.EscapeDataString(sourcePath), Uri.EscapeDataString(destPath));
             var resp = RequestGetSync(query);
             return resp == "ok";
         }
@@ -320,7 +319,7 @@ namespace ValnoRa.DiLand.SL.ServerInterface
 
         public void BeginFolderSelection(string initialDir)
         {
-            RequestGetSync(string.Format("/beginfolderselection?initial={0}", initialDir ?? string.Empty));
+            RequestGetSync(string.Format("/beginfolderselection?initial={0}", Uri.EscapeDataString(initialDir ?? string.Empty)));
         }
 
         public string TryGetSelectedFolder()
@@ -383,7 +382,7 @@ namespace ValnoRa.DiLand.SL.ServerInterface
 
         public bool CompressFolder(string inputDir, string outDir)
         {
-            var resp = RequestGetSync(string.Format("/compressfolder?in={0}&out={1}", inputDir, outDir));
+            var resp = RequestGetSync(string.Format("/compressfolder?in={0}&out={1}", Uri.EscapeDataString(inputDir), Uri.EscapeDataString(outDir)));
             // Any reply other than "true", in any letter case, including a timeout, gives false.
             return resp.Equals("true", StringComparison.InvariantCultureIgnoreCase);
         }

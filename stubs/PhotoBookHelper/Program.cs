@@ -64,7 +64,7 @@ namespace PhotoBookHelper
 			listener.Close();
 		}
 
-		// Server writes paths into the query unencoded ('+' is a plus, not a space).
+		// Server writes paths into the query URL-encoded ('+' is a plus, not a space).
 		private static Dictionary<string, string> ReadQuery(string rawUrl)
 		{
 			var query = new Dictionary<string, string>();
