@@ -142,6 +142,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Controls
             DraggingItemControl = mic;
             startPoint = e.GetPosition(this);
             isDown = true;
+            mic.CaptureMouse();
         }
 
         private void mc_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -152,6 +153,12 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Controls
                 return;
             }
             isDown = false;
+            mic.ReleaseMouseCapture();
+            var releasePoint = e.GetPosition(mic);
+            if (releasePoint.X < 0 || releasePoint.Y < 0 || releasePoint.X > mic.ActualWidth || releasePoint.Y > mic.ActualHeight)
+            {
+                return;
+            }
 
             // Clears every highlight so that only the released tile shows orange.
             foreach (var itemControl in P.Children.OfType<MediaItemControl>())
@@ -190,6 +197,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Controls
                         // Cleared before raising the event so that further moves in the same press
                         // do not raise it again.
                         isDown = false;
+                        mic.ReleaseMouseCapture();
                         DelegateUtils.Invoke(MediaItemDragStarted, this, new MediaItemEventArgs(item));
                     }
                 }
