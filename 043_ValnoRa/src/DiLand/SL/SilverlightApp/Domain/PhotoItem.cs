@@ -511,6 +511,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Domain
 
             var ic = new ImageCorrection()
                          {
+                             Angle = Angle,
                              MaxSize = Math.Max(Product.Width, Product.Height),
                              Commands = commands
                          };
