@@ -13,7 +13,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Domain.Products
 {
     /// <summary>
     /// Calendar whose page list comes from IncludeCover and MonthsPerPage. Every page except the
-    /// back cover gets a grid of month items.
+    /// cover and back cover gets a grid of month items.
     /// </summary>
     public class CalendarProduct : CompositionProduct
     {
@@ -95,9 +95,9 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Domain.Products
                     page.Items.Add(textYear);
                 }
 
-                // Only the back cover is skipped. The cover falls through, gets a month grid after
-                // its year text, and moves the month counter on.
-                if (pageType == DalvoVikCalendarPageType.BackCover)
+                // The cover and back cover are skipped. Neither gets a month grid nor moves the
+                // month counter on.
+                if (pageType == DalvoVikCalendarPageType.Cover || pageType == DalvoVikCalendarPageType.BackCover)
                 {
                     continue;
                 }
