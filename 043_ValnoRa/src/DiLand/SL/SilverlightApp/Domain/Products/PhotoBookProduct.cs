@@ -176,6 +176,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Domain.Products
             MinNumberOfPages = props.GetValueOrDefault("MinNumberOfPages", 10);
             MaxNumberOfPages = props.GetValueOrDefault("MaxNumberOfPages", 10);
             NumberOfPagesMode = props.GetEnumValueOrDefault<QuickBookNumberOfPagesMode>("NumberOfPagesMode", QuickBookNumberOfPagesMode.ChoosenByTheUser);
+            Style = props.GetEnumValueOrDefault<QuickBookStyle>("Style", QuickBookStyle.Creative);
             PageBindingMarginInMm = props.GetValueOrDefault("PageBindingMarginInMm", 0);
         }
 
@@ -187,6 +188,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Domain.Products
             props["MaxNumberOfPages"] = MaxNumberOfPages;
             // The enum is stored by name; RestoreParams parses it back by name.
             props["NumberOfPagesMode"] = Enum.GetName(typeof(QuickBookNumberOfPagesMode), NumberOfPagesMode);
+            props["Style"] = Enum.GetName(typeof(QuickBookStyle), Style);
             props["PageBindingMarginInMm"] = PageBindingMarginInMm;
         }
 
