@@ -34,6 +34,8 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
 
 		private Action<Object> onClosed;
 
+		private Action onMessageClosed;
+
 		private FrameworkElement openedFloatingWindow;
 
 		/// <summary>
@@ -115,7 +117,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
 		{
 			this.opacityTimer.Stop();
 			this.acceptClicks = true;
-			this.XX.Opacity = 0.0;
+			this.XX.Opacity = 1.0;
 			this.PopupContainer.Visibility = Visibility.Collapsed;
 			this.PopupContainer.Child = null;
 			this.isPopupOpened = false;
@@ -151,10 +153,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
 			this.controlToHide = this.HelpLabel;
 			this.opacityTimer.Interval = messageDuration;
 			this.opacityTimer.Start();
-			if (onClose != null)
-			{
-				onClose();
-			}
+			this.onMessageClosed = onClose;
 		}
 
 		/// <summary>
@@ -246,7 +245,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
 			Grid grid = new Grid
 				{
 				Width = (p.X + (control.ActualWidth / 2.0)) * 2.0, 
-				Height = p.Y - 20,
+				Height = Math.Max(0.0, p.Y - 20),
 					HorizontalAlignment = HorizontalAlignment.Left,
 					VerticalAlignment = VerticalAlignment.Top
 				};
@@ -261,8 +260,13 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
 			outerGrid.Children.Add(invisibileButton);
 			this.GG.Children.Add(outerGrid);
 			floatingWindow.Focus();
-			// Losing focus removes the whole window.
-			floatingWindow.LostFocus += (ss, ee) => this.CloseFloatingWindow();
+			// Focus leaving the window removes the whole window.
+			floatingWindow.LostFocus += (ss, ee) => {
+				if (!floatingWindow.IsKeyboardFocusWithin)
+				{
+					this.CloseFloatingWindow();
+				}
+			};
 
 			// The outer grid is stored so that CloseFloatingWindow removes the whole wrapper.
 			this.openedFloatingWindow = outerGrid;
@@ -289,6 +293,10 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
 			{
 				this.opacityTimer.Interval = timeout.Value;
 				this.opacityTimer.Start();
+			}
+			else
+			{
+				this.opacityTimer.Stop();
 			}
 		}
 
@@ -389,6 +397,12 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
 			this.controlToHide.Opacity = 0.0;
 			this.controlToHide.Visibility = Visibility.Collapsed;
 			this.acceptClicks = true;
+			if (this.controlToHide == this.HelpLabel && this.onMessageClosed != null)
+			{
+				Action messageClosed = this.onMessageClosed;
+				this.onMessageClosed = null;
+				messageClosed();
+			}
 			// An open popup is closed through ClosePopup, so its onClosed receives null.
 			if (this.isPopupOpened)
 			{
