@@ -39,7 +39,9 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 			InitializeComponent();
 			this.isOnApplicationStaturp = isOnApplicationStaturp;
 			Loaded += OrderEnvelopesView_Loaded;
+			Unloaded += OrderEnvelopesView_Unloaded;
 			SizeChanged += OrderEnvelopesView_SizeChanged;
+			refresh.Tick += (ss, ee) => UpdateData();
 
 			if (isOnApplicationStaturp)
 			{
@@ -75,9 +77,15 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 			if (!isOnApplicationStaturp)
 			{
 				refresh.Interval = TimeSpan.FromSeconds(2);
-				refresh.Tick += (ss, ee) => UpdateData();
 				refresh.Start();
 			}
+		}
+
+
+
+		private void OrderEnvelopesView_Unloaded(object sender, RoutedEventArgs e)
+		{
+			refresh.Stop();
 		}
 
 
