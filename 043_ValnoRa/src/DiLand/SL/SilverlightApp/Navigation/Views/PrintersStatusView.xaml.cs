@@ -19,17 +19,21 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
         {
             InitializeComponent();
             Loaded += PrintersStatusView_Loaded;
+            Unloaded += (s, e) => refresh.Stop();
         }
 
         private void PrintersStatusView_Loaded(object sender, RoutedEventArgs e)
         {
             UpdateData();
             refresh.Interval = TimeSpan.FromSeconds(2);
-            refresh.Tick += (ss,ee) =>
-                {
-                    UpdateData();
-                };
+            refresh.Tick -= Refresh_Tick;
+            refresh.Tick += Refresh_Tick;
             refresh.Start();
+        }
+
+        private void Refresh_Tick(object ss, EventArgs ee)
+        {
+            UpdateData();
         }
 
         public class Key
