@@ -102,7 +102,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView
                 var current = items.FirstOrDefault(x => x.Filter.Id == currentFilterId);
                 if (current != null)
                 {
-                    lb.SelectedItem = current;
+                    lb.SelectedIndex = items.IndexOf(current);
                 }
             }
 
