@@ -152,7 +152,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView
                     dp.Children.Add(btnRemoveColorProfile);
                     dp.Children.Add(btnAddColorProfile);
                     dp.Children.Add(text);
-                    var colorProfileTextBinding = new Binding(property) { Mode = BindingMode.TwoWay, Source = obj };
+                    var colorProfileTextBinding = new Binding(property) { Mode = BindingMode.TwoWay, Source = obj, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged };
                     text.SetBinding(TextBox.TextProperty, colorProfileTextBinding);
                     return dp;
                 // Any field type without its own editor gets a plain bound text box.
