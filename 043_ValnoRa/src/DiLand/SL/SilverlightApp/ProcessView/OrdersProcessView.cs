@@ -189,7 +189,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView {
 					// composition's jobs. When any job is a back, jobs alternate front then back:
 					// a front at index i pairs with i + 1, and a back pairs with i - 1. The pair
 					// is always queued front first, so index 3 as a back sends jobs 2 and 3.
-					if (row.CompositionId != null) {
+					if (row.CompositionId != null && index >= 0) {
 						var items = order.GetJobs();
 						var orderJobs = items.Where(x => x.ItemId == row.CompositionId).ToList();
 						var hasBack = orderJobs.FirstOrDefault(x => !x.IsFront) != null;
@@ -207,7 +207,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView {
 					else {
 						if (row.Photos.Count > 0) {
 							var selected = lb.SelectedItem as FrameworkElement;
-							if (selected != null) {
+							if (selected != null && selected.Tag is PhotoItem) {
 								// Loose-photo previews carry their PhotoItem in Tag, and the job
 								// is found by ItemId matching the photo Id.
 								var photo = selected.Tag as PhotoItem;
@@ -235,7 +235,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView {
 					order.PrepareAfterLoad();
 
 					var jobs = new List<OrderJob>();
-					if (row.CompositionId != null) {
+					if (row.CompositionId != null && index >= 0) {
 						var items = order.GetJobs();
 						var orderJobs = items.Where(x => x.ItemId == row.CompositionId).ToList();
 						var hasBack = orderJobs.FirstOrDefault(x => !x.IsFront) != null;
@@ -258,6 +258,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView {
 								// one, in list order.
 								for (int i = index; i < lb.Items.Count; i++) {
 									var photo = (lb.Items[i] as FrameworkElement).Tag as PhotoItem;
+									if (photo == null) { continue; }
 									var orderJob = items.First(x => x.ItemId == photo.Id);
 									jobs.Add(orderJob);
 								}
@@ -336,7 +337,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView {
 							foreach (var item in row.Photos) {
 								var source = sourceDir.GetChildFile(item.Id + ".jpg");
 								if (source != null && source.Exists) {
-									var destination = Path.Combine(itemDir.FullName, "P_" + item.Quantity + "-" + item.Name);
+									var destination = Path.Combine(itemDir.FullName, "P_" + item.Quantity + "-" + Path.GetFileName(item.Name));
 									source.CopyTo(destination, true);
 								}
 							}
@@ -368,7 +369,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView {
 										if (file.Exists) {
 											// Only photos referenced by an image on some page of
 											// this composition are exported.
-											var destination = Path.Combine(itemDir.FullName, photo.Quantity + "-" + photo.Name);
+											var destination = Path.Combine(itemDir.FullName, photo.Quantity + "-" + Path.GetFileName(photo.Name));
 											file.CopyTo(destination, true);
 										}
 									}
@@ -380,7 +381,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView {
 						foreach (var item in row.Photos) {
 							var file = item.FullFile;
 							if (file.Exists) {
-								var destination = Path.Combine(itemDir.FullName, item.Quantity + "-" + item.Name);
+								var destination = Path.Combine(itemDir.FullName, item.Quantity + "-" + Path.GetFileName(item.Name));
 								file.CopyTo(destination, true);
 							}
 						}
@@ -913,7 +914,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView {
 							foreach (var productId in prodIds) {
 								var prod = DiLandApp.Core.GetProductById(productId);
 								if (prod != null && prod.Parent != null) {
-									source.Add(new Key(photos.Where(x => x.ProductId == productId && x.Quantity > 0)) {
+									source.Add(new Key(photos.Where(x => x.ProductId == productId && x.PaperType == paperType && x.Quantity > 0)) {
 										DateTime = order.CreatedOn.ToShortDateString() + " " + order.CreatedOn.ToShortTimeString(),
 										DirectoryName = order.DirectoryName,
 										IsProcessed = order.IsProcessed ? si : no,
