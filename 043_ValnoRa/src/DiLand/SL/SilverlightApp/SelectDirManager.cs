@@ -110,8 +110,9 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
         public void Open(string usedDirectoryId, string sessionId = null, object userObject = null)
         {
             // Polling is disarmed at the start and rearmed only by the continuation, after
-            // BeginFolderSelection has returned or thrown. FromCurrentSynchronizationContext needs
-            // a synchronization context, so call Open from the UI thread.
+            // BeginFolderSelection has returned; if it throws, Discarded is raised instead.
+            // FromCurrentSynchronizationContext needs a synchronization context, so call Open from
+            // the UI thread.
             this.usedDirectoryId = usedDirectoryId;
             this.sessionId = sessionId;
             this.userObject = userObject;
@@ -135,6 +136,16 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
                 }
             }).ContinueWith(parent =>
             {
+                // Reading Exception marks it as observed; the request was not sent, so no polling.
+                if (parent.Exception != null)
+                {
+                    if (this.Discarded != null)
+                    {
+                        this.Discarded(this, EventArgs.Empty);
+                    }
+                    return;
+                }
+
                 // Riattivo l'allarme.
                 active = true;
             }, TaskScheduler.FromCurrentSynchronizationContext());
