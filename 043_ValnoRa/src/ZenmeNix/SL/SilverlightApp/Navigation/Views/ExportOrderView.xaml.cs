@@ -26,6 +26,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
         private readonly SelectDirManager selectDirManager = new SelectDirManager();
         private readonly DispatcherTimer timer = new DispatcherTimer();
         private List<string> escludedRoots = new List<string>();
+        private bool isLoaded;
 
         public ExportOrderView()
         {
@@ -40,6 +41,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 
         void ExportOrderView_Loaded(object sender, RoutedEventArgs e)
         {
+            isLoaded = true;
 
             Task.Factory.StartNew(delegate
                                       {
@@ -57,11 +59,13 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
                                           // handler, so the interval and Tick below are set first.
                                           Dispatcher.InvokeAsync(delegate
                                                                      {
-                                                                         timer.Start();
+                                                                         if (isLoaded)
+                                                                             timer.Start();
                                                                      });
 
                                       });
             timer.Interval = TimeSpan.FromSeconds(2);
+            timer.Tick -= new EventHandler(timer_Tick);
             timer.Tick += new EventHandler(timer_Tick);
 
         }
@@ -107,7 +111,8 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
                             var result = parent.Result;
                             if (result == null)
                             {
-                                timer.Start();
+                                if (isLoaded)
+                                    timer.Start();
                             }
                             else
                             {
@@ -137,6 +142,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
             // Ends the directory manager and stops polling, so no export starts from this view
             // once it has unloaded.
             this.selectDirManager.End();
+            isLoaded = false;
             timer.Stop();
 
         }
