@@ -255,7 +255,10 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
                         DisplayPage(firstEmptyPage);
 
                         //apro la scelta delle foto
-                        OpenPhotos(openPhotosButton);
+                        if (openPhotosButton != null)
+                        {
+                            OpenPhotos(openPhotosButton);
+                        }
                     }
                     else if (mbr == MessageBoxResult.No)
                     {
@@ -1393,7 +1396,10 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
                     // popup reopens, so the new photos show up there.
                     this.selectedPhotos = navigator.ViewState.GetCurrentPhotosToEdit();
 
-                    OpenPhotos(openPhotosButton);
+                    if (openPhotosButton != null)
+                    {
+                        OpenPhotos(openPhotosButton);
+                    }
                 });
             }
         }
@@ -1456,7 +1462,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 
             Nullable<Size> minS = null;
 
-            foreach (var tp in this.cachedTemplates)
+            foreach (var tp in this.cachedTemplates ?? new List<TemplatePage>())
             {
                 var cSize = new Size(tp.Width, tp.Height);
                 var freeSize = new Size(p.ActualWidth, p.ActualHeight);
@@ -1467,7 +1473,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
                 }
             }
 
-            return minS.Value;
+            return minS ?? new Size(p.ActualWidth, p.ActualHeight);
         }
 
         /// <summary>
