@@ -49,12 +49,13 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 		{
 			// Each pattern is enumerated separately, and each batch goes through Add, which
 			// refreshes the count message.
+			var seen = new HashSet<string>();
 			foreach (string searchPattern in this.searchPatternsToImport)
 			{
 				IEnumerable<string> codes =
 					Directory.EnumerateFiles(
 					e.SelectedDirectory, searchPattern);
-				this.Add(codes);
+				this.Add(codes.Where(seen.Add));
 			}
 		}
 
