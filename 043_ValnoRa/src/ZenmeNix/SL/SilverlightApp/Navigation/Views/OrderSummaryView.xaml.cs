@@ -230,6 +230,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 			var vs = navigator.ViewState;
 
 			this.ProductsGrid.Children.Clear();
+			this.ProductsGrid.RowDefinitions.Clear();
 
 			foreach (var item in vs.Order.Compositions)
 			{
