@@ -158,8 +158,8 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
                 compositionOrderItem.CalendarYear = (now.Month > 5) ? now.Year + 1 : now.Year;
             }
 
-            // Language is used here without the fallback used in LoadCultures.
-            var cultureInfo = new CultureInfo(navigator.ViewState.Language);
+            // Language falls back to "en", as in LoadCultures.
+            var cultureInfo = new CultureInfo(navigator.ViewState.Language ?? "en");
 
             // Calculate current year and month.
             var initialDate = DateTime.Today;
