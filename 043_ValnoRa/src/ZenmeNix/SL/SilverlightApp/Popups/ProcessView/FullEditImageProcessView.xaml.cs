@@ -152,7 +152,9 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Popups.ProcessView
                     SelectedFrame = o == null ? null : o as ProductFrame;
 
                     // Each selection builds a new editor over the same CompositionOrderItem.
+                    var currentQuantity = editorControl.Quantity;
                     this.editorControl = PrepareComposition();
+                    editorControl.Quantity = currentQuantity;
                     editorControl.UpdateSingleFrame(SelectedFrame, photoItem);
 
                     bool loaded = false;
