@@ -48,7 +48,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView
             {
                 ProductsListBox.ItemsSource = category.Products;
                 if (string.IsNullOrEmpty(currentProductId))
-                    ProductsListBox.SelectedIndex = 0;
+                    ProductsListBox.SelectedIndex = ProductsListBox.Items.Count > 0 ? 0 : -1;
                 else
                 {
                     // Match by Id rather than by reference, so the product edited last is found
@@ -57,7 +57,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView
                     if (product != null)
                         ProductsListBox.SelectedItem = product;
                     else
-                        ProductsListBox.SelectedIndex = 0;
+                        ProductsListBox.SelectedIndex = ProductsListBox.Items.Count > 0 ? 0 : -1;
                 }
             }
         }
