@@ -255,7 +255,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView
                     return ColorUtils.ToColor(HexTextBox.Text);
                 }
                 // an unparsable hex value falls back to the color selected in the list
-                catch { return (Color)ItemsListBox.SelectedItem; }
+                catch { return ItemsListBox.SelectedItem as Color?; }
             }
         }
 
