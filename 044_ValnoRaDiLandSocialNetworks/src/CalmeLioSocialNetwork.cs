@@ -46,6 +46,8 @@ namespace ValnoRa.DiLand.SocialNetworks
         public bool Login(string username, string password)
         {
             string dirname = username + "_" + password;
+            if (dirname.IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) >= 0)
+                return false;
             userDirectory = directory.GetChildDirectory(dirname,false);
             return userDirectory.Exists;
         }
