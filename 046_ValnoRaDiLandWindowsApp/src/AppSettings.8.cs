@@ -114,11 +114,17 @@ namespace ValnoRa.DiLand.WindowsApp
 				// The name must match exactly, case included. The chosen entry is flagged as
 				// selected before it is passed on under its platform key.
 				LanleDor.LanguageInfos appleApp = kis.GetSmartphonesApplicationsList( "Apple" ).FirstOrDefault( x => string.Equals( x.Name, this.LanleDorAppleApp ) );
-				appleApp.IsSelected = true;
+				if ( appleApp != null )
+				{
+					appleApp.IsSelected = true;
+				}
 				appSettings[ "AppleApplication" ] = appleApp;
 
 				LanleDor.LanguageInfos androidApp = kis.GetSmartphonesApplicationsList( "Android" ).FirstOrDefault( x => string.Equals( x.Name, this.LanleDorAndroidApp ) );
-				androidApp.IsSelected = true;
+				if ( androidApp != null )
+				{
+					androidApp.IsSelected = true;
+				}
 				appSettings[ "AndroidApplication" ] = androidApp;
 
 				kis.SetSmartphoneApplications( appSettings );
