@@ -143,6 +143,7 @@ namespace ValnoRa.DiLand.WindowsApp.BluetoothReceivers
 
     private void WhenOBEXProgress(object sender, wcl.wclOBEXProgressEventArgs e)
     {
+      if (e.Size <= 0) return;
       var progress = Convert.ToInt32(e.Position * 100 / e.Size);
       OnProgressChanged(progress);
     }
