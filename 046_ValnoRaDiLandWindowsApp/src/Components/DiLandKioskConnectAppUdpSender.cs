@@ -127,7 +127,10 @@ namespace ValnoRa.DiLand.WindowsApp.Components
 
                         try
                         {
-                            address = GetBroadcastAddress(ip.Address, ip.IPv4Mask);
+                            // Keep the scanned range to the /24 network that holds this address
+                            byte[] maskBytes = ip.IPv4Mask.GetAddressBytes();
+                            maskBytes[0] = maskBytes[1] = maskBytes[2] = 255;
+                            address = GetBroadcastAddress(ip.Address, new IPAddress(maskBytes));
                         }
                         catch (Exception ex)
                         {
