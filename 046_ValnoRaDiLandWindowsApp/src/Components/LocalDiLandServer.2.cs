@@ -36,8 +36,14 @@ namespace ValnoRa.DiLand.WindowsApp.Components
             // The TMP is changed by a COM
             string tmpDirectoryName = Path.ChangeExtension(orderName, ".TMP");
             
-            DirectoryInfoEx tmpDirectory = DiLandRepository.Current.IncomingOrdersDirectory.GetChildDirectory(tmpDirectoryName);
+            DirectoryInfoEx incomingDirectory = DiLandRepository.Current.IncomingOrdersDirectory;
+            DirectoryInfoEx tmpDirectory = incomingDirectory.GetChildDirectory(tmpDirectoryName);
             string newDirectoryName = Path.ChangeExtension(tmpDirectoryName, ".COM");
+            if (IsWithinDirectory(incomingDirectory.FullName, tmpDirectory.FullName) == false
+                || IsWithinDirectory(incomingDirectory.FullName, Path.Combine(incomingDirectory.FullName, newDirectoryName)) == false)
+            {
+                throw new ArgumentException("The order directory path is not within the incoming orders directory.");
+            }
 
             tmpDirectory.Rename(newDirectoryName);
         }
