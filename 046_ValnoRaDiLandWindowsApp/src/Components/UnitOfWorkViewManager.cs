@@ -53,7 +53,7 @@ namespace ValnoRa.DiLand.WindowsApp.Components
         {
             base.RegisterDisposableObjects(disposableObjects);
 
-            disposableObjects.Add(UnitOfWork);
+            if (OwnsUnitOfWork) disposableObjects.Add(UnitOfWork);
         }
 
         private void WhenLoaded(Object sender, RoutedEventArgs e)
