@@ -17,9 +17,22 @@ namespace ValnoRa.DiLand.WindowsApp
 
 		public void CloseCustomerMonitors()
 		{
+			ICustomerMonitor[] monitorsToClose;
 			lock (monitorsSyncObject)
 			{
+				monitorsToClose = new ICustomerMonitor[openedMonitors.Count];
+				openedMonitors.Values.CopyTo(monitorsToClose, 0);
 				openedMonitors.Clear();
+			}
+
+			// Each owner window closes with the slideshow window it controls.
+			foreach (CustomerMonitorWindow window in monitorsToClose)
+			{
+				if (window.SlideshowControlledWindow != null)
+				{
+					window.SlideshowControlledWindow.Close();
+				}
+				window.Close();
 			}
 		}
 
