@@ -316,7 +316,7 @@ namespace ValnoRa.DiLand.WindowsApp
 			}
 			else
 			{
-				return true;
+				return false;
 			}
 		}
 
