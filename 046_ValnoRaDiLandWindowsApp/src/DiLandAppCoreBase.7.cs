@@ -476,7 +476,7 @@ namespace ValnoRa.DiLand.WindowsApp
             // Così da poter attivare la connessione sicura (TLS) su Windows 7.
             try
             {
-                System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 System.Net.ServicePointManager.ServerCertificateValidationCallback = System.Delegate.Combine(System.Net.ServicePointManager.ServerCertificateValidationCallback, new RemoteCertificateValidationCallback(
                     delegate(object se, System.Security.Cryptography.X509Certificates.X509Certificate cert,
                       System.Security.Cryptography.X509Certificates.X509Chain chain, SslPolicyErrors sslerror)
