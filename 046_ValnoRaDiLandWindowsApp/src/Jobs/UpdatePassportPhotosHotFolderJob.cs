@@ -120,9 +120,12 @@ namespace ValnoRa.DiLand.WindowsApp.Jobs
             file.CopyThroughtTo(sourceFile.FullName);
             new FileInfo(sourceFile.FullName).LastWriteTime = DateTime.Now;
             
-            bioResult.BioReducedSize = bioReducedSize;
-            // DoExecute compares this hash to skip photos that are already up to date.
-            bioResult.Commands = ImageCommandUtils.ConvertCommandsToString(Commands).Hash();
+            if (bioResult != null)
+            {
+                bioResult.BioReducedSize = bioReducedSize;
+                // DoExecute compares this hash to skip photos that are already up to date.
+                bioResult.Commands = ImageCommandUtils.ConvertCommandsToString(Commands).Hash();
+            }
             var tinyFile = sourceFile.GetFileWithChangedExtension(".tiny");
             var thumbFile = sourceFile.GetFileWithChangedExtension(".thumb");
             // Previews are built once from the straightened photo. The tiny preview fits in 1000
@@ -141,7 +144,10 @@ namespace ValnoRa.DiLand.WindowsApp.Jobs
 
             // Written last, so a failure earlier leaves the hash unmatched and the photo is
             // retried on the next run.
-            bioResult.SaveToIni("Data", ini);
+            if (bioResult != null)
+                bioResult.SaveToIni("Data", ini);
+            else
+                ini.Write("Data", "Commands", ImageCommandUtils.ConvertCommandsToString(Commands).Hash());
         }
 
         private void DoExecute()
