@@ -72,6 +72,7 @@ namespace ValnoRa.DiLand.WindowsApp.Receipts.ReceiptPrinters
             NumberFormatInfo nfi = new NumberFormatInfo();
             nfi.NumberDecimalDigits = 2;
             nfi.NumberDecimalSeparator = ".";
+            nfi.NumberGroupSeparator = string.Empty;
             List<string> envLines = new List<string>();
             var doc = XElement.Parse(orderReceiptElement);
             foreach (XElement envElement in doc.Descendants("Envelope"))
