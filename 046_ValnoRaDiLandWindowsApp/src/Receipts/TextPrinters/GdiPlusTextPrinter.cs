@@ -60,7 +60,7 @@ namespace ValnoRa.DiLand.WindowsApp.Receipts.TextPrinters
                     Render(e.Graphics, xml, rect, ref y);
                     // An invisible rectangle reaching below the content extends the printed area,
                     // so the cut falls the extra bottom space below the last line.
-                    e.Graphics.DrawRectangle(System.Drawing.Pens.Transparent, new System.Drawing.Rectangle(0, (int)y, 1, (int)y + additionalBottom));  // Hack to cut the receipt
+                    e.Graphics.DrawRectangle(System.Drawing.Pens.Transparent, new System.Drawing.Rectangle(0, (int)y, 1, additionalBottom));  // Hack to cut the receipt
                     e.HasMorePages = false;
                 };
                 document.Print();
