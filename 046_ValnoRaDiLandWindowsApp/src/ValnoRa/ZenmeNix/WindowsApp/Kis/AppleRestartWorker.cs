@@ -130,9 +130,8 @@ namespace ValnoRa.DiLand.WindowsApp.Kis
                         ServiceController controller = new ServiceController("Apple Mobile Device");
                         controller.Stop();
                         Logger.Info("Service Stopped");
-                        // The one-second pause gives the service time to stop before Start is
-                        // called.
-                        Thread.Sleep(1000);
+                        // Start is called only once the service has fully stopped.
+                        controller.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
 
                         controller.Start();
                         Logger.Info("Service Started");
