@@ -76,7 +76,14 @@ namespace ValnoRa.DiLand.WindowsApp.Receipts.ReceiptPrinters
                         }
                         finally
                         {
-                            finished.Set();
+                            try
+                            {
+                                finished.Set();
+                            }
+                            catch (ObjectDisposedException)
+                            {
+                                // The caller stopped waiting and already released the event.
+                            }
                         }
                     }));
 
@@ -184,6 +191,7 @@ namespace ValnoRa.DiLand.WindowsApp.Receipts.ReceiptPrinters
             var nf = new System.Globalization.NumberFormatInfo();
             nf.NumberDecimalDigits = 2;
             nf.NumberDecimalSeparator = ".";
+            nf.NumberGroupSeparator = string.Empty;
 
             var orderLines = new List<string>();
             var doc = XElement.Parse(orderReceiptElement);
