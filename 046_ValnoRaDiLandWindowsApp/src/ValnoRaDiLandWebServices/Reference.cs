@@ -6,7 +6,7 @@ namespace ValnoRa.DiLand.WindowsApp.ValnoRaDiLandWebServices {
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
-    public class GetUpdateUrlRequest {
+    public partial class GetUpdateUrlRequest {
         
         [System.ServiceModel.MessageBodyMemberAttribute(Name="GetUpdateUrl", Namespace="http://valnora.net/", Order=0)]
         public ValnoRa.DiLand.WindowsApp.ValnoRaDiLandWebServices.GetUpdateUrlRequestBody Body;
