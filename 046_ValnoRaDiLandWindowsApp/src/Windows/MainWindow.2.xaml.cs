@@ -185,7 +185,7 @@ namespace ValnoRa.DiLand.WindowsApp.Windows
         /// </summary>
         public void SetDisabilityUnusedAreaHeight(double height)
         {
-            this.DisabilityUnusedArea.Height = height;
+            this.DisabilityUnusedArea.Height = Math.Max(0, height);
             this.DisabilityUnusedArea.Visibility = height > 0 ? Visibility.Visible : Visibility.Collapsed;
         }
 
