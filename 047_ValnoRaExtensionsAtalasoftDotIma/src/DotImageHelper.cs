@@ -664,14 +664,16 @@ namespace ValnoRa.Extensions.Atalasoft.DotImage
                 }
                 else
                 {
-                    // Uneven counts use only the first two rows: numPhotos/2 columns in both rows
-                    // plus one extra cell in row 0. For example, 5 photos fill columns 0 and 1 in
-                    // rows 0 and 1, plus column 2 in row 0.
-                    distribution[0, numPhotos/2] = 1;
-                    for (int i = 0; i < numPhotos/2; i++)
+                    // Uneven counts give numPhotos/maxRows columns to every row plus one extra
+                    // cell in each of the first numPhotos%maxRows rows. For example, 5 photos in
+                    // two rows fill columns 0 and 1 in rows 0 and 1, plus column 2 in row 0.
+                    for (int r = 0; r < maxRows; r++)
                     {
-                        distribution[0, i] = 1;
-                        distribution[1, i] = 1;
+                        int rowCount = numPhotos / maxRows + (r < numPhotos % maxRows ? 1 : 0);
+                        for (int i = 0; i < rowCount; i++)
+                        {
+                            distribution[r, i] = 1;
+                        }
                     }
                 }
             }
@@ -1302,7 +1304,10 @@ namespace ValnoRa.Extensions.Atalasoft.DotImage
                             RotateCommand rotateCommand = new RotateCommand(90);
                             newImg = rotateCommand.ApplyToImage(newImg);
                         }
-                        else
+                    }
+                    else
+                    {
+                        if (productWidth < productHeight)
                         {
                             RotateCommand rotateCommand = new RotateCommand(-90);
                             newImg = rotateCommand.ApplyToImage(newImg);
@@ -1372,10 +1377,8 @@ namespace ValnoRa.Extensions.Atalasoft.DotImage
                 }
                 else // width < height
                 {
-                    // In the portrait branch the box width is derived as height * (height /
-                    // width). This is not the width argument, and it equals width only when the
-                    // target is square.
-                    int placeHolderTempWidth = (int)(height * productAspect);
+                    // In the portrait branch the box width is the width argument.
+                    int placeHolderTempWidth = width;
                     cy = height;
                     cx = (int)(cy / imageAspect);
                     if (cx < placeHolderTempWidth)
@@ -1449,7 +1452,7 @@ namespace ValnoRa.Extensions.Atalasoft.DotImage
                 }
                 else // width < height
                 {
-                    int placeHolderTempWidth = (int)(height * productAspect);
+                    int placeHolderTempWidth = width;
                     cy = height;
                     cx = (int)(cy / imageAspect);
                     if (cx < placeHolderTempWidth)
