@@ -22,7 +22,7 @@ namespace ValnoRa.Extensions.Atalasoft.DotImage
 
         public ArrayList Paste()
         {
-            return _commands;
+            return _commands == null ? null : (ArrayList)_commands.Clone();
         }
 
         public void Clear()
