@@ -66,7 +66,7 @@ namespace IXVONO.Launchpad
         /// <summary>
         /// The order is: copy the configuration files, switch the adapters to automatic addressing,
         /// then reboot. The pauses run on the UI thread, so the window stops responding for about
-        /// 2.5 seconds. If any step throws, the empty catch ends the handler silently and the later
+        /// 2.5 seconds. If any step throws, the catch logs and reports the error and the later
         /// steps, including the reboot, never run.
         /// </summary>
         private  void btnOk_Click(object sender, RoutedEventArgs e)
@@ -104,8 +104,10 @@ namespace IXVONO.Launchpad
                 }
             }
 
-            catch 
+            catch (Exception ex)
             {
+                log.Error("Unable to apply party print mode", ex);
+                MessageBox.Show(ex.Message);
             }
         }
 
