@@ -54,7 +54,7 @@ namespace IXVONO.Launchpad
         /// <summary>
         /// This mode runs the steps in the opposite order to party print: fixed address first, then
         /// the configuration copy, then the reboot. setIP rethrows, so a failure there skips the
-        /// copy and the reboot without any message.
+        /// copy and the reboot; the catch logs and reports the error.
         /// </summary>
         private void btnOk_Click(object sender, RoutedEventArgs e)
             {
@@ -94,8 +94,10 @@ namespace IXVONO.Launchpad
 
                 }
 
-                catch
+                catch (Exception ex)
                 {
+                    log.Error("SnapLab mode switch failed", ex);
+                    MessageBox.Show(ex.Message);
                 }
             }
 
