@@ -84,11 +84,14 @@ namespace IXVONO.Launchpad
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             log.Info("Password Dialog Closing Started");
-            this.timer.Stop();
-            log.Info("Timeout Timer stopped");
-            this.timer.Tick -= new EventHandler(this.timer_Tick);
-            this.timer = null;
-            log.Info("Timeout Timer disabled");
+            if (this.timer != null)
+            {
+                this.timer.Stop();
+                log.Info("Timeout Timer stopped");
+                this.timer.Tick -= new EventHandler(this.timer_Tick);
+                this.timer = null;
+                log.Info("Timeout Timer disabled");
+            }
             log.Info("Password Dialog Closing Completed");
         }
 
