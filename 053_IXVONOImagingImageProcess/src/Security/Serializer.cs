@@ -43,9 +43,8 @@ namespace IXVONO.Imaging.ImageProcess.Security
             {
                 Save(o, ms);
 
-                // GetBuffer returns the whole underlying array. This can include unused zero bytes
-                // after the serialised data.
-                return ms.GetBuffer();
+                // ToArray returns only the bytes written by the serialiser.
+                return ms.ToArray();
             }
         }
 
@@ -86,11 +85,11 @@ namespace IXVONO.Imaging.ImageProcess.Security
         }
 
         /// <summary>
-        /// The data is converted with ASCII, so any non-ASCII characters become '?' before parsing.
+        /// The data is converted with UTF-8 before parsing.
         /// </summary>
         public static T Load<T>(string data)
         {
-            return (Load<T>(System.Text.Encoding.ASCII.GetBytes(data)));
+            return (Load<T>(System.Text.Encoding.UTF8.GetBytes(data)));
         }
         #endregion
     }
