@@ -870,6 +870,7 @@ namespace SelbeDor.Model
         {
             // La durée est calculée en fonction du nombre de lots d'images envoyées.
             m_timer.Interval = new TimeSpan(0, 0, 0, 0, GetRenderDelay() + 15000);
+            m_timer.Tick -= OnPrintingTimer;
             m_timer.Tick += new EventHandler(OnPrintingTimer);
             m_timer.Start();
         }
