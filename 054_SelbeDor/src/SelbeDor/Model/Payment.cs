@@ -19,6 +19,7 @@ namespace SelbeDor.Model
         public double OrderAmount { get; set; }
 
         private System.Threading.Timer m_cashbackFailedTimer;
+        private int m_amountReachedHandled;
 
         #region Events
         public event OnModelPaymentOnMoneyInsertedHandler OnModelPaymentOnMoneyInsertedEvent;
@@ -55,6 +56,7 @@ namespace SelbeDor.Model
             // Get cashback availability
             CashbackAvailable = IsCashBackAvailable();
             CreditCardUsed = false;
+            m_amountReachedHandled = 0;
             ModelLogger.Instance.Write("PaymentModel", string.Format("Initialize - Amount {0}, CashbackAvailable = {1}", OrderAmount.ToString("0.00"), CashbackAvailable), ELogCriticity.Message);
 
             // Open session and check amounts
@@ -235,15 +237,15 @@ namespace SelbeDor.Model
         private void OnModelPaymentOnMoneyInserted(int session, EPaymentDeviceType deviceType, double amount)
         {
             ModelLogger.Instance.Write("PaymentModel", string.Format("OnModelPaymentOnMoneyInserted - Amount {0}, Device = {1}", amount.ToString("0.00"), deviceType), ELogCriticity.Message);
-            // AmountToPay is reduced by the per-event amount. CreditCardUsed reflects only the
-            // device of the latest insert.
+            // AmountToPay is reduced by the per-event amount. CreditCardUsed stays set once any
+            // insert of the session came from the card device.
             AmountToPay -= amount;
-            CreditCardUsed = (deviceType == EPaymentDeviceType.CB);
+            CreditCardUsed = CreditCardUsed || (deviceType == EPaymentDeviceType.CB);
 
             if (OnModelPaymentOnMoneyInsertedEvent != null)
                 OnModelPaymentOnMoneyInsertedEvent(session, deviceType, amount);
 
-            if (AmountToPay < 0.01f)
+            if (AmountToPay < 0.01f && System.Threading.Interlocked.Exchange(ref m_amountReachedHandled, 1) == 0)
             {
                 // Stop accepting money and proceed cashback
                 ModelLogger.Instance.Write("PaymentModel", string.Format("OnModelPaymentOnMoneyInserted - Amount to pay reached"), ELogCriticity.Message);
