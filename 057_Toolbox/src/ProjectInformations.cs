@@ -394,10 +394,12 @@ namespace Toolbox
             if (arrApplicationVersion[0] == "*")
                 return true;
 
-            // A larger first part in the current version still falls through to the second-part
-            // check rather than returning true.
+            // A larger first part in the current version returns true without checking the
+            // other parts.
             if (Convert.ToInt32(arrCurrentVersion[0]) < Convert.ToInt32(arrApplicationVersion[0]))
                 return false;
+            else if (Convert.ToInt32(arrCurrentVersion[0]) > Convert.ToInt32(arrApplicationVersion[0]))
+                return true;
             else
             {
                 // version 1 ok
@@ -407,6 +409,8 @@ namespace Toolbox
 
                 if (Convert.ToInt32(arrCurrentVersion[1]) < Convert.ToInt32(arrApplicationVersion[1]))
                     return false;
+                else if (Convert.ToInt32(arrCurrentVersion[1]) > Convert.ToInt32(arrApplicationVersion[1]))
+                    return true;
                 else
                 {
                     // version 2 ok
@@ -414,7 +418,7 @@ namespace Toolbox
                     if (arrApplicationVersion[2] == "*")
                         return true;
 
-                    if (Convert.ToInt32(arrCurrentVersion[1]) < Convert.ToInt32(arrApplicationVersion[1]))
+                    if (Convert.ToInt32(arrCurrentVersion[2]) < Convert.ToInt32(arrApplicationVersion[2]))
                         return false;
                     else
                     {
