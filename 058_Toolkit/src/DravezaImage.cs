@@ -382,7 +382,7 @@ namespace Toolkit
 				MemoryStream ms = new MemoryStream(); 
 				this.Save(ms, eImageFormat);
 				
-				byte[] Buffer = ms.GetBuffer();
+				byte[] Buffer = ms.ToArray();
 				ms.Close();
 				return(Buffer.Length);
 			}
@@ -513,7 +513,7 @@ namespace Toolkit
 				MemoryStream ms = new MemoryStream();
 				// Null is returned when saving fails.
 				if(Save(ms, eImageFormat))
-					return(ms.GetBuffer());
+					return(ms.ToArray());
 				return(null);
 			}
 			catch
@@ -605,9 +605,9 @@ namespace Toolkit
 					cfCommand.DestinationImage = new LTU.RasterImage(combinedImage.LeadToolsImage);
 					cfCommand.Run(overlayImage.LeadToolsImage);
 					// FeatherAlphaBlend disposes the source and mask it is given. Here the source
-					// is the overlay's own raster, so the overlay passed in is disposed when this
-					// returns. The base image is cloned first and stays unblended.
-					LTU.RasterImage combined = FeatherAlphaBlend(overlayImage.LeadToolsImage, overlayImage.CreateAlphaImage().LeadToolsImage, m_ltImage.Clone(), overlayImagePosition);
+					// is a clone of the overlay's raster, so the overlay passed in stays usable.
+					// The base image is cloned first and stays unblended.
+					LTU.RasterImage combined = FeatherAlphaBlend(overlayImage.LeadToolsImage.Clone(), overlayImage.CreateAlphaImage().LeadToolsImage, m_ltImage.Clone(), overlayImagePosition);
 			
 					return new DravezaImage((object)combined); 
 				}
@@ -664,7 +664,6 @@ namespace Toolkit
 			if(m_ltImage != null)
 			{
 				ltMedianCommand.Run(m_ltImage);
-				LTU.Codecs.RasterCodecs.Shutdown();
 			}
 		}
 
@@ -689,15 +688,14 @@ namespace Toolkit
 		{
 			if(m_ltImage != null)
 			{
-				// The window covers the whole image with no extension and no smoothing. The width,
-				// height and extension arguments are not read.
+				// The window uses the given size and extensions, with no smoothing.
 				LTI.Color.LocalHistogramEqualizeCommand command =
 					new LTI.Color.LocalHistogramEqualizeCommand()
 					{
-						Width = m_ltImage.Width, 
-						Height = m_ltImage.Height,
-						WidthExtension = 0,
-						HeightExtension = 0,
+						Width = nWidth, 
+						Height = nHeight,
+						WidthExtension = nWidthExtension,
+						HeightExtension = nHeightExtension,
 						Smooth = 0,
 						Type = ((LTI.Color.HistogramEqualizeType) Enum.Parse(typeof(LTI.Color.HistogramEqualizeType), sType, true))
 					};
@@ -814,15 +812,14 @@ namespace Toolkit
 						NewRect.Y = 0;
 					}
 				}
-				// Width and height are capped at the image size. They are not reduced by the
-				// offset.
-				if (NewRect.Width > m_ltImage.Width)
+				// Width and height are capped at the space left in the image after the offset.
+				if (NewRect.Width > m_ltImage.Width - NewRect.X)
 				{
-					NewRect.Width = m_ltImage.Width;
+					NewRect.Width = m_ltImage.Width - NewRect.X;
 				}
-				if (NewRect.Height > m_ltImage.Height)
+				if (NewRect.Height > m_ltImage.Height - NewRect.Y)
 				{
-					NewRect.Height = m_ltImage.Height;
+					NewRect.Height = m_ltImage.Height - NewRect.Y;
 				}
 				// Empty or negative sizes skip the crop. Errors from the command are swallowed.
 				if (NewRect.Width > 0 && NewRect.Height > 0)
