@@ -211,9 +211,9 @@ namespace Toolkit
                 client = null;
             }
 
-            // Cleanup runs whether or not the send succeeded, so the files are gone even when the
-            // mail was not sent.
-            if ((attachmentFiles != null) && (attachmentFiles.Length > 0) && (DoCleanUpAttachment)) CleanAttachment(attachmentFiles);
+            // Cleanup runs only when the send succeeded, so the files are kept when the mail was
+            // not sent.
+            if (res && (attachmentFiles != null) && (attachmentFiles.Length > 0) && (DoCleanUpAttachment)) CleanAttachment(attachmentFiles);
 
             return res;
         }
