@@ -34,7 +34,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EPSONSLD3000
                     // The byte offset is in_index * the struct size. For example, index 2 of a
                     // 100-byte struct starts 200 bytes into the array. The index is not checked
                     // against the array length.
-                    System.IntPtr ptr = new System.IntPtr(handle.AddrOfPinnedObject().ToInt32() + in_index * System.Runtime.InteropServices.Marshal.SizeOf(in_structType));
+                    System.IntPtr ptr = new System.IntPtr(handle.AddrOfPinnedObject().ToInt64() + in_index * System.Runtime.InteropServices.Marshal.SizeOf(in_structType));
 
                     // PtrToStructure copies the data into a new object, so the pin can be released
                     // right after.
