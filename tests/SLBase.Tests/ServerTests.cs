@@ -93,6 +93,8 @@ namespace SLBase.Tests
 				var server = new Server();
 				Assert.True(Call(() => server.ApplyImageCommands("crop", "a.jpg", "b.jpg")));
 				Assert.Equal("POST /applyimagecommands?p1=a.jpg&p2=b.jpg crop\r\n", helper.Requests[0]);
+				Assert.True(Call(() => server.ApplyImageCommands("crop", "a&b.jpg", "#2.jpg")));
+				Assert.Equal("POST /applyimagecommands?p1=a%26b.jpg&p2=%232.jpg crop\r\n", helper.Requests[1]);
 
 				var settings = Call(() => server.GetSettings());
 				Assert.Equal(new[] { @"C:\K", "", "Arial" }, new[] { settings.AppBasePath, settings.UniqueMachineId, settings.InstalledFonts.Single() });
