@@ -168,11 +168,14 @@ namespace ValnoRa.DiLand.OutputProfiles.Shinko {
 									printer.WaitUntilPrinterReady();
 
 									printer.Print(dataPath, (ushort)line.Quantity);
+									int printError = printer.ErrorCode;
 									Log("mandata in stampa");
 									// This waits 15 s per copy, so 3 copies mean 45 s, before the
 									// status is read again.
 									Thread.Sleep(15000 * line.Quantity);
 									Refresh();
+									if(!HasErrors && printError != ShinkoPrintLibrary.kRESULT_NOERROR)
+										this.RegisterError(printError);
 									if(HasErrors) {
 										Log("errore durante la stampa");
 										break;
