@@ -234,7 +234,12 @@ namespace ValnoRa.DiLand.OutputProfiles.Folder
 				if (clockwise != image.Width > image.Height)
 				{
 					RotateCommand command = new RotateCommand(90);
-					image = command.ApplyToImage(image);
+					AtalaImage rotated = command.ApplyToImage(image);
+					if (!object.ReferenceEquals(rotated, image))
+					{
+						image.Dispose();
+					}
+					image = rotated;
 					image.Save(path, new JpegEncoder(Settings.Current.JpegQuality), null);
 				}
 			}
