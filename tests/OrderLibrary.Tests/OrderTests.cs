@@ -33,21 +33,22 @@ namespace OrderLibrary.Tests
 			SystemDB.UpdateSchema();
 			Settings.Current.OrderFolder = Path.Combine(Root, "Orders");
 			Settings.Current.TemplateFolder = Path.Combine(Root, "Templates");
+			Settings.Current.OrdersRemoteFolder = Path.Combine(Root, "rtp");
 			Settings.Current.Save();
 
-			OutputProfileDescriptor descriptor = typeof(ValnoRa.DiLand.OutputProfiles.Folder.FolderOutputProfile).Assembly.GetTypes()
-				.Select(t => t.GetCustomAttribute<OutputProfileAttribute>()).Where(a => a != null)
-				.Select(a => (OutputProfileDescriptor)Activator.CreateInstance(a.OutputProfileDescriptorType))
-				.Single(d => d.Name == "Folder");
-			OutputProfile profile = new OutputProfile();
-			profile.Name = "Folder";
-			profile.OutputProfileType = new OutputProfileType(descriptor);
-			profile.CustomProperties["Folder"] = Output;
+			OutputProfile profile = NewProfile("Folder", Output);
 			profile.CustomProperties["Pattern"] = Path.Combine("%data%", "%numa%-%nome%", "%desclavo%");
 			profile.Save();
 			Product product = Product.CreateProductByProfile(profile, new ProfileProductInfo("10x15", 300, 300, 102, 152));
 			product.Code = "10x15";
 			product.Save();
+			// A Durst profile whose 10x15 prints are filled, so each line gets a prepared print file.
+			OutputProfile durst = NewProfile("Durst", Path.Combine(Root, "durst"));
+			durst.Save();
+			Product durstPrint = Product.CreateProductByProfile(durst, new ProfileProductInfo("D10x15", 300, 300, 102, 152));
+			durstPrint.Code = "D10x15";
+			durstPrint.PrintType = PrintType.FillImage;
+			durstPrint.Save();
 
 			// A one-page template: a 400x400 image slot at 100,100 on a 1000x1000 white page.
 			string template = Directory.CreateDirectory(Path.Combine(Root, "Templates", "BOOK")).FullName;
@@ -70,6 +71,38 @@ namespace OrderLibrary.Tests
 			book.PrintType = PrintType.Composition;
 			book.CompositionTemplate = "BOOK";
 			book.Save();
+
+			// A postcard sent to the RTP lab, its page with two photo slots side by side.
+			t.OutputProfile = "7dab6900-ade9-431f-987a-fc124f1972e5";
+			t.OutputProfileCompositionType = OutputProfileCompositionType.Postcard;
+			string postcard = Directory.CreateDirectory(Path.Combine(Root, "Templates", "CARD")).FullName;
+			CommonHelper.SerializeToXmlFile(t, Path.Combine(postcard, "Template.xml"));
+			style.PageTemplates[0].Images = new PageImage[] { style.PageTemplates[0].Images[0], new PageImage() };
+			style.PageTemplates[0].Images[1].ItemId = "I2";
+			style.PageTemplates[0].Images[1].X = 500;
+			style.PageTemplates[0].Images[1].Y = 100;
+			style.PageTemplates[0].Images[1].Width = style.PageTemplates[0].Images[1].Height = 400;
+			CommonHelper.SerializeToXmlFile(style, Path.Combine(postcard, "TemplateStyle.xml"));
+			OutputProfile rtp = NewProfile("RTP", null);
+			rtp.Save();
+			Product card = Product.CreateProductByProfile(rtp, new ProfileProductInfo("Card", 254, 254, 100, 100));
+			card.Code = "CARD";
+			card.PrintType = PrintType.Composition;
+			card.CompositionTemplate = "CARD";
+			card.Save();
+		}
+
+		private static OutputProfile NewProfile(string name, string folder)
+		{
+			OutputProfileDescriptor descriptor = typeof(ValnoRa.DiLand.OutputProfiles.Folder.FolderOutputProfile).Assembly.GetTypes()
+				.Select(t => t.GetCustomAttribute<OutputProfileAttribute>()).Where(a => a != null)
+				.Select(a => (OutputProfileDescriptor)Activator.CreateInstance(a.OutputProfileDescriptorType))
+				.Single(d => d.Name == name);
+			OutputProfile profile = new OutputProfile();
+			profile.Name = name;
+			profile.OutputProfileType = new OutputProfileType(descriptor);
+			profile.CustomProperties["Folder"] = folder;
+			return profile;
 		}
 
 		/// <summary>
@@ -168,16 +201,21 @@ namespace OrderLibrary.Tests
 			Assert.Single(new XPCollection(typeof(Customer)).Cast<Customer>(), c => c.Code == "W-1");
 		}
 
+		/// <summary>Imports a new order of one product and processes it, which must succeed.</summary>
+		private Order ProcessNewOrder(string name, string product)
+		{
+			GetOrdersResult result = new GetOrdersResult();
+			Order.LoadFromFolder(db.MakeOrderFolder(name, product), LoadFromFolderPostOperation.SetAsImported, result);
+			Order order = (Order)result.ImportedOrders[0];
+			order.Process(OrderProcessType.Sync, null);
+			Assert.Equal(OrderStatus.Processed, order.Status);
+			return order;
+		}
+
 		[Fact]
 		public void FolderProfileWritesTheOrderImages()
 		{
-			GetOrdersResult result = new GetOrdersResult();
-			Order.LoadFromFolder(db.MakeOrderFolder("Verdi", "10x15"), LoadFromFolderPostOperation.SetAsImported, result);
-			Order order = (Order)result.ImportedOrders[0];
-
-			order.Process(OrderProcessType.Sync, null);
-
-			Assert.Equal(OrderStatus.Processed, order.Status);
+			Order order = ProcessNewOrder("Verdi", "10x15");
 			// The quantity goes before the original name.
 			string folder = Path.Combine(db.Output, "2026-12-13", order.OrderNumber + "-Verdi", "10x15");
 			Assert.Equal(new[] { "002-photo0.jpg", "003-photo1.jpg" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f));
@@ -185,6 +223,59 @@ namespace OrderLibrary.Tests
 			{
 				Assert.True(image.Width > 0);
 			}
+		}
+
+		[Fact]
+		public void DurstProfileCopiesThePreparedPrintFiles()
+		{
+			ProcessNewOrder("Neri", "D10x15");
+			// Each line's print file goes out under its own name with the quantity before the extension.
+			string[] files = Directory.GetFiles(Path.Combine(db.Root, "durst")).OrderBy(f => f).ToArray();
+			Assert.Equal(2, files.Length);
+			foreach (string file in files)
+			{
+				using (Image image = Image.FromFile(file))
+				{
+					Assert.Equal(1795, Math.Max(image.Width, image.Height));
+				}
+			}
+		}
+
+		[Fact]
+		public void RtpPostcardShipsEveryPhotoThatGadgetXmlLists()
+		{
+			string folder = Directory.CreateDirectory(Path.Combine(db.Root, "in", "Card.COM")).FullName;
+			OrderInfo info = OrderDatabase.NewOrderInfo("Card");
+			info.OrderType = OrderType.Composition;
+			info.Product = "CARD";
+			info.Quantity = 1;
+			OrderLineInfo page = new OrderLineInfo();
+			page.FileName = "page1.jpg";
+			page.Product = "CARD";
+			page.PageTemplateId = "P1";
+			page.PageImages = new OrderPageImageInfo[2];
+			for (int i = 0; i < 2; i++)
+			{
+				using (Bitmap photo = new Bitmap(300, 300))
+					photo.Save(Path.Combine(folder, "photo" + i + ".jpg"), ImageFormat.Jpeg);
+				page.PageImages[i] = new OrderPageImageInfo();
+				page.PageImages[i].PageItemId = "I" + (i + 1);
+				page.PageImages[i].FileName = "photo" + i + ".jpg";
+			}
+			info.OrderLines = new OrderLineInfo[] { page };
+			CommonHelper.SerializeToXmlFile(info, Path.Combine(folder, "Order.xml"));
+			GetOrdersResult result = new GetOrdersResult();
+			Order.LoadFromFolder(folder, LoadFromFolderPostOperation.SetAsImported, result);
+			Order order = (Order)Assert.Single(result.ImportedOrders);
+
+			order.Process(OrderProcessType.Sync, null);
+
+			string orderFolder = Assert.Single(Directory.GetDirectories(Path.Combine(db.Root, "rtp")));
+			System.Xml.XmlDocument gadget = new System.Xml.XmlDocument();
+			gadget.Load(Path.Combine(orderFolder, "gadget.xml"));
+			System.Xml.XmlNodeList names = gadget.SelectNodes("//files/file/name");
+			Assert.Equal(2, names.Count);
+			Assert.All(names.Cast<System.Xml.XmlNode>(), n => Assert.True(File.Exists(Path.Combine(orderFolder, n.InnerText)), n.InnerText));
 		}
 	
 		[Fact]
