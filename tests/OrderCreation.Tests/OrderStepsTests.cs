@@ -220,6 +220,21 @@ namespace OrderCreation.Tests
 		}
 
 		[Fact]
+		public void APriorityOrderIsSavedAtItsEndWithItsLinesFirst()
+		{
+			TestKiosk.Core.ToString();
+			var state = new OrderViewState();
+			var order = NewOrder(state, "Gialli", "g.jpg");
+			// A priority order's lines stand at position 0.
+			order.PriorityOrder = true;
+			state.SequenceOfProductSelection.Add(order.Lines.Single().Product);
+			var saving = new CreateOrderLinesViewStep(true);
+			TestKiosk.Navigate(state, saving);
+			Run(saving);
+			Assert.Equal(0, order.Lines.Single().Position);
+		}
+
+		[Fact]
 		public void AnInterruptedOrderIsReopenedAsItIsAndAProcessedOneAsACopy()
 		{
 			TestKiosk.Core.ToString();

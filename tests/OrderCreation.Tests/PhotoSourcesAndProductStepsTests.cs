@@ -73,6 +73,23 @@ namespace OrderCreation.Tests
 		}
 
 		[Fact]
+		public void ThePhoneAppServerGivenByItsHostNameIsReachedThere()
+		{
+			TestKiosk.Core.ToString();
+			var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			free.Start();
+			var port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+			free.Stop();
+			using (var phone = new System.Net.HttpListener())
+			{
+				phone.Prefixes.Add("http://localhost:" + port + "/");
+				phone.Start();
+				phone.BeginGetContext(x => phone.EndGetContext(x).Response.Close(new byte[] { 1 }, false), null);
+				Assert.True(new KioskConnectAppServer("localhost", port).Test());
+			}
+		}
+
+		[Fact]
 		public void ProductSelectionShowsCreativeProductsOnlyInTheCreativeDemo()
 		{
 			var core = TestKiosk.Core;
@@ -105,6 +122,31 @@ namespace OrderCreation.Tests
 			finally
 			{
 				core.LicensedFeatures = licensedFeatures;
+			}
+		}
+
+		[Fact]
+		public void TheEventModeOffersTheProductsOfItsListEndedByASemicolon()
+		{
+			var core = TestKiosk.Core;
+			var mode = core.Settings.KioskMode;
+			var list = core.Settings.EventModeProduct;
+			try
+			{
+				var state = new OrderViewState();
+				var channel = new ValnoRa.DiLand.Library.Domain.OutputProfiles.PdfDocument.PdfDocumentOutputProfileChannel(state.UnitOfWork, 150.0, 100.0) { Name = "10x15" };
+				var print = new PrintProduct(state.UnitOfWork) { Name = "10x15", DefaultOutputProfileChannel = channel };
+				state.UnitOfWork.CommitChanges();
+				core.Settings.KioskMode = KioskMode.Event;
+				core.Settings.EventModeProduct = print.Oid + ";";
+				var step = new SelectProductViewStep(SelectProductMode.Continue);
+				TestKiosk.Navigate(state, step);
+				Assert.Equal(new Product[] { print }, (List<Product>)TestKiosk.Call(step, "GetProductsByContext"));
+			}
+			finally
+			{
+				core.Settings.KioskMode = mode;
+				core.Settings.EventModeProduct = list;
 			}
 		}
 
