@@ -536,8 +536,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
         private void WhenClientPipeReadDataEvent(object sender, PipeEventArgs e)
         {
-            // If e.Data is null, ToString throws before this null check.
-            string resultString = e.Data.ToString();
+            string resultString = e.Data?.ToString();
             if (resultString == null)
             {
                 CloseStripeAndWait();
