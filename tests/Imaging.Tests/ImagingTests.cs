@@ -103,6 +103,20 @@ namespace Imaging.Tests
 		}
 
 		[Fact]
+		public void SimpleWalletSpreadsAnUnevenCountOverThreeRows()
+		{
+			string file = MakeFile(NewDir(), "photo.png", 100, 100, Color.Lime, Color.Lime);
+
+			// Three rows of three fit the page; seven copies give rows of 3, 2 and 2, centred by 15 px.
+			using (var page = DotImageHelper.CreateSimpleWallet(file, new Size(100, 100), new Size(350, 350), 10, 7, false))
+			{
+				Near(Color.Lime, page.GetPixelColor(285, 65));
+				Near(Color.Lime, page.GetPixelColor(175, 285));
+				Near(Color.White, page.GetPixelColor(285, 285));
+			}
+		}
+
+		[Fact]
 		public void IndexPrintsHoldEveryImageInTheGrid()
 		{
 			string dir = NewDir();

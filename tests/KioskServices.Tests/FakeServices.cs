@@ -30,12 +30,13 @@ namespace KioskServices.Tests
 		public double OpenedAmount;
 		public ulong OpenedTypes;
 		public bool Suspended, Closed;
+		public double Refunded;
 		IServicePaymentManagementContractCallback client;
 		ulong session, inserted;
 		EPaymentStatus status = EPaymentStatus.PAYMENT_STATUS_INIT;
 
 		void Status(EPaymentStatus s) { status = s; client.PaymentStatusChanged(s); }
-		public void Insert(ulong cents) { inserted += cents; client.PaymentOnMoneyInserted(session, "NoteValidator", cents); }
+		public void Insert(ulong cents, string device = "NoteValidator") { inserted += cents; client.PaymentOnMoneyInserted(session, device, cents); }
 
 		public bool PaymentLoad(Dictionary<EPaymentSettings, string> dicoparam) { Settings = dicoparam; return true; }
 		public void PaymentRegisterCallBack() { client = OperationContext.Current.GetCallbackChannel<IServicePaymentManagementContractCallback>(); }
@@ -47,7 +48,7 @@ namespace KioskServices.Tests
 		}
 		public EServiceCode PaymentCloseSession(out bool bPrintedReceipt, ulong dwSession) { bPrintedReceipt = false; Closed = dwSession == session; Status(EPaymentStatus.PAYMENT_STATUS_OK); return EServiceCode.SERVICE_OK; }
 		public void PaymentSuspend(ulong dwSession, bool bRefund) { Suspended = true; Status(EPaymentStatus.PAYMENT_STATUS_SUSPENDED); }
-		public EServiceCode PaymentRefund(ulong dwSession, double RefundAmount) { Status(EPaymentStatus.PAYMENT_STATUS_OK); return EServiceCode.SERVICE_OK; }
+		public EServiceCode PaymentRefund(ulong dwSession, double RefundAmount) { Refunded = RefundAmount; Status(EPaymentStatus.PAYMENT_STATUS_OK); return EServiceCode.SERVICE_OK; }
 		public EServiceCode PaymentCheckStatus(out long Status, out double InsertedAmount, ulong dwSession) { Status = (long)status; InsertedAmount = inserted; return EServiceCode.SERVICE_OK; }
 		public bool PaymentGetPaymentType(out long Type, ulong dwSession) { Type = 2; return true; }
 		public bool PaymentGetCashbackSupportedAmounts(out double MinAmount, out double MaxAmount, ulong dwSession) { MinAmount = MaxAmount = 0; return false; }

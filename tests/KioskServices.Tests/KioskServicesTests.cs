@@ -79,6 +79,22 @@ namespace KioskServices.Tests
 		}
 
 		[Fact]
+		public void CancellingAfterCardThenCashRefundsTheCard()
+		{
+			var lanleDor = new LanleDor.LanleDor();
+			var inserted = new CountdownEvent(2);
+			lanleDor.MoneyInserted += (s, e) => inserted.Signal();
+
+			lanleDor.OpenPaymentSession(12.5);
+			kiosk.Payment.Insert(500, "CB");
+			kiosk.Payment.Insert(500);
+			Assert.True(inserted.Wait(10000));
+
+			lanleDor.ClosePaymentSession(5);
+			Assert.Equal(5, kiosk.Payment.Refunded);
+		}
+
+		[Fact]
 		public void PrintJobIsSentToTheSpoolerAndReportedPrinted()
 		{
 			var lanleDor = new LanleDor.LanleDor();
