@@ -176,11 +176,11 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views.ViewPagesControls
         }
 
         /// <summary>
-        /// Appends to pageItems without clearing it, so a second call would duplicate every page;
-        /// it relies on Loaded running once per instance.
+        /// Rebuilds pageItems, so a second Loaded does not duplicate every page.
         /// </summary>
         private void LoadPagesItems()
         {
+            pageItems.Clear();
             IList<OrderPage> orderPages = orderLine.GetSortedPages();
             int n = 0;
             foreach (OrderPage orderPage in orderPages)
