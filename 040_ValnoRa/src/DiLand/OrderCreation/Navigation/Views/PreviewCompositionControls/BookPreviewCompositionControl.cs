@@ -41,7 +41,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views.PreviewCompositionContro
 		/// When true, each PageIndexChanging moves currentPageIndex by 2. MoveToFirstPage and
 		/// MoveToLastPage clear it while they set the index directly, then set it back.
 		/// </summary>
-		private bool hasToUpdateCurrentPageIndexDuringPageIndexChanging;
+		private bool hasToUpdateCurrentPageIndexDuringPageIndexChanging = true;
 
 		#region -- Constructors --
 
