@@ -3957,15 +3957,17 @@ namespace ValnoRa.DiLand.WindowsApp
             var data = new Dictionary<string, object>();
 
             var apple = api.GetSmartphonesApplicationsList("Apple");
-            // Picks the app whose name equals LanleDorAppleApp exactly. The name must be one
-            // of those the interface lists, as loaded by LoadDatabaseSettings.
+            // Picks the app whose name equals LanleDorAppleApp exactly. A name the interface
+            // does not list selects nothing, and that platform is left unchanged.
             LanguageInfos selectedApple = apple.FirstOrDefault(x => string.Equals(x.Name, this.LanleDorAppleApp));
-            selectedApple.IsSelected = true;
+            if (selectedApple != null)
+               selectedApple.IsSelected = true;
             data["AppleApplication"] = selectedApple;
 
             var android = api.GetSmartphonesApplicationsList("Android");
             LanguageInfos selectedAndroid = android.FirstOrDefault(x => string.Equals(x.Name, this.LanleDorAndroidApp));
-            selectedAndroid.IsSelected = true;
+            if (selectedAndroid != null)
+               selectedAndroid.IsSelected = true;
             data["AndroidApplication"] = selectedAndroid;
 
             // Both selections are sent together in one call, under fixed keys.
