@@ -474,12 +474,14 @@ namespace ValnoRa.DiLand.WindowsApp
                 LanguageInfos infos = lanleDor.GetSmartphonesApplicationsList("Apple").FirstOrDefault<LanguageInfos>(delegate (LanguageInfos x) {
                     return string.Equals(x.Name, this.LanleDorAppleApp);
                 });
-                infos.IsSelected = true;
+                if (infos != null)
+                    infos.IsSelected = true;
                 parameters["AppleApplication"] = infos;
                 LanguageInfos infos2 = lanleDor.GetSmartphonesApplicationsList("Android").FirstOrDefault<LanguageInfos>(delegate (LanguageInfos x) {
                     return string.Equals(x.Name, this.LanleDorAndroidApp);
                 });
-                infos2.IsSelected = true;
+                if (infos2 != null)
+                    infos2.IsSelected = true;
                 parameters["AndroidApplication"] = infos2;
                 // The keys "AppleApplication" and "AndroidApplication" are what
                 // SetSmartphoneApplications receives. Changing them changes what the LanleDor
