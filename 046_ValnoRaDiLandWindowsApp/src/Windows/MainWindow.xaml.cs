@@ -168,7 +168,7 @@ namespace ValnoRa.DiLand.WindowsApp.Windows
 
 		public void SetDisabilityUnusedAreaHeight(double height)
 		{
-			this.DisabilityUnusedArea.Height = height;
+			this.DisabilityUnusedArea.Height = Math.Max(0, height);
 			// Zero or a negative height collapses the Auto row, so it takes no space.
 			this.DisabilityUnusedArea.Visibility = (height > 0) ? Visibility.Visible : Visibility.Collapsed;
 		}
