@@ -95,6 +95,14 @@ namespace WindowsApp046.Tests
 		}
 
 		[Fact]
+		public void TheReceiptsQRCodeKeepsAnAmountOfAThousandInOneField()
+		{
+			var helper = typeof(DiLandAppCoreBase).Assembly.GetType("ValnoRa.DiLand.WindowsApp.Receipts.ReceiptPrinters.ReceiptPrinterHelper");
+			var data = helper.GetMethod("GetQRCodeDataFromOrderReceiptElement").Invoke(null, new object[] { "<Order Price='1234.5'><Envelope><Line Category='Prints' Quantity='2' VatAmount='0.5' Price='1234.5'/></Envelope></Order>" });
+			Assert.Equal("Prints,2,0.50,1234.50,,1234.50", data);
+		}
+
+		[Fact]
 		public void AStoredEmailPhotoReadsBackByteForByteWithItsKeyOnly()
 		{
 			string storage = TestRepository.NewFolder(), destination = TestRepository.NewFolder();
