@@ -17,10 +17,7 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.MitsubishiCPUSBM1
         private readonly Logger logger;
         private readonly MitsubishiCPUSBM1NativeMethodsBase nativeMethods = new MitsubishiCPUSBM1NativeMethods();
         private readonly MitsubishiCPUSBM1NativeMethodsBase.FNACBfunc printCallback;
-        private readonly HashSet<string> printedJobs = new HashSet<string>();
-        private readonly Dictionary<string, int> sentJobs = new Dictionary<string, int>();
-        private readonly object sentJobsSyncObject = new object();
-        private int jobCounter = 1;
+        private readonly MitsubishiCPUSBXPM.SentJobs sentJobs = new MitsubishiCPUSBXPM.SentJobs();
 
         /// <summary>
         /// The SDK is initialised here, so without its DLL the driver cannot be made.
@@ -33,14 +30,7 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.MitsubishiCPUSBM1
             printCallback = (dwErr, printFlag, printUsbNo, nJid, copyNumber) =>
             {
                 logger.Info("printCallback", LogParams.Add("dwErr", dwErr).And("nJid", nJid).And("CopyNumber", copyNumber));
-                if (dwErr == 0)
-                {
-                    lock (sentJobsSyncObject)
-                    {
-                        foreach (var pair in sentJobs.Where(x => x.Value == nJid))
-                            printedJobs.Add(pair.Key);
-                    }
-                }
+                sentJobs.Printed(dwErr, nJid);
             };
         }
 
@@ -94,12 +84,7 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.MitsubishiCPUSBM1
         /// </summary>
         public override void Print(IList<PrinterDriverJob> jobs)
         {
-            lock (sentJobsSyncObject)
-            {
-                foreach (var job in jobs.Where(x => printedJobs.Contains(x.JobId)))
-                    job.Status = PrinterDriverJobStatus.Printed;
-            }
-            PrinterDriverJob next = jobs.FirstOrDefault(x => x.Status == PrinterDriverJobStatus.Waiting);
+            PrinterDriverJob next = sentJobs.Next(jobs);
             if (next == null)
                 return;
             CPDIDinfo printer;
@@ -109,15 +94,7 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.MitsubishiCPUSBM1
             }
             if (printer.serialNo == null)
                 return;
-            int nJid = jobCounter++;
-            if (SendToPrinter(next, printer, nJid))
-            {
-                next.Status = PrinterDriverJobStatus.Printing;
-                lock (sentJobsSyncObject)
-                {
-                    sentJobs[next.JobId] = nJid;
-                }
-            }
+            sentJobs.Send(next, nJid => SendToPrinter(next, printer, nJid));
         }
 
         /// <summary>
