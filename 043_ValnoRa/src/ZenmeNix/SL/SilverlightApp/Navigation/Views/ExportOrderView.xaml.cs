@@ -26,7 +26,6 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
         private readonly SelectDirManager selectDirManager = new SelectDirManager();
         private readonly DispatcherTimer timer = new DispatcherTimer();
         private List<string> escludedRoots = new List<string>();
-        private bool isLoaded;
 
         public ExportOrderView()
         {
@@ -41,7 +40,6 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 
         void ExportOrderView_Loaded(object sender, RoutedEventArgs e)
         {
-            isLoaded = true;
 
             Task.Factory.StartNew(delegate
                                       {
@@ -59,7 +57,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
                                           // handler, so the interval and Tick below are set first.
                                           Dispatcher.InvokeAsync(delegate
                                                                      {
-                                                                         if (isLoaded)
+                                                                         if (IsLoaded)
                                                                              timer.Start();
                                                                      });
 
@@ -111,7 +109,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
                             var result = parent.Result;
                             if (result == null)
                             {
-                                if (isLoaded)
+                                if (IsLoaded)
                                     timer.Start();
                             }
                             else
@@ -142,7 +140,6 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
             // Ends the directory manager and stops polling, so no export starts from this view
             // once it has unloaded.
             this.selectDirManager.End();
-            isLoaded = false;
             timer.Stop();
 
         }
