@@ -97,26 +97,26 @@ namespace ValnoRa.DiLand.WindowsApp
             add
             {
                 var handlerPropertyChanged = this.propertyChanged;
-                PropertyChangedEventHandler handlerPropertyChanged2;
+                PropertyChangedEventHandler expectedHandlerPropertyChanged;
                 do
                 {
-                    handlerPropertyChanged2 = handlerPropertyChanged;
-                    PropertyChangedEventHandler value2 = (PropertyChangedEventHandler)global::System.Delegate.Combine(handlerPropertyChanged2, value);
-                    handlerPropertyChanged = global::System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, value2, handlerPropertyChanged2);
+                    expectedHandlerPropertyChanged = handlerPropertyChanged;
+                    PropertyChangedEventHandler combined = (PropertyChangedEventHandler)global::System.Delegate.Combine(expectedHandlerPropertyChanged, value);
+                    handlerPropertyChanged = global::System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, combined, expectedHandlerPropertyChanged);
                 }
-                while (handlerPropertyChanged != handlerPropertyChanged2);
+                while (handlerPropertyChanged != expectedHandlerPropertyChanged);
             }
             remove
             {
                 var handlerPropertyChanged = this.propertyChanged;
-                PropertyChangedEventHandler handlerPropertyChanged2;
+                PropertyChangedEventHandler expectedHandlerPropertyChanged;
                 do
                 {
-                    handlerPropertyChanged2 = handlerPropertyChanged;
-                    PropertyChangedEventHandler value2 = (PropertyChangedEventHandler)global::System.Delegate.Remove(handlerPropertyChanged2, value);
-                    handlerPropertyChanged = global::System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, value2, handlerPropertyChanged2);
+                    expectedHandlerPropertyChanged = handlerPropertyChanged;
+                    PropertyChangedEventHandler remaining = (PropertyChangedEventHandler)global::System.Delegate.Remove(expectedHandlerPropertyChanged, value);
+                    handlerPropertyChanged = global::System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, remaining, expectedHandlerPropertyChanged);
                 }
-                while (handlerPropertyChanged != handlerPropertyChanged2);
+                while (handlerPropertyChanged != expectedHandlerPropertyChanged);
             }
         }
         /// <summary>

@@ -27,26 +27,26 @@ namespace ValnoRa.DiLand.WindowsApp
             add
             {
                 var handler = this.fieldsChanged;
-                EventHandler handler2;
+                EventHandler expectedHandler;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler value2 = (EventHandler)global::System.Delegate.Combine(handler2, value);
-                    handler = global::System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.fieldsChanged, value2, handler2);
+                    expectedHandler = handler;
+                    EventHandler combined = (EventHandler)global::System.Delegate.Combine(expectedHandler, value);
+                    handler = global::System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.fieldsChanged, combined, expectedHandler);
                 }
-                while (handler != handler2);
+                while (handler != expectedHandler);
             }
             remove
             {
                 var handler = this.fieldsChanged;
-                EventHandler handler2;
+                EventHandler expectedHandler;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler value2 = (EventHandler)global::System.Delegate.Remove(handler2, value);
-                    handler = global::System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.fieldsChanged, value2, handler2);
+                    expectedHandler = handler;
+                    EventHandler remaining = (EventHandler)global::System.Delegate.Remove(expectedHandler, value);
+                    handler = global::System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.fieldsChanged, remaining, expectedHandler);
                 }
-                while (handler != handler2);
+                while (handler != expectedHandler);
             }
         }
         public event PropertyChangedEventHandler PropertyChanged
@@ -54,26 +54,26 @@ namespace ValnoRa.DiLand.WindowsApp
             add
             {
                 var handlerPropertyChanged = this.propertyChanged;
-                PropertyChangedEventHandler handlerPropertyChanged2;
+                PropertyChangedEventHandler expectedHandlerPropertyChanged;
                 do
                 {
-                    handlerPropertyChanged2 = handlerPropertyChanged;
-                    PropertyChangedEventHandler value2 = (PropertyChangedEventHandler)global::System.Delegate.Combine(handlerPropertyChanged2, value);
-                    handlerPropertyChanged = global::System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, value2, handlerPropertyChanged2);
+                    expectedHandlerPropertyChanged = handlerPropertyChanged;
+                    PropertyChangedEventHandler combined = (PropertyChangedEventHandler)global::System.Delegate.Combine(expectedHandlerPropertyChanged, value);
+                    handlerPropertyChanged = global::System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, combined, expectedHandlerPropertyChanged);
                 }
-                while (handlerPropertyChanged != handlerPropertyChanged2);
+                while (handlerPropertyChanged != expectedHandlerPropertyChanged);
             }
             remove
             {
                 var handlerPropertyChanged = this.propertyChanged;
-                PropertyChangedEventHandler handlerPropertyChanged2;
+                PropertyChangedEventHandler expectedHandlerPropertyChanged;
                 do
                 {
-                    handlerPropertyChanged2 = handlerPropertyChanged;
-                    PropertyChangedEventHandler value2 = (PropertyChangedEventHandler)global::System.Delegate.Remove(handlerPropertyChanged2, value);
-                    handlerPropertyChanged = global::System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, value2, handlerPropertyChanged2);
+                    expectedHandlerPropertyChanged = handlerPropertyChanged;
+                    PropertyChangedEventHandler remaining = (PropertyChangedEventHandler)global::System.Delegate.Remove(expectedHandlerPropertyChanged, value);
+                    handlerPropertyChanged = global::System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, remaining, expectedHandlerPropertyChanged);
                 }
-                while (handlerPropertyChanged != handlerPropertyChanged2);
+                while (handlerPropertyChanged != expectedHandlerPropertyChanged);
             }
         }
 
