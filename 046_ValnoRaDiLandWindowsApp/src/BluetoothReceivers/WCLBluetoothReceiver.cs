@@ -63,9 +63,9 @@ namespace ValnoRa.DiLand.WindowsApp.BluetoothReceivers
                 // then stays cached.
                 if (String.IsNullOrEmpty(cachedBluetoothName) && readNameFromRadio && currentRadio != null)
                 {
-                    var n = String.Empty;
-                    currentRadio.GetName(out n);
-                    cachedBluetoothName = n;
+                    var radioName = String.Empty;
+                    currentRadio.GetName(out radioName);
+                    cachedBluetoothName = radioName;
                 }
 
                 if (String.IsNullOrEmpty(cachedBluetoothName))

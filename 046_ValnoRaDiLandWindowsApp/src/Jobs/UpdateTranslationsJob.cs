@@ -52,9 +52,9 @@ namespace ValnoRa.DiLand.WindowsApp.Jobs
 
         protected override void OnExecute()
         {
-            string strings = DecompressString(ProxyManager.GetProxies().DiLandService.GetUpdatedTranslations());
-            var strings2 = Deserialize<Strings>(strings);
-            DoResourceDictionary(strings2, directory.FullName);
+            string xml = DecompressString(ProxyManager.GetProxies().DiLandService.GetUpdatedTranslations());
+            var strings = Deserialize<Strings>(xml);
+            DoResourceDictionary(strings, directory.FullName);
         }
 
         #endregion Protected Methods
@@ -100,12 +100,12 @@ namespace ValnoRa.DiLand.WindowsApp.Jobs
 
             var xs = new XmlReaderSettings();
 
-            using (var xtr = new StringReader(xml))
-            using (var xtr2 = XmlReader.Create(xtr, xs))
+            using (var stringReader = new StringReader(xml))
+            using (var xmlReader = XmlReader.Create(stringReader, xs))
             {
                 var ser = new XmlSerializer(typeof (T));
 
-                return (T) ser.Deserialize(xtr2);
+                return (T) ser.Deserialize(xmlReader);
             }
         }
 

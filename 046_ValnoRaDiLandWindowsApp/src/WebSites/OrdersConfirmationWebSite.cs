@@ -152,8 +152,8 @@ namespace ValnoRa.DiLand.WindowsApp.WebSites
             switch (request.QueryString["command"])
             {
                 case "confirm_order":
-                    int oid2 = int.Parse(request.QueryString["order"]);
-                    TransferOrder.ChangeStatus(oid2, TransferOrderStatus.Transferible);
+                    int confirm_oid = int.Parse(request.QueryString["order"]);
+                    TransferOrder.ChangeStatus(confirm_oid, TransferOrderStatus.Transferible);
                     break;
 
                 case "delete_order":
@@ -180,24 +180,24 @@ namespace ValnoRa.DiLand.WindowsApp.WebSites
             {
                 case "process_order":
                     int order_oid = int.Parse(request.QueryString["order"]);
-                    DomainHelper.OnObject<Order>(order_oid, obj => obj.Process());
+                    DomainHelper.OnObject<Order>(order_oid, order => order.Process());
                     DiLandApp.Core.Server.WakeUpOrderProcessor();
                     break;
 
                 case "delete_order":
-                    int order_oid2 = int.Parse(request.QueryString["order"]);
-                    DomainHelper.DeleteObjectByKey<Order>(order_oid2);
+                    int delete_order_oid = int.Parse(request.QueryString["order"]);
+                    DomainHelper.DeleteObjectByKey<Order>(delete_order_oid);
                     break;
 
                 case "process_order_line":
                     int order_line_oid = int.Parse(request.QueryString["order_line"]);
-                    DomainHelper.OnObject<OrderLine>(order_line_oid, obj => obj.Status = OrderLineStatus.ReadyToProcess);
+                    DomainHelper.OnObject<OrderLine>(order_line_oid, orderLine => orderLine.Status = OrderLineStatus.ReadyToProcess);
                     DiLandApp.Core.Server.WakeUpOrderProcessor();
                     break;
 
                 case "delete_order_line":
-                    int order_line_oid2 = int.Parse(request.QueryString["order_line"]);
-                    DomainHelper.OnObject<OrderLine>(order_line_oid2, obj => obj.Status = OrderLineStatus.Trashed);
+                    int delete_order_line_oid = int.Parse(request.QueryString["order_line"]);
+                    DomainHelper.OnObject<OrderLine>(delete_order_line_oid, orderLine => orderLine.Status = OrderLineStatus.Trashed);
                     break;
 
                 default:

@@ -55,10 +55,10 @@ namespace ValnoRa.DiLand.WindowsApp.Kis
         {
             try
             {
-                ManagementObjectSearcher searcher0 = new
+                ManagementObjectSearcher searcher = new
                 ManagementObjectSearcher("Select * from Win32_PnPEntity where name like '%Apple%' and Status like '%OK%'");
 
-                ManagementObjectCollection collection = searcher0.Get();
+                ManagementObjectCollection collection = searcher.Get();
 
                 // Two Apple entities with status OK count as a correctly mounted phone. Any other
                 // non-zero count is treated as a failed mount.
