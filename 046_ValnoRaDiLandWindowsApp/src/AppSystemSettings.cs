@@ -217,8 +217,7 @@ namespace ValnoRa.DiLand.WindowsApp
 				// false.
 				if (!IsDSTmini) return false;
 				var version = Environment.OSVersion.Version;
-				var isXPorWin7 = version.Major == 6 && version.Minor == 1;
-				return isXPorWin7;
+				return version.Major == 6 && version.Minor == 1;
 			}
 		}
 
@@ -303,8 +302,7 @@ namespace ValnoRa.DiLand.WindowsApp
 				// CodeBase is a file URI, and lowercasing makes the match case-insensitive. Any
 				// entry executable whose name ends in "studio.exe" qualifies.
 				var path = Assembly.GetEntryAssembly().CodeBase;
-				var result = path.ToLowerInvariant().Contains("studio.exe");
-				return result;
+				return path.ToLowerInvariant().Contains("studio.exe");
 			}
 		}
 

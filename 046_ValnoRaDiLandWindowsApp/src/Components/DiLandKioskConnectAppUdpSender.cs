@@ -28,8 +28,7 @@ namespace ValnoRa.DiLand.WindowsApp.Components
         {
             lock (validIPsSyncObject)
             {
-                ICollection<string> result = validIPs.ToList();
-                return result;
+                return validIPs.ToList();
             }
         }
 
@@ -102,8 +101,7 @@ namespace ValnoRa.DiLand.WindowsApp.Components
 
         private string GenerateXml()
         {
-            string data = string.Format("<?xml version=\"1.0\"?><Kiosk><KioskName>{0}</KioskName><IPAddress>{1}</IPAddress></Kiosk>", kioskName, kioskIP);
-            return data;
+            return string.Format("<?xml version=\"1.0\"?><Kiosk><KioskName>{0}</KioskName><IPAddress>{1}</IPAddress></Kiosk>", kioskName, kioskIP);
         }
 
         private IEnumerable<IPAddress> GetAllBroadcastAddresses()
