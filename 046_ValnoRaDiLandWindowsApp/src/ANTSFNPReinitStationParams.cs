@@ -15,12 +15,12 @@ namespace ValnoRa.DiLand.WindowsApp
         /// </summary>
         public ICollection<string> Validate()
         {
-            var al = new List<string>();
+            var errorFields = new List<string>();
             if (StringUtils.IsNullOrEmpty(NewStationCode))
             {
-                al.Add("S_Messages_PleaseVerifyTheInput");
+                errorFields.Add("S_Messages_PleaseVerifyTheInput");
             }
-            return al;
+            return errorFields;
         }
     }
 }

@@ -84,8 +84,8 @@ namespace ValnoRa.DiLand.WindowsApp.WebSites
 
                         var stream = filePart.Data;
 
-                        byte[] stringBuilder = new byte[stream.Length];
-                        stream.Read(stringBuilder, 0, stringBuilder.Length);
+                        byte[] fileBytes = new byte[stream.Length];
+                        stream.Read(fileBytes, 0, fileBytes.Length);
 
                         var file = storageDirectory.GetUniqueChildFile(FixFileName(filePart.FileName));
 
@@ -99,7 +99,7 @@ namespace ValnoRa.DiLand.WindowsApp.WebSites
                         var tempFile = file.GetTemporary(true);
 
 
-                        System.IO.File.WriteAllBytes(tempFile.FullName, stringBuilder);
+                        System.IO.File.WriteAllBytes(tempFile.FullName, fileBytes);
                         tempFile.MoveTo(file.FullName, true);
                     }
                 }
@@ -125,9 +125,9 @@ namespace ValnoRa.DiLand.WindowsApp.WebSites
             return new WebSiteLocalFilePageProducer(GetFile(StringUtils.OrDefault(this.DefaultPage, "Default.htm")), this.Parameters);
         }
 
-        private string FixFileName(string str)
+        private string FixFileName(string fileName)
         {
-            return Regex.Replace(str, "[^a-zA-Z0-9.-]", "_");
+            return Regex.Replace(fileName, "[^a-zA-Z0-9.-]", "_");
         }
 
         string GetFile(string name)

@@ -258,14 +258,14 @@ namespace ValnoRa.DiLand.WindowsApp.Jobs
         {
             int result = 0;
             int value = 0;
-            string svalue;
+            string itemFlags;
             foreach (Item itm in dvc.Items)
             {
                 value = 0;
-                svalue = itm.Properties.GetPropValueStr("Item Flags");
+                itemFlags = itm.Properties.GetPropValueStr("Item Flags");
                 // A value that cannot be parsed leaves value at 0, so that item matches no
                 // non-zero flag and is not counted.
-                int.TryParse(svalue, out value);
+                int.TryParse(itemFlags, out value);
                 if ((value & flag) == flag) { result++; }
             }
             return result;
