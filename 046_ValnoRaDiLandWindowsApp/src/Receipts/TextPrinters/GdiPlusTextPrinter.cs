@@ -74,14 +74,14 @@ namespace ValnoRa.DiLand.WindowsApp.Receipts.TextPrinters
         private void Render(Graphics g, XElement element, Rectangle bounds, ref float y)
         {
             float x = bounds.X;
-            foreach (var innertElement in element.Elements())
+            foreach (var innerElement in element.Elements())
             {
-                Logger.Info(innertElement.Name.ToString());
-                switch (innertElement.Name.ToString())
+                Logger.Info(innerElement.Name.ToString());
+                switch (innerElement.Name.ToString())
                 {
                     case "Separator":
-                        string type = XLinqUtils.GetAttributeValueOrDefault(innertElement, "Type", "Space");
-                        int height = XLinqUtils.GetAttributeValueOrDefault<int>(innertElement, "Height", 0);
+                        string type = XLinqUtils.GetAttributeValueOrDefault(innerElement, "Type", "Space");
+                        int height = XLinqUtils.GetAttributeValueOrDefault<int>(innerElement, "Height", 0);
                         if (type.Equals("Double"))
                         {
                             g.DrawLine(Pens.Black, (float)bounds.X, y, (float)bounds.Right, y);
@@ -104,22 +104,22 @@ namespace ValnoRa.DiLand.WindowsApp.Receipts.TextPrinters
                     case "If":
                         // A missing HasContent attribute throws here; an empty value skips the
                         // whole block.
-                        string hasContent = innertElement.Attribute("HasContent").Value;
+                        string hasContent = innerElement.Attribute("HasContent").Value;
                         if (!hasContent.HasContent()) continue;
-                        Render(g, innertElement, bounds, ref y);
+                        Render(g, innerElement, bounds, ref y);
                         break;
                     case "Text":
                         // A missing Text attribute throws. Empty text is measured as the
                         // placeholder but not drawn, so it still takes up space.
-                        string text = innertElement.Attribute("Text").Value.OrDefault("%null%");
-                        string fontName = XLinqUtils.GetAttributeValueOrDefault(innertElement, "Font", "Tahoma");
-                        bool inline = XLinqUtils.GetAttributeValueOrDefault<bool>(innertElement, "Inline", true);
-                        int size = XLinqUtils.GetAttributeValueOrDefault<int>(innertElement, "Size", 4);
-                        FontStyle style = XLinqUtils.GetAttributeValueOrDefault<FontStyle>(innertElement, "Style", FontStyle.Regular);
+                        string text = innerElement.Attribute("Text").Value.OrDefault("%null%");
+                        string fontName = XLinqUtils.GetAttributeValueOrDefault(innerElement, "Font", "Tahoma");
+                        bool inline = XLinqUtils.GetAttributeValueOrDefault<bool>(innerElement, "Inline", true);
+                        int size = XLinqUtils.GetAttributeValueOrDefault<int>(innerElement, "Size", 4);
+                        FontStyle style = XLinqUtils.GetAttributeValueOrDefault<FontStyle>(innerElement, "Style", FontStyle.Regular);
                         var font = new Font(fontName, size, style, GraphicsUnit.Millimeter);
                         var format = new StringFormat();
-                        format.Alignment = XLinqUtils.GetAttributeValueOrDefault<StringAlignment>(innertElement, "Alignment", StringAlignment.Near);
-                        format.LineAlignment = XLinqUtils.GetAttributeValueOrDefault<StringAlignment>(innertElement, "LineAlignment", StringAlignment.Near);
+                        format.Alignment = XLinqUtils.GetAttributeValueOrDefault<StringAlignment>(innerElement, "Alignment", StringAlignment.Near);
+                        format.LineAlignment = XLinqUtils.GetAttributeValueOrDefault<StringAlignment>(innerElement, "LineAlignment", StringAlignment.Near);
                         format.Trimming = StringTrimming.Word;
                         var textSize = g.MeasureString(text, font, bounds.Width);
                         if (!text.Equals("%null%"))
@@ -142,12 +142,12 @@ namespace ValnoRa.DiLand.WindowsApp.Receipts.TextPrinters
                     case "Image":
                         try
                         {
-                            string imagePath = XLinqUtils.GetAttributeValueOrDefault(innertElement, "File", null);
+                            string imagePath = XLinqUtils.GetAttributeValueOrDefault(innerElement, "File", null);
                             // Without a file path or with zero height, the image is skipped and y
                             // does not advance.
                             if (imagePath == null) continue;
 
-                            int imageHeight = XLinqUtils.GetAttributeValueOrDefault<int>(innertElement, "Height", 0);
+                            int imageHeight = XLinqUtils.GetAttributeValueOrDefault<int>(innerElement, "Height", 0);
                             if (imageHeight == 0) continue;
 
                             // An exception while drawing skips the Dispose call, and the file
