@@ -300,15 +300,15 @@ namespace ValnoRa.DiLand.WindowsApp
             try
             {
                 string weeklySetting = Settings.GetShutdownTimeAsString(dateTime.DayOfWeek);
-                string s = weeklySetting;
-                if (string.IsNullOrEmpty(s))
-                    s = Settings.ShutdownTime;
+                string shutdownTime = weeklySetting;
+                if (string.IsNullOrEmpty(shutdownTime))
+                    shutdownTime = Settings.ShutdownTime;
 
-                if (!string.IsNullOrEmpty(s))
+                if (!string.IsNullOrEmpty(shutdownTime))
                 {
                     char[] acceptedSeparator = new char[] { '.', ':' };
-                    char separator = s.First(x => acceptedSeparator.Contains(x));
-                    string[] values = s.Split(separator);
+                    char separator = shutdownTime.First(x => acceptedSeparator.Contains(x));
+                    string[] values = shutdownTime.Split(separator);
                     if (values != null && values.Length == 2)
                     {
                         int hour = int.Parse(values[0]);
@@ -332,8 +332,7 @@ namespace ValnoRa.DiLand.WindowsApp
         private IniReader GetStarterConfig()
         {
             string path = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "ValnoRa.Base.Starter.ini");
-            var starterConfig = new IniReader(path);
-            return starterConfig;
+            return new IniReader(path);
         }
 
         private AppStartupSettings GetStartupSettings()
@@ -532,8 +531,8 @@ namespace ValnoRa.DiLand.WindowsApp
 
             try
             {
-                string s = DateTime.Today.ToString("yyyy-MM-dd");
-                DirectoryInfoEx folder = new DirectoryInfoEx(System.IO.Path.Combine(IxvonoPrintersLogFolderPath, s), true);
+                string dayFolderName = DateTime.Today.ToString("yyyy-MM-dd");
+                DirectoryInfoEx folder = new DirectoryInfoEx(System.IO.Path.Combine(IxvonoPrintersLogFolderPath, dayFolderName), true);
 
                 IList<IxvonoPrinter> printers = IxvonoHelper.GetPrinters(IxvonoPrinterType.All);
                 foreach (IxvonoPrinter printer in printers)

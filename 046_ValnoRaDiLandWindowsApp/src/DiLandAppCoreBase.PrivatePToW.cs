@@ -282,11 +282,11 @@ namespace ValnoRa.DiLand.WindowsApp {
 
             // The connection check runs on a background task and is awaited for at most 2 seconds.
             // On timeout the card counts as disconnected, and the late result is ignored.
-            var t = Task.Factory.StartNew<bool>(() => {
-                var fa = new FlashAirClient(this.Settings.FlashAirCardName);
+            var connectionCheck = Task.Factory.StartNew<bool>(() => {
+                var flashAirClient = new FlashAirClient(this.Settings.FlashAirCardName);
 
                 try {
-                    fa.CheckConnection();
+                    flashAirClient.CheckConnection();
                     return true;
                 } catch (Exception ex) {
                     LogManager.GetLogger("RefreshFlashAir").Error(ex);
@@ -294,8 +294,8 @@ namespace ValnoRa.DiLand.WindowsApp {
                 }
             });
 
-            if (t.Wait(2000)) {
-                this.FlashAirIsConnected = t.Result;
+            if (connectionCheck.Wait(2000)) {
+                this.FlashAirIsConnected = connectionCheck.Result;
             } else {
                 this.FlashAirIsConnected = false;
             }
@@ -600,14 +600,14 @@ namespace ValnoRa.DiLand.WindowsApp {
 
         private void VerifyDatabaseSignature() {
             using (var uow = new UnitOfWork()) {
-                var s = ValnoRa.DiLand.Library.Domain.Settings.GetSettings(uow);
+                var databaseSettings = ValnoRa.DiLand.Library.Domain.Settings.GetSettings(uow);
                 // The first run stamps the installation signature into the database. Afterwards, a
                 // mismatch ignoring case throws rather than opening a database from another
                 // installation.
-                if (s.DatabaseSignature.IsNullOrEmpty()) {
-                    s.DatabaseSignature = this.SystemSettings.DatabaseSignature;
+                if (databaseSettings.DatabaseSignature.IsNullOrEmpty()) {
+                    databaseSettings.DatabaseSignature = this.SystemSettings.DatabaseSignature;
                     uow.CommitChanges();
-                } else if (!s.DatabaseSignature.Equals(this.SystemSettings.DatabaseSignature, StringComparison.OrdinalIgnoreCase)) {
+                } else if (!databaseSettings.DatabaseSignature.Equals(this.SystemSettings.DatabaseSignature, StringComparison.OrdinalIgnoreCase)) {
                     throw new ApplicationException("Il database non corrisponde con questa installazione!");
                 }
             }

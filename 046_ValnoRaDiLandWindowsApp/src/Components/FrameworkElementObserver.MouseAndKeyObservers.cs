@@ -71,27 +71,27 @@ namespace ValnoRa.DiLand.WindowsApp.Components
             Rect leftBottom = new Rect(0, element.ActualHeight - sensibleAreaSize, sensibleAreaSize, sensibleAreaSize);
             Rect rightBottom = new Rect(element.ActualWidth - sensibleAreaSize, element.ActualHeight - sensibleAreaSize, sensibleAreaSize, sensibleAreaSize);
 
-            Rect[] array = { leftTop, rightTop, leftBottom, rightBottom };
-            return array[corner - 1];
+            Rect[] corners = { leftTop, rightTop, leftBottom, rightBottom };
+            return corners[corner - 1];
         }
 
         private void WhenPreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            FrameworkElement obj = (FrameworkElement)sender;
-            Point position = Mouse.GetPosition(obj);
+            FrameworkElement element = (FrameworkElement)sender;
+            Point position = Mouse.GetPosition(element);
 
-            Rect area1 = GetSensibleArea(obj, sensibleAreaCorner1);
-            Rect area2 = GetSensibleArea(obj, sensibleAreaCorner2);
+            Rect firstCornerArea = GetSensibleArea(element, sensibleAreaCorner1);
+            Rect secondCornerArea = GetSensibleArea(element, sensibleAreaCorner2);
             
             // Advance status if the second press occurs in the second corner and the first corner was pressed
-            if (isWaitingForSecondPress && area2.Contains(position))
+            if (isWaitingForSecondPress && secondCornerArea.Contains(position))
             {
                 InvokeAction();
                 return;
             }
 
             // Update status
-            isWaitingForSecondPress = area1.Contains(position);
+            isWaitingForSecondPress = firstCornerArea.Contains(position);
         }
 
         #endregion
