@@ -320,12 +320,12 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
                 {
                     return ReadFromIni("IsFromTowerController", defaultValue: false);
                 }
-                string[] array = new string[2]
+                string[] towerFirmwareModels = new string[2]
                 {
                     "DS40M",
                     "DS80M"
                 };
-                return array.Any((string x) => (Firmware ?? "").Contains(x));
+                return towerFirmwareModels.Any((string x) => (Firmware ?? "").Contains(x));
             }
         }
 
@@ -624,13 +624,13 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
         {
             get
             {
-                string text = ReadableInstalledMediaSizeOnly;
+                string readableSize = ReadableInstalledMediaSizeOnly;
                 string mediaClassDescription = MediaClassDescription;
                 if (StringUtils.HasContent(mediaClassDescription))
                 {
-                    text = text + " (" + mediaClassDescription + ")";
+                    readableSize = readableSize + " (" + mediaClassDescription + ")";
                 }
-                return text;
+                return readableSize;
             }
         }
 
@@ -880,129 +880,129 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
         /// </summary>
         public static ICollection<IxvonoError> GetErrors(bool includeStatus)
         {
-            int num = 65536;
-            int num2 = 131072;
-            int num3 = 262144;
-            int num4 = 524288;
-            int num5 = 2097152;
-            int num6 = 4194304;
-            List<IxvonoError> list = new List<IxvonoError>();
-            list.Add(new IxvonoError("STATUS_SETTING_COVER_OPEN", "Cover Open", num2 | 1));
-            list.Add(new IxvonoError("STATUS_SETTING_PAPER_JAM", "Paper Jam", num2 | 2));
-            list.Add(new IxvonoError("STATUS_SETTING_RIBBON_ERR", "Ribbon Error", num2 | 4));
-            list.Add(new IxvonoError("STATUS_SETTING_PAPER_ERR", "Paper Definition Error", num2 | 8));
-            list.Add(new IxvonoError("STATUS_SETTING_DATA_ERR", "Data Error", num2 | 0x10));
-            list.Add(new IxvonoError("STATUS_SETTING_SCRAPBOX_ERR", "Scrap Box Error", num2 | 0x20));
-            list.Add(new IxvonoError("STATUS_SETTING_TRAY_OPEN", "Paper Tray Open", num2 | 0x40));
-            list.Add(new IxvonoError("STATUS_SETTING_TRASHBOX_FULL", "Trash Box Full", num2 | 0x80));
-            list.Add(new IxvonoError("STATUS_HARDWARE_ERR01", "Head Voltage Error", num3 | 1));
-            list.Add(new IxvonoError("STATUS_HARDWARE_ERR02", "Head Position Error", num3 | 2));
-            list.Add(new IxvonoError("STATUS_HARDWARE_ERR03", "Power Supply Fan Stopped", num3 | 4));
-            list.Add(new IxvonoError("STATUS_HARDWARE_ERR04", "Cutter Error", num3 | 8));
-            list.Add(new IxvonoError("STATUS_HARDWARE_ERR05", "Pinch Roller Position Error", num3 | 0x10));
-            list.Add(new IxvonoError("STATUS_HARDWARE_ERR06", "Abnormal Head Temperature", num3 | 0x20));
-            list.Add(new IxvonoError("STATUS_HARDWARE_ERR07", "Abnormal Media Temperature", num3 | 0x40));
-            list.Add(new IxvonoError("STATUS_HARDWARE_ERR08", "Ribbon Tension Error", num3 | 0x80));
-            list.Add(new IxvonoError("STATUS_HARDWARE_ERR09", "RFID Module Error", num3 | 0x100));
-            list.Add(new IxvonoError("STATUS_HARDWARE_ERR10", "Paper Rewind Motor Abnormal Temperature", num3 | 0x200));
-            list.Add(new IxvonoError("STATUS_CXM_RS422_STOP", "DP-DS80D RS422 Connection Stop", num3 | 0x400));
-            list.Add(new IxvonoError("STATUS_SYSTEM_ERR01", "System Error", num4 | 1));
+            int usuallyGroup = 65536;
+            int settingGroup = 131072;
+            int hardwareGroup = 262144;
+            int systemGroup = 524288;
+            int unitGroup = 2097152;
+            int hardware2Group = 4194304;
+            List<IxvonoError> errors = new List<IxvonoError>();
+            errors.Add(new IxvonoError("STATUS_SETTING_COVER_OPEN", "Cover Open", settingGroup | 1));
+            errors.Add(new IxvonoError("STATUS_SETTING_PAPER_JAM", "Paper Jam", settingGroup | 2));
+            errors.Add(new IxvonoError("STATUS_SETTING_RIBBON_ERR", "Ribbon Error", settingGroup | 4));
+            errors.Add(new IxvonoError("STATUS_SETTING_PAPER_ERR", "Paper Definition Error", settingGroup | 8));
+            errors.Add(new IxvonoError("STATUS_SETTING_DATA_ERR", "Data Error", settingGroup | 0x10));
+            errors.Add(new IxvonoError("STATUS_SETTING_SCRAPBOX_ERR", "Scrap Box Error", settingGroup | 0x20));
+            errors.Add(new IxvonoError("STATUS_SETTING_TRAY_OPEN", "Paper Tray Open", settingGroup | 0x40));
+            errors.Add(new IxvonoError("STATUS_SETTING_TRASHBOX_FULL", "Trash Box Full", settingGroup | 0x80));
+            errors.Add(new IxvonoError("STATUS_HARDWARE_ERR01", "Head Voltage Error", hardwareGroup | 1));
+            errors.Add(new IxvonoError("STATUS_HARDWARE_ERR02", "Head Position Error", hardwareGroup | 2));
+            errors.Add(new IxvonoError("STATUS_HARDWARE_ERR03", "Power Supply Fan Stopped", hardwareGroup | 4));
+            errors.Add(new IxvonoError("STATUS_HARDWARE_ERR04", "Cutter Error", hardwareGroup | 8));
+            errors.Add(new IxvonoError("STATUS_HARDWARE_ERR05", "Pinch Roller Position Error", hardwareGroup | 0x10));
+            errors.Add(new IxvonoError("STATUS_HARDWARE_ERR06", "Abnormal Head Temperature", hardwareGroup | 0x20));
+            errors.Add(new IxvonoError("STATUS_HARDWARE_ERR07", "Abnormal Media Temperature", hardwareGroup | 0x40));
+            errors.Add(new IxvonoError("STATUS_HARDWARE_ERR08", "Ribbon Tension Error", hardwareGroup | 0x80));
+            errors.Add(new IxvonoError("STATUS_HARDWARE_ERR09", "RFID Module Error", hardwareGroup | 0x100));
+            errors.Add(new IxvonoError("STATUS_HARDWARE_ERR10", "Paper Rewind Motor Abnormal Temperature", hardwareGroup | 0x200));
+            errors.Add(new IxvonoError("STATUS_CXM_RS422_STOP", "DP-DS80D RS422 Connection Stop", hardwareGroup | 0x400));
+            errors.Add(new IxvonoError("STATUS_SYSTEM_ERR01", "System Error", systemGroup | 1));
             // These entries add a small number to 2097152 rather than OR-ing a single bit, so
             // several detail bits can be set at once. VerifyReadStatus still requires all of them,
             // so a code like 2097152 + 31 also matches a status that holds the bits of +17 or +19.
-            list.Add(new IxvonoError("UCS_JAMMING_SUPPLY_SENS_ON", num5 + 17));
-            list.Add(new IxvonoError("UCS_JAMMING_SUPPLY_SENS_OFF", num5 + 18));
-            list.Add(new IxvonoError("UCS_JAMMING_SLOT_SENS_ON", num5 + 19));
-            list.Add(new IxvonoError("UCS_JAMMING_SLOT_SENS_OFF", num5 + 20));
-            list.Add(new IxvonoError("UCS_JAMMING_PASS_SENS_ON", num5 + 21));
-            list.Add(new IxvonoError("UCS_JAMMING_PASS_SENS_OFF", num5 + 22));
-            list.Add(new IxvonoError("UCS_JAMMING_SHELL_SENS1_ON", num5 + 23));
-            list.Add(new IxvonoError("UCS_JAMMING_SHELL_SENS1_OFF", num5 + 24));
-            list.Add(new IxvonoError("UCS_JAMMING_SHELL_SENS2_ON", num5 + 25));
-            list.Add(new IxvonoError("UCS_JAMMING_SHELL_SENS2_OFF", num5 + 26));
-            list.Add(new IxvonoError("UCS_JAMMING_EJECT_SENS_ON", num5 + 27));
-            list.Add(new IxvonoError("UCS_JAMMING_EJECT_SENS_OFF", num5 + 28));
-            list.Add(new IxvonoError("UCS_JAMMING_SLOT_FG_SENS", num5 + 29));
-            list.Add(new IxvonoError("UCS_JAMMING_SHELL_FG_SENS", num5 + 30));
-            list.Add(new IxvonoError("UCS_JAMMING_PAPER_JAM", num5 + 31));
-            list.Add(new IxvonoError("UCS_REMAIN_SUPPLY_SENS", num5 + 33));
-            list.Add(new IxvonoError("UCS_REMAIN_SLOT_SENS", num5 + 34));
-            list.Add(new IxvonoError("UCS_REMAIN_PASS_SENS", num5 + 35));
-            list.Add(new IxvonoError("UCS_REMAIN_SHELL_SENS1", num5 + 36));
-            list.Add(new IxvonoError("UCS_REMAIN_SHELL_SENS2", num5 + 37));
-            list.Add(new IxvonoError("UCS_REMAIN_EJECT_SENS", num5 + 38));
-            list.Add(new IxvonoError("UCS_CAPSTAN_TRAPZ_ERROR", num5 + 49));
-            list.Add(new IxvonoError("UCS_SHELL_ROLLER_ERROR", num5 + 65));
-            list.Add(new IxvonoError("UCS_PINCH_OPEN_ERROR", num5 + 81));
-            list.Add(new IxvonoError("UCS_PINCH_CLOSE_ERROR", num5 + 82));
-            list.Add(new IxvonoError("UCS_PINCH_INIT_ERROR", num5 + 83));
-            list.Add(new IxvonoError("UCS_PINCH_POS_UNKNOWN", num5 + 84));
-            list.Add(new IxvonoError("UCS_PASS_GUIDE_SUPPLY_ERROR", num5 + 97));
-            list.Add(new IxvonoError("UCS_PASS_GUIDE_SHELL_ERROR", num5 + 98));
-            list.Add(new IxvonoError("UCS_PASS_GUIDE_EJECT_ERROR", num5 + 99));
-            list.Add(new IxvonoError("UCS_PASS_GUIDE_INIT_ERROR", num5 + 100));
-            list.Add(new IxvonoError("UCS_PASS_GUIDE_POS_UNKNOWN", num5 + 101));
-            list.Add(new IxvonoError("UCS_SIDE_GUIDE_HOME_ERROR", num5 + 113));
-            list.Add(new IxvonoError("UCS_SIDE_GUIDE_POS_ERROR", num5 + 114));
-            list.Add(new IxvonoError("UCS_SIDE_GUIDE_INIT_ERROR", num5 + 115));
-            list.Add(new IxvonoError("UCS_ACT_GUIDE_HOME_ERROR", num5 + 129));
-            list.Add(new IxvonoError("UCS_SHELL_ROTATE_HOME_ERROR", num5 + 145));
-            list.Add(new IxvonoError("UCS_SHELL_ROTATE_REV_ERROR", num5 + 146));
-            list.Add(new IxvonoError("UCS_LEVER_DOWN_ERROR", num5 + 161));
-            list.Add(new IxvonoError("UCS_LEVER_LOCK_ERROR", num5 + 162));
-            list.Add(new IxvonoError("UCS_LEVER_UP_ERROR", num5 + 163));
-            list.Add(new IxvonoError("UCS_CUTTER_HOME_ERROR", num5 + 177));
-            list.Add(new IxvonoError("UCS_CUTTER_AWAY_ERROR", num5 + 178));
-            list.Add(new IxvonoError("UCS_CUTTER_INIT_ERROR", num5 + 179));
-            list.Add(new IxvonoError("UCS_CUTTER_POS_UNKNOWN", num5 + 180));
-            list.Add(new IxvonoError("UCS_TRAY_OUT", num5 + 193));
-            list.Add(new IxvonoError("UCS_TOP_COVER_OPEN", num5 + 209));
-            list.Add(new IxvonoError("UCS_SYSTEM_ERROR", num5 + 241));
-            list.Add(new IxvonoError("UCS_NONCONNECT", num5 + 500));
+            errors.Add(new IxvonoError("UCS_JAMMING_SUPPLY_SENS_ON", unitGroup + 17));
+            errors.Add(new IxvonoError("UCS_JAMMING_SUPPLY_SENS_OFF", unitGroup + 18));
+            errors.Add(new IxvonoError("UCS_JAMMING_SLOT_SENS_ON", unitGroup + 19));
+            errors.Add(new IxvonoError("UCS_JAMMING_SLOT_SENS_OFF", unitGroup + 20));
+            errors.Add(new IxvonoError("UCS_JAMMING_PASS_SENS_ON", unitGroup + 21));
+            errors.Add(new IxvonoError("UCS_JAMMING_PASS_SENS_OFF", unitGroup + 22));
+            errors.Add(new IxvonoError("UCS_JAMMING_SHELL_SENS1_ON", unitGroup + 23));
+            errors.Add(new IxvonoError("UCS_JAMMING_SHELL_SENS1_OFF", unitGroup + 24));
+            errors.Add(new IxvonoError("UCS_JAMMING_SHELL_SENS2_ON", unitGroup + 25));
+            errors.Add(new IxvonoError("UCS_JAMMING_SHELL_SENS2_OFF", unitGroup + 26));
+            errors.Add(new IxvonoError("UCS_JAMMING_EJECT_SENS_ON", unitGroup + 27));
+            errors.Add(new IxvonoError("UCS_JAMMING_EJECT_SENS_OFF", unitGroup + 28));
+            errors.Add(new IxvonoError("UCS_JAMMING_SLOT_FG_SENS", unitGroup + 29));
+            errors.Add(new IxvonoError("UCS_JAMMING_SHELL_FG_SENS", unitGroup + 30));
+            errors.Add(new IxvonoError("UCS_JAMMING_PAPER_JAM", unitGroup + 31));
+            errors.Add(new IxvonoError("UCS_REMAIN_SUPPLY_SENS", unitGroup + 33));
+            errors.Add(new IxvonoError("UCS_REMAIN_SLOT_SENS", unitGroup + 34));
+            errors.Add(new IxvonoError("UCS_REMAIN_PASS_SENS", unitGroup + 35));
+            errors.Add(new IxvonoError("UCS_REMAIN_SHELL_SENS1", unitGroup + 36));
+            errors.Add(new IxvonoError("UCS_REMAIN_SHELL_SENS2", unitGroup + 37));
+            errors.Add(new IxvonoError("UCS_REMAIN_EJECT_SENS", unitGroup + 38));
+            errors.Add(new IxvonoError("UCS_CAPSTAN_TRAPZ_ERROR", unitGroup + 49));
+            errors.Add(new IxvonoError("UCS_SHELL_ROLLER_ERROR", unitGroup + 65));
+            errors.Add(new IxvonoError("UCS_PINCH_OPEN_ERROR", unitGroup + 81));
+            errors.Add(new IxvonoError("UCS_PINCH_CLOSE_ERROR", unitGroup + 82));
+            errors.Add(new IxvonoError("UCS_PINCH_INIT_ERROR", unitGroup + 83));
+            errors.Add(new IxvonoError("UCS_PINCH_POS_UNKNOWN", unitGroup + 84));
+            errors.Add(new IxvonoError("UCS_PASS_GUIDE_SUPPLY_ERROR", unitGroup + 97));
+            errors.Add(new IxvonoError("UCS_PASS_GUIDE_SHELL_ERROR", unitGroup + 98));
+            errors.Add(new IxvonoError("UCS_PASS_GUIDE_EJECT_ERROR", unitGroup + 99));
+            errors.Add(new IxvonoError("UCS_PASS_GUIDE_INIT_ERROR", unitGroup + 100));
+            errors.Add(new IxvonoError("UCS_PASS_GUIDE_POS_UNKNOWN", unitGroup + 101));
+            errors.Add(new IxvonoError("UCS_SIDE_GUIDE_HOME_ERROR", unitGroup + 113));
+            errors.Add(new IxvonoError("UCS_SIDE_GUIDE_POS_ERROR", unitGroup + 114));
+            errors.Add(new IxvonoError("UCS_SIDE_GUIDE_INIT_ERROR", unitGroup + 115));
+            errors.Add(new IxvonoError("UCS_ACT_GUIDE_HOME_ERROR", unitGroup + 129));
+            errors.Add(new IxvonoError("UCS_SHELL_ROTATE_HOME_ERROR", unitGroup + 145));
+            errors.Add(new IxvonoError("UCS_SHELL_ROTATE_REV_ERROR", unitGroup + 146));
+            errors.Add(new IxvonoError("UCS_LEVER_DOWN_ERROR", unitGroup + 161));
+            errors.Add(new IxvonoError("UCS_LEVER_LOCK_ERROR", unitGroup + 162));
+            errors.Add(new IxvonoError("UCS_LEVER_UP_ERROR", unitGroup + 163));
+            errors.Add(new IxvonoError("UCS_CUTTER_HOME_ERROR", unitGroup + 177));
+            errors.Add(new IxvonoError("UCS_CUTTER_AWAY_ERROR", unitGroup + 178));
+            errors.Add(new IxvonoError("UCS_CUTTER_INIT_ERROR", unitGroup + 179));
+            errors.Add(new IxvonoError("UCS_CUTTER_POS_UNKNOWN", unitGroup + 180));
+            errors.Add(new IxvonoError("UCS_TRAY_OUT", unitGroup + 193));
+            errors.Add(new IxvonoError("UCS_TOP_COVER_OPEN", unitGroup + 209));
+            errors.Add(new IxvonoError("UCS_SYSTEM_ERROR", unitGroup + 241));
+            errors.Add(new IxvonoError("UCS_NONCONNECT", unitGroup + 500));
             // Several of these codes repeat values already listed above, for example 2097152 + 17.
             // Code that returns the first match reports the earlier name, while code that collects
             // every match gets both.
-            list.Add(new IxvonoError("UNIT_ERROR_JAMMING_SUPPLY", "Paper jam in supply slot", num5 + 17));
-            list.Add(new IxvonoError("UNIT_ERROR_JAMMING_PASS", "Paper jam in upper feed area", num5 + 19));
-            list.Add(new IxvonoError("UNIT_ERROR_JAMMING_SHELL", "Paper jam in shell area", num5 + 23));
-            list.Add(new IxvonoError("UNIT_ERROR_JAMMING_EJECT", "Paper jam in ejection slot area", num5 + 27));
-            list.Add(new IxvonoError("UNIT_ERROR_JAMMING_REMOVE", num5 + 30));
-            list.Add(new IxvonoError("UNIT_ERROR_CAPSTAN_MOTOR", num5 + 49));
-            list.Add(new IxvonoError("UNIT_ERROR_SHELL_MOTOR", num5 + 65));
-            list.Add(new IxvonoError("UNIT_ERROR_PINCH", num5 + 81));
-            list.Add(new IxvonoError("UNIT_ERROR_PASS_GUIDE", num5 + 97));
-            list.Add(new IxvonoError("UNIT_ERROR_SKEW_GUIDE", num5 + 113));
-            list.Add(new IxvonoError("UNIT_ERROR_SKEW_REJECT", num5 + 129));
-            list.Add(new IxvonoError("UNIT_ERROR_SHELL_ROTATE", num5 + 145));
-            list.Add(new IxvonoError("UNIT_ERROR_LEVER", num5 + 161));
-            list.Add(new IxvonoError("UNIT_ERROR_CUTTER", num5 + 177));
-            list.Add(new IxvonoError("UNIT_ERROR_TRASHBOX_OUT", num5 + 193));
-            list.Add(new IxvonoError("UNIT_ERROR_COVER_OUT", num5 + 209));
-            list.Add(new IxvonoError("UNIT_ERROR_SYSTEM", num5 + 241));
+            errors.Add(new IxvonoError("UNIT_ERROR_JAMMING_SUPPLY", "Paper jam in supply slot", unitGroup + 17));
+            errors.Add(new IxvonoError("UNIT_ERROR_JAMMING_PASS", "Paper jam in upper feed area", unitGroup + 19));
+            errors.Add(new IxvonoError("UNIT_ERROR_JAMMING_SHELL", "Paper jam in shell area", unitGroup + 23));
+            errors.Add(new IxvonoError("UNIT_ERROR_JAMMING_EJECT", "Paper jam in ejection slot area", unitGroup + 27));
+            errors.Add(new IxvonoError("UNIT_ERROR_JAMMING_REMOVE", unitGroup + 30));
+            errors.Add(new IxvonoError("UNIT_ERROR_CAPSTAN_MOTOR", unitGroup + 49));
+            errors.Add(new IxvonoError("UNIT_ERROR_SHELL_MOTOR", unitGroup + 65));
+            errors.Add(new IxvonoError("UNIT_ERROR_PINCH", unitGroup + 81));
+            errors.Add(new IxvonoError("UNIT_ERROR_PASS_GUIDE", unitGroup + 97));
+            errors.Add(new IxvonoError("UNIT_ERROR_SKEW_GUIDE", unitGroup + 113));
+            errors.Add(new IxvonoError("UNIT_ERROR_SKEW_REJECT", unitGroup + 129));
+            errors.Add(new IxvonoError("UNIT_ERROR_SHELL_ROTATE", unitGroup + 145));
+            errors.Add(new IxvonoError("UNIT_ERROR_LEVER", unitGroup + 161));
+            errors.Add(new IxvonoError("UNIT_ERROR_CUTTER", unitGroup + 177));
+            errors.Add(new IxvonoError("UNIT_ERROR_TRASHBOX_OUT", unitGroup + 193));
+            errors.Add(new IxvonoError("UNIT_ERROR_COVER_OUT", unitGroup + 209));
+            errors.Add(new IxvonoError("UNIT_ERROR_SYSTEM", unitGroup + 241));
             // This code equals the DP-DS80D RS422 entry (262144 | 0x400), so both entries match
             // together.
-            list.Add(new IxvonoError("STATUS_UNIT_RS422_STOP", num3 | 0x400));
-            list.Add(new IxvonoError("STATUS_HARDWARE2_ERR01", "Paper feed lever position error", num6 | 1));
-            list.Add(new IxvonoError("STATUS_HARDWARE2_ERR02", "Turn roller position error", num6 | 2));
-            list.Add(new IxvonoError("STATUS_HARDWARE2_ERR03", "Turn unit error", num6 | 4));
-            list.Add(new IxvonoError("STATUS_HARDWARE2_ERR04", "Creaser unit error", num6 | 8));
-            list.Add(new IxvonoError("STATUS_HARDWARE2_ERR05", "Slitter unit error", num6 | 0x10));
-            list.Add(new IxvonoError("STATUS_HARDWARE2_ERR06", "Too many protective sheets", num6 | 0x20));
-            list.Add(new IxvonoError("STATUS_HARDWARE2_ERR07", "Unusable paper detected", num6 | 0x40));
-            list.Add(new IxvonoError("STATUS_USUALLY_STANDSTILL", num | 4));
-            list.Add(new IxvonoError("STATUS_USUALLY_PAPER_END", "Paper End", num | 8));
-            list.Add(new IxvonoError("STATUS_USUALLY_RIBBON_END", "Ribbon End", num | 0x10));
+            errors.Add(new IxvonoError("STATUS_UNIT_RS422_STOP", hardwareGroup | 0x400));
+            errors.Add(new IxvonoError("STATUS_HARDWARE2_ERR01", "Paper feed lever position error", hardware2Group | 1));
+            errors.Add(new IxvonoError("STATUS_HARDWARE2_ERR02", "Turn roller position error", hardware2Group | 2));
+            errors.Add(new IxvonoError("STATUS_HARDWARE2_ERR03", "Turn unit error", hardware2Group | 4));
+            errors.Add(new IxvonoError("STATUS_HARDWARE2_ERR04", "Creaser unit error", hardware2Group | 8));
+            errors.Add(new IxvonoError("STATUS_HARDWARE2_ERR05", "Slitter unit error", hardware2Group | 0x10));
+            errors.Add(new IxvonoError("STATUS_HARDWARE2_ERR06", "Too many protective sheets", hardware2Group | 0x20));
+            errors.Add(new IxvonoError("STATUS_HARDWARE2_ERR07", "Unusable paper detected", hardware2Group | 0x40));
+            errors.Add(new IxvonoError("STATUS_USUALLY_STANDSTILL", usuallyGroup | 4));
+            errors.Add(new IxvonoError("STATUS_USUALLY_PAPER_END", "Paper End", usuallyGroup | 8));
+            errors.Add(new IxvonoError("STATUS_USUALLY_RIBBON_END", "Ribbon End", usuallyGroup | 0x10));
             // These states are ordinary activity rather than faults. They are added only for
             // display, so availability and retry checks (includeStatus false) do not treat a
             // printing or cooling printer as failed.
             if (includeStatus)
             {
-                list.Add(new IxvonoError("STATUS_USUALLY_PRINTING", "Printing", num | 2));
-                list.Add(new IxvonoError("STATUS_USUALLY_COOLING", "Head Cooling Down", num | 0x20));
-                list.Add(new IxvonoError("STATUS_USUALLY_MOTCOOLING", "Main Motor Cooling Down", num | 0x40));
-                list.Add(new IxvonoError("STATUS_USUALLY_SHOOTING", "Tower Shooting", num | 0x80));
+                errors.Add(new IxvonoError("STATUS_USUALLY_PRINTING", "Printing", usuallyGroup | 2));
+                errors.Add(new IxvonoError("STATUS_USUALLY_COOLING", "Head Cooling Down", usuallyGroup | 0x20));
+                errors.Add(new IxvonoError("STATUS_USUALLY_MOTCOOLING", "Main Motor Cooling Down", usuallyGroup | 0x40));
+                errors.Add(new IxvonoError("STATUS_USUALLY_SHOOTING", "Tower Shooting", usuallyGroup | 0x80));
             }
-            return list;
+            return errors;
         }
 
         /// <summary>
@@ -1048,30 +1048,30 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
 
         public List<string> GetAllMediaClasses()
         {
-            List<string> list = new List<string>();
+            List<string> mediaClasses = new List<string>();
             PaperMediaType supportedPaperMediaType = GetSupportedPaperMediaType();
-            list.Add("SD");
+            mediaClasses.Add("SD");
             if (DeviceID == IxvonoDeviceIDs.DS820)
             {
-                list.Add("PP");
+                mediaClasses.Add("PP");
             }
             if (DeviceID == IxvonoDeviceIDs.DP_DS820DX)
             {
-                list.Add("PD");
+                mediaClasses.Add("PD");
             }
             if (DeviceID == IxvonoDeviceIDs.DP_QW410)
             {
-                list.Add("PD");
+                mediaClasses.Add("PD");
             }
             if (supportedPaperMediaType == PaperMediaType.Metallic)
             {
-                list.Add("Metallic");
+                mediaClasses.Add("Metallic");
             }
             if (supportedPaperMediaType == PaperMediaType.SuperMatte)
             {
-                list.Add("SuperMatte");
+                mediaClasses.Add("SuperMatte");
             }
-            return list;
+            return mediaClasses;
         }
 
         /// <summary>
@@ -1482,16 +1482,16 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
             }
             // Doubling the count counts half sheets. When no whole sheet is left but the half-used
             // condition holds, exactly one half print remains.
-            int num = RemainingPrints * 2;
-            if (num == 0 && HalfUsedCondition())
+            int halfSheetPrints = RemainingPrints * 2;
+            if (halfSheetPrints == 0 && HalfUsedCondition())
             {
-                num = 1;
+                halfSheetPrints = 1;
             }
             if (IsDS620 && (mediaSize == IxvonoMediaSize.CSP_6x4 || mediaSize == IxvonoMediaSize.CSP_5x3) && (InstalledMediaSize == IxvonoMediaSize.CSP_6x8 || InstalledMediaSize == IxvonoMediaSize.CSP_5x7))
             {
                 // The value returned by GetCounterH is ignored here.
                 ixvonoApi.GetCounterH(Port);
-                return num;
+                return halfSheetPrints;
             }
             if (IsDS820 || IsDS820DX)
             {
@@ -1499,14 +1499,14 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
                 {
                     if (InstalledMediaSize == IxvonoMediaSize.CSP_8x12)
                     {
-                        return num;
+                        return halfSheetPrints;
                     }
                 }
                 else
                 {
                     if (mediaSize == IxvonoMediaSize.CSP_8x5 || mediaSize == IxvonoMediaSize.VALNORA_CSP_5x7_ON_8x5)
                     {
-                        return num;
+                        return halfSheetPrints;
                     }
                     if (mediaSize == IxvonoMediaSize.CSP_8x4 || mediaSize == IxvonoMediaSize.VALNORA_CSP_4x4_ON_8x4 || mediaSize == IxvonoMediaSize.VALNORA_CSP_6x4_ON_8x4 || mediaSize == IxvonoMediaSize.VALNORA_CSP_3_9x4x2_ON_8x4)
                     {
@@ -1518,7 +1518,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
                         }
                         if (InstalledMediaSize == IxvonoMediaSize.CSP_8x10)
                         {
-                            return num;
+                            return halfSheetPrints;
                         }
                     }
                 }
@@ -1559,10 +1559,10 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
         /// </summary>
         public List<string> GetRunningErrorDescriptions()
         {
-            List<string> list = new List<string>();
+            List<string> errorNames = new List<string>();
             if (IsFargo)
             {
-                return list;
+                return errorNames;
             }
             uint readStatus = ixvonoApi.GetStatus(Port);
             ICollection<IxvonoError> errors = GetErrors(includeStatus: false);
@@ -1571,10 +1571,10 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
                 {
                     if (VerifyReadStatus(readStatus, item.Code))
                     {
-                        list.Add(item.Name);
+                        errorNames.Add(item.Name);
                     }
                 }
-                return list;
+                return errorNames;
             }
         }
 
@@ -1586,28 +1586,28 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
         {
             if (DomainFeatures.SupportsPaperMediaTypes)
             {
-                string text = (MediaLotNo ?? "").ToUpperInvariant();
-                if (text.StartsWith("MLMM"))
+                string mediaLotNo = (MediaLotNo ?? "").ToUpperInvariant();
+                if (mediaLotNo.StartsWith("MLMM"))
                 {
                     return PaperMediaType.Metallic;
                 }
-                if (text.StartsWith("MLPC"))
+                if (mediaLotNo.StartsWith("MLPC"))
                 {
                     return PaperMediaType.Perfo1;
                 }
-                if (text.StartsWith("MLPA"))
+                if (mediaLotNo.StartsWith("MLPA"))
                 {
                     return PaperMediaType.Perfo2;
                 }
-                if (text.StartsWith("MLPB"))
+                if (mediaLotNo.StartsWith("MLPB"))
                 {
                     return PaperMediaType.Perfo3;
                 }
-                if (text.StartsWith("MLSA"))
+                if (mediaLotNo.StartsWith("MLSA"))
                 {
                     return PaperMediaType.Sticker;
                 }
-                if (text.StartsWith("MLMA"))
+                if (mediaLotNo.StartsWith("MLMA"))
                 {
                     return PaperMediaType.SuperMatte;
                 }
@@ -1675,7 +1675,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
             {
                 return false;
             }
-            int[] array = new int[4]
+            int[] retryableCodes = new int[4]
             {
                 65544,
                 65552,
@@ -1694,11 +1694,11 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
                     }
                 }
             }
-            ICollection<IxvonoError> errors2 = GetErrors(includeStatus: false);
+            ICollection<IxvonoError> faults = GetErrors(includeStatus: false);
             {
-                foreach (IxvonoError item2 in errors2)
+                foreach (IxvonoError fault in faults)
                 {
-                    if (VerifyReadStatus(readStatus, item2.Code) && !array.Contains(item2.Code))
+                    if (VerifyReadStatus(readStatus, fault.Code) && !retryableCodes.Contains(fault.Code))
                     {
                         return true;
                     }
@@ -1805,26 +1805,26 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
         /// </summary>
         public void Refresh()
         {
-            int num = 49;
+            int reservedPrints = 49;
             if (IsDS620)
             {
-                num = 0;
+                reservedPrints = 0;
             }
             else if (IsDS820)
             {
-                num = 0;
+                reservedPrints = 0;
             }
             else if (IsDS820DX)
             {
-                num = 0;
+                reservedPrints = 0;
             }
             else if (DeviceID == IxvonoDeviceIDs.DP_QW410)
             {
-                num = 0;
+                reservedPrints = 0;
             }
             else if (DeviceID == IxvonoDeviceIDs.CY && (MediaLotNo ?? "").StartsWith("AC-F-M"))
             {
-                num = 0;
+                reservedPrints = 0;
             }
             if (!IsVirtual)
             {
@@ -1841,7 +1841,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
                     InstalledMediaSize = IxvonoMediaSize.Null;
                     return;
                 }
-                RemainingPrints = GetRemainingPrints() - num;
+                RemainingPrints = GetRemainingPrints() - reservedPrints;
                 RemainingMedia = null;
                 if (RemainingPrints == 0 && HalfUsedCondition())
                 {
@@ -1899,26 +1899,26 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
 
         public override string ToString()
         {
-            string text = $"PORT{Port} ";
+            string description = $"PORT{Port} ";
             switch (DeviceID)
             {
                 case IxvonoDeviceIDs.CX:
-                    text += "DS40";
+                    description += "DS40";
                     break;
                 case IxvonoDeviceIDs.CXW:
-                    text += "DS80";
+                    description += "DS80";
                     break;
                 case IxvonoDeviceIDs.DS80DUP_DEF:
-                    text += "DP-DS80D";
+                    description += "DP-DS80D";
                     break;
                 case IxvonoDeviceIDs.CY:
-                    text += "DS-RX1";
+                    description += "DS-RX1";
                     break;
                 default:
-                    text += DeviceID;
+                    description += DeviceID;
                     break;
             }
-            return text;
+            return description;
         }
 
         /// <summary>
@@ -1976,20 +1976,20 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
             {
                 return string.Empty;
             }
-            string text = ixvonoApi.GetSerialNo(Port);
-            if (string.IsNullOrEmpty(text))
+            string serialNo = ixvonoApi.GetSerialNo(Port);
+            if (string.IsNullOrEmpty(serialNo))
             {
                 return string.Empty;
             }
-            string text2 = string.Empty;
-            foreach (char c in text)
+            string serialNumber = string.Empty;
+            foreach (char c in serialNo)
             {
                 if (char.IsLetterOrDigit(c))
                 {
-                    text2 += c;
+                    serialNumber += c;
                 }
             }
-            return text2;
+            return serialNumber;
         }
 
         /// <summary>
@@ -2000,46 +2000,46 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
         /// </summary>
         private ICollection<IxvonoError> GetTowerErrors(bool includeStatus)
         {
-            int num = 65536;
-            int num2 = 131072;
-            int num3 = 262144;
+            int shooterGroup = 65536;
+            int backPrintGroup = 131072;
+            int sorterGroup = 262144;
             int num4 = 524288;
-            List<IxvonoError> list = new List<IxvonoError>();
-            list.Add(new IxvonoError("STATUS_CXM_SHT_PJAM", "Shooter Paper Jam Error", num | 1));
-            list.Add(new IxvonoError("STATUS_CXM_SHT_PJAM_B", "Shooter Paper Jam Error B", num | 2));
-            list.Add(new IxvonoError("STATUS_CXM_SHT_PJAM_A", "Shooter Paper Jam Error A", num | 4));
-            list.Add(new IxvonoError("STATUS_CXM_SHT_PJAM_CORNER", "Shooter Paper Jam Error Corner", num | 8));
-            list.Add(new IxvonoError("STATUS_CXM_SHT_COPEN", "Shooter Cover Open Error", num | 0x10));
-            list.Add(new IxvonoError("STATUS_CXM_SHT_COPENA", "Shooter Cover A Open Error", num | 0x20));
-            list.Add(new IxvonoError("STATUS_CXM_SHT_COPENB", "Shooter Cover B Open Error", num | 0x40));
-            list.Add(new IxvonoError("STATUS_CXM_SHT_COPENC", "Shooter Cover C Open Error", num | 0x80));
-            list.Add(new IxvonoError("STATUS_CXM_SHT_COPEND", "Shooter Cover D Open Error", num | 0x100));
-            list.Add(new IxvonoError("STATUS_CXM_SHT_DOPEN", "Shooter Door Open Error", num | 0x200));
-            list.Add(new IxvonoError("STATUS_CXM_SHT_DOPENA", "Shooter Door A Open Error", num | 0x400));
-            list.Add(new IxvonoError("STATUS_CXM_SHT_DOPENB", "Shooter Door B Open Error", num | 0x800));
-            list.Add(new IxvonoError("STATUS_CXM_BP_PJAM", "Back Print Unit Paper Jam Error", num2 | 1));
-            list.Add(new IxvonoError("STATUS_CXM_BP_PJAM_A", "Back Print Unit Paper Jam Error A", num2 | 2));
-            list.Add(new IxvonoError("STATUS_CXM_BP_PJAM_ABC", "Back Print Unit Paper Jam Error A or B or C", num2 | 4));
-            list.Add(new IxvonoError("STATUS_CXM_BP_DOPEN", "Back Print Unit Door Open Error", num2 | 8));
-            list.Add(new IxvonoError("STATUS_CXM_BP_DOPENA", "Back Print Unit Door A Open Error", num2 | 0x10));
-            list.Add(new IxvonoError("STATUS_CXM_BP_DOPENB", "Back Print Unit Door B Open Error", num2 | 0x20));
-            list.Add(new IxvonoError("STATUS_CXM_BP_DOPENC", "Back Print Unit Door C Open Error", num2 | 0x40));
-            list.Add(new IxvonoError("STATUS_CXM_BP_DOPEND", "Back Print Unit Door D Open Error", num2 | 0x80));
-            list.Add(new IxvonoError("STATUS_CXM_BP_WDP", "Back Print Unit Wire Dot Printer Error ", num2 | 0x100));
-            list.Add(new IxvonoError("STATUS_CXM_BP_DOPENE", "Back Print Unit Door E Open Error", num2 | 0x200));
-            list.Add(new IxvonoError("STATUS_CXM_SRT_MAXERR", "Sorter Unit Paper Max Position Error", num3 | 2));
-            list.Add(new IxvonoError("STATUS_CXM_SRT_SYSERR", "Sorter Unit System Error", num3 | 4));
-            list.Add(new IxvonoError("STATUS_CXM_SRT_MOTERR", "Sorter Unit Motor Error", num3 | 8));
-            list.Add(new IxvonoError("STATUS_CXM_SRT_TIMEOUT", "Sorter Unit Working Timeout", num3 | 0x10));
-            list.Add(new IxvonoError("STATUS_CXM_KIOSK_MODERR", "KIOSK Mode Error", num4 | 1));
-            list.Add(new IxvonoError("STATUS_CXM_BP_MODERR", "Sorter Mode Error", num4 | 2));
-            list.Add(new IxvonoError("STATUS_CXM_TMP_MAXERR", "STATUS_CXM_TMP_MAXERR", num4 | 4));
-            list.Add(new IxvonoError("STATUS_CXM_TMP_GRPERR", "STATUS_CXM_TMP_GRPERR", num4 | 8));
+            List<IxvonoError> errors = new List<IxvonoError>();
+            errors.Add(new IxvonoError("STATUS_CXM_SHT_PJAM", "Shooter Paper Jam Error", shooterGroup | 1));
+            errors.Add(new IxvonoError("STATUS_CXM_SHT_PJAM_B", "Shooter Paper Jam Error B", shooterGroup | 2));
+            errors.Add(new IxvonoError("STATUS_CXM_SHT_PJAM_A", "Shooter Paper Jam Error A", shooterGroup | 4));
+            errors.Add(new IxvonoError("STATUS_CXM_SHT_PJAM_CORNER", "Shooter Paper Jam Error Corner", shooterGroup | 8));
+            errors.Add(new IxvonoError("STATUS_CXM_SHT_COPEN", "Shooter Cover Open Error", shooterGroup | 0x10));
+            errors.Add(new IxvonoError("STATUS_CXM_SHT_COPENA", "Shooter Cover A Open Error", shooterGroup | 0x20));
+            errors.Add(new IxvonoError("STATUS_CXM_SHT_COPENB", "Shooter Cover B Open Error", shooterGroup | 0x40));
+            errors.Add(new IxvonoError("STATUS_CXM_SHT_COPENC", "Shooter Cover C Open Error", shooterGroup | 0x80));
+            errors.Add(new IxvonoError("STATUS_CXM_SHT_COPEND", "Shooter Cover D Open Error", shooterGroup | 0x100));
+            errors.Add(new IxvonoError("STATUS_CXM_SHT_DOPEN", "Shooter Door Open Error", shooterGroup | 0x200));
+            errors.Add(new IxvonoError("STATUS_CXM_SHT_DOPENA", "Shooter Door A Open Error", shooterGroup | 0x400));
+            errors.Add(new IxvonoError("STATUS_CXM_SHT_DOPENB", "Shooter Door B Open Error", shooterGroup | 0x800));
+            errors.Add(new IxvonoError("STATUS_CXM_BP_PJAM", "Back Print Unit Paper Jam Error", backPrintGroup | 1));
+            errors.Add(new IxvonoError("STATUS_CXM_BP_PJAM_A", "Back Print Unit Paper Jam Error A", backPrintGroup | 2));
+            errors.Add(new IxvonoError("STATUS_CXM_BP_PJAM_ABC", "Back Print Unit Paper Jam Error A or B or C", backPrintGroup | 4));
+            errors.Add(new IxvonoError("STATUS_CXM_BP_DOPEN", "Back Print Unit Door Open Error", backPrintGroup | 8));
+            errors.Add(new IxvonoError("STATUS_CXM_BP_DOPENA", "Back Print Unit Door A Open Error", backPrintGroup | 0x10));
+            errors.Add(new IxvonoError("STATUS_CXM_BP_DOPENB", "Back Print Unit Door B Open Error", backPrintGroup | 0x20));
+            errors.Add(new IxvonoError("STATUS_CXM_BP_DOPENC", "Back Print Unit Door C Open Error", backPrintGroup | 0x40));
+            errors.Add(new IxvonoError("STATUS_CXM_BP_DOPEND", "Back Print Unit Door D Open Error", backPrintGroup | 0x80));
+            errors.Add(new IxvonoError("STATUS_CXM_BP_WDP", "Back Print Unit Wire Dot Printer Error ", backPrintGroup | 0x100));
+            errors.Add(new IxvonoError("STATUS_CXM_BP_DOPENE", "Back Print Unit Door E Open Error", backPrintGroup | 0x200));
+            errors.Add(new IxvonoError("STATUS_CXM_SRT_MAXERR", "Sorter Unit Paper Max Position Error", sorterGroup | 2));
+            errors.Add(new IxvonoError("STATUS_CXM_SRT_SYSERR", "Sorter Unit System Error", sorterGroup | 4));
+            errors.Add(new IxvonoError("STATUS_CXM_SRT_MOTERR", "Sorter Unit Motor Error", sorterGroup | 8));
+            errors.Add(new IxvonoError("STATUS_CXM_SRT_TIMEOUT", "Sorter Unit Working Timeout", sorterGroup | 0x10));
+            errors.Add(new IxvonoError("STATUS_CXM_KIOSK_MODERR", "KIOSK Mode Error", num4 | 1));
+            errors.Add(new IxvonoError("STATUS_CXM_BP_MODERR", "Sorter Mode Error", num4 | 2));
+            errors.Add(new IxvonoError("STATUS_CXM_TMP_MAXERR", "STATUS_CXM_TMP_MAXERR", num4 | 4));
+            errors.Add(new IxvonoError("STATUS_CXM_TMP_GRPERR", "STATUS_CXM_TMP_GRPERR", num4 | 8));
             if (includeStatus)
             {
-                list.Add(new IxvonoError("STATUS_CXM_SRT_SENSON", "Sorter Unit Paper Max Position Sensor On", num3 | 1));
+                errors.Add(new IxvonoError("STATUS_CXM_SRT_SENSON", "Sorter Unit Paper Max Position Sensor On", sorterGroup | 1));
             }
-            return list;
+            return errors;
         }
 
         /// <summary>
@@ -2055,17 +2055,17 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
                 {
                     firmware = firmware.Replace(new string(' ', i), " ");
                 }
-                string[] array = firmware.Split(' ');
-                string text = array[1];
-                string text2 = string.Empty;
-                foreach (char c in text)
+                string[] tokens = firmware.Split(' ');
+                string versionToken = tokens[1];
+                string versionDigits = string.Empty;
+                foreach (char c in versionToken)
                 {
                     if (char.IsDigit(c) || c == '.')
                     {
-                        text2 += c;
+                        versionDigits += c;
                     }
                 }
-                if (decimal.TryParse(text2, NumberStyles.Any, new CultureInfo("en-US"), out var result))
+                if (decimal.TryParse(versionDigits, NumberStyles.Any, new CultureInfo("en-US"), out var result))
                 {
                     return result;
                 }
@@ -2141,10 +2141,10 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono
                         RemainingMedia = cachedInfo["RibbonPercentRemaining"] + " %";
                         SerialNumber = cachedInfo["SerialNumber"];
                         Firmware = cachedInfo["FirmwareVersion"];
-                        string text = cachedInfo["PrinterError"];
-                        if (!string.Equals(text, "PrinterErrorSuccess", StringComparison.OrdinalIgnoreCase))
+                        string printerError = cachedInfo["PrinterError"];
+                        if (!string.Equals(printerError, "PrinterErrorSuccess", StringComparison.OrdinalIgnoreCase))
                         {
-                            WindowsInstalledPrinterError = text;
+                            WindowsInstalledPrinterError = printerError;
                         }
                         else
                         {
