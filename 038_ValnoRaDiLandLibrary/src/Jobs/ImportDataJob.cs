@@ -208,13 +208,13 @@ namespace ValnoRa.DiLand.Library.Jobs
                     {
                         if (!obj.IsCreatedOrModifiedInImportingSession)
                         {
-                            bool b = string.Equals(obj.ProductLibrary, productLibrary, StringComparison.OrdinalIgnoreCase);
+                            bool sameLibrary = string.Equals(obj.ProductLibrary, productLibrary, StringComparison.OrdinalIgnoreCase);
                             if (productLibrary.StartsWith("SELVALOR") && StringUtils.OrDefault(obj.ProductLibrary, "").Equals("SELVALOR", StringComparison.OrdinalIgnoreCase))
                             {
-                                b = true;
+                                sameLibrary = true;
                             }
                             
-                            if (b)
+                            if (sameLibrary)
                             {
                                 var cat = obj as PresentationCategory;
                                 if (cat != null)
@@ -554,17 +554,17 @@ namespace ValnoRa.DiLand.Library.Jobs
                             
                             var expAttr = prop.GetCustomAttributes(typeof(ExportableAttribute), true).SingleOrDefault() as ExportableAttribute;
                             
-                            bool b = obj.Session.IsNewObject(obj);
-                            b |= alwaysOverwriteSensibleProperties;
-                            b |= expAttr == null;
-                            b |= expAttr != null && expAttr.Overwrite;
+                            bool overwrite = obj.Session.IsNewObject(obj);
+                            overwrite |= alwaysOverwriteSensibleProperties;
+                            overwrite |= expAttr == null;
+                            overwrite |= expAttr != null && expAttr.Overwrite;
                             
                             if (string.Equals(prop.Name, "Visible",StringComparison.OrdinalIgnoreCase) && pricesImportStrategy == CollectionImportStrategy.Replace)
                             {
-                                b = true;
+                                overwrite = true;
                             }
 
-                            if (b)
+                            if (overwrite)
                             {
                                 if (prop.PropertyType.IsSubclassOf(typeof(DomainObject)))
                                 { 
@@ -692,16 +692,16 @@ namespace ValnoRa.DiLand.Library.Jobs
         {
             OutputProfile c = Settings.GetSettings(session).AutoOutputProfile;
 
-            var objs = c.Channels;
+            var channels = c.Channels;
 
-            var objs2 = GetObjects(session, objs, node, importStrategy);
+            var importedChannels = GetObjects(session, channels, node, importStrategy);
 
-            foreach (AutoOutputProfileChannel obj in objs2)
+            foreach (AutoOutputProfileChannel obj in importedChannels)
             {
                 c.Channels.Add(obj);
             }
 
-            DeleteObjectsByProductLibrary(objs);
+            DeleteObjectsByProductLibrary(channels);
         }
 
         private void ImportBackup(DirectoryInfoEx tmpDir)

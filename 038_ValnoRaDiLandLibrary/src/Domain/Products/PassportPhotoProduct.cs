@@ -714,11 +714,11 @@ namespace ValnoRa.DiLand.Library.Domain.Products
 
         public override void CreatePages(OrderLine orderLine, int numberOfPages, IProductPageLayout fixedLayout, CompositionPreparationMode preparationMode)
         {
-            string text;
-            text = ((!StringUtils.HasContent(PassportLogo)) ? null : DiLandRepository.Current.ImagesDirectory.GetChildFile(PassportLogo).FullName);
+            string logoPath;
+            logoPath = ((!StringUtils.HasContent(PassportLogo)) ? null : DiLandRepository.Current.ImagesDirectory.GetChildFile(PassportLogo).FullName);
             // The logo is passed as a full path under the repository images directory, or null
             // when no logo is set, so the helper never receives a bare file name.
-            PassportPhotoHelper.CreatePages(orderLine, Rows, Columns, AllowsMultiplePhotosPerPage, Orientation, Width, Height, HorizontalSpacingBetweenPhotos, SpacingBetweenPhotos, PrintCutHelpers, IncludesPortrait, text, PrintValidationReport, PrintDetails);
+            PassportPhotoHelper.CreatePages(orderLine, Rows, Columns, AllowsMultiplePhotosPerPage, Orientation, Width, Height, HorizontalSpacingBetweenPhotos, SpacingBetweenPhotos, PrintCutHelpers, IncludesPortrait, logoPath, PrintValidationReport, PrintDetails);
         }
 
         public override int GetArchiveOnUsbMaxSize(OrderLine orderLine)
@@ -769,16 +769,16 @@ namespace ValnoRa.DiLand.Library.Domain.Products
             }
             // The casts truncate, so 35.9 mm becomes 35. GetProductNameByOrderLine rounds instead,
             // so the two names can differ by one.
-            int num = (int)WidthInMm;
-            int num2 = (int)HeightInMm;
-            return string.Format("{0}_{1}x{2}", Name, num, num2);
+            int widthMm = (int)WidthInMm;
+            int heightMm = (int)HeightInMm;
+            return string.Format("{0}_{1}x{2}", Name, widthMm, heightMm);
         }
 
         public override System.Windows.Rect GetFaceRectToApply(double pixelWidth, double pixelHeight, System.Windows.Rect faceRect, Props passportPhotoParams)
         {
             System.Windows.Size printSize = new System.Windows.Size(WidthInMm, HeightInMm);
             
-            List<Rect?> list = new List<System.Windows.Rect?>();
+            List<Rect?> cropRects = new List<System.Windows.Rect?>();
             double[] source = new double[]
 		    {
 			    Math.Max(FaceHeightInMm, 0.0),
@@ -792,7 +792,7 @@ namespace ValnoRa.DiLand.Library.Domain.Products
                 Rect? outerRect = SizeUtils.GetOuterRect(faceRect, printSize);
                 return PassportPhotoHelper.IsCropOutOfBound(outerRect.Value, pixelWidth, pixelHeight) ? Rect.Empty : outerRect.Value;
             }
-            double aVERAGE_HEIGTH = 
+            double averageFaceHeight = 
                 source.Where(
                                 (double x) => 
                                     x > 0.0
@@ -802,21 +802,21 @@ namespace ValnoRa.DiLand.Library.Domain.Products
             // first with the last flag false and then with it true. The last fallback is the outer
             // rect of the face at the print aspect. The first one that stays inside the image
             // wins.
-            Rect? item = PassportPhotoHelper.GetCropRect(printSize, faceRect, 0.0, aVERAGE_HEIGTH, false);
-            list.Add(item);
-            item = PassportPhotoHelper.GetCropRect(printSize, faceRect, 0.0, MaxFaceHeightInMm, false);
-            list.Add(item);
-            item = PassportPhotoHelper.GetCropRect(printSize, faceRect, 0.0, aVERAGE_HEIGTH, true);
-            list.Add(item);
-            item = PassportPhotoHelper.GetCropRect(printSize, faceRect, 0.0, MaxFaceHeightInMm, true);
-            list.Add(item);
+            Rect? cropRect = PassportPhotoHelper.GetCropRect(printSize, faceRect, 0.0, averageFaceHeight, false);
+            cropRects.Add(cropRect);
+            cropRect = PassportPhotoHelper.GetCropRect(printSize, faceRect, 0.0, MaxFaceHeightInMm, false);
+            cropRects.Add(cropRect);
+            cropRect = PassportPhotoHelper.GetCropRect(printSize, faceRect, 0.0, averageFaceHeight, true);
+            cropRects.Add(cropRect);
+            cropRect = PassportPhotoHelper.GetCropRect(printSize, faceRect, 0.0, MaxFaceHeightInMm, true);
+            cropRects.Add(cropRect);
 
-            item = SizeUtils.GetOuterRect(faceRect, printSize);
-            list.Add(item);
+            cropRect = SizeUtils.GetOuterRect(faceRect, printSize);
+            cropRects.Add(cropRect);
 
             // Every candidate is read through x.Value, so each entry in the list must have a value
             // when the predicate reaches it.
-            Rect? rect = list.FirstOrDefault(
+            Rect? rect = cropRects.FirstOrDefault(
                     (Rect? x) => 
                         !PassportPhotoHelper.IsCropOutOfBound(x.Value, pixelWidth, pixelHeight)
                 );
@@ -858,11 +858,11 @@ namespace ValnoRa.DiLand.Library.Domain.Products
             {
                 return new System.Windows.Size(Math.Max(defaultOutputProfileChannel.MaxWidth, defaultOutputProfileChannel.MaxHeight), Math.Min(defaultOutputProfileChannel.MaxWidth, defaultOutputProfileChannel.MaxHeight));
             }
-            bool flag = DefaultOutputProfileChannel.IsVertical();
-            bool flag2 = Orientation == ProductOrientation.Vertically;
+            bool channelIsVertical = DefaultOutputProfileChannel.IsVertical();
+            bool productIsVertical = Orientation == ProductOrientation.Vertically;
             // When the channel's orientation differs from the product's, width and height are
             // swapped so the page follows the product orientation.
-            if (flag != flag2)
+            if (channelIsVertical != productIsVertical)
             {
                 return new System.Windows.Size(DefaultOutputProfileChannel.MaxHeight, DefaultOutputProfileChannel.MaxWidth);
             }
@@ -871,8 +871,8 @@ namespace ValnoRa.DiLand.Library.Domain.Products
 
         public override string GetPrintToolFields()
         {
-            string text = IsBioProduct ? ",IsBioEnabled,DisplayValidationReport,PrintValidationReport,IsANTSSupported+IsUKePassportSupported" : string.Empty;
-            return "Name,DefaultOutputProfileChannel+Visible,ProductPaperTypes+Icon,ProductCode,BarcodeType+Ean,GS1DataMatrix240,Orientation+Rows+Columns,HeightInMm+WidthInMm,HorizontalSpacingBetweenCalmeLionMm+SpacingBetweenCalmeLionMm,IncludesPortrait+PrintCutHelpers,PrintDetails+PassportLogo" + text;
+            string bioFields = IsBioProduct ? ",IsBioEnabled,DisplayValidationReport,PrintValidationReport,IsANTSSupported+IsUKePassportSupported" : string.Empty;
+            return "Name,DefaultOutputProfileChannel+Visible,ProductPaperTypes+Icon,ProductCode,BarcodeType+Ean,GS1DataMatrix240,Orientation+Rows+Columns,HeightInMm+WidthInMm,HorizontalSpacingBetweenCalmeLionMm+SpacingBetweenCalmeLionMm,IncludesPortrait+PrintCutHelpers,PrintDetails+PassportLogo" + bioFields;
         }
 
         /// <summary>
@@ -925,14 +925,14 @@ namespace ValnoRa.DiLand.Library.Domain.Products
             // The size is rounded to whole millimetres. If the display name already contains
             // either number, for example "35", it is returned unchanged so the size is not written
             // twice.
-            int num = Convert.ToInt32(Math.Round(WidthInMm));
-            int num2 = Convert.ToInt32(Math.Round(HeightInMm));
+            int widthMm = Convert.ToInt32(Math.Round(WidthInMm));
+            int heightMm = Convert.ToInt32(Math.Round(HeightInMm));
             string nameInCentimetersOrInches = NameInCentimetersOrInches;
-            if (nameInCentimetersOrInches.Contains(num.ToString()) || nameInCentimetersOrInches.Contains(num2.ToString()))
+            if (nameInCentimetersOrInches.Contains(widthMm.ToString()) || nameInCentimetersOrInches.Contains(heightMm.ToString()))
             {
                 return NameInCentimetersOrInches;
             }
-            return string.Format("{0} ({1} mm x {2} mm)", NameInCentimetersOrInches, num, num2);
+            return string.Format("{0} ({1} mm x {2} mm)", NameInCentimetersOrInches, widthMm, heightMm);
         }
 
         public override Range<int> GetRangeOfAcceptedPhotos(OrderLineContext context)
@@ -1003,14 +1003,14 @@ namespace ValnoRa.DiLand.Library.Domain.Products
             // The usable area is the channel's maximum size adjusted to a 3:2 ratio for horizontal
             // products and 2:3 for vertical ones. AutoSetupByCellSize uses the same ratios, so an
             // automatic layout is checked against the same area it was built for.
-            System.Windows.Size size2 = new System.Windows.Size(defaultOutputProfileChannel.MaxWidth, defaultOutputProfileChannel.MaxHeight);
+            System.Windows.Size usableSize = new System.Windows.Size(defaultOutputProfileChannel.MaxWidth, defaultOutputProfileChannel.MaxHeight);
             if (Orientation == ProductOrientation.Horizontally)
             {
-                size2 = SizeUtils.GetAdjustedSize(size2, new System.Windows.Size(3, 2));
+                usableSize = SizeUtils.GetAdjustedSize(usableSize, new System.Windows.Size(3, 2));
             }
             else
             {
-                size2 = SizeUtils.GetAdjustedSize(size2, new System.Windows.Size(2, 3));
+                usableSize = SizeUtils.GetAdjustedSize(usableSize, new System.Windows.Size(2, 3));
             }
             // A portrait takes half of the usable area: half the width when horizontal, half the
             // height when vertical.
@@ -1019,46 +1019,46 @@ namespace ValnoRa.DiLand.Library.Domain.Products
                 
                 if (Orientation == ProductOrientation.Horizontally)
                 {
-                    size2.Width /= 2;
+                    usableSize.Width /= 2;
                 }
                 else
                 {
-                    size2.Height /= 2;
+                    usableSize.Height /= 2;
                 }
             }
-            bool flag = false;
+            bool measuresDontMatch = false;
             // Spacing is counted only between cells, so n cells need n - 1 gaps. For 2 columns of
             // 35 mm with 2 mm spacing the row needs 35 * 2 + 2 = 72 mm, converted to pixels.
-            double num = Columns * Width + (Columns - 1) * HorizontalSpacingBetweenPhotos;
-            double num2 = Rows * Height + (Rows - 1) * SpacingBetweenPhotos;
+            double requiredWidth = Columns * Width + (Columns - 1) * HorizontalSpacingBetweenPhotos;
+            double requiredHeight = Rows * Height + (Rows - 1) * SpacingBetweenPhotos;
             // A logo widens the required area by the helper's logo width for the current
             // orientation. It does not change the height.
             if (StringUtils.HasContent(PassportLogo))
             {
                 if (Orientation == ProductOrientation.Horizontally)
                 {
-                    num += PassportPhotoHelper.LogoSizeOnHorizontal.Width;
+                    requiredWidth += PassportPhotoHelper.LogoSizeOnHorizontal.Width;
                 }
                 else
                 {
-                    num += PassportPhotoHelper.LogoSizeOnVertical.Width;
+                    requiredWidth += PassportPhotoHelper.LogoSizeOnVertical.Width;
                 }
             }
             // The printed details line reserves an extra 5 mm below the grid.
             if (PrintDetails)
             {
-                num2 += MeasureUtils.ConvertMmToPx(5);
+                requiredHeight += MeasureUtils.ConvertMmToPx(5);
             }
             // Only one "don't match" error is added, even when both width and height overflow.
-            if (num > size2.Width)
+            if (requiredWidth > usableSize.Width)
             {
-                flag = true;
+                measuresDontMatch = true;
             }
-            else if (num2 > size2.Height)
+            else if (requiredHeight > usableSize.Height)
             {
-                flag = true;
+                measuresDontMatch = true;
             }
-            if (flag)
+            if (measuresDontMatch)
             {
                 add("S_Config_Products_PassportPhotos_Errors_MeasuresDontMatch");
             }
@@ -1109,16 +1109,16 @@ namespace ValnoRa.DiLand.Library.Domain.Products
         /// </summary>
         private System.Windows.Controls.Border GetCutHelper(System.Windows.HorizontalAlignment h, System.Windows.VerticalAlignment v)
         {
-            double num = ((v == System.Windows.VerticalAlignment.Top) ? 1 : 0);
-            double num2 = ((v == System.Windows.VerticalAlignment.Bottom) ? 1 : 0);
-            double num3 = ((h == System.Windows.HorizontalAlignment.Left) ? 1 : 0);
-            double num4 = ((h == System.Windows.HorizontalAlignment.Right) ? 1 : 0);
+            double top = ((v == System.Windows.VerticalAlignment.Top) ? 1 : 0);
+            double bottom = ((v == System.Windows.VerticalAlignment.Bottom) ? 1 : 0);
+            double left = ((h == System.Windows.HorizontalAlignment.Left) ? 1 : 0);
+            double right = ((h == System.Windows.HorizontalAlignment.Right) ? 1 : 0);
             return new System.Windows.Controls.Border
             {
                 Height = MeasureUtils.ConvertMmToPx(3),
                 Width = MeasureUtils.ConvertMmToPx(3),
                 BorderThickness = 
-                                new System.Windows.Thickness(num3, num, num4, num2),
+                                new System.Windows.Thickness(left, top, right, bottom),
                 BorderBrush = System.Windows.Media.Brushes.LightGray,
                 HorizontalAlignment = h,
                 VerticalAlignment = v

@@ -44,36 +44,36 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EPSONSLD3000
         public event EventHandler<PrintingProgressEventArgs> PrintingProgress;
         public int BeginTask(uint in_printerID, out uint out_taskID)
         {
-            int num2;
+            int returnValue;
             lock (this.syncObject)
             {
                 // Each call opens the printer on demand, so callers need no separate open step.
                 this.OpenPrinter(in_printerID);
-                uint num = 0;
-                int result = SLD3000NativeMethods.EMLAPI_BeginTask(in_printerID, ref num);
-                this.logger.Info("EMLAPI_BeginTask", LogParams.Add("Result", result).And("num", num));
-                out_taskID = num;
+                uint taskID = 0;
+                int result = SLD3000NativeMethods.EMLAPI_BeginTask(in_printerID, ref taskID);
+                this.logger.Info("EMLAPI_BeginTask", LogParams.Add("Result", result).And("num", taskID));
+                out_taskID = taskID;
                 // Always returns 0; the native result is only logged, so callers must judge
                 // success by the task ID.
-                num2 = 0;
+                returnValue = 0;
 
 
             }
-            return num2;
+            return returnValue;
         }
 
         public int EndTask(uint in_printerID, uint in_taskID, bool in_isSorterUp)
         {
-            int num2;
+            int returnValue;
             lock (this.syncObject)
             {
                 this.OpenPrinter(in_printerID);
                 // The sorter flag is passed as a byte, 1 for true and 0 for false.
                 int result = SLD3000NativeMethods.EMLAPI_EndTask(in_printerID, Convert.ToByte(in_isSorterUp), in_taskID);
                 logger.Info("EMLAPI_EndTask", LogParams.Add("Result", result).And("in_taskID", in_taskID));
-                num2 = result;
+                returnValue = result;
             }
-            return num2;
+            return returnValue;
         }
 
         [SuppressMessage("Microsoft.Maintainability", "CA1506:AvoidExcessiveClassCoupling", Justification = "Reviewed. Suppression is OK here," +
@@ -84,19 +84,19 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EPSONSLD3000
             lock (this.syncObject)
             {
                 int printerNum = 0;
-                int num = SLD3000NativeMethods.EMLAPI_GetPrinterNum(ref printerNum);
-                this.logger.Info("EMLAPI_GetPrinterNum", LogParams.Add("Result", num));
+                int result = SLD3000NativeMethods.EMLAPI_GetPrinterNum(ref printerNum);
+                this.logger.Info("EMLAPI_GetPrinterNum", LogParams.Add("Result", result));
                 // A failed count or zero printers gives an empty array, never null.
-                if ((num != 0) || (printerNum <= 0))
+                if ((result != 0) || (printerNum <= 0))
                 {
                     return new DeviceInfo[0];
                 }
                 // One buffer holds printerNum structs back to back; element i is read at offset i
                 // times the struct size.
                 byte[] buffer = new byte[Marshal.SizeOf(typeof(Header.Struct.SEMLPrinterInfo)) * printerNum];
-                num = SLD3000NativeMethods.EMLAPI_GetPrinterList(printerNum, buffer);
-                this.logger.Info("EMLAPI_GetPrinterList", LogParams.Add("Result", num));
-                if (num != 0)
+                result = SLD3000NativeMethods.EMLAPI_GetPrinterList(printerNum, buffer);
+                this.logger.Info("EMLAPI_GetPrinterList", LogParams.Add("Result", result));
+                if (result != 0)
                 {
                     return new DeviceInfo[0];
                 }
@@ -147,14 +147,14 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EPSONSLD3000
         /// </summary>
         public void Initialize()
         {
-            int num = SLD3000NativeMethods.EMLAPI_Initialize();
-            this.logger.Info("EMLAPI_Initialize", LogParams.Add("Result", num));
+            int result = SLD3000NativeMethods.EMLAPI_Initialize();
+            this.logger.Info("EMLAPI_Initialize", LogParams.Add("Result", result));
         }
 
 
         public bool IsBusy(uint in_printerID)
         {
-            bool flag2;
+            bool busy;
             lock (this.syncObject)
             {
                 // GetAll returns null on failure; the printer then counts as busy.
@@ -173,20 +173,20 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EPSONSLD3000
                 }
                 // For statuses other than the ones above, the printer counts as busy only when
                 // more than ReceivedCountLimit pages are queued, e.g. 31 against a limit of 30.
-                flag2 = SL_D3000Def.ReceivedCountLimit < all.Printing.ReceivedCount;
+                busy = SL_D3000Def.ReceivedCountLimit < all.Printing.ReceivedCount;
             }
-            return flag2;
+            return busy;
         }
 
         public int Print(uint in_unPrinterId, PageJob job, bool highQuality, out string log)
         {
-            uint num3;
-            int num2;
+            uint pageID;
+            int result;
             lock (this.syncObject)
             {
                 // Quality 2 is high, 1 is normal. The output rectangle starts at x = 1 and the
                 // print is always borderless with fitting mode 2.
-                num2 = this.PrintInternal(in_unPrinterId,
+                result = this.PrintInternal(in_unPrinterId,
                     job.TaskID,
                     job.FullPath, //in_strFilePathOrMapObjName,
                     job.CopiesToPrint, // in_unPrintNum,
@@ -202,45 +202,45 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EPSONSLD3000
                     job.BackPrint1 ?? String.Empty, //in_strBackPrint1, 
                     job.BackPrint2 ?? String.Empty, //in_strBackPrint2, 
                     job.Paper == null ? 0 : job.Paper.MagazineID, //in_eMagazineId,
-                    out num3,
+                    out pageID,
                     out log);
                 // The page ID is written back to the job even when printing failed, in which case
                 // it is 0.
-                job.PageID = num3;
+                job.PageID = pageID;
             }
-            return num2;
+            return result;
         }
 
         public int PrintCancel(uint in_printerID, uint in_taskID)
         {
-            int num2;
+            int returnValue;
             lock (this.syncObject)
             {
                 this.OpenPrinter(in_printerID);
                 int result = SLD3000NativeMethods.EMLAPI_CancelPrint(in_printerID, in_taskID);
                 this.logger.Info("EMLAPI_CancelPrint", LogParams.Add("Result", result).And("in_printerID", in_printerID).And("in_taskID", in_taskID));
-                num2 = result;
+                returnValue = result;
             }
-            return num2;
+            return returnValue;
         }
 
         public int Terminate()
         {
-            int num2;
+            int returnValue;
             lock (this.syncObject)
             {
                 // A copy is iterated because ClosePrinter removes entries from OpenedPrinters.
-                foreach (uint num in new List<uint>(this.OpenedPrinters))
+                foreach (uint printerID in new List<uint>(this.OpenedPrinters))
                 {
-                    this.ClosePrinter(num);
+                    this.ClosePrinter(printerID);
                 }
                 int result = SLD3000NativeMethods.EMLAPI_Terminate();
                 this.logger.Info("EMLAPI_Terminate", LogParams.Add("Result", result));
                 // Cleared even if some closes failed, so later calls reopen every printer.
                 this.OpenedPrinters.Clear();
-                num2 = result;
+                returnValue = result;
             }
-            return num2;
+            return returnValue;
         }
 
         private void ClosePrinter(uint in_printerID)
@@ -304,19 +304,19 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EPSONSLD3000
             // null.
             out_infoObj = new Object[0];
             Type type = PresetAttribute.GetType(in_eInfoAccessId);
-            int num = (int)PresetAttribute.GetNum(in_eInfoAccessId);
+            int count = (int)PresetAttribute.GetNum(in_eInfoAccessId);
             // Buffer size is struct size times element count; a tag with no known type gets a
             // zero-length buffer.
-            int cbBufSize = (type != null) ? (Marshal.SizeOf(type) * num) : 0;
+            int cbBufSize = (type != null) ? (Marshal.SizeOf(type) * count) : 0;
             byte[] outData = new byte[cbBufSize];
-            int num2 = SLD3000NativeMethods.EMLAPI_GetPrinterInfo(in_unPrinterId, (int)in_eInfoAccessId, (uint)cbBufSize, outData);
-            if (num2 != 0)
+            int result = SLD3000NativeMethods.EMLAPI_GetPrinterInfo(in_unPrinterId, (int)in_eInfoAccessId, (uint)cbBufSize, outData);
+            if (result != 0)
             {
-                return num2;
+                return result;
             }
             // Element i of the result is read from the matching slice of outData.
-            out_infoObj = new Object[num];
-            for (int i = 0; i < num; i++)
+            out_infoObj = new Object[count];
+            for (int i = 0; i < count; i++)
             {
                 out_infoObj[i] = Converters.Data.ByteToStructure(outData, type, i);
             }
@@ -329,8 +329,8 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EPSONSLD3000
             {
                 // The stored delegates are passed here; IntPtr.Zero is the callback parameter
                 // returned in every callback.
-                int num = SLD3000NativeMethods.EMLAPI_OpenPrinter(in_printerID, this._ProgressCallback, this._StateChangeCallback, IntPtr.Zero);
-                if (num == 0)
+                int result = SLD3000NativeMethods.EMLAPI_OpenPrinter(in_printerID, this._ProgressCallback, this._StateChangeCallback, IntPtr.Zero);
+                if (result == 0)
                 {
                     this.OpenedPrinters.Add(in_printerID);
                 }
