@@ -1057,11 +1057,11 @@ namespace ValnoRa.DiLand.Library.Domain
                             int FACTOR = (int) MeasureUtils.ConvertCmToPixel(0.1, chan.GetDpiX());
 
                             Font font = new Font("Arial", 5*FACTOR, GraphicsUnit.Pixel);
-                            string text2 = img.DateTaken.ToShortDateString() + " " + img.DateTaken.ToShortTimeString();
-                            SizeF sf2 = graphics.MeasureString(text2, font);
+                            string dateTakenText = img.DateTaken.ToShortDateString() + " " + img.DateTaken.ToShortTimeString();
+                            SizeF dateTakenSize = graphics.MeasureString(dateTakenText, font);
                             int padding = 7*FACTOR;
-                            graphics.DrawString(text2, font, System.Drawing.Brushes.Crimson,
-                                                new PointF(image.Width - sf2.Width - padding, image.Height - sf2.Height - padding));
+                            graphics.DrawString(dateTakenText, font, System.Drawing.Brushes.Crimson,
+                                                new PointF(image.Width - dateTakenSize.Width - padding, image.Height - dateTakenSize.Height - padding));
                         }
 
                         image.Save(file.FullName, ImageFormat.Bmp);
@@ -1092,9 +1092,9 @@ namespace ValnoRa.DiLand.Library.Domain
                         // already 24-bit RGB is converted first.
                         if (image.PixelFormat != PixelFormat.Format24bppRgb)
                         {
-                            var image2 = image.Clone(new Rectangle(0, 0, image.Width, image.Height), PixelFormat.Format24bppRgb);
+                            var rgbImage = image.Clone(new Rectangle(0, 0, image.Width, image.Height), PixelFormat.Format24bppRgb);
                             image.Dispose();
-                            image = image2;
+                            image = rgbImage;
                         }
 
 
@@ -1741,17 +1741,17 @@ namespace ValnoRa.DiLand.Library.Domain
             {
                 if (this.SingleOrderLineImageKeyInThisPage.HasContent())
                 {
-                    var image1 =
+                    var singleImage =
                         this.OrderLine.Images.FirstOrDefault(
                             x => x.FlexyImageRefId == this.SingleOrderLineImageKeyInThisPage);
-                    if (image1 != null)
+                    if (singleImage != null)
                     {
-                        var full = image1.GetOriginalImageFile();
+                        var full = singleImage.GetOriginalImageFile();
                         if (full != null && full.Exists)
                         {
                             fullLength = full.Length;
                         }
-                        this.Texts = image1.Texts;
+                        this.Texts = singleImage.Texts;
                     }
                 }
                 FileInfoEx file = tctx.GetFile();
@@ -2109,10 +2109,10 @@ namespace ValnoRa.DiLand.Library.Domain
             }
             else
             {
-                string text2 = this.OrderLine.OutputProfileChannel.GetDefaultColorProfileName(this.OrderLine);
-                if (!string.IsNullOrEmpty(text2))
+                string colorProfileName = this.OrderLine.OutputProfileChannel.GetDefaultColorProfileName(this.OrderLine);
+                if (!string.IsNullOrEmpty(colorProfileName))
                 {
-                    string path = ResourceProviderUtils.GetFile(string.Format("ColorProfiles/{0}", text2));
+                    string path = ResourceProviderUtils.GetFile(string.Format("ColorProfiles/{0}", colorProfileName));
                     if (!string.IsNullOrEmpty(path) && File.Exists(path))
                     {
                         return new Uri(path, UriKind.Absolute);
@@ -2144,11 +2144,11 @@ namespace ValnoRa.DiLand.Library.Domain
             XmlConvert.ToDouble(node.GetAttributeValueOrDefault("Height", "0"));
             foreach (XElement element in node.Descendants())
             {
-                string str = element.GetAttributeValueOrDefault("Text", string.Empty);
-                double num2 = XmlConvert.ToDouble(element.GetAttributeValueOrDefault("Angle", "0"));
-                double num3 = XmlConvert.ToDouble(element.GetAttributeValueOrDefault("X", "0"));
-                double num4 = XmlConvert.ToDouble(element.GetAttributeValueOrDefault("Y", "0"));
-                double num5 = XmlConvert.ToDouble(element.GetAttributeValueOrDefault("Height", "0"));
+                string text = element.GetAttributeValueOrDefault("Text", string.Empty);
+                double angle = XmlConvert.ToDouble(element.GetAttributeValueOrDefault("Angle", "0"));
+                double left = XmlConvert.ToDouble(element.GetAttributeValueOrDefault("X", "0"));
+                double top = XmlConvert.ToDouble(element.GetAttributeValueOrDefault("Y", "0"));
+                double textHeight = XmlConvert.ToDouble(element.GetAttributeValueOrDefault("Height", "0"));
                 var ff = element.GetAttributeValueOrDefault("FontFamily", "Arial").GetFontFamily();
                 var fg =
                     (Brush)new BrushConverter().ConvertFromInvariantString(element.GetAttributeValueOrDefault("Foreground", "Black"));
@@ -2161,14 +2161,14 @@ namespace ValnoRa.DiLand.Library.Domain
                 var ta = (TextAlignment)Enum.Parse(typeof(TextAlignment), element.GetAttributeValueOrDefault("TextAlignment", "Left"));
                 var viewbox = new Viewbox
                                   {
-                                      Child = new TextBlock {Text = str, Foreground = fg, FontFamily = ff, FontWeight = fw, FontStyle = fs, TextAlignment = ta}
+                                      Child = new TextBlock {Text = text, Foreground = fg, FontFamily = ff, FontWeight = fw, FontStyle = fs, TextAlignment = ta}
                                   };
                 // Each text rotates about its own centre by its Angle, in degrees.
                 viewbox.RenderTransformOrigin = new System.Windows.Point(0.5, 0.5);
-                viewbox.RenderTransform = new RotateTransform(num2);
-                viewbox.Height = num5 * width / baseWidth;
-                Canvas.SetLeft(viewbox, num3 * width / baseWidth);
-                Canvas.SetTop(viewbox, num4 * width / baseWidth);
+                viewbox.RenderTransform = new RotateTransform(angle);
+                viewbox.Height = textHeight * width / baseWidth;
+                Canvas.SetLeft(viewbox, left * width / baseWidth);
+                Canvas.SetTop(viewbox, top * width / baseWidth);
                 canvas.Children.Add(viewbox);
             }
             return canvas;

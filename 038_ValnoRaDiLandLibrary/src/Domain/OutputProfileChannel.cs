@@ -204,14 +204,14 @@ namespace ValnoRa.DiLand.Library.Domain
         {
             get
             {
-                string[] array = new string[]
+                string[] twoInchNames = new string[]
                 {
                     "5x10",
                     "5x11"
                 };
                 // Matches exact names (compared lowercased) or any name containing "_2in" in any
                 // case.
-                return array.Contains(this.Name.ToLowerInvariant()) || this.Name.ToLowerInvariant().Contains("_2IN".ToLowerInvariant());
+                return twoInchNames.Contains(this.Name.ToLowerInvariant()) || this.Name.ToLowerInvariant().Contains("_2IN".ToLowerInvariant());
             }
         }
 
@@ -1228,18 +1228,18 @@ namespace ValnoRa.DiLand.Library.Domain
 
         public string GetPartialMatteFileByOrientation(int width, int height)
         {
-            List<string> list = new List<string>();
+            List<string> candidates = new List<string>();
             // For landscape (width > height) the horizontal image is tried first. Otherwise the
             // order is vertical and then horizontal. The result is the first entry with content,
             // so a missing image for one orientation falls back to the other. The result is null
             // when neither is set.
             if (width > height)
             {
-                list.Add(this.PartialMatteHorizontalImage);
+                candidates.Add(this.PartialMatteHorizontalImage);
             }
-            list.Add(this.PartialMatteVerticalImage);
-            list.Add(this.PartialMatteHorizontalImage);
-            return list.FirstOrDefault((string x) => x.HasContent());
+            candidates.Add(this.PartialMatteVerticalImage);
+            candidates.Add(this.PartialMatteHorizontalImage);
+            return candidates.FirstOrDefault((string x) => x.HasContent());
         }
 
         public virtual decimal GetPercentageDiscount()
@@ -1256,13 +1256,13 @@ namespace ValnoRa.DiLand.Library.Domain
         {
             // Compares shape regardless of orientation, as short side over long side. For example,
             // a 100x150 channel and a 200x300 size give 0.667 each, so the difference is 0.
-            double num = Math.Min(this.MinHeight, this.MinWidth);
-            double num2 = Math.Max(this.MinHeight, this.MinWidth);
-            double num3 = Math.Min(size.Height, size.Width);
-            double num4 = Math.Max(size.Height, size.Width);
-            double num5 = num / num2;
-            double num6 = num3 / num4;
-            return Math.Abs(num5 - num6);
+            double channelShortSide = Math.Min(this.MinHeight, this.MinWidth);
+            double channelLongSide = Math.Max(this.MinHeight, this.MinWidth);
+            double sizeShortSide = Math.Min(size.Height, size.Width);
+            double sizeLongSide = Math.Max(size.Height, size.Width);
+            double channelRatio = channelShortSide / channelLongSide;
+            double sizeRatio = sizeShortSide / sizeLongSide;
+            return Math.Abs(channelRatio - sizeRatio);
         }
 
         public virtual IEnumerable<ReadyToPrintOutputProfileChannel> GetReadyToPrintOutputProfileChannels(int noOfRequiredPrints, PaperType paperType)
@@ -1318,10 +1318,10 @@ namespace ValnoRa.DiLand.Library.Domain
 
         public virtual void VerifyAndAddErrors(ICollection<string> errors)
         {
-            int[] array = new int[] { this.DpiX, this.DpiY };
+            int[] dpis = new int[] { this.DpiX, this.DpiY };
             // Flags a half-set DPI pair, such as 300 and 0. Both zero or both non-zero adds
             // nothing here.
-            if (array.Any(x => x == 0) && array.Any(x => x != 0))
+            if (dpis.Any(x => x == 0) && dpis.Any(x => x != 0))
             {
                 errors.Add(this.Name + ": DpiX e DpiY vanno inseriti entrambi");
             }
@@ -1417,19 +1417,19 @@ namespace ValnoRa.DiLand.Library.Domain
 
         protected ICollection<PaperType> GetPaperTypesByCond(bool glossy, bool matte)
         {
-            List<PaperType> list = new List<PaperType>();
+            List<PaperType> paperTypes = new List<PaperType>();
             if (glossy)
             {
-                list.Add(PaperType.Glossy);
+                paperTypes.Add(PaperType.Glossy);
             }
             if (matte)
             {
-                list.Add(PaperType.Matte);
+                paperTypes.Add(PaperType.Matte);
             }
             // Always returns at least one type and defaults to glossy when neither flag is set.
-            if (list.Count != 0)
+            if (paperTypes.Count != 0)
             {
-                return list;
+                return paperTypes;
             }
             return new PaperType[]
             {

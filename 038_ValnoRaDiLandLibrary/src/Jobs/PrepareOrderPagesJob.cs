@@ -253,16 +253,16 @@ namespace ValnoRa.DiLand.Library.Jobs
 
         private PageInfo[] GetPages()
         {
-            PageInfo[] array = new PageInfo[noOfPages];
+            PageInfo[] pageInfos = new PageInfo[noOfPages];
             for (int i = 0; i < noOfPages; i++)
             {
                 TemplatePage page = orderLine.Product.GetTemplatePageByPosition(i, noOfPages);
-                array[i] = new PageInfo(page);
+                pageInfos[i] = new PageInfo(page);
                 // A fixed layout applies to every page and is rechecked in TrySolve.
                 if (fixedLayout != null)
-                    array[i].FixedPageTemplateId = fixedLayout;
+                    pageInfos[i].FixedPageTemplateId = fixedLayout;
             }
-            return array;
+            return pageInfos;
         }
 
         private ArrayList GetNoOfImagesPerPage()

@@ -237,17 +237,17 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PMILab
 		/// </summary>
 		public override bool CanExistInTheSameOrderEnvelope(OrderLine orderLine1, OrderLine orderLine2)
 		{
-			PMILabOutputProfileChannel outputProfileChannel = (PMILabOutputProfileChannel)orderLine1.OutputProfileChannel;
-			PMILabOutputProfileChannel pMILabOutputProfileChannel = (PMILabOutputProfileChannel)orderLine2.OutputProfileChannel;
-			if (outputProfileChannel.MultiProductStrategy == PMILabOutputProfileChannelMultiProductStrategy.Single)
+			PMILabOutputProfileChannel firstChannel = (PMILabOutputProfileChannel)orderLine1.OutputProfileChannel;
+			PMILabOutputProfileChannel secondChannel = (PMILabOutputProfileChannel)orderLine2.OutputProfileChannel;
+			if (firstChannel.MultiProductStrategy == PMILabOutputProfileChannelMultiProductStrategy.Single)
 			{
 				return false;
 			}
-			if (pMILabOutputProfileChannel.MultiProductStrategy == PMILabOutputProfileChannelMultiProductStrategy.Single)
+			if (secondChannel.MultiProductStrategy == PMILabOutputProfileChannelMultiProductStrategy.Single)
 			{
 				return false;
 			}
-			return outputProfileChannel.MultiProductStrategy == pMILabOutputProfileChannel.MultiProductStrategy;
+			return firstChannel.MultiProductStrategy == secondChannel.MultiProductStrategy;
 		}
 
 		public override bool CanReduce()
@@ -266,21 +266,21 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PMILab
 				DataSet dataSet = ExcelUtils.GetDataSet(file.FullName);
 				foreach (DataRow row in dataSet.Tables[0].Rows)
 				{
-					string str = row["Name"].ToString();
+					string channelName = row["Name"].ToString();
 					// int.Parse throws FormatException on a blank or decimal cell, and that stops
 					// the rest of the import.
-					int num = int.Parse(row["Width"].ToString());
-					int num1 = int.Parse(row["Height"].ToString());
-					int num2 = int.Parse(row["DPI"].ToString());
-					PMILabOutputProfileChannel pMILabOutputProfileChannel = (PMILabOutputProfileChannel)base.GenerateChannel(str, (Session session) => new PMILabOutputProfileChannel(session));
-					pMILabOutputProfileChannel.Pcode = row["Pcode"].ToString();
-					pMILabOutputProfileChannel.Format = row["Format"].ToString();
+					int width = int.Parse(row["Width"].ToString());
+					int height = int.Parse(row["Height"].ToString());
+					int dpi = int.Parse(row["DPI"].ToString());
+					PMILabOutputProfileChannel channel = (PMILabOutputProfileChannel)base.GenerateChannel(channelName, (Session session) => new PMILabOutputProfileChannel(session));
+					channel.Pcode = row["Pcode"].ToString();
+					channel.Format = row["Format"].ToString();
 					// Width and Height are taken as millimetres. One DPI value is used for both
 					// axes.
-					pMILabOutputProfileChannel.WidthInMm = (double)num;
-					pMILabOutputProfileChannel.HeightInMm = (double)num1;
-					pMILabOutputProfileChannel.DpiX = num2;
-					pMILabOutputProfileChannel.DpiY = num2;
+					channel.WidthInMm = (double)width;
+					channel.HeightInMm = (double)height;
+					channel.DpiX = dpi;
+					channel.DpiY = dpi;
 				}
 			}
 		}
@@ -345,9 +345,9 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PMILab
 		public override ICollection<Job> GetUploadOrdersJobs(TimeSpan safeDelay)
 		{
 			List<Job> jobs = new List<Job>();
-			List<object> list = (from x in base.GetTransferibleOrders(safeDelay)
+			List<object> orderKeys = (from x in base.GetTransferibleOrders(safeDelay)
 								 select x.Oid).Cast<object>().ToList<object>();
-			jobs.Add(new PMILabUploadOrdersJob(list));
+			jobs.Add(new PMILabUploadOrdersJob(orderKeys));
 			return jobs;
 		}
 
@@ -360,8 +360,8 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PMILab
 		{
 			FileInfoEx fileInfoEx = order.Directory.GetDirectories("*").First<DirectoryInfoEx>().GetFiles("*.xml").First<FileInfoEx>();
 			XDocument xDocument = XDocument.Load(fileInfoEx.FullName);
-			string str = this.GenerateNewPayloadID();
-			xDocument.Root.SetAttributeValue("payloadID", str);
+			string payloadID = this.GenerateNewPayloadID();
+			xDocument.Root.SetAttributeValue("payloadID", payloadID);
 			xDocument.Save(fileInfoEx.FullName, SaveOptions.None);
 		}
 
