@@ -80,12 +80,12 @@ namespace ValnoRa.DiLand.Library.Controls
                 grid.Children.Add(elementToDisplay);
                 // The new element must sit above the one it covers. The value wraps to 0 rather
                 // than overflowing at int.MaxValue.
-                int num = Panel.GetZIndex(elementToHide) + 1;
-                if (num == int.MaxValue)
+                int zIndex = Panel.GetZIndex(elementToHide) + 1;
+                if (zIndex == int.MaxValue)
                 {
-                    num = 0;
+                    zIndex = 0;
                 }
-                Panel.SetZIndex(elementToDisplay, num);
+                Panel.SetZIndex(elementToDisplay, zIndex);
                 // Only the outgoing and incoming elements are kept. Any older one still waiting
                 // for its removal is dropped here.
                 while (grid.Children.Count > 2)

@@ -550,10 +550,10 @@ namespace ValnoRa.DiLand.Library.Jobs
         private bool AddImagesToPageUsingLayoutCalculator(FlexyPage page, List<OrderLineImage> images)
         {
             var layoutPhotos = new List<LayoutPhoto>();
-            foreach (var image1 in images)
+            foreach (var image in images)
             {
                 layoutPhotos.Add(new LayoutPhoto
-                                     {Width = image1.FinalSize.Width, Height = image1.FinalSize.Height});
+                                     {Width = image.FinalSize.Width, Height = image.FinalSize.Height});
             }
 
             {

@@ -65,12 +65,12 @@ namespace ValnoRa.DiLand.Library.Jobs
         private OrderLineImage FindImageBySize(ArrayList images, int width, int height)
         {
             OrderLineImage image = null;
-            foreach (OrderLineImage current in images)
+            foreach (OrderLineImage candidate in images)
             {
-                if ((current.Width > current.Height) && (width > height))
-                    image = current;
-                else if ((current.Width < current.Height) && (width < height))
-                    image = current;
+                if ((candidate.Width > candidate.Height) && (width > height))
+                    image = candidate;
+                else if ((candidate.Width < candidate.Height) && (width < height))
+                    image = candidate;
 
                 if (image != null)
                     break;
@@ -115,27 +115,27 @@ namespace ValnoRa.DiLand.Library.Jobs
                 int noOfImages = pageTemplate.NumberOfImages;
                 ArrayList pageImages = GetPageImages(fillType, noOfImages, imageStartIdx);
                 DependencyObject pageLayoutObj = XamlUtils.ConvertStringToObject<DependencyObject>(layout);
-                foreach (PageImageControl current in WindowsUtils.GetVisualChildren<PageImageControl>(pageLayoutObj))
+                foreach (PageImageControl imageControl in WindowsUtils.GetVisualChildren<PageImageControl>(pageLayoutObj))
                 {
-                    if (!current.ImageRefId.IsValid())
+                    if (!imageControl.ImageRefId.IsValid())
                     {
                         OrderLineImage image = null;
                         if (pageImages.Count > 0)
                         {
-                            if (Double.IsNaN(current.Width) || Double.IsNaN(current.Height))
+                            if (Double.IsNaN(imageControl.Width) || Double.IsNaN(imageControl.Height))
                             {
                                 image = (OrderLineImage)pageImages[0];
                                 pageImages.RemoveAt(0);
                             }
                             else
-                                image = FindImageBySize(pageImages, (Int32)current.Width, (Int32)current.Height);
+                                image = FindImageBySize(pageImages, (Int32)imageControl.Width, (Int32)imageControl.Height);
 
                             // Images are bound to slots only in this mode; otherwise the layout is
                             // kept without image references.
                             if (preparationMode == CompositionPreparationMode.Auto)
                             {
                                 image.NumberOfUsages = image.NumberOfUsages + 1;
-                                current.ImageRefId = image.GlobalUniqueId.ToString();
+                                imageControl.ImageRefId = image.GlobalUniqueId.ToString();
                             }
                         }
                     }
@@ -206,22 +206,22 @@ namespace ValnoRa.DiLand.Library.Jobs
             ArrayList matchingPageTemplates = new ArrayList();
             int orientationHorizontalImages = 0;
             int orientationVerticalImages = 0;
-            foreach (OrderLineImage current in pageImages)
+            foreach (OrderLineImage pageImage in pageImages)
             {
-                if (current.Width > current.Height)
+                if (pageImage.Width > pageImage.Height)
                     orientationHorizontalImages++;
                 else
                     orientationVerticalImages++;
             }
 
-            foreach (IProductPageLayout current in pageTemplates)
+            foreach (IProductPageLayout pageTemplate in pageTemplates)
             {
-                int templateHorizontalImages = current.HorizontalImages;
-                int templateVerticalImages = current.VerticalImages;
+                int templateHorizontalImages = pageTemplate.HorizontalImages;
+                int templateVerticalImages = pageTemplate.VerticalImages;
                 // Exact orientation matches are collected and one is picked at random; a mismatch
                 // is only tolerated when useErrors is set.
                 if (orientationHorizontalImages == templateHorizontalImages && orientationVerticalImages == templateVerticalImages)
-                    matchingPageTemplates.Add(current);
+                    matchingPageTemplates.Add(pageTemplate);
                 else if (useErrors && noOfAvailableErrors > 0)
                 {
                     // The cost is the smaller of the two orientation differences: 3 horizontal and
@@ -231,7 +231,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                     if (errors <= noOfAvailableErrors)
                     {
                         noOfAvailableErrors -= errors;
-                        return current;
+                        return pageTemplate;
                     }
                     // The first non-matching template decides the outcome when errors are in use;
                     // later templates are not examined.
@@ -384,10 +384,10 @@ namespace ValnoRa.DiLand.Library.Jobs
             if (this.images.Count == 0)
             {
                 int i = 0;
-                foreach (PageInfo current in this.pages)
+                foreach (PageInfo pageInfo in this.pages)
                 {
                     i++;
-                    current.PageTemplateId = theme.GetRandomLayout(current.Page.LayoutGroupId, i);
+                    pageInfo.PageTemplateId = theme.GetRandomLayout(pageInfo.Page.LayoutGroupId, i);
                 }
                 return true;
             }

@@ -228,15 +228,15 @@ namespace ValnoRa.DiLand.Library.Jobs
                 // images in page.Items.
                 foreach (var item in canvas.Children)
                 {
-                    PageImageControl i1 = item as PageImageControl;
-                    if (i1 != null)
+                    PageImageControl imageControl = item as PageImageControl;
+                    if (imageControl != null)
                     {
                         Rect boundary = new Rect
                         {
-                            X = Canvas.GetLeft(i1),
-                            Y = Canvas.GetTop(i1),
-                            Width = i1.Width,
-                            Height = i1.Height,
+                            X = Canvas.GetLeft(imageControl),
+                            Y = Canvas.GetTop(imageControl),
+                            Width = imageControl.Width,
+                            Height = imageControl.Height,
                         };
 
                         FlexyImage centerImage = new FlexyImage(page)
@@ -246,10 +246,10 @@ namespace ValnoRa.DiLand.Library.Jobs
                             Width = (int)boundary.Width,
                             Height = (int)boundary.Height,
                             ImageSource = FlexyImageSource.FilePath,
-                            ImageRefId = i1.ImageRefId,
+                            ImageRefId = imageControl.ImageRefId,
                             CanMoveAndResize = true,
                             CanDelete = true,
-                            Angle = (int)i1.Angle
+                            Angle = (int)imageControl.Angle
                         };
 
                         if (this.product.QuickBookStyle == QuickBookStyle.Simple)

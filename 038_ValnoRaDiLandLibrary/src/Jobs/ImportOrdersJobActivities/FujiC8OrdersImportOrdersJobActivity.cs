@@ -37,11 +37,11 @@ namespace ValnoRa.DiLand.Library.Jobs.ImportOrdersJobActivities
             };
 
             {
-                int num;
+                int orderNumber;
                 // A numeric directory name becomes the order number; for example "1042" gives
                 // 1042. Any other name gets a newly generated number.
-                if (int.TryParse(directory.Name, out num))
-                    order.Number = num;
+                if (int.TryParse(directory.Name, out orderNumber))
+                    order.Number = orderNumber;
                 else
                     order.Number = DomainHelper.GenerateNewOrderNumber();
             }

@@ -546,10 +546,10 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen
                 }
             }
 
-            var dictionary = new Dictionary<CitizenPrinter, int>();
+            var quantitiesByPrinter = new Dictionary<CitizenPrinter, int>();
             foreach (var printer in filteredPrinters)
             {
-                dictionary.Add(printer, 0);
+                quantitiesByPrinter.Add(printer, 0);
             }
 
             var missingPrints = totalPrints;
@@ -575,9 +575,9 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen
                         // sheet with 3 prints missing gives 3.
                         var currentQty = Math.Min(imagesPerPageByMediaSize, missingPrints);
 
-                        if (!willBeSufficient || (remainingPrintsPerMediaSize >= dictionary[printer] + currentQty))
+                        if (!willBeSufficient || (remainingPrintsPerMediaSize >= quantitiesByPrinter[printer] + currentQty))
                         {
-                            dictionary[printer] += currentQty;
+                            quantitiesByPrinter[printer] += currentQty;
                             missingPrints -= currentQty;
                         }
                     }
@@ -603,7 +603,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen
                         value = Math.Min(missingPrints, printer.GetRemainingPrintsPerMediaSize(mediaSize));
                     }
                     missingPrints -= value;
-                    dictionary[printer] = value;
+                    quantitiesByPrinter[printer] = value;
                     printerCounter--;
                 }
             }
@@ -611,13 +611,13 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen
             // Gives back the per-printer slot reserved above for the separator page.
             if (includeSeparatorPages)
             {
-                foreach (var printer in dictionary.Keys.ToList())
+                foreach (var printer in quantitiesByPrinter.Keys.ToList())
                 {
-                    dictionary[printer] = Math.Max(dictionary[printer] - 1, 0);
+                    quantitiesByPrinter[printer] = Math.Max(quantitiesByPrinter[printer] - 1, 0);
                 }
             }
 
-            return dictionary;
+            return quantitiesByPrinter;
         }
 
 

@@ -86,8 +86,8 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixrevex
 
               #region Categorie
 
-              var dictionary = new Dictionary<string, PresentationCategory>();
-              CreateAndSortCategories(settings, document, dictionary);
+              var categoriesById = new Dictionary<string, PresentationCategory>();
+              CreateAndSortCategories(settings, document, categoriesById);
 
               #endregion
               #region Prodotti
@@ -176,7 +176,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixrevex
 
                   // The product's category is its parent element's id_category; this throws if
                   // that id was not registered while the tree was built.
-                  var productPresentationCategory = dictionary[element.Parent.Attribute("id_category").Value];
+                  var productPresentationCategory = categoriesById[element.Parent.Attribute("id_category").Value];
 
                   product.CreatePresentationLink(productPresentationCategory);
 
@@ -195,9 +195,9 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixrevex
 
               // Empty categories are pruned before paging is applied, so pages hold only
               // categories that still have children.
-              dictionary.Values.ForEach(x => { x.RemoveCategoriesWithoutChildren(); });
+              categoriesById.Values.ForEach(x => { x.RemoveCategoriesWithoutChildren(); });
 
-              dictionary.Values.ForEach(x =>
+              categoriesById.Values.ForEach(x =>
               {
                 x.ApplyPaging(8, true);
               });

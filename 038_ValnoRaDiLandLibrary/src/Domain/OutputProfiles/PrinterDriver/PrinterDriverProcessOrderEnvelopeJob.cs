@@ -168,7 +168,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PrinterDriver
 
                         var position = 0;
                         var quantity = quantityPerType.Value;
-                        for (var current = 0; current < quantity; current++)
+                        for (var copy = 0; copy < quantity; copy++)
                         {
                             // The queue guard stops a printer's share from taking more pages than
                             // remain in the group.

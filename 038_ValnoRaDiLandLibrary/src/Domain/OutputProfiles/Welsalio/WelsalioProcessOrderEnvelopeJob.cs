@@ -146,11 +146,11 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Welsalio {
           if (apply(page)) {
             var olim = page.GetSingleOrderLineImageInThisPage();
             if (olim == null) {
-              var current = page.Compose();
+              var composedFile = page.Compose();
               if (image == null) {
-                image = (Bitmap)Bitmap.FromFile(current.FullName);
+                image = (Bitmap)Bitmap.FromFile(composedFile.FullName);
               } else {
-                using (var img = Image.FromFile(current.FullName)) {
+                using (var img = Image.FromFile(composedFile.FullName)) {
                   using (var g = Graphics.FromImage(image)) {
                     g.DrawImage(img, 0, 0, img.Width, img.Height);
                   }

@@ -55,12 +55,12 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EPSONSLD3000
             // entirely.
             if (this.Inks != null)
             {
-                int num = 0;
+                int inkIndex = 0;
 
                 builder.AppendFormat("{0}### Ink Levels{0}", Environment.NewLine);
                 foreach (InkStatus status in this.Inks)
                 {
-                    builder.AppendFormat("Inks[{1}]{0}", Environment.NewLine, num++);
+                    builder.AppendFormat("Inks[{1}]{0}", Environment.NewLine, inkIndex++);
                     builder.Append(status);
                 }
             }
