@@ -73,27 +73,27 @@ namespace ValnoRa.DiLand.OutputProfiles.Folder
 
 		private string GetProductFolder(string folder, string pattern, OrderLine line)
 		{
-			string o = pattern;
+			string productFolder = pattern;
 			// Placeholders are replaced in this order, so "%desc%" runs before "%desclavo%" and
 			// turns "%desclavo%" into the order description followed by "lavo%".
-			o = o.Replace("%shop%", GetShopName(line));
-			o = o.Replace("%numa%", System.Convert.ToString(line.AcquisitionOrder.OrderNumber));
-			o = o.Replace("%numl%", System.Convert.ToString(line.WorkingOrder.OrderNumber));
-			o = o.Replace("%nome%", line.AcquisitionOrder.OrderName);
-			o = o.Replace("%desc%", line.AcquisitionOrder.Description);
+			productFolder = productFolder.Replace("%shop%", GetShopName(line));
+			productFolder = productFolder.Replace("%numa%", System.Convert.ToString(line.AcquisitionOrder.OrderNumber));
+			productFolder = productFolder.Replace("%numl%", System.Convert.ToString(line.WorkingOrder.OrderNumber));
+			productFolder = productFolder.Replace("%nome%", line.AcquisitionOrder.OrderName);
+			productFolder = productFolder.Replace("%desc%", line.AcquisitionOrder.Description);
 			// The date and time use "." and "-" rather than ":" or "/", so they stay valid in
 			// folder names.
-			o = o.Replace("%data%", line.AcquisitionOrder.OrderDate.ToString("yyyy-MM-dd"));
-			o = o.Replace("%ora%", line.AcquisitionOrder.OrderDate.ToString("HH.mm"));
-			o = o.Replace("%codlavo%", line.Product.Code);
-			o = o.Replace("%desclavo%", line.Product.Description);
-			o = o.Replace("%tipolavo%", line.AcquisitionOrder.ProductType.ToString());
-			o = o.Replace("%qta%", line.Quantity.ToString());
-			o = o.Replace("%gadgetcolor%", line.AcquisitionOrder.CompositionGadgetColor);
-			o = o.Replace("%gadgetsize%", line.AcquisitionOrder.CompositionGadgetSize);
-			o = o.Replace("%gadgeteffect%", line.AcquisitionOrder.CompositionGadgetEffect);
-			o = o.Replace("%gadgetgraphic%", line.AcquisitionOrder.CompositionGadgetGraphics);
-			return Path.Combine(folder, o);
+			productFolder = productFolder.Replace("%data%", line.AcquisitionOrder.OrderDate.ToString("yyyy-MM-dd"));
+			productFolder = productFolder.Replace("%ora%", line.AcquisitionOrder.OrderDate.ToString("HH.mm"));
+			productFolder = productFolder.Replace("%codlavo%", line.Product.Code);
+			productFolder = productFolder.Replace("%desclavo%", line.Product.Description);
+			productFolder = productFolder.Replace("%tipolavo%", line.AcquisitionOrder.ProductType.ToString());
+			productFolder = productFolder.Replace("%qta%", line.Quantity.ToString());
+			productFolder = productFolder.Replace("%gadgetcolor%", line.AcquisitionOrder.CompositionGadgetColor);
+			productFolder = productFolder.Replace("%gadgetsize%", line.AcquisitionOrder.CompositionGadgetSize);
+			productFolder = productFolder.Replace("%gadgeteffect%", line.AcquisitionOrder.CompositionGadgetEffect);
+			productFolder = productFolder.Replace("%gadgetgraphic%", line.AcquisitionOrder.CompositionGadgetGraphics);
+			return Path.Combine(folder, productFolder);
 		}
 
 

@@ -165,7 +165,7 @@ namespace ValnoRa.DiLand.OutputProfiles.Kodak6800
 			{
 				int vDpiX = System.Convert.ToInt32(g.DpiX);
 				int vDpiY = System.Convert.ToInt32(g.DpiY);
-				ArrayList list = new ArrayList();
+				ArrayList products = new ArrayList();
 				foreach (System.Drawing.Printing.PaperSize paper in ps.PaperSizes)
 				{
 					// trasformo le misure di stampa (hundreths of an inch) in misure di carta (in mm)
@@ -177,9 +177,9 @@ namespace ValnoRa.DiLand.OutputProfiles.Kodak6800
 					// height are in the reverse order.
 					ProfileProductInfo product = new ProfileProductInfo(paper.PaperName, vDpiX, vDpiY, paperHeight, paperWidth);
 					product.CustomProps.Add("PaperSize", paper.PaperName);
-					list.Add(product);
+					products.Add(product);
 				}
-				return (ProfileProductInfo[])(list.ToArray(typeof(ProfileProductInfo)));
+				return (ProfileProductInfo[])(products.ToArray(typeof(ProfileProductInfo)));
 			}
 		}
 

@@ -217,26 +217,26 @@ namespace ValnoRa.DiLand.OutputProfiles.Lafot
                 using (StreamReader sr = new StreamReader(path, Encoding.Unicode))
                 {
                     bool read = false;
-                    string text;
+                    string line;
                     string tag = string.Empty;
                     while (true)
                     {
-                        text = sr.ReadLine();
-                        if (text == null)
+                        line = sr.ReadLine();
+                        if (line == null)
                         {
                             break;
                         }
-                        text = text.Trim();
-                        if (text.Length > 0)
+                        line = line.Trim();
+                        if (line.Length > 0)
                         {
                             // Only the lines inside MAP are read, and the tag that follows MAP or
                             // follows a closing tag is taken as a size name.
-                            if (text.Equals("<MAP>"))
+                            if (line.Equals("<MAP>"))
                             {
                                 read = true;
                                 continue;
                             }
-                            else if (text.EndsWith("</MAP>"))
+                            else if (line.EndsWith("</MAP>"))
                             {
                                 break;
                             }
@@ -244,12 +244,12 @@ namespace ValnoRa.DiLand.OutputProfiles.Lafot
                             if (read)
                             {
                                 // Angle brackets are removed, so "<10x15>" becomes "10x15".
-                                tag = text.Replace("<", string.Empty);
+                                tag = line.Replace("<", string.Empty);
                                 tag = tag.Replace(">", string.Empty);
                                 formats.Add(tag);
                                 read = false;
                             }
-                            else if (text.Equals("</" + tag + ">"))
+                            else if (line.Equals("</" + tag + ">"))
                             {
                                 read = true;
                             }

@@ -112,15 +112,15 @@ namespace ValnoRa.DiLand.OutputProfiles.WindowsPrinter
             using (Graphics graphics = settings.CreateMeasurementGraphics()) {
                 int pdi = Convert.ToInt32(graphics.DpiX);
                 int pdj = Convert.ToInt32(graphics.DpiY);
-                ArrayList list = new ArrayList();
+                ArrayList products = new ArrayList();
                 foreach (PaperSize size in settings.PaperSizes) {
                     int intPixelHeight = Convert.ToInt32(size.Height * 0.254);
                     int intPixelWidth = Convert.ToInt32(size.Width * 0.254);
                     ProfileProductInfo ppi = new ProfileProductInfo(size.PaperName, pdi, pdj, intPixelHeight, intPixelWidth);
                     ppi.CustomProps.Add("PaperSize", size.PaperName);
-                    list.Add(ppi);
+                    products.Add(ppi);
                 }
-                return (ProfileProductInfo[])list.ToArray(typeof(ProfileProductInfo));
+                return (ProfileProductInfo[])products.ToArray(typeof(ProfileProductInfo));
             }
         }
 
