@@ -34,7 +34,7 @@ namespace ValnoRa.DiLand.Library.Domain
         {
             using (UnitOfWork uow = new UnitOfWork())
             {
-                CorrectionPreset foundCorrectionPreset = (CorrectionPreset)uow.GetObjectByKey<CorrectionPreset>(oid);
+                CorrectionPreset foundCorrectionPreset = uow.GetObjectByKey<CorrectionPreset>(oid);
 
                 if (foundCorrectionPreset != null)
                 {
@@ -62,7 +62,7 @@ namespace ValnoRa.DiLand.Library.Domain
         {
             using (UnitOfWork uow = new UnitOfWork())
             {
-                CorrectionPreset foundCorrectionPreset = (CorrectionPreset)uow.GetObjectByKey<CorrectionPreset>(oid);
+                CorrectionPreset foundCorrectionPreset = uow.GetObjectByKey<CorrectionPreset>(oid);
 
                 if (foundCorrectionPreset != null)
                 {

@@ -283,7 +283,7 @@ namespace ValnoRa.DiLand.Library.Jobs
                             X = (int)Canvas.GetLeft(t),
                             Y = (int)Canvas.GetTop(t),
                             Width = (int)t.Width,
-                            Height = (int)(int)this.product.TitleSize,
+                            Height = (int)this.product.TitleSize,
                             Value = t.Text,
                             FontFamily = new System.Windows.Media.FontFamily(this.GetThemeValue(x => x.FontName, DefaultFontFamilyName)),
                             Foreground = this.GetTextBrush(Brushes.Gray)

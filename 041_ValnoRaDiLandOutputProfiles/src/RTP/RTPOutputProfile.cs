@@ -203,7 +203,7 @@ namespace ValnoRa.DiLand.OutputProfiles.RTP
 				info.WorkingCost = FormatCurrency(fixFee);
 				info.WorkingCostValue = workingCostValue;
 				// The page count is the number of order lines, one line per page.
-				info.Pages = ((DevExpress.Xpo.XPBaseCollection)o.OrderLines).Count.ToString();
+				info.Pages = o.OrderLines.Count.ToString();
 			}
 
 			return info;

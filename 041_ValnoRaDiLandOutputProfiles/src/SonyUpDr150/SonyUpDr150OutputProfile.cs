@@ -631,7 +631,7 @@ namespace ValnoRa.DiLand.OutputProfiles.SonyUpDr150
 					// Paper size and half mode come from the first order line only and apply to
 					// every line.
 					OrderLine orderLine=order.OrderLines[0] as OrderLine;
-					Hashtable productProps=((SimpleObject)orderLine.ProductOutputProfile).CustomProperties;
+					Hashtable productProps=orderLine.ProductOutputProfile.CustomProperties;
 					paperSize=DictionaryHelper.GetString(productProps,"PaperSize",string.Empty);
 					halfMode=IsHalfMode(productProps);
 					noOfImagesPerPage=(halfMode)?2:1;

@@ -29,7 +29,7 @@ namespace ValnoRa.DiLand.Library.Domain.Products
         public int Columns
         {
             get { return this.GetCustomPropertyValue("Columns", 0); }
-            set { this.SetCustomPropertyValue("Columns", (int)value); }
+            set { this.SetCustomPropertyValue("Columns", value); }
         }
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace ValnoRa.DiLand.Library.Domain.Products
         public int Rows
         {
             get { return GetCustomPropertyValue("Rows", 0); }
-            set { SetCustomPropertyValue("Rows", (int)value); }
+            set { SetCustomPropertyValue("Rows", value); }
         }
 
         public override bool SupportsHotFolder

@@ -235,7 +235,7 @@ using System.Net;
             bytesTransferred += e.BytesSinceLastEvent;
             // bytesTransferred runs across all files of the job, so newValue minus lastDiffValue
             // is the KB gained since the last event, e.g. 5120 - 5000 = 120.
-            int newValue = Convert.ToInt32((long) (bytesTransferred / 0x400L));
+            int newValue = Convert.ToInt32(bytesTransferred / 0x400L);
             IncrementProgressValue(newValue - lastDiffValue);
             lastDiffValue = newValue;
         }

@@ -757,7 +757,7 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.FujiASK400
 
             var _pd = new System.Drawing.Printing.PrintDocument();
 
-            _pd.PrintController = (System.Drawing.Printing.PrintController) new System.Drawing.Printing.StandardPrintController();
+            _pd.PrintController = new System.Drawing.Printing.StandardPrintController();
             _pd.PrinterSettings.PrinterName = printer.Name;
             // ToPage is used here as a count of pages still to print. The PrintPage handler
             // decrements it and stops at 0, so it must equal the number of images the handler

@@ -134,7 +134,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen
 
                                 if (pagesQueue.Count > 0 && j < pagesSubset.Count)
                                 {
-                                    imagePage = (OrderPage) pagesQueue.Dequeue();
+                                    imagePage = pagesQueue.Dequeue();
                                 }
 
                                 if (imagePage != null)
@@ -192,7 +192,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen
 
                                 if (pagesQueue.Count > 0 && j < pagesSubset.Count)
                                 {
-                                    imagePage = (OrderPage) pagesQueue.Dequeue();
+                                    imagePage = pagesQueue.Dequeue();
                                 }
 
                                 if (imagePage != null)
@@ -245,7 +245,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen
 
                                 if (pagesQueue.Count > 0 && i < pagesSubset.Count)
                                 {
-                                    imagePage = (OrderPage) pagesQueue.Dequeue();
+                                    imagePage = pagesQueue.Dequeue();
                                 }
 
                                 if (imagePage != null)
@@ -345,7 +345,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen
 
                                     if (pagesQueue.Count > 0 && i*columns + j < pagesSubset.Count)
                                     {
-                                        page1 = (OrderPage) pagesQueue.Dequeue();
+                                        page1 = pagesQueue.Dequeue();
 
                                         if (page1 != null)
                                         {
@@ -386,7 +386,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Citizen
                                 break;
                             }
 
-                            var page = (OrderPage) pagesQueue.Dequeue();
+                            var page = pagesQueue.Dequeue();
                             var printerQueueDocumentPage = new PrinterQueueDocumentPage(orderEnvelope.UnitOfWork)
                             {
                                 OrderPage = page,

@@ -184,7 +184,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PMILab
             var timeStamp = DateTime.Now.ToString("s");
             var currency = outputProfile.Currency;
 
-            var defaultPostalAddressName = ((string)StringUtils.OrDefault(outputProfile.AddressDeliverTo, ""));
+            var defaultPostalAddressName = (StringUtils.OrDefault(outputProfile.AddressDeliverTo, ""));
 
             var xcml = new XElement("cXML",
                         new XAttribute("version", "1.2.005"),
@@ -319,17 +319,17 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PMILab
         /// </summary>
         private XElement GetAddress(string postalAddressName, PMILabOutputProfile outputProfile)
         {
-            var addressCountry = (string)StringUtils.OrDefault(outputProfile.AddressCountry, "");
+            var addressCountry = StringUtils.OrDefault(outputProfile.AddressCountry, "");
                 return new XElement("Address",
-                            new XAttribute("addressID", (string)StringUtils.OrDefault(outputProfile.ShopCode, "0001")),
+                            new XAttribute("addressID", StringUtils.OrDefault(outputProfile.ShopCode, "0001")),
                             new XElement("PostalAddress",
                                          new XAttribute("name", postalAddressName), //endUser
-                                         new XElement("DeliverTo", (string) StringUtils.OrDefault(outputProfile.AddressDeliverTo,"")),
-                                         new XElement("Street", (string) StringUtils.OrDefault(outputProfile.AddressStreetLine1,"")),
-                                         new XElement("Street", (string) StringUtils.OrDefault(outputProfile.AddressStreetLine2,"")),
-                                         new XElement("City", (string) StringUtils.OrDefault(outputProfile.AddressCity,"")),
-                                         new XElement("State", (string) StringUtils.OrDefault(outputProfile.AddressState,"")),
-                                         new XElement("PostalCode", (string) StringUtils.OrDefault(outputProfile.AddressPostalCode,"")),
+                                         new XElement("DeliverTo", StringUtils.OrDefault(outputProfile.AddressDeliverTo,"")),
+                                         new XElement("Street", StringUtils.OrDefault(outputProfile.AddressStreetLine1,"")),
+                                         new XElement("Street", StringUtils.OrDefault(outputProfile.AddressStreetLine2,"")),
+                                         new XElement("City", StringUtils.OrDefault(outputProfile.AddressCity,"")),
+                                         new XElement("State", StringUtils.OrDefault(outputProfile.AddressState,"")),
+                                         new XElement("PostalCode", StringUtils.OrDefault(outputProfile.AddressPostalCode,"")),
                                          new XElement("Country",
                                                     new XAttribute("isoCountryCode", addressCountry),
                                                     addressCountry
@@ -343,7 +343,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PMILab
                                                       new XElement("Number", "")
                                          )
                             ),
-                            new XElement("Email", (string) StringUtils.OrDefault(outputProfile.AddressEmail,""))
+                            new XElement("Email", StringUtils.OrDefault(outputProfile.AddressEmail,""))
                       );
         }
 

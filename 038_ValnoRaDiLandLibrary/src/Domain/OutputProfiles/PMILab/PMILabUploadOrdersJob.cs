@@ -57,12 +57,12 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PMILab
 
                 var order1 = new PMIOrderInfo
                                   {
-                                      DeliverTo = (string)StringUtils.OrDefault(outputProfile.AddressDeliverTo, ""),
-                                      EndUserName = (string)StringUtils.OrDefault( order.EndUserName,""),
+                                      DeliverTo = StringUtils.OrDefault(outputProfile.AddressDeliverTo, ""),
+                                      EndUserName = StringUtils.OrDefault( order.EndUserName,""),
                                       EndUserPhone = string.Empty,
                                       EndUserEmail = string.Empty,
                                       EnvelopeNumber = order.Number,
-                                      ShopCode = (string)StringUtils.OrDefault(outputProfile.ShopCode,"")
+                                      ShopCode = StringUtils.OrDefault(outputProfile.ShopCode,"")
                                   };
 
                 var orderLines = new List<PMIOrderLineInfo>();

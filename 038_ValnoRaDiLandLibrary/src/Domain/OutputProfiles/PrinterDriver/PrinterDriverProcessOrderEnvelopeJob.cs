@@ -88,7 +88,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PrinterDriver
 
                     var model = firstPrinter.Model;
                     var id = firstPrinter.Id;
-                    var document = new PrinterQueueDocument((DevExpress.Xpo.Session)orderEnvelope.UnitOfWork, typeof(PrinterDriverPrinterQueueDocumentPrinter), model, id, firstOrderLine);
+                    var document = new PrinterQueueDocument(orderEnvelope.UnitOfWork, typeof(PrinterDriverPrinterQueueDocumentPrinter), model, id, firstOrderLine);
                     var position = 0;
 
                     foreach (var orderLine in orderLines)
@@ -162,7 +162,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PrinterDriver
                         var printer = quantityPerType.Key;
                         var model = printer.Model;
                         var id = printer.Id;
-                        var document = new PrinterQueueDocument((DevExpress.Xpo.Session)orderEnvelope.UnitOfWork, typeof(PrinterDriverPrinterQueueDocumentPrinter), model, id, group.OrderLine);
+                        var document = new PrinterQueueDocument(orderEnvelope.UnitOfWork, typeof(PrinterDriverPrinterQueueDocumentPrinter), model, id, group.OrderLine);
 
                         var hasToDuplex = channel.IsDuplex;
 
