@@ -822,8 +822,7 @@ namespace ValnoRa.DiLand.Library.Domain
             {
                 Size frameSize = ProductFrame.GetFrameSize(Product, Product.DefaultOutputProfileChannel, new Size(CropWidth, CropHeight));
                 ProductFrame.GetCropSize(Product, Product.DefaultOutputProfileChannel, new Size(CropWidth, CropHeight));
-                Size result = SizeUtils.GetInnerSize(frameSize, new Size(maxSize, maxSize));
-                return result;
+                return SizeUtils.GetInnerSize(frameSize, new Size(maxSize, maxSize));
             }
             return SizeUtils.GetInnerSize(new Size(CropWidth, CropHeight), new Size(maxSize, maxSize));
         }

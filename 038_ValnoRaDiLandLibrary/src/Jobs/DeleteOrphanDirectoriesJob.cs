@@ -87,8 +87,7 @@ namespace ValnoRa.DiLand.Library.Jobs
 			{
 				XPCollection<T> collection = new XPCollection<T>(uow);
 				collection.SelectDeleted = true;
-				HashSet<TResult> result = new HashSet<TResult>(collection.Select(selector));
-				return result;
+				return new HashSet<TResult>(collection.Select(selector));
 			}
 		}
 	}

@@ -73,8 +73,7 @@ namespace ValnoRa.DiLand.Library.Jobs
 				// Progress is measured in megabytes of the order directories; for example 1.4 MB
 				// and 2.7 MB sum to 4.1, which Convert.ToInt32 rounds to 4.
 				var totalMB = GetTransferibleOrders(uow).Sum(x => x.Directory.GetLength(Base.IO.FileSystemLengthUnit.MB));
-				var result = Convert.ToInt32(totalMB);
-				return result;
+				return Convert.ToInt32(totalMB);
 			}
 		}
 

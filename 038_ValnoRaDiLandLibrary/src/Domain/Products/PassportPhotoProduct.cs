@@ -965,10 +965,9 @@ namespace ValnoRa.DiLand.Library.Domain.Products
 
         public override string GetTranslatedFieldHeader(string fieldName)
         {
-            string text = fieldName;
             // Only PassportLogo gets an orientation-specific header. All other fields use the base
             // translation.
-            if (text != null && text == "PassportLogo")
+            if (fieldName != null && fieldName == "PassportLogo")
             {
                 return PassportPhotoHelper.GetPassportLogoFieldHeader(Orientation);
             }

@@ -431,8 +431,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono {
             // Partial matte fields are listed only when the channel supports them, meaning neither
             // panorama nor duplex.
             var fields = SupportsPartialMatte ? ",PartialMatteHorizontalImage+PartialMatteVerticalImage" : string.Empty;
-            var str = "Name,IxvonoResolution+JpegQuality,FixedPrinter,DefaultHorizontalFrame+DefaultVerticalFrame,RotateImagesWithFrame" + fields;
-            return str;
+            return "Name,IxvonoResolution+JpegQuality,FixedPrinter,DefaultHorizontalFrame+DefaultVerticalFrame,RotateImagesWithFrame" + fields;
         }
 
         public Size GetPanoramaSize() {
@@ -794,8 +793,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Ixvono {
             // CanSplitBetweenPrinters.
             bool shouldSplit = split.GetValueOrDefault(CanSplitBetweenPrinters);
             if (shouldSplit) {
-                var all = GetPrintersFilteredByCheaperDeviceID(noOfRequiredPrints: 0);
-                return all;
+                return GetPrintersFilteredByCheaperDeviceID(noOfRequiredPrints: 0);
             } else {
                 var printers = GetPrintersFilteredByCheaperDeviceID(noOfRequiredPrints: 0);
                 // Without splitting, one printer is chosen: preferably one not currently printing

@@ -208,8 +208,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.LuminSys
             string xend = "yyyy_MM_dd_HH_mmss";
             // E.g. "2024_03_05_14_0730_CH_0123_456_00.COM": order date to seconds, channel, shop,
             // envelope, extension.
-            string str = "{0}_{1}_{2}_{3}_00.{4}";
-            return string.Format(str, new object[]
+            return string.Format("{0}_{1}_{2}_{3}_00.{4}", new object[]
             {
                 envelope.Order.Date.ToString(xend),
                 channelCode,

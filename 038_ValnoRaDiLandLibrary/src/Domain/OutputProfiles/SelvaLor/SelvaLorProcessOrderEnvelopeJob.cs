@@ -222,8 +222,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.SelvaLor
         {
             if (item == null) return string.Empty;
             TypeConverter converter = TypeDescriptor.GetConverter(item.GetType());
-            string stringValue = converter.ConvertToInvariantString(item);
-            return stringValue;
+            return converter.ConvertToInvariantString(item);
         }
         private void ExportUsedResources(OrderLine orderLine, DirectoryInfoEx directory)
         {
