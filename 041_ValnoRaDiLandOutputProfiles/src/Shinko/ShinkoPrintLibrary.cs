@@ -640,7 +640,7 @@ namespace ValnoRa.DiLand.OutputProfiles.Shinko
 				return;
 			}
 
-			uint pinfLen = 10;
+			uint pinfLen = kSIZEOF_PINF_PAPERset;
 			IntPtr pinfBuff = IntPtr.Zero;
 			pinfBuff = Marshal.AllocHGlobal((int)pinfLen);
 			Marshal.Copy(new byte[pinfLen], 0, pinfBuff, (int)pinfLen);
@@ -850,8 +850,8 @@ namespace ValnoRa.DiLand.OutputProfiles.Shinko
 		public void GetRemainingPrints()
 		{
 			IntPtr pinfBuff = IntPtr.Zero;
-			pinfBuff = Marshal.AllocHGlobal(20);
-			uint pinfLen = 20;
+			pinfBuff = Marshal.AllocHGlobal(kSIZEOF_PINF_PRINTCNTget);
+			uint pinfLen = kSIZEOF_PINF_PRINTCNTget;
 			int count = 0;
 
 			if (ShinkoPrintLibrary.chcusb_getPrinterInfo(ShinkoPrintLibrary.kPINFTAG_PRINTCNT, pinfBuff, ref pinfLen))

@@ -260,9 +260,9 @@ namespace ValnoRa.DiLand.OutputProfiles.SonyUpDr150
 			do
 			{
 				dwPrintResult=CheckStatusAndGetResult();
-				if(dwPrintResult==611)
+				if(dwPrintResult==ERROR_HEADSTATUS)
 					Thread.Sleep(HEADSTATUS_PAUSE);
-			}while(dwPrintResult==611);
+			}while(dwPrintResult==ERROR_HEADSTATUS);
 			return dwPrintResult;
 		}
 
@@ -290,39 +290,39 @@ namespace ValnoRa.DiLand.OutputProfiles.SonyUpDr150
 		private uint GetStatusResult()
 		{
 			if(printerStatus.Status1.fMotorTrouble)
-				return 600;
+				return ERROR_MOTORTROUBLE;
 			
 			if(printerStatus.Status1.fDoorOpen)
-				return 602;
+				return ERROR_DOOROPEN;
 			
 			if(printerStatus.Status1.fRibbonCasetteOut)
-				return 604;
+				return ERROR_CASETTEOUT;
 
 			if(printerStatus.Status1.fPaperEnd)
-				return 605;
+				return ERROR_PAPEREND;
 
 			if(printerStatus.Status1.fRibbonEnd)
-				return 607;
+				return ERROR_RIBBONEND;
 
 			if(printerStatus.Status1.fJamming)
-				return 608;
+				return ERROR_JAMMING;
 
 			if(printerStatus.Status1.fMediaMismatch)
-				return 609;
+				return ERROR_MEDIAMISMATCH;
 			
 			if(printerStatus.Status2.fStopByKey)
-				return 610;
+				return ERROR_STOPBYKEY;
 
 			if(printerStatus.Status2.fHeadStatus)
-				return 611;
+				return ERROR_HEADSTATUS;
 
 			if(printerStatus.Status2.fRibbonError)
-				return 612;
+				return ERROR_RIBBONERROR;
 
 			if(printerStatus.Status2.fPaperloadError)
-				return 615;
+				return ERROR_PAPERLOAD;
 
-			return 0x0;
+			return ERROR_SUCCESS;
 		}
 
 		private uint CheckStatusAndGetResult()
@@ -588,7 +588,7 @@ namespace ValnoRa.DiLand.OutputProfiles.SonyUpDr150
 				}
 				catch
 				{
-					errorCode=0xFFFF;
+					errorCode=ERROR_UNKNOWN;
 				}
 			}
 

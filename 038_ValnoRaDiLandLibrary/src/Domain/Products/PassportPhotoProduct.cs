@@ -943,7 +943,7 @@ namespace ValnoRa.DiLand.Library.Domain.Products
             {
                 return new Range<int>(1, Rows * Columns);
             }
-            return new Range<int>(1, 2147483647);
+            return new Range<int>(1, int.MaxValue);
         }
 
         public override Range<int> GetRangeOfAvailablePagesPerOrderLine()
