@@ -10,35 +10,35 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
 		/// </summary>
 		public static double CalculateConstraintScale(double rotation, double pixelWidth, double pixelHeight)
 		{
-			double num = System.Math.PI * rotation / 180.0;
-			double num2 = pixelWidth / 2.0;
-			double num3 = pixelHeight / 2.0;
-			double num4 = System.Math.Sqrt(num2 * num2 + num3 * num3);
+			double rotationRadians = System.Math.PI * rotation / 180.0;
+			double halfWidth = pixelWidth / 2.0;
+			double halfHeight = pixelHeight / 2.0;
+			double halfDiagonal = System.Math.Sqrt(halfWidth * halfWidth + halfHeight * halfHeight);
 			// The two half-diagonals are rotated, and the larger projection of each gives the
 			// half-extents of the rotated bounding box.
-			double num5 = System.Math.Atan(num3 / num2);
-			double num6 = System.Math.Atan(num3 / -num2);
-			num5 += num;
-			num6 += num;
-			double num7 = System.Math.Abs(num4 * System.Math.Cos(num5));
-			double num8 = System.Math.Abs(num4 * System.Math.Sin(num5));
-			double num9 = System.Math.Abs(num4 * System.Math.Cos(num6));
-			double num10 = System.Math.Abs(num4 * System.Math.Sin(num6));
-			num7 = System.Math.Max(num7, num9);
-			num8 = System.Math.Max(num8, num10);
-			double num11 = num7 - num2;
-			double num12 = num8 - num3;
-			double num13;
+			double diagonalAngle = System.Math.Atan(halfHeight / halfWidth);
+			double antiDiagonalAngle = System.Math.Atan(halfHeight / -halfWidth);
+			diagonalAngle += rotationRadians;
+			antiDiagonalAngle += rotationRadians;
+			double rotatedHalfWidth = System.Math.Abs(halfDiagonal * System.Math.Cos(diagonalAngle));
+			double rotatedHalfHeight = System.Math.Abs(halfDiagonal * System.Math.Sin(diagonalAngle));
+			double antiDiagonalHalfWidth = System.Math.Abs(halfDiagonal * System.Math.Cos(antiDiagonalAngle));
+			double antiDiagonalHalfHeight = System.Math.Abs(halfDiagonal * System.Math.Sin(antiDiagonalAngle));
+			rotatedHalfWidth = System.Math.Max(rotatedHalfWidth, antiDiagonalHalfWidth);
+			rotatedHalfHeight = System.Math.Max(rotatedHalfHeight, antiDiagonalHalfHeight);
+			double widthOverflow = rotatedHalfWidth - halfWidth;
+			double heightOverflow = rotatedHalfHeight - halfHeight;
+			double scale;
 			// The axis that overflows more decides the scale.
-			if (num11 > num12)
+			if (widthOverflow > heightOverflow)
 			{
-				num13 = num2 / num7;
+				scale = halfWidth / rotatedHalfWidth;
 			}
 			else
 			{
-				num13 = num3 / num8;
+				scale = halfHeight / rotatedHalfHeight;
 			}
-			return num13;
+			return scale;
 		}
 
 		public static void ExtractEmbeddedThumbnail(string path, string destination)
@@ -119,10 +119,10 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
 					imageCommand.Value = 1.0;
 				}
 			}
-			string text = output;
+			string targetPath = output;
 			// The result is written to a .tmp sibling and replaces output only after
 			// ApplyImageCommands returns, so input and output can be the same path.
-			output = System.IO.Path.ChangeExtension(text, ".tmp");
+			output = System.IO.Path.ChangeExtension(targetPath, ".tmp");
 			string stringCommands = correction.GetStringCommands();
 			input.ToLower().EndsWith(".png");
 			lock (DiLandApp.Core.PrintSyncObject)
@@ -130,32 +130,32 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
 				DiLandApp.Core.Server.ApplyImageCommands(stringCommands, input, output);
 			}
 			// File.Move fails when the target exists, so the old file is deleted first.
-			ValnoRa.Base.IO.FileUtils.SafeDeleteFile(text);
-			System.IO.File.Move(output, text);
+			ValnoRa.Base.IO.FileUtils.SafeDeleteFile(targetPath);
+			System.IO.File.Move(output, targetPath);
 		}
 
 		public static System.Windows.Media.Imaging.WriteableBitmap sepia(this System.Windows.Media.Imaging.WriteableBitmap wp)
 		{
 			int[] pixels = new int[wp.PixelWidth * wp.PixelHeight];
 			wp.CopyPixels(pixels, wp.PixelWidth * 4, 0);
-			int[] array = new int[pixels.Length];
+			int[] sepiaPixels = new int[pixels.Length];
 			for (int i = 0; i < pixels.Length; i++)
 			{
-				uint num = (uint)pixels[i];
-				uint num2 = (num >> 24) & 255U;
-				uint num3 = (num >> 16) & 255U;
-				uint num4 = (num >> 8) & 255U;
-				uint num5 = num & 255U;
+				uint pixel = (uint)pixels[i];
+				uint alpha = (pixel >> 24) & 255U;
+				uint red = (pixel >> 16) & 255U;
+				uint green = (pixel >> 8) & 255U;
+				uint blue = pixel & 255U;
 				// The luma weights sum to 1024, so >>10 divides by 1024. White gives gray 255,
 				// which the 240/200/145 over 256 tint turns into 239,199,144. Alpha is kept.
-				uint num6 = (306U * num3 + 601U * num4 + 117U * num5) >> 10;
-				num3 = (num6 * 240U) >> 8;
-				num4 = (num6 * 200U) >> 8;
-				num5 = (num6 * 145U) >> 8;
-				array[i] = (int)num2 << 24 | (int)num3 << 16 | (int)num4 << 8 | (int)num5;
+				uint gray = (306U * red + 601U * green + 117U * blue) >> 10;
+				red = (gray * 240U) >> 8;
+				green = (gray * 200U) >> 8;
+				blue = (gray * 145U) >> 8;
+				sepiaPixels[i] = (int)alpha << 24 | (int)red << 16 | (int)green << 8 | (int)blue;
 			}
 			// This overwrites the bitmap's own pixels, four bytes per int.
-			wp.WritePixels(new System.Windows.Int32Rect(0, 0, wp.PixelWidth, wp.PixelHeight), array, wp.PixelWidth * 4, 0);
+			wp.WritePixels(new System.Windows.Int32Rect(0, 0, wp.PixelWidth, wp.PixelHeight), sepiaPixels, wp.PixelWidth * 4, 0);
 			return wp;
 		}
 
