@@ -164,8 +164,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
 		/// </summary>
 		private static int ConvertOrientationToAngle(ushort orientation)
 		{
-			ushort num = orientation;
-			switch (num)
+			switch (orientation)
 			{
 				case 3:
 					return 180;
