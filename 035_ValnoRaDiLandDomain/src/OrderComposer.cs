@@ -288,7 +288,7 @@ namespace ValnoRa.DiLand.Domain
 
 										if (File.Exists(realFileName))
 										{
-											Atalasoft.Imaging.AtalaImage processedImage = DotImageHelper.PreparePageImage(realFileName, imgRect.Width, imgRect.Height, pi.HasToFillImage(stile), pageTemplate.HasToRotateImages, (int)pageImage.Angle);
+											Atalasoft.Imaging.AtalaImage processedImage = DotImageHelper.PreparePageImage(realFileName, imgRect.Width, imgRect.Height, pi.HasToFillImage(stile), pageTemplate.HasToRotateImages, pageImage.Angle);
 											// Centres the processed image in its slot, since
 											// PreparePageImage can return a smaller image when it
 											// fits rather than fills.
@@ -307,7 +307,7 @@ namespace ValnoRa.DiLand.Domain
 														using (Atalasoft.Imaging.AtalaImage maskImage = new Atalasoft.Imaging.AtalaImage(maskPath))
 														{
 															Atalasoft.Imaging.ImageProcessing.Channels.SetAlphaFromMaskCommand cmd = new Atalasoft.Imaging.ImageProcessing.Channels.SetAlphaFromMaskCommand(maskImage, true, Atalasoft.Imaging.ImageProcessing.AlphaMergeType.MaskAndImage);
-															processedImage = (Atalasoft.Imaging.AtalaImage)cmd.ApplyToImage(processedImage);
+															processedImage = cmd.ApplyToImage(processedImage);
 														}
 													}
 												}
@@ -329,7 +329,7 @@ namespace ValnoRa.DiLand.Domain
 															imageBorderSize = stile.ImageBorderSize;
 														using (Pen p = new Pen(imageBorderColor, imageBorderSize))
 														{
-															using (Graphics processedImageGraphic = (Graphics)processedImage.GetGraphics())
+															using (Graphics processedImageGraphic = processedImage.GetGraphics())
 																processedImageGraphic.DrawRectangle(p, 0, 0, processedImage.Width, processedImage.Height);
 														}
 													}
@@ -349,7 +349,7 @@ namespace ValnoRa.DiLand.Domain
 															// down with the page.
 															int dropShadowUnsharpen = pageSize.Width * 5 / product.PixelWidth;
 															Atalasoft.Imaging.ImageProcessing.Effects.DropShadowCommand cmd = new Atalasoft.Imaging.ImageProcessing.Effects.DropShadowCommand(new Point(dropShadowSize, dropShadowSize), dropShadowColor, dropShadowUnsharpen, true);
-															processedImage = (Atalasoft.Imaging.AtalaImage)cmd.ApplyToImage(processedImage);
+															processedImage = cmd.ApplyToImage(processedImage);
 															// The drop shadow widens the image by the offset, so
 															// the image is moved right by half the offset to
 															// keep it visually centred.
@@ -412,7 +412,7 @@ namespace ValnoRa.DiLand.Domain
 									try
 									{
 										Atalasoft.Imaging.ImageProcessing.Channels.SetAlphaFromMaskCommand cmd = new Atalasoft.Imaging.ImageProcessing.Channels.SetAlphaFromMaskCommand(newBackTop, true, Atalasoft.Imaging.ImageProcessing.AlphaMergeType.MaskAndImage);
-										newBackBottom = (Atalasoft.Imaging.AtalaImage)cmd.ApplyToImage(newBackBottom);
+										newBackBottom = cmd.ApplyToImage(newBackBottom);
 										Point imgDestPoint = new Point(bitmap.Width / 2 - newBackBottom.Width / 2, bitmap.Height / 2 - newBackBottom.Height / 2);
 
 										newBackBottom.Draw(g, new Rectangle(imgDestPoint, newBackBottom.Size));

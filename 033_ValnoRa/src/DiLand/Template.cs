@@ -556,7 +556,7 @@ namespace ValnoRa.DiLand {
     /// </summary>
     public bool CanSelectPageTemplate(string styleName, int noOfImages) {
       if (template.Pages != null && template.Pages.Length == 1) {
-        Page page = template.Pages[0] as Page;
+        Page page = template.Pages[0];
         if (!page.Variable && !ValnoRa.Common.CommonHelper.IsValidString(page.PageTemplateId) && page.CanChangePageTemplate) {
           ArrayList pageTemplateList = GetPageTemplatesByNoOfImages(
             styleName, noOfImages, page.PageTemplateGroup

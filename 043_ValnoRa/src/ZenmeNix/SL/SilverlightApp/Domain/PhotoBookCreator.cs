@@ -191,7 +191,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Domain
         private static FlexyRect GetCoverImageRect(FlexyRect pageRect)
         {
             int w = Convert.ToInt32(pageRect.Width / 1.8);
-            int h = (int) (pageRect.Height/2);
+            int h = pageRect.Height/2;
             return new FlexyRect(pageRect.X + pageRect.Width/2 - w/2, pageRect.Y + pageRect.Height/2 - h/2, w, h);
         }
     }

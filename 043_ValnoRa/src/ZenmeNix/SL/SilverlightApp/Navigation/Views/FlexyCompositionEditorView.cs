@@ -2043,7 +2043,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
             if (p.CanChangeBackground)
             {
                 string imageRef = mediaItem.FlexyImageRefId;
-                picp.ChangeBackground(imageRef, mediaItem.FlexyImageSource, 1, (List<ImageCommand>)null);
+                picp.ChangeBackground(imageRef, mediaItem.FlexyImageSource, 1, null);
             }
         }
 
