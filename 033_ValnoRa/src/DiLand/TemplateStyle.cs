@@ -274,7 +274,7 @@ namespace ValnoRa.DiLand
 
 		public FontStyle GetFontStyle()
 		{
-			FontStyle fontStyle = (FontStyle)(0);
+			FontStyle fontStyle = FontStyle.Regular;
 			if (Bold)
 				fontStyle |= FontStyle.Bold;
 			if (Italic)
