@@ -41,8 +41,7 @@ namespace Epson_A
             // 254 tenths of a millimetre per inch, with the fraction dropped. For example, 600 px
             // at 300 dpi gives 508; 601 px gives 508.8, which becomes 508. The safe value, 0 here,
             // is then subtracted.
-            var value = (int)Math.Truncate((pixels * 254d) / dpi) - this.GetPixelToTenthsOfMmSafeValue();
-            return value;
+            return (int)Math.Truncate((pixels * 254d) / dpi) - this.GetPixelToTenthsOfMmSafeValue();
         }
     }
 }

@@ -313,8 +313,7 @@ namespace Epson_A
         /// </summary>
         public override List<PrinterDriverFormat> GetFormats(int paperType, int paperRemaining, int paperWidth)
         {
-            List<PrinterDriverFormat> list = new List<PrinterDriverFormat>();
-            return list;
+            return new List<PrinterDriverFormat>();
         }
 
         /// <summary>

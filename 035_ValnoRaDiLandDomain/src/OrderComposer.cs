@@ -60,8 +60,7 @@ namespace ValnoRa.DiLand.Domain
 
 		private Bitmap CreatePage(Size imageSize)
 		{
-			Bitmap bitmap = new Bitmap(imageSize.Width, imageSize.Height, PixelFormat.Format24bppRgb);
-			return bitmap;
+			return new Bitmap(imageSize.Width, imageSize.Height, PixelFormat.Format24bppRgb);
 		}
 
 		private Size GetThisPageSize(PageTemplate pt, int spineSize)

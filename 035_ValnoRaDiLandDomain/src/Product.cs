@@ -72,8 +72,7 @@ namespace ValnoRa.DiLand.Domain {
 		}
 
 		public static XPCollection GetAllProducts() {
-			XPCollection result = new XPCollection(typeof(Product));
-			return result;
+			return new XPCollection(typeof(Product));
 		}
 
 		public static ArrayList GetAllVisibleProducts() {

@@ -57,8 +57,7 @@ namespace ValnoRa.DiLand.Domain {
             ProfilePropertyInfo[] infos = outputProfile.OutputProfileType.OutputProfileDescriptor.GetProductCustomProperties();
             ProfilePropertyInfo info = infos[index];
             // A property never set on this object reads as the descriptor's default value.
-            Object result = DictionaryHelper.GetObject(CustomProperties, info.Name, info.DefaultValue);
-            return result;
+            return DictionaryHelper.GetObject(CustomProperties, info.Name, info.DefaultValue);
         }
 
         /// <summary>

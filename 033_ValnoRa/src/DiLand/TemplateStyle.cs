@@ -268,8 +268,7 @@ namespace ValnoRa.DiLand
 		public Font CreateFont(float sizeValue)
 		{
 			FontStyle fontStyle = GetFontStyle();
-			Font f = new Font(FontName, (float)(Size) * sizeValue, fontStyle);
-			return f;
+			return new Font(FontName, (float)(Size) * sizeValue, fontStyle);
 		}
 
 		public FontStyle GetFontStyle()

@@ -67,8 +67,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
         private XElement Load()
         {
             var content = System.IO.File.ReadAllText(this.file.FullName);
-            var root = XElement.Parse(content);
-            return root;
+            return XElement.Parse(content);
         }
     }
 }

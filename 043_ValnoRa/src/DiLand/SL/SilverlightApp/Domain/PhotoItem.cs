@@ -173,8 +173,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Domain
 					// A photo placed in a composition previews as its first page, not as the photo
 					// with a crop frame.
 					var vb = CompositionOrderItem.Composition.Pages.First().RenderToPreviewElement(new Size(300,300));
-					FrameworkElement g = new Viewbox(){Child = vb};
-					return g;
+					return new Viewbox(){Child = vb};
 				}
 				var bs = Thumbnail;
 				

@@ -281,8 +281,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView
 			get
 			{
 				var area = new Rect(Canvas.GetLeft(grid), Canvas.GetTop(grid), grid.Width, grid.Height);
-				var x = -1*area.X*100/MyImage.ActualWidth;
-				return x;
+				return -1*area.X*100/MyImage.ActualWidth;
 			}
 		}
 
@@ -291,8 +290,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView
 			get
 			{
 				var area = new Rect(Canvas.GetLeft(grid), Canvas.GetTop(grid), grid.Width, grid.Height);
-				var y = -1*area.Y*100/MyImage.ActualHeight;
-				return y;
+				return -1*area.Y*100/MyImage.ActualHeight;
 			}
 		}
 

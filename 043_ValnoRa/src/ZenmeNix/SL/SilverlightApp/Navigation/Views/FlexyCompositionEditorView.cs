@@ -1502,8 +1502,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 
         private FlexyImageRef GetImageRefFromPhotoItem(MediaItem photoItem)
         {
-            FlexyImageRef iRef = new FlexyImageRef(photoItem.FlexyImageRefId, photoItem.FlexyImageSource);
-            return iRef;
+            return new FlexyImageRef(photoItem.FlexyImageRefId, photoItem.FlexyImageSource);
         }
 
         /// <summary>
