@@ -636,30 +636,30 @@ namespace ValnoRa.DiLand.Domain
 			// number and extension are appended literally.
 			string formato = remCode + "{0}{1}{2}§{3}" + pageNumber.ToString() + extension;
 
-			ArrayList temp = new ArrayList();
+			ArrayList candidateFileNames = new ArrayList();
 			// Candidates run from most specific to least: with the "=o" flag, then color and
 			// graphic, graphic only, color only, and finally none. The first existing file wins,
 			// so this order is the priority.
 			foreach (string type in types)
 			{
-				temp.Add(string.Format(formato, "=o",  color,      graphic,     type));
-				temp.Add(string.Format(formato, "",    color,      graphic,     type));
+				candidateFileNames.Add(string.Format(formato, "=o",  color,      graphic,     type));
+				candidateFileNames.Add(string.Format(formato, "",    color,      graphic,     type));
 
-				temp.Add(string.Format(formato, "=o",  "",         graphic,     type));
-				temp.Add(string.Format(formato, "",    "",         graphic,     type));
+				candidateFileNames.Add(string.Format(formato, "=o",  "",         graphic,     type));
+				candidateFileNames.Add(string.Format(formato, "",    "",         graphic,     type));
 
-				temp.Add(string.Format(formato, "=o",  color,      "",          type));
-				temp.Add(string.Format(formato, "",    color,      "",          type));
+				candidateFileNames.Add(string.Format(formato, "=o",  color,      "",          type));
+				candidateFileNames.Add(string.Format(formato, "",    color,      "",          type));
 
-				temp.Add(string.Format(formato, "",    "",         "",          type));
+				candidateFileNames.Add(string.Format(formato, "",    "",         "",          type));
 			}
 
-            foreach (string sss in temp)
+            foreach (string candidateFileName in candidateFileNames)
             {
                 string dir = tm.GetStyleDirectory(styleName, directory);
                 if (dir != null)
                 {
-                    string isPath = Path.Combine(dir, sss);
+                    string isPath = Path.Combine(dir, candidateFileName);
                     if (File.Exists(isPath))
                     {
                         return isPath;

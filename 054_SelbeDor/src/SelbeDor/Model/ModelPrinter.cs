@@ -553,10 +553,10 @@ namespace SelbeDor.Model
                 }
 
                 string printFilePath = Path.Combine(productPrinterPath, "ProductPrinter" + jobId + ".bmp");
-                Toolkit.DravezaImage image2 = new Toolkit.DravezaImage(image);
+                Toolkit.DravezaImage dravezaImage = new Toolkit.DravezaImage(image);
                 // The job is recorded and sent only when the 24-bit BMP was written; otherwise the
                 // run is reported failed, with the job left added to the spooler.
-                if (image2.Save(printFilePath, Toolkit.DravezaImage.EImageFormat.Bmp, 24))
+                if (dravezaImage.Save(printFilePath, Toolkit.DravezaImage.EImageFormat.Bmp, 24))
                 {
 
                     ProductPrintInfos info = new ProductPrintInfos()
@@ -671,10 +671,10 @@ namespace SelbeDor.Model
                     Guid jobId = Printer.AddJob(m_printerSessionId, format, (uint)quantityByImage);
 
                     string printFilePath = Path.Combine(productPrinterPath, "ProductPrinter" + jobId + ".bmp");
-                    Toolkit.DravezaImage image2 = new Toolkit.DravezaImage(image);
+                    Toolkit.DravezaImage dravezaImage = new Toolkit.DravezaImage(image);
                     // An image that fails to save is skipped silently; its job stays added to the
                     // spooler but is not in m_jobsList.
-                    if (image2.Save(printFilePath, Toolkit.DravezaImage.EImageFormat.Bmp, 24))
+                    if (dravezaImage.Save(printFilePath, Toolkit.DravezaImage.EImageFormat.Bmp, 24))
                     {
                         ProductPrintInfos info = new ProductPrintInfos()
                         {

@@ -683,11 +683,11 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView {
 								var refIdPrefix = order.DirectoryName + "/";
 								foreach (var page in comp.Composition.Pages) {
 									var items = page.Items.OfType<FlexyImage>();
-									foreach (var item2 in items) {
-										if (item2.ImageSource == FlexyImageSource.UserImage) {
-											var id = Path.GetFileNameWithoutExtension(item2.ImageRefId);
-											if (!item2.ImageRefId.StartsWith(refIdPrefix)) {
-												item2.ImageRefId = refIdPrefix + item2.ImageRefId;
+									foreach (var image in items) {
+										if (image.ImageSource == FlexyImageSource.UserImage) {
+											var id = Path.GetFileNameWithoutExtension(image.ImageRefId);
+											if (!image.ImageRefId.StartsWith(refIdPrefix)) {
+												image.ImageRefId = refIdPrefix + image.ImageRefId;
 											}
 										}
 									}

@@ -31,8 +31,8 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views {
         Button link;
         sp.Children.Add(link = new Button {Content = LocManager.GetString(i.Title), Tag = i.Argument, Margin = (Thickness)this.FindResource("HalfMargin")});
         link.Click += (sender1, e1) => {
-          var item1 = (Button)sender1;
-          var arg = item1.Tag;
+          var button = (Button)sender1;
+          var arg = button.Tag;
           onSelect(arg);
         };
       }
