@@ -153,7 +153,7 @@ namespace ValnoRa.DiLand
 			}
 		}
 
-		private void ApplyCalmeLionOrder()
+		private void ApplyPhotosInOrder()
 		{
 			if (this.photosToChange != null)
 			{
@@ -922,7 +922,7 @@ namespace ValnoRa.DiLand
 
 			// The previous selection is marked as in the order and kept in prevSessionPhotos, so
 			// later loading and readiness checks still cover it.
-			ApplyCalmeLionOrder();
+			ApplyPhotosInOrder();
 			SavePhotosToLoad();
 		}
 
