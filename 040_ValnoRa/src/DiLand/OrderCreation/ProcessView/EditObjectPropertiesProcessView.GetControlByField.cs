@@ -20,7 +20,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
         /// <summary>
         /// Builds the button of one field. Its Value is bound two-way to the property called name
         /// on currentObject and shown, through the converter the field type picks, as its Content;
-        /// a click opens the editor of the field type: a handler of abl, which holds the field's
+        /// a click opens the editor of the field type: a handler of FieldEditor, which holds the field's
         /// state, or a CreatePropertyButton* builder. A field type with no editor shows its raw
         /// value.
         /// </summary>
@@ -38,7 +38,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             result.Header = header;
             var valueBinding = new Binding("Value") { Source = result, Mode = BindingMode.OneWay };
             var converterBinding = new Binding(name) { Source = currentObject, Mode = BindingMode.TwoWay };
-            var ctx = new abl { gvh = this, field = field, result = result, header = header, name = name };
+            var ctx = new FieldEditor { view = this, field = field, result = result, header = header, name = name };
             var enums = new MyEnumConverter();
             Action<IValueConverter, RoutedEventHandler> set = (converter, click) =>
             {
@@ -67,22 +67,22 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                     break;
                 case DomainFieldType.String: case DomainFieldType.CountryCode: case DomainFieldType.EndUserTitle: case DomainFieldType.Skin: case DomainFieldType.SLTheme:
                 case DomainFieldType.UKePassportTemplate: case DomainFieldType.LanleDorAndroidApp: case DomainFieldType.LanleDorAppleApp: case DomainFieldType.DiLandOutputProfileOriginalOutputProfileName:
-                    set(null, ctx.gzg); break;
-                case DomainFieldType.Notes: case DomainFieldType.LongString: set(null, ctx.gzh); break;
-                case DomainFieldType.LocalizableString: set(null, ctx.gzf); break;
-                case DomainFieldType.Email: set(null, ctx.gzy); break;
-                case DomainFieldType.Password: set(new MyPasswordConverter(), ctx.gzj); break;
-                case DomainFieldType.PasswordWithConfirmation: set(new MyPasswordConverter(), ctx.gzk); break;
-                case DomainFieldType.Boolean: set(new MyBooleanConverter(), ctx.gzx); break;
+                    set(null, ctx.EditString); break;
+                case DomainFieldType.Notes: case DomainFieldType.LongString: set(null, ctx.EditLongString); break;
+                case DomainFieldType.LocalizableString: set(null, ctx.EditLocalizableString); break;
+                case DomainFieldType.Email: set(null, ctx.EditEmail); break;
+                case DomainFieldType.Password: set(new MyPasswordConverter(), ctx.EditPassword); break;
+                case DomainFieldType.PasswordWithConfirmation: set(new MyPasswordConverter(), ctx.EditPasswordWithConfirmation); break;
+                case DomainFieldType.Boolean: set(new MyBooleanConverter(), ctx.EditBoolean); break;
                 case DomainFieldType.Integer: case DomainFieldType.ExportEventPhotoMaxSize: case DomainFieldType.MonthsPerPage: case DomainFieldType.EpsonSureControllerPaperWidth:
                     setBuilt(null, CreatePropertyButtonInputInteger(header, field, result, name)); break;
-                case DomainFieldType.Double: set(new MyDoubleConverter(), ctx.gzs); break;
-                case DomainFieldType.Money: set(new MyMoneyConverter(), ctx.gzm); break;
-                case DomainFieldType.VatRate: set(new MyVatRateConverter(), ctx.gzt); break;
-                case DomainFieldType.DateTime: set(null, ctx.gzz); break;
+                case DomainFieldType.Double: set(new MyDoubleConverter(), ctx.EditDouble); break;
+                case DomainFieldType.Money: set(new MyMoneyConverter(), ctx.EditMoney); break;
+                case DomainFieldType.VatRate: set(new MyVatRateConverter(), ctx.EditVatRate); break;
+                case DomainFieldType.DateTime: set(null, ctx.EditDateTime); break;
                 case DomainFieldType.Time: setBuilt(null, CreatePropertyButtonInputTimeSpan(header, field, result, name)); break;
-                case DomainFieldType.Color: set(new MyColorConverter(), ctx.gzq); break;
-                case DomainFieldType.FontFamily: set(null, ctx.gwe); break;
+                case DomainFieldType.Color: set(new MyColorConverter(), ctx.EditColor); break;
+                case DomainFieldType.FontFamily: set(null, ctx.EditFontFamily); break;
                 case DomainFieldType.Font:
                     set(null, (sender, e) =>
                     {
@@ -93,9 +93,9 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                     break;
                 case DomainFieldType.Directory: setBuilt(null, CreatePropertyButtonInputTextOrOpenFolder(header, field, result, name)); break;
                 case DomainFieldType.Program: setBuilt(null, CreatePropertyButtonInputFileProgram(header, field, result, name)); break;
-                case DomainFieldType.ColorProfile: set(null, ctx.hab); break;
-                case DomainFieldType.BackgroundImage: set(null, ctx.hac); break;
-                case DomainFieldType.RepositoryMedia: set(new MyRepositoryMediaConverter(), ctx.haa); break;
+                case DomainFieldType.ColorProfile: set(null, ctx.EditColorProfile); break;
+                case DomainFieldType.BackgroundImage: set(null, ctx.EditBackgroundImage); break;
+                case DomainFieldType.RepositoryMedia: set(new MyRepositoryMediaConverter(), ctx.EditRepositoryMedia); break;
                 case DomainFieldType.RepositoryImage: case DomainFieldType.CustomLogo: case DomainFieldType.ReceiptLogo: case DomainFieldType.EmailLogo: case DomainFieldType.EndOrderImage:
                 case DomainFieldType.ExternalProgramIcon: case DomainFieldType.EasyPrintPlusProgramIcon: case DomainFieldType.EventsPhotoSourceIcon: case DomainFieldType.IDPhotoCardDefaultLogo:
                     setBuilt(new MyRepositoryImageConverter(DiLandRepository.Current.ImagesDirectory), CreatePropertyButtonInputImage(header, field, result, name)); break;
@@ -109,14 +109,14 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                 case DomainFieldType.IDPhotoCardGraphicFileName: setBuilt(null, CreatePropertyButtonInputIDPhotoCardGraphic(header, field, result, name)); break;
                 case DomainFieldType.Frame: setBuilt(new MyFrameConverter(), CreatePropertyButtonInputFrame(header, field, result, name)); break;
                 case DomainFieldType.AlvovexCutterType: setBuilt(enums, CreatePropertyButtonInputAlvovexCutterType(header, field, result, name)); break;
-                case DomainFieldType.PrintTicket: set(new MyActionConverter("Setup"), ctx.gzl); break;
-                case DomainFieldType.FullReceiptPrinter: set(new MyActionConverter("Setup"), ctx.gza); break;
-                case DomainFieldType.ReceiptPrinter: set(null, ctx.result_StringButtonClicked32); break;
-                case DomainFieldType.PrinterName: set(null, ctx.result_StringButtonClicked30); break;
-                case DomainFieldType.Country: set(null, ctx.result_StringButtonClicked31); break;
-                case DomainFieldType.PrinterDriverFormat: set(null, ctx.result_StringButtonClicked10); break;
-                case DomainFieldType.Burner: set(null, ctx.gzi); break;
-                case DomainFieldType.StripeTerminalReaderId: set(null, ctx.gzr); break;
+                case DomainFieldType.PrintTicket: set(new MyActionConverter("Setup"), ctx.EditPrintTicket); break;
+                case DomainFieldType.FullReceiptPrinter: set(new MyActionConverter("Setup"), ctx.EditFullReceiptPrinter); break;
+                case DomainFieldType.ReceiptPrinter: set(null, ctx.EditReceiptPrinter); break;
+                case DomainFieldType.PrinterName: set(null, ctx.EditPrinterName); break;
+                case DomainFieldType.Country: set(null, ctx.EditCountry); break;
+                case DomainFieldType.PrinterDriverFormat: set(null, ctx.EditPrinterDriverFormat); break;
+                case DomainFieldType.Burner: set(null, ctx.EditBurner); break;
+                case DomainFieldType.StripeTerminalReaderId: set(null, ctx.EditStripeTerminalReaderId); break;
                 case DomainFieldType.SinglePrintProduct: case DomainFieldType.TextualProductSelection:
                     // The product's Oid, as the readers of the setting parse it; a textual selection (the
                     // event mode's products) keeps several, ';'-separated.
@@ -135,19 +135,19 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                     choose(new[] { "3,5 in / 89 mm", "4 in / 102 mm", "4,5 in / 114 mm", "5 in / 127 mm", "6 in / 152 mm", "7 in / 178 mm", "8 in / 203 mm", "8,5 in / 210 mm", "9,5 in / 240 mm", "10 in / 254 mm", "12 in / 305 mm" }.Select((x, i) => new NameValue<string, string>(x, i.ToString())).ToList(), false); break;
                 case DomainFieldType.IxvonoResolution: case DomainFieldType.IxvonoChannelResolution: set(new MyNameValueConverter<int>(resolutions), chooseResolution); break;
                 case DomainFieldType.StripeCurrency: choose(StripeHelper.Currencies.Select(x => new NameValue<string, string>(x.ToString(), x.Code)).ToList(), false); break;
-                case DomainFieldType.ANTSFNPv2_StationCode: set(null, ctx.gwy); break;
-                case DomainFieldType.BarcodeType: set(null, ctx.gxa); break;
-                case DomainFieldType.HPDesignJetPrinterName: set(null, ctx.gzn); break;
-                case DomainFieldType.HPDesignJetPrintMode: set(null, ctx.gzo); break;
-                case DomainFieldType.HPDesignJetMediaSource: set(null, ctx.gzp); break;
-                case DomainFieldType.OutputProfileChannel: set(new MyOutputProfileChannelConverter(), ctx.gzu); break;
-                case DomainFieldType.NullableOutputProfileChannel: set(new MyOutputProfileChannelConverter(), ctx.gzv); break;
-                case DomainFieldType.AutoOutputProfileChannel: set(new MyAutoOutputProfileChannelConverter(), ctx.gzw); break;
-                case DomainFieldType.Languages: set(new MyListAsStringConverter(), ctx.gzb); break;
-                case DomainFieldType.PaperType: set(new MyMultiEnumValuesAsStringConverter(typeof(PaperType)), ctx.result_StringButtonClicked26); break;
-                case DomainFieldType.ProductPaperType: set(enums, ctx.result_StringButtonClicked25); break;
-                case DomainFieldType.AdditionalPrintProductPaperType: set(enums, ctx.result_StringButtonClicked27); break;
-                case DomainFieldType.ProductPaperTypes: set(enums, ctx.result_StringButtonClicked28); break;
+                case DomainFieldType.ANTSFNPv2_StationCode: set(null, ctx.EditANTSFNPv2StationCode); break;
+                case DomainFieldType.BarcodeType: set(null, ctx.EditBarcodeType); break;
+                case DomainFieldType.HPDesignJetPrinterName: set(null, ctx.EditHPDesignJetPrinterName); break;
+                case DomainFieldType.HPDesignJetPrintMode: set(null, ctx.EditHPDesignJetPrintMode); break;
+                case DomainFieldType.HPDesignJetMediaSource: set(null, ctx.EditHPDesignJetMediaSource); break;
+                case DomainFieldType.OutputProfileChannel: set(new MyOutputProfileChannelConverter(), ctx.EditOutputProfileChannel); break;
+                case DomainFieldType.NullableOutputProfileChannel: set(new MyOutputProfileChannelConverter(), ctx.EditNullableOutputProfileChannel); break;
+                case DomainFieldType.AutoOutputProfileChannel: set(new MyAutoOutputProfileChannelConverter(), ctx.EditAutoOutputProfileChannel); break;
+                case DomainFieldType.Languages: set(new MyListAsStringConverter(), ctx.EditLanguages); break;
+                case DomainFieldType.PaperType: set(new MyMultiEnumValuesAsStringConverter(typeof(PaperType)), ctx.EditPaperType); break;
+                case DomainFieldType.ProductPaperType: set(enums, ctx.EditProductPaperType); break;
+                case DomainFieldType.AdditionalPrintProductPaperType: set(enums, ctx.EditAdditionalPrintProductPaperType); break;
+                case DomainFieldType.ProductPaperTypes: set(enums, ctx.EditProductPaperTypes); break;
                 case DomainFieldType.Language: choose(GetLanguages(), false); break;
                 case DomainFieldType.ReceiptLanguage: choose(GetReceiptLanguages(), false); break;
                 case DomainFieldType.CultureInfo: choose(GetCultureInfos(), false); break;
@@ -161,72 +161,72 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                 case DomainFieldType.CitizenPrinter: choose(GetCitizenPrinters(true), false); break;
                 case DomainFieldType.CitizenPrinters: choose(GetCitizenPrinters(false), true); break;
                 case DomainFieldType.CitizenPanoramaPrinters: choose(GetCitizenPanoramaPrinters(), true); break;
-                case DomainFieldType.ItemHorizontalAlignment: set(enums, ctx.gwf); break;
-                case DomainFieldType.ItemVerticalAlignment: set(enums, ctx.gwg); break;
-                case DomainFieldType.GadgetProductPreviewMode: set(enums, ctx.gwh); break;
-                case DomainFieldType.FoldedBookProductPageMode: set(enums, ctx.gwi); break;
-                case DomainFieldType.QuickBookNumberOfPagesMode: set(enums, ctx.gwj); break;
-                case DomainFieldType.YesNoOptional: set(enums, ctx.gwk); break;
-                case DomainFieldType.ReceiptWindowsPrinterType: set(enums, ctx.gwl); break;
-                case DomainFieldType.PhotoSortingStrategy: set(enums, ctx.gwm); break;
-                case DomainFieldType.HarrierEndUserDetails: set(enums, ctx.gwn); break;
-                case DomainFieldType.DisplaysVatAs: set(enums, ctx.gwo); break;
-                case DomainFieldType.QuickBookStyle: set(enums, ctx.gwp); break;
-                case DomainFieldType.KisNetworkConnectionType: set(enums, ctx.gwq); break;
-                case DomainFieldType.Doc2PrintColor: set(enums, ctx.gwr); break;
-                case DomainFieldType.Doc2PrintSimplexDuplex: set(enums, ctx.gws); break;
-                case DomainFieldType.SolnovexOrderReleaseMode: set(enums, ctx.gwt); break;
-                case DomainFieldType.DiLandWebOrderReleaseMode: set(enums, ctx.gwu); break;
-                case DomainFieldType.SLServerUnlockModeSupportsCreditCardMode: set(enums, ctx.gwv); break;
-                case DomainFieldType.FtpUploadProfileFileTransferMode: set(enums, ctx.gww); break;
-                case DomainFieldType.GenericXmlDialect: set(enums, ctx.gwx); break;
-                case DomainFieldType.ANTSService: set(enums, ctx.gwz); break;
-                case DomainFieldType.ProductPriority: set(enums, ctx.gxb); break;
-                case DomainFieldType.SpecialPresentationCategory: set(enums, ctx.gxc); break;
-                case DomainFieldType.YesNo: set(enums, ctx.gxd); break;
-                case DomainFieldType.PhotoAlbumPaperType: set(enums, ctx.gxe); break;
-                case DomainFieldType.PartialMattePaperType: set(enums, ctx.gxf); break;
-                case DomainFieldType.SendAndPrintModePhotoSource: set(enums, ctx.gxg); break;
-                case DomainFieldType.IssuesOnPrintingPrintersBehavior: set(enums, ctx.gxh); break;
-                case DomainFieldType.ShippingMethodType: set(enums, ctx.gxi); break;
-                case DomainFieldType.AutoCorrectionLevel: set(enums, ctx.gxj); break;
-                case DomainFieldType.KioskMode: set(enums, ctx.gxk); break;
-                case DomainFieldType.PassportPhotoProductFaceType: set(enums, ctx.gxl); break;
-                case DomainFieldType.ProductPriceVisualizationMode: set(enums, ctx.gxm); break;
-                case DomainFieldType.ProductOutputProfileChannelMode: set(enums, ctx.gxn); break;
-                case DomainFieldType.OutputProfileType: set(enums, ctx.gxo); break;
-                case DomainFieldType.LowQualityFactor: set(enums, ctx.gxp); break;
-                case DomainFieldType.OrderConfirmationMode: set(enums, ctx.gxq); break;
-                case DomainFieldType.ExportEventPhotoCropMode: set(enums, ctx.gxr); break;
-                case DomainFieldType.CalmelioColorCorrection: set(enums, ctx.gxs); break;
-                case DomainFieldType.ProductOrientation: set(enums, ctx.gxt); break;
-                case DomainFieldType.FlexyImageStretchMode: set(enums, ctx.result_StringButtonClicked1); break;
-                case DomainFieldType.PMILabOutputProfileChannelMultiProductStrategy: set(enums, ctx.result_StringButtonClicked2); break;
-                case DomainFieldType.GadgetProductOrientation: set(enums, ctx.result_StringButtonClicked3); break;
-                case DomainFieldType.BackgroundColor: set(enums, ctx.result_StringButtonClicked4); break;
-                case DomainFieldType.QuickBookThemeBackgroundMode: set(enums, ctx.result_StringButtonClicked5); break;
-                case DomainFieldType.ImportEventPhotosStrategy: set(enums, ctx.result_StringButtonClicked6); break;
-                case DomainFieldType.FlexibleProductsMode: set(enums, ctx.result_StringButtonClicked7); break;
-                case DomainFieldType.MitsubishiCPUSBXPMPrintFinish: set(enums, ctx.result_StringButtonClicked8); break;
-                case DomainFieldType.OutputProfileChannelVerification: set(enums, ctx.result_StringButtonClicked9); break;
-                case DomainFieldType.ProductDesignMode: set(enums, ctx.result_StringButtonClicked11); break;
-                case DomainFieldType.OrderableObjectVisibility: set(enums, ctx.result_StringButtonClicked12); break;
-                case DomainFieldType.DuplexPrintingFlipMode: set(enums, ctx.result_StringButtonClicked13); break;
-                case DomainFieldType.FitImageBehaviour: set(enums, ctx.result_StringButtonClicked14); break;
-                case DomainFieldType.FillImageBehaviour: set(enums, ctx.result_StringButtonClicked15); break;
-                case DomainFieldType.WiFiMode: set(enums, ctx.result_StringButtonClicked16); break;
-                case DomainFieldType.DiscReader: set(enums, ctx.result_StringButtonClicked17); break;
-                case DomainFieldType.CardReader: set(enums, ctx.result_StringButtonClicked18); break;
-                case DomainFieldType.AutoRedEyeCorrectionMode: set(enums, ctx.result_StringButtonClicked19); break;
-                case DomainFieldType.ProductNameUnitOfMeasure: set(enums, ctx.result_StringButtonClicked20); break;
-                case DomainFieldType.PrintProductChangingMode: set(enums, ctx.result_StringButtonClicked21); break;
-                case DomainFieldType.PrintProductSelectionMode: set(enums, ctx.result_StringButtonClicked22); break;
-                case DomainFieldType.IndexPrintImageLabel: set(enums, ctx.result_StringButtonClicked23); break;
-                case DomainFieldType.IndexPrintMode: set(enums, ctx.result_StringButtonClicked24); break;
-                case DomainFieldType.AppRunMode: set(enums, ctx.result_StringButtonClicked29); break;
-                case DomainFieldType.ProductPriceMode: set(enums, ctx.gzc); break;
-                case DomainFieldType.RetroPrintProductCuttingLinesMode: set(enums, ctx.gzd); break;
-                case DomainFieldType.EventContactSheetProductFolderSelection: set(enums, ctx.gze); break;
+                case DomainFieldType.ItemHorizontalAlignment: set(enums, ctx.EditItemHorizontalAlignment); break;
+                case DomainFieldType.ItemVerticalAlignment: set(enums, ctx.EditItemVerticalAlignment); break;
+                case DomainFieldType.GadgetProductPreviewMode: set(enums, ctx.EditGadgetProductPreviewMode); break;
+                case DomainFieldType.FoldedBookProductPageMode: set(enums, ctx.EditFoldedBookProductPageMode); break;
+                case DomainFieldType.QuickBookNumberOfPagesMode: set(enums, ctx.EditQuickBookNumberOfPagesMode); break;
+                case DomainFieldType.YesNoOptional: set(enums, ctx.EditYesNoOptional); break;
+                case DomainFieldType.ReceiptWindowsPrinterType: set(enums, ctx.EditReceiptWindowsPrinterType); break;
+                case DomainFieldType.PhotoSortingStrategy: set(enums, ctx.EditPhotoSortingStrategy); break;
+                case DomainFieldType.HarrierEndUserDetails: set(enums, ctx.EditHarrierEndUserDetails); break;
+                case DomainFieldType.DisplaysVatAs: set(enums, ctx.EditDisplaysVatAs); break;
+                case DomainFieldType.QuickBookStyle: set(enums, ctx.EditQuickBookStyle); break;
+                case DomainFieldType.KisNetworkConnectionType: set(enums, ctx.EditKisNetworkConnectionType); break;
+                case DomainFieldType.Doc2PrintColor: set(enums, ctx.EditDoc2PrintColor); break;
+                case DomainFieldType.Doc2PrintSimplexDuplex: set(enums, ctx.EditDoc2PrintSimplexDuplex); break;
+                case DomainFieldType.SolnovexOrderReleaseMode: set(enums, ctx.EditSolnovexOrderReleaseMode); break;
+                case DomainFieldType.DiLandWebOrderReleaseMode: set(enums, ctx.EditDiLandWebOrderReleaseMode); break;
+                case DomainFieldType.SLServerUnlockModeSupportsCreditCardMode: set(enums, ctx.EditSLServerUnlockModeSupportsCreditCardMode); break;
+                case DomainFieldType.FtpUploadProfileFileTransferMode: set(enums, ctx.EditFtpUploadProfileFileTransferMode); break;
+                case DomainFieldType.GenericXmlDialect: set(enums, ctx.EditGenericXmlDialect); break;
+                case DomainFieldType.ANTSService: set(enums, ctx.EditANTSService); break;
+                case DomainFieldType.ProductPriority: set(enums, ctx.EditProductPriority); break;
+                case DomainFieldType.SpecialPresentationCategory: set(enums, ctx.EditSpecialPresentationCategory); break;
+                case DomainFieldType.YesNo: set(enums, ctx.EditYesNo); break;
+                case DomainFieldType.PhotoAlbumPaperType: set(enums, ctx.EditPhotoAlbumPaperType); break;
+                case DomainFieldType.PartialMattePaperType: set(enums, ctx.EditPartialMattePaperType); break;
+                case DomainFieldType.SendAndPrintModePhotoSource: set(enums, ctx.EditSendAndPrintModePhotoSource); break;
+                case DomainFieldType.IssuesOnPrintingPrintersBehavior: set(enums, ctx.EditIssuesOnPrintingPrintersBehavior); break;
+                case DomainFieldType.ShippingMethodType: set(enums, ctx.EditShippingMethodType); break;
+                case DomainFieldType.AutoCorrectionLevel: set(enums, ctx.EditAutoCorrectionLevel); break;
+                case DomainFieldType.KioskMode: set(enums, ctx.EditKioskMode); break;
+                case DomainFieldType.PassportPhotoProductFaceType: set(enums, ctx.EditPassportPhotoProductFaceType); break;
+                case DomainFieldType.ProductPriceVisualizationMode: set(enums, ctx.EditProductPriceVisualizationMode); break;
+                case DomainFieldType.ProductOutputProfileChannelMode: set(enums, ctx.EditProductOutputProfileChannelMode); break;
+                case DomainFieldType.OutputProfileType: set(enums, ctx.EditOutputProfileType); break;
+                case DomainFieldType.LowQualityFactor: set(enums, ctx.EditLowQualityFactor); break;
+                case DomainFieldType.OrderConfirmationMode: set(enums, ctx.EditOrderConfirmationMode); break;
+                case DomainFieldType.ExportEventPhotoCropMode: set(enums, ctx.EditExportEventPhotoCropMode); break;
+                case DomainFieldType.CalmelioColorCorrection: set(enums, ctx.EditCalmelioColorCorrection); break;
+                case DomainFieldType.ProductOrientation: set(enums, ctx.EditProductOrientation); break;
+                case DomainFieldType.FlexyImageStretchMode: set(enums, ctx.EditFlexyImageStretchMode); break;
+                case DomainFieldType.PMILabOutputProfileChannelMultiProductStrategy: set(enums, ctx.EditPMILabOutputProfileChannelMultiProductStrategy); break;
+                case DomainFieldType.GadgetProductOrientation: set(enums, ctx.EditGadgetProductOrientation); break;
+                case DomainFieldType.BackgroundColor: set(enums, ctx.EditBackgroundColor); break;
+                case DomainFieldType.QuickBookThemeBackgroundMode: set(enums, ctx.EditQuickBookThemeBackgroundMode); break;
+                case DomainFieldType.ImportEventPhotosStrategy: set(enums, ctx.EditImportEventPhotosStrategy); break;
+                case DomainFieldType.FlexibleProductsMode: set(enums, ctx.EditFlexibleProductsMode); break;
+                case DomainFieldType.MitsubishiCPUSBXPMPrintFinish: set(enums, ctx.EditMitsubishiCPUSBXPMPrintFinish); break;
+                case DomainFieldType.OutputProfileChannelVerification: set(enums, ctx.EditOutputProfileChannelVerification); break;
+                case DomainFieldType.ProductDesignMode: set(enums, ctx.EditProductDesignMode); break;
+                case DomainFieldType.OrderableObjectVisibility: set(enums, ctx.EditOrderableObjectVisibility); break;
+                case DomainFieldType.DuplexPrintingFlipMode: set(enums, ctx.EditDuplexPrintingFlipMode); break;
+                case DomainFieldType.FitImageBehaviour: set(enums, ctx.EditFitImageBehaviour); break;
+                case DomainFieldType.FillImageBehaviour: set(enums, ctx.EditFillImageBehaviour); break;
+                case DomainFieldType.WiFiMode: set(enums, ctx.EditWiFiMode); break;
+                case DomainFieldType.DiscReader: set(enums, ctx.EditDiscReader); break;
+                case DomainFieldType.CardReader: set(enums, ctx.EditCardReader); break;
+                case DomainFieldType.AutoRedEyeCorrectionMode: set(enums, ctx.EditAutoRedEyeCorrectionMode); break;
+                case DomainFieldType.ProductNameUnitOfMeasure: set(enums, ctx.EditProductNameUnitOfMeasure); break;
+                case DomainFieldType.PrintProductChangingMode: set(enums, ctx.EditPrintProductChangingMode); break;
+                case DomainFieldType.PrintProductSelectionMode: set(enums, ctx.EditPrintProductSelectionMode); break;
+                case DomainFieldType.IndexPrintImageLabel: set(enums, ctx.EditIndexPrintImageLabel); break;
+                case DomainFieldType.IndexPrintMode: set(enums, ctx.EditIndexPrintMode); break;
+                case DomainFieldType.AppRunMode: set(enums, ctx.EditAppRunMode); break;
+                case DomainFieldType.ProductPriceMode: set(enums, ctx.EditProductPriceMode); break;
+                case DomainFieldType.RetroPrintProductCuttingLinesMode: set(enums, ctx.EditRetroPrintProductCuttingLinesMode); break;
+                case DomainFieldType.EventContactSheetProductFolderSelection: set(enums, ctx.EditEventContactSheetProductFolderSelection); break;
             }
 
             result.SetBinding(ContentProperty, valueBinding);

@@ -27,7 +27,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 	/// </summary>
 	public partial class EditObjectPropertiesProcessView : UserControl, IConfirmable
 	{
-		private sealed partial class abl
+		private sealed partial class FieldEditor
 		{
 			#region Lambdas
 
@@ -36,82 +36,82 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 			/// already hold a value of that type. The array sets which members are offered and in
 			/// what order. Members left out of the array cannot be chosen here.
 			/// </summary>
-			public void result_StringButtonClicked1(object sender, RoutedEventArgs e)
+			public void EditFlexyImageStretchMode(object sender, RoutedEventArgs e)
 			{
-				gvh.ChooseEnumValues(field, result, (FlexyImageStretchMode)result.Value, new System.Enum[]
+				view.ChooseEnumValues(field, result, (FlexyImageStretchMode)result.Value, new System.Enum[]
 					{
 						FlexyImageStretchMode.UniformToFill, FlexyImageStretchMode.Uniform,
 					});
 			}
 
-			public void result_StringButtonClicked2(object sender, RoutedEventArgs e)
+			public void EditPMILabOutputProfileChannelMultiProductStrategy(object sender, RoutedEventArgs e)
 			{
 				// The strategies are offered in their declared order.
-				gvh.ChooseEnumValues(field, result, (PMILabOutputProfileChannelMultiProductStrategy)result.Value, new System.Enum[]
+				view.ChooseEnumValues(field, result, (PMILabOutputProfileChannelMultiProductStrategy)result.Value, new System.Enum[]
 					{
 						PMILabOutputProfileChannelMultiProductStrategy.Default, PMILabOutputProfileChannelMultiProductStrategy.Single, PMILabOutputProfileChannelMultiProductStrategy.SilverHalide, PMILabOutputProfileChannelMultiProductStrategy.Canvas, PMILabOutputProfileChannelMultiProductStrategy.Gift,
 					});
 			}
 
-			public void result_StringButtonClicked3(object sender, RoutedEventArgs e)
+			public void EditGadgetProductOrientation(object sender, RoutedEventArgs e)
 			{
-				gvh.ChooseEnumValues(field, result, (GadgetProductOrientation)result.Value, new System.Enum[]
+				view.ChooseEnumValues(field, result, (GadgetProductOrientation)result.Value, new System.Enum[]
 					{
 						GadgetProductOrientation.Free, GadgetProductOrientation.Horizontally, GadgetProductOrientation.Vertically,
 					});
 			}
 
-			public void result_StringButtonClicked4(object sender, RoutedEventArgs e)
+			public void EditBackgroundColor(object sender, RoutedEventArgs e)
 			{
-				gvh.ChooseEnumValues(field, result, (BackgroundColor)result.Value, new System.Enum[]
+				view.ChooseEnumValues(field, result, (BackgroundColor)result.Value, new System.Enum[]
 					{
 						BackgroundColor.Default, BackgroundColor.Blue, BackgroundColor.Brown, BackgroundColor.Green, BackgroundColor.Pink, BackgroundColor.Purple, BackgroundColor.Red, BackgroundColor.DarkGrey, BackgroundColor.Teal, BackgroundColor.Lime, BackgroundColor.Magenta, BackgroundColor.Mango, BackgroundColor.DarkBlue, BackgroundColor.Orange,
 					});
 			}
 
-			public void result_StringButtonClicked5(object sender, RoutedEventArgs e)
+			public void EditQuickBookThemeBackgroundMode(object sender, RoutedEventArgs e)
 			{
-				gvh.ChooseEnumValues(field, result, (QuickBookThemeBackgroundMode)result.Value, new System.Enum[]
+				view.ChooseEnumValues(field, result, (QuickBookThemeBackgroundMode)result.Value, new System.Enum[]
 					{
 						QuickBookThemeBackgroundMode.UseOneBackground, QuickBookThemeBackgroundMode.UseAllBackgrounds,
 					});
 			}
 
-			public void result_StringButtonClicked6(object sender, RoutedEventArgs e)
+			public void EditImportEventPhotosStrategy(object sender, RoutedEventArgs e)
 			{
-				gvh.ChooseEnumValues(field, result, (ImportEventPhotosStrategy)result.Value, new System.Enum[]
+				view.ChooseEnumValues(field, result, (ImportEventPhotosStrategy)result.Value, new System.Enum[]
 					{
 						ImportEventPhotosStrategy.ImportAllPhotos, ImportEventPhotosStrategy.ImportOnlyNewPhotos, ImportEventPhotosStrategy.ImportAndDelete,
 					});
 			}
 
-			public void result_StringButtonClicked7(object sender, RoutedEventArgs e)
+			public void EditFlexibleProductsMode(object sender, RoutedEventArgs e)
 			{
-				gvh.ChooseEnumValues(field, result, (FlexibleProductsMode)result.Value, new System.Enum[]
+				view.ChooseEnumValues(field, result, (FlexibleProductsMode)result.Value, new System.Enum[]
 					{
 						FlexibleProductsMode.Disabled, FlexibleProductsMode.SingleWhiteBorder, FlexibleProductsMode.DoubleWhiteBorder,
 					});
 			}
 
-			public void result_StringButtonClicked8(object sender, RoutedEventArgs e)
+			public void EditMitsubishiCPUSBXPMPrintFinish(object sender, RoutedEventArgs e)
 			{
-				gvh.ChooseEnumValues(field, result, (MitsubishiCPUSBXPMPrintFinish)result.Value, new System.Enum[]
+				view.ChooseEnumValues(field, result, (MitsubishiCPUSBXPMPrintFinish)result.Value, new System.Enum[]
 					{
 						MitsubishiCPUSBXPMPrintFinish.Fine, MitsubishiCPUSBXPMPrintFinish.Auto, MitsubishiCPUSBXPMPrintFinish.UltraFine,
 					});
 			}
 
-			public void result_StringButtonClicked9(object sender, RoutedEventArgs e)
+			public void EditOutputProfileChannelVerification(object sender, RoutedEventArgs e)
 			{
-				gvh.ChooseEnumValues(field, result, (OutputProfileChannelVerification)result.Value, new System.Enum[]
+				view.ChooseEnumValues(field, result, (OutputProfileChannelVerification)result.Value, new System.Enum[]
 					{
 						OutputProfileChannelVerification.OnlyAvailableChannels, OutputProfileChannelVerification.AllSupportedChannels,
 					});
 			}
 
-			public void result_StringButtonClicked10(object sender, RoutedEventArgs e)
+			public void EditPrinterDriverFormat(object sender, RoutedEventArgs e)
 			{
-				PrinterDriverOutputProfileChannel outputProfileChannel = gvh.currentObject as PrinterDriverOutputProfileChannel;
+				PrinterDriverOutputProfileChannel outputProfileChannel = view.currentObject as PrinterDriverOutputProfileChannel;
 				if (outputProfileChannel != null)
 				{
 					// Channels already saved can only change format while they are marked
@@ -133,7 +133,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 					ChooserProcessView choose = new ChooserProcessView(formats.Select(x => x.Name).Distinct(), null, result.Value, false);
 
 					ViewUtils.OpenDialog(
-						gvh,
+						view,
 						header,
 						field.HelpMessage,
 						choose,
@@ -145,121 +145,121 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 				}
 			}
 
-			public void result_StringButtonClicked11(object sender, RoutedEventArgs e)
+			public void EditProductDesignMode(object sender, RoutedEventArgs e)
 			{
 				// The modes are offered in their declared order.
-				gvh.ChooseEnumValues(field, result, (ProductDesignMode)result.Value, new System.Enum[]
+				view.ChooseEnumValues(field, result, (ProductDesignMode)result.Value, new System.Enum[]
 				{
 					ProductDesignMode.Simple, ProductDesignMode.Creative, ProductDesignMode.Builder,
 				});
 			}
 
-			public void result_StringButtonClicked12(object sender, RoutedEventArgs e)
+			public void EditOrderableObjectVisibility(object sender, RoutedEventArgs e)
 			{
-				gvh.ChooseEnumValues(field, result, (OrderableObjectVisibility)result.Value, new System.Enum[]
+				view.ChooseEnumValues(field, result, (OrderableObjectVisibility)result.Value, new System.Enum[]
 				{
 					OrderableObjectVisibility.Visible, OrderableObjectVisibility.Hidden,
 				});
 			}
-			public void result_StringButtonClicked13(object sender, RoutedEventArgs e)
+			public void EditDuplexPrintingFlipMode(object sender, RoutedEventArgs e)
 			{
-				gvh.ChooseEnumValues(field, result, (DuplexPrintingFlipMode)result.Value, new System.Enum[]
+				view.ChooseEnumValues(field, result, (DuplexPrintingFlipMode)result.Value, new System.Enum[]
 				{
 					DuplexPrintingFlipMode.OnLongEdge, DuplexPrintingFlipMode.OnShortEdge,
 				});
 			}
-			public void result_StringButtonClicked14(object sender, RoutedEventArgs e)
+			public void EditFitImageBehaviour(object sender, RoutedEventArgs e)
 			{
-				gvh.ChooseEnumValues(field, result, (FitImageBehaviour)result.Value, new System.Enum[]
+				view.ChooseEnumValues(field, result, (FitImageBehaviour)result.Value, new System.Enum[]
 				{
 					FitImageBehaviour.LeaveOriginal, FitImageBehaviour.ApplyWhiteBorders,
 				});
 			}
-			public void result_StringButtonClicked15(object sender, RoutedEventArgs e)
+			public void EditFillImageBehaviour(object sender, RoutedEventArgs e)
 			{
-				gvh.ChooseEnumValues(field, result, (FillImageBehaviour)result.Value, new System.Enum[]
+				view.ChooseEnumValues(field, result, (FillImageBehaviour)result.Value, new System.Enum[]
 				{
 					FillImageBehaviour.Crop, FillImageBehaviour.CropOnlyIfChanged, FillImageBehaviour.Never,
 				});
 			}
-			public void result_StringButtonClicked16(object sender, RoutedEventArgs e)
+			public void EditWiFiMode(object sender, RoutedEventArgs e)
 			{
-				gvh.ChooseEnumValues(field, result, (WiFiMode)result.Value, new System.Enum[]
+				view.ChooseEnumValues(field, result, (WiFiMode)result.Value, new System.Enum[]
 				{
 					WiFiMode.Normal, WiFiMode.AdHoc,
 				});
 			}
-			public void result_StringButtonClicked17(object sender, RoutedEventArgs e)
+			public void EditDiscReader(object sender, RoutedEventArgs e)
 			{
 				// The reader models are offered in their declared order.
-				gvh.ChooseEnumValues(field, result, (DiscReaderModel)result.Value, new System.Enum[]
+				view.ChooseEnumValues(field, result, (DiscReaderModel)result.Value, new System.Enum[]
 				{
 					DiscReaderModel.Classic, DiscReaderModel.VerticalSlotIn, DiscReaderModel.HorizontalSlotIn, DiscReaderModel.HorizontalSlotInWithTray, DiscReaderModel.FlyingCD, DiscReaderModel.DiMAGE_E30, DiscReaderModel.Generic_BarebonesV1,
 				});
 			}
-			public void result_StringButtonClicked18(object sender, RoutedEventArgs e)
+			public void EditCardReader(object sender, RoutedEventArgs e)
 			{
 				// The order here is the order the user sees. The member names are used as they are
 				// declared.
-				gvh.ChooseEnumValues(field, result, (CardReaderModel)result.Value, new System.Enum[]
+				view.ChooseEnumValues(field, result, (CardReaderModel)result.Value, new System.Enum[]
 				{
 					CardReaderModel.AtechXm35u, CardReaderModel.AtechXm5u, CardReaderModel.AtechDr7, CardReaderModel.AtechEx3u, CardReaderModel.ImageDevice, CardReaderModel.Generic1, CardReaderModel.Generic2, CardReaderModel.None, CardReaderModel.AtechExS3, CardReaderModel.AtechExS3C, CardReaderModel.VirtualXK,
 				});
 			}
-			public void result_StringButtonClicked19(object sender, RoutedEventArgs e)
+			public void EditAutoRedEyeCorrectionMode(object sender, RoutedEventArgs e)
 			{
-				gvh.ChooseEnumValues(field, result, (AutoRedEyeCorrectionMode)result.Value, new System.Enum[]
+				view.ChooseEnumValues(field, result, (AutoRedEyeCorrectionMode)result.Value, new System.Enum[]
 				{
 					AutoRedEyeCorrectionMode.Disabled, AutoRedEyeCorrectionMode.EnabledWithPreview, AutoRedEyeCorrectionMode.EnabledWithoutPreview,
 				});
 			}
-			public void result_StringButtonClicked20(object sender, RoutedEventArgs e)
+			public void EditProductNameUnitOfMeasure(object sender, RoutedEventArgs e)
 			{
-				gvh.ChooseEnumValues(field, result, (ProductNameUnitOfMeasure)result.Value, new System.Enum[]
+				view.ChooseEnumValues(field, result, (ProductNameUnitOfMeasure)result.Value, new System.Enum[]
 				{
 					ProductNameUnitOfMeasure.Centimeters, ProductNameUnitOfMeasure.Inches,
 				});
 			}
 
-			public void result_StringButtonClicked21(object sender, RoutedEventArgs e)
+			public void EditPrintProductChangingMode(object sender, RoutedEventArgs e)
 			{
 				// The modes are offered in their declared order.
-				gvh.ChooseEnumValues(field, result, (PrintProductChangingMode)result.Value, new System.Enum[]
+				view.ChooseEnumValues(field, result, (PrintProductChangingMode)result.Value, new System.Enum[]
 				{
 					PrintProductChangingMode.AllProducts, PrintProductChangingMode.OnlyProductsInCurrentCategory, PrintProductChangingMode.OnlyProductsOfSameOutputProfile, PrintProductChangingMode.Disabled,
 				});
 			}
 
-			public void result_StringButtonClicked22(object sender, RoutedEventArgs e)
+			public void EditPrintProductSelectionMode(object sender, RoutedEventArgs e)
 			{
-				gvh.ChooseEnumValues(field, result, (PrintProductSelectionMode)result.Value, new System.Enum[]
+				view.ChooseEnumValues(field, result, (PrintProductSelectionMode)result.Value, new System.Enum[]
 				{
 					PrintProductSelectionMode.PhotosSubcategoriesAndPrints, PrintProductSelectionMode.SubcategoriesPhotosAndProducts, PrintProductSelectionMode.SubcategoriesProductsAndPrints, PrintProductSelectionMode.ForceShow, PrintProductSelectionMode.TreeBased, PrintProductSelectionMode.CategorySelect, PrintProductSelectionMode.EasyPrintSelect, PrintProductSelectionMode.CanAddMorePhotosToOrder,
 				});
 			}
 
-			public void result_StringButtonClicked23(object sender, RoutedEventArgs e)
+			public void EditIndexPrintImageLabel(object sender, RoutedEventArgs e)
 			{
-				gvh.ChooseEnumValues(field, result, (IndexPrintImageLabel)result.Value, new System.Enum[]
+				view.ChooseEnumValues(field, result, (IndexPrintImageLabel)result.Value, new System.Enum[]
 				{
 					IndexPrintImageLabel.None, IndexPrintImageLabel.Progressive, IndexPrintImageLabel.FileName,
 				});
 			}
 
-			public void result_StringButtonClicked24(object sender, RoutedEventArgs e)
+			public void EditIndexPrintMode(object sender, RoutedEventArgs e)
 			{
-				gvh.ChooseEnumValues(field, result, (IndexPrintMode)result.Value, new System.Enum[]
+				view.ChooseEnumValues(field, result, (IndexPrintMode)result.Value, new System.Enum[]
 				{
 					IndexPrintMode.OnSameProduct, IndexPrintMode.OnFixedProduct,
 				});
 			}
 
-			public void result_StringButtonClicked25(object sender, RoutedEventArgs e)
+			public void EditProductPaperType(object sender, RoutedEventArgs e)
 			{
 				// Paper types for the product's main setting come from its default output channel.
 				// This handler only works when the edited object is a Product with such a channel;
 				// otherwise it uses the fallback below.
-				Product product = gvh.currentObject as Product;
+				Product product = view.currentObject as Product;
 				List<PaperType> paperTypes = new List<PaperType>();
 				if (product != null)
 				{
@@ -297,14 +297,14 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 					}
 				}
 
-				gvh.ChooseEnumValues(field, result, (ProductPaperType)result.Value, supportedPaperTypes.ToArray());
+				view.ChooseEnumValues(field, result, (ProductPaperType)result.Value, supportedPaperTypes.ToArray());
 			}
 
-			public void result_StringButtonClicked26(object sender, RoutedEventArgs e)
+			public void EditPaperType(object sender, RoutedEventArgs e)
 			{
 				// This handler reads from the same sources as the handler above, but works on raw
 				// PaperType values and uses a key/value chooser instead of an enum list.
-				Product product = gvh.currentObject as Product;
+				Product product = view.currentObject as Product;
 				List<PaperType> paperTypes = new List<PaperType>();
 				if (product != null)
 				{
@@ -335,12 +335,12 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 					// itself.
 					supportedPaperTypes.Add(new NameValue<string, PaperType>(paperType.GetStringValue(), paperType));
 				}
-				gvh.ChooseKeyValueValues<PaperType>(field, result, PaperType.Undefined, true, supportedPaperTypes.ToArray());
+				view.ChooseKeyValueValues<PaperType>(field, result, PaperType.Undefined, true, supportedPaperTypes.ToArray());
 			}
 
-			public void result_StringButtonClicked27(object sender, RoutedEventArgs e)
+			public void EditAdditionalPrintProductPaperType(object sender, RoutedEventArgs e)
 			{
-				Product product = gvh.currentObject as Product;
+				Product product = view.currentObject as Product;
 				List<PaperType> paperTypes = new List<PaperType>();
 				if (product != null)
 				{
@@ -373,10 +373,10 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 					}
 				}
 
-				gvh.ChooseEnumValues(field, result, (ProductPaperType)result.Value, supportedPaperTypes.ToArray());
+				view.ChooseEnumValues(field, result, (ProductPaperType)result.Value, supportedPaperTypes.ToArray());
 			}
 
-			public void result_StringButtonClicked28(object sender, RoutedEventArgs e)
+			public void EditProductPaperTypes(object sender, RoutedEventArgs e)
 			{
 				// This handler does not look at the edited object. It asks every channel of every
 				// output profile for all the paper types it supports, not only the active ones.
@@ -398,18 +398,18 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 						supportedPaperTypes.Add(paperType);
 					}
 				}
-				gvh.ChooseEnumValues(field, result, (ProductPaperType)result.Value, supportedPaperTypes.ToArray());
+				view.ChooseEnumValues(field, result, (ProductPaperType)result.Value, supportedPaperTypes.ToArray());
 			}
 
-			public void result_StringButtonClicked29(object sender, RoutedEventArgs e)
+			public void EditAppRunMode(object sender, RoutedEventArgs e)
 			{
-				gvh.ChooseEnumValues(field, result, (AppRunMode)result.Value, new System.Enum[]
+				view.ChooseEnumValues(field, result, (AppRunMode)result.Value, new System.Enum[]
 				{
 					AppRunMode.Manual, AppRunMode.Auto, AppRunMode.ShellReplacement,
 				});
 			}
 
-			public void result_StringButtonClicked30(object sender, RoutedEventArgs e)
+			public void EditPrinterName(object sender, RoutedEventArgs e)
 			{
 				List<string> availablePrinters = new List<string>();
 				// The empty first entry lets the user choose no printer.
@@ -423,7 +423,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 				ChooserProcessView choose = new ChooserProcessView(availablePrinters, null, result.Value, false);
 
 				ViewUtils.OpenDialog(
-					gvh,
+					view,
 					header,
 					field.HelpMessage,
 					choose,
@@ -433,7 +433,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 					});
 			}
 
-			public void result_StringButtonClicked31(object sender, RoutedEventArgs e)
+			public void EditCountry(object sender, RoutedEventArgs e)
 			{
 				// Countries are listed, and stored, by their EnglishName attribute. Every country
 				// element needs that attribute.
@@ -441,7 +441,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 				ChooserProcessView choose = new ChooserProcessView(countries, null, result.Value, false);
 
 				ViewUtils.OpenDialog(
-					gvh,
+					view,
 					header,
 					field.HelpMessage,
 					choose,
@@ -451,13 +451,13 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 					});
 			}
 
-			public void result_StringButtonClicked32(object sender, RoutedEventArgs e)
+			public void EditReceiptPrinter(object sender, RoutedEventArgs e)
 			{
 				// The list of receipt printers is supplied by the owning view.
-				ChooserProcessView choose = new ChooserProcessView(gvh.GetReceiptPrinters(), null, result.Value, false);
+				ChooserProcessView choose = new ChooserProcessView(view.GetReceiptPrinters(), null, result.Value, false);
 
 				ViewUtils.OpenDialog(
-					gvh,
+					view,
 					header,
 					field.HelpMessage,
 					choose,

@@ -22,10 +22,10 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
     public partial class EditObjectPropertiesProcessView : UserControl, IConfirmable
     {
 		
-					private sealed partial class abl {
+					private sealed partial class FieldEditor {
 					// The state each handler reads: the view, the edited property's name, header and
 					// attribute, and the button that shows and holds its value.
-					public EditObjectPropertiesProcessView gvh;
+					public EditObjectPropertiesProcessView view;
 					public DomainFieldAttribute field;
 					public PropertyButton result;
 					public string header;
@@ -33,10 +33,10 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 
 					/// <summary>
 					/// Each handler here opens a picker for one property and writes the chosen
-					/// value back into result.Value; field supplies the help text and gvh hosts the
+					/// value back into result.Value; field supplies the help text and view hosts the
 					/// dialog.
 					/// </summary>
-					public void gwe (System.Object sender, RoutedEventArgs e) {
+					public void EditFontFamily (System.Object sender, RoutedEventArgs e) {
 		                // Font families are sorted by Source so the picker lists them
 		                // alphabetically rather than in system enumeration order.
 		                SelectFontFamilyViewProcess content = new SelectFontFamilyViewProcess(Fonts.SystemFontFamilies.OrderBy(x => x.Source).ToList());
@@ -45,7 +45,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 		                content.TrySelectDefault(result.Value as string);
 		                // The callback runs when the dialog is confirmed, so result.Value changes
 		                // only then.
-		                ViewUtils.OpenDialog(gvh, header, field.HelpMessage, content, () =>
+		                ViewUtils.OpenDialog(view, header, field.HelpMessage, content, () =>
 		                {
 		                    // Clearing the selection stores null rather than keeping the old font;
 		                    // otherwise the font is stored as an invariant string, so it reads
@@ -57,103 +57,103 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 		                });
 		            }
 					
-					public void gwf (System.Object sender, RoutedEventArgs e) {
+					public void EditItemHorizontalAlignment (System.Object sender, RoutedEventArgs e) {
 		                // Every enum handler casts result.Value to the property's enum type, so
 		                // result.Value must already hold a value of that type; null or another
 		                // type throws before the picker opens.
-		                gvh.ChooseEnumValues(field, result,
+		                view.ChooseEnumValues(field, result,
 		                 (ItemHorizontalAlignment)result.Value, ItemHorizontalAlignment.Center, ItemHorizontalAlignment.Left, ItemHorizontalAlignment.Right);
 		            }
 					
-					public void gwg (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditItemVerticalAlignment (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 		                 (ItemVerticalAlignment)result.Value, ItemVerticalAlignment.Center, ItemVerticalAlignment.Top, ItemVerticalAlignment.Bottom);
 		            }
 					
-					public void gwh (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditGadgetProductPreviewMode (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 		                 (GadgetProductPreviewMode)result.Value, GadgetProductPreviewMode.WithOne2DView, GadgetProductPreviewMode.WithStatic3DViews, GadgetProductPreviewMode.Full3DModel);
 		            }
 					
-					public void gwi (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditFoldedBookProductPageMode (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 		                  (FoldedBookProductPageMode)result.Value, FoldedBookProductPageMode.SinglePage, FoldedBookProductPageMode.DoublePageV, FoldedBookProductPageMode.DoublePageW);
 		            }
 					
-					public void gwj (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditQuickBookNumberOfPagesMode (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 						(QuickBookNumberOfPagesMode)result.Value, QuickBookNumberOfPagesMode.ChoosenByTheUser, QuickBookNumberOfPagesMode.Auto);
 		            }
 					
-					public void gwk (System.Object sender, RoutedEventArgs e) {
+					public void EditYesNoOptional (System.Object sender, RoutedEventArgs e) {
 		                // The options list is passed in this order, so No, Yes, Optional is the
 		                // order the picker shows them.
-		                gvh.ChooseEnumValues(field, result,
+		                view.ChooseEnumValues(field, result,
 						(YesNoOptional)result.Value, YesNoOptional.No, YesNoOptional.Yes, YesNoOptional.Optional);
 		            }
 					
-					public void gwl (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditReceiptWindowsPrinterType (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 						(ReceiptWindowsPrinterType)result.Value, ReceiptWindowsPrinterType.Auto, ReceiptWindowsPrinterType.Xaml, ReceiptWindowsPrinterType.GdiPlus, ReceiptWindowsPrinterType.Rtf);
 		            }
 					
-					public void gwm (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditPhotoSortingStrategy (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 						(PhotoSortingStrategy)result.Value, PhotoSortingStrategy.Default, PhotoSortingStrategy.Name, PhotoSortingStrategy.NameDesc, PhotoSortingStrategy.DateTaken, PhotoSortingStrategy.DateTakenDesc);
 		            }
 					
-					public void gwn (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditHarrierEndUserDetails (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 						(HarrierEndUserDetails)result.Value, HarrierEndUserDetails.FullAddress, HarrierEndUserDetails.FirstNameAndLastName);
 		            }
 					
-					public void gwo (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditDisplaysVatAs (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 						(DisplaysVatAs)result.Value, DisplaysVatAs.Vat, DisplaysVatAs.Tax);
 		            }
 					
-					public void gwp (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditQuickBookStyle (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 						(QuickBookStyle)result.Value, QuickBookStyle.Creative, QuickBookStyle.Simple, QuickBookStyle.BigFormatQuickLayout);
 		            }
 					
-					public void gwq (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditKisNetworkConnectionType (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 						(ENetworkConnectionType)result.Value, ENetworkConnectionType.GPRS, ENetworkConnectionType.Modem3G, ENetworkConnectionType.Lan, ENetworkConnectionType.None);
 		            }
 					
-					public void gwr (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditDoc2PrintColor (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 		                  (Doc2PrintColor)result.Value, Doc2PrintColor.Color, Doc2PrintColor.Monochrome);
 		            }
 					
-					public void gws (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditDoc2PrintSimplexDuplex (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 		                  (Doc2PrintSimplexDuplex)result.Value, Doc2PrintSimplexDuplex.Simplex, Doc2PrintSimplexDuplex.Duplex, Doc2PrintSimplexDuplex.DuplexShort, Doc2PrintSimplexDuplex.DuplexLong);
 		            }
 					
-					public void gwt (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditSolnovexOrderReleaseMode (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 						(SolnovexOrderReleaseMode)result.Value, SolnovexOrderReleaseMode.VerifyPayment, SolnovexOrderReleaseMode.OrderRelease);
 		            }
 					
-					public void gwu (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditDiLandWebOrderReleaseMode (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 						(DiLandWebOrderReleaseMode)result.Value, DiLandWebOrderReleaseMode.VerifyPayment, DiLandWebOrderReleaseMode.OrderRelease);
 		            }
 					
-					public void gwv (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditSLServerUnlockModeSupportsCreditCardMode (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 						(SLServerUnlockModeSupportsCreditCardMode)result.Value, SLServerUnlockModeSupportsCreditCardMode.None, SLServerUnlockModeSupportsCreditCardMode.Local, SLServerUnlockModeSupportsCreditCardMode.SLServer);
 		            }
 					
-					public void gww (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditFtpUploadProfileFileTransferMode (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 						(FtpUploadProfileFileTransferMode)result.Value, FtpUploadProfileFileTransferMode.Ftp, FtpUploadProfileFileTransferMode.FtpSslImplicit, FtpUploadProfileFileTransferMode.FtpSslExplicit, FtpUploadProfileFileTransferMode.Sftp);
 		            }
 					
-					public void gwx (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditGenericXmlDialect (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 						(GenericXmlDialect)result.Value, GenericXmlDialect.Standard, GenericXmlDialect.Qualanex);
 		            }
 					
@@ -161,7 +161,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 					/// Station codes come from the remote station service, so this picker needs
 					/// stored credentials and a network round trip.
 					/// </summary>
-					public void gwy (System.Object sender, RoutedEventArgs e) {
+					public void EditANTSFNPv2StationCode (System.Object sender, RoutedEventArgs e) {
 		                try
 		                {
 		                    string username = DiLandApp.Core.Settings.ANTSFNPv2_UserName;
@@ -186,7 +186,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 		                        // The current code is passed so the picker can preselect it; the
 		                        // list follows the order in which the service returned the
 		                        // stations.
-		                        gvh.ChooseKeyValueValues(field, result, (string)result.Value, false, values.ToArray());
+		                        view.ChooseKeyValueValues(field, result, (string)result.Value, false, values.ToArray());
 		                    }
 		                }
 		                catch (Exception exx)
@@ -195,7 +195,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 		                    // added after a blank line; any other exception is rethrown and leaves
 		                    // this handler.
 		                    if (exx is ApplicationException)
-		                        ViewUtils.ShowMessage(gvh, LocManager.GetString("S_Texts_GenericErrorInTheOperation") + Environment.NewLine + Environment.NewLine + exx.Message);
+		                        ViewUtils.ShowMessage(view, LocManager.GetString("S_Texts_GenericErrorInTheOperation") + Environment.NewLine + Environment.NewLine + exx.Message);
 		                    else
 		                        throw;
 		                }
@@ -205,7 +205,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 					/// Which services are offered is read from ANTS.ini in the application folder;
 					/// a missing key or section counts as not visible.
 					/// </summary>
-					public void gwz (System.Object sender, RoutedEventArgs e) {
+					public void EditANTSService (System.Object sender, RoutedEventArgs e) {
 		                List<Enum> options = new List<Enum>();
 		                // A new reader is created on every click, so edits to the file show up
 		                // without restarting.
@@ -215,36 +215,36 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 		                if (iniReader.ReadBoolean("FNP", "Visible", false))
 		                    options.Add(ANTSService.FNP);
 		                // If no section is marked visible, the picker opens with an empty list.
-		                gvh.ChooseEnumValues(field, result,
+		                view.ChooseEnumValues(field, result,
 						(ANTSService)result.Value, options.ToArray());
 		            }
 					
-					public void gxa (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseKeyValueValues(field, result, (string)result.Value, false, new[] { "Code128", "Code39", "CodeITF", "CodeMSI", "EAN128", "EAN13", "EAN8", "QRCode", "TxtOutlineChar", "TxtOutlineLine", "TxtOutlineOval", "TxtOutlineRectangle" }.Select(x => new NameValue<string, string>(x, x)).ToArray());
+					public void EditBarcodeType (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseKeyValueValues(field, result, (string)result.Value, false, new[] { "Code128", "Code39", "CodeITF", "CodeMSI", "EAN128", "EAN13", "EAN8", "QRCode", "TxtOutlineChar", "TxtOutlineLine", "TxtOutlineOval", "TxtOutlineRectangle" }.Select(x => new NameValue<string, string>(x, x)).ToArray());
 		            }
 					
-					public void gxb (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditProductPriority (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 						(ProductPriority)result.Value, ProductPriority.Normal, ProductPriority.AboveNormal, ProductPriority.High, ProductPriority.Delayed);
 					}
 					
-					public void gxc (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditSpecialPresentationCategory (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 						(SpecialPresentationCategory)result.Value, SpecialPresentationCategory.None, SpecialPresentationCategory.Prints, SpecialPresentationCategory.PassportPhotos, SpecialPresentationCategory.PhotoBooks, SpecialPresentationCategory.MultiPhotos, SpecialPresentationCategory.Gadgets, SpecialPresentationCategory.PrintWithBorders, SpecialPresentationCategory.PhotoAlbums, SpecialPresentationCategory.LocalPrinter, SpecialPresentationCategory.WidePhotos, SpecialPresentationCategory.LargePrints, SpecialPresentationCategory.Frames, SpecialPresentationCategory.Canvases, SpecialPresentationCategory.Calendars, SpecialPresentationCategory.WallCalendars, SpecialPresentationCategory.DesktopCalendars, SpecialPresentationCategory.GreetingCards, SpecialPresentationCategory.SingleSideCards, SpecialPresentationCategory.DoubleSidedCards, SpecialPresentationCategory.FoldedCards, SpecialPresentationCategory.Collages, SpecialPresentationCategory.Posters, SpecialPresentationCategory.DoubleSidedPrints, SpecialPresentationCategory.SLWholesaleLab, SpecialPresentationCategory.BioPassportPhotos, SpecialPresentationCategory.PackagePrints, SpecialPresentationCategory.PanoramicCollages, SpecialPresentationCategory.IDPhotoCards, SpecialPresentationCategory.IDPhotoCardsPrints, SpecialPresentationCategory.IDPhotoCardsFrames, SpecialPresentationCategory.IDPhotoCardsGraphics, SpecialPresentationCategory.GiftBoxes, SpecialPresentationCategory.PhotoGrids, SpecialPresentationCategory.RetroPrints);
 		            }
 					
-					public void gxd (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditYesNo (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 						(YesNo)result.Value, YesNo.No, YesNo.Yes);
 		            }
 					
-					public void gxe (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditPhotoAlbumPaperType (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 						(PhotoAlbumPaperType)result.Value, PhotoAlbumPaperType.Glossy, PhotoAlbumPaperType.Matte);
 		            }
 					
-					public void gxf (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditPartialMattePaperType (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 						(PartialMattePaperType)result.Value, PartialMattePaperType.Disabled, PartialMattePaperType.Matte, PartialMattePaperType.FineMatte, PartialMattePaperType.Luster);
 		            }
 					
@@ -252,7 +252,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 					/// Automatic and SelectInFTP are always offered; Afi and QR appear only when
 					/// their features are enabled.
 					/// </summary>
-					public void gxg (System.Object sender, RoutedEventArgs e) {
+					public void EditSendAndPrintModePhotoSource (System.Object sender, RoutedEventArgs e) {
 		                List<Enum> options = new List<Enum>
 		                {
 		                    SendAndPrintModePhotoSource.WiFiWithoutApp,
@@ -263,31 +263,31 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 		                    options.Add(SendAndPrintModePhotoSource.OnlineFileTransfer);
 		                if (DiLandApp.Core.Features.QRPhotoSource)
 		                    options.Add(SendAndPrintModePhotoSource.QR);
-		                gvh.ChooseEnumValues(field, result,
+		                view.ChooseEnumValues(field, result,
 		                (SendAndPrintModePhotoSource)result.Value, options.ToArray());
 		            }
 					
-					public void gxh (System.Object sender, RoutedEventArgs e) {
+					public void EditIssuesOnPrintingPrintersBehavior (System.Object sender, RoutedEventArgs e) {
 		                List<Enum> options = new List<Enum>
 		                {
 		                    IssuesOnPrintingPrintersBehavior.DisplayAllPrinters, IssuesOnPrintingPrintersBehavior.DisplayStandardMessage, IssuesOnPrintingPrintersBehavior.DisplayCustomMessage
 		                };
-		                gvh.ChooseEnumValues(field, result,
+		                view.ChooseEnumValues(field, result,
 		                (IssuesOnPrintingPrintersBehavior)result.Value, options.ToArray());
 		            }
 					
-					public void gxi (System.Object sender, RoutedEventArgs e) {
+					public void EditShippingMethodType (System.Object sender, RoutedEventArgs e) {
 		                List<Enum> options = new List<Enum>
 		                {
 		                    ShippingMethodType.Undefined, ShippingMethodType.StorePickup, ShippingMethodType.ShipToCustomer
 		                };
 		                
 		                
-		                gvh.ChooseEnumValues(field, result,
+		                view.ChooseEnumValues(field, result,
 		                (ShippingMethodType)result.Value, options.ToArray());
 		            }
 					
-					public void gxj (System.Object sender, RoutedEventArgs e) {
+					public void EditAutoCorrectionLevel (System.Object sender, RoutedEventArgs e) {
 		                List<Enum> options = new List<Enum>
 		                {
 		                    AutoCorrectionLevel.Low,
@@ -296,12 +296,12 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 		                };
 		                
 		                
-		                gvh.ChooseEnumValues(field, result,
+		                view.ChooseEnumValues(field, result,
 		                (AutoCorrectionLevel)result.Value, options.ToArray());
 		
 		            }
 					
-					public void gxk (System.Object sender, RoutedEventArgs e) {
+					public void EditKioskMode (System.Object sender, RoutedEventArgs e) {
 		                List<Enum> options = new List<Enum>
 		                {
 		                    KioskMode.Standard,
@@ -322,32 +322,32 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 		                if (exists)
 		                     options.Add(KioskMode.Museum);
 		
-		                gvh.ChooseEnumValues(field, result,
+		                view.ChooseEnumValues(field, result,
 		                (KioskMode)result.Value, options.ToArray());
 		            }
 					
-					public void gxl (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditPassportPhotoProductFaceType (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 		                 (PassportPhotoProductFaceType)result.Value, PassportPhotoProductFaceType.Oval, PassportPhotoProductFaceType.Rectangle, PassportPhotoProductFaceType.Lines);
 		            }
 					
-					public void gxm (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditProductPriceVisualizationMode (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 						(ProductPriceVisualizationMode)result.Value, ProductPriceVisualizationMode.Default, ProductPriceVisualizationMode.None, ProductPriceVisualizationMode.MinPrice, ProductPriceVisualizationMode.MaxPrice, ProductPriceVisualizationMode.FirstPrice, ProductPriceVisualizationMode.AllPrices);
 		            }
 					
-					public void gxn (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditProductOutputProfileChannelMode (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 						(ProductOutputProfileChannelMode)result.Value, ProductOutputProfileChannelMode.Fixed, ProductOutputProfileChannelMode.Auto);
 		            }
 					
-					public void gxo (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditOutputProfileType (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 						(OutputProfileType)result.Value, OutputProfileType.LocalPrinter, OutputProfileType.Minilab, OutputProfileType.Lab, OutputProfileType.Generic, OutputProfileType.NonValid);
 		            }
 					
-					public void gxp (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditLowQualityFactor (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 						(LowQualityFactor)result.Value, LowQualityFactor.None, LowQualityFactor.Low, LowQualityFactor.Medium, LowQualityFactor.High);
 		            }
 					
@@ -355,7 +355,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 					/// The list is typed as OrderConfirmationMode so it can be replaced as a whole
 					/// below, then cast to Enum for the picker.
 					/// </summary>
-					public void gxq (System.Object sender, RoutedEventArgs e) {
+					public void EditOrderConfirmationMode (System.Object sender, RoutedEventArgs e) {
 		                List<OrderConfirmationMode> options = new List<OrderConfirmationMode>
 		                {
 		                    OrderConfirmationMode.None,
@@ -378,22 +378,22 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 		                    options.Add(OrderConfirmationMode.ByCreditCard);
 		                if (DiLandApp.Core.SystemSettings.IsSLPro)
 		                    options.Add(OrderConfirmationMode.SLServer);
-		                gvh.ChooseEnumValues(field, result,
+		                view.ChooseEnumValues(field, result,
 		                (OrderConfirmationMode)result.Value, options.Cast<Enum>().ToArray());
 		            }
 					
-					public void gxr (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditExportEventPhotoCropMode (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 		                (ExportEventPhotoCropMode)result.Value, ExportEventPhotoCropMode.Original, ExportEventPhotoCropMode.OriginalWithRotation, ExportEventPhotoCropMode.Cropped, ExportEventPhotoCropMode.Framed);
 		            }
 					
-					public void gxs (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result,
+					public void EditCalmelioColorCorrection (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result,
 		                (CalmelioColorCorrection)result.Value, CalmelioColorCorrection.Normal, CalmelioColorCorrection.ProfWithCorrection, CalmelioColorCorrection.ProfWithoutCorrection);
 		            }
 					
-					public void gxt (System.Object sender, RoutedEventArgs e) {
-		                gvh.ChooseEnumValues(field, result, 
+					public void EditProductOrientation (System.Object sender, RoutedEventArgs e) {
+		                view.ChooseEnumValues(field, result, 
 						(ProductOrientation)result.Value, ProductOrientation.Horizontally, ProductOrientation.Vertically);
 					}}
     }

@@ -32,55 +32,55 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
     public partial class EditObjectPropertiesProcessView : UserControl, IConfirmable
     {
         /// <summary>
-        /// The state of gzy's dialog: the text typed is stored as the value on confirm.
+        /// The state of EditEmail's dialog: the text typed is stored as the value on confirm.
         /// </summary>
-        private sealed class ach
+        private sealed class TypedTextConfirmation
         {
-            public abl hds;
+            public FieldEditor fieldEditor;
             public InputControl content;
 
-            public void hdt()
+            public void ConfirmTypedText()
             {
-                hds.result.Value = content.TypedText;
+                fieldEditor.result.Value = content.TypedText;
             }
         }
 
-        private sealed partial class abl
+        private sealed partial class FieldEditor
         {
             /// <summary>
             /// Opens the receipt-printer setup on a FullReceiptPrinter parsed from the stored
             /// string. On confirm the printer is written back with ToString and the settings are
             /// saved at once, so the change persists even if the outer editor is cancelled.
             /// </summary>
-            public void gza(object sender, RoutedEventArgs e)
+            public void EditFullReceiptPrinter(object sender, RoutedEventArgs e)
             {
                 FullReceiptPrinter receipPrinter = new FullReceiptPrinter(result.Value as string);
                 // In the field list, commas separate rows and '+' puts fields on the same row. The
                 // '*' suffix is passed through to EditObjectPropertiesProcessView unchanged.
-                FrameworkElement content = new EditObjectPropertiesProcessView(gvh, receipPrinter, "ReceiptPrinter,ReceiptSerialPortName+ReceiptSerialPortBaudRate,ReceiptWindowsPrinterType*+ReceiptMarginInMm+ReceiptMaxWidthInMm+ReceiptRtfMargin,ReceiptNetworkPrinterHost+ReceiptNetworkPrinterPort,ReceiptServerName");
-                ViewUtils.OpenDialog(gvh, "S_Config_Settings_SetUpReceipt", content, () =>
+                FrameworkElement content = new EditObjectPropertiesProcessView(view, receipPrinter, "ReceiptPrinter,ReceiptSerialPortName+ReceiptSerialPortBaudRate,ReceiptWindowsPrinterType*+ReceiptMarginInMm+ReceiptMaxWidthInMm+ReceiptRtfMargin,ReceiptNetworkPrinterHost+ReceiptNetworkPrinterPort,ReceiptServerName");
+                ViewUtils.OpenDialog(view, "S_Config_Settings_SetUpReceipt", content, () =>
                 {
                     result.Value = receipPrinter.ToString();
                     DiLandApp.Core.Settings.Save();
                 });
             }
-            public void gzb(object sender, RoutedEventArgs e)
+            public void EditLanguages(object sender, RoutedEventArgs e)
             {
-                gvh.ChooseLanguages(field, result, (string[])result.Value);
+                view.ChooseLanguages(field, result, (string[])result.Value);
             }
-            public void gzc(object sender, RoutedEventArgs e)
+            public void EditProductPriceMode(object sender, RoutedEventArgs e)
             {
-                gvh.ChooseEnumValues(field, result, (ProductPriceMode)result.Value, ProductPriceMode.Replace, ProductPriceMode.Add);
+                view.ChooseEnumValues(field, result, (ProductPriceMode)result.Value, ProductPriceMode.Replace, ProductPriceMode.Add);
             }
-            public void gzd(object sender, RoutedEventArgs e)
+            public void EditRetroPrintProductCuttingLinesMode(object sender, RoutedEventArgs e)
             {
-                gvh.ChooseEnumValues(field, result, (RetroPrintProductCuttingLinesMode)result.Value, RetroPrintProductCuttingLinesMode.Complete, RetroPrintProductCuttingLinesMode.DividersOnly, RetroPrintProductCuttingLinesMode.None);
+                view.ChooseEnumValues(field, result, (RetroPrintProductCuttingLinesMode)result.Value, RetroPrintProductCuttingLinesMode.Complete, RetroPrintProductCuttingLinesMode.DividersOnly, RetroPrintProductCuttingLinesMode.None);
             }
-            public void gze(object sender, RoutedEventArgs e)
+            public void EditEventContactSheetProductFolderSelection(object sender, RoutedEventArgs e)
             {
-                gvh.ChooseEnumValues(field, result, (EventContactSheetProductFolderSelection)result.Value, EventContactSheetProductFolderSelection.Automatic, EventContactSheetProductFolderSelection.Manual);
+                view.ChooseEnumValues(field, result, (EventContactSheetProductFolderSelection)result.Value, EventContactSheetProductFolderSelection.Automatic, EventContactSheetProductFolderSelection.Manual);
             }
-            public void gzf(object sender, RoutedEventArgs e)
+            public void EditLocalizableString(object sender, RoutedEventArgs e)
             {
                 // The translation editor is used either when the app allows multi-language
                 // configuration or when this property already has translations. In the second case
@@ -88,7 +88,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                 bool translatableEditingRequested = DiLandApp.Core.Settings.SupportsMultiLanguageConfiguration;
                 if (!translatableEditingRequested)
                 {
-                    DomainObject cObject = (DomainObject)gvh.currentObject;
+                    DomainObject cObject = (DomainObject)view.currentObject;
                     Translation translation = cObject.GetTranslation(name);
                     if (translation != null && translation.HasTranslations)
                     {
@@ -99,14 +99,14 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                 if (!translatableEditingRequested)
                 {
                     InputControl editor = new InputControl(Convert.ToString(result.Value));
-                    ViewUtils.OpenDialog(gvh, header, field.HelpMessage, editor, () =>
+                    ViewUtils.OpenDialog(view, header, field.HelpMessage, editor, () =>
                     {
                         result.Value = editor.TypedText;
                     });
                 }
                 else
                 {
-                    DomainObject cObject = (DomainObject)gvh.currentObject;
+                    DomainObject cObject = (DomainObject)view.currentObject;
                     // GetOrCreateTranslation is called only on the translatable path, so a plain
                     // edit never creates an empty Translation record.
                     Translation translation = cObject.GetOrCreateTranslation(name);
@@ -114,23 +114,23 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                     // text. On confirm, its default (possibly edited) is copied back into the
                     // field.
                     translation.DefaultValue = (string)result.Value;
-                    FrameworkElement translator = new EditObjectPropertiesProcessView(gvh, translation, translation.GetFields());
+                    FrameworkElement translator = new EditObjectPropertiesProcessView(view, translation, translation.GetFields());
 
-                    ViewUtils.OpenDialog(gvh, header, field.HelpMessage, translator, () =>
+                    ViewUtils.OpenDialog(view, header, field.HelpMessage, translator, () =>
                     {
                         result.Value = translation.DefaultValue;
                     });
                 }
             }
-            public void gzg(object sender, RoutedEventArgs e)
+            public void EditString(object sender, RoutedEventArgs e)
             {
                 InputControl editor = new InputControl(Convert.ToString(result.Value));
-                ViewUtils.OpenDialog(gvh, header, field.HelpMessage, editor, () =>
+                ViewUtils.OpenDialog(view, header, field.HelpMessage, editor, () =>
                 {
                     result.Value = editor.TypedText;
                 });
             }
-            public void gzh(object sender, RoutedEventArgs e)
+            public void EditLongString(object sender, RoutedEventArgs e)
             {
                 // Multi-line variant of the text editor: Return inserts a new line instead of
                 // confirming, and the box grows to at most 140 pixels before scrolling.
@@ -139,35 +139,35 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                 editor.ValueTextBox.TextWrapping = TextWrapping.Wrap;
                 editor.ValueTextBox.FontSize = 26;
                 editor.ValueTextBox.MaxHeight = 140;
-                ViewUtils.OpenDialog(gvh, header, field.HelpMessage, editor, () =>
+                ViewUtils.OpenDialog(view, header, field.HelpMessage, editor, () =>
                 {
                     result.Value = editor.TypedText;
                 });
             }
-            public void gzi(object sender, RoutedEventArgs e)
+            public void EditBurner(object sender, RoutedEventArgs e)
             {
                 IBurningService burningService = ServiceManager.GetService<IBurningService>();
                 var burnerNames = burningService.GetBurnerNames();
 
                 ChooserProcessView chooser = new ChooserProcessView(burnerNames, null, result.Value, false, null);
-                ViewUtils.OpenDialog(gvh, header, field.HelpMessage, chooser, () =>
+                ViewUtils.OpenDialog(view, header, field.HelpMessage, chooser, () =>
                 {
                     // Assumes the chooser only confirms with an item selected. A null SelectedItem
                     // would throw here.
                     result.Value = chooser.SelectedItem.ToString();
                 });
             }
-            public void gzj(object sender, RoutedEventArgs e)
+            public void EditPassword(object sender, RoutedEventArgs e)
             {
                 // The second argument switches InputControl to its alternate input mode. The value
                 // is still stored as the raw typed text.
                 InputControl editor = new InputControl(Convert.ToString(result.Value), true);
-                ViewUtils.OpenDialog(gvh, header, field.HelpMessage, editor, () =>
+                ViewUtils.OpenDialog(view, header, field.HelpMessage, editor, () =>
                 {
                     result.Value = editor.TypedText;
                 });
             }
-            public void gzk(object sender, RoutedEventArgs e)
+            public void EditPasswordWithConfirmation(object sender, RoutedEventArgs e)
             {
                 PasswordWithConfirmation passwordContainer = new PasswordWithConfirmation();
                 // Both password fields start with the stored value, so confirming without typing
@@ -175,10 +175,10 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                 passwordContainer.Password = Convert.ToString(result.Value);
                 passwordContainer.ConfirmedPassword = passwordContainer.Password;
                 string passwordFields = $"{nameof(passwordContainer.Password)},{nameof(passwordContainer.ConfirmedPassword)}";
-                FrameworkElement passwordEditer = new EditObjectPropertiesProcessView(gvh, passwordContainer, passwordFields);
+                FrameworkElement passwordEditer = new EditObjectPropertiesProcessView(view, passwordContainer, passwordFields);
 
                 // This OpenDialog overload takes no help message, unlike the other text editors.
-                ViewUtils.OpenDialog(gvh, header, passwordEditer, () =>
+                ViewUtils.OpenDialog(view, header, passwordEditer, () =>
                 {
                     result.Value = passwordContainer.Password;
                 });
@@ -187,9 +187,9 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             /// Only valid when the current object is an OutputProfileChannel whose profile
             /// implements IWindowsPrinterOutputProfile. Otherwise the casts throw.
             /// </summary>
-            public void gzl(object sender, RoutedEventArgs e)
+            public void EditPrintTicket(object sender, RoutedEventArgs e)
             {
-                OutputProfileChannel outputProfileChannel = (OutputProfileChannel)gvh.currentObject;
+                OutputProfileChannel outputProfileChannel = (OutputProfileChannel)view.currentObject;
                 var windowsPrinterOutputProfile = (IWindowsPrinterOutputProfile)outputProfileChannel.OutputProfile;
                 string printerName = windowsPrinterOutputProfile.PrinterName;
 
@@ -212,10 +212,10 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             /// becomes 12.34 and -1.239 becomes -1.23. Text that fails to parse leaves the old
             /// value and shows a format error.
             /// </summary>
-            public void gzm(object sender, RoutedEventArgs e)
+            public void EditMoney(object sender, RoutedEventArgs e)
             {
                 InputControl editor = new InputControl(Convert.ToString(result.Value));
-                ViewUtils.OpenDialog(gvh, header, field.HelpMessage, editor, (Action)(() =>
+                ViewUtils.OpenDialog(view, header, field.HelpMessage, editor, (Action)(() =>
                 {
                     decimal typedValue;
                     // Parsing uses the current culture, so the decimal separator follows the
@@ -226,7 +226,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                     }
                     else
                     {
-                        ViewUtils.DisplayMessage(gvh, "S_Config_FormatIsInvalid");
+                        ViewUtils.DisplayMessage(view, "S_Config_FormatIsInvalid");
                     }
                 }));
             }
@@ -234,11 +234,11 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             /// Lists HP DesignJet printers by name. Reading Printers.Value may trigger discovery
             /// the first time it is used.
             /// </summary>
-            public void gzn(object sender, RoutedEventArgs e)
+            public void EditHPDesignJetPrinterName(object sender, RoutedEventArgs e)
             {
                 ICollection<PrinterInfo> knownPrinters = HPDesignJetUtils.Printers.Value;
                 ChooserProcessView chooserProcessView = new ChooserProcessView(knownPrinters.Select(printer => printer.Name), null, result.Value, false, null);
-                ViewUtils.OpenDialog(gvh, header, field.HelpMessage, chooserProcessView, new Action(() =>
+                ViewUtils.OpenDialog(view, header, field.HelpMessage, chooserProcessView, new Action(() =>
                 {
                     result.Value = chooserProcessView.SelectedItem.ToString();
                 }));
@@ -247,10 +247,10 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             /// The print-mode chooser needs the profile's printer to be currently known. If it
             /// isn't, the handler returns silently without opening anything.
             /// </summary>
-            public void gzo(object sender, RoutedEventArgs e)
+            public void EditHPDesignJetPrintMode(object sender, RoutedEventArgs e)
             {
                 ICollection<PrinterInfo> knownPrinters = HPDesignJetUtils.Printers.Value;
-                HPDesignJetOutputProfile outputProfile = gvh.currentObject as HPDesignJetOutputProfile;
+                HPDesignJetOutputProfile outputProfile = view.currentObject as HPDesignJetOutputProfile;
 
                 PrinterInfo printerInfo = knownPrinters.FirstOrDefault(x => string.Equals(x.Name, outputProfile.PrinterName));
                 if (printerInfo == null)
@@ -268,7 +268,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                 }
 
                 GridChooserProcessView chooserProcessView = new GridChooserProcessView(printerInfo.Modes, "Type,MediaTypeId,Quality,ExtraPasses,GlossEnhancer,PrinterResolution", printMode);
-                ViewUtils.OpenDialog(gvh, header, field.HelpMessage, chooserProcessView, new Action(() =>
+                ViewUtils.OpenDialog(view, header, field.HelpMessage, chooserProcessView, new Action(() =>
                 {
                     PrintMode selectedPrintMode = (PrintMode)chooserProcessView.SelectedItem;
                     result.Value = selectedPrintMode.Id;
@@ -282,10 +282,10 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             /// Media-source chooser. Like the print-mode chooser, it does nothing when the
             /// profile's printer isn't among the known printers.
             /// </summary>
-            public void gzp(object sender, RoutedEventArgs e)
+            public void EditHPDesignJetMediaSource(object sender, RoutedEventArgs e)
             {
                 ICollection<PrinterInfo> knownPrinters = HPDesignJetUtils.Printers.Value;
-                HPDesignJetOutputProfile outputProfile = gvh.currentObject as HPDesignJetOutputProfile;
+                HPDesignJetOutputProfile outputProfile = view.currentObject as HPDesignJetOutputProfile;
 
                 PrinterInfo printerInfo = knownPrinters.FirstOrDefault(x => string.Equals(x.Name, outputProfile.PrinterName));
                 if (printerInfo == null)
@@ -294,12 +294,12 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                 }
 
                 ChooserProcessView chooserProcessView = new ChooserProcessView(printerInfo.Sources.Select(mediaSource => mediaSource.Id), null, result.Value, false, null);
-                ViewUtils.OpenDialog(gvh, header, field.HelpMessage, chooserProcessView, new Action(() =>
+                ViewUtils.OpenDialog(view, header, field.HelpMessage, chooserProcessView, new Action(() =>
                 {
                     result.Value = chooserProcessView.SelectedItem.ToString();
                 }));
             }
-            public void gzq(object sender, RoutedEventArgs e)
+            public void EditColor(object sender, RoutedEventArgs e)
             {
                 // An empty value opens the picker on white. A non-empty value must be a
                 // ColorConverter-readable string, such as "#FFFF0000" or "Red", or the conversion
@@ -312,7 +312,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                 }
 
                 var content = new SelectKnownColorProcessView(initialColor, true);
-                ViewUtils.OpenDialog(gvh, header, field.HelpMessage, content, () =>
+                ViewUtils.OpenDialog(view, header, field.HelpMessage, content, () =>
                 {
                     if (content.SelectedColor != null)
                     {
@@ -330,7 +330,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             /// Loads Stripe terminal readers for selection. Without a Stripe private key nothing
             /// happens at all.
             /// </summary>
-            public void gzr(object sender, RoutedEventArgs e)
+            public void EditStripeTerminalReaderId(object sender, RoutedEventArgs e)
             {
                 try
                 {
@@ -341,16 +341,16 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                         // after which the chooser opens with whatever readers have been collected
                         // so far, possibly none.
                         ManualResetEvent done = new ManualResetEvent(false);
-                        gvh.FindAncestor<IOrderView>().DisplayWait();
+                        view.FindAncestor<IOrderView>().DisplayWait();
 
                         List<NameValue<string, string>> list = new List<NameValue<string, string>>();
                         GetStripeTerminalReadersJob stripeJob = new GetStripeTerminalReadersJob(done, list);
                         stripeJob.Execute();
 
                         done.WaitOne(TimeSpan.FromSeconds(10));
-                        gvh.FindAncestor<IOrderView>().HideWait();
+                        view.FindAncestor<IOrderView>().HideWait();
 
-                        gvh.ChooseKeyValueValues<string>(field, result, (string)result.Value, false, list.ToArray());
+                        view.ChooseKeyValueValues<string>(field, result, (string)result.Value, false, list.ToArray());
                     }
                 }
                 catch (Exception ex)
@@ -359,7 +359,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                     // exception is rethrown.
                     if (ex is System.ApplicationException)
                     {
-                        ViewUtils.ShowMessage(gvh, LocManager.GetString("S_Texts_GenericErrorInTheOperation") + Environment.NewLine + Environment.NewLine + ex.Message);
+                        ViewUtils.ShowMessage(view, LocManager.GetString("S_Texts_GenericErrorInTheOperation") + Environment.NewLine + Environment.NewLine + ex.Message);
                     }
                     else
                     {
@@ -372,10 +372,10 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             /// Same as the decimal entry but with double. Truncating a binary double by ×100 can
             /// drop a cent, e.g. 0.29 may become 0.28.
             /// </summary>
-            public void gzs(object sender, RoutedEventArgs e)
+            public void EditDouble(object sender, RoutedEventArgs e)
             {
                 InputControl editor = new InputControl(Convert.ToString(result.Value));
-                ViewUtils.OpenDialog(gvh, header, field.HelpMessage, editor, (Action)(() =>
+                ViewUtils.OpenDialog(view, header, field.HelpMessage, editor, (Action)(() =>
                 {
                     double typedValue;
                     if (double.TryParse(editor.TypedText, out typedValue))
@@ -384,14 +384,14 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                     }
                     else
                     {
-                        ViewUtils.DisplayMessage(gvh, "S_Config_FormatIsInvalid");
+                        ViewUtils.DisplayMessage(view, "S_Config_FormatIsInvalid");
                     }
                 }));
             }
-            public void gzt(object sender, RoutedEventArgs e)
+            public void EditVatRate(object sender, RoutedEventArgs e)
             {
                 InputControl editor = new InputControl(Convert.ToString(result.Value));
-                ViewUtils.OpenDialog(gvh, header, field.HelpMessage, editor, (Action)(() =>
+                ViewUtils.OpenDialog(view, header, field.HelpMessage, editor, (Action)(() =>
                 {
                     decimal typedValue;
                     if (decimal.TryParse(editor.TypedText, out typedValue))
@@ -400,46 +400,46 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                     }
                     else
                     {
-                        ViewUtils.DisplayMessage(gvh, "S_Config_FormatIsInvalid");
+                        ViewUtils.DisplayMessage(view, "S_Config_FormatIsInvalid");
                     }
                 }));
             }
-            public void gzu(object sender, RoutedEventArgs e)
+            public void EditOutputProfileChannel(object sender, RoutedEventArgs e)
             {
                 // The current object must implement ISessionProvider. Only profiles that allow
                 // manual product creation are offered. The control edits the channel on the object
                 // itself, so the confirm action is empty.
-                ISessionProvider sessionProvider = (ISessionProvider)gvh.currentObject;
+                ISessionProvider sessionProvider = (ISessionProvider)view.currentObject;
                 List<OutputProfile> outputProfiles = DomainHelper.GetOutputProfiles(sessionProvider.Session).Where(x => x.CanManuallyCreateProducts).ToList();
 
-                OutputProfileChannelControl content = new OutputProfileChannelControl(outputProfiles, gvh.currentObject, name, false);
-                ViewUtils.OpenDialog(gvh, header, field.HelpMessage, content, () =>
+                OutputProfileChannelControl content = new OutputProfileChannelControl(outputProfiles, view.currentObject, name, false);
+                ViewUtils.OpenDialog(view, header, field.HelpMessage, content, () =>
                 {
                 });
             }
-            public void gzv(object sender, RoutedEventArgs e)
+            public void EditNullableOutputProfileChannel(object sender, RoutedEventArgs e)
             {
-                ISessionProvider sessionProvider = (ISessionProvider)gvh.currentObject;
+                ISessionProvider sessionProvider = (ISessionProvider)view.currentObject;
                 // Same as the manual-channel editor, but offers every output profile.
                 List<OutputProfile> outputProfiles = DomainHelper.GetOutputProfiles(sessionProvider.Session).ToList();
 
-                OutputProfileChannelControl content = new OutputProfileChannelControl(outputProfiles, gvh.currentObject, name, true);
-                ViewUtils.OpenDialog(gvh, header, field.HelpMessage, content, () =>
+                OutputProfileChannelControl content = new OutputProfileChannelControl(outputProfiles, view.currentObject, name, true);
+                ViewUtils.OpenDialog(view, header, field.HelpMessage, content, () =>
                 {
                 });
             }
-            public void gzw(object sender, RoutedEventArgs e)
+            public void EditAutoOutputProfileChannel(object sender, RoutedEventArgs e)
             {
-                DomainObject currentDb = (DomainObject)gvh.currentObject;
+                DomainObject currentDb = (DomainObject)view.currentObject;
                 // Offers only the session's automatic output profile.
                 List<OutputProfile> outputProfiles = new List<OutputProfile> { Settings.GetSettings(currentDb.Session).AutoOutputProfile };
 
-                OutputProfileChannelControl content = new OutputProfileChannelControl(outputProfiles, gvh.currentObject, name, true);
-                ViewUtils.OpenDialog(gvh, header, field.HelpMessage, content, () =>
+                OutputProfileChannelControl content = new OutputProfileChannelControl(outputProfiles, view.currentObject, name, true);
+                ViewUtils.OpenDialog(view, header, field.HelpMessage, content, () =>
                 {
                 });
             }
-            public void gzx(object sender, RoutedEventArgs e)
+            public void EditBoolean(object sender, RoutedEventArgs e)
             {
                 List<NameValue<string, bool>> boolValues = new List<NameValue<string, bool>>
                 {
@@ -448,20 +448,20 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                 };
 
                 // The labels are localisation keys, not display text.
-                gvh.ChooseKeyValueValues<bool>(field, result, (bool)result.Value, false, boolValues.ToArray());
+                view.ChooseKeyValueValues<bool>(field, result, (bool)result.Value, false, boolValues.ToArray());
             }
-            public void gzy(object sender, RoutedEventArgs e)
+            public void EditEmail(object sender, RoutedEventArgs e)
             {
-                // The confirm logic is in ach.hdt, which reaches this handler's state through hds.
-                ach editorClosure = new ach();
-                editorClosure.hds = this;
+                // The confirm logic is in TypedTextConfirmation.ConfirmTypedText, which reaches this handler's state through fieldEditor.
+                TypedTextConfirmation editorClosure = new TypedTextConfirmation();
+                editorClosure.fieldEditor = this;
                 editorClosure.content = new InputControl(Convert.ToString(result.Value));
-                ViewUtils.OpenDialog(gvh, header, field.HelpMessage, editorClosure.content, new Action(editorClosure.hdt));
+                ViewUtils.OpenDialog(view, header, field.HelpMessage, editorClosure.content, new Action(editorClosure.ConfirmTypedText));
             }
-            public void gzz(object sender, RoutedEventArgs e)
+            public void EditDateTime(object sender, RoutedEventArgs e)
             {
                 InputControl editor = new InputControl(Convert.ToString(result.Value));
-                ViewUtils.OpenDialog(gvh, header, field.HelpMessage, editor, (Action)(() =>
+                ViewUtils.OpenDialog(view, header, field.HelpMessage, editor, (Action)(() =>
                 {
                     DateTime typedValue;
                     // Parsing uses the current culture. Invalid text keeps the old date and shows
@@ -472,7 +472,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                     }
                     else
                     {
-                        ViewUtils.DisplayMessage(gvh, "S_Config_FormatIsInvalid");
+                        ViewUtils.DisplayMessage(view, "S_Config_FormatIsInvalid");
                     }
                 }));
             }
@@ -482,7 +482,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             /// relative to that folder. Cancelling the picker while a value is set asks whether to
             /// remove it.
             /// </summary>
-            public void haa(object sender, RoutedEventArgs e)
+            public void EditRepositoryMedia(object sender, RoutedEventArgs e)
             {
                 FileInfoEx selectedFile = DialogUtils.SelectFileToOpen("OrderableObjectMedia", "File video|*.avi;*.mpeg;*.mov;*.wmv;*.mpg;*.wma;*.mp4;*.3gp;*.gif");
 
@@ -500,7 +500,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                 }
                 else if (result.Value != null)
                 {
-                    ViewUtils.ShowMessage(gvh, "S_Config_RemoveVideoConfirmation", MessageBoxButton.YesNo, (r) =>
+                    ViewUtils.ShowMessage(view, "S_Config_RemoveVideoConfirmation", MessageBoxButton.YesNo, (r) =>
                     {
                         if ((System.Windows.MessageBoxResult)r == MessageBoxResult.Yes)
                         {
@@ -513,7 +513,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             /// <summary>
             /// Same pick-copy-or-clear flow as the video field, using the colour-profiles folder.
             /// </summary>
-            public void hab(object sender, RoutedEventArgs e)
+            public void EditColorProfile(object sender, RoutedEventArgs e)
             {
                 FileInfoEx selectedFile = DialogUtils.SelectFileToOpen("ColorProfile", "Profilo colore (*.icc, *.icm)|*.icc;*.icm");
 
@@ -529,7 +529,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                 }
                 else if (result.Value != null)
                 {
-                    ViewUtils.ShowMessage(gvh, "S_Config_RemoveValueConfirmation", MessageBoxButton.YesNo, (r) =>
+                    ViewUtils.ShowMessage(view, "S_Config_RemoveValueConfirmation", MessageBoxButton.YesNo, (r) =>
                     {
                         if ((System.Windows.MessageBoxResult)r == MessageBoxResult.Yes)
                         {
@@ -543,7 +543,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             /// Same pick-copy-or-clear flow, using the backgrounds folder; only .jpg files are
             /// offered.
             /// </summary>
-            public void hac(object sender, RoutedEventArgs e)
+            public void EditBackgroundImage(object sender, RoutedEventArgs e)
             {
                 FileInfoEx selectedFile = DialogUtils.SelectFileToOpen("BackgroundImage", "Immagine (*.jpg)|*.jpg");
 
@@ -559,7 +559,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                 }
                 else if (result.Value != null)
                 {
-                    ViewUtils.ShowMessage(gvh, "S_Config_RemoveImageConfirmation", MessageBoxButton.YesNo, (r) =>
+                    ViewUtils.ShowMessage(view, "S_Config_RemoveImageConfirmation", MessageBoxButton.YesNo, (r) =>
                     {
                         if ((System.Windows.MessageBoxResult)r == MessageBoxResult.Yes)
                         {
