@@ -125,8 +125,8 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
                     } while (Char.IsDigit(ch2) == Char.IsDigit(space2[0]));
 
                     // Convert collected array chunks into strings.
-                    string str1 = new string(space1);
-                    string str2 = new string(space2);
+                    string chunk1 = new string(space1);
+                    string chunk2 = new string(space2);
 
                     int result;
 
@@ -135,18 +135,18 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
                     if (Char.IsDigit(space1[0]) && Char.IsDigit(space2[0]))
                     {
                         int thisNumericChunk, thatNumericChunk;
-                        bool int1 = Int32.TryParse(str1, out thisNumericChunk);
-                        bool int2 = Int32.TryParse(str2, out thatNumericChunk);
+                        bool parsed1 = Int32.TryParse(chunk1, out thisNumericChunk);
+                        bool parsed2 = Int32.TryParse(chunk2, out thatNumericChunk);
                         // A digit run too long for Int32 fails to parse, and then both chunks
                         // compare as text instead.
-                        if (int1 && int2)
+                        if (parsed1 && parsed2)
                             result = thisNumericChunk.CompareTo(thatNumericChunk);
                         else
-                            result = String.Compare(str1, str2, true);
+                            result = String.Compare(chunk1, chunk2, true);
                     }
                     else
                     {
-                        result = String.Compare(str1, str2, true);
+                        result = String.Compare(chunk1, chunk2, true);
                     }
 
                     // If not 0 return value. If 0, keep going.
