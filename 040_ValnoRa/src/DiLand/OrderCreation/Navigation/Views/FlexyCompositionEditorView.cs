@@ -1058,7 +1058,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
 
                 // Per-page pricing uses the order line page at the current spread index and never
                 // goes below 1 before the change is applied.
-                var productItem = checked(orderLine.Pages[currentPage]);
+                var productItem = orderLine.Pages[currentPage];
                 var q = Math.Max(1, productItem.Quantity) + diff;
                 productItem.Quantity = q;
 

@@ -66,7 +66,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             }
 
             var order = ViewState.Order;
-            var orderType = ((object)order).GetType();
+            var orderType = order.GetType();
             foreach(var field in fieldsList)
             {
                 if (!missingFields.Contains(field))

@@ -51,9 +51,8 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers
             {
                 addChannels = false;
             }
-            // The cast through object bypasses the static type check; obj must be an OutputProfile
-            // or this throws.
-            OutputProfile outputProfile = (OutputProfile)(object)obj;
+            // obj must be an OutputProfile or this throws.
+            OutputProfile outputProfile = (OutputProfile)obj;
             if (addChannels)
             {
                 result.Add(new EditObjectPropertiesAction("S_Config_OutputProfiles_Channels", delegate
