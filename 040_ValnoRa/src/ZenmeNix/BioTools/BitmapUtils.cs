@@ -21,8 +21,7 @@ namespace ValnoRa.ZenmeNix.BioTools
                 }
 
                 var winFormsColor = bmp.GetPixel(0, 0);
-                var mediaColor = Color.FromRgb(winFormsColor.R, winFormsColor.G, winFormsColor.B);
-                return mediaColor;
+                return Color.FromRgb(winFormsColor.R, winFormsColor.G, winFormsColor.B);
             }
         }
 

@@ -87,8 +87,7 @@ namespace ValnoRa.DiLand.OrderCreation.Libraries {
             // height bytes.
             var c = (int)w * 3;
             var arr = (byte[])data.BinaryData;
-            var img = System.Windows.Media.Imaging.BitmapSource.Create((int)w, (int)h, 96, 96, PixelFormats.Bgr24, null, arr, c);
-            return img;
+            return System.Windows.Media.Imaging.BitmapSource.Create((int)w, (int)h, 96, 96, PixelFormats.Bgr24, null, arr, c);
 
         }
 

@@ -847,9 +847,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
                 if (Category != null)
                 {
                     var productsInCategory = Category.GetAllChildrenByType<ProductPresentationLink>(false).Select(x => x.Product).ToList();
-                    var inner = productsInCategory.Intersect(productList).ToList();
-
-                    return inner;
+                    return productsInCategory.Intersect(productList).ToList();
                 }
                 // no category selected, thus any product can be changed
                 return productList;

@@ -31,9 +31,7 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers
         /// </summary>
         public override DomainObject CreateObject(DependencyObject owner, Session session, Func<Session, DomainObject> func)
         {
-            MultiPageGiftProductPage page = (MultiPageGiftProductPage)base.CreateObject(owner, session, func);
-
-            return page;
+            return (MultiPageGiftProductPage)base.CreateObject(owner, session, func);
         }
 
         /// <summary>

@@ -184,9 +184,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 
             orderXml.Add(paymentNotification);
 
-            System.Xml.Linq.XDocument doc = new System.Xml.Linq.XDocument(orderXml);
-
-            return doc;
+            return new System.Xml.Linq.XDocument(orderXml);
         }
     }
 }

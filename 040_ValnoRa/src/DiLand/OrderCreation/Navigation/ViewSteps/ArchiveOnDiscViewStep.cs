@@ -23,9 +23,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             OrderViewState orderViewState = this.ViewNavigator.ViewState;
             var directory = orderViewState.Order.BurnTempDirectory;
 
-            var job = new ValnoRa.DiLand.Library.Jobs.ArchiveOnUsbJob(orderViewState.Order.Oid, directory, orderViewState.UsbArchiveName);
-
-            return job;
+            return new ValnoRa.DiLand.Library.Jobs.ArchiveOnUsbJob(orderViewState.Order.Oid, directory, orderViewState.UsbArchiveName);
         }
 
         protected override string GetMessage()

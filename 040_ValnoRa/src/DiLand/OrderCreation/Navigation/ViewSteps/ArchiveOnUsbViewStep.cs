@@ -26,9 +26,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             OrderViewState orderViewState = this.ViewNavigator.ViewState;
             var directory = orderViewState.RemovableMediaDirectory;
 
-            var job = new ValnoRa.DiLand.Library.Jobs.ArchiveOnUsbJob(orderViewState.Order.Oid, directory, orderViewState.UsbArchiveName);
-
-            return job;
+            return new ValnoRa.DiLand.Library.Jobs.ArchiveOnUsbJob(orderViewState.Order.Oid, directory, orderViewState.UsbArchiveName);
         }
 
         protected override string GetMessage()

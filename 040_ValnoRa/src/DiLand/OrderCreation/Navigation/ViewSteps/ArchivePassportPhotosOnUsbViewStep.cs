@@ -28,9 +28,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             var directory = orderViewState.RemovableMediaDirectory;
 
             // Passes an empty archive name instead of the view state's USB archive name.
-            var job = new ValnoRa.DiLand.Library.Jobs.ArchivePassportPhotosOnUsbJob(orderViewState.Order.Oid, directory, string.Empty);
-
-            return job;
+            return new ValnoRa.DiLand.Library.Jobs.ArchivePassportPhotosOnUsbJob(orderViewState.Order.Oid, directory, string.Empty);
         }
 
         protected override string GetMessage()

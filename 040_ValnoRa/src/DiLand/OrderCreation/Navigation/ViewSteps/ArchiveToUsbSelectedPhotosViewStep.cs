@@ -30,9 +30,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             // archive name.
             usbArchiveName = string.Empty;
 
-            var job = new ValnoRa.DiLand.Library.Jobs.ArchiveToUsbSelectedPhotosJob(viewState.Order.BurnTempDirectory, viewState.RemovableMediaDirectory, usbArchiveName);
-
-            return job;
+            return new ValnoRa.DiLand.Library.Jobs.ArchiveToUsbSelectedPhotosJob(viewState.Order.BurnTempDirectory, viewState.RemovableMediaDirectory, usbArchiveName);
         }
 
         protected override string GetMessage()

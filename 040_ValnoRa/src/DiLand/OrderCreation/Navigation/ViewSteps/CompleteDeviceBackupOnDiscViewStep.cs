@@ -76,8 +76,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
         {
             // Copies from the removable media directory into the order's backup directory, the
             // same directory that OnAfterCancel deletes.
-            CopyDirectoryContentToBurnJob ret = new CopyDirectoryContentToBurnJob(ViewNavigator.ViewState.RemovableMediaDirectory, ViewNavigator.ViewState.Order.DeviceBackupDirectory);
-            return ret;
+            return new CopyDirectoryContentToBurnJob(ViewNavigator.ViewState.RemovableMediaDirectory, ViewNavigator.ViewState.Order.DeviceBackupDirectory);
         }
 
         protected override string GetMessage()

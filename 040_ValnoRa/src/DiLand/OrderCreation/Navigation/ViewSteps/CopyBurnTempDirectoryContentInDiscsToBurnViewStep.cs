@@ -28,8 +28,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             // ones would add discs.
             destinationRootDirectory.SafeDeleteContent();
 
-            Job job = new CopyDirectoryContentToBurnJob(viewState.Order.BurnTempDirectory, destinationRootDirectory, discLabel, "Disc_{0}", discSpace);
-            return job;
+            return new CopyDirectoryContentToBurnJob(viewState.Order.BurnTempDirectory, destinationRootDirectory, discLabel, "Disc_{0}", discSpace);
         }
     }
 }

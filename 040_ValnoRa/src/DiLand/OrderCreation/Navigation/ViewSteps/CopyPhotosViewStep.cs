@@ -92,8 +92,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             // Pending unit-of-work changes are committed before the copy job is built, so the job
             // starts from persisted order data.
             state.UnitOfWork.CommitChanges();
-            CopyPhotosJob ret = new CopyPhotosJob(state.PhotoLoader);
-            return ret;
+            return new CopyPhotosJob(state.PhotoLoader);
         }
 
         internal class CopyPhotosJob : Job

@@ -34,8 +34,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
         protected override Job GetJob()
         {
             OrderViewState state = ViewNavigator.ViewState;
-            CopyPreviousSessionPhotosJob ret = new CopyPreviousSessionPhotosJob(state.PhotoLoader, state.PreviousSessionPhotos);
-            return ret;
+            return new CopyPreviousSessionPhotosJob(state.PhotoLoader, state.PreviousSessionPhotos);
         }
 
         protected override string GetMessage()

@@ -31,8 +31,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             double discSpace = 4200;
 
             // Unlike the temp-directory step, BurnDirectory is not emptied before this copy.
-            Job job = new CopyDirectoryContentToBurnJob(viewState.RemovableMediaDirectory, destinationRootDirectory, discLabel, "Disc_{0}", discSpace);
-            return job;
+            return new CopyDirectoryContentToBurnJob(viewState.RemovableMediaDirectory, destinationRootDirectory, discLabel, "Disc_{0}", discSpace);
         }
 
         protected override string GetMessage()

@@ -38,9 +38,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             // names.
             var photos = viewState.SelectedPhotos.OrderBy(x => x.Name).ToList();
 
-            Job job = new CopySelectedPhotosJob(photos, photosDestinationDir, this.pattern);
-
-            return job;
+            return new CopySelectedPhotosJob(photos, photosDestinationDir, this.pattern);
         }
 
         internal class CopySelectedPhotosJob : CollectionJob<PhotoItem>

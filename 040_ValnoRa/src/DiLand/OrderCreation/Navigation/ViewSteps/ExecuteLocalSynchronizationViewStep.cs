@@ -45,8 +45,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             {
                 // Returns null when no DiLand profile exists or its connection is down, which
                 // hides this step.
-                var job = outputProfile.GetLocalSynchronizationJob(false, false);
-                return job;
+                return outputProfile.GetLocalSynchronizationJob(false, false);
             }
 
             return null;

@@ -31,8 +31,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
     {
         protected OrderViewTask GetNextViewTask()
         {
-            OrderViewTask res = new KioskMainViewTask();
-            return res;
+            return new KioskMainViewTask();
         }
 
         protected override FrameworkElement GetOrderContent()

@@ -125,8 +125,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
         // gets the list of the selected photos    
         private IList<PhotoItem> GetSelectedPhotos()
         {
-            var result = (from PhotoItem item in this.mic.SelectedItems select item).ToList();
-            return result;
+            return (from PhotoItem item in this.mic.SelectedItems select item).ToList();
         }
 
         // gets the total quantity for the selected photos

@@ -1818,8 +1818,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
         /// </summary>
         private FlexyImageRef GetImageRefFromPhotoItem(PhotoItem photoItem) {
             var imageRefId = photoItem.FlexyImageRefId;
-            var imageRef = new FlexyImageRef(imageRefId, FlexyImageSource.File);
-            return imageRef;
+            return new FlexyImageRef(imageRefId, FlexyImageSource.File);
         }
 
         /// <summary>

@@ -715,8 +715,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                       Stretch = Stretch.Uniform,
                       Opacity = 0.8
                   };
-            Cursor cursor = CursorHelper.CreateCursor(viewbox);
-            return cursor;
+            return CursorHelper.CreateCursor(viewbox);
         }
 
         private Popup CreatePopup(UIElement placementTarget)
@@ -1250,8 +1249,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
         {
             const FlexyImageSource flexyImageSource = FlexyImageSource.UserImage;
             var imageRefId = photoItem.FlexyImageRefId;
-            var imageRef = new FlexyImageRef(imageRefId, flexyImageSource);
-            return imageRef;
+            return new FlexyImageRef(imageRefId, flexyImageSource);
         }
 
         private FlexyEditPageCreativeLayoutMode GetInitialFlexyCreativeLayoutMode()
