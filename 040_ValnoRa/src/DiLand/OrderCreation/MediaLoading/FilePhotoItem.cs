@@ -262,7 +262,7 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
         {
             // For display widths up to 1000 px, a reduced file is used when one exists; otherwise
             // the full source is used.
-            if (width <= 1000)
+            if (width <= PhotoItemConsts.LargeThumbnailSize)
             {
                 FileInfoEx reducedFile = this.order.TEMP_GetReducedFile(this.fullFileName);
                 if (reducedFile.Exists)

@@ -71,7 +71,7 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
 		/// </summary>
 		protected override FileInfoEx GetFileToUseByWidth(int width)
 		{
-			if (width <= 1000)
+			if (width <= PhotoItemConsts.LargeThumbnailSize)
 			{
 				var reducedFile = order.TEMP_GetReducedFile(fileName);
 				if (reducedFile.Exists)
