@@ -440,7 +440,7 @@ namespace ValnoRa.Extensions.Atalasoft.DotImage
         /// </summary>
         public static AtalaImage CreateSimpleWallet(
             string filename,
-            System.Drawing.Size calmeLioze, 
+            System.Drawing.Size photoSize, 
             System.Drawing.Size pageSize, 
             int interspace,
             int noOfImages,
@@ -452,9 +452,9 @@ namespace ValnoRa.Extensions.Atalasoft.DotImage
                 noOfImages = int.MaxValue;
             }
 
-            // The photo is prepared once, filled and magnified to exactly calmeLioze, and drawn
+            // The photo is prepared once, filled and magnified to exactly photoSize, and drawn
             // into every cell.
-            using (AtalaImage srcImg = PrepareImage(filename, calmeLioze.Width, calmeLioze.Height, true, true))
+            using (AtalaImage srcImg = PrepareImage(filename, photoSize.Width, photoSize.Height, true, true))
             {
                 AtalaImage img = new AtalaImage(pageSize.Width, pageSize.Height, AtalaPixelFormat.Pixel32bppBgra);
 
@@ -477,8 +477,8 @@ namespace ValnoRa.Extensions.Atalasoft.DotImage
                     int height = 0;
                     int width = 0;
 
-                    int rowEnd = rows * calmeLioze.Height + calmeLioze.Height + interspace * rows;
-                    int columnEnd = columns * calmeLioze.Width + calmeLioze.Width + interspace * columns;
+                    int rowEnd = rows * photoSize.Height + photoSize.Height + interspace * rows;
+                    int columnEnd = columns * photoSize.Width + photoSize.Width + interspace * columns;
 
                     // A first pass only counts how many cells fit. The loop adds rows while the
                     // next row's bottom edge stays strictly inside the page height. In this loop,
@@ -492,7 +492,7 @@ namespace ValnoRa.Extensions.Atalasoft.DotImage
                             columns++;
                             count++;
 
-                            columnEnd = columns * calmeLioze.Width + calmeLioze.Width + interspace * columns;
+                            columnEnd = columns * photoSize.Width + photoSize.Width + interspace * columns;
                         }
 
                         if (columns > width)
@@ -503,15 +503,15 @@ namespace ValnoRa.Extensions.Atalasoft.DotImage
                         rows++;
                         columns = 0;
 
-                        columnEnd = columns * calmeLioze.Width + calmeLioze.Width + interspace * columns;
-                        rowEnd = rows * calmeLioze.Height + calmeLioze.Height + interspace * rows;
+                        columnEnd = columns * photoSize.Width + photoSize.Width + interspace * columns;
+                        rowEnd = rows * photoSize.Height + photoSize.Height + interspace * rows;
                     }
 
                     height = rows;
 
                     // This is the vertical space left after the rows and the gaps between them,
                     // halved below to centre the grid.
-                    int blankHeight = pageSize.Height - (rows * calmeLioze.Height + interspace * (rows - 1));
+                    int blankHeight = pageSize.Height - (rows * photoSize.Height + interspace * (rows - 1));
 
                     // Returns null when the count exceeds the grid. The drawing loop below indexes
                     // the result without a null check, so that case must not reach it.
@@ -529,7 +529,7 @@ namespace ValnoRa.Extensions.Atalasoft.DotImage
                             }
                         }
 
-                        p = (pageSize.Width - (cols * calmeLioze.Width + interspace * (cols - 1))) / 2;
+                        p = (pageSize.Width - (cols * photoSize.Width + interspace * (cols - 1))) / 2;
                         n = blankHeight / 2;
                     }
 
@@ -539,7 +539,7 @@ namespace ValnoRa.Extensions.Atalasoft.DotImage
                         {
                             if (photoDistribution[i, j] == 1)
                             {
-                                DrawImageInCell(g, srcImg, i, j, calmeLioze, interspace, p, n);
+                                DrawImageInCell(g, srcImg, i, j, photoSize, interspace, p, n);
                             }
                         }
                     }
@@ -558,8 +558,8 @@ namespace ValnoRa.Extensions.Atalasoft.DotImage
                         end = new Point(p - 5, pageSize.Height);
                         g.DrawLine(new Pen(Brushes.Black, 2), start, end);
 
-                        rowEnd = rows * calmeLioze.Height + calmeLioze.Height + interspace * rows + n;
-                        columnEnd = columns * calmeLioze.Width + calmeLioze.Width + interspace * columns + p;
+                        rowEnd = rows * photoSize.Height + photoSize.Height + interspace * rows + n;
+                        columnEnd = columns * photoSize.Width + photoSize.Width + interspace * columns + p;
 
                         while (rowEnd < pageSize.Height && count < noOfImages)
                         {
@@ -570,43 +570,43 @@ namespace ValnoRa.Extensions.Atalasoft.DotImage
                                 {
                                     // Each vertical cut line sits in the middle of the gap after a
                                     // column: column end + interspace/2 + p.
-                                    start = new Point((columns - 1) * calmeLioze.Width + interspace * (columns - 1) +
-                                                      (int) interspace/2 + p + calmeLioze.Width, 0);
-                                    end = new Point((columns - 1) * calmeLioze.Width + interspace * (columns - 1) +
-                                                    (int) interspace/2 + p + calmeLioze.Width, pageSize.Height);
+                                    start = new Point((columns - 1) * photoSize.Width + interspace * (columns - 1) +
+                                                      (int) interspace/2 + p + photoSize.Width, 0);
+                                    end = new Point((columns - 1) * photoSize.Width + interspace * (columns - 1) +
+                                                    (int) interspace/2 + p + photoSize.Width, pageSize.Height);
                                     g.DrawLine(new Pen(Brushes.Black, 2), start, end);
                                 }
-                                start = new Point(columns * calmeLioze.Width + interspace * columns + (int) interspace/2 +
-                                                  p + calmeLioze.Width, 0);
-                                end = new Point(columns * calmeLioze.Width + interspace * columns + (int) interspace/2 +
-                                                p + calmeLioze.Width, pageSize.Height);
+                                start = new Point(columns * photoSize.Width + interspace * columns + (int) interspace/2 +
+                                                  p + photoSize.Width, 0);
+                                end = new Point(columns * photoSize.Width + interspace * columns + (int) interspace/2 +
+                                                p + photoSize.Width, pageSize.Height);
                                 g.DrawLine(new Pen(Brushes.Black, 2), start, end);
 
                                 count++;
                                 columns++;
 
-                                columnEnd = columns * calmeLioze.Width + calmeLioze.Width + interspace * columns + p;
+                                columnEnd = columns * photoSize.Width + photoSize.Width + interspace * columns + p;
                             }
 
                             if (rows > 0)
                             {
-                                start = new Point(0, (rows - 1) * calmeLioze.Height + calmeLioze.Height +
+                                start = new Point(0, (rows - 1) * photoSize.Height + photoSize.Height +
                                                      (int) interspace/2 + n + interspace * (rows - 1));
-                                end = new Point(pageSize.Width, (rows - 1) * calmeLioze.Height + calmeLioze.Height +
+                                end = new Point(pageSize.Width, (rows - 1) * photoSize.Height + photoSize.Height +
                                                      (int) interspace/2 + n + interspace * (rows - 1));
                                 g.DrawLine(new Pen(Brushes.Black, 2), start, end);
                             }
-                            start = new Point(0, rows * calmeLioze.Height + calmeLioze.Height +
+                            start = new Point(0, rows * photoSize.Height + photoSize.Height +
                                                      (int) interspace/2 + n + interspace * rows);
-                            end = new Point(pageSize.Width, rows * calmeLioze.Height + calmeLioze.Height +
+                            end = new Point(pageSize.Width, rows * photoSize.Height + photoSize.Height +
                                                  (int) interspace/2 + n + interspace * rows);
                             g.DrawLine(new Pen(Brushes.Black, 2), start, end);
 
                             rows++;
                             columns = 0;
 
-                            columnEnd = columns * calmeLioze.Width + calmeLioze.Width + interspace * columns + p;
-                            rowEnd = rows * calmeLioze.Height + calmeLioze.Height + interspace * rows + n;
+                            columnEnd = columns * photoSize.Width + photoSize.Width + interspace * columns + p;
+                            rowEnd = rows * photoSize.Height + photoSize.Height + interspace * rows + n;
                         }
                     }
                 }
@@ -686,21 +686,21 @@ namespace ValnoRa.Extensions.Atalasoft.DotImage
             AtalaImage img,
             int rowIndex,
             int columnIndex,
-            Size calmeLioze,
+            Size photoSize,
             int interspace,
             int xMargin,
             int yMargin)
         {
             // The cell origin is index * (photo + interspace) + margin, which matches the cut-line
             // formulas in CreateSimpleWallet.
-            int nOffsetX = columnIndex * calmeLioze.Width + interspace * columnIndex + xMargin;
-            int nOffsetY = rowIndex * calmeLioze.Height + interspace * rowIndex + yMargin;
+            int nOffsetX = columnIndex * photoSize.Width + interspace * columnIndex + xMargin;
+            int nOffsetY = rowIndex * photoSize.Height + interspace * rowIndex + yMargin;
 
             Rectangle destRect = new Rectangle(
                 nOffsetX,
                 nOffsetY,
-                calmeLioze.Width,
-                calmeLioze.Height);
+                photoSize.Width,
+                photoSize.Height);
 
             g.FillRectangle(
                 Brushes.Black,
@@ -716,7 +716,7 @@ namespace ValnoRa.Extensions.Atalasoft.DotImage
         /// </summary>
         public static AtalaImage CreateComplexWallet(
             string filename, 
-            Size calmeLioze, 
+            Size photoSize, 
             Size pageSize, 
             int interspace,
             int noOfImages,
@@ -735,17 +735,17 @@ namespace ValnoRa.Extensions.Atalasoft.DotImage
 
             // The photo size is swapped when it has the same orientation as the landscape page, so
             // the wallet cells end up in the opposite orientation to the page.
-            if ((imgSize.Height > imgSize.Width && calmeLioze.Height > calmeLioze.Width) ||
-                (imgSize.Height < imgSize.Width && calmeLioze.Height < calmeLioze.Width))
+            if ((imgSize.Height > imgSize.Width && photoSize.Height > photoSize.Width) ||
+                (imgSize.Height < imgSize.Width && photoSize.Height < photoSize.Width))
             {
-                int tempVar = calmeLioze.Width;
-                calmeLioze.Width = calmeLioze.Height;
-                calmeLioze.Height = tempVar;
+                int tempVar = photoSize.Width;
+                photoSize.Width = photoSize.Height;
+                photoSize.Height = tempVar;
             }
 
             AtalaImage img = null;
             using (AtalaImage backgroundImage = 
-                   CreateSimpleWallet(filename, calmeLioze, new Size(imgSize.Width/2, imgSize.Height), interspace, noOfImages, drawLines))
+                   CreateSimpleWallet(filename, photoSize, new Size(imgSize.Width/2, imgSize.Height), interspace, noOfImages, drawLines))
             {
                 using (AtalaImage img2 = 
                     PrepareImage(filename, imgSize.Width/2, imgSize.Height, false, true, true))

@@ -518,7 +518,7 @@ namespace ValnoRa.DiLand
       }
     }
 
-    public void CountCalmeLionDirectory(string path, ref int noOfPhotos, ref int noOfSelPhotos)
+    public void CountPhotosInDirectory(string path, ref int noOfPhotos, ref int noOfSelPhotos)
     {
       PaginatedPhotoList photos = photosByFolder[path] as PaginatedPhotoList;
 
@@ -532,7 +532,7 @@ namespace ValnoRa.DiLand
             // walking upward or looping on itself.
             if(!p.IsBackDirectory && p.OriginalImagePath!=path)
             {
-              CountCalmeLionDirectory(p.OriginalImagePath, ref noOfPhotos, ref noOfSelPhotos);
+              CountPhotosInDirectory(p.OriginalImagePath, ref noOfPhotos, ref noOfSelPhotos);
             }
           }
           else

@@ -551,9 +551,9 @@ namespace ValnoRa.DiLand.Library.Domain
             {
                 photos = photos.Take(condition.MoreRecentPhotosCount);
             }
-            if (condition.MoreRecentCalmeLionterval > TimeSpan.Zero)
+            if (condition.MoreRecentPhotosInterval > TimeSpan.Zero)
             {
-                DateTime limit = DateTime.Now - condition.MoreRecentCalmeLionterval;
+                DateTime limit = DateTime.Now - condition.MoreRecentPhotosInterval;
                 photos = photos.Where(x => x.DateTaken >= limit);
             }
             return maxCount > 0 ? photos.Take(maxCount) : photos;

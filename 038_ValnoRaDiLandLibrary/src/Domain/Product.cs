@@ -1288,7 +1288,7 @@ namespace ValnoRa.DiLand.Library.Domain
             return range.Minimum != range.Maximum;
         }
 
-        public virtual string GetSelectCalmeLionitialMessage() { return null; }
+        public virtual string GetSelectPhotosInitialMessage() { return null; }
 
         /// <summary>
         /// The spreads the composition editor pages through: one for each page, titled with its

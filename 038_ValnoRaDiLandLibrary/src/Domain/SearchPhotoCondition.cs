@@ -18,7 +18,7 @@ namespace ValnoRa.DiLand.Library.Domain
         public SearchPhotoCondition()
             : base()
         {
-            this.MoreRecentCalmeLionterval = TimeSpan.Zero;
+            this.MoreRecentPhotosInterval = TimeSpan.Zero;
             this.MoreRecentPhotosCount = 0;
             this.Groups = new List<string>();
             this.NumberRanges = new List<Range<int>>();
@@ -41,7 +41,7 @@ namespace ValnoRa.DiLand.Library.Domain
         public bool? IsModifiedPhotoHorizontal { get; set; }
         public bool? IsOriginalPhotoHorizontal { get; set; }
         public int MoreRecentPhotosCount { get; set; }
-        public TimeSpan MoreRecentCalmeLionterval { get; set; }
+        public TimeSpan MoreRecentPhotosInterval { get; set; }
         public ICollection<Range<int>> NumberRanges { get; private set; }
         public ICollection<EventPartecipation> Partecipations { get; private set; }
         public ICollection<EventPhotoAcquisition> PhotoAcquisitions { get; private set; }

@@ -1085,7 +1085,7 @@ namespace ValnoRa.DiLand.Library.Domain
 			ServerDigitalSignageSequence = CreateOrGetSystemObject(ServerDigitalSignageSequence, () => new DigitalSignageSequence(Session));
 			MuseumModeDefaultDigitalSignageSequence = CreateOrGetSystemObject(MuseumModeDefaultDigitalSignageSequence, () => new DigitalSignageSequence(Session));
 			DefaultSlideshowPhotoSearchSchema = CreateOrGetSystemObject( DefaultSlideshowPhotoSearchSchema, () => EventPhotoSearchSchema.GetDefaultSlideshowSchema( Session ) );
-			EventCalmeLiondexPrintProduct = CreateOrGetSystemObject( EventCalmeLiondexPrintProduct, () => CreateEventCalmeLiondexPrintProduct() );
+			EventCalmeLiondexPrintProduct = CreateOrGetSystemObject( EventCalmeLiondexPrintProduct, () => CreateEventPhotosIndexPrintProduct() );
 			EventContactSheetProduct = CreateOrGetSystemObject( EventContactSheetProduct, () => CreateEventContactSheetProduct() );
 			GeneralPrintProduct = CreateOrGetSystemObject( GeneralPrintProduct, () => CreateGeneralPrintProduct() );
 			IndexPrintProduct = CreateOrGetSystemObject( IndexPrintProduct, () => CreateIndexPrintProduct() );
@@ -1345,7 +1345,7 @@ namespace ValnoRa.DiLand.Library.Domain
 			return product;
 		}
 
-		private ContactSheetPhotoProduct CreateEventCalmeLiondexPrintProduct()
+		private ContactSheetPhotoProduct CreateEventPhotosIndexPrintProduct()
 		{
 			ContactSheetPhotoProduct product = new ContactSheetPhotoProduct( Session )
 			{

@@ -94,7 +94,7 @@ namespace ValnoRa.DiLand.Library.Domain.Products
             return new Range<int>(2, 2);
         }
 
-        public override string GetSelectCalmeLionitialMessage()
+        public override string GetSelectPhotosInitialMessage()
         {
             // The accepted photo range is queried with no order line, and its bounds are passed
             // after the fixed 1 and 8 as format arguments.

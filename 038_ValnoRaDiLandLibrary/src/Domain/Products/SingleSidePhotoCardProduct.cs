@@ -100,7 +100,7 @@ namespace ValnoRa.DiLand.Library.Domain.Products
             return new Range<int>(1, 1);
         }
 
-        public override string GetSelectCalmeLionitialMessage()
+        public override string GetSelectPhotosInitialMessage()
         {
             // The message gets the numbers 1 and 8 as its format arguments.
             return LocManager.GetString("S_Views_SelectPhotos_InitialMessage_SelectRangeOfPhotos_SingleSidePhotoCardProduct", 1, 8);

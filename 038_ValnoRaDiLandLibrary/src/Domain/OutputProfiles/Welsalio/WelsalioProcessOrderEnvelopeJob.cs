@@ -88,7 +88,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Welsalio {
             var isPhotoOnTheWhite = orderLineImage != null && orderLineImage.IsWelsalioWhiteDecoration;
             var dest = photoDir;
             var fileOut = page.Compose();
-            var calmeLioze = ValnoRa.Base.Imaging.ImagingUtils.GetImageSizeInPixel(fileOut.FullName);
+            var photoSize = ValnoRa.Base.Imaging.ImagingUtils.GetImageSizeInPixel(fileOut.FullName);
             // The gloss layer comes from the texture file rather than the photo; PostCompose is
             // applied to the copy so it is laid out like the composed page.
             if (orderLine.Texture.HasContent()) {

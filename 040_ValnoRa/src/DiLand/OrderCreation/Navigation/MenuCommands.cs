@@ -28,7 +28,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
             { "LannelixTransferOrders", () => new LannelixTransferOrdersViewStep() },
             { "SolnovexOrders", () => new SolnovexOrdersViewStep() },
             { "ZenmeNixWebOrders", () => new DiLandWebOrdersViewStep() },
-            { "ProcessEventCalmeLiondexPrint", () => new ProcessEventCalmeLiondexPrintViewTask() },
+            { "ProcessEventCalmeLiondexPrint", () => new ProcessEventPhotosIndexPrintViewTask() },
             { "SetUpDigitalSignage", () => new EditDigitalSignageSequenceViewStep() },
             { "SetUpOutputProfiles", () => new EditDomainObjectsViewStep("S_Menus_SetUpOutputProfiles", new OutputProfileController()) },
             { "TestConnectivity", () => new VerifyConnectivityCommand() },

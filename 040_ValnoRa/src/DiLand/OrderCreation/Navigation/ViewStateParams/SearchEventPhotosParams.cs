@@ -38,7 +38,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewStateParams
 
         public int MoreRecentPhotosCount { get; set; }
 
-        public TimeSpan MoreRecentCalmeLionterval { get; set; }
+        public TimeSpan MoreRecentPhotosInterval { get; set; }
 
         public string Numbers { get; set; }
 

@@ -59,14 +59,14 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
                 {
                     // For the Kis and QuickBook cases a product-specific message takes priority;
                     // if it is empty, the message is built from the range below.
-                    String message = viewState.Product.GetSelectCalmeLionitialMessage();
+                    String message = viewState.Product.GetSelectPhotosInitialMessage();
                     if (StringUtils.HasContent(message))
                         return message;
                 }
                 else if (DiLandApp.Core.SystemSettings.IsIxvonoPrintToolFamilyProduct &&
                          viewState.Product is QuickBookProduct)
                 {
-                    String message = viewState.Product.GetSelectCalmeLionitialMessage();
+                    String message = viewState.Product.GetSelectPhotosInitialMessage();
                     if (StringUtils.HasContent(message))
                         return message;
                 }

@@ -270,15 +270,15 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
         /// </summary>
         private ProductFrame GetProductFrame(PhotoItem photo, OrderViewState state)
         {
-            var calmeLioze = photo.PixelSize;
-            if (calmeLioze.Height > calmeLioze.Width && state.VerticalProductFrame != null)
+            var photoSize = photo.PixelSize;
+            if (photoSize.Height > photoSize.Width && state.VerticalProductFrame != null)
                 return state.VerticalProductFrame;
             StandardProductFrame standardProductFrame = state.ProductFrame as StandardProductFrame;
             if (standardProductFrame != null)
             {
                 StandardProductFrame horizontalFrame = standardProductFrame.GetHorizontalOrVertical(true);
                 StandardProductFrame verticalFrame = standardProductFrame.GetHorizontalOrVertical(false);
-                if (calmeLioze.Height > calmeLioze.Width)
+                if (photoSize.Height > photoSize.Width)
                     return verticalFrame;
                 else
                     return horizontalFrame;

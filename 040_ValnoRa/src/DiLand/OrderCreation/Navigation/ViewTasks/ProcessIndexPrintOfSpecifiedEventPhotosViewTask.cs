@@ -41,7 +41,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
 			// This step is added first, ahead of the title step.
 			add(new DummyViewStep());
 			add(new InsertIndexPrintTitleViewStep());
-			add(new ProcessingEventCalmeLiondexPrintViewStep());
+			add(new ProcessingEventPhotosIndexPrintViewStep());
 			add(new ProcessEventPhotosNextOperationViewStep());
 		}
 	}

@@ -151,11 +151,11 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
       if (viewNavigator != null)
       {
         var uow = viewNavigator.ViewState.UnitOfWork;
-        var calmeLioze = photo.PixelSize;
+        var photoSize = photo.PixelSize;
         // The best product is looked up from the photo's pixel size, the width in millimetres and
         // which side that width applies to. When no product matches, the photo keeps its current
         // product.
-        var productByWidth = DomainHelper.FindBestProductByWidth(uow, calmeLioze, widthInMm, isShortSide);
+        var productByWidth = DomainHelper.FindBestProductByWidth(uow, photoSize, widthInMm, isShortSide);
 
         if (productByWidth != null)
         {

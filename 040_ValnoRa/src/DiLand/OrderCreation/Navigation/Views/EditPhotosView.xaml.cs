@@ -290,8 +290,8 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 						return false;
 					}
 				}
-				IEnumerable<PhotoItem> calmeLionOrder = mic.GetOpenedItems<PhotoItem>();
-				if (!(ViewUtils.ValidateGetRangeOfAcceptedPhotos(this, calmeLionOrder)))
+				IEnumerable<PhotoItem> photosInOrder = mic.GetOpenedItems<PhotoItem>();
+				if (!(ViewUtils.ValidateGetRangeOfAcceptedPhotos(this, photosInOrder)))
 				{
 					return false;
 				}

@@ -82,7 +82,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 
 
 
-		public void DecrementCalmeLioze()
+		public void DecrementPhotoSize()
 		{
 			// Shrinks in steps of 50 down to 200: 300, 250, 200, then no more. Growing has no
 			// upper limit.
@@ -95,7 +95,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 
 
 
-		public void IncrementCalmeLioze()
+		public void IncrementPhotoSize()
 		{
 			ItemHeight += 50;
 			ItemWidth += 50;

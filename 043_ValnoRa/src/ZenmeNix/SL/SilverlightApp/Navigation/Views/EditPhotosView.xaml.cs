@@ -159,7 +159,7 @@ public static readonly DependencyProperty ItemWidthProperty =
         /// Steps of 50 down to a floor of 200: 300, 250, 200, then no further change. Only the
         /// height is checked; the width moves with it.
         /// </summary>
-        public void DecrementCalmeLioze()
+        public void DecrementPhotoSize()
         {
             if (this.ItemHeight > 200)
             {
@@ -301,7 +301,7 @@ public static readonly DependencyProperty ItemWidthProperty =
             UpdateImageCommandButtons();
         }
 
-        public void IncrementCalmeLioze()
+        public void IncrementPhotoSize()
         {
             // Grows by 50 while the height is below 1.5 × ThumbMaxSize. A height just under the
             // limit still grows, so it can end up to 50 above it.

@@ -118,7 +118,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
             return true;
         }
 
-        public void DecrementCalmeLioze()
+        public void DecrementPhotoSize()
         {
             // Shrinks in steps of 50 and stops at 200: 300, 250, 200.
             if(ItemHeight > 200)
@@ -128,7 +128,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
             }
         }
 
-        public void IncrementCalmeLioze()
+        public void IncrementPhotoSize()
         {
             // The check runs before adding, so the final size can pass 1.5 × ThumbMaxSize by up to
             // 50.

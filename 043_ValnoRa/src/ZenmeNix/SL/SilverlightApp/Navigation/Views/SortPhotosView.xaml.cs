@@ -64,7 +64,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
 
         #region [ COMMANDS ]
 
-        public void DecrementCalmeLioze()
+        public void DecrementPhotoSize()
         {
             // Only the height is checked, because both sizes always change together by 50. From
             // 300 the smallest reachable size is 200 (300 → 250 → 200).
@@ -75,7 +75,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.Navigation.Views
             ItemWidth -= 50;
         }
 
-        public void IncrementCalmeLioze()
+        public void IncrementPhotoSize()
         {
             ItemHeight += 50;
             ItemWidth += 50;

@@ -10,7 +10,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
     /// Step di vista per stampare il provino delle foto evento effettuando le operazioni indicate in
     /// <see cref="OrderViewState.ProcessEventPhotosParams"/>.
     /// </summary>
-    internal class ProcessingEventCalmeLiondexPrintViewStep : ExecuteJobViewStep
+    internal class ProcessingEventPhotosIndexPrintViewStep : ExecuteJobViewStep
     {
         #region Override
 

@@ -7,7 +7,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
 	/// <summary>
 	/// Task di visualizzazione associato all'azione di provinatura del materiale fotografico.
 	/// </summary>
-	internal class ProcessEventCalmeLiondexPrintViewTask : OrderViewTask
+	internal class ProcessEventPhotosIndexPrintViewTask : OrderViewTask
 	{
 		/// <summary>
 		/// Aggiunge i <see cref="ViewStep{OrderViewState}"/> da richiamare per la visualizzazione corrente.
@@ -20,7 +20,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewTasks
 			CommonViewSteps.AddSearchEventPhotosViewSteps(add, "Ricerca delle foto per la provinatura");
 			// The index-print title is entered before processing begins.
 			add(new InsertIndexPrintTitleViewStep());
-			add(new ProcessingEventCalmeLiondexPrintViewStep());
+			add(new ProcessingEventPhotosIndexPrintViewStep());
 			add(new ProcessEventPhotosNextOperationViewStep());
 		}
 	}
