@@ -22,7 +22,7 @@ using Xunit;
 namespace KioskPrograms.Tests
 {
 	/// <summary>
-	/// The two kiosk programs (issue 31), PrintTool (016) and DiLand Home (023), below their WPF
+	/// The two kiosk programs, PrintTool (016) and DiLand Home (023), below their WPF
 	/// window: each program's DiLandAppCore, and the two view tasks its GetMainView hands to the
 	/// navigator (GetMainView itself builds a WPF control, which Mono cannot make: the tasks are
 	/// made here as it makes them).

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace KioskPrograms.Tests
 {
-	/// <summary>The kiosk programs' version, which their core reads at start (issue 37).</summary>
+	/// <summary>The kiosk programs' version, which their core reads at start.</summary>
 	public class KioskStartupTests
 	{
 		/// <summary>

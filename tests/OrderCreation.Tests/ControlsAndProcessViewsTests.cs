@@ -11,7 +11,7 @@ using Xunit;
 namespace OrderCreation.Tests
 {
 	/// <summary>
-	/// What the controls and process views of issue 26 compute below their WPF screens: the order
+	/// What the controls and process views compute below their WPF screens: the order
 	/// number scanned in the search box, the prices the price list controls paste, the tags
 	/// the event tags control creates, and the rules and conversions of the properties editor.
 	/// </summary>

@@ -15,7 +15,7 @@ using Xunit;
 namespace OrderCreation.Tests
 {
 	/// <summary>
-	/// The order-creation core (issue 24): the navigator over the order's view state, the media
+	/// The order-creation core: the navigator over the order's view state, the media
 	/// loading of a photo folder, and a domain-object controller saving through the repository.
 	/// </summary>
 	public class CoreTests

@@ -11,7 +11,7 @@ namespace OrderCreation.Tests
 {
 	/// <summary>
 	/// Where the navigator goes when a task ends, the options without argument, and the Next
-	/// button of the activation steps (issue 37).
+	/// button of the activation steps.
 	/// </summary>
 	public class KioskNavigationTests
 	{

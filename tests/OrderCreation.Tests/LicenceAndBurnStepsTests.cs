@@ -17,7 +17,7 @@ namespace OrderCreation.Tests
 {
 	/// <summary>
 	/// The licence steps of the start-up flow on an installation with no licence, and the burn
-	/// steps up to the burner (issue 28).
+	/// steps up to the burner.
 	/// </summary>
 	public class LicenceAndBurnStepsTests
 	{

@@ -21,7 +21,7 @@ using Xunit;
 namespace OrderCreation.Tests
 {
 	/// <summary>
-	/// The kiosk's menus and their commands (issue 38): DiLand Home's menu going on into the order,
+	/// The kiosk's menus and their commands: DiLand Home's menu going on into the order,
 	/// the command names joined to what runs them, the output-profile administration they open.
 	/// </summary>
 	public class MenuCommandsTests

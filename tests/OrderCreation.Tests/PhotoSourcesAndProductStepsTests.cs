@@ -20,7 +20,7 @@ namespace OrderCreation.Tests
 {
 	/// <summary>
 	/// The folder photo source, product selection, activation verification, the updates-expiry
-	/// warning, the marketing details kept from orders and the statistics (issue 30).
+	/// warning, the marketing details kept from orders and the statistics.
 	/// </summary>
 	public class PhotoSourcesAndProductStepsTests
 	{

@@ -22,7 +22,7 @@ using Xunit;
 namespace OrderCreation.Tests
 {
 	/// <summary>
-	/// The view tasks (issue 27): the kiosk's start-up flow and a product order flow, as the
+	/// The view tasks: the kiosk's start-up flow and a product order flow, as the
 	/// navigator gets their steps; the edit-photos commands applied to a photo.
 	/// </summary>
 	public class ViewTasksTests

@@ -10,7 +10,7 @@ namespace OrderLibrary.Tests
 	public class ZipTests
 	{
 		// Many zip writers list a nested file without an entry of its own for the folder; the
-		// unzip makes the folder (issue 64).
+		// unzip makes the folder.
 		[Fact]
 		public void UnZipMakesTheFoldersOfNestedFilesWithoutDirectoryEntries()
 		{

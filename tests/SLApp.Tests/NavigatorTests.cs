@@ -43,7 +43,7 @@ namespace SLApp.Tests
 		}
 
 		// A main task without steps of its own chains to the task that shows the steps: going back
-		// from its first step finds no earlier step and stays there (issue 64).
+		// from its first step finds no earlier step and stays there.
 		[Fact]
 		public void GoingBackFromATaskChainedByAStepLessMainTaskStaysOnItsStep()
 		{

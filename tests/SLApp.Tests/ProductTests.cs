@@ -21,7 +21,7 @@ namespace SLApp.Tests
 		}
 
 		// A calendar with a cover starting in March: the cover and back cover get no month, the
-		// month pages show March, April, ... (issue 66).
+		// month pages show March, April, ...
 		[Fact]
 		public void ACalendarsMonthPagesStartWithItsStartingMonth()
 		{
@@ -33,7 +33,7 @@ namespace SLApp.Tests
 			Assert.Equal(new[] { 0, 0, 3, 4 }, composition.Pages.Take(4).Select(p => p.Items.OfType<FlexyMonth>().Select(m => m.Month).SingleOrDefault()));
 		}
 
-		// A photo book's style is one of its settings: saved and read back, it stays (issue 66).
+		// A photo book's style is one of its settings: saved and read back, it stays.
 		[Fact]
 		public void APhotoBooksStyleIsKeptThroughItsSettings()
 		{

@@ -117,7 +117,7 @@ namespace WindowsApp.Tests
 			var navigator = new ViewNavigator<State>(state.Host, state, new ChainingTask(new Task(new Step("x"), new Step("y"))));
 			Assert.Equal(new[] { "x" }, state.Host.Shown);
 
-			// The main task has no step to go back to (issue 64).
+			// The main task has no step to go back to.
 			navigator.ActivatePreviousView();
 			navigator.ActivateNextView();
 			Assert.Equal(new[] { "x", "y" }, state.Host.Shown);
