@@ -335,9 +335,9 @@ namespace ValnoRa.Base {
         }
 
 		public static string Rot13(this string str) {
-			char[] array = str.ToCharArray();
-			for (int i = 0; i < array.Length; i++) {
-				int number = (int)array[i];
+			char[] chars = str.ToCharArray();
+			for (int i = 0; i < chars.Length; i++) {
+				int number = (int)chars[i];
 
 				if (number >= 'a' && number <= 'z') {
 					if (number > 'm') {
@@ -353,10 +353,10 @@ namespace ValnoRa.Base {
 					}
 				}
 				
-				array[i] = (char)number;
+				chars[i] = (char)number;
 			}
 
-			return new string(array);
+			return new string(chars);
 		}
     }
 }

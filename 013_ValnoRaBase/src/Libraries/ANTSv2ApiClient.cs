@@ -56,8 +56,8 @@ namespace ValnoRa.Base.Libraries
       var requestUri = string.Format("{0}/{1}", ApiBaseUrl, uri);
       HttpResponseMessage response = DoAuthenticatedRequest(HttpMethod.Get, requestUri);
       var responseString = response.Content.ReadAsStringAsync().Result;
-      var obj = JsonConvert.DeserializeObject<GenerateEPhotoIdentifierResponse>(responseString);
-      return obj.AntsCode;
+      var identifierResponse = JsonConvert.DeserializeObject<GenerateEPhotoIdentifierResponse>(responseString);
+      return identifierResponse.AntsCode;
     }
 
     public UserInfo GetUserInfo()
@@ -235,9 +235,9 @@ namespace ValnoRa.Base.Libraries
       var requestUri = string.Format("{0}/{1}", ApiBaseUrl, uri);
       HttpResponseMessage response = DoAuthenticatedRequest(HttpMethod.Get, requestUri);
       var responseString = response.Content.ReadAsStringAsync().Result;
-      var obj = JsonConvert.DeserializeObject<GetCertificateResponse>(responseString);
+      var certificateResponse = JsonConvert.DeserializeObject<GetCertificateResponse>(responseString);
 
-      return obj.RsaCert;
+      return certificateResponse.RsaCert;
     }
 
     private UserInfo GetUserInfoInternal()

@@ -53,19 +53,19 @@ namespace ValnoRa.Base.Utils {
 			using (var client = new WebClient()) {
 				using (Stream source = client.OpenRead(url)) {
 					using (FileStream target = File.Create(outputFile)) {
-						var array = new byte[8192]; // 8KB
-						int num = 0;
-						long num2 = 0L;
+						var buffer = new byte[8192]; // 8KB
+						int bytesRead = 0;
+						long bytesSoFar = 0L;
 						// A missing Content-Length converts to 0, so percent stays 0. With 4096 of
 						// 16384 bytes read, percent is 25.
-						long num3 = Convert.ToInt64(client.ResponseHeaders["Content-Length"]);
-						while ((num = source.Read(array, 0, array.Length)) > 0) {
-							num2 += num;
-							target.Write(array, 0, num);
+						long totalBytes = Convert.ToInt64(client.ResponseHeaders["Content-Length"]);
+						while ((bytesRead = source.Read(buffer, 0, buffer.Length)) > 0) {
+							bytesSoFar += bytesRead;
+							target.Write(buffer, 0, bytesRead);
 							// Calculamos el porcentaje
-							var percent = num3 > 0 ? Convert.ToInt32(num2 * 100 / num3) : 0;
+							var percent = totalBytes > 0 ? Convert.ToInt32(bytesSoFar * 100 / totalBytes) : 0;
 							// informamos del progreso
-							onProgress(num2, num3, percent);
+							onProgress(bytesSoFar, totalBytes, percent);
 						}
 					}
 				}
