@@ -34,12 +34,12 @@ namespace ValnoRa.ZenmeNix.Flexy {
             var hasMin = false;
             var maxValue = 0;
             foreach (var l in GetPageLayoutsByGroup(layoutGroup)) {
-                var num = l.NumberOfImages;
-                if (!hasMin || minValue > num)
-                    minValue = num;
+                var imageCount = l.NumberOfImages;
+                if (!hasMin || minValue > imageCount)
+                    minValue = imageCount;
                 hasMin = true;
-                if (maxValue == 0 || maxValue < num)
-                    maxValue = num;
+                if (maxValue == 0 || maxValue < imageCount)
+                    maxValue = imageCount;
             }
             return new Range<int>(minValue, maxValue);
         }

@@ -310,9 +310,9 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
             };
             PrepareCursor(cloneImg);
 
-            var obj = GetFlexyDataObject();
-            if (obj != null) {
-                var dataObj = new DataObject("fImage", obj);
+            var flexyDataObject = GetFlexyDataObject();
+            if (flexyDataObject != null) {
+                var dataObj = new DataObject("fImage", flexyDataObject);
                 DragDrop.DoDragDrop(this, dataObj, DragDropEffects.Move);
             }
         }

@@ -903,9 +903,9 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
             // together with another format is handled for both.
             if (e.Data.GetDataPresent("fBackground") && fPage.CanChangeBackground)
             {
-                var obj = e.Data.GetData("fBackground") as FlexyDataObject;
+                var flexyDataObject = e.Data.GetData("fBackground") as FlexyDataObject;
 
-                FlexyImageDataObjectInfo info = obj.DataInfo as FlexyImageDataObjectInfo;
+                FlexyImageDataObjectInfo info = flexyDataObject.DataInfo as FlexyImageDataObjectInfo;
                 ChangeBackground(info.ImageRef);
             }
 
@@ -913,9 +913,9 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
             {
                 if (fPage.CanChangeBackground)
                 {
-                    var obj = e.Data.GetData("fFill") as FlexyDataObject;
+                    var flexyDataObject = e.Data.GetData("fFill") as FlexyDataObject;
 
-                    FlexyRectangleDataObjectInfo info = obj.DataInfo as FlexyRectangleDataObjectInfo;
+                    FlexyRectangleDataObjectInfo info = flexyDataObject.DataInfo as FlexyRectangleDataObjectInfo;
                     fPage.ChangeBackground(new FlexyRectangle(fPage) { Background = info.Background });
                     Select(null);
                     fPage.Composition.VerifyChanges();
@@ -923,21 +923,21 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
             }
             else if (e.Data.GetDataPresent("fImage"))
             {
-                var obj = e.Data.GetData("fImage") as FlexyDataObject;
+                var flexyDataObject = e.Data.GetData("fImage") as FlexyDataObject;
 
-                FlexyImageDataObjectInfo info = obj.DataInfo as FlexyImageDataObjectInfo;
+                FlexyImageDataObjectInfo info = flexyDataObject.DataInfo as FlexyImageDataObjectInfo;
 
-                if (obj.Control != null)
+                if (flexyDataObject.Control != null)
                 {
-                    var otherParent = obj.Parent;
+                    var otherParent = flexyDataObject.Parent;
                     // An image moved within the same page is only re-centred on the drop point.
                     // Nothing is added, and it is not saved until mouse-up.
                     if (otherParent == this)
                     {
                         if (editPageMode != FlexyEditPageMode.EasyModeDragOut)
                         {
-                            Canvas.SetTop(obj.Control, point.Y - obj.Control.Height / 2);
-                            Canvas.SetLeft(obj.Control, point.X - obj.Control.Width / 2);
+                            Canvas.SetTop(flexyDataObject.Control, point.Y - flexyDataObject.Control.Height / 2);
+                            Canvas.SetLeft(flexyDataObject.Control, point.X - flexyDataObject.Control.Width / 2);
                         }
 
                         return;
@@ -949,9 +949,9 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
                         if (editPageMode == FlexyEditPageMode.EasyModeDragOut && !this.FlexyPage.IsAutoLayoutApplied)
                             return;
 
-                        if (obj.Control is FlexyWorkingAreaItemControl && obj.RemoveFromSource != null)
+                        if (flexyDataObject.Control is FlexyWorkingAreaItemControl && flexyDataObject.RemoveFromSource != null)
                         {
-                            obj.RemoveFromSource();
+                            flexyDataObject.RemoveFromSource();
                         }
                     }
                 }
@@ -961,9 +961,9 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
                 if (fPage.IsAutoLayoutApplied && fPage.CanAddImageOnAutoLayout())
                 {
                     fPage.AddImage(info.ImageRef);
-                    if (obj.RemoveFromSource != null)
+                    if (flexyDataObject.RemoveFromSource != null)
                     {
-                        obj.RemoveFromSource();
+                        flexyDataObject.RemoveFromSource();
                     }
 
                     Select(null);
@@ -972,12 +972,12 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
                 {
                     if (editPageMode != FlexyEditPageMode.EasyModeDragOut)
                     {
-                        FlexyImageControl old = obj.Control as FlexyImageControl;
+                        FlexyImageControl old = flexyDataObject.Control as FlexyImageControl;
                         if (old != null)
                         {
                             // A WPF element can have only one parent panel, so it is detached from
                             // its old panel before AddItem adds it to this canvas.
-                            System.Windows.Controls.Panel parent = obj.Control.Parent as System.Windows.Controls.Panel;
+                            System.Windows.Controls.Panel parent = flexyDataObject.Control.Parent as System.Windows.Controls.Panel;
                             if (parent != null)
                             {
                                 parent.Children.Remove(old);
@@ -1000,7 +1000,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
 
                             FlexyImageControl ctrl = new FlexyImageControl(img);
 
-                            var draggingFromWorkingArea = obj.Control as FlexyImageControl;
+                            var draggingFromWorkingArea = flexyDataObject.Control as FlexyImageControl;
                             if (draggingFromWorkingArea != null)
                             {
                                 ctrl.Width = draggingFromWorkingArea.Width;
@@ -1023,9 +1023,9 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
             {
                 if (editPageMode != FlexyEditPageMode.EasyModeDragOut)
                 {
-                    var obj = e.Data.GetData("fClipart") as FlexyDataObject;
+                    var flexyDataObject = e.Data.GetData("fClipart") as FlexyDataObject;
 
-                    FlexyImageDataObjectInfo info = obj.DataInfo as FlexyImageDataObjectInfo;
+                    FlexyImageDataObjectInfo info = flexyDataObject.DataInfo as FlexyImageDataObjectInfo;
 
                     FlexyClipartControl ctrl = new FlexyClipartControl(info.ImageRef.ImageRefId, fPage.Composition.ImageProvider);
                     ctrl.Height = this.ActualHeight / 3;
@@ -1038,9 +1038,9 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
             {
                 if (this.CanDrag())
                 {
-                    var obj = e.Data.GetData("fPage") as FlexyDataObject;
+                    var flexyDataObject = e.Data.GetData("fPage") as FlexyDataObject;
 
-                    if (obj.Control == this)
+                    if (flexyDataObject.Control == this)
                         return;
 
                     // BeginInit and EndInit bracket the remove and the insert, and EndInit runs
@@ -1048,13 +1048,13 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
                     fPage.Composition.BeginInit();
                     try
                     {
-                        FlexyPageDataObjectInfo info = obj.DataInfo as FlexyPageDataObjectInfo;
+                        FlexyPageDataObjectInfo info = flexyDataObject.DataInfo as FlexyPageDataObjectInfo;
                         // The XML is parsed before the source page is removed, so malformed
                         // content throws before anything is taken out of the composition.
                         XElement xel = XElement.Parse(info.Content);
-                        if (obj.RemoveFromSource != null)
+                        if (flexyDataObject.RemoveFromSource != null)
                         {
-                            obj.RemoveFromSource();
+                            flexyDataObject.RemoveFromSource();
                         }
 
                         // The index is read after the source page has been removed. For example, a
@@ -1073,8 +1073,8 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
             {
                 if (fPage.CanChangeLayout)
                 {
-                    var obj = e.Data.GetData("fLayout") as FlexyDataObject;
-                    FlexyLayoutDataObjectInfo info = obj.DataInfo as FlexyLayoutDataObjectInfo;
+                    var flexyDataObject = e.Data.GetData("fLayout") as FlexyDataObject;
+                    FlexyLayoutDataObjectInfo info = flexyDataObject.DataInfo as FlexyLayoutDataObjectInfo;
 
                     if (info.Layout != null)
                     {
@@ -1087,12 +1087,12 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
             {
                 if (editPageMode != FlexyEditPageMode.EasyModeDragOut)
                 {
-                    var obj = e.Data.GetData("fControl") as FlexyDataObject;
-                    FlexyControlDataObjectInfo info = obj.DataInfo as FlexyControlDataObjectInfo;
+                    var flexyDataObject = e.Data.GetData("fControl") as FlexyDataObject;
+                    FlexyControlDataObjectInfo info = flexyDataObject.DataInfo as FlexyControlDataObjectInfo;
 
                     FlexyPageItemControl ctrl = info.Control;
-                    if (obj.RemoveFromSource != null)
-                        obj.RemoveFromSource();
+                    if (flexyDataObject.RemoveFromSource != null)
+                        flexyDataObject.RemoveFromSource();
 
                     AddItem(ctrl, point);
                 }
@@ -1504,7 +1504,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
                             return;
 
                         FlexyPageItemControl copy = this.selectedElement;
-                        FlexyDataObject obj = copy.GetFlexyDataObjectControl();
+                        FlexyDataObject flexyDataObject = copy.GetFlexyDataObjectControl();
 
                         var thumbnail = copy.GetThumbnail(new Size(180, 180));
                         PrepareCursor(thumbnail);
@@ -1514,7 +1514,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
                         Select(null);
                         this.ClearAllIndicators();
 
-                        DataObject data = new DataObject("fControl", obj);
+                        DataObject data = new DataObject("fControl", flexyDataObject);
                         // DoDragDrop blocks until the drop ends, so isDown is cleared only after
                         // that.
                         DragDrop.DoDragDrop(this, data, DragDropEffects.Move);

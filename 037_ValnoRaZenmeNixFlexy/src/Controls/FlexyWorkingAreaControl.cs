@@ -53,12 +53,12 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
                 return false;
             }
 
-            FlexyDataObject obj = data.Data as FlexyDataObject;
+            FlexyDataObject flexyDataObject = data.Data as FlexyDataObject;
             // The "fImage" and "fText" formats may be added repeatedly. Every other format is
             // added only if no pooled item has equal DataInfo.
-            bool onlyIfNotExists = obj.Format != "fImage" && obj.Format != "fText" && obj.Format != "fImage";
+            bool onlyIfNotExists = flexyDataObject.Format != "fImage" && flexyDataObject.Format != "fText" && flexyDataObject.Format != "fImage";
 
-            AddOnDrop(onlyIfNotExists, obj.Format, obj);
+            AddOnDrop(onlyIfNotExists, flexyDataObject.Format, flexyDataObject);
 
             return true;
         }
@@ -70,16 +70,16 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
         {
             el.Visibility = Visibility.Visible;
 
-            FlexyDataObject obj = el.GetFlexyDataObjectControl();
+            FlexyDataObject flexyDataObject = el.GetFlexyDataObjectControl();
                     
-            Add(obj, "fControl");
+            Add(flexyDataObject, "fControl");
         }
 
         /// <summary>
         /// A control dragged from this same pool is ignored. A control from elsewhere is removed
         /// from its source first, so it never appears in two places.
         /// </summary>
-        public void AddOnDrop(bool onlyIfNotExists, string format, FlexyDataObject obj)
+        public void AddOnDrop(bool onlyIfNotExists, string format, FlexyDataObject flexyDataObject)
         {
             if (onlyIfNotExists)
             {
@@ -87,29 +87,29 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
                 foreach (FlexyWorkingAreaItemControl item in panel.Children.OfType<FlexyWorkingAreaItemControl>())
                 {
                     FlexyDataObjectInfo itemdataInfo = item.Tag as FlexyDataObjectInfo;
-                    if (Equals(obj.DataInfo, itemdataInfo))
+                    if (Equals(flexyDataObject.DataInfo, itemdataInfo))
                     {
                         return;
                     }
                 }
             }
             
-            if (obj.Control != null)
+            if (flexyDataObject.Control != null)
             {
-                FrameworkElement parent = obj.Parent;
+                FrameworkElement parent = flexyDataObject.Parent;
 
                 if (parent == this)
                 {
                     return;
                 }
 
-                if (obj.RemoveFromSource != null)
+                if (flexyDataObject.RemoveFromSource != null)
                 {
-                    obj.RemoveFromSource();
+                    flexyDataObject.RemoveFromSource();
                 }
             }
 
-            Add(obj, format);
+            Add(flexyDataObject, format);
         }
 
         public override void OnApplyTemplate()
@@ -138,24 +138,24 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
             }), true);
         }
 
-        private void Add(FlexyDataObject obj, string format)
+        private void Add(FlexyDataObject flexyDataObject, string format)
         {
             FlexyWorkingAreaItemControl child = new FlexyWorkingAreaItemControl
             {
                 Format = format,
-                Tag = obj.DataInfo
+                Tag = flexyDataObject.DataInfo
             };
 
             // A preview control gets a fixed height of 50. Otherwise the thumbnail is shown 100
             // high.
-            if (obj.WorkingAreaItemPreviewControl != null)
+            if (flexyDataObject.WorkingAreaItemPreviewControl != null)
             {
-                child.Content = obj.WorkingAreaItemPreviewControl;
+                child.Content = flexyDataObject.WorkingAreaItemPreviewControl;
                 child.Height = 50;
             }
             else
             {
-                BitmapSource bitmap = obj.Thumbnail;
+                BitmapSource bitmap = flexyDataObject.Thumbnail;
 
                 FrameworkElement img = new Image
                 {
@@ -196,7 +196,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
 
             // Setting Parent to this makes a drop back onto this pool a no-op. RemoveFromSource
             // takes the item out and refreshes the help text when it lands elsewhere.
-            FlexyDataObject obj = new FlexyDataObject
+            FlexyDataObject flexyDataObject = new FlexyDataObject
             {
                 Format = item.Format,
                 Control = item,
@@ -212,7 +212,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
                 DataInfo = dataInfo
             };
 
-            DropManager.DoDragDrop(obj);
+            DropManager.DoDragDrop(flexyDataObject);
         }
 
         /// <summary>
