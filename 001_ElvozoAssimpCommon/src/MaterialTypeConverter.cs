@@ -328,8 +328,7 @@ namespace Elvozo.Assimp.Common
                         }
 
                         // Diffuse material
-                        var diffuseMaterial = new DiffuseMaterial(newBrush);
-                        return diffuseMaterial;
+                        return new DiffuseMaterial(newBrush);
                     }
                 }
                 catch (Exception ex)

@@ -206,12 +206,10 @@ namespace ValnoRa.Base {
 				var innerSize2 = GetInnerSize(max2, size);
 
 				if (innerSize1.Width * innerSize1.Height > innerSize2.Width * innerSize2.Height) {
-					var finalSize = GetInnerSize(innerSize1, max1);
-					return finalSize;
+					return GetInnerSize(innerSize1, max1);
 				}
 
-				var finalSize2 = GetInnerSize(innerSize2, max2);
-				return finalSize2;
+				return GetInnerSize(innerSize2, max2);
 			}
 
 			// Inside the band, size keeps its own ratio and is fitted into max2.

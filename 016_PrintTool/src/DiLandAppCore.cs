@@ -56,8 +56,7 @@ namespace PrintTool
             var viewTask = new PrintToolApplicationViewTask();
             // The third argument is passed as null, and the order view state is created fresh on
             // every call, so each main view gets its own state.
-            var view = new DiLandKioskMainView(viewTask, new PrintToolMainViewTask(), null, orderViewState);
-            return view;
+            return new DiLandKioskMainView(viewTask, new PrintToolMainViewTask(), null, orderViewState);
         }
 
         #region methods

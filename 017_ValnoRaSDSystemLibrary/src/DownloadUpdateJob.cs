@@ -271,8 +271,7 @@ namespace ValnoRa.SDSystem.Library
                 UpdateLabel = this.updateLabel,
                 UpdateType = GetUpdateType()
             };
-            var result = proxies.UpdateService.GetLatestVersion(request);
-            return result;
+            return proxies.UpdateService.GetLatestVersion(request);
         }
 
         private static bool IsRelativeName(string name)

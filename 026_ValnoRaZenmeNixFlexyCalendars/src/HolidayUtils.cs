@@ -26,8 +26,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Calendars
             int Month = (H8 + h11 - 7 * h12 + 114) / 31;
             int Day = ((H8 + h11 - 7 * h12 + 114) % 31) + 1;
 
-            DateTime dtResult = new DateTime(Year, Month, Day);
-            return dtResult;
+            return new DateTime(Year, Month, Day);
         }
 
 

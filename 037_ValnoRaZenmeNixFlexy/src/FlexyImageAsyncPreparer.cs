@@ -146,8 +146,7 @@ namespace ValnoRa.ZenmeNix.Flexy
         private BitmapSource LoadImage(FlexyImageRef imageRef)
         {
             // Cached images are previews requested at 700x700.
-            var preview = this.imageProvider.GetBitmapImage(true, imageRef, new Size(700, 700));
-            return preview;
+            return this.imageProvider.GetBitmapImage(true, imageRef, new Size(700, 700));
         }
 
         #endregion

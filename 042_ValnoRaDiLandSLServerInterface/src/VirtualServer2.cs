@@ -326,8 +326,7 @@ namespace ValnoRa.DiLand.SL.ServerInterface
         {
             // Returns an empty string when nothing has been chosen yet or the request failed, so
             // callers can poll for a result.
-            var resp = RequestGetSync(string.Format("/getselectedfolder"));
-            return resp;
+            return RequestGetSync(string.Format("/getselectedfolder"));
         }
 
         public IEnumerable<string> StartPrint(IEnumerable<Job> jobs)

@@ -421,8 +421,7 @@ namespace ValnoRa.DiLand.SocialNetworks {
       var response = (HttpWebResponse)request.GetResponse();
       Stream dataStream = response.GetResponseStream();
       StreamReader reader = new StreamReader(dataStream);
-      var responsetext = reader.ReadToEnd();
-      return responsetext;
+      return reader.ReadToEnd();
     }
 
     private HttpWebRequest Call2(string endpoint, string access_token, string json) {

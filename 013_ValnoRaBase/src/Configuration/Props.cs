@@ -297,8 +297,7 @@ namespace ValnoRa.Base.Configuration
 
         private XDocument CreateEmptyDocument()
         {
-            XDocument document = new XDocument(new XElement("PP"));
-            return document;
+            return new XDocument(new XElement("PP"));
         }
 
         private string GetCacheKey(Type type, string group, string property)

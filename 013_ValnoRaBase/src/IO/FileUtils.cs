@@ -59,8 +59,7 @@ namespace ValnoRa.Base.IO
                         hashStringBuilder.Append(string.Format("{0:X2}", t));
                     }
 
-                    var hash = hashStringBuilder.ToString();
-                    return hash;
+                    return hashStringBuilder.ToString();
                 }
             }
         }

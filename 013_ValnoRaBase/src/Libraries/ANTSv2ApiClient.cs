@@ -96,10 +96,8 @@ namespace ValnoRa.Base.Libraries
       HttpResponseMessage response = DoAuthenticatedRequest(HttpMethod.Post, requestUri, stringContent);
       var responseString = response.Content.ReadAsStringAsync().Result;
 
-      var obj = JsonConvert.DeserializeObject<SendEPhotoResponse>(responseString,
+      return JsonConvert.DeserializeObject<SendEPhotoResponse>(responseString,
         new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
-
-      return obj;
     }
 
     private string BuildSMimeString(string ePhotoCode, string ePhotoFilePath, string signatureFilePath,
@@ -153,8 +151,7 @@ namespace ValnoRa.Base.Libraries
         arr = stream.ToArray();
       }
 
-      var smime = Convert.ToBase64String(arr);
-      return smime;
+      return Convert.ToBase64String(arr);
     }
 
     private HttpResponseMessage DoAuthenticatedRequest(
@@ -224,8 +221,7 @@ namespace ValnoRa.Base.Libraries
     private string GetBase64StringForImage(string imgPath)
     {
       var imageBytes = File.ReadAllBytes(imgPath);
-      var base64String = Convert.ToBase64String(imageBytes);
-      return base64String;
+      return Convert.ToBase64String(imageBytes);
     }
 
     private string GetCertificate()
@@ -310,8 +306,7 @@ namespace ValnoRa.Base.Libraries
           throw new ApplicationException(message);
         }
 
-        string userToken = jObject["userToken"].ToString();
-        return userToken;
+        return jObject["userToken"].ToString();
       }
     }
 
@@ -542,38 +537,32 @@ namespace ValnoRa.Base.Libraries
 
     public JObject DeleteRemoteFile(string sessionGuid, string fileName)
     {
-      var jObject = Delete<JObject>(string.Format("{0}/files/{1}", sessionGuid, fileName));
-      return jObject;
+      return Delete<JObject>(string.Format("{0}/files/{1}", sessionGuid, fileName));
     }
 
     public JObject EndSession(string sessionGuid)
     {
-      var jObject = Delete<JObject>(string.Format("{0}/end", sessionGuid));
-      return jObject;
+      return Delete<JObject>(string.Format("{0}/end", sessionGuid));
     }
 
     public JObject GetInfo(string sessionGuid)
     {
-      var jObject = Get<JObject>(string.Format("{0}/getInfo", sessionGuid));
-      return jObject;
+      return Get<JObject>(string.Format("{0}/getInfo", sessionGuid));
     }
 
     public JObject GetSessionFiles(string sessionGuid)
     {
-      var jObject = Get<JObject>(string.Format("{0}/files", sessionGuid));
-      return jObject;
+      return Get<JObject>(string.Format("{0}/files", sessionGuid));
     }
 
     public JObject ResetSession(string sessionGuid)
     {
-      var jObject = Put<JObject>(string.Format("{0}/reset", sessionGuid));
-      return jObject;
+      return Put<JObject>(string.Format("{0}/reset", sessionGuid));
     }
 
     public JObject StartSession(StartSessionCommand data)
     {
-      var jObject = Post<JObject>("start", data);
-      return jObject;
+      return Post<JObject>("start", data);
     }
 
     private TResult Delete<TResult>(string commandName)
@@ -625,10 +614,8 @@ namespace ValnoRa.Base.Libraries
 
       HttpResponseMessage response = DoRequest(method, requestUri, content);
       var responseString = response.Content.ReadAsStringAsync().Result;
-      var result = JsonConvert.DeserializeObject<TResult>(responseString,
+      return JsonConvert.DeserializeObject<TResult>(responseString,
         new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore, MissingMemberHandling = MissingMemberHandling.Ignore });
-
-      return result;
     }
 
     private TResult Post<TResult>(string commandName, object inputData = null)

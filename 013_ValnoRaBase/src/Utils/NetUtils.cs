@@ -16,8 +16,7 @@ namespace ValnoRa.Base.Utils {
 		#region Public Methods and Operators
 
 		public static bool CheckForInternetConnection() {
-			bool result = GetCanConnectToTheInternet();
-			return result;
+			return GetCanConnectToTheInternet();
 		}
 
 		/// <summary>
@@ -90,9 +89,7 @@ namespace ValnoRa.Base.Utils {
 
 		public static string GetLocalIpAddress() {
 			var ipAddresses = GetInterNetworkIPAddresses();
-			string localIpAddress = ChooseBestIPAddress(ipAddresses);
-
-			return localIpAddress;
+			return ChooseBestIPAddress(ipAddresses);
 		}
 
 		public static bool IsConnectionAvailable(string host, int port, TimeSpan timeout) {
