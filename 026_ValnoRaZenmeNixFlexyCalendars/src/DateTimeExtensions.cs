@@ -26,7 +26,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Calendars
             var firstOfMonth = new DateTime(value.Year, value.Month, 1);
             var candidate = firstOfMonth;
             int offset = (int)weekOfMonth;
-            if (candidate.DayOfWeek == dayOfWeek && (int)weekOfMonth == 0)
+            if (candidate.DayOfWeek == dayOfWeek && weekOfMonth == WeekOfMonth.First)
                 return candidate;
 
             if (candidate.DayOfWeek == dayOfWeek)
