@@ -669,13 +669,13 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
 
             foreach (var child in ordered)
             {
-                FlexyPageItemControl iteml = child as FlexyPageItemControl;
-                if (iteml != null)
+                FlexyPageItemControl itemControl = child;
+                if (itemControl != null)
                 {
-                    var item = iteml.ToFlexyPageItem(fPage);
+                    var item = itemControl.ToFlexyPageItem(fPage);
                     if (item != null)
                     {
-                        if (iteml.IsBackground)
+                        if (itemControl.IsBackground)
                         {
                             fPage.Background = item;
                         }
@@ -686,19 +686,19 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
                                 // The rect is truncated, not rounded, when cast to int. For
                                 // example, 12.7 is stored as 12, so repeated saves never move an
                                 // item by rounding up.
-                                Rect rect = iteml.ToReducedRect(fPage.Width, fPage.Height);
+                                Rect rect = itemControl.ToReducedRect(fPage.Width, fPage.Height);
                                 item.X = (int)rect.X;
                                 item.Y = (int)rect.Y;
                                 item.Width = (int)rect.Width;
                                 item.Height = (int)rect.Height;
-                                item.ZIndex = Canvas.GetZIndex(iteml);
-                                item.Angle = (int)iteml.Angle;
-                                item.ShadowDepth = iteml.ShadowDepth;
+                                item.ZIndex = Canvas.GetZIndex(itemControl);
+                                item.Angle = (int)itemControl.Angle;
+                                item.ShadowDepth = itemControl.ShadowDepth;
 
-                                item.Opacity = iteml.Opacity;
-                                item.CanMoveAndResize = iteml.CanMoveAndResize;
-                                item.CanDelete = iteml.CanDelete;
-                                item.IsHitTestVisible = iteml.IsHitTestVisible;
+                                item.Opacity = itemControl.Opacity;
+                                item.CanMoveAndResize = itemControl.CanMoveAndResize;
+                                item.CanDelete = itemControl.CanDelete;
+                                item.IsHitTestVisible = itemControl.IsHitTestVisible;
                                 fPage.Items.Add(item);
                             }
                             catch (Exception ex)

@@ -85,7 +85,7 @@ namespace ValnoRa.Base.Utils
 
     public static DateTime GetAttributeExactDateTimeOrDefault(this XElement element, string name, string format, DateTime defaultValue)
     {
-      string strDateValue = GetAttributeValueOrDefault(element, name, (string)null);
+      string strDateValue = GetAttributeValueOrDefault(element, name, null);
       if (strDateValue != null)
       {
         DateTime retValue;
@@ -100,7 +100,7 @@ namespace ValnoRa.Base.Utils
 
     public static Brush GetAttributeBrushOrDefault(this XElement element, string name, Brush defaultValue)
     {
-      string strValue = GetAttributeValueOrDefault(element, name, (string)null);
+      string strValue = GetAttributeValueOrDefault(element, name, null);
       if (strValue != null)
       {
         // Hex text goes through ColorUtils. Otherwise the value is read as "a|r|g|b" decimal bytes
@@ -123,7 +123,7 @@ namespace ValnoRa.Base.Utils
 
     public static Thickness GetAttributeThicknessOrDefault(this XElement element, string name, Thickness defaultValue)
     {
-      string strValue = GetAttributeValueOrDefault(element, name, (string)null);
+      string strValue = GetAttributeValueOrDefault(element, name, null);
       if (strValue != null)
       {
         // 5 , 1 , 5 , 5  => ThicknessConverter.ConvertToString
@@ -146,7 +146,7 @@ namespace ValnoRa.Base.Utils
 
     public static FontFamily GetAttributeFontFamilyOrDefault(this XElement element, string name, FontFamily defaultValue)
     {
-      string strValue = GetAttributeValueOrDefault(element, name, (string)null);
+      string strValue = GetAttributeValueOrDefault(element, name, null);
       if (strValue != null)
       {
         return new FontFamily(strValue);
@@ -156,7 +156,7 @@ namespace ValnoRa.Base.Utils
 
     public static FontStyle GetAttributeFontStyleOrDefault(this XElement element, string name, FontStyle defaultValue)
     {
-      string strValue = GetAttributeValueOrDefault(element, name, (string)null);
+      string strValue = GetAttributeValueOrDefault(element, name, null);
       if (strValue != null)
       {
         // The comparison is case-sensitive, and any value other than "Italic" reads as Normal.
@@ -170,7 +170,7 @@ namespace ValnoRa.Base.Utils
 
     public static FontWeight GetAttributeFontWeightOrDefault(this XElement element, string name, FontWeight defaultValue)
     {
-      string strValue = GetAttributeValueOrDefault(element, name, (string)null);
+      string strValue = GetAttributeValueOrDefault(element, name, null);
       if (strValue != null)
       {
         // The comparison is case-sensitive. Names other than Bold, ExtraBold and Light read as
