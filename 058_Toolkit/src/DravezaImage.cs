@@ -116,20 +116,20 @@ namespace Toolkit
 					System.Drawing.Bitmap bitmap = new Bitmap(this.ImageProperty); 
 					// GetHbitmap creates a GDI handle that the caller owns. It must be freed with
 					// DeleteObject, or the handle leaks on every call.
-					System.IntPtr intPtr = bitmap.GetHbitmap();
+					System.IntPtr hBitmap = bitmap.GetHbitmap();
 
 					// CreateBitmapSourceFromHBitmap copies the pixels, so the handle can be
 					// deleted right after this call.
 					System.Windows.Media.ImageSource newImageSource = 
 						System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-							intPtr,
+							hBitmap,
 							System.IntPtr.Zero,
 							System.Windows.Int32Rect.Empty,
 							System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
 
 					// The result of DeleteObject is ignored, so the source is returned even if the
 					// delete fails.
-					if(!DeleteObject(intPtr))
+					if(!DeleteObject(hBitmap))
 					{
 					}
 
