@@ -88,13 +88,13 @@ namespace ValnoRa.PsdProcessor
           {
             if (exportFrames)
             {
-              using (var b = frame.GetBitmap())
+              using (var bitmap = frame.GetBitmap())
               {
                 // Two layers with the same name write to the same PNG, and the later one
                 // overwrites the earlier.
                 string name = frame.Name + ".png";
-                string path2 = CombineInside(pathOut, name);
-                b.Save(path2, new PngSettings());
+                string framePath = CombineInside(pathOut, name);
+                bitmap.Save(framePath, new PngSettings());
               }
             }
             XElement xmlFrame = new XElement("Frame");
