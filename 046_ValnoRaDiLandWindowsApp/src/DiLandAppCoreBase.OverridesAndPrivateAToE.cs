@@ -52,7 +52,7 @@ namespace ValnoRa.DiLand.WindowsApp
 		{
 			base.AddWorkers(add);
 
-			if ((DiLandRepository.Current as XpoRepository).IsServer)
+			if (DiLandRepository.Current.IsServer)
 			{
 				add(OrderProcessor);
 				add(OrderComposer);
@@ -286,12 +286,12 @@ namespace ValnoRa.DiLand.WindowsApp
 				}
 
 				var icanBeAServer = DiLandApp.Core.SystemSettings.SupportsServerRemotingServices;
-				(DiLandRepository.Current as XpoRepository).Connect(needsMaintenance, allowsCreateDatabase, icanBeAServer);
+				DiLandRepository.Current.Connect(needsMaintenance, allowsCreateDatabase, icanBeAServer);
 				Logger.Info("Connessione eseguita");
 
 				// Inizializzazione
 
-				if ((DiLandRepository.Current as XpoRepository).IsServer) // Repository locale
+				if (DiLandRepository.Current.IsServer) // Repository locale
 				{
 					Server = new LocalDiLandServer(this);
 
@@ -306,7 +306,7 @@ namespace ValnoRa.DiLand.WindowsApp
 				}
 				else
 				{
-					var appServerUri = (DiLandRepository.Current as XpoRepository).ConnectionSettings.GetAppServerUri();
+					var appServerUri = DiLandRepository.Current.ConnectionSettings.GetAppServerUri();
 					Server = (IDiLandServer)Activator.GetObject(typeof(IDiLandServer), appServerUri);
 					Server.TestConnection();
 				}
@@ -324,7 +324,7 @@ namespace ValnoRa.DiLand.WindowsApp
 		{
 			try
 			{
-				(DiLandRepository.Current as XpoRepository).Disconnect();
+				DiLandRepository.Current.Disconnect();
 			}
 			finally
 			{
