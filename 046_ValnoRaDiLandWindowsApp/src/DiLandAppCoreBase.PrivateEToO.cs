@@ -315,8 +315,7 @@ namespace ValnoRa.DiLand.WindowsApp
                         int minute = int.Parse(values[1]);
                         if (hour >= 0 && hour < 24 && minute >= 0 && minute < 60)
                         {
-                            DateTime shutdownOn = new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, hour, minute, 0);
-                            return shutdownOn;
+                            return new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, hour, minute, 0);
                         }
                     }
                 }

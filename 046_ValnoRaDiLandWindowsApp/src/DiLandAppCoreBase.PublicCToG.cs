@@ -615,8 +615,7 @@ namespace ValnoRa.DiLand.WindowsApp
             {
                 try
                 {
-                    var image = ImagingUtils.GetBitmapImageAndCache(candidate.FullName);
-                    return image;
+                    return ImagingUtils.GetBitmapImageAndCache(candidate.FullName);
                 }
                 catch (Exception e)
                 {

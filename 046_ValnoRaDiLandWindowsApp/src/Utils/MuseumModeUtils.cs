@@ -102,9 +102,7 @@ namespace ValnoRa.DiLand.WindowsApp.Utils
             {
                 Uri fullPath = new Uri(url);
 
-                string userId = fullPath.Segments[1];
-
-                return userId;
+                return fullPath.Segments[1];
             }
             catch (Exception)
             {
