@@ -53,7 +53,7 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
                 // The default crop panel is shown only when the application name and version
                 // contain "Fun". Any exception while reading it leaves the panel as the XAML
                 // declares it.
-                if ((DiLandApp.Core as AppCoreBase).ApplicationNameAndVersion.Contains("Fun"))
+                if (DiLandApp.Core.ApplicationNameAndVersion.Contains("Fun"))
                 {
                     this.DefaultCropPanel.Visibility = Visibility.Visible;
                 }

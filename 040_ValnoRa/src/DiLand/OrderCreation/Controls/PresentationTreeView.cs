@@ -208,7 +208,7 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
 				var treeViewItem = this.CreateTreeViewItem(childItem);
 				treeViewItem.IsExpanded = false;
 				parent.Items.Add(treeViewItem);
-				var childCategory = childItem as ITreeViewElement;
+				var childCategory = childItem;
 				if (childCategory != null && childCategory.SupportsChildren)
 				{
 					this.AddTreeViewItems(treeViewItem, childCategory);

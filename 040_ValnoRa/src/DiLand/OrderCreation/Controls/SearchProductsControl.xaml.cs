@@ -81,7 +81,7 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
                 };
 
                 if (presentationItem != null && presentationItem.Parent != null)
-                    productInfo.Category = ((OrderableObject)presentationItem.Parent).TranslatedName;
+                    productInfo.Category = presentationItem.Parent.TranslatedName;
 
                 // With no price in the default price list for this photo source, Price and FixFee
                 // stay at 0 and the product is still listed.

@@ -363,7 +363,7 @@ namespace ValnoRa.DiLand.OrderCreation.MediaLoading
 
                 // The serialised content is copied to the paired page, which keeps both halves of
                 // a spread identical.
-                this.Page.Layout = XamlWriter.Save(((PageControl)pageControl).Content);
+                this.Page.Layout = XamlWriter.Save(pageControl.Content);
                 if (this.AssociatedPageItem != null)
                 {
                     this.AssociatedPageItem.Page.Layout = this.Page.Layout;

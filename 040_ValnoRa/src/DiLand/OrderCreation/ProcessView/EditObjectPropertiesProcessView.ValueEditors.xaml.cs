@@ -215,7 +215,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             public void EditMoney(object sender, RoutedEventArgs e)
             {
                 InputControl editor = new InputControl(Convert.ToString(result.Value));
-                ViewUtils.OpenDialog(view, header, field.HelpMessage, editor, (Action)(() =>
+                ViewUtils.OpenDialog(view, header, field.HelpMessage, editor, () =>
                 {
                     decimal typedValue;
                     // Parsing uses the current culture, so the decimal separator follows the
@@ -228,7 +228,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                     {
                         ViewUtils.DisplayMessage(view, "S_Config_FormatIsInvalid");
                     }
-                }));
+                });
             }
             /// <summary>
             /// Lists HP DesignJet printers by name. Reading Printers.Value may trigger discovery
@@ -375,7 +375,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             public void EditDouble(object sender, RoutedEventArgs e)
             {
                 InputControl editor = new InputControl(Convert.ToString(result.Value));
-                ViewUtils.OpenDialog(view, header, field.HelpMessage, editor, (Action)(() =>
+                ViewUtils.OpenDialog(view, header, field.HelpMessage, editor, () =>
                 {
                     double typedValue;
                     if (double.TryParse(editor.TypedText, out typedValue))
@@ -386,12 +386,12 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                     {
                         ViewUtils.DisplayMessage(view, "S_Config_FormatIsInvalid");
                     }
-                }));
+                });
             }
             public void EditVatRate(object sender, RoutedEventArgs e)
             {
                 InputControl editor = new InputControl(Convert.ToString(result.Value));
-                ViewUtils.OpenDialog(view, header, field.HelpMessage, editor, (Action)(() =>
+                ViewUtils.OpenDialog(view, header, field.HelpMessage, editor, () =>
                 {
                     decimal typedValue;
                     if (decimal.TryParse(editor.TypedText, out typedValue))
@@ -402,7 +402,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                     {
                         ViewUtils.DisplayMessage(view, "S_Config_FormatIsInvalid");
                     }
-                }));
+                });
             }
             public void EditOutputProfileChannel(object sender, RoutedEventArgs e)
             {
@@ -461,7 +461,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
             public void EditDateTime(object sender, RoutedEventArgs e)
             {
                 InputControl editor = new InputControl(Convert.ToString(result.Value));
-                ViewUtils.OpenDialog(view, header, field.HelpMessage, editor, (Action)(() =>
+                ViewUtils.OpenDialog(view, header, field.HelpMessage, editor, () =>
                 {
                     DateTime typedValue;
                     // Parsing uses the current culture. Invalid text keeps the old date and shows
@@ -474,7 +474,7 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
                     {
                         ViewUtils.DisplayMessage(view, "S_Config_FormatIsInvalid");
                     }
-                }));
+                });
             }
             /// <summary>
             /// When a file is picked, it is copied into the images folder unless a file with the

@@ -56,7 +56,7 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers
         /// </summary>
         public override System.Collections.IList GetItems(Session session)
         {
-            return ((System.Collections.IEnumerable)base.GetItems(session)).Cast<MultiPageGiftProductPage>().Where(p => true).ToList();
+            return base.GetItems(session).Cast<MultiPageGiftProductPage>().Where(p => true).ToList();
         }
 
         public override string GetDisplayMemberPath()

@@ -145,7 +145,7 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers
                     MaxHeight = channelHeight,
                     IsVariable = false
                 };
-                var snChannel = channel as WindowsPrinterOutputProfileChannel;
+                var snChannel = channel;
                 snChannel.GlossyPrintTicket = PrintingUtils.ConvertPrintTicketToString(dlgPrint.PrintTicket);
                 // Glossy and matte start with the same print ticket taken from the dialog.
                 snChannel.MattePrintTicket = snChannel.GlossyPrintTicket;

@@ -141,7 +141,7 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers {
                         var view = new EditPresentationCategoryView(new SimplePresentationController(
                             outputProfile.ShippingMethodPresentationCategory,
                             (s) => new ShippingMethod(s)),
-                            ((DomainObject)outputProfile).UnitOfWork
+                            outputProfile.UnitOfWork
                         );
                         ViewUtils.OpenDialog(owner, "S_Config_OutputProfiles_ShippingMethods", view);
                     }
@@ -180,7 +180,7 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers {
                         // Corrections are keyed by the profile's Oid together with the name of its
                         // concrete runtime type, not of OutputProfile.
                         string domainObjectType = obj.GetType().Name;
-                        var view = new EditDomainObjectsView(new PrinterColorCorrectionController(((DomainObject)outputProfile).Oid, domainObjectType), (UnitOfWork)obj.Session);
+                        var view = new EditDomainObjectsView(new PrinterColorCorrectionController(outputProfile.Oid, domainObjectType), (UnitOfWork)obj.Session);
                         ViewUtils.OpenDialog(owner, "S_Config_OutputProfiles_PrinterColorCorrections", view);
                     }
                     ));

@@ -28,7 +28,7 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.PresentationControllers
         /// </summary>
         public override IList GetItems(Session session)
         {
-            return ((IEnumerable)base.GetItems(session)).Cast<HomeShippingMethodPrice>().ToList();
+            return base.GetItems(session).Cast<HomeShippingMethodPrice>().ToList();
         }
     }
 }

@@ -15,7 +15,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
 
 		protected override void OnExecute()
 		{
-            ((SleepingWorker)(DiLandApp.Core.EmailPhotoSourceDownloader)).WakeUp();
+            DiLandApp.Core.EmailPhotoSourceDownloader.WakeUp();
 			DiLandApp.Core.WakeUpEmailPhotoSourceDownloader = this.wakeUp;
 		}
 	}

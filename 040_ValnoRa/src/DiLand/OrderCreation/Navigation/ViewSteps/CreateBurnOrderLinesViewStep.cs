@@ -53,7 +53,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             {
                 UnitPrice = this.unitPrice,
                 Description = this.description,
-                Quantity = (int)discsNo,
+                Quantity = discsNo,
                 VatRate = Settings.GetSettings(uow).VatRate,
                 Price = this.unitPrice * discsNo,
             };

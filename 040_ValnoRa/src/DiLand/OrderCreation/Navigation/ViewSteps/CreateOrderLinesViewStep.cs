@@ -235,7 +235,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps {
                                                                .ToList();
 
                         foreach (var orderLineImageOriginal in indexPrintImages) {
-                            var orderLineImage = orderLineImageOriginal.Duplicate() as OrderLineImage;
+                            var orderLineImage = orderLineImageOriginal.Duplicate();
                             orderLine.Images.Add(orderLineImage);
                         }
 

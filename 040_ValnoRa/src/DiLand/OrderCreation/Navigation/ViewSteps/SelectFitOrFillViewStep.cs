@@ -25,11 +25,11 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
         {
             add(new Option(new ButtonContentContext("S_Views_SelectFitOrFill_FillImages")
             {
-                Icon = (ImageSource)GetImageHelper.GetImage("Backgrounds", "FillImagesWarning.png", false)
+                Icon = GetImageHelper.GetImage("Backgrounds", "FillImagesWarning.png", false)
             }, SelectFitOrFillResult.FillImages));
             add(new Option(new ButtonContentContext("S_Views_SelectFitOrFill_FitImages")
             {
-                Icon = (ImageSource)GetImageHelper.GetImage("Backgrounds", "FitImagesWarning.png", false)
+                Icon = GetImageHelper.GetImage("Backgrounds", "FitImagesWarning.png", false)
             }, SelectFitOrFillResult.FitImages));
         }
 

@@ -47,7 +47,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
         private BitmapSource GetCoverImage(string name)
         {
             var fileName = string.Format("base {0}.jpg", name);
-            var file = (FileInfoEx)DiLandRepository.Current.SpecialGraphicsDirectory.GetChildDirectory("PhotoAlbum").GetChildFile(fileName);
+            var file = DiLandRepository.Current.SpecialGraphicsDirectory.GetChildDirectory("PhotoAlbum").GetChildFile(fileName);
             return ImagingUtils.OpenResizedBitmapSource(file.FullName, new System.Windows.Size(1000, 1000));
         }
 

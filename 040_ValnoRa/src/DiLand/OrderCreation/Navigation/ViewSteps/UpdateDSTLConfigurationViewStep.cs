@@ -43,7 +43,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
                 // Channels are generated first, so the 10x15 channel can be looked up.
                 ixvonoOutputProfile.GenerateChannels(null);
 
-                IxvonoOutputProfileChannel channelfor10x15 = (IxvonoOutputProfileChannel)ixvonoOutputProfile.Channels.Cast<IxvonoOutputProfileChannel>().FirstOrDefault(x => x.Name.Equals("10x15"));
+                IxvonoOutputProfileChannel channelfor10x15 = ixvonoOutputProfile.Channels.Cast<IxvonoOutputProfileChannel>().FirstOrDefault(x => x.Name.Equals("10x15"));
                 // Without a 10x15 channel, nothing is committed or regenerated.
                 if (channelfor10x15 is null)
                 {

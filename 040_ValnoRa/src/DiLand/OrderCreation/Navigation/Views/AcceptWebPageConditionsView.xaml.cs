@@ -71,7 +71,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             // XPCOM is initialized before the GeckoWebBrowser is created.
             XpcomHelper.InitializeXpcom();
 
-            this.webBrowser = new GeckoWebBrowser() as GeckoWebBrowser;
+            this.webBrowser = new GeckoWebBrowser();
             // The template must contain a Border named PART_WebBrowser; otherwise the container is
             // null and the next line throws.
             this.webBrowserContainer = GetTemplateChild("PART_WebBrowser") as Border;

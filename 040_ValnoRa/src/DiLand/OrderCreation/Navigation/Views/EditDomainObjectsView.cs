@@ -529,7 +529,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                 var itemsList = this.controller.GetItems( session );
                 foreach( var item in this.filterListBox.Items )
                 {
-                    var filter = (Func<IList, IList>)( ( NameValue<string, Func<IList, IList>> )item ).Value;
+                    var filter = ( ( NameValue<string, Func<IList, IList>> )item ).Value;
                     object[] list = new ArrayList( filter( itemsList ) ).ToArray();
 
                     var arr = list.OfType<DomainObject>();

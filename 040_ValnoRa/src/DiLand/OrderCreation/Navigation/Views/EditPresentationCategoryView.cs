@@ -280,7 +280,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
         private void DeleteItem()
         {
-            var item = treeView.GetSelectedItem() as ITreeViewElement;
+            var item = treeView.GetSelectedItem();
             if (item != null)
             {
                 if (item.CanDelete())

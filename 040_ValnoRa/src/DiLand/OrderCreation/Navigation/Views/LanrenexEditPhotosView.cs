@@ -286,7 +286,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             {
                 // When the order is marked Sorted, the stored Position is used. Otherwise SortId
                 // is used, and the Position values are rewritten below.
-                photosControl.ApplySortByFunctions(true, false, x => (IComparable) x.Position);
+                photosControl.ApplySortByFunctions(true, false, x => x.Position);
             }
             else
             {

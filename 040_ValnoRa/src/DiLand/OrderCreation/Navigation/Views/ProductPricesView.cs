@@ -461,13 +461,13 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                 Binding = new Binding("FixFee") { StringFormat = "C" },
             });
 
-            ViewUtils.OpenDialog(this, "S_Buttons_SetUpOutputProfileShippingFees", grid, (Action)(() =>
+            ViewUtils.OpenDialog(this, "S_Buttons_SetUpOutputProfileShippingFees", grid, () =>
                                                                                                  {
-                                                                                                 }),
-                                 (Action)(() =>
+                                                                                                 },
+                                 () =>
                                           {
                                               uow.CommitChanges();
-                                          }));
+                                          });
         }
 
         private void UpdatePrices()

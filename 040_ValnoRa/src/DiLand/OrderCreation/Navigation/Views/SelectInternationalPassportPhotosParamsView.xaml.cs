@@ -28,7 +28,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
             // Get passport photo countries.
             var countries = DomainHelper.GetInternationalPassportPhotos(
-                ((FileSystemInfoEx)DiLandApp.Core.FileSystemEntries.PassportPhotosFile).FullName, null);
+                DiLandApp.Core.FileSystemEntries.PassportPhotosFile.FullName, null);
 
             // Initialize countries list box.
             this.CountryListBox.DisplayMemberPath = "DisplayName";

@@ -481,7 +481,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
                                         // quantity 1 with the chosen product, paper and frame.
                                         foreach (PhotoItem photo in this.mic.SelectedItems)
                                         {
-                                            PhotoItem clonedPhoto = (PhotoItem)photo.GetCloned();
+                                            PhotoItem clonedPhoto = photo.GetCloned();
                                             clonedPhoto.PreviewMode = photo.PreviewMode;
                                             clonedPhoto.Selected = true;
                                             clonedPhoto.IsDisplayed = true;

@@ -207,12 +207,12 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views.Stuff
 
                         if (extFile.Exists)
                         {
-                            image.Source = (ImageSource)ImagingUtils.GetBitmapImageOrNull(extFile.FullName);
+                            image.Source = ImagingUtils.GetBitmapImageOrNull(extFile.FullName);
                         }
                     }
                     else
                     {
-                        image.Source = (ImageSource)ImagingUtils.OpenResizedBitmapSource(file.FullName, new Size(160, 160));
+                        image.Source = ImagingUtils.OpenResizedBitmapSource(file.FullName, new Size(160, 160));
                     }
 
                     Panel.Children.Add(image);
