@@ -3,9 +3,10 @@ using ValnoRa.DiLand.Library.Components;
 namespace ValnoRa.DiLand.WindowsApp.Receipts.ReceiptPrinters
 {
     /// <summary>
-    /// Accepts every print request and does nothing, for setups with no receipt printer.
+    /// Accepts every receipt request and prints nothing, so it can stand in wherever an
+    /// IReceiptPrinter is required but no output is wanted.
     /// </summary>
-    internal class NullPrinterReceiptPrinter : IReceiptPrinter
+    class NullPrinterReceiptPrinter : IReceiptPrinter
     {
         public void PrintOrderEnvelopeReceipt(ReceiptParameters receiptParameters, string orderEnvelopeElement)
         {
@@ -24,6 +25,10 @@ namespace ValnoRa.DiLand.WindowsApp.Receipts.ReceiptPrinters
         }
 
         public void PrintOrderSummaryReceipt(ReceiptParameters receiptParameters, string orderReceiptElement)
+        {
+        }
+
+        public void PrintSumUpTransactionCompletedReceipt(ReceiptParameters receiptParameters, string orderEnvelopeElement)
         {
         }
 

@@ -4,19 +4,26 @@ using ValnoRa.DiLand.Library.Components;
 namespace ValnoRa.DiLand.WindowsApp.Receipts.ReceiptPrinters
 {
     /// <summary>
-    /// Logs the receipt XML and passes each print request to the server. The two unlock receipts
-    /// are not supported and throw.
+    /// Forwards receipt requests to the DiLand server, logging the order XML first; server
+    /// exceptions are not caught here and reach the caller.
     /// </summary>
     internal class RemotePrinterReceiptPrinter : IReceiptPrinter
     {
         private readonly IDiLandServer server;
+
         public RemotePrinterReceiptPrinter(IDiLandServer server)
         {
             this.server = server;
             this.Logger = LogManager.GetLogger(this);
         }
 
-        protected Logger Logger { get; private set; }
+        protected Logger Logger
+        {
+            get;
+            private set;
+        }
+
+        #region Public methods
 
         public void PrintOrderEnvelopeReceipt(ReceiptParameters receiptParameters, string orderReceiptElement)
         {
@@ -30,30 +37,37 @@ namespace ValnoRa.DiLand.WindowsApp.Receipts.ReceiptPrinters
             server.PrintOrderProcessConfirmationReceipt(receiptParameters, orderReceiptElement, price);
         }
 
+        /// <summary>
+        /// Unlock receipts throw here, whereas the ticket printer silently ignores them, so callers
+        /// need to avoid them for this printer.
+        /// </summary>
         public void PrintOrderProcessUnlockBarcodeReceipt(ReceiptParameters receiptParameters, string orderReceiptElement)
         {
-            // This method is never supposed to be executed
             throw new System.NotSupportedException();
         }
 
         public void PrintOrderProcessUnlockCodeReceipt(ReceiptParameters receiptParameters, string orderReceiptElement, decimal price)
         {
-            // This method is never supposed to be executed
             throw new System.NotSupportedException();
         }
 
-        public void PrintOrderSummaryReceipt(ReceiptParameters receiptParameters, string orderReceiptElement)
+        public void  PrintOrderSummaryReceipt(ReceiptParameters receiptParameters, string orderReceiptElement)
         {
             Logger.Info(orderReceiptElement);
             server.PrintOrderSummaryReceipt(receiptParameters, orderReceiptElement);
         }
 
-        /// <summary>
-        /// Unlike the other forwarded calls, this one is not logged.
-        /// </summary>
+        public void PrintSumUpTransactionCompletedReceipt(ReceiptParameters receiptParameters, string orderReceiptElement)
+        {
+            Logger.Info(orderReceiptElement);
+            server.PrintSumUpTransactionCompletedReceipt(receiptParameters, orderReceiptElement);
+        }
+
         public void PrintTestReceipt(ReceiptParameters receiptParameters)
         {
+            // The test receipt is forwarded without logging, since it carries no order XML.
             server.PrintTestReceipt(receiptParameters);
         }
+        #endregion Public methods
     }
 }

@@ -1,32 +1,29 @@
 namespace ValnoRa.DiLand.WindowsApp.Receipts.TextFormatters
 {
-    internal class EscPosTextFormatter : TagBasedTextFormatter
+    /// <summary>
+    /// Maps markup tags to ESC/POS control sequences for thermal printers. [END] emits a single NUL
+    /// character, and the euro sign is replaced by the word "Euro".
+    /// </summary>
+    class EscPosTextFormatter : TagBasedTextFormatter
     {
         protected override void AddTags()
         {
-            // Init sets barcode height and module width and the position of the human-readable
-            // text, so barcodes printed later share these settings.
-            AddTag("[INIT]", (char)29, (char)104, (char)255, (char)29, (char)119, (char)3, (char)29, (char)72, (char)2);
-            AddTag("[NORMAL]", (char)27, (char)33, (char)0);
-            AddTag("[BOLD]", (char)27, (char)69, (char)1);
-            AddTag("[ITALIC]", (char)27, (char)52, (char)1);
-            AddTag("[LEFT]", (char)27, (char)97, (char)0);
-            AddTag("[CENTER]", (char)27, (char)97, (char)1);
-            AddTag("[RIGHT]", (char)27, (char)97, (char)2);
-            AddTag("[HEIGHT_2X]", (char)29, (char)33, (char)1);
-            AddTag("[HEIGHT_3X]", (char)29, (char)33, (char)2);
-            AddTag("[WIDTH_2X]", (char)29, (char)33, (char)16);
-            AddTag("[WIDTH_3X]", (char)29, (char)33, (char)32);
-            AddTag("[CUT]", (char)27, (char)105);
-            AddTag("[PARTIAL_CUT]", (char)27, (char)109);
-            // Repeats the barcode setup before choosing the CODE39 symbology, so the tag also
-            // works without a prior [INIT].
-            AddTag("[CODE39]", (char)29, (char)104, (char)255, (char)29, (char)119, (char)3, (char)29, (char)107, (char)4);
-            AddTag("[EAN]", (char)29, (char)107, (char)2);
+            AddTag("[INIT]", (char) 0x1d,(char)0x68,(char)0xff, (char)0x1d, (char)0x77, (char)0x03, (char)0x1d, (char)0x48, (char)0x02);
+            AddTag("[NORMAL]", (char)0x1b, (char)0x21, (char)0x00);
+            AddTag("[BOLD]", (char)0x1b, (char)0x45, (char)0x01);
+            AddTag("[ITALIC]", (char)0x1b, (char)0x34, (char)0x01);
+            AddTag("[LEFT]", (char)0x1b, (char)0x61, (char)0x00);
+            AddTag("[CENTER]", (char)0x1b, (char)0x61, (char)0x01);
+            AddTag("[RIGHT]", (char)0x1b, (char)0x61, (char)0x02);
+            AddTag("[HEIGHT_2X]", (char)0x1d, (char)0x21, (char)0x01);
+            AddTag("[HEIGHT_3X]", (char)0x1d, (char)0x21, (char)0x02);
+            AddTag("[WIDTH_2X]", (char)0x1d, (char)0x21, (char)0x10);
+            AddTag("[WIDTH_3X]", (char)0x1d, (char)0x21, (char)0x20);
+            AddTag("[CUT]", (char)0x1b, (char)0x69);
+            AddTag("[PARTIAL_CUT]", (char)0x1b, (char)0x6d);
+            AddTag("[CODE39]", (char)0x1d, (char)0x68,(char)0xff, (char)0x1d, (char)0x77, (char)0x03, (char)0x1d, (char)0x6b, (char)0x04);
+            AddTag("[EAN]", (char)0x1d, (char)0x6b, (char)0x02);
             AddTag("[END]", (char)0);
-
-            // The Euro sign is spelled out, presumably because the printer's code page may lack
-            // it.
             AddTag("€", "Euro");
         }
     }

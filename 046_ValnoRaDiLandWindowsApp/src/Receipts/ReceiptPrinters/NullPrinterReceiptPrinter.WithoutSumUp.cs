@@ -3,10 +3,9 @@ using ValnoRa.DiLand.Library.Components;
 namespace ValnoRa.DiLand.WindowsApp.Receipts.ReceiptPrinters
 {
     /// <summary>
-    /// Accepts every receipt request and prints nothing, so it can stand in wherever an
-    /// IReceiptPrinter is required but no output is wanted.
+    /// Accepts every print request and does nothing, for setups with no receipt printer.
     /// </summary>
-    class NullPrinterReceiptPrinter : IReceiptPrinter
+    internal class NullPrinterReceiptPrinter : IReceiptPrinter
     {
         public void PrintOrderEnvelopeReceipt(ReceiptParameters receiptParameters, string orderEnvelopeElement)
         {
@@ -25,10 +24,6 @@ namespace ValnoRa.DiLand.WindowsApp.Receipts.ReceiptPrinters
         }
 
         public void PrintOrderSummaryReceipt(ReceiptParameters receiptParameters, string orderReceiptElement)
-        {
-        }
-
-        public void PrintSumUpTransactionCompletedReceipt(ReceiptParameters receiptParameters, string orderEnvelopeElement)
         {
         }
 

@@ -4,26 +4,19 @@ using ValnoRa.DiLand.Library.Components;
 namespace ValnoRa.DiLand.WindowsApp.Receipts.ReceiptPrinters
 {
     /// <summary>
-    /// Forwards receipt requests to the DiLand server, logging the order XML first; server
-    /// exceptions are not caught here and reach the caller.
+    /// Logs the receipt XML and passes each print request to the server. The two unlock receipts
+    /// are not supported and throw.
     /// </summary>
     internal class RemotePrinterReceiptPrinter : IReceiptPrinter
     {
         private readonly IDiLandServer server;
-
         public RemotePrinterReceiptPrinter(IDiLandServer server)
         {
             this.server = server;
             this.Logger = LogManager.GetLogger(this);
         }
 
-        protected Logger Logger
-        {
-            get;
-            private set;
-        }
-
-        #region Public methods
+        protected Logger Logger { get; private set; }
 
         public void PrintOrderEnvelopeReceipt(ReceiptParameters receiptParameters, string orderReceiptElement)
         {
@@ -37,37 +30,30 @@ namespace ValnoRa.DiLand.WindowsApp.Receipts.ReceiptPrinters
             server.PrintOrderProcessConfirmationReceipt(receiptParameters, orderReceiptElement, price);
         }
 
-        /// <summary>
-        /// Unlock receipts throw here, whereas the ticket printer silently ignores them, so callers
-        /// need to avoid them for this printer.
-        /// </summary>
         public void PrintOrderProcessUnlockBarcodeReceipt(ReceiptParameters receiptParameters, string orderReceiptElement)
         {
+            // This method is never supposed to be executed
             throw new System.NotSupportedException();
         }
 
         public void PrintOrderProcessUnlockCodeReceipt(ReceiptParameters receiptParameters, string orderReceiptElement, decimal price)
         {
+            // This method is never supposed to be executed
             throw new System.NotSupportedException();
         }
 
-        public void  PrintOrderSummaryReceipt(ReceiptParameters receiptParameters, string orderReceiptElement)
+        public void PrintOrderSummaryReceipt(ReceiptParameters receiptParameters, string orderReceiptElement)
         {
             Logger.Info(orderReceiptElement);
             server.PrintOrderSummaryReceipt(receiptParameters, orderReceiptElement);
         }
 
-        public void PrintSumUpTransactionCompletedReceipt(ReceiptParameters receiptParameters, string orderReceiptElement)
-        {
-            Logger.Info(orderReceiptElement);
-            server.PrintSumUpTransactionCompletedReceipt(receiptParameters, orderReceiptElement);
-        }
-
+        /// <summary>
+        /// Unlike the other forwarded calls, this one is not logged.
+        /// </summary>
         public void PrintTestReceipt(ReceiptParameters receiptParameters)
         {
-            // The test receipt is forwarded without logging, since it carries no order XML.
             server.PrintTestReceipt(receiptParameters);
         }
-        #endregion Public methods
     }
 }
