@@ -667,9 +667,8 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
             var ordered = canvas.Children.OfType<FlexyPageItemControl>()
                 .OrderBy(x => Canvas.GetZIndex(x));
 
-            foreach (var child in ordered)
+            foreach (var itemControl in ordered)
             {
-                FlexyPageItemControl itemControl = child;
                 if (itemControl != null)
                 {
                     var item = itemControl.ToFlexyPageItem(fPage);

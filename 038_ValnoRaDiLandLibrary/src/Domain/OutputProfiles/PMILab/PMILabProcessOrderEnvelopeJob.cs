@@ -184,7 +184,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PMILab
             var timeStamp = DateTime.Now.ToString("s");
             var currency = outputProfile.Currency;
 
-            var defaultPostalAddressName = (StringUtils.OrDefault(outputProfile.AddressDeliverTo, ""));
+            var defaultPostalAddressName = StringUtils.OrDefault(outputProfile.AddressDeliverTo, "");
 
             var xcml = new XElement("cXML",
                         new XAttribute("version", "1.2.005"),

@@ -208,10 +208,9 @@ namespace ValnoRa.DiLand.OrderCreation.Controls
 				var treeViewItem = this.CreateTreeViewItem(childItem);
 				treeViewItem.IsExpanded = false;
 				parent.Items.Add(treeViewItem);
-				var childCategory = childItem;
-				if (childCategory != null && childCategory.SupportsChildren)
+				if (childItem != null && childItem.SupportsChildren)
 				{
-					this.AddTreeViewItems(treeViewItem, childCategory);
+					this.AddTreeViewItems(treeViewItem, childItem);
 				}
 			}
 		}

@@ -145,10 +145,9 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.DomainObjectControllers
                     MaxHeight = channelHeight,
                     IsVariable = false
                 };
-                var snChannel = channel;
-                snChannel.GlossyPrintTicket = PrintingUtils.ConvertPrintTicketToString(dlgPrint.PrintTicket);
+                channel.GlossyPrintTicket = PrintingUtils.ConvertPrintTicketToString(dlgPrint.PrintTicket);
                 // Glossy and matte start with the same print ticket taken from the dialog.
-                snChannel.MattePrintTicket = snChannel.GlossyPrintTicket;
+                channel.MattePrintTicket = channel.GlossyPrintTicket;
 
 
                 // The cast assumes the session passed in is a NestedUnitOfWork, and the channel is
