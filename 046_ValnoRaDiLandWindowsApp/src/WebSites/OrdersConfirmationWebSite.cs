@@ -152,8 +152,8 @@ namespace ValnoRa.DiLand.WindowsApp.WebSites
             switch (request.QueryString["command"])
             {
                 case "confirm_order":
-                    int confirm_oid = int.Parse(request.QueryString["order"]);
-                    TransferOrder.ChangeStatus(confirm_oid, TransferOrderStatus.Transferible);
+                    int confirm_order_oid = int.Parse(request.QueryString["order"]);
+                    TransferOrder.ChangeStatus(confirm_order_oid, TransferOrderStatus.Transferible);
                     break;
 
                 case "delete_order":

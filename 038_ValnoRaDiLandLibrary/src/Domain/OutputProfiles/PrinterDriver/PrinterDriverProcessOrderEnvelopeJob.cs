@@ -168,7 +168,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PrinterDriver
 
                         var position = 0;
                         var quantity = quantityPerType.Value;
-                        for (var copy = 0; copy < quantity; copy++)
+                        for (var pageIndex = 0; pageIndex < quantity; pageIndex++)
                         {
                             // The queue guard stops a printer's share from taking more pages than
                             // remain in the group.

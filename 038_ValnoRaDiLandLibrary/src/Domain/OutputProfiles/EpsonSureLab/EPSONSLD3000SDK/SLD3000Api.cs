@@ -51,7 +51,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.EpsonSureLab.EPSONSLD3000
                 this.OpenPrinter(in_printerID);
                 uint taskID = 0;
                 int result = SLD3000NativeMethods.EMLAPI_BeginTask(in_printerID, ref taskID);
-                this.logger.Info("EMLAPI_BeginTask", LogParams.Add("Result", result).And("num", taskID));
+                this.logger.Info("EMLAPI_BeginTask", LogParams.Add("Result", result).And("taskID", taskID));
                 out_taskID = taskID;
                 // Always returns 0; the native result is only logged, so callers must judge
                 // success by the task ID.
