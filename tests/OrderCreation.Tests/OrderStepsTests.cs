@@ -21,7 +21,7 @@ using Xunit;
 namespace OrderCreation.Tests
 {
 	/// <summary>
-	/// The order steps (view steps E to R) below their WPF screens: an order from its
+	/// The order steps below their WPF screens: an order from its
 	/// photos to the summary, processing and receipt, the payment, the import of event photos and
 	/// the reopening of an interrupted order.
 	/// </summary>

@@ -19,7 +19,7 @@ namespace OrderCreation.Tests
 {
 	/// <summary>
 	/// The start-up steps that need no window, the serial-number step and the photo-cache
-	/// preparation (the pieces under src/ZenmeNix). StartingApplicationViewStep's job
+	/// preparation. StartingApplicationViewStep's job
 	/// first changes the language (ViewUtils.ChangeLanguage): Mono's WindowsBase lacks the
 	/// Dispatcher.Invoke(Action) it calls, so Mono refuses to compile that method at all (even its
 	/// early return for no view) and the job stops there; its Kis update is run on its own.
