@@ -133,7 +133,7 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.Noritsu
 								int width = GetMeasure(sizes[1]);
 
 								// Only the glossy channel is filled in.
-								GenerateChannel(paperName, session => new NoritsuOutputProfileChannel(session, channel, string.Empty, false, width, width, height, height));
+								GenerateChannel(paperName, session => new NoritsuOutputProfileChannel(session, channel, string.Empty, false, height, height, width, width));
 							}
 						}
 						catch (Exception ex)
