@@ -66,8 +66,8 @@ namespace ValnoRa.DiLand.Library.Domain {
 
             DateTime monthBeginning = new DateTime(startYear, startMonth, 1);
             // The loop below advances one month before reaching slot M0, so this starts one month
-            // early. For example, a start of 2024-03 puts slot M0 on February 2024 and slot M1 on
-            // March 2024.
+            // early. For example, a start of 2024-03 puts slot M0 on March 2024 and slot M1 on
+            // April 2024.
             monthBeginning = monthBeginning.AddMonths(-1);
 
 
@@ -81,6 +81,10 @@ namespace ValnoRa.DiLand.Library.Domain {
             }
 
             for (int i = 0; i < 24; i++) {
+                // Runs for every index, including missing slots, so each slot keeps a fixed month
+                // offset from the start month and a gap in the names skips a month.
+                monthBeginning = monthBeginning.AddMonths(1);
+
                 Border monthBorder = (Border)result.FindName("M" + i.ToString());
                 if (monthBorder != null) {
 
@@ -112,10 +116,6 @@ namespace ValnoRa.DiLand.Library.Domain {
                     }
                     monthBorder.Child = grid;
                 }
-
-                // Runs for every index, including missing slots, so each slot keeps a fixed month
-                // offset from the start month and a gap in the names skips a month.
-                monthBeginning = monthBeginning.AddMonths(1);
             }
 
 
