@@ -38,10 +38,10 @@ namespace ValnoRa.DiLand.Library.Jobs.ImportOrdersJobActivities
 
                             importedOrders.Add(order);
 
-                            // The marker is written before the commit. If the commit fails, the
-                            // directory is still marked and will not be retried.
-                            FileUtils.CreateEmptyFile(importMarkerFile.FullName);
+                            // The marker is written after the commit. If the commit fails, the
+                            // directory is not marked and is retried on the next run.
                             session.CommitChanges();
+                            FileUtils.CreateEmptyFile(importMarkerFile.FullName);
 
                             // Deleting or renaming happens only after a successful commit. Any
                             // other next-operation value leaves the directory in place with its
