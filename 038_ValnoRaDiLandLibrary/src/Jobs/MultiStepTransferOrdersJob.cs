@@ -70,10 +70,10 @@ namespace ValnoRa.DiLand.Library.Jobs
 		{
 			using (var uow = new UnitOfWork())
 			{
-				// Progress is measured in megabytes of the order directories; for example 1.4 MB
-				// and 2.7 MB sum to 4.1, which Convert.ToInt32 rounds to 4.
-				var totalMB = GetTransferibleOrders(uow).Sum(x => x.Directory.GetLength(Base.IO.FileSystemLengthUnit.MB));
-				return Convert.ToInt32(totalMB);
+				// Progress is measured in kilobytes of the order directories, the unit the transfers
+				// add as they go; for example 1.4 KB and 2.7 KB sum to 4.1, which Convert.ToInt32 rounds to 4.
+				var totalKB = GetTransferibleOrders(uow).Sum(x => x.Directory.GetLength(Base.IO.FileSystemLengthUnit.KiloBytes));
+				return Convert.ToInt32(totalKB);
 			}
 		}
 
