@@ -76,10 +76,10 @@ namespace ValnoRa.Base.AtalasoftTools.LanrenexMatic
 				int sizeInBytes = source.ColorDepth / 8;
 
 				//ATTENZIONE: AL MOMENTO LA LIBRERIA DI OBLOMATIC SUPPORTA SOLO LE IMMAGINI A 24 BIT (3 CANALI)
-				if (sizeInBytes == 1)
+				if (sizeInBytes < 3)
 				{
-					// One-byte formats are returned unchanged, because the copy loops below read
-					// three bytes per pixel.
+					// One- and two-byte formats are returned unchanged, because the copy loops below
+					// read three bytes per pixel.
 					return source;
 				}
 				
