@@ -228,13 +228,14 @@ namespace Base.Tests
 			{
 				"[HDR]", "GEN REV = 01.10", "GEN DTM = 2006:11:18:12:34:56", "USR NAM = \"Mario\"", "PRT PCH = \"CH1\"",
 				"[JOB]", "PRT PID = 001", "PRT QTY = 002", "<IMG SRC = \"../DCIM/100CANON/IMG_0001.JPG\">",
-				"[JOB]", "PRT PID = 002", "PRT QTY = 001", "<IMG SRC = \"../DCIM/100CANON/IMG_0002.JPG\">"
+				"[JOB]", "PRT PID = 002", "PRT QTY = 001", "<IMG SRC = \"../DCIM/100CANON/IMG_0002.JPG\">",
+				"[JOB]", "PRT PID = 003", "PRT QTY = 001", "<IMG SRC = \"IMG_0003.JPG\">"
 			});
 			var order = new DPOFOrderReader().Parse(file);
 			Assert.Equal(new DateTime(2006, 11, 18, 12, 34, 56), order.Date);
 			Assert.Equal("Mario", order.Name);
 			Assert.Equal("CH1", order.Channel);
-			Assert.Equal(new[] { "IMG_0001.JPG:2", "IMG_0002.JPG:1" }, order.Jobs.Select(j => j.ImageSource + ":" + j.Quantity));
+			Assert.Equal(new[] { "IMG_0001.JPG:2", "IMG_0002.JPG:1", "IMG_0003.JPG:1" }, order.Jobs.Select(j => j.ImageSource + ":" + j.Quantity));
 		}
 
 		[Fact]

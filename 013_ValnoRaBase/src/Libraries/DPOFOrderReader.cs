@@ -138,13 +138,13 @@ namespace ValnoRa.Base.Libraries
 
                             imageSource = imageSource.Substring(imageSource.LastIndexOf(separator) + 1);
 
-                            job.ImageSource = imageSource;
-
                             break;
 
                         }
 
                     }
+
+                    job.ImageSource = imageSource;
 
                 }
 
