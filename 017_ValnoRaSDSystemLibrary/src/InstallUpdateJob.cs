@@ -100,10 +100,11 @@ namespace ValnoRa.SDSystem.Library
                     // different folders keeps separate entries.
                     var hashKey = StringUtils.Hash(cachedFile.FullName);
 
-                    if (copy)
+                    if (copy && cachedFile.Exists)
                     {
-                        // The copy is skipped when the last hash written for this path matches the
-                        // index hash, so unchanged files are not rewritten on a resumed run.
+                        // The copy of an existing file is skipped when the last hash written for this
+                        // path matches the index hash, so unchanged files are not rewritten on a
+                        // resumed run; a missing file is always copied.
                         string cachedHash = hashesIni.ReadString("Hashes", hashKey, string.Empty);
                         if (string.Equals(cachedHash, hash, StringComparison.OrdinalIgnoreCase))
                             copy = false;

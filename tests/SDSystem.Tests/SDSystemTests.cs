@@ -140,6 +140,10 @@ namespace SDSystem.Tests
 				File.Delete(Path.Combine(destination, "bin", "app.exe"));
 				new InstallUpdateJob(program, destination).Execute();
 				Assert.False(File.Exists(Path.Combine(destination, "bin", "app.exe")));
+				// The next version restores it, though its cached hash is unchanged.
+				File.WriteAllText(index.GetChildFile("SDS_Info.ini").FullName, "[SDS]\nVersion=3.0.0.0\n");
+				new InstallUpdateJob(program, destination).Execute();
+				Assert.Equal("new app", File.ReadAllText(Path.Combine(destination, "bin", "app.exe")));
 			}
 			finally
 			{
