@@ -304,6 +304,12 @@ namespace ValnoRa.Base
                 parent.Content = null;
             }
 
+            // The watermark canvas gives the source element back, so it can be shown or saved again.
+            if (element != element0)
+            {
+                ((Canvas)element).Children.Remove(element0);
+            }
+
             // The encoder belongs to the calling thread, so the file is written before this method
             // returns. ChangeExtension turns "photo.jpg" into "photo.tmp".
             string tempPath = Path.ChangeExtension(path, ".tmp");
