@@ -72,6 +72,20 @@ namespace OrderLibrary.Tests
 			Assert.Equal(2, Directory.GetFiles(remote).Length);
 		}
 
+		[Fact]
+		public void RetryOfAFailedProxyAccountWithoutPasswordShowsTheConnectError()
+		{
+			FtpAccountInfo account = new FtpAccountInfo();
+			account.ServerName = account.Proxy = "127.0.0.1";
+			account.ServerPort = account.ProxyPort = FreePort();
+			account.UseProxy = true;
+			account.ProxyType = "Socks5";
+			account.ProxyUser = "proxy";
+			// Nothing listens on the port: the retry for the caller must report that, as the first try saw it.
+			Exception error = Assert.ThrowsAny<Exception>(() => FtpHelper.ConnectToValidFtp(new FtpAccountInfo[] { account }));
+			Assert.IsNotType<NullReferenceException>(error);
+		}
+
 		private static int FreePort()
 		{
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);

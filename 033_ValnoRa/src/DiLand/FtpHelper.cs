@@ -76,11 +76,11 @@ namespace ValnoRa.DiLand
 					Rebex.Net.FtpProxyType proxyType = ConvertStringToProxyType(ftpAccount.ProxyType);
 					if(ftpAccount.ProxyUser.Length > 0)
 					{
-						// An empty password becomes null before building the credential. This
-						// writes back into the caller's account object, so later reads of
-						// ProxyPassword see null instead of an empty string.
-						if(ftpAccount.ProxyPassword.Length == 0) ftpAccount.ProxyPassword = null;
-						ftp.Proxy = new Rebex.Net.FtpProxy(proxyType, ftpAccount.Proxy, ftpAccount.ProxyPort, new System.Net.NetworkCredential(ftpAccount.ProxyUser, ftpAccount.ProxyPassword));					
+						// An empty password becomes null before building the credential; the
+						// caller's account object keeps its empty string for the next try.
+						string proxyPassword = ftpAccount.ProxyPassword;
+						if(proxyPassword.Length == 0) proxyPassword = null;
+						ftp.Proxy = new Rebex.Net.FtpProxy(proxyType, ftpAccount.Proxy, ftpAccount.ProxyPort, new System.Net.NetworkCredential(ftpAccount.ProxyUser, proxyPassword));					
 					}
 					else
 					{
