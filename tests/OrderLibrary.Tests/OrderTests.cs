@@ -90,6 +90,17 @@ namespace OrderLibrary.Tests
 			card.PrintType = PrintType.Composition;
 			card.CompositionTemplate = "CARD";
 			card.Save();
+			// The same two-slot page for the LuminSys lab.
+			t.OutputProfile = "f68ae151-6b00-462a-84c4-f06c9454ca4e";
+			string lumin = Directory.CreateDirectory(Path.Combine(Root, "Templates", "LCARD")).FullName;
+			CommonHelper.SerializeToXmlFile(t, Path.Combine(lumin, "Template.xml"));
+			CommonHelper.SerializeToXmlFile(style, Path.Combine(lumin, "TemplateStyle.xml"));
+			OutputProfile luminSys = NewProfile("LuminSys", null);
+			luminSys.Save();
+			Product luminCard = Product.CreateProductByProfile(luminSys, new ProfileProductInfo("LCard", 254, 254, 100, 100));
+			luminCard.Code = luminCard.CompositionTemplate = "LCARD";
+			luminCard.PrintType = PrintType.Composition;
+			luminCard.Save();
 		}
 
 		private static OutputProfile NewProfile(string name, string folder)
@@ -241,17 +252,17 @@ namespace OrderLibrary.Tests
 			}
 		}
 
-		[Fact]
-		public void RtpPostcardShipsEveryPhotoThatGadgetXmlLists()
+		/// <summary>Imports a composition order of one two-photo page.</summary>
+		private Order ImportCardOrder(string name, string product)
 		{
-			string folder = Directory.CreateDirectory(Path.Combine(db.Root, "in", "Card.COM")).FullName;
-			OrderInfo info = OrderDatabase.NewOrderInfo("Card");
+			string folder = Directory.CreateDirectory(Path.Combine(db.Root, "in", name + ".COM")).FullName;
+			OrderInfo info = OrderDatabase.NewOrderInfo(name);
 			info.OrderType = OrderType.Composition;
-			info.Product = "CARD";
+			info.Product = product;
 			info.Quantity = 1;
 			OrderLineInfo page = new OrderLineInfo();
 			page.FileName = "page1.jpg";
-			page.Product = "CARD";
+			page.Product = product;
 			page.PageTemplateId = "P1";
 			page.PageImages = new OrderPageImageInfo[2];
 			for (int i = 0; i < 2; i++)
@@ -266,7 +277,13 @@ namespace OrderLibrary.Tests
 			CommonHelper.SerializeToXmlFile(info, Path.Combine(folder, "Order.xml"));
 			GetOrdersResult result = new GetOrdersResult();
 			Order.LoadFromFolder(folder, LoadFromFolderPostOperation.SetAsImported, result);
-			Order order = (Order)Assert.Single(result.ImportedOrders);
+			return (Order)Assert.Single(result.ImportedOrders);
+		}
+
+		[Fact]
+		public void RtpPostcardShipsEveryPhotoThatGadgetXmlLists()
+		{
+			Order order = ImportCardOrder("Card", "CARD");
 
 			order.Process(OrderProcessType.Sync, null);
 
@@ -276,6 +293,18 @@ namespace OrderLibrary.Tests
 			System.Xml.XmlNodeList names = gadget.SelectNodes("//files/file/name");
 			Assert.Equal(2, names.Count);
 			Assert.All(names.Cast<System.Xml.XmlNode>(), n => Assert.True(File.Exists(Path.Combine(orderFolder, n.InnerText)), n.InnerText));
+		}
+
+		[Fact]
+		public void LuminSysPageOfTwoPhotosPutsNoEmptyImageInTheOrderFolder()
+		{
+			ImportCardOrder("Luca", "LCARD").Process(OrderProcessType.Sync, null);
+
+			// The LuminSys folder (.COR) is removed once read: the RTP case wants its own alone there.
+			string orderFolder = Assert.Single(Directory.GetDirectories(Path.Combine(db.Root, "rtp"), "*.COR"));
+			long[] lengths = Directory.GetFiles(orderFolder).Select(f => new FileInfo(f).Length).ToArray();
+			Directory.Delete(orderFolder, true);
+			Assert.DoesNotContain(0L, lengths);
 		}
 	
 		[Fact]

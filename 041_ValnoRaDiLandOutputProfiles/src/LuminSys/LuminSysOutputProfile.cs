@@ -226,11 +226,11 @@ namespace ValnoRa.DiLand.OutputProfiles.LuminSys
                             {
                                 image.Save(tempOutputFileName, new Atalasoft.Imaging.Codec.JpegEncoder(Settings.Current.JpegQuality), null);
                             }
-                        }
 
-                        // The image is written to a temp file and then copied, so a partly written
-                        // JPEG never appears in the order folder.
-                        File.Copy(tempOutputFileName, outputFileName, true);
+                            // The image is written to a temp file and then copied, so a partly written
+                            // JPEG never appears in the order folder.
+                            File.Copy(tempOutputFileName, outputFileName, true);
+                        }
                     }
                     finally
                     {
