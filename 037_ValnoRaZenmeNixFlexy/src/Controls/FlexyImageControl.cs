@@ -436,8 +436,8 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
                 var sourceControl = info.Control;
                 if (sourceControl is FlexyImageControl)
                 {
-                    // The source is cleared before its content is read; GetDataObjectInfo reads
-                    // ImageRef, which RemoveFromSource replaces with an empty reference.
+                    // RemoveFromSource takes the source control off its page or working area and
+                    // leaves its ImageRef, so GetDataObjectInfo still reads the picture.
                     if (dataObject.RemoveFromSource != null)
                         dataObject.RemoveFromSource();
                     FlexyImageDataObjectInfo dataImageInfo = ((FlexyImageControl) sourceControl).GetDataObjectInfo();
