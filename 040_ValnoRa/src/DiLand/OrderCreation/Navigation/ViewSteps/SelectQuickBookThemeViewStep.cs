@@ -75,9 +75,9 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
                 return true;
             }
 
-            // This dereferences Product without a null check, so Product is expected to be set
-            // whenever the earlier checks fall through.
-            return state.Product.GetProductFlexyLayoutMode() == ProductFlexyLayoutMode.PrintOrFrame && GetPresentationCategory() != null;
+            // Without a product there are no themes to offer (AddOptions reads the product), so
+            // the step is not shown.
+            return product != null && product.GetProductFlexyLayoutMode() == ProductFlexyLayoutMode.PrintOrFrame && GetPresentationCategory() != null;
         }
 
         protected override void SelectOption(object argument)
