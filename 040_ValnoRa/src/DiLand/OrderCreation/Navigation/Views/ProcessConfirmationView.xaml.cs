@@ -103,7 +103,11 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
         {
             base.OnPreviewKeyDown(e);
 
-            if (DiLandApp.Core.SystemSettings.IsIxvonoPrintToolFamilyProduct && DiLandApp.Core.Settings.OrderConfirmationMode != DiLand.WindowsApp.OrderConfirmationMode.Automatic)
+            // The keys confirm or cancel without the password or operator code that the buttons
+            // ask for, so they act only in automatic confirmation and, on other products than
+            // PrintTool, in keypress confirmation.
+            if (DiLandApp.Core.Settings.OrderConfirmationMode != DiLand.WindowsApp.OrderConfirmationMode.Automatic
+                && (DiLandApp.Core.SystemSettings.IsIxvonoPrintToolFamilyProduct || DiLandApp.Core.Settings.OrderConfirmationMode != DiLand.WindowsApp.OrderConfirmationMode.Keypress))
                 return;
             
             switch(e.Key)
