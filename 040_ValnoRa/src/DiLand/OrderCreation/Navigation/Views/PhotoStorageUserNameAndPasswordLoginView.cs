@@ -20,7 +20,7 @@ using DevExpress.Xpo.DB;
 namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
     /// <summary>
     /// Login view for local photo storage. The only credential check is whether a folder with the
-    /// matching name exists.
+    /// matching name exists inside the storage folder.
     /// </summary>
     public class PhotoStorageUserNameAndPasswordLoginView : OrderViewBase, IConfirmable {
 
@@ -53,7 +53,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
             } else if (string.IsNullOrEmpty(this.passwordBox.Password)) {
                 this.passwordBox.Focus();
                 ViewUtils.DisplayMessage(this, "La password non è stata inserita!");
-            } else if (!DiLandApp.Core.FileSystemEntries.DefaultLocalPhotoStorageDirectory.GetChildDirectory(key, false).Exists) {
+            } else if (!IsRelativeChildName(key) || !DiLandApp.Core.FileSystemEntries.DefaultLocalPhotoStorageDirectory.GetChildDirectory(key, false).Exists) {
                 this.userNameTextBox.Focus();
                 ViewUtils.DisplayMessage(this, "I dati inseriti non sono validi!");
             } else {
@@ -66,6 +66,22 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// Whether the name stays inside the storage folder, by the rule the folders are made
+        /// with (PhotoStoragePreparationViewStep): not rooted, and no ".." segment.
+        /// </summary>
+        private static bool IsRelativeChildName(string name) {
+            if (System.IO.Path.IsPathRooted(name))
+                return false;
+
+            foreach (string segment in name.Split(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar)) {
+                if (segment.Contains("..") && segment.Trim(' ', '.').Length == 0)
+                    return false;
+            }
+
+            return true;
         }
 
         public override void OnFocused() {
