@@ -22,6 +22,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.ViewSteps
             {
                 Event = DomainHelper.GetCurrentEvent(state.UnitOfWork),
                 MoreRecentPhotosCount = parameters.MoreRecentPhotosCount,
+                MoreRecentPhotosInterval = parameters.MoreRecentPhotosInterval,
                 TakenFrom = parameters.TakenFrom,
                 TakenTo = parameters.TakenTo,
                 Visible = this.ConvertOptionToNullableBoolean(parameters.VisibleIndex),

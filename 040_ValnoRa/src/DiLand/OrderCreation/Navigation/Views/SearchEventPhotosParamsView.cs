@@ -134,6 +134,8 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
             // Empty or non-numeric text becomes 0, which OnLoaded shows back as an empty box.
             searchEventPhotosParams.MoreRecentPhotosCount = ParseInt32(moreRecentPhotosCountTextBox.Text, 0);
+            // Likewise an empty or unparsable time span becomes zero, no time limit.
+            searchEventPhotosParams.MoreRecentPhotosInterval = ParseTimeSpan(moreRecentPhotosTimeSpanTextBox.Text) ?? TimeSpan.Zero;
 
             // A placeholder left untouched was cleared on lost focus, so it yields null here, not
             // today's date.
@@ -280,6 +282,11 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
             if (searchEventPhotosParams.MoreRecentPhotosCount > 0)
             {
                 moreRecentPhotosCountTextBox.Text = searchEventPhotosParams.MoreRecentPhotosCount.ToString();
+            }
+
+            if (searchEventPhotosParams.MoreRecentPhotosInterval > TimeSpan.Zero)
+            {
+                moreRecentPhotosTimeSpanTextBox.Text = searchEventPhotosParams.MoreRecentPhotosInterval.ToString();
             }
 
             if (searchEventPhotosParams.TakenFrom.HasValue)
