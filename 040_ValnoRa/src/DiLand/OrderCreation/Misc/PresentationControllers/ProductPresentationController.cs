@@ -45,6 +45,9 @@ namespace ValnoRa.DiLand.OrderCreation.Misc.PresentationControllers {
 		public override ICollection<DomainObjectCreableType> GetCreableTypes() {
 			var result = new List<DomainObjectCreableType>();
 			var hasProduct3d = DiLandApp.Core.SystemSettings.SupportsProduct3d;
+			if (hasProduct3d) {
+				result.Add(DomainObjectCreableType.FromType(typeof(Product3d)));
+			}
 			if (DiLandApp.Core.Features.SupportsDoc2PrintProduct) {
 				result.Add(new DomainObjectCreableType("S_Config_Doc2PrintProduct_SingularName", typeof(Doc2PrintProduct)));
 			}
