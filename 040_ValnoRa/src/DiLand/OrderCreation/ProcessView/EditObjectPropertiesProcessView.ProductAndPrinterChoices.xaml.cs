@@ -388,14 +388,14 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 						.Distinct()
 						.ToList();
 				}
-				// Here Undefined is never offered. The PaperType values are passed in as they are,
-				// not converted, while the current value is still read as ProductPaperType.
+				// Here Undefined is never offered. The other values are mapped from PaperType to
+				// ProductPaperType, the type of the edited value.
 				List<System.Enum> supportedPaperTypes = new List<System.Enum>();
 				foreach (PaperType paperType in paperTypes)
 				{
 					if (paperType != PaperType.Undefined)
 					{
-						supportedPaperTypes.Add(paperType);
+						supportedPaperTypes.Add(DomainHelper.ConvertPaperTypeToProductPaperType(paperType));
 					}
 				}
 				view.ChooseEnumValues(field, result, (ProductPaperType)result.Value, supportedPaperTypes.ToArray());
