@@ -23,7 +23,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 			viewManager = new UnitOfWorkViewManager(this, null, UpdateData, true);
 			registry = new CommandRegistry(this);
 
-			registry.Register("EditPhotos", EditPhotos, new KeyGesture(Key.Delete));
+			registry.Register("EditPhotos", EditPhotos);
 			registry.Register("DeleteItems", DeleteItems, new KeyGesture(Key.Delete));
 		}
 
