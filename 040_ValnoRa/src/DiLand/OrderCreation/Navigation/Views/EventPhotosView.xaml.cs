@@ -33,7 +33,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
             Unloaded += EventPhotosView_Unloaded;
             // Photos are reloaded every five minutes in addition to the import notifications; the
-            // timer starts in the constructor and is only stopped on unload.
+            // timer starts in the constructor, stops on unload and starts again on load.
             timer = new DispatcherTimer {Interval = TimeSpan.FromMinutes(5)};
             timer.Tick += timer_Tick;
             timer.Start();
@@ -184,22 +184,23 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 
         private void WhenLoaded(object sender, RoutedEventArgs e)
         {
+            timer.Start();
             var navigator = this.GetViewNavigator<OrderViewState>();
 
             if (navigator != null)
             {
-                // Handlers are attached only on the first load, yet unloading removes them, so
-                // after unload and reload this view receives no more notifications.
+                // The data is loaded on the first load only; the handlers, which unloading removes,
+                // are attached on every load.
                 if (!isDataLoaded) // We want to load the data only once.
                 {
                     UpdateNewPhotos(true);
-
-                    DiLandApp.Core.SlideshowUpdateNotified += WhenSlideshowUpdateNotified;
-                    DiLandApp.Core.OutputProfileLocalSynchronizer.NewFilesImported += WhenOutputProfileLocalSynchronizerNewFilesImported;
-                    // The same handler serves both import sources, and both reload without
-                    // resetting the page.
-                    DiLandApp.Core.NewFilesImported += WhenOutputProfileLocalSynchronizerNewFilesImported;
                 }
+
+                DiLandApp.Core.SlideshowUpdateNotified += WhenSlideshowUpdateNotified;
+                DiLandApp.Core.OutputProfileLocalSynchronizer.NewFilesImported += WhenOutputProfileLocalSynchronizerNewFilesImported;
+                // The same handler serves both import sources, and both reload without
+                // resetting the page.
+                DiLandApp.Core.NewFilesImported += WhenOutputProfileLocalSynchronizerNewFilesImported;
 
                 isDataLoaded = true;
             }
