@@ -72,6 +72,32 @@ namespace OrderCreation.Tests
 			Assert.True(missingSteps[1].DisplayGoingForward());
 		}
 
+		/// <summary>Photos e-mailed to the kiosk are found by the barcode the kiosk answers with, as the customer types it.</summary>
+		[Fact]
+		public void TheEmailPhotoSourceFindsTheMailedPhotosByTheirBarcode()
+		{
+			var core = TestKiosk.Core;
+			string barcode = DomainHelper.GetRandomBarcode(string.Empty);
+			// Stored as the downloader does, with the encryption the program's base services add.
+			new ValnoRa.DiLand.Library.Components.EmailPhotoSourceManager(core.FileSystemEntries.EmailPhotoSourceDirectory.FullName, new ValnoRa.Base.Services.SymmetricEncryption.AesSymmetricEncryptionService())
+				.StoreAttachments(barcode, barcode, new Dictionary<string, byte[]> { { "a.jpg", new byte[10] } });
+			var keyStep = new KeyEntry();
+			var state = new OrderViewState();
+			TestKiosk.Navigate(state, keyStep).ActivateNextView();
+
+			TestKiosk.Call(keyStep, "OnInputValue", null, barcode);
+			Assert.Equal(barcode, state.EmailPhotoSourceDirectoryKey);
+		}
+
+		/// <summary>The key entry step without its screen, which needs WPF.</summary>
+		private class KeyEntry : InsertEmailPhotoSourceDirectoryKeyViewStep
+		{
+			public override System.Windows.FrameworkElement GetContent()
+			{
+				return null;
+			}
+		}
+
 		[Fact]
 		public void ThePhoneAppServerGivenByItsHostNameIsReachedThere()
 		{

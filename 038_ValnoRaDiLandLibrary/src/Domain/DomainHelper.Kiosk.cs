@@ -15,8 +15,6 @@ namespace ValnoRa.DiLand.Library.Domain
     /// </summary>
     public static partial class DomainHelper
     {
-        private static readonly Random barcodeRandom = new Random();
-
         /// <summary>
         /// The connected IXVONO printers BramerenLab activates with.
         /// </summary>
@@ -149,24 +147,12 @@ namespace ValnoRa.DiLand.Library.Domain
         }
 
         /// <summary>
-        /// An EAN-13 code: the prefix, random digits and the check digit.
+        /// A new barcode of the kiosk's twelve digits, as orders get (GeneratedBarcode), which is
+        /// the length the code entry steps read back.
         /// </summary>
         public static string GetRandomBarcode(string prefix)
         {
-            var digits = new System.Text.StringBuilder(prefix);
-            lock (barcodeRandom)
-            {
-                while (digits.Length < 12)
-                {
-                    digits.Append(barcodeRandom.Next(10));
-                }
-            }
-            int sum = 0;
-            for (int i = 0; i < 12; i++)
-            {
-                sum += (digits[i] - '0') * (i % 2 == 0 ? 1 : 3);
-            }
-            return digits.Append((10 - sum % 10) % 10).ToString();
+            return GeneratedBarcode.GenerateRandomBarcode(prefix);
         }
 
         public static ICollection<TransferOrder> GetTransferOrdersByStatus(Session session, int outputProfileOid, TransferOrderStatus status)
