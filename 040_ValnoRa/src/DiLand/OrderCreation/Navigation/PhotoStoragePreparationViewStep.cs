@@ -56,7 +56,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation
         }
         #endregion
 
-        private static string GetRelativeChildName(string name)
+        internal static string GetRelativeChildName(string name)
         {
             if (name == null)
                 return name;

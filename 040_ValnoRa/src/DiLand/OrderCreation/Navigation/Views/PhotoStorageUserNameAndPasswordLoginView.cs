@@ -70,18 +70,15 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views {
 
         /// <summary>
         /// Whether the name stays inside the storage folder, by the rule the folders are made
-        /// with (PhotoStoragePreparationViewStep): not rooted, and no ".." segment.
+        /// with (PhotoStoragePreparationViewStep.GetRelativeChildName).
         /// </summary>
         private static bool IsRelativeChildName(string name) {
-            if (System.IO.Path.IsPathRooted(name))
+            try {
+                PhotoStoragePreparationViewStep.GetRelativeChildName(name);
+                return true;
+            } catch (System.ArgumentException) {
                 return false;
-
-            foreach (string segment in name.Split(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar)) {
-                if (segment.Contains("..") && segment.Trim(' ', '.').Length == 0)
-                    return false;
             }
-
-            return true;
         }
 
         public override void OnFocused() {
