@@ -43,6 +43,18 @@ namespace SLApp.Tests
 				"Correction AutoLevels=1", "Correction Sharpness=2", "Blackwhite" }, Sent(correction));
 		}
 
+		// The kiosk's automatic red-eye removal, which PrepareImage (with preview) and
+		// PhotoItem.RenderToFile (without) add, is sent as the helper's Redeye command.
+		[Fact]
+		public void AutomaticRedEyeRemovalIsSent()
+		{
+			var correction = new ImageCorrection();
+			correction.Commands.Add(new ImageCommand(ImageEffect.AutoRedEye, 1));
+			correction.Commands.Add(new ImageCommand(ImageEffect.RemoveRedEye, 1));
+
+			Assert.Equal(new[] { "Redeye", "Redeye" }, Sent(correction));
+		}
+
 		// The filter chosen for a photo (PhotoItem.SetFilter, as ChangeFilterProcessView sets it) is
 		// sent as its commands from the repository's Filters.xml.
 		[Fact]

@@ -83,6 +83,12 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
                             xml.Add(new XElement("Blackwhite"));
                             break;
 
+                        // The kiosk's automatic red-eye removal goes under the helper's Redeye.
+                        case ImageEffect.AutoRedEye:
+                        case ImageEffect.RemoveRedEye:
+                            xml.Add(new XElement("Redeye"));
+                            break;
+
                         case ImageEffect.Blackwhite:
                         case ImageEffect.Redeye:
                         case ImageEffect.Retro:
