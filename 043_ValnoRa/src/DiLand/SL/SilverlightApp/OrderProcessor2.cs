@@ -199,12 +199,13 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
                 jobsPreparedDoneEvent.WaitOne(TimeSpan.FromMinutes(1));
 
                 // Preparation runs on the thread pool and is not awaited. The render passes below
-                // detect completion by polling for the -PREP files instead.
-                Task.Factory.StartNew(() =>
+                // detect completion by polling for the -PREP files instead. A failed job is shown
+                // and the next one still runs.
+                var preparation = Task.Factory.StartNew(() =>
                 {
-                    try
+                    foreach (var job in jobs)
                     {
-                        foreach (var job in jobs)
+                        try
                         {
                             var prep = new ImageCorrection() { Commands = job.Commands, Angle = job.Angle, MaxSize = job.MaxSize };
                             lock (this)
@@ -212,21 +213,24 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
                                 LeadtoolsImagingUtils.PrepareImage(job.Source, job.Destination, prep);
                             }
                         }
-                    }
-                    catch (Exception ex)
-                    {
-                        Application.Current.Dispatcher.InvokeAsync(() =>
+                        catch (Exception ex)
                         {
-                            MessageBox.Show(ex.ToString());
-                        });
+                            Application.Current.Dispatcher.InvokeAsync(() =>
+                            {
+                                MessageBox.Show(ex.ToString());
+                            });
+                        }
                     }
                 });
 
                 ManualResetEvent allCompositionDoneEvent = new ManualResetEvent(false);
                 // Each pass renders every page whose images are prepared. Passes repeat about
-                // every three seconds until one finds no -PREP file missing.
+                // every three seconds until one finds no -PREP file missing, or one that began after
+                // preparation ended still finds one missing (its job failed): the order then stays
+                // for a later run.
                 while (true)
                 {
+                    var preparationEnded = preparation.IsCompleted;
                     ManualResetEvent thisSessionDoneEvent = new ManualResetEvent(false);
                     // Reset to true at the start of each pass and cleared by the dispatcher
                     // delegate. It is read only after the pass signals or its wait times out.
@@ -425,6 +429,10 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
                     if (allDone)
                     {
                         break;
+                    }
+                    if (preparationEnded)
+                    {
+                        return;
                     }
                     Thread.Sleep(TimeSpan.FromSeconds(3));
                 }
