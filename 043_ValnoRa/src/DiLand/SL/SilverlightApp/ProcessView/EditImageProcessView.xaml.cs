@@ -497,8 +497,10 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView
 
 		private void EnqueueUpdateImage()
 		{
-			// Only the latest state needs rendering, so queued jobs are dropped. The job reads the
-			// effects when it runs, not when it is queued.
+			// Only the latest state needs rendering, so queued jobs are dropped. The effects are
+			// read here on the UI thread, which changes them, not by the job on the processor's
+			// thread.
+			var commands = GetCommands();
 			processor.ClearPendingOperations();
 			processor.Enqueue(new RelayJob(() =>
 			{
@@ -506,8 +508,6 @@ namespace ValnoRa.DiLand.SL.SilverlightApp.ProcessView
 				// The output goes next to the source with a .working extension, so photo.jpg
 				// becomes photo.working.
 				var destFile = Path.ChangeExtension(file, ".working");
-
-				var commands = GetCommands();
 
 				// With no commands the source file is shown as is, and no .working file is
 				// written.
