@@ -327,7 +327,7 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
 		/// </summary>
 		/// <param name="action"> The delegate to execute.</param>
 		/// <param name="uiAction"> Delegate da eseguire al termine della
-		/// operazione corrente.</param>
+		/// operazione corrente, se riuscita.</param>
 		public void RunAsyncAction(Action action, Action uiAction = null)
 		{
 			this.WaitBorder.Visibility = Visibility.Visible;
@@ -344,8 +344,12 @@ namespace ValnoRa.DiLand.SL.SilverlightApp
 						// ...hide wait
 						this.WaitBorder.Visibility = Visibility.Collapsed;
 
-						// ...and execute final ui action
-						if (uiAction != null)
+						// ...and show the error the action threw, or execute final ui action
+						if (parent.IsFaulted)
+						{
+							MessageBox.Show(parent.Exception.InnerException.ToString());
+						}
+						else if (uiAction != null)
 						{
 							uiAction();
 						}
