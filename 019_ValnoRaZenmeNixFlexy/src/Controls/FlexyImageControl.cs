@@ -823,9 +823,10 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
                             LogParams
                                 .Add("ImageSource", ImageRef.ImageSource)
                                 .And("ImageRefId", ImageRef.ImageRefId.OrDefault("")), ex);
+                        cachedBitmapSource = null;
                     }
 
-                    // The id is recorded even after a failed load; since the cached bitmap stays
+                    // The id is recorded even after a failed load; since the cached bitmap is then
                     // null, the next reload tries again.
                     cachedImageRefId = ImageRefId;
                 }
