@@ -273,7 +273,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
         /// Saves the offsets the drag is measured from and the state that CompleteCropImage
         /// restores. Clipping is turned off and the item raised to the top so the whole picture,
         /// including the part outside the frame, is visible while cropping. The mask is lifted and
-        /// the decorator dimmed to half.
+        /// the decorator dimmed to half; the shadow is taken off.
         /// </summary>
         public void BeginCropImage()
         {
@@ -290,7 +290,8 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
                 decoratorForeground.Opacity = 0.5;
 
             imageBorder.Visibility = Visibility.Hidden;
-            Effect = tmpEffect;
+            tmpEffect = Effect;
+            Effect = null;
 
             OnPageControl(page => page.ShowImageCropBackgroundOpacity());
         }
@@ -404,8 +405,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
 
 
         /// <summary>
-        /// Undoes BeginCropImage. The current Effect is stored in tmpEffect so the next
-        /// BeginCropImage can restore it.
+        /// Undoes BeginCropImage, putting back the shadow Effect it saved in tmpEffect.
         /// </summary>
         public void CompleteCropImage()
         {
@@ -419,7 +419,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
                 decoratorForeground.Opacity = 1;
 
             imageBorder.Visibility = Visibility.Visible;
-            tmpEffect = Effect;
+            Effect = tmpEffect;
         }
 
         /// <summary>

@@ -298,7 +298,8 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
             ImageMask = null;
             if (decoratorForeground != null) decoratorForeground.Opacity = 0.5;
             imageBorder.Visibility = Visibility.Collapsed;
-            Effect = tmpBitmapEffect;
+            tmpBitmapEffect = Effect;
+            Effect = null;
 
             OnPageControl(page =>
             {
@@ -383,9 +384,8 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
             ImageMask = tmpImageMask;
             if (decoratorForeground != null) decoratorForeground.Opacity = 1;
             imageBorder.Visibility = Visibility.Visible;
-            // Saves the current effect so the next crop can put it back after ReloadBorders has
-            // rebuilt it.
-            tmpBitmapEffect = Effect;
+            // Puts back the shadow effect that BeginCropImage saved.
+            Effect = tmpBitmapEffect;
         }
 
         public void DoCropImage(double horizontalChange, double verticalChange)
