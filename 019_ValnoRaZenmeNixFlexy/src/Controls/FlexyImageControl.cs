@@ -437,10 +437,11 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
             windowsPoint.X = startOffsetX + horizontalChange;
             windowsPoint.Y = startOffsetY + verticalChange;
 
-            // When zoom is at least 1 in Uniform mode the pan is clamped so the image always
-            // covers the image area; at smaller zoom or in fill mode it may move freely. Example:
-            // area 0..200 and image width 300 keep X between -100 and 0.
-            if (Scale >= 1 && StretchMode == FlexyImageStretchMode.Uniform) {
+            // When zoom is at least 1 the pan is clamped so the image always covers the image
+            // area, as GetScaledImageRect's fill rect does; at smaller zoom, or for a Uniform
+            // picture, which fits inside the area, it may move freely. Example: area 0..200 and
+            // image width 300 keep X between -100 and 0.
+            if (Scale >= 1 && !(ImageSource == FlexyImageSource.Image && StretchMode == FlexyImageStretchMode.Uniform)) {
                 if (windowsPoint.Y + windowsPoint.Height < rectangle.Y + rectangle.Height)
                     windowsPoint.Y = rectangle.Y + rectangle.Height - windowsPoint.Height;
 
