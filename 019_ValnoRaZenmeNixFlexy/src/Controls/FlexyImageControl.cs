@@ -1042,16 +1042,16 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
 
         /// <summary>
         /// Border and shadow are stored in page units and scaled to the displayed size. Example:
-        /// page width 2000 shown 500 wide gives a factor of 4.
+        /// page width 2000 shown 500 wide gives a factor of 0.25.
         /// </summary>
         private void ReloadBorders()
         {
             var origScale = 1.0;
 
             if (renderSize != null)
-                origScale = fImage.Parent.Width / renderSize.Value.Width;
+                origScale = renderSize.Value.Width / fImage.Parent.Width;
             else
-                OnPageControl(page => { origScale = fImage.Parent.Width / page.ActualWidth; });
+                OnPageControl(page => { origScale = page.ActualWidth / fImage.Parent.Width; });
 
             BorderThickness = new Thickness(
                 ImageBorderThickness.Left * origScale,
