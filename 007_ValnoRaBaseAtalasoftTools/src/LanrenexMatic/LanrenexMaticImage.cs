@@ -76,10 +76,11 @@ namespace ValnoRa.Base.AtalasoftTools.LanrenexMatic
 				int sizeInBytes = source.ColorDepth / 8;
 
 				//ATTENZIONE: AL MOMENTO LA LIBRERIA DI OBLOMATIC SUPPORTA SOLO LE IMMAGINI A 24 BIT (3 CANALI)
-				if (sizeInBytes < 3)
+				if (sizeInBytes < 3 || sizeInBytes > 4)
 				{
-					// One- and two-byte formats are returned unchanged, because the copy loops below
-					// read three bytes per pixel.
+					// One- and two-byte formats, and the 16-bit-per-channel 48bpp and 64bpp ones, are
+					// returned unchanged, because the copy loops below read three 8-bit channels per
+					// pixel.
 					return source;
 				}
 				
