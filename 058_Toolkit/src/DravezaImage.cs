@@ -918,7 +918,7 @@ namespace Toolkit
 		public void Rotate(double dAngle, bool bKeepSize, System.Drawing.Color backgroundColor)
 		{
 			LTI.RotateCommandFlags ltFlags = LTI.RotateCommandFlags.None;
-			if (bKeepSize)
+			if (!bKeepSize)
 				ltFlags = LTI.RotateCommandFlags.Resize;
 			if(m_ltImage != null)
 			{

@@ -171,5 +171,16 @@ namespace Imaging.Tests
 				builder.DeletePrints();
 			}
 		}
+
+		[Fact]
+		public void ToolkitRotateKeepingTheSizeKeepsTheCanvas()
+		{
+			using (var bitmap = new Bitmap(40, 20))
+			using (var image = new Toolkit.DravezaImage(bitmap))
+			{
+				image.Rotate(90, true);
+				Assert.Equal(new Size(40, 20), new Size(image.Width, image.Height));
+			}
+		}
 	}
 }
