@@ -102,10 +102,10 @@ namespace ValnoRa.Base {
 				var aes = new AesManaged();
 				using (var stream = new CryptoStream(msEncrypted, aes.CreateDecryptor(Key, IV), CryptoStreamMode.Read)) {
 					var listTemp = new List<byte>();
-					byte tempByte = (byte)stream.ReadByte();
-					while (tempByte != 0xff) {
-						listTemp.Add(tempByte);
-						tempByte = (byte)stream.ReadByte();
+					int tempByte = stream.ReadByte();
+					while (tempByte != -1) {
+						listTemp.Add((byte)tempByte);
+						tempByte = stream.ReadByte();
 					}
 
 					var arr = listTemp.ToArray();

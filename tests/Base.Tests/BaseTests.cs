@@ -306,5 +306,12 @@ namespace Base.Tests
 				client.Stop();
 			}
 		}
+
+		[Fact]
+		public void DecryptGivesBackTextWhoseBytesHold0xFF()
+		{
+			// U+00FF is the bytes FF 00 in UTF-16.
+			Assert.Equal("\u00ffkiosk", ValnoRa.Base.StringUtils.Decrypt(ValnoRa.Base.StringUtils.Encrypt("\u00ffkiosk")));
+		}
 	}
 }
