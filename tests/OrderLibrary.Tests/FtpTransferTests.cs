@@ -86,6 +86,52 @@ namespace OrderLibrary.Tests
 			Assert.IsNotType<NullReferenceException>(error);
 		}
 
+		[Fact]
+		public async Task DownloadDirectoryFetchesAnOrderWithASubfolder()
+		{
+			string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+			string remote = Directory.CreateDirectory(Path.Combine(root, "remote")).FullName;
+			string local = Directory.CreateDirectory(Path.Combine(root, "local")).FullName;
+			File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(Path.Combine(remote, "A", "Sub")).FullName, "a.jpg"), new byte[100]);
+
+			int port = FreePort();
+			ServiceCollection services = new ServiceCollection();
+			services.Configure<DotNetFileSystemOptions>(o => o.RootPath = remote);
+			services.Configure<FtpServerOptions>(o => { o.ServerAddress = "127.0.0.1"; o.Port = port; });
+			services.AddFtpServer(b => b.UseDotNetFileSystem().EnableAnonymousAuthentication());
+			using (ServiceProvider provider = services.BuildServiceProvider())
+			{
+				IFtpServerHost server = provider.GetRequiredService<IFtpServerHost>();
+				await server.StartAsync(CancellationToken.None);
+				try
+				{
+					FtpAccountInfo account = new FtpAccountInfo();
+					account.ServerName = "127.0.0.1";
+					account.ServerPort = port;
+					account.UserName = "anonymous";
+					account.Password = "kiosk@example.com";
+					account.BaseDirectory = "/";
+					Rebex.Net.Ftp ftp = FtpHelper.ConnectToFtp(account, false);
+					// The stand-in's FluentFTP refuses the ".." the helper steps back up with, which Rebex takes.
+					((FluentFTP.FtpClient)typeof(Rebex.Net.Ftp).GetField("client", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(ftp)).Config.SanitizeTraversal = false;
+					try
+					{
+						FtpHelper.DownloadDirectory(ftp, local, "A");
+					}
+					finally
+					{
+						ftp.Disconnect();
+					}
+				}
+				finally
+				{
+					await server.StopAsync(CancellationToken.None);
+				}
+			}
+
+			Assert.Equal(100, new FileInfo(Path.Combine(local, "A", "Sub", "a.jpg")).Length);
+		}
+
 		private static int FreePort()
 		{
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);

@@ -257,7 +257,7 @@ namespace ValnoRa.DiLand
 					if(!IsInsideDirectory(tempDirectoryName, localName)) continue;
 					if(item.IsDirectory)
 					{
-						CommonHelper.CreateDirectoryIfNeed(localName);
+						CommonHelper.CreateDirectoryIfNeed(Path.ChangeExtension(localName, ".TMP"));
 						DownloadDirectory(ftp, tempDirectoryName, item.Name);
 					}
 					else
