@@ -811,7 +811,9 @@ namespace ValnoRa.DiLand
 
 		private void StartPhotoLoader()
 		{
-			photoLoader = CreateBackgroundThread(new ThreadStart(LoadPhotos), "Photo Loader");
+			// A failed search or load ends LoadPhotos with LoadPhotoException. It ends only this
+			// thread, not the program: the failure stays in Error.
+			photoLoader = CreateBackgroundThread(delegate { try { LoadPhotos(); } catch (LoadPhotoException) { } }, "Photo Loader");
 			photoLoader.Start();
 		}
 
