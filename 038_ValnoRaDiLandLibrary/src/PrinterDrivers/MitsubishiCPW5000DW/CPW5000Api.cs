@@ -63,9 +63,12 @@ namespace ValnoRa.DiLand.Library.PrinterDrivers.MitsubishiCPW5000DW
             W5StatusInfo wStInfo = new W5StatusInfo();
             W5MediaInfo wMediaInfo = new W5MediaInfo();
 
-            // The SDK's int return code is ignored; on failure the caller gets the structs in
-            // whatever state the call left them.
-            CPW5000NativeMethods.W5CheckPrinter(ref wStInfo, ref wMediaInfo, ref pIDInfo);
+            // A failed query (any SDK return code but Error_NoError) gives null rather than
+            // structs in whatever state the call left them.
+            if (CPW5000NativeMethods.W5CheckPrinter(ref wStInfo, ref wMediaInfo, ref pIDInfo) != (int)Result.Error_NoError)
+            {
+                return null;
+            }
 
             return Tuple.Create(wStInfo, wMediaInfo);
         }
