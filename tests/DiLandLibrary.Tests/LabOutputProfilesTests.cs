@@ -152,5 +152,28 @@ namespace DiLandLibrary.Tests
 				Assert.Equal(2, document.Pages.Count);
 			}
 		}
+
+		[Fact]
+		public void PrinterDriverChannelFormatTakesTheSizeOfTheFormatWithThatId()
+		{
+			using (var uow = new UnitOfWork())
+			{
+				var profile = new PrinterDriverOutputProfile(uow, "Ids", typeof(IdFormatsDriver));
+				var channel = (PrinterDriverOutputProfileChannel)profile.Channels.Single(x => x.Name == "10x15");
+
+				channel.Format = "F_1520";
+
+				Assert.Equal(150, channel.HeightInMm);
+			}
+		}
+
+		/// <summary>A driver whose formats have ids other than their names.</summary>
+		public class IdFormatsDriver : SimulatorPrinterDriver
+		{
+			public override System.Collections.Generic.ICollection<ValnoRa.DiLand.Interfaces.PrinterDriverFormat> GetFormats()
+			{
+				return GetPrinters().Single().Formats;
+			}
+		}
 	}
 }

@@ -84,9 +84,9 @@ namespace ValnoRa.DiLand.Library.Domain.OutputProfiles.PrinterDriver
                         {
                             var formats = printerDriver.GetFormats();
 
-                            // A name that matches no driver format leaves the DPI and size fields
+                            // An id that matches no driver format leaves the DPI and size fields
                             // unchanged.
-                            var format = formats.FirstOrDefault(x => x.Name.Equals(value, StringComparison.OrdinalIgnoreCase));
+                            var format = formats.FirstOrDefault(x => x.Id.Equals(value, StringComparison.OrdinalIgnoreCase));
 
                             if (format != null)
                             {
