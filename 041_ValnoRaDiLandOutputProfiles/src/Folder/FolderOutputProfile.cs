@@ -74,8 +74,8 @@ namespace ValnoRa.DiLand.OutputProfiles.Folder
 		private string GetProductFolder(string folder, string pattern, OrderLine line)
 		{
 			string productFolder = pattern;
-			// Placeholders are replaced in this order, so "%desc%" runs before "%desclavo%" and
-			// turns "%desclavo%" into the order description followed by "lavo%".
+			// Placeholders are replaced in this order; "%desc%" runs before "%desclavo%" but does
+			// not match inside it, since "%desc" is followed there by "l", not "%".
 			productFolder = productFolder.Replace("%shop%", GetShopName(line));
 			productFolder = productFolder.Replace("%numa%", System.Convert.ToString(line.AcquisitionOrder.OrderNumber));
 			productFolder = productFolder.Replace("%numl%", System.Convert.ToString(line.WorkingOrder.OrderNumber));
