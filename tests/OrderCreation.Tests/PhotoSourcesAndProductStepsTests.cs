@@ -279,5 +279,21 @@ namespace OrderCreation.Tests
 			Assert.Equal(new object[] { "13x18", 1, 2, 2m, 4m, 4m }, rows[1]);
 			Assert.Equal(2, rows.Count);
 		}
+
+		/// <summary>ReceivePhotosPreviewController: a HEIC picture still being written into the watched folder is left for a later update.</summary>
+		[Fact]
+		public void AHeicPictureStillBeingWrittenIsLeftInTheReceivedFolder()
+		{
+			TestKiosk.Core.ToString();
+			var folder = Directory.CreateDirectory(Path.Combine(TestKiosk.Root, "Received" + Guid.NewGuid().ToString("N")));
+			string heic = Path.Combine(folder.FullName, "IMG_0001.heic");
+			using (var writing = new FileStream(heic, FileMode.Create, FileAccess.Write, FileShare.Read))
+			{
+				writing.WriteByte(0);
+				new ValnoRa.DiLand.OrderCreation.Navigation.Views.Stuff.ReceivePhotosPreviewController(null, new ValnoRa.Base.IO.DirectoryInfoEx(folder.FullName)).Update();
+			}
+
+			Assert.True(File.Exists(heic));
+		}
 	}
 }

@@ -108,6 +108,14 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views.Stuff
             //
             foreach (FileInfoEx file in DirectoryToMonitor.GetFiles("*").ToList())
             {
+                // A file still being written is left for a later Update, as in the scan below.
+                try
+                {
+                    if (FileUtils.IsFileLocked(file.FullName))
+                        continue;
+                }
+                catch { continue; }
+
                 // Converted copy gets a .jpg name and the original is deleted, so the next scan
                 // below sees only the jpg.
                 if ((new string[] {".heic", ".avif"}).Contains(file.Extension.ToLowerInvariant()))
