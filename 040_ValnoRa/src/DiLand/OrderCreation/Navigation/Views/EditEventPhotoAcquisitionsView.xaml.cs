@@ -42,7 +42,6 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 						if(photoAcquisition.CanDelete())
 						{
 							photoAcquisition.Delete();
-							DiLandApp.Core.Server.ExportPhotos();
 						}
 						else
 						{
@@ -51,6 +50,8 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views
 					}
 					// One commit after the loop persists all deletions together.
 					viewManager.UnitOfWork.CommitChanges();
+					// Exported once, after the commit, so the exported photos leave out the deleted sessions.
+					DiLandApp.Core.Server.ExportPhotos();
 					// Reload the list so deleted sessions disappear from it.
 					UpdateData();
 
