@@ -383,10 +383,7 @@ namespace ValnoRa.DiLand.WindowsApp
 					this.OnlineFileTransfer = true;
 				}
 
-				// Inside the outer check this condition is always true, so every upgrade on these
-				// products resets the Wi-Fi and Bluetooth settings to these values, replacing
-				// whatever the operator chose.
-				if ( this.Version < LatestVersion && DiLandApp.Core.SystemSettings.IsIxvonoPrintToolFamilyProduct && !DiLandApp.Core.SystemSettings.IsBramerenLab )
+				if ( this.Version < 230412 && DiLandApp.Core.SystemSettings.IsIxvonoPrintToolFamilyProduct && !DiLandApp.Core.SystemSettings.IsBramerenLab )
 				{
 					this.IxvonoPhotoPrintsWifiEnabled = false;
 					this.IxvonoWiFiName = "0Direct_Wifi_Kiosk";
