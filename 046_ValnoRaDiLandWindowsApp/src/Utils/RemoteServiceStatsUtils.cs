@@ -29,8 +29,8 @@ namespace ValnoRa.DiLand.WindowsApp.Utils
             ValnoRa.DiLand.Library.Domain.Settings settings = ValnoRa.DiLand.Library.Domain.Settings.GetSettings(null);
             AppSettings appSettings = DiLandApp.Core.Settings;
             var driveInfo = new System.IO.DirectoryInfo(Environment.SystemDirectory).Root.FullName;
-            var sizeOnDisk = IOUtils.GetDiskSpace(driveInfo, FileSystemLengthUnit.Kilobyte) / 1024d;
-            var freeSpace = IOUtils.GetDiskFreeSpace(driveInfo, FileSystemLengthUnit.Kilobyte) / 1024d;
+            var sizeOnDisk = IOUtils.GetDiskSpace(driveInfo, FileSystemLengthUnit.MegaBytes) / 1024d;
+            var freeSpace = IOUtils.GetDiskFreeSpace(driveInfo, FileSystemLengthUnit.MegaBytes) / 1024d;
             var ram = Win32Utils.GetTotalMemoryInGigaBytes();
             var licenseManager = DiLandApp.Core.CreateLicenseManager();
 
