@@ -57,6 +57,8 @@ namespace Rebex.Net
 			client.Config.DataConnectionType = Passive ? FtpDataConnectionType.AutoPassive : FtpDataConnectionType.AutoActive;
 			client.Config.ConnectTimeout = client.Config.ReadTimeout = client.Config.DataConnectionConnectTimeout = client.Config.DataConnectionReadTimeout = Timeout;
 			client.Config.SocketKeepAlive = KeepAliveDuringTransferInterval > 0;
+			// Rebex takes ".." in a path, as FtpHelper uses it to step back up.
+			client.Config.SanitizeTraversal = false;
 			client.Connect();
 		}
 

@@ -37,33 +37,13 @@ namespace OrderLibrary.Tests
 			// The worker records transferred orders in the program's Data folder.
 			Directory.CreateDirectory(Path.Combine(Application.StartupPath, "Data"));
 
-			int port = FreePort();
-			ServiceCollection services = new ServiceCollection();
-			services.Configure<DotNetFileSystemOptions>(o => o.RootPath = remote);
-			services.Configure<FtpServerOptions>(o => { o.ServerAddress = "127.0.0.1"; o.Port = port; });
-			services.AddFtpServer(b => b.UseDotNetFileSystem().EnableAnonymousAuthentication());
-			using (ServiceProvider provider = services.BuildServiceProvider())
+			await WithServer(remote, account =>
 			{
-				IFtpServerHost server = provider.GetRequiredService<IFtpServerHost>();
-				await server.StartAsync(CancellationToken.None);
-				try
-				{
-					FtpAccountInfo account = new FtpAccountInfo();
-					account.ServerName = "127.0.0.1";
-					account.ServerPort = port;
-					account.UserName = "anonymous";
-					account.Password = "kiosk@example.com";
-					account.BaseDirectory = "/";
-					UploadOrdersWorkerThread worker = new UploadOrdersWorkerThread(orders, true, new FtpAccountInfo[] { account });
-					worker.Start();
-					Assert.True(worker.WaitHandle.WaitOne(60000));
-					Assert.Null(worker.ThrownException);
-				}
-				finally
-				{
-					await server.StopAsync(CancellationToken.None);
-				}
-			}
+				UploadOrdersWorkerThread worker = new UploadOrdersWorkerThread(orders, true, new FtpAccountInfo[] { account });
+				worker.Start();
+				Assert.True(worker.WaitHandle.WaitOne(60000));
+				Assert.Null(worker.ThrownException);
+			});
 
 			byte[] a = File.ReadAllBytes(Path.Combine(orders, "A.COM", "A.zip")), b = File.ReadAllBytes(Path.Combine(orders, "B.COM", "B.zip"));
 			Assert.Equal(a, File.ReadAllBytes(Path.Combine(remote, "A.zip")));
@@ -94,6 +74,25 @@ namespace OrderLibrary.Tests
 			string local = Directory.CreateDirectory(Path.Combine(root, "local")).FullName;
 			File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(Path.Combine(remote, "A", "Sub")).FullName, "a.jpg"), new byte[100]);
 
+			await WithServer(remote, account =>
+			{
+				Rebex.Net.Ftp ftp = FtpHelper.ConnectToFtp(account, false);
+				try
+				{
+					FtpHelper.DownloadDirectory(ftp, local, "A");
+				}
+				finally
+				{
+					ftp.Disconnect();
+				}
+			});
+
+			Assert.Equal(100, new FileInfo(Path.Combine(local, "A", "Sub", "a.jpg")).Length);
+		}
+
+		/// <summary>Runs the action with an anonymous account of a local FTP server serving the folder.</summary>
+		private static async Task WithServer(string remote, Action<FtpAccountInfo> run)
+		{
 			int port = FreePort();
 			ServiceCollection services = new ServiceCollection();
 			services.Configure<DotNetFileSystemOptions>(o => o.RootPath = remote);
@@ -111,25 +110,13 @@ namespace OrderLibrary.Tests
 					account.UserName = "anonymous";
 					account.Password = "kiosk@example.com";
 					account.BaseDirectory = "/";
-					Rebex.Net.Ftp ftp = FtpHelper.ConnectToFtp(account, false);
-					// The stand-in's FluentFTP refuses the ".." the helper steps back up with, which Rebex takes.
-					((FluentFTP.FtpClient)typeof(Rebex.Net.Ftp).GetField("client", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(ftp)).Config.SanitizeTraversal = false;
-					try
-					{
-						FtpHelper.DownloadDirectory(ftp, local, "A");
-					}
-					finally
-					{
-						ftp.Disconnect();
-					}
+					run(account);
 				}
 				finally
 				{
 					await server.StopAsync(CancellationToken.None);
 				}
 			}
-
-			Assert.Equal(100, new FileInfo(Path.Combine(local, "A", "Sub", "a.jpg")).Length);
 		}
 
 		private static int FreePort()
