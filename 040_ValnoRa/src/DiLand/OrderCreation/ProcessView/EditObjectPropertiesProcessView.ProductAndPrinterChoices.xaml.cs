@@ -129,8 +129,8 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 					// names are made distinct before they are shown.
 					var availableFormats = driver.GetFormats().Where(x => x.IsVariable).ToList();
 					List<PrinterDriverFormat> formats = availableFormats;
-					// The current name is passed so the chooser can start on it.
-					ChooserProcessView choose = new ChooserProcessView(formats.Select(x => x.Name).Distinct(), null, result.Value, false);
+					// The current format's name is passed so the chooser can start on it.
+					ChooserProcessView choose = new ChooserProcessView(formats.Select(x => x.Name).Distinct(), null, allFormats.Where(x => x.Id == (string)result.Value).Select(x => x.Name).FirstOrDefault(), false);
 
 					ViewUtils.OpenDialog(
 						view,
@@ -139,8 +139,8 @@ namespace ValnoRa.DiLand.OrderCreation.ProcessView
 						choose,
 						() =>
 						{
-							// The channel stores the format by its name, not by the format object.
-							result.Value = choose.SelectedItem.ToString();
+							// The channel stores the format by its id, the one the chosen name belongs to.
+							result.Value = formats.First(x => x.Name == choose.SelectedItem.ToString()).Id;
 						});
 				}
 			}
