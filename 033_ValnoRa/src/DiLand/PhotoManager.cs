@@ -834,8 +834,12 @@ namespace ValnoRa.DiLand
 			// The new queue holds the currentPhotos entries, so a session must have set
 			// currentPhotos before the search finishes.
 			photosToLoad = new ArrayList(currentPhotos);
-			StartPhotoThumbGenerator();
-			StartPhotoLoader();
+			// Otherwise BeginLoad has started them, and they take the new queue.
+			if (completeSearchBeforeLoad)
+			{
+				StartPhotoThumbGenerator();
+				StartPhotoLoader();
+			}
 		}
 
     int noOfPhotos = 0;
