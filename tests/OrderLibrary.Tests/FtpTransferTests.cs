@@ -98,24 +98,23 @@ namespace OrderLibrary.Tests
 			services.Configure<DotNetFileSystemOptions>(o => o.RootPath = remote);
 			services.Configure<FtpServerOptions>(o => { o.ServerAddress = "127.0.0.1"; o.Port = port; });
 			services.AddFtpServer(b => b.UseDotNetFileSystem().EnableAnonymousAuthentication());
-			using (ServiceProvider provider = services.BuildServiceProvider())
+			// Not disposed: under Mono the server's dispose can race with a closing connection's own clean-up.
+			ServiceProvider provider = services.BuildServiceProvider();
+			IFtpServerHost server = provider.GetRequiredService<IFtpServerHost>();
+			await server.StartAsync(CancellationToken.None);
+			try
 			{
-				IFtpServerHost server = provider.GetRequiredService<IFtpServerHost>();
-				await server.StartAsync(CancellationToken.None);
-				try
-				{
-					FtpAccountInfo account = new FtpAccountInfo();
-					account.ServerName = "127.0.0.1";
-					account.ServerPort = port;
-					account.UserName = "anonymous";
-					account.Password = "kiosk@example.com";
-					account.BaseDirectory = "/";
-					run(account);
-				}
-				finally
-				{
-					await server.StopAsync(CancellationToken.None);
-				}
+				FtpAccountInfo account = new FtpAccountInfo();
+				account.ServerName = "127.0.0.1";
+				account.ServerPort = port;
+				account.UserName = "anonymous";
+				account.Password = "kiosk@example.com";
+				account.BaseDirectory = "/";
+				run(account);
+			}
+			finally
+			{
+				await server.StopAsync(CancellationToken.None);
 			}
 		}
 
