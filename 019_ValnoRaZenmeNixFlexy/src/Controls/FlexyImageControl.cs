@@ -124,6 +124,11 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
         /// </summary>
         public override bool CanRezize => decorator == null || decorator.CanChangeDefaultProportion();
 
+        /// <summary>
+        /// A Uniform picture is fitted inside the image area; any other image covers it.
+        /// </summary>
+        private bool IsPictureInsideArea => ImageSource == FlexyImageSource.Image && StretchMode == FlexyImageStretchMode.Uniform;
+
         public string DecoratorRefId { get; set; }
 
 
@@ -441,7 +446,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
             // area, as GetScaledImageRect's fill rect does; at smaller zoom, or for a Uniform
             // picture, which fits inside the area, it may move freely. Example: area 0..200 and
             // image width 300 keep X between -100 and 0.
-            if (Scale >= 1 && !(ImageSource == FlexyImageSource.Image && StretchMode == FlexyImageStretchMode.Uniform)) {
+            if (Scale >= 1 && !IsPictureInsideArea) {
                 if (windowsPoint.Y + windowsPoint.Height < rectangle.Y + rectangle.Height)
                     windowsPoint.Y = rectangle.Y + rectangle.Height - windowsPoint.Height;
 
@@ -1013,7 +1018,7 @@ namespace ValnoRa.ZenmeNix.Flexy.Controls
                 SizeUtils.GetOuterRect(rectangle,
                     imageSize);
 
-            if (ImageSource == FlexyImageSource.Image && StretchMode == FlexyImageStretchMode.Uniform)
+            if (IsPictureInsideArea)
                 result = SizeUtils.GetInnerRect(rectangle,
                     imageSize);
 
