@@ -108,7 +108,12 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views.Stuff
             //
             foreach (FileInfoEx file in DirectoryToMonitor.GetFiles("*").ToList())
             {
-                // A file still being written is left for a later Update, as in the scan below.
+                bool toConvert = (new string[] {".heic", ".avif"}).Contains(file.Extension.ToLowerInvariant());
+                if (!toConvert && !file.Extension.IsNullOrEmpty())
+                    continue;
+
+                // A file to convert or rename that is still being written is left for a later
+                // Update, as in the scan below.
                 try
                 {
                     if (FileUtils.IsFileLocked(file.FullName))
@@ -118,7 +123,7 @@ namespace ValnoRa.DiLand.OrderCreation.Navigation.Views.Stuff
 
                 // Converted copy gets a .jpg name and the original is deleted, so the next scan
                 // below sees only the jpg.
-                if ((new string[] {".heic", ".avif"}).Contains(file.Extension.ToLowerInvariant()))
+                if (toConvert)
                 {
                     FileInfoEx newFile = file.GetFileWithChangedExtension(".jpg");
                     ImagingUtils.Magick(file.FullName, newFile.FullName);
