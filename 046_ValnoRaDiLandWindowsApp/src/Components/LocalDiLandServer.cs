@@ -56,7 +56,7 @@ namespace ValnoRa.DiLand.WindowsApp.Components
             string tempName = Path.ChangeExtension(orderName, ".TMP");
             DirectoryInfoEx tempDirectory = GetIncomingOrdersDirectory().GetChildDirectory(tempName);
             string comName = Path.ChangeExtension(tempName, ".COM");
-            DirectoryInfoEx comDirectory = DiLandRepository.Current.OrdersDirectory.GetChildDirectory(comName);
+            DirectoryInfoEx comDirectory = DiLandRepository.Current.OrdersDirectory.GetChildDirectory(comName, false);
             // Both the source and the target are checked before the move, so a name that resolves
             // outside either directory never moves anything.
             if (!IsWithinDirectory(GetIncomingOrdersDirectory().FullName, tempDirectory.FullName) ||
