@@ -33,7 +33,7 @@ namespace ValnoRa.DiLand.WindowsApp
             ReceiptSerialPortBaudRate = parametersAsXElement.GetAttributeValueOrDefault<int>("ReceiptSerialPortBaudRate", 9600);
             ReceiptSerialPortName = parametersAsXElement.GetAttributeValueOrDefault<string>("ReceiptSerialPortName", "COM1");
             ReceiptServerName = parametersAsXElement.GetAttributeValueOrDefault<string>("ReceiptServerName", string.Empty);
-            ReceiptWindowsPrinterType = parametersAsXElement.GetAttributeValueOrDefault<ReceiptWindowsPrinterType>("ReceiptWindowsPrinterType", ReceiptWindowsPrinterType.Auto);
+            ReceiptWindowsPrinterType = parametersAsXElement.GetAttributeEnumValueOrDefault("ReceiptWindowsPrinterType", ReceiptWindowsPrinterType.Auto);
             ReceiptAdditionalBottomMarginInMm = parametersAsXElement.GetAttributeValueOrDefault<int>("ReceiptAdditionalBottomMarginInMm", 0);
             ReceiptMarginInMm = parametersAsXElement.GetAttributeValueOrDefault<int>("ReceiptMarginInMm", 0);
             ReceiptMaxWidthInMm = parametersAsXElement.GetAttributeValueOrDefault<int>("ReceiptMaxWidthInMm", 80);

@@ -28,7 +28,7 @@ namespace ValnoRa.DiLand.WindowsApp {
             ReceiptSerialPortBaudRate = p.GetAttributeValueOrDefault("ReceiptSerialPortBaudRate", 9600);
             ReceiptSerialPortName = p.GetAttributeValueOrDefault("ReceiptSerialPortName", "COM1");
             ReceiptServerName = p.GetAttributeValueOrDefault("ReceiptServerName", String.Empty);
-            ReceiptWindowsPrinterType = p.GetAttributeValueOrDefault("ReceiptWindowsPrinterType", ReceiptWindowsPrinterType.CutOnlyWhenBufferIsFull);
+            ReceiptWindowsPrinterType = p.GetAttributeEnumValueOrDefault("ReceiptWindowsPrinterType", ReceiptWindowsPrinterType.CutOnlyWhenBufferIsFull);
             ReceiptAdditionalBottomMarginInMm = p.GetAttributeValueOrDefault("ReceiptAdditionalBottomMarginInMm", 0);
             ReceiptMarginInMm = p.GetAttributeValueOrDefault("ReceiptMarginInMm", 0);
             ReceiptMaxWidthInMm = p.GetAttributeValueOrDefault< int>("ReceiptMaxWidthInMm",80);

@@ -60,6 +60,17 @@ namespace WindowsApp046.Tests
 		}
 
 		[Fact]
+		public void AStoredReceiptPrinterSettingReadsBackItsWindowsPrinterType()
+		{
+			var stored = new FullReceiptPrinter(string.Empty) { ReceiptPrinter = "TM-T88", ReceiptWindowsPrinterType = ReceiptWindowsPrinterType.GdiPlus }.ToString();
+
+			var read = new FullReceiptPrinter(stored);
+
+			Assert.Equal("TM-T88", read.ReceiptPrinter);
+			Assert.Equal(ReceiptWindowsPrinterType.GdiPlus, read.ReceiptWindowsPrinterType);
+		}
+
+		[Fact]
 		public void TheTicketChannelsReceiptPrinterFindsItsGridLayoutsWithTheElementsItFills()
 		{
 			// A QuickLab with a DS620 prints its receipts on the ticket product's channel.
