@@ -134,6 +134,30 @@ namespace WindowsApp046.Tests
 		}
 
 		[Fact]
+		public void TheLocalServerMovesAClientsConfirmedUploadIntoItsOrders()
+		{
+			var core = TestKiosk.Core;
+			var repository = TestRepository.Connect();
+			if (core.OrderImporter == null)
+				typeof(DiLandAppCoreBase).GetProperty("OrderImporter").SetValue(core, new OrderImporter(() => true), null);
+			File.WriteAllText(Path.Combine(repository.IncomingOrdersDirectory.GetChildDirectory("1234.TMP").FullName, "Order.xml"), "<Order/>");
+
+			new ValnoRa.DiLand.WindowsApp.Components.LocalDiLandServer(core).ConfirmOrder("1234.ORD");
+
+			Assert.True(File.Exists(Path.Combine(repository.OrdersDirectory.FullName, "1234.COM", "Order.xml")));
+			Assert.False(Directory.Exists(Path.Combine(repository.IncomingOrdersDirectory.FullName, "1234.TMP")));
+		}
+
+		[Fact]
+		public void AKisPrinterTheServiceCouldNotQueryIsListedInError()
+		{
+			var printer = ((ValnoRa.DiLand.WindowsApp.Kis.Utils.PrinterDriverPrinterWrapper)new LanleDor.Printer { PrinterName = "DS620", Status = "Printer not responding" }).PrinterDriverPrinter;
+
+			Assert.Equal(ValnoRa.DiLand.Interfaces.PrinterDriverPrinterStatus.StatusError, printer.Status);
+			Assert.Equal("Printer not responding", printer.StatusDescription);
+		}
+
+		[Fact]
 		public void ThePurgeJobsKeepTheLastFilesAndLogFolders()
 		{
 			string backups = TestRepository.NewFolder(), logs = TestRepository.NewFolder();

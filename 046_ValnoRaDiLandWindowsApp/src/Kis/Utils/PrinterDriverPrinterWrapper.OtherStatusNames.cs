@@ -45,7 +45,8 @@ namespace ValnoRa.DiLand.WindowsApp.Kis.Utils
 
             var printer = new Printer { SerialNumber = kisPrinter.PrinterName, Id = kisPrinter.PrinterId, Model = kisPrinter.PrinterType, StatusDescription = kisPrinter.Status.ToString() };
 
-            var epsn = (CommonPrinter.EPrinterStatus)Enum.Parse(typeof(CommonPrinter.EPrinterStatus), kisPrinter.Status);
+            CommonPrinter.EPrinterStatus epsn;
+            Enum.TryParse(kisPrinter.Status, out epsn);
 
             switch (epsn)
             {

@@ -26,7 +26,9 @@ namespace ValnoRa.DiLand.WindowsApp.Kis.Utils
 				StatusDescription = kisPrinter.Status.ToString()
 			};
 
-			var status = (CommonPrinter.EPrinterStatus)Enum.Parse(typeof(CommonPrinter.EPrinterStatus), kisPrinter.Status);
+			// A printer the service could not query carries the error's text: it falls to StatusError.
+			CommonPrinter.EPrinterStatus status;
+			Enum.TryParse(kisPrinter.Status, out status);
 			switch (status)
 			{
 				case CommonPrinter.EPrinterStatus.READY: result.Status = PrinterDriverPrinterStatus.Ready; break;
