@@ -22,6 +22,8 @@ namespace ValnoRa.DiLand.WindowsApp.Commands
 
         var job = new VerifyConnectivityJob(outputProfilesEnabledForOrderTransferring.ToArray());
         var result = ExecuteJobWindow.ExecuteJob<VerifyConnectivityJobResult>(source, job);
+        if (result == null)
+          return;
 
         if (result.Errors.Count > 0)
         {

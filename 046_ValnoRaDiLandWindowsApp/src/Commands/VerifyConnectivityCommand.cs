@@ -24,6 +24,11 @@ namespace ValnoRa.DiLand.WindowsApp.Commands
 
                 var job = new VerifyConnectivityJob(profiles.ToArray());
                 var result = ExecuteJobWindow.ExecuteJob<VerifyConnectivityJobResult>(source, job, false);
+                // Null when the job was cancelled or failed: the window has shown its error.
+                if (result == null)
+                {
+                    return;
+                }
 
                 if (result.Errors.Count > 0)
                 {
