@@ -197,7 +197,8 @@ namespace ValnoRa.DiLand.Library.Domain
         ImageFileValue = BackgroundImage, BackgroundForSinglePhoto = IDPhotoCardDefaultLogo, DocumentValue = EndOrderImage, FileSelect = SaveAsPdfWatermark,
         ANTSFNPStationCode = ANTSFNPv2_StationCode, AndroidAppValue = LanleDorAndroidApp, AppleAppValue = LanleDorAppleApp, CameraSelection = KISKioskDevices,
         AutoRedEyeCorrectionModeComboBox = AutoRedEyeCorrectionMode, ComboBoxEnum = CardReader, DiscReaderModel = DiscReader,
-        ComboBoxString = ReceiptPrinter, ComboEditableWithAutoComplete = ReceiptPrinter, Printer = ReceiptPrinter, ReceiptPrinterAvailablePrinters = ReceiptPrinter,
+        // The further receipt printers' settings, which the core reads back as a FullReceiptPrinter's XML (CreateReceiptPrinterFromString).
+        ComboBoxString = FullReceiptPrinter, ComboEditableWithAutoComplete = FullReceiptPrinter, Printer = FullReceiptPrinter, ReceiptPrinterAvailablePrinters = FullReceiptPrinter,
         ComboEditable = Language, LanguageSelection = Language, Option_Language = Language, LanguageList = Languages, UiLanguageSelection = ReceiptLanguage, Culture = CultureInfo,
         DefaultPrintProduct = SinglePrintProduct, Product = SinglePrintProduct,
         ImportEventPhotosStrategyComboBox = ImportEventPhotosStrategy, IssuesOnPrintingPrintersBehaviorComboBox = IssuesOnPrintingPrintersBehavior, KioskModeComboBox = KioskMode,
